@@ -1,0 +1,9 @@
+namespace workplace.server
+{
+	/// <summary>
+	/// Summary description for DBConfigurationManager.
+	/// </summary>
+	public class DBConfigurationManager
+	{
+    }
+}

@@ -1,0 +1,9 @@
+namespace inPoint.Core.API.Shared
+{
+	/// <summary>
+	/// Signals that an object adapter operation was refused for access reasons.
+	/// </summary>
+	public class AccessFailedException : ObjectAdapterException
+	{
+	}
+}

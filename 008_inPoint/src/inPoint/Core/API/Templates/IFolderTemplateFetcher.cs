@@ -1,0 +1,25 @@
+using inPoint.Core.API.Shared;
+using Microsoft.AspNetCore.Mvc;
+using Nornenia.Unify.Common;
+using Nornenia.Unify.Common.FolderTemplates;
+using Nornenia.Unify.Common.Mapping;
+using Nornenia.Unify.Common.Mapping.Joins;
+using Nornenia.WCF.Client;
+using static Nornenia.Unify.Enums;
+using inPoint.API;
+
+namespace inPoint.Core.API.Templates
+{
+	public interface IFolderTemplateFetcher
+	{
+		/// <summary>
+		/// Resolves the element format from an item URI, for callers that hold no loaded folder.
+		/// </summary>
+		ElementFormat GetElementFormat(string itemUri);
+		ElementFormat GetElementFormat(HierarchyElement folder);
+		/// <summary>
+		/// Returns a URL helper bound to the given folder.
+		/// </summary>
+		IUrlHelper GetUrl(HierarchyElement folder);
+	}
+}

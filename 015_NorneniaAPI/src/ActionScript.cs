@@ -1,0 +1,23 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace Nornenia.API
+{
+    /// <summary>
+    /// We had to derive the class from MarshalByRefObject
+    /// because of the way the scripts should be executed
+    /// from the VerfahrensModul class. MBR was needed to
+    /// be able to execute in a new AppDomain.
+    /// </summary>
+    public abstract class ActionScript : MarshalByRefObject
+    {
+        /// <summary>
+        /// Workflow step body; WorkItem is passed by ref so the script can replace the caller's
+        /// work item, not just change it.
+        /// </summary>
+        public abstract void ExecuteAction(object Sender, ref IWorkItem WorkItem, INornenia4User CurrentUser, IDbConnection DBConn, IDbTransaction DBTr, IPAM4Modules Modules, IDictionary<String, object> Params);
+    }
+}

@@ -1,0 +1,29 @@
+using System.Runtime.Serialization;
+
+namespace Nornenia.API
+{
+	/// <summary>
+	/// The user deletion state.<br/>
+	/// </summary>
+	[DataContract]
+	public enum UserDeletionState
+	{
+		/// <summary>
+		/// The user is not deleted.<br/>
+		/// </summary>
+		[EnumMember]
+		Active = 0,
+
+		/// <summary>
+		/// The user was deleted by the user.<br/>
+		/// </summary>
+		[EnumMember]
+		Deleted = 1,
+
+		/// <summary>
+		/// The user was deleted by an admin.<br/>
+		/// </summary>
+		[EnumMember]
+		DeletedByAdmin = 2
+	}
+}

@@ -1,0 +1,15 @@
+using System;
+
+
+namespace AssemblyMetadata
+{
+    class AssemblyInfoAttribute : Attribute
+    {
+        public AssemblyInfoAttribute(string str)
+        {
+
+        }
+    }
+
+
+}

@@ -1,0 +1,244 @@
+#region Using
+
+using System;
+using System.Runtime.Serialization;
+
+#endregion
+
+namespace HierarchyCommon
+{
+    #region Enumeration
+
+    /// <summary>
+    /// The different types of hierarchies.
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public enum HierarchyType
+    {
+        /// <summary>
+        /// DataContract enum: renaming a member or changing a number breaks serialized data that
+        /// already stores it.
+        /// </summary>
+        [EnumMember] NotSet = 0,
+        [EnumMember] Standard = 1,
+        [EnumMember] Classification = 2,
+        [EnumMember] XML = 3,
+        [EnumMember] AUView=4,
+        [EnumMember] Share = 5
+    }
+
+    /// <summary>
+    /// Level types that exist in a hierarchy.
+    /// This type is overrided for the hierarchy
+    /// directories used in my inboxes - because
+    /// their hierarchies do not use the new
+    /// directory view architecture and thus the
+    /// LevelType must be overrided to Item instead
+    /// of Folder.
+    /// </summary>
+    [Serializable]
+    public enum LevelType
+    {
+        /// <summary>
+        /// NotSet at zero lets a default-initialised value stay distinguishable from a real level.
+        /// </summary>
+        NotSet = 0,
+        Item = 1,
+        Folder = 2,
+        Document = 3,
+        ArchiveUnit = 4
+    }
+
+    /// <summary>
+    /// Defines the IP Nornenia area codes, which
+    /// are specific to each modul.
+    /// G - Generic modul
+    /// P - Public modul
+    /// E - Ekstra modul
+    /// 
+    /// The names should correspond with <ip:IPLevel /> tags in XML.
+    /// </summary>
+    public enum AreaCode
+    {
+        NotSet = 0,
+
+        /// <summary>
+        /// Single letters are matched by name against the IPLevel tags in XML, so they must not be
+        /// renamed.
+        /// </summary>
+        G = 1,
+
+        P = 2,
+
+        E = 3
+    }
+
+    /// <summary>
+    /// Storage types for items.
+    /// The naming corresponds to previous nornenia storage
+    /// formats.
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public enum RepositoryObjectType
+    {
+        /// <summary>
+        /// Numbers are persisted through the data contract; append new storage types after
+        /// ArchiveUnit.
+        /// </summary>
+        [EnumMember] NotSet = 0,
+        [EnumMember] Folder = 1,
+        [EnumMember] FolderView = 2,
+        [EnumMember] Document = 3,
+        [EnumMember] DocumentView = 4,
+        [EnumMember] Pool = 5,
+        [EnumMember] FullText = 6,
+        [EnumMember] XMLFolder = 7,
+        [EnumMember] XMLSchemaMapping = 8,
+        [EnumMember] LookupTable = 9,
+        [EnumMember] ArchiveUnit = 10
+
+    }
+
+    /// <summary>
+    /// Specifies Result of compare between two corresponding columns in two tables.
+    /// </summary>
+    public enum ColumnComparisonStatus
+    {
+        /// <summary>
+        /// No explicit values, so the order defines the numbers; insert new members at the end
+        /// only.
+        /// </summary>
+        Identical,
+        Changed,
+        Missing
+    }
+
+    /// <summary>
+    /// Typed enum for docsys fields, so that camelCased database names can be used in code and the rest of systems fields can have capital letters as usual.
+    /// </summary>
+    [Serializable]
+    public enum FolderDocSystemFields
+    {
+        /// <summary>
+        /// The nornenia sh a r e_ ID
+        /// </summary>
+        NORNENIA_SHARE_ID = 0,
+        /// <summary>
+        /// The doccreatorid
+        /// </summary>
+        DOCCREATORID = 1,
+        /// <summary>
+        /// The creato r_ ID
+        /// </summary>
+        CREATOR_ID = 2, // In the view, Creator_ID is an alias for DocCreatorID
+        /// <summary>
+        /// The ac l_ ID
+        /// </summary>
+        ACL_ID = 3,// In the view, acl_id is an alias for id
+        /// <summary>
+        /// The ac l_ asssignment type
+        /// </summary>
+        ACL_ASSIGNMENT_TYPE = 4,
+        /// <summary>
+        /// The deleted
+        /// </summary>
+        DELETED = 5,
+        /// <summary>
+        /// The linkid
+        /// </summary>
+        LINKID = 6,
+        /// <summary>
+        /// The name
+        /// </summary>
+        NAME = 7,// In the view, Name is an alias for DocLabel
+        /// <summary>
+        /// The sit e_ ID
+        /// </summary>
+        SITE_ID = 8,
+        /// <summary>
+        /// The webdavname
+        /// </summary>
+        WEBDAVNAME = 9,
+        /// <summary>
+        /// The mailbo x_ ID
+        /// </summary>
+        MAILBOX_ID = 10,
+        /// <summary>
+        /// The docfilesize
+        /// </summary>
+        DOCFILESIZE = 11,
+        /// <summary>
+        /// The paren t_ ID
+        /// </summary>
+        PARENT_ID = 12,
+        /// <summary>
+        /// The modifie d_ ID
+        /// </summary>
+        MODIFIED_ID = 13,// In the view, modified_ID is an alias for ModifiedID, which is DocModifierID
+        /// <summary>
+        /// The identifier
+        /// </summary>
+        ID = 14,
+        /// <summary>
+        /// The creationdate
+        /// </summary>
+        CREATIONDATE = 15,
+        /// <summary>
+        /// The modifieddate
+        /// </summary>
+        MODIFIEDDATE = 16
+    }
+
+    /// <summary>
+    /// Represents the repositories different RepositorySecurityModes
+    /// For example if a repository has the CalculateOnDemand Mode, 
+    /// then the various hierarchies that work on the repository 
+    /// may not necessarily work on the same mode as the repository.
+    /// </summary>
+    [Serializable]
+    [DataContract]
+    public enum RepositorySecurityMode
+    {
+        /// <summary>
+        /// Kept below zero so that zero stays DefaultPermTable and an unset mode can be detected
+        /// apart from it.
+        /// </summary>
+        [EnumMember] Invalid = -2, //Must be negative, so Security-Mode 0 remains uninitialized
+        [EnumMember] NotSet = -1, //Must be negative, so Security-Mode 0 remains uninitialized
+        [EnumMember] DefaultPermTable = 0,
+        [EnumMember] CustomPermTable = 1,
+        [EnumMember] CalculateOnDemand = 2,
+        [EnumMember] Preprocessed = 3,
+        [EnumMember] Static = 4,
+        [EnumMember] FullPermission = 5,
+        [EnumMember] InheritedFromAncestor = 6
+    }
+
+    ///<summary>
+    /// Indicates how the webDAV column should be computed when syncing a folder with a document repository/GSR
+    ///</summary>
+    public enum ImportAction
+    {
+        /// <summary>
+        /// Numbers follow declaration order starting at NotSet = 0; reordering changes stored
+        /// meanings.
+        /// </summary>
+        NotSet,
+        ///<summary>
+        /// Webdav column has just been created
+        /// </summary>
+        Create,
+        ///<summary>
+        ///webdav column has been modified
+        /// </summary>
+        Modify,
+        ///<summary>
+        ///Row has been Deleted Flag
+        /// </summary>
+        DeleteGSR
+    }
+
+    #endregion
+}

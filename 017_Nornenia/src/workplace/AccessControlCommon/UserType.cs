@@ -1,0 +1,24 @@
+#region Using
+
+using System;
+
+using Nornenia.API;
+using workplace;
+
+#endregion
+
+#pragma warning disable 1591
+
+namespace workplace.AccessControlCommon
+{
+	#region Enumerations
+
+	/// <summary>
+	/// The different type of user entities.
+	/// </summary>
+	[Serializable]
+	public enum UserType { User = 0, Group = 1, Department = 2, PredefinedGroup = 4, PrivateGroup = 7 }
+
+	#endregion
+}
+#pragma warning restore 1591

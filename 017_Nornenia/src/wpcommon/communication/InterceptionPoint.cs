@@ -1,0 +1,11 @@
+namespace wpcommon.communication
+{
+	/// <summary>
+	/// Upstream is zero and so the default direction.
+	/// </summary>
+	public enum InterceptionPoint
+	{
+		Upstream = 0,
+		Downstream = 1
+	}
+}

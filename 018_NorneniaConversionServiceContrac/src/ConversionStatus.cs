@@ -1,0 +1,14 @@
+namespace Nornenia.Conversion.Service.Contract
+{
+    /// <summary>
+    /// Error is zero, so a default-initialized status reads as Error, not OK.
+    /// </summary>
+    public enum ConversionStatus
+    {
+        Error,
+        Processing,
+        OK,
+        NotFound,
+        NotConvertable
+    }
+}

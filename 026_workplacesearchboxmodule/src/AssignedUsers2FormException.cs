@@ -1,0 +1,29 @@
+using System;
+using System.Runtime.Serialization;
+
+using Nornenia;
+
+namespace workplace.searchboxmodule
+{
+	/// <summary>
+	/// This is a separate type from AssignUsers2FormException, so a handler for one does not catch
+	/// the other.
+	/// </summary>
+	[Serializable]
+    public class AssignedUsers2FormException : NorneniaException
+  {
+    public AssignedUsers2FormException()
+    {}
+  
+    /// <summary>
+    /// The source and arguments are passed to the base exception unchanged.
+    /// </summary>
+    public AssignedUsers2FormException(object source, object[] args) : base (source, args) {}
+
+    /// <summary>
+    /// Needed so deserialization can rebuild the exception.
+    /// </summary>
+    public AssignedUsers2FormException(SerializationInfo info, StreamingContext context) : base(info, context)
+    {}
+  }
+}

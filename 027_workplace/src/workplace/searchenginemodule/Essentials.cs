@@ -1,0 +1,33 @@
+using Nornenia.Archive.API;
+using Nornenia.API;
+using Nornenia.Archive.Viewer.ViewContexts;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+namespace workplace.searchenginemodule
+{
+  /// <summary>
+  /// Selects the document search result requested: items, one item's position, or a count.
+  /// </summary>
+  public enum DocumentSearchAction
+  {
+    GetDocuments, GetDocumentPosition, GetDocumentCount
+  }
+  /// <summary>
+  /// Folder counterpart, returning elements, one element's position, or a count.
+  /// </summary>
+  public enum FolderSearchAction
+  {
+    GetElements, GetElementPosition, GetElementCount
+  }
+}
+namespace App.Common
+{
+  /// <summary>
+  /// Background operation state, zero-default Idle.
+  /// </summary>
+  internal enum OperationState
+  {
+    Idle,      Running,
+    Completed,
+  }
+}
