@@ -1,0 +1,27 @@
+#!/bin/bash
+# Builds the whole solution and runs every test assembly under Mono with the xunit console runner.
+# Prints a closing line "N passed, N failed"; exits non-zero on any build or test failure.
+set -uo pipefail
+cd "$(dirname "$0")"
+export MONO_IOMAP=all
+dotnet build Backend.sln -c Release -nologo -clp:ErrorsOnly || exit 1
+
+packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
+runner="$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+results=$(mktemp -d)
+status=0
+for dll in tests/*/bin/Release/*.Tests.dll; do
+    name=$(basename "$dll" .dll)
+    mono "$runner" "$dll" -noshadow -xml "$results/$name.xml" || status=1
+done
+python3 - "$results" <<'PY' || status=1
+import glob, sys, xml.etree.ElementTree as ET
+passed = failed = 0
+for f in glob.glob(sys.argv[1] + "/*.xml"):
+    for a in ET.parse(f).getroot().iter("assembly"):
+        passed += int(a.get("passed", 0))
+        failed += int(a.get("failed", 0)) + int(a.get("errors", 0))
+print("%d passed, %d failed" % (passed, failed))
+sys.exit(1 if failed or not passed else 0)
+PY
+exit $status
