@@ -8,7 +8,6 @@ namespace Nornenia.API
   using System.Web.Script.Serialization;
 
   using Nornenia.Archive;
-  using Nornenia.NorneniaObject;
   using Nornenia.Unify.Common;
 
   using System.Runtime.Serialization;

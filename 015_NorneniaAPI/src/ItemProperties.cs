@@ -1,5 +1,4 @@
 using Nornenia.Unify.Common;
-using inPoint.Common.Extensions;
 
 namespace Nornenia.API
 {

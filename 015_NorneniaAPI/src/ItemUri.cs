@@ -18,7 +18,7 @@ namespace Nornenia.API
     [Serializable]
     [KnownType(typeof(DBNull))]
     [DataContract]
-    public class ItemURI : IUri
+    public partial class ItemURI : IUri
     {
         #region fields
 
@@ -94,7 +94,7 @@ namespace Nornenia.API
         }
 
         public ItemURI(string url)
-            : this(url, null)
+            : this(url, (string[])null)
         {
         }
 
@@ -125,7 +125,7 @@ namespace Nornenia.API
                     throw new ArgumentException("URI '" + url + "' does not start with nornenia-item://");
                 // remove prefix
                 url = url.Replace("://", "");
-                string[] urlParts = url.Substring(module.Length + "://".Length).Split(PARAM_SEPARATOR);
+                string[] urlParts = url.Substring(module.Length).Split(PARAM_SEPARATOR);
                 string path = null;
                 int pageNumber = 0;
                 bool corrected = true;

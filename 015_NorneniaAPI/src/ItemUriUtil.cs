@@ -1,13 +1,10 @@
 using System;
 using System.Linq;
 using inPoint.Common;
-using inPoint.Common.Extensions;
-using inPoint.Security;
 using log4net;
 using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
-using Nornenia.Common;
 using Nornenia.Unify.Common;
 using A = inPoint.Common.L10n;
 

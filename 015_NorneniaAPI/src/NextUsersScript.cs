@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
-using Nornenia.Common;
-using Nornenia.Workflow.Definition;
 using Nornenia.Unify.Common;
 
 namespace Nornenia.API

@@ -5,7 +5,7 @@ namespace Nornenia.API {
 
     [Serializable]
     [DataContract]
-    public struct NorneniaUserId {
+    public partial struct NorneniaUserId {
 
         public NorneniaUserId(int id) {
             this.id = id;

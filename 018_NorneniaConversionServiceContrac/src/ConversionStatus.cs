@@ -9,6 +9,9 @@ namespace Nornenia.Conversion.Service.Contract
         Processing,
         OK,
         NotFound,
-        NotConvertable
+        NotConvertable,
+        // Other spellings the callers use for the same states.
+        Success = OK,
+        InProgress = Processing
     }
 }

@@ -2,7 +2,7 @@ using System;
 using System.ComponentModel;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using Nornenia.DB.DBAccess;
+using static Nornenia.DB.DBAccess;
 
 namespace Nornenia.API.Inbox
 {

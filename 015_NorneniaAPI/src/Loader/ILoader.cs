@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using Nornenia.DB.DBAccess;
+using static Nornenia.DB.DBAccess;
 
 namespace Nornenia.API.Loader
 {

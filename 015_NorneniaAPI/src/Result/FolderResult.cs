@@ -3,12 +3,7 @@ namespace Nornenia.API.Result
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Runtime.Serialization;
-    using Nornenia.API.Data;
-    using Nornenia.API.Properties;
     using Nornenia.API.Result;
-    using Nornenia.API.Search;
-    using Nornenia.API.Views;
-    using inPoint.DataLayer;
 
     /// <summary>
     /// Debugger display reads FolderItems.Count, which fails if the list is set to null.

@@ -3,8 +3,6 @@ namespace Nornenia.API.Result
     using System.Diagnostics;
     using System.Runtime.Serialization;
 
-    using inPoint.Data.Interface;
-    using inPoint.DataLayer;
 
     /// <summary>
     /// Data-contract type with a parameterless constructor so deserialization can create it; the

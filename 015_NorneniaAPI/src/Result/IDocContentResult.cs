@@ -1,5 +1,4 @@
 using System;
-using Nornenia.DB.NET;
 using Nornenia.Archive;
 
 namespace Nornenia.API.Result

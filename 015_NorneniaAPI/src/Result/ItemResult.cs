@@ -4,10 +4,6 @@ namespace Nornenia.API.Result
     using System.Collections.Generic;
     using System.Diagnostics;
     using System.Runtime.Serialization;
-    using inPoint.Configuration;
-    using Nornenia.API.Data;
-    using inPoint.DataLayer;
-    using Views;
 
     /// <summary>
     /// Result for a single item; Item is not created by the constructor and stays null until

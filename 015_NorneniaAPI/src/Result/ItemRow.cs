@@ -6,7 +6,6 @@ namespace Nornenia.API.Result
     using System.Linq;
     using System.Text;
     using System.Runtime.Serialization;
-    using Nornenia.API.Data;
 
     [Serializable]
     [DataContract]

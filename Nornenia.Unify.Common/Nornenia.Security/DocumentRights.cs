@@ -1,0 +1,44 @@
+using System;
+
+namespace Nornenia.Security
+{
+    /// <summary>
+    /// Document rights as bit flags (held by DocumentRightList). The four "view" bits ViewContents
+    /// (= View), ViewPdf, ViewTiff and Ocr are 64, 256, 512 and 1024: any of them makes a document
+    /// visible. The other names are aliases of the same right under an older name.
+    /// </summary>
+    [Flags]
+    public enum DocumentRights
+    {
+        None = 0,
+        Create = 1,
+        Read = 2,
+        Modify = 4,
+        Delete = 8,
+        ChangePermission = 16,
+        ChangePermissions = ChangePermission,
+        Print = 32,
+        ViewContents = 64,
+        View = ViewContents,
+        Edit = 128,
+        Save = Edit,
+        ViewPdf = 256,
+        ViewPDF = ViewPdf,
+        ViewTiff = 512,
+        Ocr = 1024,
+        ViewOCR = Ocr,
+        SendByEmail = 2048,
+        SendByMail = SendByEmail,
+        Email = SendByEmail,
+        Copy = 4096,
+        Cut = 8192,
+        Workflow = 16384,
+        StartWorkflow = Workflow,
+        ViewAnnotation = 32768,
+        ModifyAnnotation = 65536,
+        Reminder = 131072,
+        SetReminder = Reminder,
+        Share = 262144,
+        DeleteContents = 524288,
+    }
+}

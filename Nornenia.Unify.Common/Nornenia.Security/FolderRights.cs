@@ -1,0 +1,28 @@
+using System;
+
+namespace Nornenia.Security
+{
+    /// <summary>
+    /// Folder rights as bit flags (held by FolderItemRightList). The other names are aliases of
+    /// the same right under an older name.
+    /// </summary>
+    [Flags]
+    public enum FolderRights
+    {
+        None = 0,
+        Read = 1,
+        Create = 2,
+        Modify = 4,
+        Delete = 8,
+        ChangePermission = 16,
+        ChangePermissions = ChangePermission,
+        Export = 32,
+        ChangeFormat = 64,
+        Reminder = 128,
+        SetReminder = Reminder,
+        Workflow = 256,
+        StartWorkflow = Workflow,
+        Share = 512,
+        CreateExternalUser = 1024,
+    }
+}

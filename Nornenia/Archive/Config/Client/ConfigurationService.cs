@@ -1,0 +1,58 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+
+namespace Nornenia.Archive.Config.Client
+{
+    /// <summary>
+    /// Read access to the archive configuration. The configuration is read from the given file
+    /// (an XML list of &lt;Archive&gt; elements under &lt;Archives&gt;); with no file, or a file
+    /// that does not exist, the configuration is empty.
+    /// </summary>
+    public partial class ConfigurationService
+    {
+        private readonly List<Archive> archives;
+
+        public ConfigurationService(string configFile)
+        {
+            ConfigFile = configFile;
+            archives = Load(configFile);
+        }
+
+        public string ConfigFile { get; }
+
+        public IList<Archive> GetArchives()
+        {
+            return archives.AsReadOnly();
+        }
+
+        /// <summary>
+        /// Returns the archive with the id; an unknown id throws ArgumentException.
+        /// </summary>
+        public Archive GetArchiveById(short id)
+        {
+            Archive archive = archives.FirstOrDefault(a => a.Id == id);
+            if (archive == null)
+            {
+                throw new ArgumentException(string.Format("Archive with id {0} is not configured", id), nameof(id));
+            }
+            return archive;
+        }
+
+        private static List<Archive> Load(string configFile)
+        {
+            if (string.IsNullOrEmpty(configFile) || !File.Exists(configFile))
+            {
+                return new List<Archive>();
+            }
+
+            XmlSerializer serializer = new XmlSerializer(typeof(List<Archive>), new XmlRootAttribute("Archives"));
+            using (FileStream stream = File.OpenRead(configFile))
+            {
+                return (List<Archive>)serializer.Deserialize(stream) ?? new List<Archive>();
+            }
+        }
+    }
+}

@@ -1,0 +1,67 @@
+using System;
+using Nornenia.API;
+using Nornenia.Unify.Common;
+using Xunit;
+
+namespace Nornenia.API.Tests
+{
+    public class ItemUriTests
+    {
+        [Fact]
+        public void ParsesAndWritesBackPathEidAndVersion()
+        {
+            const string text = "nornenia-item://hierarchy=1@path=2$5|3$7@eid=0.3.1.000123@version=2";
+            var uri = new ItemURI(text);
+            Assert.Equal(1, uri.HierarchyID);
+            Assert.Equal("0.3.1.000123", uri.Eid.ToString());
+            Assert.Equal(text, uri.ToString());
+        }
+
+        [Theory]
+        [InlineData("http://x")]
+        [InlineData("nornenia-item://hierarchy=1@foo=1")]
+        [InlineData("nornenia-item://hierarchy=1@wf=5")]
+        [InlineData("nornenia-item://hierarchy=1@sf=0")]
+        public void RejectsForeignSchemeUnknownKeysAndIncompleteParts(string text)
+        {
+            Assert.Throws<ArgumentException>(() => new ItemURI(text));
+        }
+
+        [Fact]
+        public void AllowedKeysAreAcceptedButNotKept()
+        {
+            var uri = new ItemURI("nornenia-item://hierarchy=4@foo=1", new[] { "foo" });
+            Assert.Equal("nornenia-item://hierarchy=4@path=", uri.ToString());
+        }
+
+        [Fact]
+        public void DocumentInItsOwnFolderNeedsNoLinkElsewhereGetsAnEidLink()
+        {
+            var folder = new ItemURI("nornenia-item://hierarchy=1@path=2$5");
+            var document = new ItemURI("nornenia-item://hierarchy=1@path=2$5@eid=0.3.1.000123");
+            Assert.Same(document, DocumentLinkUtil.Create(folder, document).Link());
+
+            var other = new ItemURI("nornenia-item://hierarchy=1@path=2$9");
+            ItemURI link = DocumentLinkUtil.Create(other, document, 17).Link();
+            Assert.NotNull(link.EidLink);
+            Assert.StartsWith(other.ToString(), link.ToString());
+        }
+
+        [Fact]
+        public void LinkToAFolderIsRefusedAsHierarchyError()
+        {
+            var folder = new ItemURI("nornenia-item://hierarchy=1@path=2$5");
+            var ex = Assert.Throws<inPointException>(() => DocumentLinkUtil.Create(folder, folder));
+            Assert.Equal(inPointStatus.WorkFlow_Not_Valid_With_Object_Hierarchy, ex.ErrorCode);
+        }
+
+        [Fact]
+        public void OneKeyIsWrittenBareSeveralWithNames()
+        {
+            var list = new NameValueStringList { new NameValueString("", "5") };
+            Assert.Equal("5", list.ToString());
+            list = new NameValueStringList { new NameValueString("a", "1"), new NameValueString("b", "2") };
+            Assert.Equal("[a]1![b]2", list.ToString());
+        }
+    }
+}
