@@ -4,6 +4,13 @@
 set -uo pipefail
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+
+# The tests use the local PostgreSQL 15 (Debian's cluster "15 main") and the database that schema/create-db.sh makes.
+if ! pg_lsclusters -h 2>/dev/null | grep -q online; then
+    pg_ctlcluster 15 main start || exit 1
+fi
+sh schema/create-db.sh || exit 1
+
 dotnet build Backend.sln -c Release -nologo -clp:ErrorsOnly || exit 1
 
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')

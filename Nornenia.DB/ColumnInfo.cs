@@ -4,7 +4,7 @@ using System.Globalization;
 namespace Nornenia.DB
 {
     /// <summary>
-    /// One column of a table (see <see cref="DBAccess.NorneniaDBTableInfo"/>): its name, DbType, the engine's type name and sizes.
+    /// One column of a table (see <see cref="NorneniaDBTableInfo"/>): its name, DbType, the engine's type name and sizes.
     /// <see cref="Len1"/> is the length (Len1 types) or precision (Len2 types), <see cref="Len2"/> the scale.
     /// </summary>
     public partial class ColumnInfo
@@ -31,8 +31,8 @@ namespace Nornenia.DB
             Nullable = nullable;
         }
 
-        /// <summary>The table that holds the column, when it was declared in a <see cref="DBAccess.NorneniaDBTableInfo"/>.</summary>
-        public DBAccess.NorneniaDBTableInfo Table { get; internal set; }
+        /// <summary>The table that holds the column, when it was declared in a <see cref="NorneniaDBTableInfo"/>.</summary>
+        public NorneniaDBTableInfo Table { get; internal set; }
 
         /// <summary>The column name.</summary>
         public string Name { get; set; }

@@ -22,6 +22,11 @@ namespace Nornenia.DB
             return AsNornenia(cmd).AddParameterIn(name, type, value);
         }
 
+        public static void SetCommandTextWithPaging(this IDbCommand cmd, string columns, string sort, string fromClause, int rowStart, int rowEnd)
+        {
+            AsNornenia(cmd).SetCommandTextWithPaging(columns, sort, fromClause, rowStart, rowEnd);
+        }
+
         private static NorneniaDBCommand AsNornenia(IDbCommand cmd)
         {
             return cmd as NorneniaDBCommand ?? throw new ArgumentException("The command was not created by a NorneniaDBConnection.", nameof(cmd));

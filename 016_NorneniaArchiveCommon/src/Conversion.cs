@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Microsoft.Web.Services3;
-using Microsoft.Web.Services3.Messaging;
 using System.IO;
 using System.Text;
 using System.ServiceModel;
-using Nornenia.Conversion.WebServiceProxies;
 using Nornenia.Conversion.Service.Contract;
 using Nornenia.OCR.Converter;
 using Nornenia.Thumbnail.Converter;

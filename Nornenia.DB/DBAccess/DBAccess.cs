@@ -58,13 +58,13 @@ namespace Nornenia.DB
         }
 
         /// <summary>
-        /// Brings a parameter name into the form for <paramref name="dbType"/>: with <paramref name="withPrefix"/> it gets the
-        /// engine's marker ('@', or ':' on Oracle), otherwise it is left bare.
+        /// Brings a parameter name into the form for <paramref name="dbType"/>: it gets the engine's marker ('@', or ':' on
+        /// Oracle), so that the name can be written into the SQL text; with <paramref name="bare"/> the marker is removed.
         /// </summary>
-        public static void CheckParamPrefix(ref string name, bool withPrefix, DatabaseType dbType)
+        public static void CheckParamPrefix(ref string name, bool bare, DatabaseType dbType)
         {
-            string bare = CheckParamPrefix(name);
-            name = withPrefix ? (dbType.IsOracle() ? ":" : "@") + bare : bare;
+            string plain = CheckParamPrefix(name);
+            name = bare ? plain : (dbType.IsOracle() ? ":" : "@") + plain;
         }
 
         /// <summary>DBNull for a null or empty string, otherwise the string.</summary>

@@ -152,7 +152,7 @@ namespace Nornenia.DB
 
                 DbParameter p = _command.CreateParameter();
                 p.ParameterName = bare;
-                p.DbType = type;
+                p.DbType = type == DbType.Object && value != null && value != DBNull.Value ? GetDbType(value) : type;
                 p.Direction = direction;
                 if (size > 0)
                     p.Size = size;
@@ -173,6 +173,17 @@ namespace Nornenia.DB
             public void SetParamValue(string name, object value)
             {
                 DbParameter p = FindParameter(name);
+                if (p.DbType == DbType.Object && value != null && value != DBNull.Value)
+                    p.DbType = GetDbType(value); // a column whose type was not read: the value decides
+                p.Value = ToParameterValue(value, p.DbType);
+            }
+
+            /// <summary>Sets the value of the parameter at <paramref name="index"/> (in the order they were added).</summary>
+            public void SetParamValue(int index, object value)
+            {
+                if (index < 0 || index >= _command.Parameters.Count)
+                    throw new NorneniaDBException($"The command has no parameter #{index} (it has {_command.Parameters.Count}).");
+                DbParameter p = _command.Parameters[index];
                 p.Value = ToParameterValue(value, p.DbType);
             }
 
@@ -335,23 +346,6 @@ namespace Nornenia.DB
             #endregion
 
             public override string ToString() => CommandText;
-        }
-
-        /// <summary>The parameters of a <see cref="NorneniaDBCommand"/> by name, with or without prefix.</summary>
-        public partial class NorneniaParameterCollection
-        {
-            private readonly NorneniaDBCommand _command;
-
-            internal NorneniaParameterCollection(NorneniaDBCommand command)
-            {
-                _command = command;
-            }
-
-            public IDbDataParameter this[string name] => _command.FindParameter(name);
-
-            public int Count => _command.Parameters.Count;
-
-            public bool Contains(string name) => _command.Parameters.Contains(CheckParamPrefix(name));
         }
     }
 }

@@ -131,6 +131,30 @@ namespace Nornenia.DB
                     AddCondition(column.Name, op, column.DbType, value);
                 }
 
+                /// <summary>
+                /// Adds a condition whose operator is given as an enum value named after the comparison (EqualTo, NotEqualTo,
+                /// GreaterThan, GreaterThanOrEqualTo, LessThan, LessThanOrEqualTo, Like), such as a criteria operator.
+                /// </summary>
+                public void AddCondition(ColumnInfo column, Enum op, object value)
+                {
+                    AddCondition(column.Name, SqlOperator(op), column.DbType, value);
+                }
+
+                internal static string SqlOperator(Enum op)
+                {
+                    switch (op.ToString())
+                    {
+                        case "EqualTo": case "Equal": case "Equals": return "=";
+                        case "NotEqualTo": case "NotEqual": return "<>";
+                        case "GreaterThan": return ">";
+                        case "GreaterThanOrEqualTo": case "GreaterOrEqual": return ">=";
+                        case "LessThan": return "<";
+                        case "LessThanOrEqualTo": case "LessOrEqual": return "<=";
+                        case "Like": return "LIKE";
+                        default: throw new ArgumentException($"No SQL comparison is known for the operator '{op}'.", nameof(op));
+                    }
+                }
+
                 public void AddCondition(string column, string op, object value)
                 {
                     AddCondition(column, op, GetDbType(value), value);

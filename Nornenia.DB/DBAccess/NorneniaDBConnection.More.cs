@@ -133,7 +133,7 @@ namespace Nornenia.DB
             /// <summary>True when the table (or view) <c>schema.name</c> exists.</summary>
             public bool TableExists(string tableName, IDbTransaction trans) => ObjectExists(trans, tableName, "TABLES", null);
 
-            public bool TableExists(string schema, string tableName, IDbTransaction trans) => TableExists(BuildObjectName(schema, tableName), trans);
+            public bool TableExists(string schema, string tableName, IDbTransaction trans = null) => TableExists(BuildObjectName(schema, tableName), trans);
 
             /// <summary>True when the view <c>schema.name</c> exists.</summary>
             public bool ViewExists(string viewName, IDbTransaction trans) => ObjectExists(trans, viewName, "VIEWS", null);

@@ -94,11 +94,11 @@ namespace Nornenia.DB
                     _connection.Open();
             }
 
-            /// <summary>Gives the command the connection's timeout when one is set and the command has none longer.</summary>
-            public void EnsureCommandTimeout(IDbCommand cmd)
+            /// <summary>Raises the timeout of the commands created from now on to at least <paramref name="seconds"/>; a longer one is kept.</summary>
+            public void EnsureCommandTimeout(int seconds)
             {
-                if (cmd != null && _commandTimeout >= 0 && (cmd.CommandTimeout == 0 ? false : cmd.CommandTimeout < _commandTimeout))
-                    cmd.CommandTimeout = _commandTimeout;
+                if (seconds > _commandTimeout)
+                    _commandTimeout = seconds;
             }
 
             #region Commands

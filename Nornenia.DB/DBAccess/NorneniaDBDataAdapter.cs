@@ -72,6 +72,9 @@ namespace Nornenia.DB
 
             public int Fill(DataTable dataTable) => Run(a => a.Fill(dataTable));
 
+            /// <summary>Fills <paramref name="srcTable"/> with <paramref name="maxRecords"/> rows from row <paramref name="startRecord"/> (0-based) on.</summary>
+            public int Fill(DataSet dataSet, int startRecord, int maxRecords, string srcTable) => Run(a => a.Fill(dataSet, startRecord, maxRecords, srcTable));
+
             /// <summary>Writes the changed rows of the table back through the Insert/Update/Delete commands.</summary>
             public int Update(DataTable dataTable) => Run(a => a.Update(dataTable));
 

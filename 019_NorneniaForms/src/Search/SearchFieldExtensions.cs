@@ -64,7 +64,7 @@ namespace Nornenia.Forms.Search
         /// Translates SearchFieldOperator values to their SQL operator string.
         /// Operators without an own translation return "=".
         /// </summary>
-        public static string QueryOperator(SearchFieldOperator op)
+        public static string QueryOperator(this SearchFieldOperator op)
         {
             switch (op)
             {
@@ -97,7 +97,7 @@ namespace Nornenia.Forms.Search
 
         /// <summary> Translates a query string to a proper SearchFieldOperator enum value.
         /// </summary>
-        public static SearchFieldOperator QueryOperatorFromString(string op)
+        public static SearchFieldOperator QueryOperatorFromString(this string op)
         {
             if (op != null)
             {

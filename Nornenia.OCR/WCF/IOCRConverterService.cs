@@ -1,0 +1,19 @@
+using System.ServiceModel;
+
+namespace Nornenia.OCR.WCF
+{
+    /// <summary>
+    /// WCF contract of the OCR converter service of the conversion server (net.tcp, streamed).
+    /// </summary>
+    [ServiceContract]
+    public partial interface IOCRConverterService
+    {
+        /// <summary>Whether files with this extension (given with its leading dot) can be converted.</summary>
+        [OperationContract]
+        bool IsExtensionConvertible(string extension);
+
+        /// <summary>Converts the file; the name tells the service its type.</summary>
+        [OperationContract]
+        byte[] Convert(string fileName, byte[] data);
+    }
+}
