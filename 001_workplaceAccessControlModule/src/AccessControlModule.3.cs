@@ -6,7 +6,7 @@ using workplace.AccessControlCommon;
 using workplace.plugin;
 using System.Collections;
 using HierarchyCommon;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 namespace workplace.AccessControlModule
 {

@@ -4,14 +4,12 @@ using System.Linq;
 using System.Collections.Generic;
 using System.Data;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Security;
 using wpcommon;
 using HierarchyCommon;
 using HierarchyModule;
-using securityCommon;
 using workplace.plugin;
-using CyroRel.Cache;
 #endregion
 
 

@@ -8,7 +8,7 @@ using System.IO;
 using System.Xml.Serialization;
 using Nornenia.Unify.Common;
 using wpcommon;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.API;
 using Nornenia.Archive.API;
 using log4net;

@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
 

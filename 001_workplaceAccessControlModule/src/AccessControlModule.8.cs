@@ -8,7 +8,7 @@ namespace workplace.AccessControlModule
     using log4net;
 
     using Nornenia.API;
-    using Nornenia.DB.DBAccess;
+    using Nornenia.DB; using static Nornenia.DB.DBAccess;
     using Nornenia.Security;
     using Nornenia.Unify.Common;
 

@@ -1,5 +1,5 @@
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia;
 using System;
 using System.Data;

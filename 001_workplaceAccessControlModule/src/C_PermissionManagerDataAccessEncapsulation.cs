@@ -9,7 +9,7 @@ using HierarchyModule;
 using System.Data;
 using Nornenia.API;
 using Nornenia.Unify.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 namespace workplace.AccessControlModule
 {

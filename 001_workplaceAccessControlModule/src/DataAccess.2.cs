@@ -2,11 +2,8 @@ namespace workplace.AccessControlModule
 {
 	using System;
 	using System.Data;
-	using Nornenia.DB.DBAccess;
+	using static Nornenia.DB.DBAccess;
 	using Nornenia.DB;
-	using InPoint.Fulltext.API;
-	using Nornenia.API.Security;
-	using inPoint.Common.DataAccess;
 	using Nornenia.Archive.API;
 	using wpcommon;
 

@@ -1,6 +1,6 @@
 using System;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using static Nornenia.DB.DBAccess;
 using System.Data;
 
 namespace workplace.AccessControlModule

@@ -1,6 +1,6 @@
 using log4net;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Security;
 using System;
 using System.Collections.Generic;
@@ -9,7 +9,6 @@ using System.Linq;
 using System.Text;
 using wpcommon;
 using Nornenia.API;
-using Nornenia.Aspects.CustomActionModule;
 using HierarchyModule;
 
 namespace workplace.AccessControlModule

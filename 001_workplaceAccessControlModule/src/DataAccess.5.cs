@@ -3,18 +3,11 @@ using System.Data;
 using System.Collections.Generic;
 using Nornenia.API;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using log4net;
-using Nornenia.DB.DBUtilities;
-using Nornenia.DB.DBAccess.Exceptions;
 using wpcommon;
 using inPoint.Common;
-using Nornenia.API.Messages;
-using Nornenia.Common.Messages;
-using NORNENIA.MessageParser;
-using workplace.AccessControlModule.Diagnostics;
 using workplace.AccessControlCommon;
-using Nornenia.Common.Notifications;
 
 namespace workplace.AccessControlModule
 {

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using workplace.ModuleCommon;
 using System.Data;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using workplace.AccessControlCommon;
 using wpcommon;
-using hierarchy.API;
 using log4net;
 
 namespace workplace.AccessControlModule

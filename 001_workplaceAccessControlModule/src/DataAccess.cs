@@ -3,17 +3,15 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using DB = Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using HierarchyCommon;
 using HierarchyModule;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Encoder = System.Text.Encoder;
-using Utils = global::workplace.UserModule.Utils;
 using DA = workplace.AccessControlModule.DataAccess;
 using Nornenia.API;
 using workplace.AccessControlCommon;
-using HierarchyCommon.Interface;
 using wpcommon;
 
 namespace workplace.AccessControlModule

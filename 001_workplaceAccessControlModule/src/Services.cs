@@ -6,7 +6,7 @@ using System.Linq;
 using log4net;
 using Nornenia.API;
 using Nornenia.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Security;
 using wpcommon;
 using workplace.AccessControlCommon;

@@ -10,7 +10,7 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using wpcommon;
 //
 // DataAccess.cs

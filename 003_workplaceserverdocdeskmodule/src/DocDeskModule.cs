@@ -16,7 +16,7 @@ using Nornenia.Archive.API;
 using Nornenia.Archive.Common;
 
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 using workplace;
 using workplace.plugin;

@@ -1,7 +1,7 @@
 using HierarchyCommon;
 using Nornenia;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -7,17 +7,12 @@ using HierarchyCommon;
 using log4net;
 using Nornenia;
 using Nornenia.Archive;
-using Nornenia.CfgNodes;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using SearchBoxCommon;
-using UserModule;
 using wpcommon;
 using System.Data;
 using System.IO;
-using Nornenia.DB.DBAccess.QueryStrategy;
-using Nornenia.Filter;
-using Nornenia.InPointCommon;
 
 namespace HierarchyModule
 {

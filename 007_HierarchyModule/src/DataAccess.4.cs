@@ -5,7 +5,7 @@ using HierarchyCommon;
 using Nornenia;
 using Nornenia.Archive;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 using SearchBoxCommon;
 

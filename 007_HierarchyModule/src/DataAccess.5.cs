@@ -2,19 +2,17 @@ using System;
 using System.Linq;
 using System.Data;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System.Threading;
 using Nornenia.API;
 using wp = global::WpCommonLib;
 using HierarchyCommon;
-using UserModule;
 using log4net;
 using RepositoryDB;
 using SearchBoxCommon;
 using Nornenia.Common;
 using inPoint.Common;
 using workplace;
-using Ut = global::WpCommonLib.Utils;
 
 namespace HierarchyModule
 {

@@ -7,7 +7,7 @@ using inPoint.Common;
 using inPoint.Fulltext.API;
 using Nornenia;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using RepositoryDB;
 
 using System.Linq;

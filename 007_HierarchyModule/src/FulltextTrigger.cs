@@ -1,10 +1,8 @@
 using System;
 
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
-using wpcommon = inPoint.WPCommon;
-using Nornenia.DB.SQLFactory;
 using AppCore;
 
 namespace HierarchyModule

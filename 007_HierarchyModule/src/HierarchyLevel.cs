@@ -1,6 +1,5 @@
 using HierarchyCommon;
 using log4net;
-using Nornenia.API.Documents;
 using Nornenia.API.Loader;
 using System;
 using System.Collections.Generic;

@@ -7,9 +7,8 @@ namespace HierarchyModule {
     using Nornenia.API.Fulltext;
     using Nornenia.Archive;
     using Nornenia.Archive.Audit;
-    using Nornenia.Archive.NorneniaArchiveAccessInt;
     using Nornenia.DB;
-    using Nornenia.DB.DBAccess;
+    using Nornenia.DB; using static Nornenia.DB.DBAccess;
     using Nornenia.Extensions;
     using Nornenia.Security;
     using Nornenia.Unify.Common;

@@ -11,25 +11,16 @@ namespace HierarchyModule
     using System.Xml.Serialization;
     using AppCore;
     using HierarchyCommon;
-    using inPoint.Context.Locking.DB;
     using inPoint.Fulltext.API;
-    using inPoint.Threading.Locking.DB;
     using log4net;
     using Nornenia.API;
     using Nornenia.API.Fulltext;
     using Nornenia.Archive.API;
-    using Nornenia.Auditing.DB;
-    using Nornenia.ClusterData;
-    using Nornenia.DB.DBAccess;
-    using Nornenia.UIDataProvider.HierarchyModule;
+    using Nornenia.DB; using static Nornenia.DB.DBAccess;
     using Ixvavik.Auditing;
-    using SearchBox;
-    using SearchBox.Table;
     using SearchBoxCommon;
     using workplace;
-    using workplace.config;
     using workplace.plugin;
-    using workplace.server.database;
     using workplace.server.usermodule;
 
     public partial class HierarchyModule : MarshalByRefObject, IModuleModel

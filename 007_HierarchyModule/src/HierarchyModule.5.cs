@@ -5,7 +5,7 @@ using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Archive.Common;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Extensions;
 using SearchBoxCommon;
 using System;

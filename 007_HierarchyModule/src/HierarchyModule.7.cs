@@ -11,7 +11,7 @@ using inPoint.Common;
 using Nornenia.API;
 using Nornenia.Archive.API;
 using static Nornenia.DB.DBAccess;
-using Nornenia.NorneniaStopWatch;
+using static Nornenia.NorneniaStopWatch;
 using AppCore;
 
 namespace HierarchyModule

@@ -11,21 +11,15 @@ using Nornenia.API.Fulltext;
 using Nornenia.Archive.API;
 using Nornenia.Archive.Common;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using HierarchyCommon;
-using HierarchyDialogCommon;
-using HierarchyReportForm;
 using workplace;
 using wpcommon;
 using AppCore;
-using NorneniaStatus = Nornenia.API.NorneniaStatus;
 using DateMode = HierarchyCommon.DateMode;
 using XmlException = Nornenia.DB.DBAccess.XmlException;
-using NorneniaPermissions = Nornenia.API.NorneniaPermissions;
 using log4net;
 using inPoint.Common;
-using Nornenia.Core;
-using inPoint.Common.UM.Authentication;
 using Ixvavik.Auditing;
 
 namespace HierarchyModule

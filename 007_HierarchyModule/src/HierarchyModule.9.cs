@@ -3,34 +3,22 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
 using System.Linq;
-using inPoint.Common.Trace;
-using inPoint.Data.MsSql;
 using inPoint.Fulltext;
 using inPoint.Fulltext.API;
-using inPoint.Fulltext.Common;
 using log4net;
 using Nornenia.Archive;
 using Nornenia.Common;
-using Nornenia.Data;
-using Nornenia.Data.Columns;
-using Nornenia.DB.DBAccess;
-using Nornenia.Exceptions;
-using Nornenia.NorneniaStopWatch;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
+using static Nornenia.NorneniaStopWatch;
 using Nornenia.Security;
-using UserModule;
-using WPCommon;
 using HierarchyCommon;
-using inPoint.Fulltext.API.Xml;
 using log4net.Core;
 using Nornenia.API;
 using Nornenia.API.Fulltext;
-using Nornenia.DB.DBAccess.ObjectMapper;
 using SearchBoxCommon;
 using RepositoryDB;
 using System.Xml.Serialization;
 
-using Nornenia.DB.DBAccess.SchemaMigration;
-using Nornenia.DB.DBAccess.SchemaMigration.Attributes;
 
 namespace HierarchyModule
 {

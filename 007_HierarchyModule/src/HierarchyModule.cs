@@ -14,7 +14,7 @@ using Nornenia.API;
 using workplace.TreeNode;
 using workplace.plugin;
 using Archive = SearchBoxCommon.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Archive.Common;
 using Nornenia.Unify.Common;
 using inPoint.Common.DocTemplates;

@@ -1,10 +1,9 @@
 using System.Collections.Generic;
 using System.Data;
 
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 
-using DataAccess;
 
 namespace HierarchyModule
 {

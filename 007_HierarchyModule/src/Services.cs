@@ -9,8 +9,8 @@ namespace HierarchyModule
     using log4net;
     using Nornenia;
     using Nornenia.API;
-    using Nornenia.DB.DBAccess;
-    using Nornenia.NorneniaStopWatch;
+    using Nornenia.DB; using static Nornenia.DB.DBAccess;
+    using static Nornenia.NorneniaStopWatch;
     using Nornenia.Security;
     using wpcommon;
 

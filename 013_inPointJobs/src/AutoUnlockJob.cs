@@ -6,7 +6,7 @@ using log4net;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Nornenia.Archive.Jobs;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 
 namespace inPoint.Jobs

@@ -14,7 +14,7 @@ using Nornenia.Archive.Jobs;
 using Nornenia.Unify.Common;
 using inPoint.Utils;
 using wpcommon;
-using static Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using DBAccess = Nornenia.DB.DBAccess;
 using NorneniaStopWatch = Nornenia.NorneniaStopWatch;
 using SwLog = Nornenia.NorneniaStopWatch.SwLog;

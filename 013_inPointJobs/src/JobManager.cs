@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common.Job;
 
 using inPoint.Extensions;

@@ -6,7 +6,7 @@ using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Archive.Common;
 using Nornenia.Archive.Jobs;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Job;
 using Nornenia.Unify.Common.Template;

@@ -6,7 +6,7 @@ using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Nornenia.Archive.Jobs;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.NorneniaStopWatch;
 using Ixvavik.Notification;
 using System;

@@ -10,7 +10,7 @@ using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Nornenia.Archive.Jobs;
 using Nornenia.Common.Loader;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms.NorneniaCommonProcessProgress;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Job;

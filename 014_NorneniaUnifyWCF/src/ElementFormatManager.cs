@@ -1,7 +1,7 @@
 using Nornenia.API;
 using Nornenia.Archive.DB.DBAccess;
 using Nornenia.Common.DB.DBAccess;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Fulltext.Impl.DB.DBAccess;
 using cyroRel;
 using cyroRel.Fulltext.API;

@@ -15,7 +15,7 @@ using Newtonsoft.Json;
 using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DB.Query.Select;
 using Nornenia.Fulltext;
 using Nornenia.Unify.Common;

@@ -1,6 +1,6 @@
 using Nornenia.API;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.WCF;
 using System;
 using System.Collections.Generic;

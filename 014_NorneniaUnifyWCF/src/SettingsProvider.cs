@@ -6,7 +6,7 @@ using System.Linq ;
 using HierarchyModule.Settings ;
 using log4net ;
 using Nornenia.API ;
-using Nornenia.DB.DBAccess ;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common ;
 using Nornenia.WCF ;
 

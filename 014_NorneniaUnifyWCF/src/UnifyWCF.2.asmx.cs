@@ -4,7 +4,7 @@ using Nornenia.API;
 using Nornenia.API.DTO;
 using Nornenia.API.Result;
 using Nornenia.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
 using System;

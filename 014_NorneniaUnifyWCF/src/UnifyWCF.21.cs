@@ -2,7 +2,7 @@ using Log = inPoint.Log;
 using Nornenia.API;
 using Nornenia.Archive.API;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Jobs;
 using Nornenia.Notification.Factory;
 using Nornenia.Security;

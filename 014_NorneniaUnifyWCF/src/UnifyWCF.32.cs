@@ -10,7 +10,7 @@ namespace Nornenia.Unify.WCF
 
     using Nornenia.API;
     using Nornenia.Archive;
-    using Nornenia.DB.DBAccess;
+    using Nornenia.DB; using static Nornenia.DB.DBAccess;
     using Nornenia.Unify.Common;
     using Nornenia.Unify.Common.Search;
 

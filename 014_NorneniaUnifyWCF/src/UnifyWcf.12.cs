@@ -12,7 +12,7 @@ using log4net;
 using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.EventLog;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.UserMgmtModule;

@@ -1,7 +1,7 @@
 using DataAccess;
 using log4net;
 using Nornenia.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.WCF;

@@ -1,6 +1,6 @@
 using ElementManager;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Notification;
 using Nornenia.Notification.Messages;
 using Nornenia.Security;

@@ -9,7 +9,7 @@ using Nornenia.Archive.API;
 using Nornenia.Archive.Common;
 using Nornenia.Authentication;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Log;
 using Nornenia.Notification.Factory;
 using Nornenia.Security;

@@ -15,7 +15,7 @@ using Nornenia.Archive.API.Tools;
 using Nornenia.AuditLog.API;
 using Nornenia.AuditLog.BusinessLogic;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.FacetedSearch.API.BusinessObjects;
 using Nornenia.Images;
 using Nornenia.MSAudit;

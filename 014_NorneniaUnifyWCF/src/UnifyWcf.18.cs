@@ -1,7 +1,7 @@
 using log4net;
 using Nornenia.API;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;

@@ -5,7 +5,7 @@ using System.Reflection;
 using System.ServiceModel;
 using HierarchyModule.Settings;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
 using workplace.searchboxmodule;

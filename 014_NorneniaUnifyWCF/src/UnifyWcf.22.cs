@@ -15,7 +15,7 @@ using System.ServiceModel.Activation;
 using System.Linq;
 using System.Web;
 using workplace.server.docdeskmodule;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 namespace Nornenia.Unify.WCF
 {

@@ -4,7 +4,7 @@ using System.IO;
 using System.Reflection;
 using System.ServiceModel;
 using Nornenia.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.WCF.AxonivyHSService;
 using Nornenia.Utils;

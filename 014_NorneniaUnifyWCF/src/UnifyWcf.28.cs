@@ -16,7 +16,7 @@ using System.ServiceModel.Activation;
 using Nornenia.API;
 using Nornenia.Unify.CommonItemURI;
 using Layout = Nornenia.Unify.Common.Layout;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.WCF.Utils.Assertions;
 
 namespace Nornenia.Unify.WCF

@@ -17,7 +17,7 @@ using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.Archive;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Notification.Common.Message;
 using Nornenia.Notification.Factory;
 using Nornenia.Security;

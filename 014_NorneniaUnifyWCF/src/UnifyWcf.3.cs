@@ -1,7 +1,7 @@
 using inPoint.Common.Purge;
 using inPoint.Jobs.Purge;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
 using System;

@@ -2,7 +2,7 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
 using System;

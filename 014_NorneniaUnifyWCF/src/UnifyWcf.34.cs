@@ -1,7 +1,7 @@
 using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Notification.Factory;
 using Nornenia.Unify.Common;
 using Nornenia.Web.Secure;

@@ -2,7 +2,7 @@ using inPoint.Common;
 using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Doc.DeskModule;
 using Nornenia.Hierarchy.AccessControlModule;
 using Nornenia.Hierarchy.AccessControlModule.AccessControl;

@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DocDeskModule.TreeItemManager;
 using Nornenia.Notification;
 using Nornenia.Security;

@@ -1,4 +1,4 @@
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using inPoint.Common.Purge;
 using System;
 using System.Collections.Concurrent;

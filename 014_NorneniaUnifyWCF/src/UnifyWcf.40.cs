@@ -10,7 +10,7 @@ using inPoint.Utils.Extensions;
 using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.WCF;
 
 using Nornenia.Unify.Common;

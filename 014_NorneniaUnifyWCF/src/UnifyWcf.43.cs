@@ -9,7 +9,7 @@ using inPoint.Fulltext;
 using inPoint.Jobs.Purge;
 using Messages;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
 using Nornenia.WCF;

@@ -4,7 +4,7 @@ using System.Linq;
 using Messages;
 using Nornenia.API;
 using Nornenia.API.Result;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Ex = Nornenia.Unify.Common.Extensions;
 

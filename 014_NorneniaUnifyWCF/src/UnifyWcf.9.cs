@@ -3,7 +3,7 @@ using Nornenia.WCF;
 using log4net;
 using Nornenia.Common;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System.Data;
 using Nornenia.Archive;
 using System;

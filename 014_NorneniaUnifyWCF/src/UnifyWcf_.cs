@@ -3,7 +3,7 @@ using inPoint.Logger;
 using inPoint.Web.Secure;
 using Nornenia.Archive;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DB.NQuery;
 using Nornenia.DB.SQLQuery;
 using Nornenia.DB.SQLQuery.Data;

@@ -5,7 +5,7 @@ using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Job;
 using Nornenia.Unify.DAL;
 using Nornenia.WCF;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Collections;
 using System.Data.SqlClient;
-using static Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Archive;
 
 namespace Nornenia.API

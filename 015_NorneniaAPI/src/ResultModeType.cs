@@ -7,6 +7,10 @@ namespace Nornenia.API
     {
         Hierarchical = 0,
         List = 1,
-        ListDocsOnly = 2
+        ListDocsOnly = 2,
+
+        // Added for part 017: display modes that stored search forms carry.
+        detailed_long_list = 3,
+        icon_long_list = 4
     }
 }

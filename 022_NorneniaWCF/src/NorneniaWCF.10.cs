@@ -16,7 +16,7 @@ using Nornenia.API.Result;
 using Nornenia.Archive;
 using Nornenia.Common;
 using Nornenia.Conversion.Service.Contract;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DocumentPDFHelper.Model;
 using Nornenia.Forms.Search;
 using Nornenia.Notification;

@@ -3,7 +3,7 @@ using HierarchyModule;
 using log4net;
 using Nornenia.API;
 using Nornenia.API.Result;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms.Search;
 using Nornenia.Security;
 using Nornenia.WCF.DTO.Hierarchy;

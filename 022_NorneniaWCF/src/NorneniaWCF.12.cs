@@ -3,7 +3,7 @@ using Microsoft.Win32.SafeHandles;
 using Nornenia.API;
 using Nornenia.Archive.Web;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Notification.Factory;
 using Nornenia.WCF.BatchConvert;
 using Nornenia.WCF.Common;

@@ -18,7 +18,7 @@ using Nornenia.Archive;
 using workplace;
 using Nornenia.Common.Environment;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DB.Statements;
 using Nornenia.Forms;
 using Nornenia.QueryDocuments;

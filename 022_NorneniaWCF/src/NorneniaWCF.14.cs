@@ -13,7 +13,7 @@ using log4net.Core;
 using Nornenia.API;
 using Nornenia.Common;
 using Nornenia.Conversion.Service.Contract;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DocsCon.API;
 using Nornenia.Forms;
 using Nornenia.Unify.Common;

@@ -26,7 +26,7 @@ using Nornenia.Archive.Jobs;
 using Nornenia.Common;
 using Nornenia.Conversion.Service.Contract;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DB.DBAccess.SqlServer;
 using Nornenia.Forms;
 using Nornenia.Helpers;

@@ -11,7 +11,7 @@ using Nornenia.Archive.Common;
 using Nornenia.Archive.Config.Client;
 using Nornenia.Common.Admin;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 using workplace.AccessControlCommon;
 using workplace.server.repository;

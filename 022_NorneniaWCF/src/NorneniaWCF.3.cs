@@ -5,7 +5,7 @@ using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Archive.Jobs;
 using Nornenia.Conversion.Service.Contract;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms;
 using Nornenia.Forms.Objects;
 using Nornenia.Forms.Search;

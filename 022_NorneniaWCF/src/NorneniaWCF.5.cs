@@ -5,7 +5,7 @@ using Nornenia.Archive.API;
 using Nornenia.Conversion.Service;
 using Nornenia.DataManager;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Log;
 using Nornenia.Security;
 using Nornenia.Unify.Common;

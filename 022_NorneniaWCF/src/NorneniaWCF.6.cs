@@ -32,7 +32,7 @@ using Nornenia.API;
 using Nornenia.API.Fulltext;
 using Nornenia.API.Profile;
 using Nornenia.API.PropPanel;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DB.Model;
 using Nornenia.Forms.Api.MetaData;
 using Nornenia.HolidayCore;

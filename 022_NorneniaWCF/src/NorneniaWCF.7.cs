@@ -7,7 +7,7 @@ using inPoint.Common;
 using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Extensions;
 using Nornenia.Security;
 using Nornenia.Unify.Common;

@@ -3,7 +3,7 @@ using Nornenia;
 using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.IO.Streams;
 using Nornenia.IO.Xml;
 using Nornenia.Search;

@@ -17,7 +17,7 @@ using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Nornenia.Common;
 using Nornenia.Conversion.Service.Contract;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Notification.Model;
 using Nornenia.NorneniaConversionHelper;
 using Nornenia.Security;

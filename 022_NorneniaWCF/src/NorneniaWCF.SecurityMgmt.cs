@@ -14,7 +14,7 @@ namespace Nornenia.WCF
     using System.Data;
 
     using wpcommon;
-    using Nornenia.DB.DBAccess;
+    using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
     /// <summary>
     /// This class is a part of the NorneniaWCF that contains methods related to repository security management.

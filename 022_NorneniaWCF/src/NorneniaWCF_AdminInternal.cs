@@ -9,7 +9,7 @@ using Nornenia.API;
 using Nornenia.Common;
 using workplace.AccessControlCommon;
 using workplace.AccessControlModule;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Security;
 using Nornenia.Archive.API;
 using Nornenia.Archive;

@@ -5,7 +5,7 @@ using System.Data;
 using log4net;
 
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 namespace RepositoryDB
 {

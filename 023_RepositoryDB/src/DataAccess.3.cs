@@ -17,7 +17,7 @@ using Nornenia.BulkLoad;
 using Nornenia.BulkLoad.API;
 using Nornenia.CSV;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Index;
 using Nornenia.Legal;
 using Nornenia.Profile;

@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using HierarchyCommon;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 namespace RepositoryDB
 {

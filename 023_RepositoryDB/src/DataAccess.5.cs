@@ -4,7 +4,7 @@ using System.Data;
 using System.Linq;
 using HierarchyCommon;
 using Nornenia.Archive.Config.Client;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using workplace.AccessControlCommon;
 using Cryptography;
 using wpcommon;

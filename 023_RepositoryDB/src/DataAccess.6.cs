@@ -1,6 +1,6 @@
 using Nornenia.API.Loader;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using HierarchyCommon;
 using System;
 using System.Collections.Generic;

@@ -7,7 +7,7 @@ using Nornenia.API.Loader;
 using Nornenia.Archive.API;
 using Nornenia.Archive.Common;
 using Nornenia.Archive.Config.Client.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Drawing;
 using Nornenia.Security;
 using HierarchyCommon;

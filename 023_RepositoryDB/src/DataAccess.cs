@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using Nornenia.Archive.API.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using log4net;
 using Nornenia.API.DataTypes;
 using System.Resources;

@@ -14,7 +14,7 @@ using Nornenia.API.Queries;
 
 using HierarchyCommon;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 namespace RepositoryDB
 {

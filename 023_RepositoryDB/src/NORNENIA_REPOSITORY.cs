@@ -1,7 +1,7 @@
 #region NameSpace & Declaration
 using System.Runtime.CompilerServices;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 #endregion
 
 namespace RepositoryDB

@@ -12,7 +12,7 @@ using wpcommon;
 using wpcommon.communication;
 using Nornenia;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Archive.API;
 using workplace.plugin;
 

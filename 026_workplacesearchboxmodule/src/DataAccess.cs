@@ -8,7 +8,7 @@ using System.Xml;
 
 using Nornenia.API;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms;
 
 using wpcommon;

@@ -9,7 +9,7 @@ using log4net;
 using Nornenia.Archive.API;
 using Nornenia.Archive.Common;
 using workplace.plugin;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System.Runtime.Serialization;
 using System.Collections.Specialized;
 using Nornenia.Data.DataCommon;

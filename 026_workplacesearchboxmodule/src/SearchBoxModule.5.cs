@@ -13,7 +13,7 @@ using Nornenia;
 using Nornenia.API;
 using Nornenia.Common;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms;
 using Nornenia.Security;
 using Nornenia.Util;

@@ -2,7 +2,7 @@ using AccessControlModule;
 using HierarchyCommon;
 using HierarchyModule;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,6 @@
 using Nornenia.API;
 using Nornenia.API.Forms;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using log4net;
 using Nornenia.Forms;
 using SearchBoxCommon;

@@ -15,7 +15,7 @@ using log4net;
 
 using Common;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.NorneniaStopWatch;
 
 using System.Text;

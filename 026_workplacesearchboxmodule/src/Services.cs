@@ -21,7 +21,7 @@ using HierarchyCommon.Forms;
 using workplace.AccessControlCommon;
 using System.Collections;
 using System.Resources;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 namespace workplace.searchboxmodule
 {

@@ -1,5 +1,5 @@
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,6 +1,6 @@
 namespace Ixvavik
 {
-    using Nornenia.DB.DBAccess;
+    using Nornenia.DB; using static Nornenia.DB.DBAccess;
     using System;
     using System.Collections;
     using System.Data;

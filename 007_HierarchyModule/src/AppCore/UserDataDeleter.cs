@@ -1,6 +1,6 @@
 using Nornenia.API;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using workplace.server.usermodule;
 using System.Data;
 

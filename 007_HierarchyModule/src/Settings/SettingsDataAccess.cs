@@ -13,7 +13,7 @@ namespace HierarchyModule.Settings
     using Nornenia.Unify.Common;
 
     using Nornenia.DB;
-    using Nornenia.DB.DBAccess;
+    using Nornenia.DB; using static Nornenia.DB.DBAccess;
     using wpcommon;
 
     using HierarchyCommon;

@@ -40,7 +40,7 @@ using System.ComponentModel.DataAnnotations;
 using inPoint.Core.AdminAPI.Shared;
 using inPoint.Core.SDK.ApiErrors;
 using inPoint.Core.SDK.Shared;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.WCF;
 using Nornenia.WCF;
 using workplace.server.usermodule;

@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using inPoint.Core.Plugins.Query.Config;
 using inPoint.Core.SDK.Plugins;
 using Microsoft.Extensions.Configuration;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 namespace inPoint.Core.Plugins.Query
 {
@@ -14,7 +14,7 @@ namespace inPoint.Core.Plugins.Query
     /// </summary>
     public interface IQueryPluginUtils
     {
-        (QueryConfigSection config, string hash) GetConfigSection(IConfiguration pluginsConfig, string pluginsConfigPath);
+        (QueryConfigSection section, string sectionPath) GetConfigSection(IConfiguration pluginsConfig, string pluginsConfigPath);
 
         List<object> ListQueries(IApiCustomPluginContext ctx);
 

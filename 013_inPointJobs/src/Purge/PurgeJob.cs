@@ -17,7 +17,7 @@ using Nornenia.API.Result;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Nornenia.Archive.Jobs;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms.Search;
 using Nornenia.NorneniaStopWatch;
 using Nornenia.Utils;

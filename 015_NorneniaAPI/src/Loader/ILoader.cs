@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using static Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 namespace Nornenia.API.Loader
 {

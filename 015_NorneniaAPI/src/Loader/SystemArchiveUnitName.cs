@@ -25,5 +25,15 @@ namespace Nornenia.API.Loader
 
 		[EnumMember]
 		SYSAU,
+
+		// Added for part 017: the system archive units of the hierarchy components (table name prefixes).
+		[EnumMember]
+		ArchiveSite,
+		[EnumMember]
+		Data,
+		[EnumMember]
+		Propagation,
+		[EnumMember]
+		Security,
 	}
 }

@@ -16,6 +16,18 @@ namespace Nornenia.API.Loader
 		INPOINT_COMMON	= 1,
 		INPOINT_G		= 2,
 		INPOINT_P		= 3,
-		INPOINT_E		= 4
+		INPOINT_E		= 4,
+
+		// Added for parts 017, 022, 023: the system components that loader component ids name.
+		Unknown = -1,
+		Hierarchy = 5,
+		HierarchyArchive = 6,
+		HierarchyData = 7,
+		HierarchyPropagation = 8,
+		HierarchySecurity = 9,
+		RepositoryFolder = 10,
+		Archive = 11,
+		TenantArchive = 12,
+		SysSernId = 13
 	}
 }

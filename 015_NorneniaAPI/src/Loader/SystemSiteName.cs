@@ -22,5 +22,15 @@ namespace Nornenia.API.Loader
 		
 		[EnumMember]
 		MAILBOX,
+
+		// Added for part 017: the system sites of the hierarchy components (table name prefixes).
+		[EnumMember]
+		ArchiveSite,
+		[EnumMember]
+		Data,
+		[EnumMember]
+		Propagation,
+		[EnumMember]
+		Security,
 	}
 }

@@ -219,7 +219,10 @@ namespace HierarchyCommon
 		{
 			Numeric,
 			String,       
-			Other
+			Other,
+			Decimal,
+			Double,
+			Number = Numeric
 		}
 
 		/// <summary>

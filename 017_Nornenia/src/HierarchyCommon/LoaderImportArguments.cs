@@ -88,7 +88,7 @@ namespace HierarchyCommon
 
             // True only for the default tenant with no tenant name and a non-G area code.
             CalledFromSetup = !CreateGSR && 
-                              (TenantId == Utilities.DefaultTenantId) && 
+                              (TenantId == workplace.AccessControlCommon.Tenant.DefaultTenantId) && 
                               string.IsNullOrEmpty(loaderParameters.Imp_TenantName);
 
             // Overrides the flag set by the base constructor, so only the setup case counts as
@@ -164,7 +164,7 @@ namespace HierarchyCommon
         {
             base.SetTenantId(tenantId);
             DefaultTenantArchiveId = defaultTenantArchiveId;
-            if (tenantId > Utilities.DefaultTenantId)
+            if (tenantId > workplace.AccessControlCommon.Tenant.DefaultTenantId)
             {
                 CreateTenant = false;
                 base.SetIsDefaultTenantAndSites(false);

@@ -5,14 +5,10 @@ using System.Xml;
 using System.Xml.Schema;
 using System.Xml.Serialization;
 using System.Xml.XPath;
-using Nornenia.Archive.Config.Loader;
 using wpcommon;
 using Nornenia.API.Loader;
-using Nornenia.API.Logger;
-using Nornenia.Archive.Config.Client.Archive;
 using Nornenia.Forms;
 using Nornenia.Plugins;
-using Nornenia.Search;
 
 namespace HierarchyCommon
 {

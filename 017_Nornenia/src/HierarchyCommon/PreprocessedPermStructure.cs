@@ -35,7 +35,7 @@ namespace HierarchyCommon
                 if (this.permTableStruct == null)
                 {
                     this.permTableStruct = new HierarchyCommon.TableStructure();
-                    this.permTableStruct.DbType = inPoint.wpcommon.ConfigurationFileManager.NorneniaDbType;
+                    this.permTableStruct.DbType = wpcommon.ConfigurationFileManager.NorneniaDbType;
                     // The table takes whatever permTableName holds on first read, so with the
                     // parameterless constructor the name must be set before this property is
                     // touched, or the structure keeps a null name.
@@ -46,7 +46,7 @@ namespace HierarchyCommon
                     // Only SQL Server gets SqlDataType; every other database type falls to the
                     // Oracle branch and sets OraDataType instead, so a third database would
                     // silently get Oracle column types.
-                    if (inPoint.wpcommon.ConfigurationFileManager.NorneniaDbType == Nornenia.DB.DatabaseType.SQLServer)
+                    if (wpcommon.ConfigurationFileManager.NorneniaDbType == Nornenia.DB.DatabaseType.SQLServer)
                     {
                         col = new HierarchyCommon.ColumnStructure();
                         // Both branches add the same five columns in the same order and with the

@@ -4,7 +4,7 @@ using Nornenia.API.Loader;
 using Nornenia.Common;
 using Nornenia.Common.Admin;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using static Nornenia.DB.DBAccess;
 using Nornenia.Loader;
 using System;
 using System.Collections.Generic;

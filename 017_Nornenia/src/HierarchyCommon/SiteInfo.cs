@@ -20,7 +20,7 @@ namespace HierarchyCommon
 
             // Default tenant with any area code other than G counts as default tenant and sites; a
             // G area code always turns it off here.
-            IsDefaultTenantAndSites = (areaCode != AreaCode.G) && (tenantId == Utilities.DefaultTenantId);
+            IsDefaultTenantAndSites = (areaCode != AreaCode.G) && (tenantId == workplace.AccessControlCommon.Tenant.DefaultTenantId);
         }
 
         public bool IsDefaultTenantAndSites { get; private set; }
@@ -56,7 +56,7 @@ namespace HierarchyCommon
         {
             AreaCode = areaCode;
             SiteName = siteName;
-            SetIsDefaultTenantAndSites((areaCode == AreaCode.NotSet) && (TenantId == Utilities.DefaultTenantId));
+            SetIsDefaultTenantAndSites((areaCode == AreaCode.NotSet) && (TenantId == workplace.AccessControlCommon.Tenant.DefaultTenantId));
         }
         public virtual void ClearGSR()
         {
@@ -170,7 +170,7 @@ namespace HierarchyCommon
         /// </summary>
         public static string BuildCommonObjectName(string origObjectName, int tenantId)
         {
-            if (tenantId != Utilities.DefaultTenantId)
+            if (tenantId != workplace.AccessControlCommon.Tenant.DefaultTenantId)
                 return string.Format("T{0}_{1}", tenantId, origObjectName).ToUpper();
             else
                 return origObjectName;

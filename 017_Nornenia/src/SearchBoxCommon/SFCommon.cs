@@ -140,7 +140,8 @@ namespace SearchBoxCommon
 			neq = 2,
 			lt = 3,
 			gt = 4,
-			isnull = 5
+			isnull = 5,
+			notpair = 6
 		}
 
 		/// <summary>

@@ -9,7 +9,7 @@ using System.Data;
 
 using log4net;
 
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.API;
 using Nornenia.Common;
 using Ixvavik.Notification;

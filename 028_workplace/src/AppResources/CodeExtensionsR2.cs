@@ -6,7 +6,7 @@ using log4net;
 using Nornenia.API;
 using Nornenia.Common;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System.DirectoryServices.ActiveDirectory;
 using Nornenia.Archive.API;
 

@@ -7,12 +7,11 @@ using log4net;
 using System.Text.RegularExpressions;
 using System.Linq;
 
-using Nornenia.DB.DBAccess;
+using static Nornenia.DB.DBAccess;
 using Nornenia.API;
 using Nornenia.API.Loader;
 using Nornenia.DB;
 using Nornenia.Audit;
-using Nornenia.API.Accessors;
 using System.Web;
 
 

@@ -32,7 +32,7 @@ namespace wpcommon
 	/// <summary>
 	/// Holds nornenia configuration settings of the web application.
 	/// </summary>
-    public class ConfigurationFileManager
+    public partial class ConfigurationFileManager
     {
         private static readonly ILog Logger = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         /// <summary>

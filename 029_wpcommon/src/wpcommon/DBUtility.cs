@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using static Nornenia.DB.DBAccess;
 using Nornenia;
 
 namespace wpcommon

@@ -1,5 +1,5 @@
 using System;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using wpcommon;
 
 namespace wpcommon

@@ -13,7 +13,7 @@ using log4net;
 
 namespace wpcommon
 {
-    public class RemotingManager
+    public partial class RemotingManager
     { 
         #region Data Members
         private static bool IsInitialized = false;

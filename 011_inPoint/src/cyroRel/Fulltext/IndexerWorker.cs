@@ -13,7 +13,7 @@ using Nornenia.API;
 using Nornenia.Application.Management.AssemblyLoad;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DB.SQLCommon;
 using Nornenia.NorneniaStopWatch;
 using Nornenia.Unify.CommonItemURI;

@@ -9,7 +9,7 @@ using inPoint.Fulltext.Config;
 using System.Runtime.InteropServices;
 using Nornenia.Archive.Common.Search.Computation;
 using Nornenia.Archive.Common.Search;
-using static Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System.Data;
 using inPoint.Fulltext.API;
 using Nornenia.Archive.Common.Model;

@@ -14,7 +14,7 @@ using Nest;
 using Nornenia.Archive;
 using Nornenia.Archive.DDAccess;
 using Nornenia.Archive.NorneniaSearch;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.NorneniaStopWatch;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;

@@ -6,7 +6,7 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Nornenia.Archive.NorneniaConfigSection;
-using static Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
 using Nornenia.Unify.CommonItemURI;

@@ -13,7 +13,7 @@ using Nornenia.Unify.Common.Interfaces;
 using Nornenia.Unify.Common.Search;
 using Nornenia.UnifyExtract;
 using Nest;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
 using System.Collections.Generic;
 using System.Data;

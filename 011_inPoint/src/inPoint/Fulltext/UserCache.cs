@@ -1,7 +1,7 @@
 namespace inPoint.Fulltext
 {
     using Nornenia.DB;
-    using Nornenia.DB.DBAccess;
+    using Nornenia.DB; using static Nornenia.DB.DBAccess;
     using Nornenia.Unify.Common;
     using System;
     using System.Collections.Generic;

@@ -5,7 +5,7 @@ namespace Nornenia.Loader
 
     using HierarchyCommon;
 
-    using wpcommon.Logger;
+    using static wpcommon.Logger;
 
     /// <summary>
     /// Settings for one import or export run, read from an XML parameter file; nullable numbers are

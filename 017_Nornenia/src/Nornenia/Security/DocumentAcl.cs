@@ -8,7 +8,6 @@ namespace Nornenia.Security
 	using workplace;
 	using Nornenia.API;
 	using Nornenia.Plugins;
-	using Meta;
 
 	/// <summary>
 	/// Class representing a document ACL role.
@@ -68,11 +67,11 @@ namespace Nornenia.Security
 					return Modify;
 				case Nornenia.API.DocumentRights.Delete:
 					return Delete;
-				case Nornenia.API.DocumentRights.ChangePermissions:
+				case Nornenia.API.DocumentRights.ChangePermission:
 					return ChangePermissions;
 				case Nornenia.API.DocumentRights.Print:
 					return Print;
-				case Nornenia.API.DocumentRights.Email:
+				case Nornenia.API.DocumentRights.SendByEmail:
 					return SendByMail;
 				case Nornenia.API.DocumentRights.Save:
 					return Save;

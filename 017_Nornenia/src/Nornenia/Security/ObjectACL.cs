@@ -3,18 +3,18 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Runtime.Serialization;
 using System.Data;
-using Nornenia.DB.DBAccess;
-using Common = workplace.AccessControlCommon;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using workplace;
 using wpcommon;
 
 namespace Nornenia.Security
 {
+	using Common = workplace.AccessControlCommon;
 	/// <summary>ACL right: command (menu item) or field (in object panel)
         /// </summary>
 	[DebuggerDisplay("RightId={RightId} RightSynonym={RightSynonym}")]
 	[DataContract]
-	public class ObjectACL
+	public partial class ObjectACL
 	{
 		/// <exception cref="ApplicationException"/>
 		public ObjectACL(Common.AclObjectType type, string rightSynonym)

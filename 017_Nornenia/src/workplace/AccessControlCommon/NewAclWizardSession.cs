@@ -4,7 +4,6 @@ namespace workplace.AccessControlCommon
     using System.Collections;
     using System.Collections.Specialized;
 
-    using Nornenia.View;
     /// <summary>
     /// Session state for the access-list creation wizard; marked serializable so it can be kept
     /// between requests, which means every field type must stay serializable too.

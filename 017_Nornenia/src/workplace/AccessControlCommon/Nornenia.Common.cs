@@ -1,11 +1,9 @@
 using Nornenia.API;
 using Nornenia.API.Loader;
-using Nornenia.API.Security;
 using Nornenia.Archive;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using static Nornenia.DB.DBAccess;
 using Nornenia.DB.Scripting;
-using Nornenia.LicenseManager;
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -82,7 +82,7 @@ namespace workplace.plugin
 					log.Debug("Loading plugins for " + pluginDir.FullName + " directory");
 					// The probing path is built from the configured PluginPath, not from di, so it
 					// only matches when di is that folder.
-					string dllPath = ConfigurationFileManager.PluginPath + "/" + pluginDir.Name + "/";
+					string dllPath = wpcommon.ConfigurationFileManager.PluginPath + "/" + pluginDir.Name + "/";
 					log.Debug("Adding private path " + dllPath);
 					// Lets the runtime resolve dependencies that sit beside each plugin DLL in its
 					// subfolder.

@@ -11,12 +11,12 @@ namespace wpcommon.communication
         /// change.
         /// </summary>
         public Message(string sessionid, Nornenia.API.NorneniaUserId userId, string origin) :
-            this(sessionid, userId, origin, null, Nornenia.API.ResultContent.Default, false)
+            this(sessionid, userId, origin, null, Nornenia.API.ResultContent.Full, false)
         {
         }
 
         public Message(string sessionid, Nornenia.API.NorneniaUserId userId, string origin, object payload) :
-            this(sessionid, userId, origin, payload, Nornenia.API.ResultContent.Default, false)
+            this(sessionid, userId, origin, payload, Nornenia.API.ResultContent.Full, false)
         {
         }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Net.Mail;
 using wpcommon;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DB.DBException;
 using static Localization.ControlString;
 namespace Ixvavik.Notification

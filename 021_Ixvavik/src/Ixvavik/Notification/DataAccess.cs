@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 namespace Ixvavik.Notification
 {
 	/// <summary>

@@ -1,5 +1,5 @@
 using log4net;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
 
 namespace Ixvavik.Notification

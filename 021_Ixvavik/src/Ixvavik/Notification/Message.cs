@@ -9,7 +9,7 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 using wpcommon;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System.Data;
 using System.Text.RegularExpressions;
 using System.Linq;

@@ -4,7 +4,7 @@
  using System.Linq;
  using Nornenia.Common.Admin;
  using Nornenia.DB;
- using Nornenia.DB.DBAccess;
+ using Nornenia.DB; using static Nornenia.DB.DBAccess;
  using wpcommon;
 
 namespace Nornenia.WCF.DTO.Admin

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using Nornenia.DB;
 using Nornenia;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using HierarchyCommon;
 
 namespace workplace.searchenginemodule

@@ -8,7 +8,7 @@ using Nornenia.API;
 using HierarchyModule;
 using SearchBoxModule;
 using SearchBoxCommon;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System.Xml.Xsl;
 using Nornenia.Archive;
 using Nornenia.Archive.API;

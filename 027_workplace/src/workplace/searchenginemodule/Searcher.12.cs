@@ -11,7 +11,7 @@ using HierarchyModule;
 using HierarchyCommon;
 using inPoint.Common.Logging;
 using Nornenia.Forms.Search;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using AccessControlModule;
 using DocDeskCommon.Messages;
 using System.Text.RegularExpressions;

@@ -4,7 +4,7 @@ using System.Text;
 using System.Data;
 
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.BaseTypes;
 using Nornenia.Forms.Search;
 using Nornenia.Security;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using Nornenia.API;
 using Nornenia.API.Result;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using workplace.wpcommon;
 using inPoint.Common.Utils;
 using Nornenia.Common;

@@ -4,7 +4,7 @@ using System.Linq;
 
 using Nornenia.API;
 using Nornenia.Archive;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using HierarchyCommon;
 using wpcommon;
 using System.Data;

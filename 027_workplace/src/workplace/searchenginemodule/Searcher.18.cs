@@ -4,7 +4,7 @@ using System.Linq;
 using System.Text;
 
 using Nornenia;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Data;
 using Nornenia.Utility;
 using Nornenia.API;

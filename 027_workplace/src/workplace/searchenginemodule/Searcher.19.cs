@@ -4,7 +4,7 @@ namespace workplace.searchenginemodule
     using HierarchyCommon;
     using HierarchyModule;
     using Nornenia.API;
-    using Nornenia.DB.DBAccess;
+    using Nornenia.DB; using static Nornenia.DB.DBAccess;
     using System;
     using System.Data;
     using System.Linq;

@@ -15,7 +15,7 @@ using Nornenia.API;
 using Nornenia.Archive.API;
 using Nornenia.Common;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms;
 using Nornenia.Security;
 using Ixvavik;

@@ -1,7 +1,7 @@
 using System;
 using System.Data;
 using System.Text;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using wpcommon;
 
 

@@ -13,7 +13,7 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Cache;
 using Nornenia.Communication;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DB.QueryWrapper;
 using Nornenia.Forms.Search;
 using Nornenia.Forms.Utility;

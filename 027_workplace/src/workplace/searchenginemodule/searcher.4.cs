@@ -8,7 +8,7 @@ using Nornenia.Archive.API.Items;
 using Nornenia.Archive.Common;
 using Nornenia.Common;
 using Nornenia.Common.Security;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms;
 using Nornenia.Security;
 using Nornenia.Std.Common.Mail;

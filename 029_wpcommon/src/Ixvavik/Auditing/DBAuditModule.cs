@@ -4,7 +4,7 @@ using Nornenia.API;
 using Nornenia.Audit;
 using Nornenia.Audit.Rules;
 using log4net;
-using cyteza;
+using wpcommon;
 namespace Ixvavik.Auditing
 {
     public class DBAuditModule

@@ -1,4 +1,3 @@
-using Nornenia.DB.DBAccess;
 
 namespace Ixvavik.Auditing
 {

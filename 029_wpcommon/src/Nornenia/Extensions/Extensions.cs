@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using static Nornenia.DB.DBAccess;
 
 namespace Nornenia.Extensions
 {

@@ -2,7 +2,7 @@ using Ical.Net.CalendarComponents;
 using inPoint.Utils.Extensions;
 using Microsoft.Extensions.Logging;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using System;
 using System.Collections.Generic;

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using HierarchyCommon;
-using HierarchyCommon.Extensions;
 using Nornenia.Common.Repositories;
 
 namespace Nornenia.Common.Admin

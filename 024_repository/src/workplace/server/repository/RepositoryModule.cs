@@ -6,7 +6,7 @@ using Nornenia.API;
 using System.Data;
 using Nornenia.API.Loader;
 using HierarchyCommon;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
 using Nornenia.Archive.API;
 using Nornenia.Common.Logging;

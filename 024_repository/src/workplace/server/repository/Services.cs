@@ -5,7 +5,7 @@ using System.Reflection;
 using log4net;  //log
 using System.Data;
 
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using NorneniaCommon;
 using NorneniaCommonModule;
 using RepositoryDB;

@@ -4,7 +4,7 @@ using System.Text;
 using System.Data;
 using Nornenia.API;
 using Nornenia.DB;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Ixvavik.Auditing;
 using workplace.AccessControlCommon;
 using wpcommon;

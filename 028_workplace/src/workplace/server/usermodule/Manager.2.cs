@@ -6,7 +6,7 @@ using System.Text;
 using System.Threading;
 
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Ixvavik.Auditing;
 
 using workplace.AccessControlCommon;

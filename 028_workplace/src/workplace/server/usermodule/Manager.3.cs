@@ -1,7 +1,7 @@
 using AppResources;
 using Nornenia.API;
 using Ixvavik.Auditing;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Debugging;
 using System;
 using System.Collections.Generic;

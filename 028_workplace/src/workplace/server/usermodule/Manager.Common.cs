@@ -6,7 +6,7 @@ using HierarchyCommon;
 using Nornenia;
 using Nornenia.API;
 using Nornenia.API.Loader;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.XDB;
 using wpcommon;
 using workplace.AccessControlCommon;

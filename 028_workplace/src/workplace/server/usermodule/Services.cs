@@ -12,7 +12,7 @@ using Nornenia.API;
 using Nornenia.API.DbRepositories;
 using Nornenia.API.Exceptions;
 using Nornenia.API.Interfaces;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.ADSynchronization;
 using workplace.AccessControlCommon;
 using workplace.utility;

@@ -6,7 +6,7 @@ using System.Resources;
 using System.Threading;
 using inPoint.Common;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using workplace.plugin;
 using log4net;
 using MConst = workplace.server.usermodule.MyConst;

@@ -2,7 +2,7 @@ using inPoint.Common;
 using log4net;
 using NS_SubscriptionData;
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Utility;
 using System;

@@ -296,7 +296,7 @@ namespace Ixvavik.view.eforms
                     }
 					catch (System.Exception ex)
 					{
-						cyteza.Logger.Log.Error("Failed to cache source: " + source, ex);
+						wpcommon.Logger.Log.Error("Failed to cache source: " + source, ex);
 					}
                     finally
                     {

@@ -4,7 +4,7 @@ using Nornenia.API;
 using System;
 using System.Linq;
 using System.Threading;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Microsoft.Extensions.Configuration;
 using wpcommon;
 

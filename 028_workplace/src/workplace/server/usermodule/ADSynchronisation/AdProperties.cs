@@ -7,7 +7,7 @@ using Nornenia.Def;
 using inPoint.Common;
 using log4net;
 using Nornenia.UsersAndGroups.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DB.DDO;
 using Nornenia.Archive;
 

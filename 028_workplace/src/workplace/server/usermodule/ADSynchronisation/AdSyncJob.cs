@@ -5,7 +5,7 @@ using Nornenia.Archive.Jobs;
 using Nornenia.NorneniaStopWatch;
 using log4net;
 using System.DirectoryServices.AccountManagement;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia;
 using System.Collections.Generic;
 using System.Diagnostics;

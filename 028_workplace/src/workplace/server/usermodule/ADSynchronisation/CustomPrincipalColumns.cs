@@ -11,7 +11,7 @@ using Nornenia.DB;
 using inPoint.Common;
 
 using Nornenia.API;
-using Nornenia.DB.DBAccess;
+using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using WPCommon;
 
 #endregion

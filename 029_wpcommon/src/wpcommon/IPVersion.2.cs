@@ -1,0 +1,15 @@
+namespace wpcommon
+{
+    // Added: the half of the partial class IPVersion that the first commit lacks.
+    public partial class IPVersion
+    {
+        /// <summary>
+        /// The database version these libraries are compiled for (<see cref="wpcommon.DBVersion.Version"/>),
+        /// e.g. "2019.3.0.002"; compared with the version stored in the database.
+        /// </summary>
+        public static string DBVersion
+        {
+            get { return wpcommon.DBVersion.Version; }
+        }
+    }
+}

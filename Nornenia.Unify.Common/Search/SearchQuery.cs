@@ -1,0 +1,6 @@
+namespace Nornenia.Unify.Common.Search
+{
+    public partial class SearchQuery
+    {
+    }
+}
