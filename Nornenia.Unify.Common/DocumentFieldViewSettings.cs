@@ -9,6 +9,8 @@ namespace Nornenia.Unify.Common
     public partial class DocumentFieldViewSettings : FieldViewSettings
     {
         [DataMember] public DocumentField Field { get; set; }
+
+        public override int Id => (int)Field;
         [DataMember] public DocumentVisibility Visibility { get; set; }
 
         /// <summary>Default settings of a field: names from the field, type from HierarchyDocument.Type.</summary>

@@ -9,6 +9,8 @@ namespace Nornenia.Unify.Common
     public partial class ElementFieldViewSettings : FieldViewSettings
     {
         [DataMember] public ElementField Field { get; set; }
+
+        public override int Id => (int)Field;
         [DataMember] public ElementVisibility Visibility { get; set; }
 
         /// <summary>Default settings of a field: names from the field, type from HierarchyElement.Type.</summary>

@@ -39,6 +39,29 @@ namespace Nornenia.Unify.Common
         [DataMember] public bool Visible { get; set; } = true;
         /// <summary>Id of the format's own translation of the caption (0 or less: none).</summary>
         [DataMember] public int LocID { get; set; }
+        [DataMember] public bool IsEnabled { get; set; } = true;
+        [DataMember] public bool DontShowInTooltip { get; set; }
+        [DataMember] public int SortPosition { get; set; }
+        /// <summary>Length the field's value may have in element names built from it.</summary>
+        [DataMember] public int ElementLength { get; set; }
+        /// <summary>Id of the archive (Nornenia) field the format field is bound to (0: none).</summary>
+        [DataMember] public int NorneniaFieldID { get; set; }
+
+        /// <summary>Number of the field (the int of the Field enum value).</summary>
+        [IgnoreDataMember]
+        public abstract int Id { get; }
+
+        private string fieldName, fieldLabel, friendlyName, shortName;
+
+        /// <summary>Name of the field in requests and item attribute lists; <see cref="CommonName"/> unless set.</summary>
+        [DataMember] public string FieldName { get => fieldName ?? CommonName; set => fieldName = value; }
+        /// <summary>Label the field is addressed by in templates; <see cref="CommonName"/> unless set.</summary>
+        [DataMember] public string FieldLabel { get => fieldLabel ?? CommonName; set => fieldLabel = value; }
+        /// <summary>Name clients show and send for the field; <see cref="CommonName"/> unless set.</summary>
+        [DataMember] public string FriendlyName { get => friendlyName ?? CommonName; set => friendlyName = value; }
+        /// <summary>Short name of the field in the older service calls; <see cref="CommonName"/> unless set.</summary>
+        [DataMember] public string ShortName { get => shortName ?? CommonName; set => shortName = value; }
+
         /// <summary>Longest name the field allows for item names (used by the Folder/Document fields).</summary>
         [DataMember] public int MaxNameLength { get; set; }
 

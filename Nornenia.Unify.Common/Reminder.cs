@@ -71,7 +71,7 @@ namespace Nornenia.Unify.Common
 
         [DataMember] public string Breadcrumb { get; set; }
         [DataMember] public ElementType ElementType { get; set; }
-        [DataMember] public HierarchySiteType SiteType { get; set; }
+        [DataMember] public HierarchySiteType? SiteType { get; set; }
         [DataMember] public bool ActiveForCurrentUser { get; set; }
         [DataMember] public string RecipientDisplayName { get; set; }
         [DataMember] public string CreatorUserDisplayName { get; set; }
