@@ -51,7 +51,8 @@ namespace Nornenia.Unify.Common
             [EnumMember] ReceivedOnly = 1,
         }
 
-        [DataMember] public int ReminderID { get; set; }
+        /// <summary>Id of the stored reminder; null for a reminder not saved yet.</summary>
+        [DataMember] public int? ReminderID { get; set; }
         [DataMember] public int CreatorID { get; set; }
         [DataMember] public DateTime CreationDate { get; set; }
         [DataMember] public DateTime ReminderDate { get; set; }
@@ -80,10 +81,6 @@ namespace Nornenia.Unify.Common
         /// <summary>Same as <see cref="ActiveForCurrentUser"/>.</summary>
         [IgnoreDataMember]
         public bool IsActiveForCurrentUser { get => ActiveForCurrentUser; set => ActiveForCurrentUser = value; }
-
-        /// <summary>Same as <see cref="ItemUri"/> (older spelling).</summary>
-        [IgnoreDataMember]
-        public string ItemURI { get => ItemUri; set => ItemUri = value; }
 
         /// <summary>True when the item uri names a document (it carries an "eid" or "eidLink" part).</summary>
         [IgnoreDataMember]

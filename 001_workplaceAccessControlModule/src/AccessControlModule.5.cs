@@ -19,6 +19,7 @@ using System.Text;
 using System.Threading;
 using System.Windows;
 using Nornenia.Security;
+using DocumentRights = Nornenia.Security.DocumentRights;
 using workplace.AccessControlCommon;
 using Nornenia.API.Loader;
 

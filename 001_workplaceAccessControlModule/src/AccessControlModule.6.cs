@@ -17,6 +17,7 @@ using Nornenia.Common;
 using HierarchyModule;
 using HierarchyCommon;
 using Nornenia.Security;
+using DocumentRights = Nornenia.Security.DocumentRights;
 using inPoint.Fulltext.API;
 
 namespace workplace.AccessControlModule
@@ -50,7 +51,7 @@ namespace workplace.AccessControlModule
                             if (differences)
                             {
 
-                                HierarchyModule.HierarchyModule.Instance.InsertFTRequest(new ItemURI(), false, IndexAction.AclChanged, new IndexActionData() { AclId = aclId }, dbContext.Connection, dbContext.Transaction, tenantId);
+                                HierarchyModule.HierarchyModule.Instance.InsertFTRequest(new ItemURI(), false, IndexAction.AclChange, new IndexActionData() { AclId = aclId }, dbContext.Connection, dbContext.Transaction, tenantId);
                             }
                         }
                     }

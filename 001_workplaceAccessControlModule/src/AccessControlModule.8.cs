@@ -10,6 +10,7 @@ namespace workplace.AccessControlModule
     using Nornenia.API;
     using Nornenia.DB; using static Nornenia.DB.DBAccess;
     using Nornenia.Security;
+    using DocumentRights = Nornenia.Security.DocumentRights;
     using Nornenia.Unify.Common;
 
     using workplace.AccessControlCommon;

@@ -18,7 +18,7 @@ namespace workplace.AccessControlModule
         /// <summary>
         /// Represents the contents of table NORNENIA_ACLREF.
         /// </summary>
-        public class NORNENIA_ACLREF : NorneniaDBTableInfo
+        public partial class NORNENIA_ACLREF : NorneniaDBTableInfo
 		{
             public ColumnInfo ACL_ID;
             public ColumnInfo ACL_NAME;
@@ -279,7 +279,7 @@ namespace workplace.AccessControlModule
         /// <summary>
         /// Represents the contents of table NORNENIA_REPOSITORY_FIELDS.
         /// </summary>
-        public class NORNENIA_REPOSITORY_FIELDS : NorneniaDBTableInfo
+        public partial class NORNENIA_REPOSITORY_FIELDS : NorneniaDBTableInfo
         {
             public ColumnInfo REPOSITORY_FIELD_ID;
             public ColumnInfo REPOSITORY_ID;
@@ -299,7 +299,7 @@ namespace workplace.AccessControlModule
         /// <summary>
         /// Represents the contents of table NORNENIA_TMPSESSIONTABLE.
         /// </summary>
-        public class NORNENIA_TMPSESSIONTABLE : NorneniaDBTableInfo
+        public partial class NORNENIA_TMPSESSIONTABLE : NorneniaDBTableInfo
         {
             public ColumnInfo ROW_ID;
             public ColumnInfo SESSION_ID;

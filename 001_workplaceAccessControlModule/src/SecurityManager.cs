@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using Nornenia.API;
 using Nornenia.Security;
+using DocumentRights = Nornenia.Security.DocumentRights;
 using workplace.AccessControlCommon;
 using NorneniaDBConnection = Nornenia.DB.DBAccess.NorneniaDBConnection;
 using NorneniaDBCommand = Nornenia.DB.DBAccess.NorneniaDBCommand;

@@ -10,6 +10,7 @@ using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Security;
 using wpcommon;
 using workplace.AccessControlCommon;
+using DocumentRights = Nornenia.API.DocumentRights;
 
 namespace workplace.AccessControlModule
 {

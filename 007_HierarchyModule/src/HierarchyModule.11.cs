@@ -14,7 +14,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography;
 using inPoint.Common;
 using inPoint.Fulltext;
-using DocStatus = HierarchyCommon.DocStatus;
 using Nornenia.Archive.API;
 using System.Xml.Serialization;
 

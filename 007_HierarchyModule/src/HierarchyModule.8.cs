@@ -16,7 +16,6 @@ using HierarchyCommon;
 using workplace;
 using wpcommon;
 using AppCore;
-using DateMode = HierarchyCommon.DateMode;
 using XmlException = Nornenia.DB.DBAccess.XmlException;
 using log4net;
 using inPoint.Common;

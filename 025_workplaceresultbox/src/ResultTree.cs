@@ -1,8 +1,8 @@
 using log4net;
 using Nornenia;
 using Nornenia.API;
-using Nornenia.Collections;
-using Nornenia.Exceptions;
+//SRVTMP using Nornenia.Collections;
+//SRVTMP using Nornenia.Exceptions;
 using Ixvavik;
 using System.Web;
 

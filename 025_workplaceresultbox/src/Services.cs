@@ -6,7 +6,7 @@ using SearchBoxCommon;
 using System;
 using System.Web;
 using Nornenia;
-using WPCommon;
+//SRVTMP using WPCommon;
 
 namespace workplace.resultbox
 {

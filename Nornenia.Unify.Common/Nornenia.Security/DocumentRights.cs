@@ -40,5 +40,10 @@ namespace Nornenia.Security
         SetReminder = Reminder,
         Share = 262144,
         DeleteContents = 524288,
+        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        VERSION_CONTROL = 1048576,
+        Undefined = -1,
+        AllRights = 2097151,
+        FullControl = AllRights
     }
 }

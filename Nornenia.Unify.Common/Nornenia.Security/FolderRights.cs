@@ -24,5 +24,10 @@ namespace Nornenia.Security
         StartWorkflow = Workflow,
         Share = 512,
         CreateExternalUser = 1024,
+        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        CREATE = Create,
+        Undefined = -1,
+        AllRights = 2047,
+        FullControl = AllRights
     }
 }

@@ -25,7 +25,11 @@ namespace HierarchyCommon
         [EnumMember] Classification = 2,
         [EnumMember] XML = 3,
         [EnumMember] AUView=4,
-        [EnumMember] Share = 5
+        [EnumMember] Share = 5,
+        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        [EnumMember] Structure = 6,
+        [EnumMember] DocumentStructure = 7,
+        [EnumMember] ArchiveTreeStructure = 8
     }
 
     /// <summary>
@@ -47,7 +51,9 @@ namespace HierarchyCommon
         Item = 1,
         Folder = 2,
         Document = 3,
-        ArchiveUnit = 4
+        ArchiveUnit = 4,
+        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        DocumentLevel = 5
     }
 
     /// <summary>
@@ -97,8 +103,21 @@ namespace HierarchyCommon
         [EnumMember] XMLFolder = 7,
         [EnumMember] XMLSchemaMapping = 8,
         [EnumMember] LookupTable = 9,
-        [EnumMember] ArchiveUnit = 10
-
+        [EnumMember] ArchiveUnit = 10,
+        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        [EnumMember] DocumentType = 11,
+        [EnumMember] FolderType = 12,
+        [EnumMember] WorkFlowDocumentType = 13,
+        [EnumMember] DocumentTemplateRepository = 14,
+        [EnumMember] DescriptorRepository = 15,
+        [EnumMember] DocumentDeskType = 16,
+        [EnumMember] Description = 17,
+        [EnumMember] Modell = 18,
+        [EnumMember] rotDocument = 19,
+        [EnumMember] rotDocToc = 20,
+        [EnumMember] NORNENIA_Anchors = 21,
+        [EnumMember] ARCHIVE = 22,
+        [EnumMember] FOLDER = 23
     }
 
     /// <summary>
@@ -213,7 +232,21 @@ namespace HierarchyCommon
         [EnumMember] Preprocessed = 3,
         [EnumMember] Static = 4,
         [EnumMember] FullPermission = 5,
-        [EnumMember] InheritedFromAncestor = 6
+        [EnumMember] InheritedFromAncestor = 6,
+        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        [EnumMember] PreProcessedPermissionTableMFR = 7,
+        [EnumMember] SecurityModePreprocessed = 8,
+        [EnumMember] DocumentManagerSecurity = 9,
+        [EnumMember] RepositoryDefaultAcl = 10,
+        [EnumMember] PreprocessedPermissions = 11,
+        [EnumMember] InheritFromAncestor = 12,
+        [EnumMember] CustomRepositoryPermission = 13,
+        [EnumMember] Template_ACLs = 14,
+        [EnumMember] SecurityModeXAcl = 15,
+        [EnumMember] SecurityModeNone = 16,
+        [EnumMember] SecurityModeInherit = 17,
+        [EnumMember] NotSecure = 18,
+        [EnumMember] DocumentManagerSecurityWithOptimization = 19
     }
 
     ///<summary>

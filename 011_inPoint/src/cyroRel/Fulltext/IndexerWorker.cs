@@ -1,8 +1,8 @@
 using Elasticsearch.Net;
-using cyroRel.Common;
-using cyroRel.Fulltext.API;
-using cyroRel.Fulltext.Config;
-using cyroRel.Fulltext.FileToText;
+using inPoint.Common;
+using inPoint.Fulltext.API;
+using inPoint.Fulltext.Config;
+using inPoint.Fulltext.FileToText;
 using log4net;
 #if Elasticsearch514
 using ElsTransportClient = Elasticsearch.Net.ElasticHttpClient;
@@ -15,7 +15,7 @@ using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.DB.SQLCommon;
-using Nornenia.NorneniaStopWatch;
+using static Nornenia.NorneniaStopWatch;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
@@ -29,7 +29,7 @@ using System.Text;
 
 
 
-namespace cyroRel.Fulltext
+namespace inPoint.Fulltext
 {
     public partial class IndexerWorker
     {
@@ -364,7 +364,7 @@ ORDER BY HLEVEL DESC";
 
                         using (new NorneniaStopWatch(swLog, "CreateIndexDocument_ExtractBody", eid, cont.File.Name))
                         {
-                            cyroRel.Fulltext.API.FileToText.ExtractInfo info = _fileToText.Extract(qItem.Source.Converter, cont.File.Id, Path.GetExtension(cont.File.Name));
+                            inPoint.Fulltext.API.FileToText.ExtractInfo info = _fileToText.Extract(qItem.Source.Converter, cont.File.Id, Path.GetExtension(cont.File.Name));
                             if (info.Status != FulltextStatus.OK)
                             {
                                 log.Warn(string.Format("Error reading the body of the document '{0}', Content: '{1}', Name: '{2}': Status: {3}", eid, cont.ConId, cont.File.Name, info.Status));

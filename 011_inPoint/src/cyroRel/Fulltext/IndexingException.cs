@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.Serialization;
 
-namespace cyroRel.Fulltext {
+namespace inPoint.Fulltext {
 	[Serializable]
 	public class IndexingException : Exception {
 		/// <summary>

@@ -11,7 +11,7 @@ using System.ComponentModel;
 
 #pragma warning disable 1591
 
-namespace cyroRel.Fulltext
+namespace inPoint.Fulltext
 {
     /// <summary>
     /// Owns the list of started indexer workers. It also owns the caches built once from the

@@ -14,7 +14,7 @@ using System.Data;
 using inPoint.Fulltext.API;
 using Nornenia.Archive.Common.Model;
 using Nornenia.Archive.Classes;
-using Nornenia.Archive.NorneniaConfigSection;
+using static Nornenia.Archive.NorneniaConfigSection;
 using Nornenia.IniFiles;
 using Nornenia.Archive.API;
 using Nornenia.Archive;

@@ -15,7 +15,7 @@ using Nornenia.Archive;
 using Nornenia.Archive.DDAccess;
 using Nornenia.Archive.NorneniaSearch;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.NorneniaStopWatch;
+using static Nornenia.NorneniaStopWatch;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
 using Nornenia.Unify.CommonItemURI;

@@ -5,7 +5,7 @@ using Nest;
 using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
-using Nornenia.Archive.NorneniaConfigSection;
+using static Nornenia.Archive.NorneniaConfigSection;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;

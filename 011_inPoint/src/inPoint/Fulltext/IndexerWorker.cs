@@ -13,7 +13,7 @@ namespace inPoint.Fulltext
     using log4net;
     using Nest;
     using Nornenia.Archive;
-    using Nornenia.NorneniaStopWatch;
+    using static Nornenia.NorneniaStopWatch;
 
     public partial class IndexerWorker
     {

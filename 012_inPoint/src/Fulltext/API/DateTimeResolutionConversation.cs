@@ -11,7 +11,9 @@ namespace inPoint.Fulltext.API
         Truncate_5min = 300,
         Truncate_10min = 600,
         Truncate_15min = 900,
-        Truncate_30min = 1800
+        Truncate_30min = 1800,
+        QuaterHour = Truncate_15min,
+        Day = 86400
     }
 
     /* Helper Klasse zur Konvertierung von Zeitstempeln */

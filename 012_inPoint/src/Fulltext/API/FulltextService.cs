@@ -8,6 +8,7 @@ namespace inPoint.Fulltext.API
     public enum FulltextStatus
     {
         NotSet = 0,
+        OK = NotSet,
         Warning = 1,
         Error = 2
     }

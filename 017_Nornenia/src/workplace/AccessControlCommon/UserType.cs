@@ -17,7 +17,7 @@ namespace workplace.AccessControlCommon
 	/// The different type of user entities.
 	/// </summary>
 	[Serializable]
-	public enum UserType { User = 0, Group = 1, Department = 2, PredefinedGroup = 4, PrivateGroup = 7 }
+	public enum UserType { User = 0, Group = 1, Department = 2, PredefinedGroup = 4, PrivateGroup = 7, UserGroup = Group /* appended for part 001: the group kind under its other name */ }
 
 	#endregion
 }

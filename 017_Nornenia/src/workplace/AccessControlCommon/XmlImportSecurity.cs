@@ -72,7 +72,12 @@ namespace workplace.AccessControlCommon
         Object = 0,
         Module = 1,
         RepositoryField = 2,
-        Pool = 3
+        Pool = 3,
+        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        ACL_TYPE_NORMAL = 4,
+        FOLDER_ACL = 5,
+        DOCUMENT_ACL = 6,
+        AclTypeSystem = 7
     }
 
 
@@ -102,7 +107,24 @@ namespace workplace.AccessControlCommon
         [EnumMember]
         RepositoryField = 6,
         [EnumMember]
-        ActionMenu = 7
+        ActionMenu = 7,
+        // Members below appended for the callers in 001 (AccessControlModule) and 022; the numbers are this project's own.
+        [EnumMember]
+        aclObjInboxItem = 8,
+        [EnumMember]
+        aclObjOutboxItem = 9,
+        [EnumMember]
+        aclObjScratchItem = 10,
+        [EnumMember]
+        aclObjArchiveItem = 11,
+        [EnumMember]
+        SECURIY_RULE = 12,
+        [EnumMember]
+        SECURIY_RULE_WITH_USERS = 13,
+        [EnumMember]
+        SecurityRuleGenerated = 14,
+        [EnumMember]
+        StorageFolder = 15
     }
 
     #endregion
@@ -124,7 +146,24 @@ namespace workplace.AccessControlCommon
         [EnumMember]
         FormatRule = 2,
         [EnumMember]
-        Explicit = 3
+        Explicit = 3,
+        // Members below appended for the callers in 001 (AccessControlModule) and 022; the numbers are this project's own.
+        [EnumMember]
+        None = -1,
+        [EnumMember]
+        Unknown = -2,
+        [EnumMember]
+        Inherit = 4,
+        [EnumMember]
+        Direct = 5,
+        [EnumMember]
+        User = 6,
+        [EnumMember]
+        Normal = 7,
+        [EnumMember]
+        SemiManual = 8,
+        [EnumMember]
+        Default = 9
     }
 
     #endregion

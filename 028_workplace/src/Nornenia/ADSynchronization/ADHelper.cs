@@ -15,7 +15,7 @@ namespace Nornenia.ADSynchronization
     /// <summary>
     /// Helper functions for collecting AD information
     /// </summary>
-    public static class ADHelper
+    public static partial class ADHelper
     {
         private static readonly ILog log = LogManager.GetLogger(typeof(ADHelper));
         private static readonly NorneniaStopWatch.SwLog sw = new NorneniaStopWatch.SwLog(typeof(ADHelper));

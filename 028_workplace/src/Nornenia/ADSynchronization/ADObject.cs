@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.DirectoryServices;
 using log4net;
-using NorneniaStopWatch;
+using static Nornenia.NorneniaStopWatch;
 
 namespace Nornenia.ADSynchronization
 {
@@ -11,7 +11,7 @@ namespace Nornenia.ADSynchronization
     /// <summary>
     /// Holds information about an AD User or Group object
     /// </summary>
-    public abstract class ADObject
+    public abstract partial class ADObject
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(ADObject));
         private static readonly SwLog sw = new SwLog(typeof(ADHelper));

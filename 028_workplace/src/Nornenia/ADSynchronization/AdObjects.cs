@@ -6,14 +6,13 @@ using System.DirectoryServices;
 using System.Linq;
 using System.Text;
 using log4net;
-using NorneniaStopWatch;
+using static Nornenia.NorneniaStopWatch;
 
 using Nornenia.DB;
 using static Nornenia.DB.DBAccess;
-using Nornenia.DB.QBuilder;
 using Nornenia.API;
 
-using workplace.server.usermodule.DataAccess;
+using static workplace.server.usermodule.DataAccess;
 
 namespace Nornenia.ADSynchronization
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using NorneniaStopWatch;
+using static Nornenia.NorneniaStopWatch;
 using System.DirectoryServices;
 
 namespace Nornenia.ADSynchronization

@@ -100,7 +100,7 @@ namespace Nornenia.ADSynchronization
 
         protected override DirectoryEntry GetDirectoryEntry()
         {
-            using (new NorneniaStopWatch.NorneniaStopWatch(logStopWatch, "GetDirectoryEntry()"))
+            using (new NorneniaStopWatch(logStopWatch, "GetDirectoryEntry()"))
             {
                 // The base lookup is tried first; the sAMAccountName search runs only when it
                 // returns null.
@@ -113,7 +113,7 @@ namespace Nornenia.ADSynchronization
                     // The login name is escaped so that characters like '*' or '(' match literally
                     // instead of changing the filter; "a*b" becomes "(sAMAccountName=a\2ab)".
                     String ldapQuery = string.Format("(sAMAccountName={0})", EscapeLdapFilterValue(Name));
-                    DirectoryEntry root = Job.GetDirectorySearchEntry();
+                    System.DirectoryServices.DirectoryEntry root = Job.GetDirectorySearchEntry();
 
                     DirectorySearcher ds = new DirectorySearcher(root, ldapQuery);
                     // FindOne returns the first match only, so a duplicate sAMAccountName under
@@ -193,7 +193,7 @@ namespace Nornenia.ADSynchronization
 
         public override void Create(Guid guid, string samAccountname, string ldappath, AdPropertyMappingList adPropertyMappingList)
         {
-            using (new NorneniaStopWatch.NorneniaStopWatch(logStopWatch, "Create()"))
+            using (new NorneniaStopWatch(logStopWatch, "Create()"))
             {
                 // The record is marked as added so it is treated as new rather than as an existing
                 // local user.

@@ -2,7 +2,7 @@ using inPoint.Fulltext.API;
 using inPoint.Fulltext.API.FileToText;
 using inPoint.Fulltext.Config;
 using log4net;
-using Nornenia.NorneniaStopWatch;
+using static Nornenia.NorneniaStopWatch;
 using Nornenia.Unify.Common;
 using System;
 using System.Collections.Generic;

@@ -16,7 +16,7 @@ namespace workplace.server.usermodule
     /// <summary>
     /// Handles all database access responsibilities for the User Module
     /// </summary>
-    public class DataAccess
+    public partial class DataAccess
     {
         #region Database Table Values
 

@@ -2,7 +2,6 @@ using AppResources;
 using Nornenia.API;
 using Ixvavik.Auditing;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.Debugging;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -8,7 +8,6 @@ using System.Data;
 using System.Text;
 using System.Linq;
 using log4net;
-using Nornenia.DB.DBAccess.Helpers;
 using wpcommon;
 using workplace.AccessControlCommon;
 using Nornenia.Common;

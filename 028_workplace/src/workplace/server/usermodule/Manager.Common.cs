@@ -7,14 +7,8 @@ using Nornenia;
 using Nornenia.API;
 using Nornenia.API.Loader;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.XDB;
 using wpcommon;
 using workplace.AccessControlCommon;
-using workplace.WPActiveDirectory;
-using workplace.archive;
-using workplace.archive.SearchAPI;
-using workplace.server.HierarchyModule;
-using workplace.server.usermodule.database;
 
 namespace workplace.server.usermodule
 {

@@ -6,20 +6,15 @@ using System.Text;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.API;
 using System.DirectoryServices.AccountManagement;
-using inPoint.PwmX.Utilities;
-using Nornenia.NorneniaStopWatch;
+using static Nornenia.NorneniaStopWatch;
 using System.IO;
 using Nornenia;
 using Nornenia.DB;
-using Nornenia.Utilities;
 using Nornenia.Common;
 using log4net;
 
-using wpcommonext;
 using wpcommon;
-using fwext = wpcommonext.inPoint;
 using System.Text.RegularExpressions;
-using workplace.server.syncmodule;
 
 namespace workplace.server.usermodule
 {

@@ -7,16 +7,10 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Web;
 
-using inPoint.Common.Exceptions;
 using Nornenia.API;
-using Nornenia.API.DbRepositories;
-using Nornenia.API.Exceptions;
-using Nornenia.API.Interfaces;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.ADSynchronization;
 using workplace.AccessControlCommon;
-using workplace.utility;
-using inPoint.Common.Extensions;
 
 namespace workplace.server.usermodule
 {

@@ -1,10 +1,8 @@
 using inPoint.Common;
 using log4net;
-using NS_SubscriptionData;
 using Nornenia.API;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
-using Nornenia.Utility;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,9 +3,6 @@ namespace workplace.server.usermodule
     using System;
     using System.DirectoryServices;
     using System.DirectoryServices.AccountManagement;
-    using workplace.server.usermodule.DataObjects;
-    using workplace.server.usermodule.DataObjects.Events;
-    using Nornenia.Exceptions;
 
     public enum ExpItemType
     {

@@ -1,5 +1,3 @@
-using workplace.server.usermodule.DataObjects;
-using Nornenia.Exceptions;
 using Nornenia;
 
 namespace workplace.server.usermodule

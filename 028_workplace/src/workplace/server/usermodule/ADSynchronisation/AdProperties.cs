@@ -1,14 +1,9 @@
 using System.DirectoryServices;
 using System.DirectoryServices.AccountManagement;
 using Nornenia.API;
-using Nornenia.API.Def;
-using Nornenia.DDO;
-using Nornenia.Def;
 using inPoint.Common;
 using log4net;
-using Nornenia.UsersAndGroups.API;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.DB.DDO;
 using Nornenia.Archive;
 
 namespace workplace.server.usermodule.ADSynchronisation

@@ -2,7 +2,7 @@ using System;
 using wpcommon;
 using Nornenia.API;
 using Nornenia.Archive.Jobs;
-using Nornenia.NorneniaStopWatch;
+using static Nornenia.NorneniaStopWatch;
 using log4net;
 using System.DirectoryServices.AccountManagement;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;

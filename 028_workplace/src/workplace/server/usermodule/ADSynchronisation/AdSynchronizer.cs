@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.DirectoryServices;
+using DirectoryEntry = System.DirectoryServices.DirectoryEntry;
 using System.DirectoryServices.AccountManagement;
 using System.Drawing;
 using System.Drawing.Imaging;

@@ -22,7 +22,7 @@ namespace workplace.server.usermodule.ADSynchronisation
     /// Column description that also carries the directory property name, its type and the LDAP path
     /// the value is read from.
     /// </summary>
-    public class CustomPrincipalColumns : ColumnInfo
+    public partial class CustomPrincipalColumns : ColumnInfo
     {
         #region Constructors
 

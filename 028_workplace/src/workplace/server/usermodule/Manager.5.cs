@@ -1,0 +1,248 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using Nornenia.API;
+using Nornenia.DB;
+using static Nornenia.DB.DBAccess;
+using workplace.server.usermodule.ADSynchronisation;
+using wpcommon;
+
+namespace workplace.server.usermodule
+{
+    /// <summary>
+    /// Members of the manager that its other files use and that the first commit lacks: start-up,
+    /// the AD synchroniser factory, the tenant configuration cache, the IP_TENANTS table description,
+    /// the group details reader and the parameter and column names of its SQL.
+    /// </summary>
+    public partial class Manager
+    {
+        #region parameter and table names
+
+        internal const string paramGroupID = "GROUP_ID";
+        internal const string paramUserID = "USER_ID";
+        internal const string paramSubGroupID = "SUBGROUP_ID";
+        internal const string paramConfirmed = "CONFIRMED";
+        internal const string paramTenantAlias = "TENANT_ID";
+        internal const string paramOwnerID = "OWNER_ID";
+        internal const string paramFilterString = "FILTER";
+        internal const string paramTableNameUG_NORNENIA_CORE_USER_GROUPREF = "NORNENIA_CORE_USER_GROUPREF";
+
+        /// <summary>
+        /// SQL expressions of the group table that the name lookups compare with a lower-cased value.
+        /// </summary>
+        internal static class Const
+        {
+            public const string NameToLower = "LOWER(DOWNLEVEL_LOGON_NAME)";
+            public const string FqdnToLower = "LOWER(FQDN)";
+        }
+
+        /// <summary>Fixed principal names.</summary>
+        internal static class NorneniaConstants
+        {
+            /// <summary>The group whose members are root administrators.</summary>
+            public const string RootAdministratorGroup = PrincipalInfo.RootGroup;
+        }
+
+        /// <summary>
+        /// Parameter and column names of the user and group commands of <see cref="DataAccess"/>.
+        /// </summary>
+        internal static class SqlParameter
+        {
+            public static class Assigns
+            {
+                /// <summary>The id parameter of <see cref="DataAccess.CmdAssignedGroupsToGroups"/>.</summary>
+                public const string UserID = "ID";
+            }
+
+            public static class UserName
+            {
+                public const string UserID = "USER_ID";
+                public const string Name = "FULL_NAME";
+                public const string Description = "DESCRIPTION";
+                public const string EMail = "EMAIL";
+                public const string DisplayName = "DISPLAYNAME";
+                public const string Deleted = "DELETED";
+            }
+
+            public static class ADUserName
+            {
+                public const string Description = "GROUP_DESCRIPTION";
+            }
+        }
+
+        /// <summary>Description of the tenant table IP_TENANTS.</summary>
+        public class IP_TENANTS : NorneniaDBTableInfo
+        {
+            public ColumnInfo ID = new ColumnInfo("ID", DbType.Int32, "", LenType.Integer, 10, 0, false);
+            public ColumnInfo NAME = new ColumnInfo("NAME", DbType.String, "", LenType.Len, 255, 0, false);
+            public ColumnInfo INTERNAL_ID = new ColumnInfo("INTERNAL_ID", DbType.AnsiString, "", LenType.Len, 255, 0, true);
+            public ColumnInfo COMPONENT_ID = new ColumnInfo("COMPONENT_ID", DbType.AnsiString, "", LenType.Len, 255, 0, true);
+            public ColumnInfo PREDEFINED = new ColumnInfo("PREDEFINED", DbType.Int32, "", LenType.Integer, 10, 0, true);
+            public ColumnInfo STATUS = new ColumnInfo("STATUS", DbType.Int32, "", LenType.Integer, 10, 0, true);
+            public ColumnInfo DEFAULT_ARCHIVE_ID = new ColumnInfo("DEFAULT_ARCHIVE_ID", DbType.Int16, "", LenType.Integer, 5, 0, true);
+
+            public IP_TENANTS(string fullName)
+            {
+                TableName = fullName;
+            }
+        }
+
+        /// <summary>The tenant table in the configured schema (created on first use).</summary>
+        internal static IP_TENANTS TabIpTenants
+        {
+            get
+            {
+                if (tenantLookup == null)
+                    tenantLookup = new IP_TENANTS(ConfigurationFileManager.NorneniaDbSchemaDot + "IP_TENANTS");
+                return tenantLookup;
+            }
+        }
+
+        #endregion
+
+        #region start-up
+
+        /// <summary>
+        /// Prepares the manager for a workplace manager: the data access layer (which loads the
+        /// table descriptions), the directory login and an empty tenant cache.
+        /// </summary>
+        public void initialized(IWorkplaceManager wpmanager)
+        {
+            initialized(wpmanager, false);
+        }
+
+        public void initialized(IWorkplaceManager wpmanager, bool executedFromWeb)
+        {
+            if (dataAccess == null)
+                dataAccess = new DataAccess();
+            if (activeDirectory == null)
+                activeDirectory = new ActiveDirectory(this);
+            lock (tenantConfigsLock)
+            {
+                if (tenantConfigs == null)
+                    tenantConfigs = new Dictionary<int, TenantConfig>();
+            }
+        }
+
+        #endregion
+
+        #region AD synchroniser
+
+        /// <summary>
+        /// A synchroniser for the tenant over the configured system database, directory list and
+        /// directory account. The caller disposes it.
+        /// </summary>
+        internal AdSynchronizer CreateAdSync(int? tenantId)
+        {
+            return new AdSynchronizer(() => ConfigurationFileManager.NorneniaDbConnection, ConfigurationFileManager.NorneniaDbSchema,
+                AppDomain.CurrentDomain.BaseDirectory, ConfigurationFileManager.LdapDomainList, ConfigurationFileManager.LdapUser,
+                ConfigurationFileManager.LdapPassword, tenantId ?? 1);
+        }
+
+        #endregion
+
+        #region tenant configurations
+
+        private readonly object tenantConfigsLock = new object();
+
+        /// <summary>
+        /// The configuration of a tenant, read once from IP_TENANTS and then kept. Tenants live in
+        /// the system database: its connection, type and schema. Throws
+        /// <see cref="TenantNotFoundException"/> for an unknown tenant.
+        /// </summary>
+        internal TenantConfig GetTenantConfig(int tenantId)
+        {
+            lock (tenantConfigsLock)
+            {
+                if (tenantConfigs == null)
+                    tenantConfigs = new Dictionary<int, TenantConfig>();
+                if (tenantConfigs.TryGetValue(tenantId, out TenantConfig config))
+                    return config;
+            }
+
+            var tenant = GetOrFindTenant(true, tenantId);
+            var result = new TenantConfig
+            {
+                Id = tenant.Id,
+                Name = tenant.Name,
+                DefaultArchiveId = tenant.DefaultArchiveId,
+                DBScheme = ConfigurationFileManager.NorneniaDbSchemaDot,
+                dbType = ConfigurationFileManager.NorneniaDbType,
+                connectionString = ConfigurationFileManager.NorneniaDbConnectionstring
+            };
+            lock (tenantConfigsLock)
+            {
+                tenantConfigs[tenantId] = result;
+            }
+            return result;
+        }
+
+        /// <summary>Drops a cached tenant configuration (after the tenant changed or was deleted).</summary>
+        internal void RemoveTenantConfig(int tenantId)
+        {
+            lock (tenantConfigsLock)
+            {
+                tenantConfigs?.Remove(tenantId);
+            }
+        }
+
+        #endregion
+
+        #region readers
+
+        /// <summary>
+        /// The LIKE pattern that matches every name ("%").
+        /// </summary>
+        private static string GetEscapedEmptyNameFilter()
+        {
+            return "%";
+        }
+
+        /// <summary>
+        /// Reads a group row selected with <see cref="groupDetailsSQLFields"/> (by position), followed
+        /// by one column per custom group property when <paramref name="withCustomProperties"/> is set.
+        /// </summary>
+        private static GroupDetails CreateGroupDetailsFromReader(IDataReader reader, bool withCustomProperties)
+        {
+            var guidText = DBAccess.GetValue<string>(reader, 6, "");
+            var group = new GroupDetails
+            {
+                Id = DBAccess.ConvertValue(reader, 0, 0),
+                Description = DBAccess.GetValue(reader, 2, ""),
+                LdapPath = DBAccess.GetValue(reader, 3, ""),
+                DisplayName = DBAccess.GetValue(reader, 4, ""),
+                Email = DBAccess.GetValue(reader, 5, ""),
+                Predefined = DBAccess.ConvertValue(reader, 8, 0) == 1,
+                Deleted = (UserDeletionState)DBAccess.ConvertValue(reader, 9, 0),
+                OwnerUserId = DBAccess.ConvertValue(reader, 10, 0),
+                Sid = DBAccess.GetValue(reader, 11, ""),
+                TenantId = DBAccess.ConvertValue(reader, 12, 0),
+                Hidden = DBAccess.ConvertValue(reader, 13, false),
+                GroupName = DBAccess.GetValue(reader, 14, ""),
+                Name = DBAccess.GetValue(reader, 15, ""),
+            };
+            if (Guid.TryParse(guidText, out Guid guid))
+                group.Guid = guid;
+            group.PrincipalSource = PrincipalInfo.GetPrincipalSource(PrincipalType.Group, guidText, group.Name);
+
+            if (withCustomProperties && customGroupProps != null)
+            {
+                int ordinal = 16;
+                foreach (var prop in customGroupProps)
+                {
+                    object value = ordinal < reader.FieldCount ? reader.GetValue(ordinal) : null;
+                    group.CustomProperties.Add(new NameValueEx
+                    {
+                        Name = prop.AdPropName,
+                        DbType = prop.DataType,
+                        Value = value == DBNull.Value ? null : value,
+                    });
+                    ordinal++;
+                }
+            }
+            return group;
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,18 @@
+using Nornenia.DB;
+using static Nornenia.DB.DBAccess;
+
+namespace wpcommon
+{
+    // Added for 028 (usermodule DataAccess.LoadUserTabInfos): the one-argument overload.
+    public partial class ConfigurationFileManager
+    {
+        /// <summary>
+        /// Shares the caller's connection (without a transaction), or opens a new system database
+        /// connection when <paramref name="externalConnection"/> is null.
+        /// </summary>
+        public static DBContext CreateOrShareConnection(NorneniaDBConnection externalConnection)
+        {
+            return CreateOrShareConnection(externalConnection, null, false);
+        }
+    }
+}

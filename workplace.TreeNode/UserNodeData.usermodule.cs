@@ -1,0 +1,8 @@
+namespace workplace
+{
+    public partial class UserNodeData
+    {
+        /// <summary>True once the node's children have been fetched (028 sets it on its root node).</summary>
+        public bool fetched;
+    }
+}
