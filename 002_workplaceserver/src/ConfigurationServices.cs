@@ -1,7 +1,3 @@
-using Nornenia.API.ServiceModel.svcCfg.svcAttribute;
-using Nornenia.API.ServiceModel.svcCfg.svcConfigManager;
-using Nornenia.API.ServiceModel.svcSys;
-using Nornenia.API.ServiceModel.svcUser;
 using workplace.groupmodule.server;
 
 namespace workplace.server

@@ -1,12 +1,8 @@
 using System;
 using Nornenia;
-using Nornenia.Auth;
 using Nornenia.Common;
 using Nornenia.DB;
 using static Nornenia.DB.DBAccess;	
-using Nornenia.Logg;
-using Nornenia.Settings;
-using Nornenia.Xml;
 
 using System.Configuration;
 using System.Threading;
@@ -22,8 +18,6 @@ using static Nornenia.NorneniaStopWatch;
 
 using wpcommon.communication;
 using wpcommon;
-using Nornenia.API.ServiceModel.svcCfg.svcConfigManager;
-using Nornenia.API.ServiceModel.svcSys;
 using workplace.groupmodule.server;
 using System.Runtime.Remoting;
 using System.Text;
@@ -162,14 +156,14 @@ namespace workplace.server
 					wpcommon.communication.IModuleProcessing interceptor = (wpcommon.communication.IModuleProcessing)moduleids[interception.interceptor];
 					wpcommon.communication.IModuleProcessing interceptee = (wpcommon.communication.IModuleProcessing)moduleids[interception.interceptee];
 
-					if (interception.point == wpcommon.communication.InterceptionPoint.IP_DOWNSTREAM.ToString()) 
+					if (interception.point == wpcommon.communication.InterceptionPoint.Downstream.ToString()) 
 					{
-						interceptee.RegisterInterception(interceptor, InterceptionPoint.IP_DOWNSTREAM);
+						interceptee.RegisterInterception(interceptor, InterceptionPoint.Downstream);
 						logger.Debug("Interception angemeldet (IP_DOWNSTREAM): " + interception.ToString());
 					} 
-					else if (interception.point == wpcommon.communication.InterceptionPoint.IP_UPSTREAM.ToString()) 
+					else if (interception.point == wpcommon.communication.InterceptionPoint.Upstream.ToString()) 
 					{
-						interceptee.RegisterInterception(interceptor, InterceptionPoint.IP_UPSTREAM);
+						interceptee.RegisterInterception(interceptor, InterceptionPoint.Upstream);
 						logger.Debug("Interception angemeldet (IP_UPSTREAM): " + interception.ToString());
 					} 
 					else 

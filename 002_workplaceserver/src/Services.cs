@@ -4,7 +4,6 @@ using log4net;
 
 using Nornenia.API;
 using Nornenia.Common;
-using workplace.common;
 
 /**
  * CoreServer implements all server functionality needed for a client to communicate with a server

@@ -25,8 +25,8 @@ namespace HierarchyModule
 				{
 					List<Nornenia.Archive.EID> allEIDs = new List<Nornenia.Archive.EID>();
 
-					HierarchyCommon.Hierarchies hierarchies = hostModule.hierarchyManager.Hierarchies;
-					foreach (HierarchyCommon.Hierarchy h in hierarchies.Values)
+					Hierarchies hierarchies = hostModule.hierarchyManager.Hierarchies;
+					foreach (Hierarchy h in hierarchies.Values)
 					{
 						if (h.HierarchyType == HierarchyCommon.HierarchyType.Folder || h.HierarchyType == HierarchyCommon.HierarchyType.Workspace)
 						{
@@ -94,10 +94,10 @@ namespace HierarchyModule
 			/// Reads the primary keys of all root rows. levelIdout becomes the root's folder level,
 			/// or -1 if there is none, so the next BuildLevelChain returns an empty list at once.
 			/// </summary>
-			private List<object> BuildRootQuery(Nornenia.DB.DBAccess.NorneniaDBCommand dbCommand, HierarchyCommon.Hierarchy h, ref int levelIdout)
+			private List<object> BuildRootQuery(Nornenia.DB.DBAccess.NorneniaDBCommand dbCommand, Hierarchy h, ref int levelIdout)
 			{
 				dbCommand.Parameters.Clear();
-				HierarchyCommon.HierarchyLevel l = h.RootHierarchyLevel;
+				HierarchyLevel l = h.RootHierarchyLevel;
 
 
 				dbCommand.CommandText = string.Format(
@@ -139,8 +139,8 @@ namespace HierarchyModule
 			private List<Nornenia.Archive.EID> GetDocumentEids(Nornenia.DB.DBAccess.NorneniaDBConnection dbConnection, ItemURI itemURI, bool useAccessBox) {
 				List<Nornenia.Archive.EID> allEids = new List<Nornenia.Archive.EID>();
 				using (var dbCommand = dbConnection.CreateCommand(null)) {
-					HierarchyCommon.HierarchyLevel hierarchy = hostModule.GetHierarchyLevel(itemURI.HierarchyID, itemURI.LevelID);
-					HierarchyCommon.HierarchyLevel lvl = hierarchy.DocumentLevel;
+					HierarchyLevel hierarchy = hostModule.GetHierarchyLevel(itemURI.HierarchyID, itemURI.LevelID);
+					HierarchyLevel lvl = hierarchy.DocumentLevel;
 					string tablename = hierarchy.DocumentLevel.FullTableName;
 					string docidParameter = null;
 					System.Data.DbType docidDatatype = lvl.PrimaryKeys[0].DbType;
@@ -179,7 +179,7 @@ namespace HierarchyModule
 				{
 					return new List<object>(); // Kein Level UP mehr vorhanden (Es sind keine Nodes unter dem Root verfügbar).
 				}
-				HierarchyCommon.HierarchyLevel currentHierarchyLevel = hostModule.GetHierarchyLevel(hierarchyId, levelIdout);
+				HierarchyLevel currentHierarchyLevel = hostModule.GetHierarchyLevel(hierarchyId, levelIdout);
 				var allChildrenNodes = new List<object>();
 				var docTablename = currentHierarchyLevel.HasDocumentLevel
 						? currentHierarchyLevel.DocumentLevel.FullTableName
@@ -192,7 +192,7 @@ namespace HierarchyModule
 				
 				if (currentHierarchyLevel.HasFolderLevel && showChildren)
 				{
-					HierarchyCommon.HierarchyLevel childHierarchyLevel = currentHierarchyLevel.FolderLevel;
+					HierarchyLevel childHierarchyLevel = currentHierarchyLevel.FolderLevel;
 					levelIdout = childHierarchyLevel.LevelID;
 					/*
 					* SELECT childlevel.PrimaryKey
@@ -276,7 +276,7 @@ namespace HierarchyModule
 
 				//Adding Documents:
 				if (!string.IsNullOrEmpty(docTablename)) {
-					HierarchyCommon.HierarchyLevel currentDocumentHierarchyLevel = currentHierarchyLevel.DocumentLevel;
+					HierarchyLevel currentDocumentHierarchyLevel = currentHierarchyLevel.DocumentLevel;
 					var sqlCmd = string.Format(@" select {0} from {1} where {2}={3} {4} ;",
 						HierarchyCommon.HierarchyConsts.DOC_ID_COLUMN, docTablename, currentDocumentHierarchyLevel.ForeignKey, parameterName, useAccessBox ? $" AND {HierarchyModuleGlobal.buildAccessBoxExpression(currentDocumentHierarchyLevel)}" : "");
 					short unitId = (short)currentDocumentHierarchyLevel.ArchiveUnitID;

@@ -17,6 +17,7 @@ namespace HierarchyModule
     using Nornenia.API.Fulltext;
     using Nornenia.Archive.API;
     using Nornenia.DB; using static Nornenia.DB.DBAccess;
+    using Nornenia.UIDataProvider.HierarchyModule;
     using Ixvavik.Auditing;
     using SearchBoxCommon;
     using workplace;
@@ -386,7 +387,7 @@ namespace HierarchyModule
                             }
                             if (wpcommon.ConfigurationFileManager.IndexElasticSearch)
                             {
-                                InsertFTRequest(itemUri, modifyShareItself, IndexAction.Delete, dbCon: dbCon, tran: tran);
+                                InsertFTRequest(itemUri, modifyShareItself, IndexAction.Delete, connection: dbCon, transaction: tran);
                             }
                             dbCmd.SetParamValue(ARGS.PARAM_IN_USERID, pu.Id.Value);
                             dbCmd.SetParamValue(ARGS.PARAM_IN_DISABLE_TRIGGER, false);

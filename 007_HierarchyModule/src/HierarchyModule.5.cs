@@ -288,7 +288,7 @@ namespace HierarchyModule
         private string CreateShareLink(Nornenia.API.INornenia4User pu, int hierarchyId, string shareName, string uri,
             List<Nornenia.Security.AssignedRights> rights, DateTime expiration, Nornenia.Archive.API.LinkItemType linkType)
         {
-            HierarchyInfo hierarchy = GetHierarchyFull(hierarchyId);
+            Hierarchy hierarchy = GetHierarchyFull(hierarchyId);
             HierarchyLevel hierarchyLevel = hierarchy.RootHierarchyLevel;
             if (!hierarchyLevel.HasFolderLevel)
             {

@@ -11,6 +11,7 @@ using Nornenia.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using static Nornenia.NorneniaStopWatch;
 using Nornenia.Security;
+using WPCommon;
 using HierarchyCommon;
 using log4net.Core;
 using Nornenia.API;

@@ -9,3 +9,15 @@ global using ItemURI = Nornenia.API.ItemURI;
 global using NameValue = Nornenia.API.NameValue;
 global using FieldType = Nest.FieldType;
 global using DbAccess = Nornenia.DB.DBAccess;
+// - IndexAction, SearchParam, SearchOperator, SourceFilter: NEST, Nornenia.Archive and
+//   System.Diagnostics hold types of the same names; the part means its own fulltext action, the
+//   Unify search parameters and NEST's source filter.
+// - NorneniaStopWatch: the timing class Nornenia.NorneniaStopWatch, whose nested SwLog the files
+//   reach through "using static Nornenia.NorneniaStopWatch;".
+// - PathHelper: Nornenia.Utils.PathHelper (NEST holds an internal class of that name).
+global using IndexAction = inPoint.Fulltext.API.IndexAction;
+global using SearchParam = Nornenia.Unify.Common.Search.SearchParam;
+global using SearchOperator = Nornenia.Unify.Common.Search.SearchOperator;
+global using SourceFilter = Nest.SourceFilter;
+global using NorneniaStopWatch = Nornenia.NorneniaStopWatch;
+global using PathHelper = Nornenia.Utils.PathHelper;

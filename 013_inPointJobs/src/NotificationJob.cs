@@ -7,7 +7,7 @@ using Nornenia.Archive.Common;
 using Nornenia.Archive.Jobs;
 using Nornenia.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 using Ixvavik.Notification;
 using System;
 using System.Diagnostics;

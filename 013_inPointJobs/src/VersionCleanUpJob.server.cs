@@ -14,7 +14,7 @@ using Nornenia.Unify.Common.Search;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.Unify.Common;
 using workplace.server.usermodule;
-using Nornenia.NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 using System.Data;
 using System.Diagnostics;
 using Nornenia.WCF;

@@ -8,7 +8,7 @@ using Nornenia.Common;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.WCF;
-using NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 using log4net;
 
 namespace Nornenia.Unify.WCF

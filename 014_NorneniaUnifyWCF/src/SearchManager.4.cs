@@ -2,7 +2,7 @@ using Nornenia.Archive.API;
 using Nornenia.Notification.Factory;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
-using NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 using System;
 using System.Collections.Generic;
 using System.Linq;

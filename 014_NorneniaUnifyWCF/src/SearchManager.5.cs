@@ -16,7 +16,7 @@ using Unify.FulltextQueryMapper;
 using FulltextManager = Nornenia.Unify.WCF.Fulltext.FulltextManager;
 using Newtonsoft.Json.Linq;
 using Nornenia.WCF;
-using NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

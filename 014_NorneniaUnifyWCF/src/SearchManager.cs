@@ -13,7 +13,7 @@ using workplace.searchboxmodule.NorneniaFTSearchService;
 using workplace.searchboxmodule.Configuration;
 using System.Web;
 using HierarchyCommon;
-using NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 
 namespace Nornenia.Unify.WCF
 {

@@ -2,7 +2,7 @@ using log4net;
 using Nornenia.Archive;
 using Nornenia.Config;
 using Nornenia.Unify.Common;
-using NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

@@ -11,7 +11,7 @@ using Nornenia.Config;
 using Nornenia.DB;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
-using NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 using workplace.AccessControlCommon;
 using workplace.server.usermodule;
 using workplace.UserCommon;

@@ -20,5 +20,15 @@ namespace Nornenia.API
         /// here.
         /// </summary>
         All = 134217727,                          //összes bekapcsolása
+        // Members below appended for the callers in 028 (usermodule AD synchronisation): the names that part uses,
+        // each the same bit as the member above with the meaning its comment gives; ImportGroup is a bit of its own.
+        None = Default,
+        SynchronizeObject = Principal,
+        SyncToProperties = ExtendedProps,
+        SaveAvatar = AccountPicture,
+        UpdateGroupMembership = Membership,
+        CheckUserLogonStatus = DeleteDisabled,
+        UpdateDeletedPrincipals = UpdateDeletedADUsers,
+        ImportGroup = 32,
     }
 }

@@ -10,7 +10,7 @@ namespace Nornenia.API
     /// </summary>
     [Serializable]
     [DataContract]
-    public class NorneniaUser : MarshalByRefObject, IPrincipal, IIdentity, INornenia4User
+    public partial class NorneniaUser : MarshalByRefObject, IPrincipal, IIdentity, INornenia4User
     {
         /// <summary>
         /// No group names are given, so GroupNames stays null until SetGroups runs.

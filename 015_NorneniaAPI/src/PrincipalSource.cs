@@ -18,6 +18,16 @@ namespace Nornenia.API
 		AD = 2,
 
 		[EnumMember]
-		External = 3
+		External = 3,
+		// Members below appended for the callers in 028 (usermodule): principals made in the product itself are
+		// inPoint, synchronised ones AD; a principal found through its SID history has a number of its own.
+		[EnumMember]
+		NORNENIA = inPoint,
+		[EnumMember]
+		Local = inPoint,
+		[EnumMember]
+		ADSync = AD,
+		[EnumMember]
+		ADSyncSidHistory = 4
 	}
 }

@@ -16,5 +16,9 @@ namespace Nornenia.API
 
 		[EnumMember]
 		Group,
+
+		// Appended for the callers in 028 (usermodule group members): an account is a user.
+		[EnumMember]
+		Account = User,
 	}
 }

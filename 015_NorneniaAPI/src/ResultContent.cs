@@ -9,6 +9,10 @@ namespace Nornenia.API
         ItemOnly = 1,
         KidsOnly = 2,
         DocumentsOnly = 3,
-        NotSet = 4
+        NotSet = 4,
+        // Members below appended for the callers in 025 (result box: XML result, flat result, no extra content); the numbers are this project's own.
+        Result = 5,
+        Flat = 6,
+        none = 7
     }
 }

@@ -24,6 +24,12 @@ namespace Nornenia.API
 		/// The user was deleted by an admin.<br/>
 		/// </summary>
 		[EnumMember]
-		DeletedByAdmin = 2
+		DeletedByAdmin = 2,
+
+		/// <summary>
+		/// The user is marked for deletion (appended for the callers in 028; the number is this project's own).<br/>
+		/// </summary>
+		[EnumMember]
+		Prepared = 3
 	}
 }

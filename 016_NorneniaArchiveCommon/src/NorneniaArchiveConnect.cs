@@ -3,7 +3,7 @@ using Nornenia.Archive.API;
 
 namespace Nornenia.Archive.Common
 {
-    public class NorneniaArchiveConnect
+    public partial class NorneniaArchiveConnect
     {
         /// <summary>
         /// One instance is shared by every caller in the process; all logins and user lookups go

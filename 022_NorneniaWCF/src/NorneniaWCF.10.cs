@@ -21,7 +21,7 @@ using Nornenia.DocumentPDFHelper.Model;
 using Nornenia.Forms.Search;
 using Nornenia.Notification;
 using Nornenia.Notification.Factory;
-using Nornenia.NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 using Nornenia.Redaction;
 using Nornenia.Security;
 

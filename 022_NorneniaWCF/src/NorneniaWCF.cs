@@ -70,7 +70,7 @@ using Nornenia.Archive.Jobs;
 using Nornenia.Archive.Logging;
 using WCFAPI;
 using API;
-using Nornenia.NorneniaStopWatch;
+using static Nornenia.NorneniaStopWatch;
 using Nornenia.Common.Admin;
 using Nornenia.Common;
 using Nornenia.Archive.Extensions;

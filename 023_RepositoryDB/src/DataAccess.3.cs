@@ -4,40 +4,17 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Diagnostics;
 
-using descreg;
 using HierarchyCommon;
-using HierarchyConstants;
-using inPdf;
-using Nornenia.ArchiveCaching;
-using Nornenia.ArchiveConfig;
-using Nornenia.Classification;
 using Nornenia.Common;
-using Nornenia.TreeList;
-using Nornenia.BulkLoad;
-using Nornenia.BulkLoad.API;
-using Nornenia.CSV;
 using Nornenia.DB;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.Index;
-using Nornenia.Legal;
-using Nornenia.Profile;
-using Nornenia.Query;
-using Nornenia.RegistryManipulation;
-using Nornenia.Rule;
-using Nornenia.Schema;
 using Nornenia.Security;
-using Nornenia.SecurityGroups;
-using Nornenia.DB.SQLUtilities;
-using Nornenia.Versioning.API;
 using RepositoryConstants;
 
 using Nornenia.Archive.API;
 
-using RtfUtility;
 
-using Volume;
 
-using WorkProcessExecutor;
 using wpcommon;
 using log4net;
 using System.Data.SqlTypes;
@@ -253,10 +230,12 @@ where so.parent_obj = OBJECT_ID('{0}.{1}', 'U') and (sc.name LIKE '%PK__%' OR sc
             
         }
 
+#if DUPLICATE_MEMBER // stands twice: the same EscapeSqlLiteral is built from DataAccess.7.cs
         private static string EscapeSqlLiteral(string value)
         {
             return value == null ? null : value.Replace("'", "''");
         }
+#endif
 
         /// <summary>Inserts a column into the RepositoryField table for passed repository. </summary>
         /// <param name="repositoryID">value to set parameter variable @p_RepositoryKey</param>

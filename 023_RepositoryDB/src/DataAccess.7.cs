@@ -10,10 +10,6 @@ using HierarchyCommon;
 using System.Xml.Serialization;
 using System.IO;
 using wpcommon;
-using NORNENIA_DBEncryption;
-using NorneniaDB;
-using Nornenia.Database.Interface;
-using Dashboard;
 
 namespace RepositoryDB
 {

@@ -1,13 +1,10 @@
 using System;
 using System.Data;
-using Nornenia.Archive.API.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using log4net;
-using Nornenia.API.DataTypes;
 using System.Resources;
 using wpcommon;
 using Nornenia.DB;
-using Nornenia.CommonBatchUtil;
 
 namespace RepositoryDB
 {

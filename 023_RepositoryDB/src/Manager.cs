@@ -3,14 +3,11 @@ using System.Collections.Generic;
 using Nornenia.API;
 using System.Data;
 using Nornenia.Common;
-using Nornenia.API.Log;
-using Nornenia.API.ArchiveDDE;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Archive.Common;
 using System.Collections.Specialized;
 using Nornenia.API.Loader;
-using Nornenia.API.Queries;
 
 using HierarchyCommon;
 using Nornenia.DB;

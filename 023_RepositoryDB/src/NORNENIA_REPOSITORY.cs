@@ -13,7 +13,7 @@ namespace RepositoryDB
     ----------------------------------------------------------------------------------*/
     #endregion
     #region
-    public class NORNENIA_REPOSITORY : NorneniaDBTableInfo
+    public partial class NORNENIA_REPOSITORY : NorneniaDBTableInfo
     {   
         #region Column
         /// <summary>

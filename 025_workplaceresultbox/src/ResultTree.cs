@@ -1,8 +1,6 @@
 using log4net;
 using Nornenia;
 using Nornenia.API;
-//SRVTMP using Nornenia.Collections;
-//SRVTMP using Nornenia.Exceptions;
 using Ixvavik;
 using System.Web;
 

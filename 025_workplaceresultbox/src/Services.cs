@@ -6,7 +6,6 @@ using SearchBoxCommon;
 using System;
 using System.Web;
 using Nornenia;
-//SRVTMP using WPCommon;
 
 namespace workplace.resultbox
 {

@@ -16,7 +16,7 @@ using log4net;
 using Common;
 using Nornenia.API;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 
 using System.Text;
 

@@ -28,8 +28,15 @@ namespace Nornenia.DB
                     cmd.CommandType = CommandType.StoredProcedure;
                 if (args != null)
                 {
+                    List<string> conditions = new List<string>();
                     foreach (KeyValuePair<string, object> arg in args)
-                        cmd.AddParameterInValue(arg.Key, arg.Value);
+                    {
+                        string marker = cmd.AddParameterInValue(arg.Key, arg.Value);
+                        if (cmd.CommandType == CommandType.Text && IsWhereArgument(sql, arg.Key, marker))
+                            conditions.Add(WhereCondition(arg.Key, arg.Value, marker));
+                    }
+                    if (conditions.Count > 0)
+                        cmd.CommandText = AppendConditions(sql, conditions);
                 }
                 return cmd;
             }
@@ -58,7 +65,7 @@ namespace Nornenia.DB
                 {
                     if (con == null)
                         throw new ArgumentNullException(nameof(con));
-                    TableName = tableName;
+                    TableName = TableOfStatement(tableName);
                     Command = con.CreateCommand(trans);
                 }
 

@@ -19,7 +19,7 @@ using Nornenia.Archive.Common;
 using Nornenia.Archive.Jobs;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms.Search;
-using Nornenia.NorneniaStopWatch;
+using Nornenia; using static Nornenia.NorneniaStopWatch;
 using Nornenia.Utils;
 using workplace;
 using workplace.AccessControlCommon;

@@ -77,7 +77,13 @@ namespace HierarchyCommon
 
         P = 2,
 
-        E = 3
+        E = 3,
+
+        // Appended for the callers in parts 022 and 023 (RepositoryDB): area codes of the process server
+        // and of the two customer installations that pick a template archive unit on import.
+        PROCESS_SERVER = 4,
+        Municipi = 5,
+        Privodor = 6
     }
 
     /// <summary>
@@ -117,7 +123,29 @@ namespace HierarchyCommon
         [EnumMember] rotDocToc = 20,
         [EnumMember] NORNENIA_Anchors = 21,
         [EnumMember] ARCHIVE = 22,
-        [EnumMember] FOLDER = 23
+        [EnumMember] FOLDER = 23,
+        // Appended for the callers in part 023 (RepositoryDB); the numbers are this project's own.
+        // None and Unknown are the "not set" spellings and have the value of NotSet.
+        [EnumMember] None = NotSet,
+        [EnumMember] Unknown = NotSet,
+        [EnumMember] UserView = 24,
+        [EnumMember] LookupView = 25,
+        [EnumMember] IndepTable = 26,
+        [EnumMember] SPIDER = 27,
+        [EnumMember] SYSTEMTABLE = 28,
+        [EnumMember] TABLEWITHTABLETYPE = 29,
+        [EnumMember] CompleteKeyUnitIsolation = 30,
+        [EnumMember] Table = 31,
+        [EnumMember] View = 32,
+        [EnumMember] ViewGroup = 33,
+        [EnumMember] CompleteKeyUnit = 34,
+        [EnumMember] CoreTable = 35,
+        [EnumMember] NorneniaRowUnit = 36,
+        [EnumMember] TableBased = 37,
+        [EnumMember] BulkDocument = 38,
+        [EnumMember] Unmanaged = 39,
+        [EnumMember] LocatorDefinition = 40,
+        [EnumMember] RegistryDefinition = 41
     }
 
     /// <summary>
@@ -131,7 +159,9 @@ namespace HierarchyCommon
         /// </summary>
         Identical,
         Changed,
-        Missing
+        Missing,
+        // Appended for the callers in part 023 (RepositoryDB): a column present only in the new table.
+        Added
     }
 
     /// <summary>
@@ -246,7 +276,10 @@ namespace HierarchyCommon
         [EnumMember] SecurityModeNone = 16,
         [EnumMember] SecurityModeInherit = 17,
         [EnumMember] NotSecure = 18,
-        [EnumMember] DocumentManagerSecurityWithOptimization = 19
+        [EnumMember] DocumentManagerSecurityWithOptimization = 19,
+        // Appended for the callers in part 023 (RepositoryDB); the numbers are this project's own.
+        [EnumMember] CustomPerms1 = 20,
+        [EnumMember] NoSecurity = 21
     }
 
     ///<summary>

@@ -77,7 +77,11 @@ namespace HierarchyCommon
         /// </summary>
         ShowAsDropDown = 17,
         OpenPopupOnEnter = 18,
-        VisibleDropDownRows = 19
+        VisibleDropDownRows = 19,
+
+        // Appended for the callers in part 023 (RepositoryDB): the phase in which a repository's
+        // query is built (e.g. "Preprocessed1").
+        QueryCreationPhase = 20
 
     }
 

@@ -6,7 +6,7 @@ namespace wpcommon
     /// Holds the configuration file path as a process-wide static setting; it stays null until some
     /// caller assigns it.
     /// </summary>
-    public static class ConfigurationFileManagerOptions
+    public static partial class ConfigurationFileManagerOptions
     {
         public static string ConfigFile { get; set; }
     }

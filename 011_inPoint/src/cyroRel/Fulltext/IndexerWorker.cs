@@ -10,11 +10,9 @@ using ElsTransportClient = Elasticsearch.Net.ElasticHttpClient;
 using ElsTransportClient = Elasticsearch.Net.ElasticLowLevelClient;
 #endif
 using Nornenia.API;
-using Nornenia.Application.Management.AssemblyLoad;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.DB.SQLCommon;
 using static Nornenia.NorneniaStopWatch;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.Unify.Common;

@@ -7,15 +7,10 @@ using System.Threading;
 using Nornenia.License;
 using inPoint.Fulltext.Config;
 using System.Runtime.InteropServices;
-using Nornenia.Archive.Common.Search.Computation;
-using Nornenia.Archive.Common.Search;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System.Data;
 using inPoint.Fulltext.API;
-using Nornenia.Archive.Common.Model;
-using Nornenia.Archive.Classes;
 using static Nornenia.Archive.NorneniaConfigSection;
-using Nornenia.IniFiles;
 using Nornenia.Archive.API;
 using Nornenia.Archive;
 

@@ -3,17 +3,12 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using inPoint.Common;
-using inPoint.Common.Backup;
-using inPoint.Common.Cryptography.Helpers;
 using inPoint.Fulltext.API;
-using inPoint.Fulltext.Common.Extraction;
 using inPoint.Fulltext.Config;
 using Elasticsearch.Net;
 using log4net;
 using Nest;
 using Nornenia.Archive;
-using Nornenia.Archive.DDAccess;
-using Nornenia.Archive.NorneniaSearch;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using static Nornenia.NorneniaStopWatch;
 using Nornenia.Unify.Common;
@@ -22,7 +17,6 @@ using Nornenia.Unify.CommonItemURI;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
-using inPoint.Fulltext.Common;
 using System.Xml.Linq;
 
 namespace inPoint.Fulltext

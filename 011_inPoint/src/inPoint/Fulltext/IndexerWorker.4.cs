@@ -618,7 +618,7 @@ namespace inPoint.Fulltext {
 
                             //check unique folders
                             if (log.IsDebugEnabled) {
-                                var key = doc.ItemType == ItemType.File ? (doc.ItemUri.Substring(0, doc.ItemUri.Length - 19)) : doc.ItemUri;
+                                var key = doc.ItemType == ItemType.File.ToString() ? (doc.ItemUri.Substring(0, doc.ItemUri.Length - 19)) : doc.ItemUri;
                                 if (!hashCheck.Contains(key)) {
                                     hashCheck.Add(key);
                                 }

@@ -1,17 +1,12 @@
 using Elasticsearch.Net;
 using inPoint.Common;
-using inPoint.Common.MetaData;
 using inPoint.Fulltext.API;
 using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
-using Nornenia.Database.Entities;
-using Nornenia.Unify.AccessControl;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
-using Nornenia.Unify.Common.Interfaces;
 using Nornenia.Unify.Common.Search;
-using Nornenia.UnifyExtract;
 using Nest;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
@@ -72,7 +67,7 @@ namespace inPoint.Fulltext
         /// index are collected in one list and queue entries to commit in another. Only the
         /// commands are released on Dispose; the connections and transactions are not closed here.
         /// </summary>
-        public class SharedDBCommand : IDisposable
+        public partial class SharedDBCommand : IDisposable
         {
             private static PAUser s_FulltextUser;
 
@@ -527,7 +522,7 @@ namespace inPoint.Fulltext
                 if (itemUri?.IndexOf("link",StringComparison.InvariantCultureIgnoreCase) > 0)
                 {
                     var r = new List<int>();
-                    var uri = new Nornenia.Unify.CommonItemURI.ItemURI(itemUri);
+                    var uri = new ItemURI(itemUri);
                     foreach (var l in uri.Hierarchy.Levels)
                         if (l.IsLink)
                         {

@@ -23,7 +23,10 @@ namespace inPoint.Fulltext.API
         FormatChange = 6,
         AclChange = 7,
         DeleteLink = 8,
-        UpdateField = 9
+        UpdateField = 9,
+        CreateOrUpdate = Index,
+        Restore = LogicalRestore,
+        LinkDelete = DeleteLink
     }
 
     /* IndexActionData Class */

@@ -134,7 +134,7 @@ namespace workplace.AccessControlCommon
     /// </summary>
     [Serializable]
     [DebuggerDisplay("displayName={displayName} ID={ID}")]
-    public class UserGroup : Nornenia.API.Loader.IComponent, IComparable
+    public partial class UserGroup : Nornenia.API.Loader.IComponent, IComparable
     {
         [XmlAttribute]
         public UserType userType; //0 = user, 1 = group

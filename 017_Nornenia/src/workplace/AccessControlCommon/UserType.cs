@@ -17,7 +17,9 @@ namespace workplace.AccessControlCommon
 	/// The different type of user entities.
 	/// </summary>
 	[Serializable]
-	public enum UserType { User = 0, Group = 1, Department = 2, PredefinedGroup = 4, PrivateGroup = 7, UserGroup = Group /* appended for part 001: the group kind under its other name */ }
+	public enum UserType { User = 0, Group = 1, Department = 2, PredefinedGroup = 4, PrivateGroup = 7, UserGroup = Group /* appended for part 001: the group kind under its other name */,
+		// Members below appended for part 028 (usermodule); the numbers are this project's own.
+		Predefined = PredefinedGroup, Tenant = 8, norneniaInternalUser = 9, ldapUser = 10 }
 
 	#endregion
 }

@@ -57,7 +57,19 @@ namespace workplace.AccessControlCommon
         [EnumMember]
         AnyGroup = PublicGroup | PrivateGroup | PredefinedGroup,
         [EnumMember]
-        Any = 255
+        Any = 255,
+        // Members below appended for the callers in 028 (usermodule user and group search); they use the free bits 2 to 8.
+        [EnumMember]
+        TenantGroup = 2,
+        [EnumMember]
+        MyGroup = 4,
+        [EnumMember]
+        DelegatedGroup = 8,
+        /// <summary>Users and every group kind the list query knows.</summary>
+        [EnumMember]
+        SearchAlways = User | TenantGroup | MyGroup | DelegatedGroup,
+        [EnumMember]
+        All = Any
     }
 
     /// <summary>

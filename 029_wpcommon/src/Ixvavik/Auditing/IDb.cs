@@ -33,6 +33,18 @@ namespace Ixvavik.Auditing
         SaveLocaly      = 23,
         LogicalDelete   = 24,
         LogicalRestore  = 25,
+        // Members below appended for the callers in 028 (usermodule); the numbers are this project's own.
+        Deleted                 = 26,
+        UnDeleted               = 27,
+        ChangeProperties        = 28,
+        AuditPropertiesChanged  = 29,
+        UserCreate              = 30,
+        UserModify              = 31,
+        UserDelete              = 32,
+        UserSetDeleted          = 33,
+        UserWriteback           = 34,
+        // Appended for 002 (workplace server logoff audit).
+        UserLogout              = 35,
     }
 
     public enum AuditSource
@@ -57,5 +69,14 @@ namespace Ixvavik.Auditing
         NorneniaNotes        = 50,
         ArchiveWeb      = 100,
         Reminder        = 13,
+        // Members below appended for the callers in 028 (usermodule); the numbers are this project's own.
+        Admin            = 14,
+        UserModule       = 15,
+        UserSource       = 16,
+        GroupManagment   = 17,
+        AccessControlWeb = 18,
+        NORNENIAServer   = 19,
+        // Appended for 002 (workplace server logoff audit).
+        Security         = 20,
     }
 }

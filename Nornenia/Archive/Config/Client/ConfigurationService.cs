@@ -23,9 +23,10 @@ namespace Nornenia.Archive.Config.Client
 
         public string ConfigFile { get; }
 
-        public IList<Archive> GetArchives()
+        /// <summary>The configured archives (a copy of the list; the archive objects are the configuration's own).</summary>
+        public Archive[] GetArchives()
         {
-            return archives.AsReadOnly();
+            return archives.ToArray();
         }
 
         /// <summary>

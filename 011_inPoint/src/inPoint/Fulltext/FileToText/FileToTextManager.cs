@@ -4,6 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.ServiceModel;
+using inPoint.Fulltext.API;
 using inPoint.Fulltext.API.FileToText;
 using inPoint.Fulltext.Config;
 using inPoint.Fulltext.FileToText.Plugins;

@@ -9,9 +9,6 @@ using HierarchyCommon;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
 using Nornenia.Archive.API;
-using Nornenia.Common.Logging;
-using inPoint.Common.Model;
-using inPoint.Common.Ext;
 
 namespace workplace.server.repository {
 	[Serializable]

@@ -6,17 +6,12 @@ using log4net;  //log
 using System.Data;
 
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using NorneniaCommon;
-using NorneniaCommonModule;
 using RepositoryDB;
 
 using HierarchyModule;
 using HierarchyCommon;
-using NorneniaServerModule;
 using Nornenia.API;
 using Nornenia.Security;
-using Nornenia.Exceptions;
-using NorneniaClientCommon.Elements;
 
 namespace workplace.server.repository
 {

@@ -188,6 +188,98 @@ namespace workplace.server.usermodule
 
         #endregion
 
+
+        #region groups
+
+        /// <summary>
+        /// Groups whose logon name, display name or group name contains the search text (ignoring
+        /// case; an empty text matches all), optionally of one tenant. Only active groups are found,
+        /// plus those in the <paramref name="includeDeleted"/> states; the ids in
+        /// <paramref name="includeIds"/> are found whatever their name. Detailed results are
+        /// <see cref="GroupDetails"/> (with the custom properties when asked), the others
+        /// <see cref="PrincipalInfo"/>.
+        /// </summary>
+        private static List<IPrincipalInfo> SearchGroups(bool detailed, string searchcriteria, bool includeCustomFields, int? optionalTenantId,
+            int[] includeIds, UserDeletionState[] includeDeleted, NorneniaDBConnection connection, IDbTransaction transaction)
+        {
+            var result = new List<IPrincipalInfo>();
+            bool withCustom = detailed && includeCustomFields && (customGroupProps?.Count ?? 0) > 0;
+            using (var dbContext = ConfigurationFileManager.CreateOrShareConnection(connection, transaction, false))
+            using (var select = dbContext.Connection.CreateCommand(dbContext.Transaction))
+            {
+                var sb = new System.Text.StringBuilder("select ");
+                sb.Append(detailed ? groupDetailsSQLFields : groupPrincipalInfoSQLFields);
+                if (withCustom)
+                    sb.Append(", " + string.Join(", ", customGroupProps.ConvertAll(c => c.InternalName)));
+                sb.Append(" from " + ConfigurationFileManager.NorneniaDbSchemaDot + "NORNENIA_GROUPREF where ");
+
+                var pattern = "%" + (searchcriteria ?? string.Empty).ToLowerInvariant() + "%";
+                string pName = select.AddParameterIn("search", DbType.String, pattern);
+                sb.Append("(LOWER(DOWNLEVEL_LOGON_NAME) like " + pName + " or LOWER(DISPLAYNAME) like " + pName + " or LOWER(GROUP_NAME) like " + pName);
+                if (includeIds != null)
+                {
+                    int i = 0;
+                    foreach (int id in includeIds)
+                        sb.Append(" or GROUP_ID = " + select.AddParameterIn("inc" + (i++), DbType.Int32, id));
+                }
+                sb.Append(")");
+
+                sb.Append(" and (DELETED = " + select.AddParameterIn("active", DbType.Int32, (int)UserDeletionState.Active));
+                if (includeDeleted != null)
+                {
+                    int i = 0;
+                    foreach (var state in includeDeleted)
+                        sb.Append(" or DELETED = " + select.AddParameterIn("del" + (i++), DbType.Int32, (int)state));
+                }
+                sb.Append(")");
+
+                if (optionalTenantId.HasValue)
+                    sb.Append(" and TENANT_ID = " + select.AddParameterIn("tenant", DbType.Int32, optionalTenantId.Value));
+                sb.Append(" order by DISPLAYNAME");
+
+                select.CommandText = sb.ToString();
+                using (var reader = select.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        if (detailed)
+                            result.Add(CreateGroupDetailsFromReader(reader, withCustom));
+                        else
+                            result.Add(ReadPrincipalInfo(reader, PrincipalType.Group));
+                    }
+                }
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Marks the groups deleted (<paramref name="enable"/> false) or active again (true), in one
+        /// transaction that commits after every group. Predefined and hidden groups are refused.
+        /// </summary>
+        private void DeleteGroups(List<int> groupIds, bool enable, NorneniaDBConnection connection, IDbTransaction transaction)
+        {
+            using (var dbContext = ConfigurationFileManager.CreateOrShareConnection(connection, transaction, true))
+            using (var update = dbContext.Connection.CreateUpdate(dbContext.Transaction, ConfigurationFileManager.NorneniaDbSchemaDot + "NORNENIA_GROUPREF"))
+            {
+                update.AddSet("DELETED", DbType.Int32, enable ? (int)UserDeletionState.Active : (int)UserDeletionState.Deleted);
+                update.AddConditionEqual("GROUP_ID", -1);
+                foreach (var groupId in groupIds)
+                {
+                    var group = FindGroupDetailsById(groupId, dbContext.Connection, dbContext.Transaction);
+                    if (group == null)
+                        throw new GroupNotFoundException("Group (id " + groupId + ") cannot be found.");
+                    if (group.Predefined || group.Hidden)
+                        throw new InvalidOperationException("The group " + group.DisplayName + " is predefined or hidden and is therefore not supposed to be deleted.");
+                    update.SetParamValue("GROUP_ID", groupId);
+                    update.Execute();
+                    Ixvavik.Auditing.DBAuditModule.Write(groupId, Ixvavik.Auditing.AuditSource.Group, Ixvavik.Auditing.Action.Delete, groupId, enable ? "undelete" : "delete", null);
+                }
+                dbContext.Commit();
+            }
+        }
+
+        #endregion
+
         #region readers
 
         /// <summary>

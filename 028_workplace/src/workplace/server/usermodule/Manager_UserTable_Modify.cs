@@ -6,10 +6,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Resources;
 using wpcommon;
-using WPCommon = workplace.AccessControlCommon;
 
 namespace workplace.server.usermodule
 {
+    using WPCommon = workplace.AccessControlCommon;
     public partial class Manager
     {
         /// <summary>
