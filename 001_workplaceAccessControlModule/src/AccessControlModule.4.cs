@@ -325,7 +325,7 @@ namespace workplace.AccessControlModule
 
 		#region Masterdata methods
 
-		internal static Services AccessControlModuleGetServices()
+		internal static HierarchyModule.Services AccessControlModuleGetServices()
 		{
 			var result = HierarchyModule.HierarchyModule.GetServices();
 
@@ -387,7 +387,7 @@ namespace workplace.AccessControlModule
 							foreach (var fieldName in rep.PreprocessedPermStructure.CustomColumns)
 							{
 								//Find, what data type is returned for the custom permission (only for check)
-								var ri = rep.repositoryFieldList.FirstOrDefault(f => f.FieldName == fieldName);
+								var ri = rep.repositoryFieldList.FirstOrDefault(f => f.ColumnName == fieldName);
 								if (ri == null)
 									throw new ApplicationException(String.Format("CustomPermError1", fieldName, rep.repositoryName));
 								// The values come back in the same order as CustomColumns.

@@ -306,7 +306,7 @@ namespace workplace.AccessControlModule
         /// </summary>
         bool AuthorizeFolderHelper(ItemURI itemUri, IEnumerable<ObjectACL> rights, HierarchyInfo hInfo = null)
         {
-            Services hService = HierarchyModule.HierarchyModule.GetServices();
+            HierarchyModule.Services hService = HierarchyModule.HierarchyModule.GetServices();
             int repositoryId;
             if (hInfo == null)
             {
@@ -354,7 +354,7 @@ namespace workplace.AccessControlModule
                 authorizeOps = requireAllRights ? TryAuthorizeDocumentOps.AuthorizeAllRights : TryAuthorizeDocumentOps.AuthorizeAnyRight;
 
             HierarchyInfo hInfo;
-            Services hService = HierarchyModule.HierarchyModule.GetServices();
+            HierarchyModule.Services hService = HierarchyModule.HierarchyModule.GetServices();
             if (user == null)
             {
                 hInfo = hService.GetHierarchy(uriOrLink.HierarchyID);
@@ -760,7 +760,7 @@ namespace workplace.AccessControlModule
             hLevel = null;
             repository = null;
             primaryKeys = null;
-            Services hService = HierarchyModule.HierarchyModule.GetServices();
+            HierarchyModule.Services hService = HierarchyModule.HierarchyModule.GetServices();
             primaryKeys = hService.GetTypedPrimaryKeyValuesForUri(itemUri, didTryAuthorizeDocument, useShareDocument, true);
             foreignKeys = hService.GetTypedForeignKeyValuesForUri(itemUri, didTryAuthorizeDocument, useShareDocument);
             if (itemUri.IsWorkflow)
@@ -1345,7 +1345,7 @@ namespace workplace.AccessControlModule
             bool ruleMatched = false;
 
             HierarchyLevel hLevel;
-            Services hService = HierarchyModule.HierarchyModule.GetServices();
+            HierarchyModule.Services hService = HierarchyModule.HierarchyModule.GetServices();
             List<NameValueEx> primaryKeys = hService.GetTypedPrimaryKeyValuesForUri(uri, uri.HasEid, false, true);
             List<NameValueEx> foreignKeys = hService.GetTypedForeignKeyValuesForUri(uri, uri.HasEid, false);
 
@@ -1864,7 +1864,7 @@ namespace workplace.AccessControlModule
             ObjectInfo objectInfo = null;
             sqlGetPermissionsForRights.Parameters.Clear();
             string sql = "";
-            Services hService = HierarchyModule.HierarchyModule.GetServices();
+            HierarchyModule.Services hService = HierarchyModule.HierarchyModule.GetServices();
             if (repository.repositoryObjectType == RepositoryObjectType.DocumentType)
             {
                 List<NameValueEx> ePks = hService.GetTypedPrimaryKeyValuesForUri(uri, false, true, false);

@@ -8,8 +8,6 @@ using System.Resources;
 using System.Text;
 
 using Nornenia.API;
-using Nornenia.API.Configuration;
-using Nornenia.API.CommandLine;
 
 using Nornenia.Archive;
 using Nornenia.Archive.API;
@@ -155,7 +153,7 @@ namespace workplace.server.docdeskmodule
             }
         }
 
-        public string Id {
+        public string id {
             get { return "myDesk"; } // do we have multiple instances of the module in one hierarchies that needs a special unique ID?
         }
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Nornenia;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
-using workplace.server.accesscontrolmodule;
 
 using Nornenia.API;
 

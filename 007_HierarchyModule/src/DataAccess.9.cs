@@ -31,7 +31,7 @@ namespace HierarchyModule
         /// Column layout of the desktop link table. Each trailing comment gives the column's
         /// database type.
         /// </summary>
-        public class NORNENIA_DESKTOPLINKS : NorneniaDBTableInfo
+        public partial class NORNENIA_DESKTOPLINKS : NorneniaDBTableInfo
         {
             //COLUMNS
             public ColumnInfo LINKID;//NUMBER(18,0)

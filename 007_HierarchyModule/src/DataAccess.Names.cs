@@ -47,5 +47,32 @@ namespace HierarchyModule
             internal const string OBJUNID = "OBJUNID";
             internal const string OBJUNNAME = "OBJUNNAME";
         }
+            /// <summary>
+        /// Names for the hierarchy procedures: parameter names in the style of the other parameters of
+        /// p_Repr_CreateHierarchy, and the owner prefix of the SQL Server procedures.
+        /// </summary>
+        internal static partial class Constants
+        {
+            internal const string _dbo = "dbo.";
+            internal const string HIERARCHYTYPE = "@hierarchyType";
+            internal const string GLOBALSEARCHALLOWED = "@globalSearchAllowed";
+            internal const string INDEXFORFULLTEXT = "@indexForFulltext";
+        }
+
+        /// <summary>Columns of the document repository items (name, link and id of an item); also used as parameter names.</summary>
+        internal static partial class NameOf
+        {
+            internal const string Fld_ITEMNAME = "ITEMNAME";
+            internal const string Fld_LINK_ID = "LINK_ID";
+            internal const string Fld_ITEMID = "ITEMID";
+        }
+
+        /// <summary>Columns of the document repository manager tables (same columns as <see cref="NameOf"/>).</summary>
+        internal static partial class DocRepManagerDBNames
+        {
+            internal const string COL_ITEMNAME = NameOf.Fld_ITEMNAME;
+            internal const string COL_LINK_ID = NameOf.Fld_LINK_ID;
+            internal const string COL_ITEMID = NameOf.Fld_ITEMID;
+        }
     }
 }

@@ -398,7 +398,7 @@ namespace HierarchyModule
                         rep, updateFirst,
                         rights,
                         conn, trans,
-                        startAtIndex: 0);
+                        aclId: 0);
 
                     // The row, the rewritten name, the index requests and the rights become
                     // visible together here.

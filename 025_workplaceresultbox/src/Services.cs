@@ -6,6 +6,7 @@ using SearchBoxCommon;
 using System;
 using System.Web;
 using Nornenia;
+using WPCommon;
 
 namespace workplace.resultbox
 {

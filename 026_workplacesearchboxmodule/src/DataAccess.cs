@@ -13,8 +13,7 @@ using Nornenia.Forms;
 
 using wpcommon;
 using workplace.AccessControlCommon;
-using workplace.HierarchyCommon;
-using workplace.SearchBoxCommon;
+using SearchBoxCommon;
 
 namespace workplace.searchboxmodule
 {

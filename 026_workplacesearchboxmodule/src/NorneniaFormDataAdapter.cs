@@ -16,7 +16,7 @@ using wpcommon;
 
 namespace workplace.searchboxmodule
 {
-    public class NorneniaFormDataAdapter : IDataAdapter
+    public class NorneniaFormDataAdapter : Nornenia.Forms.IDataAdapter
     {
         protected BaseFormData Form;
 

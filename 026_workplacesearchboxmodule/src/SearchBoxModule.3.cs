@@ -16,12 +16,9 @@ using log4net;
 using Nornenia.API;
 using Nornenia.DB;
 using Nornenia.Security;
-using searchboxmodule.API;
 using SearchBoxCommon;
-using workplace.accesscontrolmodule.API;
-using workplace.hierarchymodule.API;
 using workplace.plugin;
-using workplace.wpcommon.communication;
+using wpcommon.communication;
 using FieldType = Nornenia.DB.DBAccess.FieldType;
 
 namespace workplace.searchboxmodule

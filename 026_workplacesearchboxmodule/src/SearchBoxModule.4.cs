@@ -12,17 +12,14 @@ using workplace.plugin;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System.Runtime.Serialization;
 using System.Collections.Specialized;
-using Nornenia.Data.DataCommon;
 using SearchBoxCommon;
 using System.Collections;
 using System.Text.RegularExpressions;
 using System.Globalization;
-using Nornenia.Common.Security;
 using WPCommon;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using HierarchyCommon;
-using Nornenia.Data.Backup.UIHints;
 
 namespace workplace.searchboxmodule
 {

@@ -16,21 +16,12 @@ using Nornenia.DB;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms;
 using Nornenia.Security;
-using Nornenia.Util;
-using Nornenia.DB.Models;
-using Nornenia.DB.QueryBuilder;
 using HierarchyCommon;
 using HierarchyModule;
 using SearchBoxCommon;
 using wpcommon;
-using wpcommon.configuration;
-using wpcommon.interaction;
-using workplace.hierarchymodule;
 
 using wpcommon.communication;
-using wpcommon.searchbox;
-using wpcommon.hierarchy;
-using workplace.accesscontrolmodule;
 
 using workplace.plugin;
 

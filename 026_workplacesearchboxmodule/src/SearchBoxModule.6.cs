@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using workplace.plugin;
-using workplace.common;
 using System.Resources;
 using System.Reflection;
 using Nornenia;

@@ -1,5 +1,4 @@
 using Nornenia.API;
-using Nornenia.API.Forms;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using log4net;
 using Nornenia.Forms;
@@ -13,12 +12,9 @@ using System.Text;
 using WPCommon;
 using wpcommon;
 using wpcommon.communication;
-using wpcommon.dataaccess;
 using workplace.plugin;
 using System.Data.Common;
 using Nornenia.Common;
-using Nornenia.API.Archive.Forms;
-using AccessControlCommon;
 
 namespace workplace.searchboxmodule
 {

@@ -13,7 +13,6 @@ using wpcommon.communication;
 
 using log4net;
 
-using Common;
 using Nornenia.API;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia; using static Nornenia.NorneniaStopWatch;

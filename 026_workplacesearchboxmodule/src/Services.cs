@@ -10,14 +10,8 @@ using Nornenia.Forms;
 
 using log4net;
 using wpcommon;
-using cgCommon;
-using DataSession;
 using SearchBoxCommon;
-using WPCommon.Common;
-using WPCommon.Interfaces;
-using SearchBoxCommon.View;
 using HierarchyCommon;
-using HierarchyCommon.Forms;
 using workplace.AccessControlCommon;
 using System.Collections;
 using System.Resources;

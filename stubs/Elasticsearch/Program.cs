@@ -5,7 +5,7 @@
 // exists, range, ids queries; from/size; sort; _source includes/excludes; terms aggregations) and
 // _cat/indices. Documents are kept in memory for the life of the process.
 //
-// Start: mono ElasticStub.exe [--port 9200] [--host 127.0.0.1]; it prints "Server running OK <url>".
+// Start: mono ElasticStub.exe [--port 9200] [--host 127.0.0.1] [--log requests.log]; it prints "Server running OK <url>".
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -51,6 +51,7 @@ namespace ElasticStub
         static readonly object sync = new object();
         static string host = "127.0.0.1";
         static int port = 9200;
+        static TextWriter log;
 
         public static int Main(string[] args)
         {
@@ -58,6 +59,7 @@ namespace ElasticStub
             {
                 if (args[i] == "--port") port = int.Parse(args[i + 1]);
                 if (args[i] == "--host") host = args[i + 1];
+                if (args[i] == "--log") log = new StreamWriter(args[i + 1], true);
             }
             var listener = new HttpListener();
             listener.Prefixes.Add($"http://{host}:{port}/");
@@ -87,6 +89,8 @@ namespace ElasticStub
             {
                 string text = ReadBody(ctx.Request);
                 string path = ctx.Request.Url.AbsolutePath;
+                if (log != null)
+                    lock (log) { log.WriteLine(ctx.Request.HttpMethod + " " + ctx.Request.Url.PathAndQuery + "\n" + text); log.Flush(); }
                 lock (sync)
                 {
                     body = Route(ctx.Request.HttpMethod, Uri.UnescapeDataString(path).Trim('/'), ctx.Request.QueryString, text, out status);

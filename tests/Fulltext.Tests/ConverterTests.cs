@@ -124,7 +124,7 @@ namespace Fulltext.Tests
             string pdf = Path.Combine(dir, "a.pdf");
             File.WriteAllBytes(pdf, builder.Build());
 
-            int port = TestEnv.FreePort();
+            int port = TestEnv.FreeShortPort();
             var c = new PdfBox();
             c.Init(new Dictionary<string, string>
             {

@@ -31,6 +31,19 @@ namespace Fulltext.Tests
             return port;
         }
 
+        /// <summary>A free port below 32768 (the PdfBox converter reads its ports as Int16).</summary>
+        public static int FreeShortPort()
+        {
+            var random = new Random();
+            for (int i = 0; i < 100; i++)
+            {
+                int port = random.Next(20000, 32000);
+                if (Nornenia.Utils.Helper.PortIsFree(port))
+                    return port;
+            }
+            throw new InvalidOperationException("no free port");
+        }
+
         /// <summary>A configuration file with the fulltext section (converters, one indexer) and the archive section.</summary>
         public static string WriteConfig(string tempDir, string indexUrl, string indexName)
         {
@@ -105,13 +118,17 @@ namespace Fulltext.Tests
         public ElasticFixture()
         {
             int port = TestEnv.FreePort();
-            process = TestEnv.StartMono(Path.Combine(TestEnv.Dir, "ElasticStub.exe"), "--port " + port);
+            LogFile = Path.Combine(Path.GetTempPath(), "elastic-stub-" + port + ".log");
+            process = TestEnv.StartMono(Path.Combine(TestEnv.Dir, "ElasticStub.exe"), "--port " + port + " --log \"" + LogFile + "\"");
             if (!TestEnv.WaitForLine(process, "Server running OK", TimeSpan.FromSeconds(30)))
                 throw new InvalidOperationException("The Elasticsearch stand-in did not start: " + process.StandardError.ReadToEnd());
             Url = "http://127.0.0.1:" + port;
         }
 
         public string Url { get; }
+
+        /// <summary>The stand-in's request log (method, path and body of each request).</summary>
+        public string LogFile { get; }
 
         public void Dispose()
         {

@@ -5,8 +5,6 @@ namespace Ixvavik
     using System.Collections;
     using System.Data;
     using System.Threading;
-    using workplace.server.archivemodule;
-    using workplace.server.objectmodule;
     using wpcommon;
 
     /// <summary>

@@ -1,0 +1,75 @@
+using System;
+using System.Collections.Generic;
+using Nornenia.API;
+using SearchBoxCommon;
+using workplace.resultbox;
+using wpcommon.communication;
+using Xunit;
+
+namespace ServerModules.Tests
+{
+    /// <summary>Result box (025): the searches it sends up the module chain and what it keeps per session.</summary>
+    public class ResultBoxModuleTests
+    {
+        /// <summary>Stands for the search engine above the result box: keeps the message and answers with a result.</summary>
+        private class Upstream : IModuleProcessing
+        {
+            public List<Message> Received = new List<Message>();
+
+            protected override void UpstreamWork(ref Message m)
+            {
+                Received.Add(m);
+                m.Payload = new Ixvavik.Result();
+            }
+
+            protected override void DownstreamWork(ref Message m)
+            {
+            }
+        }
+
+        [Fact]
+        public void GetResultByPathSplitsTheSortOrderAndSendsTheSearchUpstream()
+        {
+            ResultBoxModule module = new ResultBoxModule();
+            Upstream upstream = new Upstream();
+            module.SetUpstreamOut(upstream);
+            NorneniaUserId user = new NorneniaUserId(5);
+
+            Assert.NotNull(module.getresultbypath(user, "s1", "0.1.2", ResultContent.Flat, "name+DESC"));
+            module.getresultbypath(user, "s1", "0.1.3", ResultContent.Result, "date");
+            // An empty path sends nothing and gives no result.
+            Assert.Null(module.getresultbypath(user, "s1", "", ResultContent.Result, "date"));
+
+            Assert.Equal(2, upstream.Received.Count);
+            Message first = upstream.Received[0];
+            SearchContent sc = Assert.IsType<SearchContent>(first.Payload);
+            Assert.Equal("0.1.2", sc.Path);
+            Assert.Equal("name", sc.orderKidsBy);
+            Assert.False(first.ChangeSortOrder);
+            Assert.Equal(ResultContent.Flat, first.Resultcontent);
+            Assert.Equal("Results", first.Origin);
+
+            Message second = upstream.Received[1];
+            Assert.Equal("date", ((SearchContent)second.Payload).orderKidsBy);
+            Assert.True(second.ChangeSortOrder);
+        }
+
+        [Fact]
+        public void NotesAreInsertedOnceAndThenUpdated()
+        {
+            ResultBoxModule module = new ResultBoxModule();
+            ItemURI item = new ItemURI("nornenia-item://hierarchy=1@path=2$5@eid=0.3.1." + Guid.NewGuid().ToString("N"));
+            Assert.Null(module.GetItemNotes(item));
+
+            ItemNotes notes = new ItemNotes();
+            notes.total_comment = 1;
+            Assert.True(module.SaveItemNotes(item, notes));
+            notes.total_comment = 2;
+            Assert.True(module.SaveItemNotes(item, notes));
+
+            Assert.Equal(2, module.GetItemNotes(item).total_comment);
+            // Updating notes that were never saved changes nothing.
+            Assert.False(module.UpdateItemNotes(new ItemURI("nornenia-item://hierarchy=1@path=2$5@eid=0.3.1.missing" + Guid.NewGuid().ToString("N")), notes));
+        }
+    }
+}
