@@ -23,12 +23,13 @@ for dll in tests/*/bin/Release/*.Tests.dll; do
 done
 python3 - "$results" <<'PY' || status=1
 import glob, sys, xml.etree.ElementTree as ET
-passed = failed = 0
+passed = failed = skipped = 0
 for f in glob.glob(sys.argv[1] + "/*.xml"):
     for a in ET.parse(f).getroot().iter("assembly"):
         passed += int(a.get("passed", 0))
         failed += int(a.get("failed", 0)) + int(a.get("errors", 0))
-print("%d passed, %d failed" % (passed, failed))
+        skipped += int(a.get("skipped", 0))
+print("%d passed, %d failed, %d skipped" % (passed, failed, skipped))
 sys.exit(1 if failed or not passed else 0)
 PY
 exit $status

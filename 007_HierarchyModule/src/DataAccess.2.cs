@@ -321,7 +321,7 @@ namespace HierarchyModule
 					{
 						if (!status.HasValue)
 						{
-							HierarchyInfo hierarchy = wpcommon.HierarchyModule.GetServices().GetHierarchy(hierarchyID);
+							HierarchyInfo hierarchy = HierarchyModule.GetServices().GetHierarchy(hierarchyID);
 							status = hierarchy.State;
 						}
 

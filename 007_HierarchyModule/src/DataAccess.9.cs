@@ -63,7 +63,7 @@ namespace HierarchyModule
         /// <summary>
         /// Lock information for locked Documents
         /// </summary>
-        public class DocLockInfo
+        public partial class DocLockInfo
         {
             #region Members
             /// <summary>

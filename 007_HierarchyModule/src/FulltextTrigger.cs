@@ -325,6 +325,11 @@ namespace HierarchyModule
 			LinkTable = 1,
 			ArchiveUnit = 2,
 			PermTable = 3,
+			// Appended for the callers in this part; the numbers are this project's own.
+			Undefined = 4,
+			PermTreeMasterView = 5,
+			WholeRepository = 6,
+			ArchiveBlock = 7,
 		}
 		
 		/// <summary>

@@ -444,7 +444,7 @@ namespace HierarchyModule
             // Four PARAM_SEPARATORs are inserted right after the root. The result is compared
             // against DESKTOP_NAME, and links whose name has this form are counted.
             string forDesktopInsert = uriToResolve.Insert(rootLength,
-                    ItemURI.PARAM_SEPARATOR + ItemURI.PARAM_SEPARATOR + ItemURI.PARAM_SEPARATOR
+                    "" + ItemURI.PARAM_SEPARATOR + ItemURI.PARAM_SEPARATOR + ItemURI.PARAM_SEPARATOR
                     + ItemURI.PARAM_SEPARATOR
                     );
 

@@ -201,7 +201,7 @@ namespace HierarchyModule
 		}
 
 		/// <returns>True if entry was updated.</returns>
-		private bool SetItemDeletedFlag(NorneniaDBConnection conn, IDbTransaction dbTrn, global::Nornenia.Unify.CommonItemURI.ItemURI itemUri, bool setInactive)
+		private bool SetItemDeletedFlag(NorneniaDBConnection conn, IDbTransaction dbTrn, global::Nornenia.API.ItemURI itemUri, bool setInactive)
 		{
 			const int EidCount = 1;
 			// Only single-eid URIs are handled; a null URI or one without an eid throws here, so

@@ -6,6 +6,11 @@ namespace Nornenia.API
     public enum FolderFields : int 
     { 
         WEBDAVNAME = 0,
-        NORNENIA_SHARE_ID = 1
+        NORNENIA_SHARE_ID = 1,
+        // Appended for the callers in part 003 (docdeskmodule). The names are used as column names
+        // (ToString()), so each has a value of its own.
+        Id = 2,
+        Deleted = 3,
+        GlobalNorneniaFullPath = 4
     }
 }

@@ -18,7 +18,7 @@ namespace workplace.searchboxmodule
     /// <summary>
     /// The source and arguments are passed to the base exception unchanged.
     /// </summary>
-    public AssignedUsers2FormException(object source, object[] args) : base (source, args) {}
+    public AssignedUsers2FormException(object source, params object[] args) : base (source, args) {}
 
     /// <summary>
     /// Needed so deserialization can rebuild the exception.

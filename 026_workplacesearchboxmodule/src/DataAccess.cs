@@ -13,6 +13,7 @@ using Nornenia.Forms;
 
 using wpcommon;
 using workplace.AccessControlCommon;
+using HierarchyCommon;
 using SearchBoxCommon;
 
 namespace workplace.searchboxmodule
@@ -20,7 +21,7 @@ namespace workplace.searchboxmodule
     /// <summary>
     /// Clase que realiza todas las llamadas necesarias para acceder a la BD
     /// </summary>
-    public class DataAccess
+    public partial class DataAccess
     {
         /// <summary>
         /// Estas son las columnas de la tabla de formularios de UP. Si se añaden columnas,

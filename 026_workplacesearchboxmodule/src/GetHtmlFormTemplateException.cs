@@ -30,7 +30,7 @@ namespace workplace.searchboxmodule
     /// <summary>
     /// The source and arguments go to the base exception unchanged, which decides how to use them.
     /// </summary>
-    public GetHtmlFormTemplateException(object source, object[] args) : base (source, args) {}
+    public GetHtmlFormTemplateException(object source, params object[] args) : base (source, args) {}
 
   }
 }

@@ -17,7 +17,7 @@ namespace workplace.searchboxmodule
     /// <summary>
     /// The source and arguments are passed to the base exception unchanged.
     /// </summary>
-    public GetSearchFormException(object source, object[] args) : base (source, args) {}
+    public GetSearchFormException(object source, params object[] args) : base (source, args) {}
 
     /// <summary>
     /// Needed so deserialization can rebuild the exception.

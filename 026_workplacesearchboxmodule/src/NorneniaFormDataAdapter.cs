@@ -10,6 +10,7 @@ using Nornenia.Forms;
 using Nornenia.Forms.Controls;
 using Nornenia.Forms.Search;
 using workplace.searchboxmodule.NorneniaFTSearchService;
+using SearchOperator = workplace.searchboxmodule.NorneniaFTSearchService.SearchOperator;
 using wpcommon;
 
 #endregion

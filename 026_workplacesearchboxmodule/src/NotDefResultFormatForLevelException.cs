@@ -31,7 +31,7 @@ namespace workplace.searchboxmodule
     /// <summary>
     /// The source and arguments are passed to the base exception without checks.
     /// </summary>
-    public NotDefResultFormatForLevelException(object source, object[] args) : base (source, args) {}
+    public NotDefResultFormatForLevelException(object source, params object[] args) : base (source, args) {}
 
   }
 }

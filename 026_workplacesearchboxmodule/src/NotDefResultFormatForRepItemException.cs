@@ -31,7 +31,7 @@ namespace workplace.searchboxmodule
     /// <summary>
     /// The source and arguments are passed to the base exception without checks.
     /// </summary>
-    public NotDefResultFormatForRepItemException(object source, object[] args) : base (source, args) {}
+    public NotDefResultFormatForRepItemException(object source, params object[] args) : base (source, args) {}
 
   }
 }

@@ -62,8 +62,8 @@ namespace workplace.searchboxmodule
 				if (control.repositoryFieldID == fieldID)
 				{
 					sortedFieldCaption = control.caption;
-					isLookupDateField = (control.formControlType == SearchBoxCommon.FormControlType.SEARCH_TEXT_LOOKUPDATE_FIELDCONTROL)
-						|| (control.formControlType == SearchBoxCommon.FormControlType.SEARCH_TEXT_LOOKUPDATERANGE_FIELDCONTROL);
+					isLookupDateField = (control.formControlType == SearchBoxCommon.FormControlType2.SEARCH_TEXT_LOOKUPDATE_FIELDCONTROL)
+						|| (control.formControlType == SearchBoxCommon.FormControlType2.SEARCH_TEXT_LOOKUPDATERANGE_FIELDCONTROL);
 					if (isLookupDateField)
 					{
 						prefix = " ListDates";
@@ -73,10 +73,10 @@ namespace workplace.searchboxmodule
 						prefix = " Item";
 					}
 
-					if (form.FormType == SearchBoxCommon.FormType.PALMSAVETASKMONITORING ||
-						form.FormType == SearchBoxCommon.FormType.PALMSAVEENVISION ||
-						form.FormType == SearchBoxCommon.FormType.PALMOVERVIEW ||
-						form.FormType == SearchBoxCommon.FormType.SECURITY
+					if (form.FormType == SearchBoxCommon.FormType2.PALMSAVETASKMONITORING ||
+						form.FormType == SearchBoxCommon.FormType2.PALMSAVEENVISION ||
+						form.FormType == SearchBoxCommon.FormType2.PALMOVERVIEW ||
+						form.FormType == SearchBoxCommon.FormType2.SECURITY
 						)
 					{
 						// For example, a non-lookup control with column "Name" gives " Item.Name"
@@ -128,7 +128,7 @@ namespace workplace.searchboxmodule
 
 					// These four form types have no level in their column path. All others put the
 					// levelID between the alias and the column.
-					if (form.FormType == SearchBoxCommon.FormType.PALMSAVETASKMONITORING || form.FormType == SearchBoxCommon.FormType.PALMSAVEENVISION || form.FormType == SearchBoxCommon.FormType.PALMOVERVIEW || form.FormType == SearchBoxCommon.FormType.SECURITY)
+					if (form.FormType == SearchBoxCommon.FormType2.PALMSAVETASKMONITORING || form.FormType == SearchBoxCommon.FormType2.PALMSAVEENVISION || form.FormType == SearchBoxCommon.FormType2.PALMOVERVIEW || form.FormType == SearchBoxCommon.FormType2.SECURITY)
 					{
 						ssFilter += on + "." + control.columnName + "=";
 						ssFilter += on + "." + control.columnName + "'";
@@ -165,7 +165,7 @@ namespace workplace.searchboxmodule
 		/// <summary>
 		/// Returns a List of Repository fields
 		/// </summary>
-		public System.Collections.Generic.List<string> GetRepositoryFormFields(int repositoryID, int hierarchyId, int levelID, SearchBoxCommon.FormType formType)
+		public System.Collections.Generic.List<string> GetRepositoryFormFields(int repositoryID, int hierarchyId, int levelID, SearchBoxCommon.FormType2 formType)
 		{
 			System.Collections.Generic.List<string> resultFormat = new System.Collections.Generic.List<string>();
 			// A saved form for the repository takes precedence. The column list only comes from

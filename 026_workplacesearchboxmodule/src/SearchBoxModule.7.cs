@@ -1,4 +1,3 @@
-using AccessControlModule;
 using HierarchyCommon;
 using HierarchyModule;
 using Nornenia.API;

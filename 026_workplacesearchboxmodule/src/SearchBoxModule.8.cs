@@ -249,16 +249,16 @@ namespace workplace.searchboxmodule
                             // fields, and the field's own ColumnName is what gets quoted into
                             // ORDER BY, so only known columns reach the SQL.
                             var sortField = repository.repositoryFieldList.FirstOrDefault(repositoryField =>
-                                repositoryField.ColumnName.Equals(sortOption.Column, StringComparison.OrdinalIgnoreCase));
+                                repositoryField.ColumnName.Equals(sortOption.ColumnName, StringComparison.OrdinalIgnoreCase));
 
                             // An unknown sort column throws instead of being skipped.
                             if (sortField == null)
                             {
                                 throw new ApplicationException(string.Format(Res.BoxView_LookupGetCollections_RepositoryFieldNotFound,
-                                    repository.repositoryID, sortOption.Column));
+                                    repository.repositoryID, sortOption.ColumnName));
                             }
 
-                            return cmd.QuoteName(sortField.ColumnName) + " " + (sortOption.SortDirection == SortDirection.Desc
+                            return cmd.QuoteName(sortField.ColumnName) + " " + (sortOption.SortDirection == System.ComponentModel.ListSortDirection.Descending
                                        ? "desc"
                                        : "asc");
                         }));

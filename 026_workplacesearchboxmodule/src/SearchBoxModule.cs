@@ -281,7 +281,7 @@ namespace workplace.searchboxmodule
 			SearchFormList sflist = new SearchFormList();
 
 			// This connection comes from _dataaccess, so it works only after initialized has run.
-			using (NorneniaDBConnection con = this._dataaccess.NorneniaDBconnection())
+			using (NorneniaDBConnection con = this._dataaccess.NorneniaConnect())
 			{
 				Logger.Log.Info(Properties.Resources.String71);
 

@@ -26,7 +26,7 @@ namespace Nornenia.Archive
         public short ArchiveUnit { get; private set; }
 
         [DataMember]
-        public string DocID { get; private set; }
+        public string DocID { get; set; }
 
         public EID()
         {

@@ -48,7 +48,15 @@ namespace Nornenia.DB
 
             public void SetParameter(string name, object value) => SetParamValue(name, value);
 
-            public object GetParameterValue(string name) => GetParamValue(name);
+            /// <summary>
+            /// The value of a parameter as text (invariant culture); null when it is null or DBNull. Callers
+            /// read procedure outputs with it (a table name, or a number through Convert.ToInt32).
+            /// </summary>
+            public string GetParameterValue(string name)
+            {
+                object value = GetParamValue(name);
+                return value == null ? null : Convert.ToString(value, System.Globalization.CultureInfo.InvariantCulture);
+            }
 
             /// <summary>Runs the command and returns the number of rows it touched.</summary>
             public int Execute() => ExecuteNonQuery();

@@ -29,7 +29,30 @@ namespace HierarchyCommon
         // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
         [EnumMember] Structure = 6,
         [EnumMember] DocumentStructure = 7,
-        [EnumMember] ArchiveTreeStructure = 8
+        [EnumMember] ArchiveTreeStructure = 8,
+        // Appended for the callers in part 003 (docdeskmodule): hierarchies over file-system folders.
+        [EnumMember] FileSystem = 9,
+        // Appended for the callers in part 007 (HierarchyModule). Stored by name (HIERARCHYTYPE column);
+        // NONE is the "not set" spelling and ARCHIVE/Archive name one type.
+        [EnumMember] NONE = NotSet,
+        [EnumMember] Folder = 10,
+        [EnumMember] Workspace = 11,
+        [EnumMember] Site = 12,
+        [EnumMember] ARCHIVE = 13,
+        [EnumMember] Archive = ARCHIVE,
+        [EnumMember] ArchiveObject = 14,
+        [EnumMember] COLLABORATION = 15,
+        [EnumMember] DOCUMENT_FIRST = 16,
+        [EnumMember] DispatcherLog = 17,
+        [EnumMember] EmailDispatcherLog = 18,
+        [EnumMember] INFO = 19,
+        [EnumMember] List = 20,
+        [EnumMember] LoadedFiles = 21,
+        [EnumMember] LogArchive = 22,
+        [EnumMember] MainDetail = 23,
+        [EnumMember] RepStructConfigurableDoc = 24,
+        [EnumMember] RepStructConfigurableFld = 25,
+        [EnumMember] RepStructUnconfigurableDoc = 26
     }
 
     /// <summary>
@@ -53,7 +76,17 @@ namespace HierarchyCommon
         Document = 3,
         ArchiveUnit = 4,
         // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
-        DocumentLevel = 5
+        DocumentLevel = 5,
+        // Appended for the callers in part 007 (HierarchyModule). The level spellings name the types the
+        // repository setter assigns (Folder, Document, ArchiveUnit); object levels are Item levels and
+        // inner levels are document levels that hold further levels.
+        FOLDER_LEVEL = Folder,
+        FolderLevel = Folder,
+        DOCUMENT_LEVEL = Document,
+        InnerLevel = Document,
+        ArchiveLevel = ArchiveUnit,
+        OBJECT_LEVEL = Item,
+        MasterData = 6
     }
 
     /// <summary>
@@ -145,7 +178,42 @@ namespace HierarchyCommon
         [EnumMember] BulkDocument = 38,
         [EnumMember] Unmanaged = 39,
         [EnumMember] LocatorDefinition = 40,
-        [EnumMember] RegistryDefinition = 41
+        [EnumMember] RegistryDefinition = 41,
+        // Appended for the callers in part 026 (searchboxmodule); the numbers are this project's own.
+        [EnumMember] LookupItem = 42,
+        [EnumMember] File = 43,
+        [EnumMember] FileInfo = 44,
+        [EnumMember] Dokument = 45,
+        [EnumMember] Smail = 46,
+        // Appended for the callers in part 003 (docdeskmodule): document repositories.
+        [EnumMember] Docs = 47,
+        // Appended for the callers in part 007 (HierarchyModule); the numbers are this project's own.
+        [EnumMember] ArchiveObjectProcessDoc = 48,
+        [EnumMember] ArchiveObjectTableDoc = 49,
+        [EnumMember] ArchiveView = 50,
+        [EnumMember] Category = 51,
+        [EnumMember] Desktop = 52,
+        [EnumMember] DocTemplate = 53,
+        [EnumMember] DocTemplateFolder = 54,
+        [EnumMember] DocTemplateTable = 55,
+        [EnumMember] DocTemplateView = 56,
+        [EnumMember] DocTemplatesChild = 57,
+        [EnumMember] DocTemplatesParent = 58,
+        [EnumMember] H12Document = 59,
+        [EnumMember] Hierarchy = 60,
+        [EnumMember] Individual = 61,
+        [EnumMember] IndividualFromLink = 62,
+        [EnumMember] Link = 63,
+        [EnumMember] LinkCustom = 64,
+        [EnumMember] LinkedDocument = 65,
+        [EnumMember] MasterItem = 66,
+        [EnumMember] ObjHierDocRef = 67,
+        [EnumMember] ObjHierFolder = 68,
+        [EnumMember] ObjHierView = 69,
+        [EnumMember] ReportDocument = 70,
+        [EnumMember] ReportSelection = 71,
+        [EnumMember] RepositoryTable = 72,
+        [EnumMember] RepositoryView = 73
     }
 
     /// <summary>
@@ -279,7 +347,15 @@ namespace HierarchyCommon
         [EnumMember] DocumentManagerSecurityWithOptimization = 19,
         // Appended for the callers in part 023 (RepositoryDB); the numbers are this project's own.
         [EnumMember] CustomPerms1 = 20,
-        [EnumMember] NoSecurity = 21
+        [EnumMember] NoSecurity = 21,
+        // Appended for the callers in part 007 (HierarchyModule); the numbers are this project's own.
+        [EnumMember] ArchiveUnit = 22,
+        [EnumMember] LowerModule = 23,
+        [EnumMember] ProcessedPermTable = 24,
+        [EnumMember] RepositorySecurityModeNone = 25,
+        [EnumMember] RepositorySecurityModeTable = 26,
+        [EnumMember] RootFieldOnly = 27,
+        [EnumMember] SecuredByPermTable = 28
     }
 
     ///<summary>

@@ -81,7 +81,12 @@ namespace HierarchyCommon
 
         // Appended for the callers in part 023 (RepositoryDB): the phase in which a repository's
         // query is built (e.g. "Preprocessed1").
-        QueryCreationPhase = 20
+        QueryCreationPhase = 20,
+        // Appended for the callers in part 026 (searchboxmodule): sort column, sort direction and
+        // contains-search setting of a lookup table.
+        SortColumn = 21,
+        SortDirection = 22,
+        ContainsSearch = 23
 
     }
 

@@ -18,7 +18,7 @@ using wpcommon;
 namespace HierarchyCommon
 {
     [Serializable, DebuggerDisplay("repid={repositoryID} name={repositoryName}")]
-    public class Repository : IComponent
+    public partial class Repository : IComponent
 	{
 		#region Constructor, destructor & operators
 

@@ -11,7 +11,7 @@ namespace HierarchyCommon
     /// which InternalID joins with '+'.
     /// </summary>
     [Serializable]
-    public class RepositoryField : AbstractRepositoryField, IComponent
+    public partial class RepositoryField : AbstractRepositoryField, IComponent
     {
         private DependentObjectList dependentObjects = null;
 

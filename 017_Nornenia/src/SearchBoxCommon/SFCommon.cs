@@ -101,7 +101,17 @@ namespace SearchBoxCommon
 			TextBox = 5,
 			DropDown = 6,
 			DropDownList = 7,
-			Hidden = 8
+			Hidden = 8,
+			// Appended for the callers in part 026 (searchboxmodule); the numbers are this project's own.
+			Textbox = TextBox,
+			Combobox = 9,
+			Lookup = 10,
+			SingleLineText = 11,
+			Hierarchy = 12,
+			HierarchyLookUpPopUp = 13,
+			HierarchyLookUpList = 14,
+			SEARCH_TEXT_LOOKUPDATE_FIELDCONTROL = 15,
+			SEARCH_TEXT_LOOKUPDATERANGE_FIELDCONTROL = 16
 		}
 
 		/// <summary>
@@ -123,7 +133,37 @@ namespace SearchBoxCommon
 			SavedSearchform = 7,
 			RecentQueryForm = 8,
 			HiddenSearchForm = 9,
-			IP_SearchForm = 10
+			IP_SearchForm = 10,
+			// Appended for the callers in part 003 (docdeskmodule): the document form (own number, kept apart from
+			// the names above because form types are stored by name).
+			Document = 100,
+			// Appended for the callers in part 026 (searchboxmodule); the numbers are this project's own.
+			Repository = 11,
+			SearchForm = 12,
+			Lookup = 13,
+			Spatial = 14,
+			SearchTask = 15,
+			SearchTaskForLookup = 16,
+			Hierarchy = 17,
+			Edit = 18,
+			Fulltext = 19,
+			Classification = 20,
+			DocumentProperty = 21,
+			WorkflowSearch = 22,
+			NotNamedSearch = 23,
+			Hidden = 24,
+			HiddenPublished = 25,
+			Published = 26,
+			Predefined = 27,
+			RecentQuery = 28,
+			RecentQueries = 29,
+			Storage = 30,
+			SearchFormBackup = 31,
+			SearchFormMask = 32,
+			PALMSAVETASKMONITORING = 33,
+			PALMSAVEENVISION = 34,
+			PALMOVERVIEW = 35,
+			SECURITY = 36
 		}
 
 		/// <summary>

@@ -192,6 +192,59 @@ namespace SearchBoxCommon
             return FormType2.HiddenSearchForm;
           case "ip_search_form":
             return FormType2.IP_SearchForm;
+          // Appended for the form types of part 026 (searchboxmodule): the stored text is the lower-case name (Classification: "classificationsearch").
+          case "repository":
+            return FormType2.Repository;
+          case "searchform":
+            return FormType2.SearchForm;
+          case "lookup":
+            return FormType2.Lookup;
+          case "spatial":
+            return FormType2.Spatial;
+          case "searchtask":
+            return FormType2.SearchTask;
+          case "searchtaskforlookup":
+            return FormType2.SearchTaskForLookup;
+          case "hierarchy":
+            return FormType2.Hierarchy;
+          case "edit":
+            return FormType2.Edit;
+          case "fulltext":
+            return FormType2.Fulltext;
+          case "classificationsearch":
+            return FormType2.Classification;
+          case "documentproperty":
+            return FormType2.DocumentProperty;
+          case "workflowsearch":
+            return FormType2.WorkflowSearch;
+          case "notnamedsearch":
+            return FormType2.NotNamedSearch;
+          case "hidden":
+            return FormType2.Hidden;
+          case "hiddenpublished":
+            return FormType2.HiddenPublished;
+          case "published":
+            return FormType2.Published;
+          case "predefined":
+            return FormType2.Predefined;
+          case "recentquery":
+            return FormType2.RecentQuery;
+          case "recentqueries":
+            return FormType2.RecentQueries;
+          case "storage":
+            return FormType2.Storage;
+          case "searchformbackup":
+            return FormType2.SearchFormBackup;
+          case "searchformmask":
+            return FormType2.SearchFormMask;
+          case "palmsavetaskmonitoring":
+            return FormType2.PALMSAVETASKMONITORING;
+          case "palmsaveenvision":
+            return FormType2.PALMSAVEENVISION;
+          case "palmoverview":
+            return FormType2.PALMOVERVIEW;
+          case "security":
+            return FormType2.SECURITY;
           default:
             throw new Exception("Method:GetFormTypeFromString(): Shouldn't have got to this point: type=" + formType + "unknown");
         };
@@ -224,6 +277,59 @@ namespace SearchBoxCommon
           return "hiddensearchform";
         case FormType2.IP_SearchForm:
           return "ip_search_form";
+        // Appended for the form types of part 026 (searchboxmodule): the stored text is the lower-case name (Classification: "classificationsearch").
+        case FormType2.Repository:
+          return "repository";
+        case FormType2.SearchForm:
+          return "searchform";
+        case FormType2.Lookup:
+          return "lookup";
+        case FormType2.Spatial:
+          return "spatial";
+        case FormType2.SearchTask:
+          return "searchtask";
+        case FormType2.SearchTaskForLookup:
+          return "searchtaskforlookup";
+        case FormType2.Hierarchy:
+          return "hierarchy";
+        case FormType2.Edit:
+          return "edit";
+        case FormType2.Fulltext:
+          return "fulltext";
+        case FormType2.Classification:
+          return "classificationsearch";
+        case FormType2.DocumentProperty:
+          return "documentproperty";
+        case FormType2.WorkflowSearch:
+          return "workflowsearch";
+        case FormType2.NotNamedSearch:
+          return "notnamedsearch";
+        case FormType2.Hidden:
+          return "hidden";
+        case FormType2.HiddenPublished:
+          return "hiddenpublished";
+        case FormType2.Published:
+          return "published";
+        case FormType2.Predefined:
+          return "predefined";
+        case FormType2.RecentQuery:
+          return "recentquery";
+        case FormType2.RecentQueries:
+          return "recentqueries";
+        case FormType2.Storage:
+          return "storage";
+        case FormType2.SearchFormBackup:
+          return "searchformbackup";
+        case FormType2.SearchFormMask:
+          return "searchformmask";
+        case FormType2.PALMSAVETASKMONITORING:
+          return "palmsavetaskmonitoring";
+        case FormType2.PALMSAVEENVISION:
+          return "palmsaveenvision";
+        case FormType2.PALMOVERVIEW:
+          return "palmoverview";
+        case FormType2.SECURITY:
+          return "security";
         default:
           throw new Exception("Method:GetFormTypeFromString(): Shouldn't have got to this point: type=" + formType + "unknown");
       }

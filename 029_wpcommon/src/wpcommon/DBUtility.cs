@@ -10,7 +10,7 @@ namespace wpcommon
 	/// Builds SQL fragments that differ between SQL Server and Oracle, based on the configured
 	/// database type.
 	/// </summary>
-	public class DBUtility
+	public partial class DBUtility
 	{
 		/// <summary>
 		/// Cached after first use, so a database type changed later in the process is not picked

@@ -26,7 +26,15 @@ namespace inPoint.Fulltext.API
         UpdateField = 9,
         CreateOrUpdate = Index,
         Restore = LogicalRestore,
-        LinkDelete = DeleteLink
+        LinkDelete = DeleteLink,
+        // Appended for the callers in part 007 (HierarchyModule): spellings of the actions above.
+        Create = Index,
+        CREATE = Index,
+        Insert = Index,
+        delete = Delete,
+        Recycle = LogicalDelete,
+        MARK_AS_DELETED = LogicalDelete,
+        MARK_AS_UNDELETED = LogicalRestore
     }
 
     /* IndexActionData Class */

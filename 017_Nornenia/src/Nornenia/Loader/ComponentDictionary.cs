@@ -13,7 +13,7 @@ namespace Nornenia.Loader
     /// <typeparam name="T">
     /// Generic type.
     /// </typeparam>
-    public abstract class ComponentDictionary<T> : Dictionary<int, T>, IXmlSerializable
+    public abstract partial class ComponentDictionary<T> : Dictionary<int, T>, IXmlSerializable
     {
         #region Constructors and Destructors
 

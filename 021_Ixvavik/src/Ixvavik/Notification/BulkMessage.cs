@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Net.Mail;
 using wpcommon;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.DB.DBException;
 using static Localization.ControlString;
 namespace Ixvavik.Notification
 {

@@ -1,5 +1,4 @@
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.DB.DBException;
 using System;
 using System.Data;
 using wpcommon;
@@ -9,7 +8,7 @@ namespace Ixvavik.Notification
     /// <summary>
     /// DB connection and db transaction
     /// </summary>
-    public class ConnTR : IDisposable
+    public partial class ConnTR : IDisposable
     {
         /// <summary>
         /// connection

@@ -5,7 +5,6 @@ using log4net;
 using System.Collections.Generic;
 using static Nornenia.DB.DBAccess;
 using System.Linq;
-using UserModule;
 
 namespace Ixvavik.Notification
 {
@@ -54,7 +53,7 @@ namespace Ixvavik.Notification
         {
             // A one-off message keeps its stored NextDeliveryDate unchanged. Any Reoccurrence
             // value not listed in the switch also leaves the date as it is.
-            if(Message.Reoccurrence == Reoccurrence.NoReoccurrence)
+            if(Message.Reoccurrence == Reoccurrence.Once)
                 return;
 
             var nextDeliveryDate = NextDeliveryDate;

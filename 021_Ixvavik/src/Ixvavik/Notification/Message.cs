@@ -248,7 +248,7 @@ namespace Ixvavik.Notification
             {
                 if (String.IsNullOrEmpty(Body))
                     Factory.log.WarnFormat("Body message, null for {0}", Id);
-                if (String.IsNullOrEmpty(Body) || Format == MessageFormat.text)
+                if (String.IsNullOrEmpty(Body) || Format == MessageFormat.Text)
                     return Body;
                 Regex regex = new Regex(@"(<body[^>]*>)(.*)(<\/body>)", RegexOptions.Singleline | RegexOptions.IgnoreCase);
                 Match match = regex.Match(Body);

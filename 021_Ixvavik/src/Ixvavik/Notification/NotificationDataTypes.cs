@@ -97,7 +97,13 @@ namespace Ixvavik.Notification
         /// Low priority
         /// </summary>
         [EnumMember]
-        Low = 1
+        Low = 1,
+
+        /// <summary>
+        /// Kept as set, but read back through Message.Priority as Immediately
+        /// </summary>
+        [EnumMember]
+        DoNotNotify = 0
     }
 
     /// <summary>

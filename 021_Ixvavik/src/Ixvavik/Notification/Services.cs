@@ -256,7 +256,7 @@ namespace Ixvavik.Notification
                     {
                         // A person's address is the user's EmailAddress. user.Id.Value throws when
                         // the user has no id.
-                        case RecipientType.Person:
+                        case RecipientType.User:
                             var user = workplace.server.usermodule.UserModule.GetServices().GetNorneniaUser(recipient.Id);
                             recips.Add(new Recipient(user.Id.Value.ToString(), user.Name, user.EmailAddress, AddressType.SMTP, recipient.RecipientType, recipient.Id));
                             break;

@@ -45,6 +45,13 @@ namespace Ixvavik.Auditing
         UserWriteback           = 34,
         // Appended for 002 (workplace server logoff audit).
         UserLogout              = 35,
+        // Appended for 007 (HierarchyModule): recycle bin moves and item changes.
+        DELETED_RECYCLED        = 36,
+        RECYCLED_RESTORE        = 37,
+        Insert                  = 38,
+        Update                  = 39,
+        auac_Delete             = 40,
+        auac_Modify             = 41,
     }
 
     public enum AuditSource
@@ -78,5 +85,9 @@ namespace Ixvavik.Auditing
         NORNENIAServer   = 19,
         // Appended for 002 (workplace server logoff audit).
         Security         = 20,
+        // Appended for 007 (HierarchyModule).
+        Archive              = 21,
+        PAMDESKTOP           = 22,
+        asrc_HierarchyModule = 23,
     }
 }

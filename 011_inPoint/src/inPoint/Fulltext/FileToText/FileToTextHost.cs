@@ -158,7 +158,7 @@ namespace inPoint.Fulltext.FileToText
     }
 
 
-    public class FileToTextHostWcf
+    public partial class FileToTextHostWcf
     {
         public class ConverterSettings
         {
@@ -279,7 +279,7 @@ namespace inPoint.Fulltext.FileToText
                 {
                     smb = new ServiceMetadataBehavior();
                 }
-                smb.MetadataExporter.PolicyVersion = PolicyVersion.Policy15;
+                SetPolicyVersion15(smb);
                 sh.Description.Behaviors.Add(smb);
             }
 

@@ -1,0 +1,13 @@
+using System.Runtime.Serialization;
+
+namespace Nornenia.Loader
+{
+    public abstract partial class ComponentDictionary<T>
+    {
+        /// <summary>Deserialization constructor of the dictionary, for serializable subclasses (part 007's Hierarchies).</summary>
+        protected ComponentDictionary(SerializationInfo info, StreamingContext context)
+            : base(info, context)
+        {
+        }
+    }
+}

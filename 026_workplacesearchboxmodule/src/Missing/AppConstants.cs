@@ -1,0 +1,13 @@
+namespace workplace.searchboxmodule
+{
+    /// <summary>
+    /// Added (missing from the first commit): constants of the lookup-table reader (SearchBoxModule.8.cs).
+    /// </summary>
+    internal static class AppConstants
+    {
+        /// <summary>Key column that every lookup table carries; rows are ordered by it when no sort is given.</summary>
+        public const string KeyColumnName = "KEY";
+        /// <summary>Characters that separate the words of a lookup filter (wildcards typed by the user).</summary>
+        public const string WildcardMask = "*%";
+    }
+}
