@@ -702,6 +702,7 @@ namespace Nornenia.ArchiveServer.Stub
                 DocumentStore.CheckNotLockedByOther(store.RequireDocRow(c, t, eid, true), eid, User);
                 Db.Execute(c, t, "UPDATE " + server.T("document") + " SET deleted_state = @s WHERE archive_id = @a AND unit_id = @u AND docid = @d",
                     new P("s", DbType.Int16, state), P.Short("a", eid.Archive), P.Short("u", eid.ArchiveUnit), P.Str("d", eid.DocID));
+                RecordRecycleBin(c, t, eid, state);
             });
         }
 

@@ -25,9 +25,13 @@ namespace Notification.Tests
             Assert.Contains("<div>first</div>", merged.Body);
             Assert.Contains("<div>second</div>", merged.Body);
 
-            // Without a style sheet file the embedded BulkMessageMerge.xslt is used, which the part does not hold.
+            // Without a style sheet file the embedded default one is used; text bodies are escaped.
             job.BulkMerge = "";
-            Assert.Throws<ArgumentNullException>(() => Message.Merge(user, new List<Message> { html, text }));
+            text.Body = "a < b";
+            string body = Message.Merge(user, new List<Message> { html, text }).Body;
+            Assert.Contains("%RECIPIENTNAME%: 2 notifications", body);
+            Assert.Contains("<h3>A</h3>first", body);
+            Assert.Contains("<pre>a &lt; b</pre>", body);
         }
 
         [Fact]
