@@ -80,8 +80,8 @@ namespace Nornenia.DB
         /// <summary>The maximum length of a Len1 column, else 0.</summary>
         public int DataLength => LenType == LenType.Len1 ? Len1 : 0;
 
-        /// <summary>The precision of a Len2 column, else 0.</summary>
-        public int DataPrecision => LenType == LenType.Len2 ? Len1 : 0;
+        /// <summary>The precision of a Len2 or Precision column, else 0.</summary>
+        public int DataPrecision => LenType == LenType.Len2 || LenType == LenType.Precision ? Len1 : 0;
 
         /// <summary>The scale of a Len2 column, else 0.</summary>
         public int DataScale => LenType == LenType.Len2 ? Len2 : 0;

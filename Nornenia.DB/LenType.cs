@@ -2,7 +2,8 @@ namespace Nornenia.DB
 {
     /// <summary>
     /// How many size values a column type takes (see <see cref="DBAccess.ColumnInfo"/>): none (int, datetime), one
-    /// (varchar(n)) or two (numeric(p,s)). The code names each kind under several spellings; they share a value.
+    /// (varchar(n)) or two (numeric(p,s)); a precision alone (Precision) belongs to types whose size is fixed
+    /// (int, bigint) and is not written in a type definition. The code names each kind under several spellings; they share a value.
     /// </summary>
     public enum LenType
     {
@@ -20,9 +21,12 @@ namespace Nornenia.DB
         Fixed = Len1,
 
         Len2 = 2,
-        Precision = Len2,
-        PRECISION = Len2,
         PrecisionScale = Len2,
         PRECISION_SCALE = Len2,
+
+        // A precision without a scale (int = 10, bigint = 19 on SQL Server): parts 022 and 028 switch over
+        // Precision and PrecisionScale as two kinds, so it has a value of its own. The size lies in Len1.
+        Precision = 3,
+        PRECISION = Precision,
     }
 }

@@ -36,7 +36,7 @@ namespace Fulltext.Tests
             Assert.Equal(2, Run("/Name conv /ConverterName default /Extensions .txt /Unknown", out output));
         }
 
-        [Fact(Skip = "Under Mono the sections of the file given by /ConfigFile come back empty, so the host finds no converter (see README).")]
+        [Fact]
         public void HostServesExtractOverHttp()
         {
             string dir = TestEnv.NewTempDir();

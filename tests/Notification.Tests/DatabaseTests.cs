@@ -41,13 +41,13 @@ namespace Notification.Tests
         [Fact]
         public void SendChecksRecipientsThenStopsAtTheStoredProcedures()
         {
-            Settings.Job();
             Recipient ok = new Recipient("u1", "Anna", "anna@x", AddressType.SMTP);
             Assert.Throws<ArgumentNullException>(() => Factory.Send("S", "s@x", "SRC", null, null, "t", "b", MessageFormat.Text, Priority.Low, DateTime.MinValue, Reoccurrence.Once, DateTime.MinValue));
             Assert.Throws<ArgumentException>(() => Factory.Send("S", "s@x", "SRC", null, new Recipient[0], "t", "b", MessageFormat.Text, Priority.Low, DateTime.MinValue, Reoccurrence.Once, DateTime.MinValue));
             Assert.Throws<ArgumentException>(() => Factory.Send("S", "s@x", "SRC", null, new[] { ok, new Recipient() }, "t", "b", MessageFormat.Text, Priority.Low, DateTime.MinValue, Reoccurrence.Once, DateTime.MinValue));
 
-            // The procedure name comes out as "nornenia..GET_SOURCE" (empty package outside Oracle), which PostgreSQL cannot parse.
+            // GetSource stops: GET_SOURCE declares only pType, and its name comes out as "nornenia..GET_SOURCE"
+            // (empty package outside Oracle), which PostgreSQL cannot parse.
             ApplicationException e = Assert.Throws<ApplicationException>(() => Services.SendEmailAsText("S", "s@x", "SRC", "u1", "Anna", "anna@x", "t", "b", Priority.Low, DateTime.Now));
             Assert.IsType<NorneniaDBException>(e.InnerException);
             using (ConnTR ct = ConnTR.ConnTRWithNoTransaction())

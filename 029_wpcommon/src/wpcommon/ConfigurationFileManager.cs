@@ -1244,7 +1244,7 @@ namespace wpcommon
                 // A section without a registered handler comes back as DefaultSection. Its raw XML
                 // is parsed with DictionarySectionHandler, which reads add, remove and clear
                 // elements with key and value attributes.
-                string rawXml = customSection.SectionInformation.GetRawXml();
+                string rawXml = Nornenia.Config.ConfigurationInfo.GetRawXml(customSection);
                 XmlDocument doc = new XmlDocument();
                 doc.Load(XmlReader.Create(new StringReader(rawXml)));
                 Hashtable ht = new DictionarySectionHandler().Create(null, null, doc.DocumentElement) as Hashtable;

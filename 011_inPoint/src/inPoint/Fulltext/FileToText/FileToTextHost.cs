@@ -45,10 +45,7 @@ namespace inPoint.Fulltext.FileToText
         {
             return new WSHttpBinding(SecurityMode.None)
             {
-                TextEncoding =
-                {
-                     EncoderFallback = new System.Text.EncoderReplacementFallback(""),
-                },
+                TextEncoding = System.Text.Encoding.GetEncoding("utf-8", new System.Text.EncoderReplacementFallback(""), new System.Text.DecoderExceptionFallback()),
                 MessageEncoding = WSMessageEncoding.Text,
                 ReaderQuotas =
                 {
