@@ -252,7 +252,7 @@ namespace inPoint.Jobs
       return anyDataProcessed;
     }
 
-    public static IJobManager GetJobManager()
+    public static Nornenia.Archive.Jobs.IJobManager GetJobManager()
     {
       // The app setting takes priority. Only when it is empty is the URL taken from the Nornenia
       // config, or else from the archive config.
@@ -300,7 +300,7 @@ namespace inPoint.Jobs
       var settings = GetSettingsList(now, inPointJobs);
       // The job manager channel is created lazily, so a run that deletes nothing never opens a WCF
       // channel.
-      var lazyJobManager = new Lazy<IJobManager>(GetJobManager);
+      var lazyJobManager = new Lazy<Nornenia.Archive.Jobs.IJobManager>(GetJobManager);
 
       using (new NorneniaStopWatch(swLog, "DeleteInPointJobs", targetDate))
       {
