@@ -71,7 +71,9 @@ namespace Nornenia.JobManager.Stub
 
             lock (sync)
             {
-                jobs.Add(desc.JobId, new Entry { Desc = desc });
+                var entry = new Entry { Desc = desc };
+                jobs.Add(desc.JobId, entry);
+                Changed(entry);
             }
             return desc.JobId;
         }
@@ -97,6 +99,7 @@ namespace Nornenia.JobManager.Stub
                     desc.Schedules = new List<DailySchedule>();
                 e.Desc = desc;
                 e.Instance = null;
+                Changed(e);
             }
         }
 
@@ -110,6 +113,7 @@ namespace Nornenia.JobManager.Stub
                 if (e.Desc.Status == JobState.Running)
                     RequestStop(e);
                 jobs.Remove(jobId);
+                Removed(jobId);
                 return true;
             }
         }
@@ -144,6 +148,7 @@ namespace Nornenia.JobManager.Stub
                     e.Desc.Status = JobState.Idle;
                     e.Desc.FinishDate = null;
                 }
+                Changed(e);
             }
         }
 
@@ -203,6 +208,7 @@ namespace Nornenia.JobManager.Stub
                 });
                 e.Desc.CurErrors = Math.Max(e.Desc.CurErrors, errorCount);
                 e.Desc.Processed = Math.Max(e.Desc.Processed, processed);
+                Changed(e);
             }
         }
 
@@ -229,7 +235,10 @@ namespace Nornenia.JobManager.Stub
                 e.FinishedByJob = true;
                 e.DeleteWhenDone = true;
                 if (e.Desc.Status != JobState.Running)
+                {
                     jobs.Remove(jobId);
+                    Removed(jobId);
+                }
             }
         }
 
@@ -247,7 +256,10 @@ namespace Nornenia.JobManager.Stub
             {
                 Entry e = Find(jobId);
                 if (e != null)
+                {
                     e.Desc.Settings = (byte[])settings?.Clone();
+                    Changed(e);
+                }
             }
         }
 
@@ -265,6 +277,7 @@ namespace Nornenia.JobManager.Stub
                     return Task.FromResult(false);
                 e.Desc.Status = JobState.Waiting;
                 e.StopRequested = false;
+                Changed(e);
                 var task = Task.Run(() => RunJob(jobId));
                 e.Task = task;
                 return task;
@@ -292,6 +305,7 @@ namespace Nornenia.JobManager.Stub
                 e.Desc.LastRun = Now();
                 if (e.Instance == null)
                     initDesc = Clone(e.Desc);
+                Changed(e);
             }
 
             bool result = false;
@@ -341,7 +355,14 @@ namespace Nornenia.JobManager.Stub
                     e.Desc.Status = JobState.Idle;
 
                 if (e.DeleteWhenDone && Find(jobId) == e)
+                {
                     jobs.Remove(jobId);
+                    Removed(jobId);
+                }
+                else if (Find(jobId) == e)
+                {
+                    Changed(e);
+                }
             }
             return result && !failed;
         }
@@ -478,6 +499,7 @@ namespace Nornenia.JobManager.Stub
         {
             e.Desc.Status = JobState.Finished;
             e.Desc.FinishDate = Now();
+            Changed(e);
         }
 
         private static T Clone<T>(T value) where T : class

@@ -76,6 +76,33 @@ namespace JobManager.Tests
         }
 
         [Fact]
+        public void ARunOnceJobThatCannotReachTheDirectoryIsFinishedInTheJobTable()
+        {
+            const string cs = "Host=127.0.0.1;Port=5432;Database=nornenia;Username=nornenia;Password=nornenia";
+            var service = new JobManagerService(cs);
+            string id = service.CreateJob(AdSync(1, new AdSyncJobSettings { RunOnce = true, SyncGroupsMembersName = new[] { "DMS_Users" } }));
+
+            service.RunJob(id);
+
+            foreach (var l in service.GetLog(id)) Console.WriteLine("LOG " + l.Title + " | " + l.Message);
+            // No directory here: the tenant's sync fails and is logged, then RunOnce finishes the job.
+            Assert.Equal(JobState.Finished, service.GetJob(id).Status);
+            Assert.Contains(service.GetLog(id), l => l.Title == "Error permanent on updateAD" || l.Title == "Unable to find configured Groups");
+            Assert.Empty(service.DueJobs(DateTime.Now));
+            using (var con = new Npgsql.NpgsqlConnection(cs))
+            using (var cmd = con.CreateCommand())
+            {
+                con.Open();
+                // CleanUpJob's query for finished jobs of the manager
+                cmd.CommandText = "SELECT j.JOB_ID FROM nornenia.DBO.JOB_QUEUE j WHERE (j.JOB_STATUS = 3) AND (j.FINISH_DATE < @limit) AND j.JOB_ID = @id";
+                cmd.Parameters.AddWithValue("limit", DateTime.Now.AddMinutes(1));
+                cmd.Parameters.AddWithValue("id", id);
+                Assert.Equal(id, cmd.ExecuteScalar());
+            }
+            Assert.True(service.DeleteJob(id));
+        }
+
+        [Fact]
         public void AClassThatIsNoJobIsRefused()
         {
             var service = new JobManagerService();

@@ -30,7 +30,7 @@ namespace HierarchyModule
             internal const string Query =
                 "SELECT rd.ORD_REP_ID, rd.ORD_ID, rd.REP_FIELD_NAME, rd.ACL_ID, rd.FT_TOKENIZE, rd.FT_EXCLUDE, m.COMPONENTID " +
                 "FROM {0}.REPFIELDDEF rd LEFT JOIN {0}.MODULES m ON m.MODULEID = rd.MODULEID";
-            internal const string Cix_RepositoryFieldID = "rd.ORD_ID";
+            internal const string Cix_RepositoryFieldID = "ORD_ID";
         }
 
         internal static class tblModules

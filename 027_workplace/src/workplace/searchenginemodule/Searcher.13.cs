@@ -127,7 +127,7 @@ namespace workplace.searchenginemodule
         /// <param name="aRepository">the repository to search in</param>
         ///<param name="aSearchTerm">the searchterm to search for</param>
         /// <param name="anAssignedAclName">the name of the assigned acl</param>
-        private string GetAclRuleRestrictionCached(NorneniaUserId aUserId, Services aService, Repository aRepository, string aSearchTerm, out string anAssignedAclName)
+        private string GetAclRuleRestrictionCached(NorneniaUserId aUserId, HierarchyModule.Services aService, Repository aRepository, string aSearchTerm, out string anAssignedAclName)
         {
             anAssignedAclName = "";
             string sRuleRestr = "";
@@ -398,7 +398,7 @@ namespace workplace.searchenginemodule
         /// <summary>
         /// A cached version of 'GetRepository'.
         /// </summary>
-        private Repository GetRepositoryCached(Services hierarchyService, int repositoryId)
+        private Repository GetRepositoryCached(HierarchyModule.Services hierarchyService, int repositoryId)
         {
             Repository repository = null;
 
@@ -421,7 +421,7 @@ namespace workplace.searchenginemodule
         /// <summary>
         /// A cached version of 'GetAssociatedFields'.
         /// </summary>
-        private RepositoryFieldList GetAssociatedFieldsCached(Services hierarchyService, int pk)
+        private RepositoryFieldList GetAssociatedFieldsCached(HierarchyModule.Services hierarchyService, int pk)
         {
             RepositoryFieldList fieldArray = null;
 
@@ -443,7 +443,7 @@ namespace workplace.searchenginemodule
         /// <summary>
         /// A cached version of 'GetRepositoryField'.
         /// </summary>
-        private RepositoryField GetRepositoryFieldCached(Services hierarchyService, string tableName, int columnId)
+        private RepositoryField GetRepositoryFieldCached(HierarchyModule.Services hierarchyService, string tableName, int columnId)
         {
             RepositoryField retVal = null;
             // The table name is part of the key, but the lookup itself uses only columnId. Two

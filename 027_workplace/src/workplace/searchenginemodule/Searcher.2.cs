@@ -76,7 +76,7 @@ namespace workplace.searchenginemodule
 
             try
             {
-                Services hService = SearchEngineModule.GetHierarchyService();
+                HierarchyModule.Services hService = SearchEngineModule.GetHierarchyService();
                 if (itemUri.HierarchyPath.Trim() != "" || gotoItem)
                 {
                     List<CmdParameterInfo> cmdParams = new List<CmdParameterInfo>();

@@ -48,7 +48,7 @@ namespace workplace.searchenginemodule
 
             try
             {
-                Services HService = SearchEngineModule.GetHierarchyService();
+                HierarchyModule.Services HService = SearchEngineModule.GetHierarchyService();
 
                 var strFields = "";
 

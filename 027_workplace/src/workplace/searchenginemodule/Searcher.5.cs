@@ -474,7 +474,7 @@ namespace workplace.searchenginemodule
         /// <param name="fieldNotFound"></param>
         /// <returns></returns>
         private string BuildLevelStatement(
-            Services hlService,
+            HierarchyModule.Services hlService,
             int managementDepth,
             HierarchyLevel hl,
             Repository folderRepository,

@@ -537,7 +537,7 @@ namespace workplace.searchenginemodule {
                     if (DataAccess.ClearCache()) {
                         SearchEngineModule.ClearAclInfosFromCache();
                     }
-                    Services hierarchyService = SearchEngineModule.GetHierarchyService();
+                    HierarchyModule.Services hierarchyService = SearchEngineModule.GetHierarchyService();
 
                     SearchFormControls searchFormControls = null;
                     HierarchyLevel maxRestrictedLevel = null;

@@ -126,7 +126,7 @@ SELECT 1 FROM {0}
                     }
                 }
             }
-            Services hierarchyService = SearchEngineModule.GetHierarchyService();
+            HierarchyModule.Services hierarchyService = SearchEngineModule.GetHierarchyService();
             HierarchyLevelList levelTree = hierarchyService.GetAllFolderHierarchyLevels(selectedHierarchyItem.HierarchyID);
 
             // Document-type searches add the column conditions of each ancestor level, as many as
