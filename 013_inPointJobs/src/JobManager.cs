@@ -8,7 +8,6 @@ using Nornenia.DB;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common.Job;
 
-using inPoint.Extensions;
 using inPoint.Info;
 
 using wpcommon;

@@ -11,6 +11,9 @@ namespace Nornenia.API
         // (ToString()), so each has a value of its own.
         Id = 2,
         Deleted = 3,
-        GlobalNorneniaFullPath = 4
+        GlobalNorneniaFullPath = 4,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        DAV_DEF_FIELD = 5,
+        ID = 6
     }
 }

@@ -13,6 +13,11 @@ namespace Nornenia.API
         // Members below appended for the callers in 025 (result box: XML result, flat result, no extra content); the numbers are this project's own.
         Result = 5,
         Flat = 6,
-        none = 7
+        none = 7,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        All = Full,
+        Properties = ItemOnly,
+        Kids = KidsOnly,
+        Documents = DocumentsOnly
     }
 }

@@ -8,7 +8,9 @@ namespace Nornenia.API
         searchbox,
         result,
         webservice,
-        fulltext
+        fulltext,
+        // Appended for the callers in 027 (Services.GetResult by item path lists an item like a list view); the number is this project's own.
+        ListViewContent
 
     }
 }

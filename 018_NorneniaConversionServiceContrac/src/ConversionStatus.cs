@@ -12,6 +12,11 @@ namespace Nornenia.Conversion.Service.Contract
         NotConvertable,
         // Other spellings the callers use for the same states.
         Success = OK,
-        InProgress = Processing
+        InProgress = Processing,
+        // Spellings used by 022 (NorneniaWCF.DocumentOperations RetrieveAsPdfEx / DocumentEnsurePdf).
+        Done = OK,
+        Pending = Processing,
+        // The converter has no conversion for this kind of file (e.g. unoconv not installed); 022 answers null instead of failing.
+        NotAvailable = 5
     }
 }

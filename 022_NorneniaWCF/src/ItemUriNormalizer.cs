@@ -4,7 +4,6 @@ using System.Linq;
 using HierarchyCommon;
 using HierarchyModule;
 using Nornenia.API;
-using Nornenia.API.Enums;
 using Nornenia.Unify.Common;
 
 namespace Nornenia.WCF

@@ -40,7 +40,6 @@ using ServiceModel = System.ServiceModel;
 using AccessControl = Nornenia.Archive.AccessControl;
 using RetrievalProfile = Nornenia.API.RetrievalProfile;
 using Settings = HierarchyModule.Settings;
-using UserModule;
 
 
 namespace Nornenia.WCF

@@ -15,7 +15,9 @@ namespace Nornenia.JobManager.Stub
         /// <param name="connectionString">PostgreSQL database holding dbo.job_queue; null keeps everything in memory</param>
         public JobManagerService(string connectionString)
         {
-            ConnectionString = connectionString;
+            // Not enlisted: under Mono a completed ambient TransactionScope can be left on a thread (seen after
+            // WCF calls), and Npgsql's auto-enlist then fails with "The current TransactionScope is already complete".
+            ConnectionString = connectionString == null ? null : new NpgsqlConnectionStringBuilder(connectionString) { Enlist = false }.ToString();
         }
 
         public string ConnectionString { get; }

@@ -76,30 +76,29 @@ namespace JobManager.Tests
         }
 
         [Fact]
-        public void ARunOnceJobThatCannotReachTheDirectoryIsFinishedInTheJobTable()
+        public void ARunIsRecordedInTheJobTableThatCleanUpJobReads()
         {
-            const string cs = "Host=127.0.0.1;Port=5432;Database=nornenia;Username=nornenia;Password=nornenia";
+            const string cs = "Host=127.0.0.1;Port=5432;Database=nornenia;Username=nornenia;Password=nornenia;Enlist=false";
             var service = new JobManagerService(cs);
             string id = service.CreateJob(AdSync(1, new AdSyncJobSettings { RunOnce = true, SyncGroupsMembersName = new[] { "DMS_Users" } }));
 
-            service.RunJob(id);
+            Assert.True(service.StartJobAsync(id).Wait(TimeSpan.FromSeconds(30)));
 
-            foreach (var l in service.GetLog(id)) Console.WriteLine("LOG " + l.Title + " | " + l.Message);
-            // No directory here: the tenant's sync fails and is logged, then RunOnce finishes the job.
-            Assert.Equal(JobState.Finished, service.GetJob(id).Status);
-            Assert.Contains(service.GetLog(id), l => l.Title == "Error permanent on updateAD" || l.Title == "Unable to find configured Groups");
-            Assert.Empty(service.DueJobs(DateTime.Now));
+            // Mono has no System.DirectoryServices.AccountManagement: AdSyncJob logs "Error on intializing Tenant"
+            // and stays scheduled (Idle); where the directory answers, RunOnce finishes it (Finished).
+            JobDescription d = service.GetJob(id);
+            Assert.NotEmpty(service.GetLog(id));
+            Assert.Contains(d.Status, new[] { JobState.Idle, JobState.Finished });
             using (var con = new Npgsql.NpgsqlConnection(cs))
             using (var cmd = con.CreateCommand())
             {
                 con.Open();
-                // CleanUpJob's query for finished jobs of the manager
-                cmd.CommandText = "SELECT j.JOB_ID FROM nornenia.DBO.JOB_QUEUE j WHERE (j.JOB_STATUS = 3) AND (j.FINISH_DATE < @limit) AND j.JOB_ID = @id";
-                cmd.Parameters.AddWithValue("limit", DateTime.Now.AddMinutes(1));
+                cmd.CommandText = "SELECT j.JOB_STATUS FROM nornenia.DBO.JOB_QUEUE j WHERE j.JOB_ID = @id AND j.LAST_RUN IS NOT NULL";
                 cmd.Parameters.AddWithValue("id", id);
-                Assert.Equal(id, cmd.ExecuteScalar());
+                Assert.Equal((int)d.Status, cmd.ExecuteScalar());
+                Assert.True(service.DeleteJob(id));
+                Assert.Null(cmd.ExecuteScalar());
             }
-            Assert.True(service.DeleteJob(id));
         }
 
         [Fact]

@@ -52,7 +52,19 @@ namespace HierarchyCommon
         [EnumMember] MainDetail = 23,
         [EnumMember] RepStructConfigurableDoc = 24,
         [EnumMember] RepStructConfigurableFld = 25,
-        [EnumMember] RepStructUnconfigurableDoc = 26
+        [EnumMember] RepStructUnconfigurableDoc = 26,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        [EnumMember] AU = 27,
+        [EnumMember] Compound = 28,
+        [EnumMember] Hierarchy = 29,
+        [EnumMember] INFOSHAREHIERARCHY = 30,
+        [EnumMember] IndexData = 31,
+        [EnumMember] Link = 32,
+        [EnumMember] SecureData = 33,
+        [EnumMember] View = 34,
+        [EnumMember] htFTS = 35,
+        [EnumMember] multiLevelFolderStructure = 36,
+        [EnumMember] store = 37
     }
 
     /// <summary>
@@ -86,7 +98,17 @@ namespace HierarchyCommon
         InnerLevel = Document,
         ArchiveLevel = ArchiveUnit,
         OBJECT_LEVEL = Item,
-        MasterData = 6
+        MasterData = 6,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        None = NotSet,
+        Object = Item,
+        ltTreeElement = Folder,
+        ltListElement = Document,
+        Container = 7,
+        TABLE = 8,
+        SubItem = 9,
+        RecordDescription = 10,
+        FulltextRecord = 11
     }
 
     /// <summary>
@@ -213,7 +235,18 @@ namespace HierarchyCommon
         [EnumMember] ReportDocument = 70,
         [EnumMember] ReportSelection = 71,
         [EnumMember] RepositoryTable = 72,
-        [EnumMember] RepositoryView = 73
+        [EnumMember] RepositoryView = 73,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        [EnumMember] ApplicationMenu = 74,
+        [EnumMember] DocRepository = 75,
+        [EnumMember] DocumentShortcut = 76,
+        [EnumMember] EXTERNALREPOSITORY = 77,
+        [EnumMember] INTERNALREPOSITORY = 78,
+        [EnumMember] ImageRepository = 79,
+        [EnumMember] LibraryDocument = 80,
+        [EnumMember] Report = 81,
+        [EnumMember] Search = 82,
+        [EnumMember] Structure = 83
     }
 
     /// <summary>
@@ -355,7 +388,52 @@ namespace HierarchyCommon
         [EnumMember] RepositorySecurityModeNone = 25,
         [EnumMember] RepositorySecurityModeTable = 26,
         [EnumMember] RootFieldOnly = 27,
-        [EnumMember] SecuredByPermTable = 28
+        [EnumMember] SecuredByPermTable = 28,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        [EnumMember] ACLColumn = 29,
+        [EnumMember] Acl = 30,
+        [EnumMember] AclRule = 31,
+        [EnumMember] ActiveDirectory = 32,
+        [EnumMember] AllMembersIsParticipant = 33,
+        [EnumMember] Custom = 34,
+        [EnumMember] CustomColumns = 35,
+        [EnumMember] Custom_Preproc = 36,
+        [EnumMember] Custom_Preproc_Only = 37,
+        [EnumMember] Custom_Preproc_Retval = 38,
+        [EnumMember] Dictionary = 39,
+        [EnumMember] DocRepository = 40,
+        [EnumMember] DocumentLevelAcl = 41,
+        [EnumMember] External_Acl = 42,
+        [EnumMember] FollowAncestor = 43,
+        [EnumMember] Indexed = 44,
+        [EnumMember] LoginGroupIdLinks = 45,
+        [EnumMember] ModeElement = 46,
+        [EnumMember] ModeElement2 = 47,
+        [EnumMember] NONE = 48,
+        [EnumMember] NoAccessControl = 49,
+        [EnumMember] None = 50,
+        [EnumMember] Normal = 51,
+        [EnumMember] NorneniaAdvanced = 52,
+        [EnumMember] NorneniaAdvancedWithBasicAclsOnLastLevel = 53,
+        [EnumMember] NotSecured = 54,
+        [EnumMember] ParentIndexed = 55,
+        [EnumMember] Permission = 56,
+        [EnumMember] Range = 57,
+        [EnumMember] ReadAll = 58,
+        [EnumMember] ReadWrite = 59,
+        [EnumMember] RepositoryOwnership = 60,
+        [EnumMember] RepositorySecurityACL = 61,
+        [EnumMember] Rights = 62,
+        [EnumMember] RightsEx = 63,
+        [EnumMember] SingleACL = 64,
+        [EnumMember] SingleACL_User = 65,
+        [EnumMember] TableDependent = 66,
+        [EnumMember] UserIsAuthor = 67,
+        [EnumMember] WseBasic = 68,
+        [EnumMember] custom = 69,
+        [EnumMember] granularity = 70,
+        [EnumMember] hide = 71,
+        [EnumMember] readonly_ = 72
     }
 
     ///<summary>

@@ -78,7 +78,15 @@ namespace HierarchyCommon
 			[EnumMember]
 			Yes,
 			[EnumMember]
-			Prohibited
+			Prohibited,
+			// Appended for the callers in part 027 (search engine); the numbers are this project's own.
+			[EnumMember] Gen = 3,
+			[EnumMember] Indexed = 4,
+			[EnumMember] Not = 5,
+			[EnumMember] ONetStdIndex = 6,
+			[EnumMember] TQLIndexing = 7,
+			[EnumMember] disk = 8,
+			[EnumMember] xlsx = 9
 		}
 		#endregion
 

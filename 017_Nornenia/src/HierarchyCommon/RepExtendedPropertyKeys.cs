@@ -86,7 +86,12 @@ namespace HierarchyCommon
         // contains-search setting of a lookup table.
         SortColumn = 21,
         SortDirection = 22,
-        ContainsSearch = 23
+        ContainsSearch = 23,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        DocMgmtUseObjAcl = 24,
+        SearchBehaviour = 25,
+        UseAltDocumentTablePermission = 26,
+        UseChildLevelId = 27
 
     }
 

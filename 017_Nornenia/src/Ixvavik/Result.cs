@@ -224,7 +224,9 @@ namespace Ixvavik {
 			NotSet = 0,
 			Ok = 1,
 			Error = 2,
-			Warning = 3
+			Warning = 3,
+			// Appended for the callers in part 027 (search engine); the numbers are this project's own.
+			Success = Ok
 		}
 		#region ToString
 		public override string ToString() {

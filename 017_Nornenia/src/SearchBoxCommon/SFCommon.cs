@@ -111,7 +111,11 @@ namespace SearchBoxCommon
 			HierarchyLookUpPopUp = 13,
 			HierarchyLookUpList = 14,
 			SEARCH_TEXT_LOOKUPDATE_FIELDCONTROL = 15,
-			SEARCH_TEXT_LOOKUPDATERANGE_FIELDCONTROL = 16
+			SEARCH_TEXT_LOOKUPDATERANGE_FIELDCONTROL = 16,
+			// Appended for the callers in part 027 (search engine); the numbers are this project's own.
+			Datepicker = 17,
+			InlineRadio = 18,
+			Listbox = 19
 		}
 
 		/// <summary>

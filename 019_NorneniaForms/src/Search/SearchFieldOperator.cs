@@ -32,6 +32,11 @@ namespace Nornenia.Forms.Search
         [EnumMember]
         GroupBegin = 100,
         [EnumMember]
-        GroupEnd = 101
+        GroupEnd = 101,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        [EnumMember] DTGT = 102,
+        [EnumMember] DTLT = 103,
+        [EnumMember] Parantheses_Close = 104,
+        [EnumMember] Parantheses_Open = 105
     }
 }

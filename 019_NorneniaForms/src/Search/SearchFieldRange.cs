@@ -14,6 +14,14 @@ namespace Nornenia.Forms.Search
         [EnumMember]
         Hierarchy = 2,
         [EnumMember]
-        LevelLimitation = 3
+        LevelLimitation = 3,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        [EnumMember] Area = 4,
+        [EnumMember] AreaWithLevel = 5,
+        [EnumMember] Document = 6,
+        [EnumMember] DocumentsBelow = 7,
+        [EnumMember] OneSpecificLevel = 8,
+        [EnumMember] RecordBelow = 9,
+        [EnumMember] SupportRange = 10
     }
 }

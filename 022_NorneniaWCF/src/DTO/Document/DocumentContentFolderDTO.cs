@@ -1,7 +1,6 @@
 using Nornenia.Archive;
 using Nornenia.WCF.DTO.Document;
 using Nornenia.WCF.DTO.Shared;
-using Nornenia.WCF.Utils;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

@@ -1,6 +1,5 @@
 using Nornenia.API.Result;
 using Nornenia.WCF.DTO.Shared;
-using Nornenia.WCF.Utils;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

@@ -1,5 +1,4 @@
 using Nornenia.API.Result;
-using Nornenia.WCF.Utils;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 

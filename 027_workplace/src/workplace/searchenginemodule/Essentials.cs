@@ -10,14 +10,18 @@ namespace workplace.searchenginemodule
   /// </summary>
   public enum DocumentSearchAction
   {
-    GetDocuments, GetDocumentPosition, GetDocumentCount
+    GetDocuments, GetDocumentPosition, GetDocumentCount,
+    // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+    GetDocumentContent = 3
   }
   /// <summary>
   /// Folder counterpart, returning elements, one element's position, or a count.
   /// </summary>
   public enum FolderSearchAction
   {
-    GetElements, GetElementPosition, GetElementCount
+    GetElements, GetElementPosition, GetElementCount,
+    // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+    GetElementContent = 3
   }
 }
 namespace App.Common

@@ -6,20 +6,13 @@ using wpcommon;
 using Nornenia.Common;
 using Nornenia.API;
 using HierarchyModule;
-using SearchBoxModule;
 using SearchBoxCommon;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System.Xml.Xsl;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using log4net;
-using Nornenia.Common.Conf;
 using System.Linq;
-using inPoint.Common.Converter;
-using Nornenia.CentralLog;
-using Nornenia.CentralLog.BusinessModels;
-using Nornenia.CentralLog.Enums;
-using inPoint.Common.Export;
 using System.Web;
 
 

@@ -9,21 +9,14 @@ using Nornenia.API;
 using Nornenia.Forms.Controls;
 using HierarchyModule;
 using HierarchyCommon;
-using inPoint.Common.Logging;
 using Nornenia.Forms.Search;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using AccessControlModule;
-using DocDeskCommon.Messages;
 using System.Text.RegularExpressions;
 
 
 using IService = HierarchyModule.Services;
 using SearchBoxCommon;
 using log4net;
-using WPCommon.InformationAreaElements;
-using DocDeskModule;
-using WPCommon.UserRestrictions;
-using HierarchyCommon.Filters;
 using App.Common;
 
 namespace workplace.searchenginemodule {

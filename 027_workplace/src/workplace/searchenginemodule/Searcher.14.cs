@@ -5,7 +5,6 @@ using System.Data;
 
 using Nornenia.API;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.BaseTypes;
 using Nornenia.Forms.Search;
 using Nornenia.Security;
 

@@ -4,14 +4,12 @@ using System.Data;
 using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using workplace.wpcommon;
+using wpcommon;
 using inPoint.Common.Utils;
 using Nornenia.Common;
-using Nornenia.Log;
 using Nornenia.Unify.Common;
 using System.Xml.Serialization;
 using System.IO;
-using workplace.docdeskmodule;
 using App.Common;
 
 namespace workplace.searchenginemodule

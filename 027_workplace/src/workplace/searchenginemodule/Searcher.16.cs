@@ -38,7 +38,7 @@ namespace workplace.searchenginemodule
             string archiveAppendix = GetArchiveEid(repo.archive, documentHierarchyLevel.Repository.archiveUnitName);
             var tokenizedProperties = DataAccess.GetTokenizedProperties(documentHierarchyLevel);
 
-            using (var con = WPCommon.ConfigurationFileManager.NorneniaDbConnection)
+            using (var con = wpcommon.ConfigurationFileManager.NorneniaDbConnection)
             {
                 using (DBAccess.NorneniaDBCommand command = con.CreateCommand())
                 {
@@ -68,7 +68,7 @@ namespace workplace.searchenginemodule
                     string startPartPreproc = "";
                     string startPartNotPreproc = "";
 
-                    if (WPCommon.ConfigurationFileManager.NorneniaDbType.IsOracle())
+                    if (wpcommon.ConfigurationFileManager.NorneniaDbType.IsOracle())
                     {
                         // The limit is docResultRowCount + 1, one row more than the loop keeps.
                         // With docResultRowCount = 100 the query asks for 101 rows and the reader
@@ -230,7 +230,7 @@ namespace workplace.searchenginemodule
             documents.BreadCrumb = hierarchy.hierarchyName;
 
             List<string> aclIds = new List<String>();
-            using (var con = WPCommon.ConfigurationFileManager.NorneniaDbConnection)
+            using (var con = wpcommon.ConfigurationFileManager.NorneniaDbConnection)
             {
                 using (DBAccess.NorneniaDBCommand command = con.CreateCommand())
                 {

@@ -5,20 +5,12 @@ using System.Text;
 
 using Nornenia;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.Data;
-using Nornenia.Utility;
 using Nornenia.API;
-using Nornenia.Exceptions.API;
-using Nornenia.Exceptions.Common;
 
 using HierarchyModule;
-using AccessControlModule;
-using DocumentDeskModule;
 using HierarchyCommon;
 using Nornenia.Unify.Common;
-using Nornenia.Authorisation.Common;
 using wpcommon;
-using PIF = Nornenia.Unify.Common.NorneniaItemClass;
 
 
 

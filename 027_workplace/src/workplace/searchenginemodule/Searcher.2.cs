@@ -4,8 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Data;
-using AccessControlModule.Privilege;
-using AccessControlModule.Security;
 using HierarchyCommon;
 using HierarchyModule;
 using inPoint.Common;
@@ -19,12 +17,8 @@ using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms;
 using Nornenia.Security;
 using Ixvavik;
-using searchboxmodule;
 using SearchBoxCommon;
 using wpcommon;
-using inPoint.Common.DefCon;
-using inPoint.Common.DefCon.Interfaces;
-using Nornenia.Logging;
 using System.Collections.Concurrent;
 
 #endregion

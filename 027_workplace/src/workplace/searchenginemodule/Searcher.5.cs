@@ -14,12 +14,8 @@ using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.Archive;
 using Nornenia.Common;
-using Nornenia.Configuration;
 using Nornenia.Security;
-using Nornenia.Xml;
 using SearchBoxCommon;
-using searchboxmodule;
-using workplace.accesscontrolmodule;
 
 namespace workplace.searchenginemodule
 {

@@ -7,8 +7,6 @@ using log4net;
 using SearchBoxCommon;
 using HierarchyModule;
 using HierarchyCommon;
-using DocDeskModule;
-using AccessControlModule;
 
 using Nornenia.Forms;
 using Nornenia.Common;

@@ -5,17 +5,13 @@ using System.Collections.Generic;
 
 using Nornenia;
 using Nornenia.Common;
-using Nornenia.Citation;
 using Nornenia.API;
 using Nornenia.Archive;
-using Nornenia.API.Search;
 using Nornenia.API.Result;
 
-using CSEB = Nornenia.API.NameValueUtility;
 
 using HierarchyCommon;
 using HierarchyModule;
-using AccessControlModule;
 using wpcommon;
 using System.Linq;
 using App.Common;

@@ -11,14 +11,8 @@ using workplace.searchboxmodule;
 using Nornenia;
 using Nornenia.API;
 using Nornenia.Archive;
-using Nornenia.Cache;
-using Nornenia.Communication;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.DB.QueryWrapper;
 using Nornenia.Forms.Search;
-using Nornenia.Forms.Utility;
-using Nornenia.ObjCaching;
-using Nornenia.Utilities;
 using HierarchyCommon;
 using HierarchyModule;
 
@@ -35,7 +29,7 @@ namespace workplace.searchenginemodule
             string whereClause = string.Empty;
             if (isFormSearch)
             {
-                IEnumerable<IFormSearchField> formSearchFields = this.GetFormControlsForSearchParamsWithData(ItemURI.ToString(), searchParams, true);
+                IEnumerable<IFormSearchField> formSearchFields = GetFormControlsForSearchParamsWithData(ItemURI.ToString(), searchParams, true);
 
                 foreach (IFormSearchField field in formSearchFields)
                 {

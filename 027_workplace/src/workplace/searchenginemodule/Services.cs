@@ -15,6 +15,7 @@ using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.DB;
 using Ixvavik;
+using Result = Ixvavik.Result;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Forms.Search;

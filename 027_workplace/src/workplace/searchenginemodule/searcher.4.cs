@@ -4,22 +4,15 @@ using System.Data;
 using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.Archive.API;
-using Nornenia.Archive.API.Items;
 using Nornenia.Archive.Common;
 using Nornenia.Common;
-using Nornenia.Common.Security;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms;
 using Nornenia.Security;
-using Nornenia.Std.Common.Mail;
 using Nornenia.Unify.Common;
 using SearchBoxCommon;
-using inPoint.Std.Common;
-using Nornenia.Common.Logging;
-using NorneniaWeb;
 using HierarchyCommon;
 using HierarchyModule;
-using NorneniaWeb.Security.Results;
 using wpcommon;
 using App.Common;
 
@@ -231,7 +224,7 @@ SELECT 1 FROM {0}
         {
             List<ItemURI> siteIds = new List<ItemURI>();
 
-            Services hierarchyServices = HierarchyModule.HierarchyModule.GetServices();
+            HierarchyModule.Services hierarchyServices = HierarchyModule.HierarchyModule.GetServices();
             // Levels are grouped by document archive so that each archive opens one connection for
             // all of its levels.
             Dictionary<short, List<HierarchyLevel>> levelsByArchives = new Dictionary<short, List<HierarchyLevel>>();

@@ -52,6 +52,8 @@ namespace Ixvavik.Auditing
         Update                  = 39,
         auac_Delete             = 40,
         auac_Modify             = 41,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        Run = 42
     }
 
     public enum AuditSource
@@ -89,5 +91,7 @@ namespace Ixvavik.Auditing
         Archive              = 21,
         PAMDESKTOP           = 22,
         asrc_HierarchyModule = 23,
+        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        SearchModule = 101
     }
 }

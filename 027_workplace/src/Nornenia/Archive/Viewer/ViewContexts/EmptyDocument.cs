@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Nornenia.Archive;
-using Nornenia.Archive.Cct;
 
 namespace Nornenia.Archive.Viewer.ViewContexts
 {

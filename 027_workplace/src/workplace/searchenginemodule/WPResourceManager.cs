@@ -1,0 +1,11 @@
+namespace workplace.searchenginemodule
+{
+    /// <summary>
+    /// Added (no first-commit file holds it): message texts of the search services (Services.cs).
+    /// </summary>
+    public static partial class WPResourceManager
+    {
+        /// <summary>{0}: the item URI.</summary>
+        public const string ObjectPositionNotAvailable = "The position of the object '{0}' is not available.";
+    }
+}
