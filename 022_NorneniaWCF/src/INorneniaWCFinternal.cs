@@ -7,7 +7,7 @@ namespace Nornenia.WCF {
     /// Exposes no setters, so consumers can read the signed-in user and site list but not replace
     /// them.
     /// </summary>
-    public interface INorneniaWCFinternal {
+    public partial interface INorneniaWCFinternal {
         NorneniaUser CurrentNorneniaUser { get; }
         List<SiteItem> SiteItems { get; }
     }
