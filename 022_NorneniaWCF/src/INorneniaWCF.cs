@@ -14,6 +14,7 @@ using Nornenia.Forms.Search;
 using Nornenia.Notification;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
+using workplace.AccessControlCommon;
 using Nornenia.WCF.DTO.Document;
 using Nornenia.WCF.DTO.Hierarchy;
 using Nornenia.WCF.DTO.SearchForm;
@@ -1053,7 +1054,7 @@ namespace Nornenia.WCF
         [OperationContract]
         string WebDavResolveUriToFullPath(string uri);
 
-        (string, bool) WebDavResolveUriToFullPathEx(string uri);
+        (string path, bool isChild) WebDavResolveUriToFullPathEx(string uri);
 
         [OperationContract]
         string WebDavResolveFullPathToUri(string path);

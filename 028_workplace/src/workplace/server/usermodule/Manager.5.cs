@@ -150,7 +150,7 @@ namespace workplace.server.usermodule
         /// the system database: its connection, type and schema. Throws
         /// <see cref="TenantNotFoundException"/> for an unknown tenant.
         /// </summary>
-        internal TenantConfig GetTenantConfig(int tenantId)
+        public TenantConfig GetTenantConfig(int tenantId)
         {
             lock (tenantConfigsLock)
             {
