@@ -5,6 +5,7 @@ using inPoint.Common;
 using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Security;
+using workplace.AccessControlModule;
 
 namespace Nornenia.WCF
 {

@@ -27,6 +27,7 @@ using workplace.server.usermodule.ADSynchronisation;
 using workplace.server.docdeskmodule;
 using HierarchyModule;
 using workplace.AccessControlCommon;
+using workplace.AccessControlModule;
 using inPoint.Fulltext.API;
 
 namespace Nornenia.WCF

@@ -24,6 +24,7 @@ using System.Web;
 using Nornenia.Security;
 using System.Security.Principal;
 using Nornenia.Archive.API;
+using workplace.AccessControlModule;
 using workplace.AccessControlCommon;
 
 namespace Nornenia.WCF

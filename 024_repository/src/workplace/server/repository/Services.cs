@@ -506,7 +506,7 @@ namespace workplace.server.repository
         {
             // Goes through DataAccess directly rather than rpaccess2; the default aclId of 0 is
             // forwarded as given.
-            DataAccess.SetPreprocessedSecurity(rep, preprocessedProperties, rights, aclId);
+            RepositoryDB.DataAccess.SetPreprocessedSecurity(rep, preprocessedProperties, rights, aclId);
         }
 
         /// <summary>
