@@ -495,14 +495,21 @@ namespace HierarchyModule
             return HierarchyModule.Instance.GetRepositoryFromDB(repositoryID);
         }
 
-        public HierarchyCommon.Repository GetRepository(int repositoryID, bool includeAll = false)
+        public HierarchyCommon.Repository GetRepository(int repositoryID, bool includeAll = false, bool throwIfNotExist = true)
         {
             if (log.IsDebugEnabled)
             {
                 log.DebugFormat("GetRepository() was called:    Call: GetRepository({0})", repositoryID.ToString());
             }
 
-            return HierarchyModule.Instance.GetRepository(repositoryID, includeAll);
+            try
+            {
+                return HierarchyModule.Instance.GetRepository(repositoryID, includeAll);
+            }
+            catch (Nornenia.Loader.RepositoryNotFoundException) when (!throwIfNotExist)
+            {
+                return null;
+            }
         }
 
         public HierarchyCommon.Repository GetRepositoryByInternalID(string internalId)

@@ -100,6 +100,23 @@ namespace Nornenia.WCF
             return HierarchyModule.HierarchyModule.GetServices().ListRecycleBinItemsAll(CurrentNorneniaUser);
         }
 
+        /// <summary>
+        /// The current user's folder rights on itemUri together with the document rights that
+        /// the folder grants (one pass of SecurityManager.RetrieveFolderRights).
+        /// </summary>
+        [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
+        public FolderDocumentRights HierarchyFolderRights(string itemUri)
+        {
+            NorneniaUser user = CurrentNorneniaUser;
+            ItemURI uri = CreateItemUri(itemUri, true, false, "HierarchyFolderRights");
+            using (var securityManager = new SecurityManager())
+            {
+                DocumentRightList documentRights;
+                FolderItemRightList folderRights = securityManager.RetrieveFolderRights(user, uri, out documentRights);
+                return new FolderDocumentRights(folderRights, documentRights);
+            }
+        }
+
         #endregion
 
         #region Document lock

@@ -11,7 +11,7 @@ namespace SearchBoxCommon
     /// Empty subclass of BaseColumnCommon2; debugger shows field and caption.
     /// </summary>
     [Serializable, DebuggerDisplay("{DataField} {Caption}")]
-    public class GridColumn3 : BaseColumnCommon2
+    public partial class GridColumn3 : BaseColumnCommon2
     {
     }
 }

@@ -404,7 +404,7 @@ namespace workplace.searchenginemodule {
             #region securty to avoid invisible collumns
             // Only fields with presentation type "1" or "2" are matched. If none matches, field is
             // null and the DataType access below throws.
-            RepositoryField field = objectHierarchyLevel.Repository.repositoryFieldList.FirstOrDefault(x => { return ((x.PresentationType == "1" || x.PresentationType == "2") && (currentField as SearchFormControl).RepositoryFieldID == x.RepositoryFieldID); });
+            RepositoryField field = objectHierarchyLevel.Repository.repositoryFieldList.FirstOrDefault(x => { return ((x.PresentationType == "1" || x.PresentationType == "2") && (currentField as IFormControl).RepositoryFieldID == x.RepositoryFieldID); });
             #endregion
 
             return BuildSearchCondition(currentField, objectHierarchyLevel.LevelName, field.DataType, cmdParams, LevelType.None);

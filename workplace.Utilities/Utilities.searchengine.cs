@@ -1,0 +1,21 @@
+using Nornenia.DB;
+using wpcommon;
+using static Nornenia.DB.DBAccess;
+
+namespace workplace
+{
+    public static partial class Utilities
+    {
+        /// <summary>
+        /// Added for part 027 (Searcher.14.cs, cached per table and column): whether the table (optionally
+        /// qualified by its owner) has the column, asked of the configured Nornenia database.
+        /// </summary>
+        public static bool CheckTableColumn(string tableName, string columnName)
+        {
+            using (NorneniaDBConnection connection = ConfigurationFileManager.NorneniaDbConnection)
+            {
+                return connection.CheckTableColumn(null, tableName, columnName);
+            }
+        }
+    }
+}
