@@ -23,7 +23,7 @@ namespace workplace.searchenginemodule
     /// </summary>
     [Serializable]
     [workplace.plugin.WorkplaceModelPlugin]
-    public partial class SearchEngineModule : IModuleModel
+    public partial class SearchEngineModule : wpcommon.communication.IModuleProcessing, IModuleModel
     {
         /// <summary>Id under which the manager registers the module (workplace.server.Manager.searchengine()).</summary>
         public const string ModuleId = "searchengine";

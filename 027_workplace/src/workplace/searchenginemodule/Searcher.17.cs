@@ -338,7 +338,7 @@ namespace workplace.searchenginemodule
             int index = -1;
             foreach (SearchParam param in searchParams  )
             {
-                SearchFieldOperator searchOp = param.SearchOp;
+                SearchFieldOperator searchOp = (SearchFieldOperator)param.SearchOp;
                 RepositoryField field = level.Repository.repositoryFieldList.FirstOrDefault(f=>f.ColumnName == param.Name);
                 // The DTGT and DTLT operators are accepted even when no repository field matches
                 // the name. In that case RepositoryFieldID and ColumnName stay unset.
@@ -347,7 +347,7 @@ namespace workplace.searchenginemodule
                     SearchParameterField searchField = new SearchParameterField();
                     searchField.Value = param.Value;
                     searchField.UseNotOperator = param.Not;
-                    searchField.Operator = param.SearchOp;
+                    searchField.Operator = (SearchFieldOperator)param.SearchOp;
                     if (field != null)
                     {
                         searchField.RepositoryFieldID = field.RepositoryFieldID ;
