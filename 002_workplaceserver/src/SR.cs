@@ -8,8 +8,8 @@ namespace workplace.server
     /// <summary>
     /// String resources of the workplace server (missing from the part): the constants are the
     /// resource names, <see cref="GetString(string)"/> reads the text from the resource table
-    /// "workplace.server.SR" of this assembly. The part ships no such table (the texts are not
-    /// available), so nothing is read: every lookup fails with a clear exception.
+    /// "workplace.server.SR" of this assembly (src/SR.resx); an unknown name fails with a clear
+    /// exception.
     /// </summary>
     internal static class SR
     {
@@ -20,7 +20,7 @@ namespace workplace.server
         internal const string ExceptionLoadingModules = "ExceptionLoadingModules";
 
         internal const string ResourceTableName = "workplace.server.SR";
-        internal const string NotAvailableMessage = "string resources of workplace.server (SR) not available";
+        internal const string NotAvailableMessage = "string resource of workplace.server (SR) not found";
 
         private static readonly ResourceManager resources = new ResourceManager(ResourceTableName, typeof(SR).Assembly);
 
