@@ -29,5 +29,7 @@ namespace Nornenia.Unify.Common
         User = 18,
         DIUnify = 19,
         WobuDocument = 20,
+        // Appended for the callers in part 022 (NorneniaWCF): the first link type, CLASSIC.
+        Type1 = CLASSIC
     }
 }

@@ -38,12 +38,12 @@ namespace workplace.groupmodule.server
 
         /// <summary>
         /// Called by the workplace manager on start, before the modules are loaded: takes over the
-        /// database schema. An empty schema means unqualified table names.
+        /// database schema, with or without its trailing dot. An empty schema means unqualified table names.
         /// </summary>
         public void initialized()
         {
             string schema = wpmanager.dbschema();
-            schemaDot = string.IsNullOrEmpty(schema) ? string.Empty : schema + ".";
+            schemaDot = string.IsNullOrEmpty(schema) || schema.EndsWith(".") ? schema ?? string.Empty : schema + ".";
             logger.Debug("group module initialized, schema '" + schema + "'");
         }
 

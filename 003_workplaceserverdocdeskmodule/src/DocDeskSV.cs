@@ -18,7 +18,12 @@ namespace workplace.server.docdeskmodule
 		/// 从源共享，目标目录上做SharedFrom操作
 		/// </summary>
 		[EnumMember]
-		SharedTo =1
+		SharedTo =1,
+		// Appended for the callers in part 022 (NorneniaWCF): no direction (all links) and both directions (own numbers).
+		[EnumMember]
+		None = -1,
+		[EnumMember]
+		Star = 2
 	}
 
 

@@ -16,7 +16,10 @@ namespace inPoint.Web.Common.Config
             inPointCore = 1,
             inPointWF = 2,
             inPointIdentity = 3,
-            inPointCloudSync = 4
+            inPointCloudSync = 4,
+            // Appended for the callers in part 008 (settings controller): the same services under their short names.
+            Web = inPointWeb,
+            IdentityServer = inPointIdentity
         }
 
         /// <summary>

@@ -12,14 +12,9 @@ using Newtonsoft.Json;
 using Nornenia.API;
 using Nornenia.Archive.API;
 using Nornenia.Archive.Jobs;
-using Nornenia.Notification.Common;
-using Nornenia.Service;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Job;
 using Nornenia.Unify.CommonItemURI;
-using Nornenia.Unify.inPointCommon;
-using Nornenia.Unify.Jobs;
-using Nornenia.Utility;
 using Nornenia.WCF;
 using __ClientAlias = Nornenia.WCF.InproSgmHostingProxy.ClientAliasName;
 

@@ -25,7 +25,7 @@ namespace inPoint.Jobs
         [Obsolete("This method was replaced with UnifyWCF.ElementIsNameUnique! Will be removed after 2020.4!")]
         bool ItemIsNameUnique(string parentUri, string newItemName);
 
-        void RepositoryCreateItem(Nornenia.Unify.Common.HierarchyElement newElement, Nornenia.Unify.CommonItemURI.ItemURI parentItemUri);
+        void RepositoryCreateItem(Nornenia.Unify.Common.HierarchyElement newElement, Nornenia.API.ItemURI parentItemUri);
         void RepositorySetSecurity(string itemUri, List<AssignedRights> rights, bool overwriteChildAcls);
         /// <summary>
         /// Returns the id of the new rule, which later rule calls take as their ruleId.

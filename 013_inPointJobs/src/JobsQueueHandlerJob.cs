@@ -1,6 +1,5 @@
 using AutoUnlockJobHost;
 using inPoint.Fulltext;
-using inPoint.HierarchyModule;
 using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
@@ -9,7 +8,6 @@ using Nornenia.Archive.Jobs;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Job;
-using Nornenia.Unify.Common.Template;
 using System;
 using System.Reflection;
 using workplace;

@@ -44,7 +44,7 @@ namespace inPoint.Jobs
                 theLogger.Debug("initialize HierarchyModule...");
                 // Hierarchy is initialized first. Access control, user and search follow in that
                 // order; keep it when adding modules.
-                theHierMod.initialized(this, HierarchyModule.HierarchyModule.ModuleInitializedBy.inpJobSync, true);
+                theHierMod.initialized(this, HierarchyModule.HierarchyModule.ModuleInitializedBy.inPointJobs, true);
 
                 theLogger.Debug("initialize AccessControlModule...");
                 theAccessMod.initialized(this, false);

@@ -1,14 +1,7 @@
 using Nornenia.API;
-using Nornenia.Archive.DB.DBAccess;
-using Nornenia.Common.DB.DBAccess;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.Fulltext.Impl.DB.DBAccess;
-using cyroRel;
-using cyroRel.Fulltext.API;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
-using Nornenia.Unify.FileParsers;
-using Nornenia.Unify.WCF.SearchBox;
 using Nornenia.WCF;
 using log4net;
 using System;

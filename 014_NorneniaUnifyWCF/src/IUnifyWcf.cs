@@ -4,6 +4,7 @@ using inPoint.Common.Purge;
 using Nornenia.API;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
+using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;

@@ -16,10 +16,9 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.DB;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.DB.Query.Select;
-using Nornenia.Fulltext;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
+using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
 
 namespace Nornenia.Unify.WCF
 {

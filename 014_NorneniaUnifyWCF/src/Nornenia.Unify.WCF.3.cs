@@ -5,8 +5,8 @@ using System.ServiceModel.Syndication;
 using Nornenia.API;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
-using Nornenia.Unify.Common.SystemLocalization;
 using Nornenia.Unify.CommonItemURI;
+using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
 
 namespace Nornenia.Unify.WCF {
     public partial class UnifyWcf : IUnifyWcf, IUnifyFeed {

@@ -12,7 +12,6 @@ using Nornenia.Common;
 using inPoint.Common;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
-using inPoint.FileParsers;
 using log4net;
 using Newtonsoft.Json;
 using Nornenia.API;

@@ -1,21 +1,13 @@
 using Nornenia.Archive.API;
-using Nornenia.Notification.Factory;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
 using Nornenia; using static Nornenia.NorneniaStopWatch;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using workplace.customerspecific;
 using workplace.searchboxmodule.NorneniaFTSearchService;
 using workplace.server;
-using workplace.server.accesscontrolmodule;
-using workplace.server.authenticationmodule;
-using workplace.server.Common.Storage.DatabaseTypesManager;
-using workplace.server.DataHandler;
 using workplace.server.docdeskmodule;
-using workplace.server.inPointArchive;
-using workplace.server.workflowmodule;
 
 namespace Nornenia.Unify.WCF
 {

@@ -8,7 +8,6 @@ using StringResources = ResourceStrings.StringResources;
 namespace Nornenia.Unify.WCF
 {
     using Nornenia.Common;
-    using Nornenia.Unify.WCF.Helpers;
     using System;
     using System.Collections.Generic;
     using System.IO;

@@ -1,8 +1,6 @@
 using log4net;
-using Nornenia.Jobs;
 using Nornenia.Language;
 using Nornenia.Unify.Common;
-using Nornenia.Unify.WCF.Mapping;
 using System;
 using System.Collections.Generic;
 using System.Linq;

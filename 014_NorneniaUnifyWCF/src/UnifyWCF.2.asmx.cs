@@ -1,7 +1,6 @@
 using log4net;
 using HierarchyCommon;
 using Nornenia.API;
-using Nornenia.API.DTO;
 using Nornenia.API.Result;
 using Nornenia.Archive;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;

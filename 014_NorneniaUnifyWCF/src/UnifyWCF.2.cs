@@ -13,10 +13,8 @@ namespace Nornenia.Unify.WCF
     using System.Data.Common;
     using Nornenia.API;
     using inPoint.Web.Secure;
-    using inPoint.Web.Secure.Claims;
     using System.Data.OleDb;
     using Nornenia.Unify.Common;
-    using Nornenia.Unify.Data;
 
     public partial class UnifyWcf : IUnifyWcf, IUnifyFeed
     {

@@ -8,6 +8,7 @@ using Nornenia.Common;
 using Nornenia.WCF;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
+using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
 
 namespace Nornenia.Unify.WCF
 {

@@ -31,7 +31,7 @@ namespace Nornenia.Unify.WCF
     {
         private const string HtmlHeader = "<html><head><meta http-equiv='Content-Type' content='text/html;charset=UTF-8'/></head><body>";
         private const string HtmlFooter = "</body></html>";
-        private static ConcurrentDictionary<int, cyroRel.Fulltext.Searcher> searcherCache = new ConcurrentDictionary<int, cyroRel.Fulltext.Searcher>();
+        private static ConcurrentDictionary<int, inPoint.Fulltext.Searcher> searcherCache = new ConcurrentDictionary<int, inPoint.Fulltext.Searcher>();
         private DataAccess dataAccess;
         private ElementFormatManager elementFormatManager;
         private SearchManager searchManager;

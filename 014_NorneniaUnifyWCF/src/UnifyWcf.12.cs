@@ -6,18 +6,14 @@ using System.Linq;
 using System.ServiceModel.Activation;
 using System.Web.Configuration;
 using Messages;
-using DocDeskModule;
 using inPoint;
 using log4net;
 using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.Archive;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.EventLog;
 using Nornenia.Unify.Common;
-using Nornenia.Unify.UserMgmtModule;
 using Nornenia.WCF;
-using UserModule;
 using wpcommon;
 using Folder = workplace.server.folderModule.Folder;
 

@@ -1,4 +1,3 @@
-using DataAccess;
 using log4net;
 using Nornenia.Archive;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;

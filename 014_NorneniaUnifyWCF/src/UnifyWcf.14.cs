@@ -1,12 +1,9 @@
-using ElementManager;
 using Nornenia.API;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Notification;
-using Nornenia.Notification.Messages;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
-using Nornenia.Unify.Module.AccessControlModule;
 using Nornenia.Utils;
 using Nornenia.WCF;
 using System;
@@ -17,15 +14,7 @@ using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.Xml.Linq;
 using workplace.AccessControlModule;
-using workplace.AccessControlModule.Contracts;
-using workplace.applibrary.modules;
-using workplace.API.Contracts;
-using workplace.inPoint.Configuration;
-using workplace.inPoint.Utils;
-using workplace.Module;
 using workplace.searchenginemodule;
-using workplace.UserModule;
-using WorkplaceElements;
 
 namespace Nornenia.Unify.WCF
 {

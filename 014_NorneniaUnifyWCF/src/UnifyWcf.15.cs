@@ -7,7 +7,6 @@ using Nornenia.Archive;
 using Nornenia.WCF;
 using log4net;
 using System.ServiceModel.Activation;
-using Ixvavik.ArchiveApi;
 using inPoint.Utils;
 using Nornenia.API;
 using System.Linq.Expressions;
@@ -249,14 +248,14 @@ namespace Nornenia.Unify.WCF
         /// </summary>
         private static Ixvavik.Notification.Priority ToNotificationPriority(ReminderPriority rpr)
         {
-            Ixvavik.Notification.Priority np = Ixvavik.Notification.Priority.Normal;
+            Ixvavik.Notification.Priority np = Ixvavik.Notification.Priority.Medium;
             switch (rpr)
             {
                 case ReminderPriority.High:
                     np = Ixvavik.Notification.Priority.High;
                     break;
                 case ReminderPriority.Normal:
-                    np = Ixvavik.Notification.Priority.Normal;
+                    np = Ixvavik.Notification.Priority.Medium;
                     break;
                 case ReminderPriority.Low:
                     np = Ixvavik.Notification.Priority.Low;

@@ -7,21 +7,11 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Archive.Common;
-using Nornenia.Authentication;
 using Nornenia.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.Log;
-using Nornenia.Notification.Factory;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
-using searchenginemodule;
-using searchenginemodule.Searching.Inquiries.Advanced.DocumentInquiry;
-using searchenginemodule.Searching.Inquiries.Advanced.FileInquiry;
-using searchenginemodule.Searching.Inquiries.CategoryInquiry;
-using searchenginemodule.Searching.Inquiries.ContentInquiry;
-using searchenginemodule.Searching.Inquiries.SimpleInquiry;
-using searchengineserver.Searching.RequestObjects;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,10 +25,6 @@ using System.Web.Security;
 using workplace;
 using workplace.AccessControlModule;
 using workplace.Common;
-using workplace.DocDeskModule;
-using workplace.HierarchyModule;
-using workplace.ResultModule;
-using workplace.SearchModule;
 
 namespace Nornenia.Unify.WCF
 {

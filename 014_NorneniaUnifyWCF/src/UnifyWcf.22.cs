@@ -1,14 +1,10 @@
-using DocDeskModule;
 using HierarchyModule;
 using HierarchyModule.Hierarchy;
 using HierarchyModule.ItemLinks;
-using cyroRel;
 using Nornenia.API;
-using Nornenia.CentralConfiguration;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
-using Nornenia.Unify.Document;
-using searchenginemodule;
+using NameValue = Nornenia.API.NameValue;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel.Activation;

@@ -1,14 +1,10 @@
-using AccessControlModule;
 using Newtonsoft.Json;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Security;
-using Nornenia.Tasks;
 using Nornenia.Unify.Common;
-using Nornenia.Unify.Interfaces;
 using Nornenia.API;
 using Nornenia.WCF;
-using Nornenia.WebSecure;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,10 +19,8 @@ using IPSS = Nornenia.Unify.WCF.AxonivyProcessStartService.ProcessStartService;
 using PSSClient = Messages.HsServiceChannelFactory;
 using static Nornenia.Unify.Common.Extensions;
 using wpcommon;
-using SecureClient;
 using System.Data.SqlClient;
 
-using inPoint.API;
 
 
 namespace Nornenia.Unify.WCF

@@ -180,7 +180,7 @@ namespace Nornenia.Unify.WCF
                         webFetchResult.ModifiedDate = currentDocument.ModifiedDate;
                         webFetchResult.FileSize = currentDocument.FileSize;
                         webFetchResult.Version = currentDocument.Version;
-                        webFetchResult.PreviewURL = (secureParams != null) ? $"{wpcommon.ConfigurationFileManager.WebUrl}getdata.aspx?a=item&{secureParams}&du={inPoint.Web.Secure.Crypto.EncryptQueryItemUri(itemUri)}" : string.Empty;
+                        webFetchResult.PreviewURL = (secureParams != null) ? $"{wpcommon.ConfigurationFileManager.WebUrl}getdata.aspx?a=item&{secureParams}&{inPoint.Web.Secure.Crypto.EncryptQueryItemUri(itemUri)}" : string.Empty;
                     }
                     catch (Exception ex)
                     {

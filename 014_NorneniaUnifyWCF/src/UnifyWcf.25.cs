@@ -6,7 +6,6 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Common;
-using Nornenia.Notification.Factory;
 using Nornenia.Security;
 using Nornenia.WCF;
 using Nornenia.Unify.Common;

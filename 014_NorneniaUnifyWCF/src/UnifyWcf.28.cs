@@ -9,7 +9,6 @@ using Nornenia.Unify.Common;
 using Nornenia.Unify.WCF.Utils;
 using Nornenia.WCF;
 using Utils = Nornenia.Unify.WCF.Utils.DefaultCaseUtils;
-using Nornenia.Unify.WCF.Utils.Assertions;
 using static Nornenia.Unify.Common.Extensions;
 using System.ServiceModel.Web;
 using System.ServiceModel.Activation;
@@ -17,7 +16,6 @@ using Nornenia.API;
 using Nornenia.Unify.CommonItemURI;
 using Layout = Nornenia.Unify.Common.Layout;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.WCF.Utils.Assertions;
 
 namespace Nornenia.Unify.WCF
 {

@@ -18,21 +18,15 @@ using Nornenia.API.Result;
 using Nornenia.Archive;
 using Nornenia.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.Notification.Common.Message;
-using Nornenia.Notification.Factory;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
-using Nornenia.Unify.Common.ServerSettings;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.Utils;
 using Nornenia.WCF;
 
 using WPCommon;
-using WPCommon.Converting;
 
 using workplace.AccessControlCommon;
-using workplace.server.accesscontrolmodule;
-using workplace.server.DocDeskModule.Search;
 using workplace.server.usermodule;
 using System.ServiceModel.Web;
 

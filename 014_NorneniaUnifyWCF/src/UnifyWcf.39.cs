@@ -1,4 +1,3 @@
-using inPoint.Common.ExtensionMethods;
 using inPoint.Utils;
 using log4net;
 using Newtonsoft.Json;
@@ -7,7 +6,6 @@ using Nornenia.API;
 using Nornenia.API.Result;
 using Nornenia.Archive;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.DocDeskModule.TreeItemManager;
 using Nornenia.Notification;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
@@ -19,7 +17,6 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
 using workplace.server.docdeskmodule;
-using workplace.wpcommon;
 
 namespace Nornenia.Unify.WCF
 {

@@ -17,15 +17,10 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Common;
 using Nornenia.DB;
-using Nornenia.Fulltext.Common.FileParsers;
-using Nornenia.FullText.FileParsers;
-using Nornenia.Notification.Factory.Email;
-using Nornenia.Unify.Archive;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
 using Nornenia.Unify.WCF;
 using Nornenia.WCF;
-using Nornenia.WCF.API;
 using inPoint.Fulltext.API;
 using inPoint.Utils;
 using log4net;
@@ -33,9 +28,9 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using wpcommon;
 using Nornenia.Unify.CommonItemURI;
+using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
 using inPoint.Jobs.Purge;
 using inPoint.Jobs;
-using ItemAccessRight = Nornenia.WCF.ItemAccessRight;
 
 namespace Nornenia.Unify.WCF
 {

@@ -5,7 +5,6 @@ using Newtonsoft.Json;
 using log4net;
 
 using inPoint.Web.Secure;
-using inPoint.Utils.Extensions;
 
 using Nornenia.API;
 using Nornenia.API.Result;

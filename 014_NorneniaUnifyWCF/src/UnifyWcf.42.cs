@@ -3,10 +3,8 @@ using HierarchyModule;
 using log4net;
 
 using Nornenia.API;
-using Nornenia.Notification.Factory;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
-using Nornenia.Unify.SecureConstraints;
 
 using System;
 using System.Collections;

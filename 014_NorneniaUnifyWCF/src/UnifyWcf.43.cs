@@ -14,7 +14,6 @@ using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
 using Nornenia.WCF;
 using HierarchyModule::Nornenia.Unify.Common;
-using Nornenia.Unify.WCF.Helpers;
 
 namespace Nornenia.Unify.WCF
 {

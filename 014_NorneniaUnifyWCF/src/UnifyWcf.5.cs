@@ -14,7 +14,6 @@ using Nornenia.WCF;
 using Nornenia; using static Nornenia.NorneniaStopWatch;
 using workplace.AccessControlCommon;
 using workplace.server.usermodule;
-using workplace.UserCommon;
 using UserManager = workplace.server.usermodule.Manager;
 
 namespace Nornenia.Unify.WCF

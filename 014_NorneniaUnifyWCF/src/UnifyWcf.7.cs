@@ -9,28 +9,20 @@ using System.Security.Policy;
 using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.Web;
-using AccessControlModule;
-using DocDeskModule;
 using HierarchyModule.ItemLinks;
 using log4net;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using Nornenia.API;
-using Nornenia.API.FullText;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.DB;
 using Nornenia.Notification;
-using Nornenia.Notification.Factory;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
 using Scriban;
-using UserModule;
-using UserModule.User;
 using wpcommon;
-using WpCommon.Logger;
 using Scriban.Parsing;
-using Nornenia.Unify.Common.Decorators;
 using Line = System.String;
 
 namespace Nornenia.Unify.WCF

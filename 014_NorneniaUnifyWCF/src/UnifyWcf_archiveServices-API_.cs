@@ -3,7 +3,6 @@ using Nornenia.Archive.Jobs;
 using Nornenia.Common;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Job;
-using Nornenia.Unify.DAL;
 using Nornenia.WCF;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
@@ -14,12 +13,10 @@ using System.ServiceModel;
 using System.Security;
 using System.Security.Principal;
 using inPoint.Common;
-using inPoint.Common.Document;
 using inPoint.Jobs;
+using JobManager = inPoint.Jobs.JobManager; using IJobManager = Nornenia.Archive.Jobs.IJobManager;
 using System.ServiceModel.Activation;
 using Nornenia.Security;
-using Nornenia.Unify.DAL.Jobs;
-using inPoint.Db.Secure;
 using workplace.AccessControlModule;
 
 namespace Nornenia.Unify.WCF
@@ -78,7 +75,7 @@ namespace Nornenia.Unify.WCF
                     };
                     jobDescription.WriteSettingsXML(new JobsQueueHandlerJobSettings { JobsQueueId = jobId });
 
-                    int proc_jobId = scheduler.CreateJob(jobDescription);
+                    string proc_jobId = scheduler.CreateJob(jobDescription);
                     Extensions.Debug(log, () => $"Created JobsQueueHandlerJob jobId={proc_jobId}.");
 
                     scheduler.StartJob(proc_jobId);

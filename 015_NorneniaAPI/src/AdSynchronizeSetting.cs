@@ -30,5 +30,9 @@ namespace Nornenia.API
         CheckUserLogonStatus = DeleteDisabled,
         UpdateDeletedPrincipals = UpdateDeletedADUsers,
         ImportGroup = 32,
+        // Appended for the callers in part 022 (NorneniaWCF): ASS_Nothing = no option (Default);
+        // ONLY_GROUPS imports a group without its members (the group bit alone).
+        ASS_Nothing = Default,
+        ONLY_GROUPS = ImportGroup
     }
 }

@@ -49,6 +49,9 @@ namespace Nornenia.API
         TerminationDate = 42,
         Title = 43,
         Uri = 44,
-        Version = 45
+        Version = 45,
+        // Appended for the callers in part 022 (NorneniaWCF): the document name under its descriptor name "Name"
+        // (own number, so that ToString() gives "Name").
+        Name = 100
     }
 }

@@ -14,7 +14,7 @@ namespace Nornenia.API
 	/// Wraps one item address and resolves its parsed form and its link original lazily, each at
 	/// most once per instance. The Verify methods return this, so checks can be chained.
 	/// </summary>
-	public class ItemUriUtil
+	public partial class ItemUriUtil
 	{
 		private readonly string _itemUri;
 		private readonly Lazy<string> _originalItemUriLazy;

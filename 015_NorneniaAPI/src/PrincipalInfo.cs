@@ -7,7 +7,7 @@ namespace Nornenia.API {
     /// the wire when it holds its default value.
     /// </summary>
     [DataContract(), DebuggerDisplay("PrincipalInfo PrincipalType={PrincipalType}, DisplayName={DisplayName}, Id={Id}, PrincipalSource={PrincipalSource}, TenantId={TenantId}")]
-    public class PrincipalInfo : IPrincipalInfo {
+    public partial class PrincipalInfo : IPrincipalInfo {
         private int _id;
         private string _name;
         private string _displayName;

@@ -28,6 +28,9 @@ namespace Nornenia.API
 		[EnumMember]
 		ADSync = AD,
 		[EnumMember]
-		ADSyncSidHistory = 4
+		ADSyncSidHistory = 4,
+		// Appended for the callers in part 022 (NorneniaWCF): another spelling of NORNENIA.
+		[EnumMember]
+		NorneNia = inPoint
 	}
 }

@@ -8,7 +8,7 @@ namespace Nornenia.API
     /// Page number, page size and sort columns for a search; it is serialized as a data contract.
     /// </summary>
     [System.Runtime.Serialization.DataContractAttribute()]
-    public class SearchOptions
+    public partial class SearchOptions
     {
 
         [System.Runtime.Serialization.DataMemberAttribute()]

@@ -30,6 +30,11 @@ namespace Nornenia.API
 		/// The user is marked for deletion (appended for the callers in 028; the number is this project's own).<br/>
 		/// </summary>
 		[EnumMember]
-		Prepared = 3
+		Prepared = 3,
+		// Appended for the callers in part 022 (NorneniaWCF): NotDeleted is Active; Locked (disabled by root) has its own number.
+		[EnumMember]
+		NotDeleted = Active,
+		[EnumMember]
+		Locked = 4
 	}
 }

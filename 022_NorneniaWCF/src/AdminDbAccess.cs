@@ -4,7 +4,6 @@ using Nornenia.Common.Admin;
 using Nornenia.DB;
 using System.Collections.Generic;
 using System.Data;
-using WPCommon = wpcommon;
 
 namespace Nornenia.WCF
 {
@@ -12,7 +11,7 @@ namespace Nornenia.WCF
     /// Picks one backend per instance from the configured database type; calls that pass straight
     /// through depend on it, while column edits use the shared connection directly.
     /// </summary>
-    public class AdminDbAccess : IAdminDbAccess
+    public partial class AdminDbAccess : IAdminDbAccess
     {
         #region Private Members
         private IAdminDbAccessBackend _backend;
@@ -23,7 +22,7 @@ namespace Nornenia.WCF
         {
             // Both checks run, so if both flags were set the Oracle backend would win because it
             // is assigned last.
-            if (WPCommon.ConfigurationFileManager.IsMSSQL)
+            if (wpcommon.ConfigurationFileManager.IsMSSQL)
                 _backend = new DTO.Admin.AdminDbAccessSqlServer();
             if (wpcommon.ConfigurationFileManager.IsOracle)
                 _backend = new DTO.Admin.AdminDbAccessOracle();
@@ -51,7 +50,7 @@ namespace Nornenia.WCF
 
             // The connection is disposed when the read returns; the table is addressed as
             // "owner.name", for example "dbo.Invoices".
-            using (var norneniaDB = WPCommon.ConfigurationFileManager.NorneniaDbConnection)
+            using (var norneniaDB = wpcommon.ConfigurationFileManager.NorneniaDbConnection)
             {
                 return norneniaDB.ReadTableColums(null, tableOwner + "." + tableName);
             }
@@ -72,7 +71,7 @@ namespace Nornenia.WCF
 
             // Columns are added one by one on a single connection; if one fails, the earlier ones
             // stay added and the rest are skipped.
-            using (var norneniaDB = WPCommon.ConfigurationFileManager.NorneniaDbConnection)
+            using (var norneniaDB = wpcommon.ConfigurationFileManager.NorneniaDbConnection)
             {
                 foreach (var column in columnsToAdd)
                 {
@@ -94,7 +93,7 @@ namespace Nornenia.WCF
 
             // Drops run in array order, and a failure part way leaves the earlier columns already
             // removed.
-            using (var norneniaDB = WPCommon.ConfigurationFileManager.NorneniaDbConnection)
+            using (var norneniaDB = wpcommon.ConfigurationFileManager.NorneniaDbConnection)
             {
                 foreach (var column in columnsToDrop)
                 {
@@ -114,7 +113,7 @@ namespace Nornenia.WCF
         /// </summary>
         public List<int> GetRepositoriesForTable(string owner, string tableName)
         {
-            using (var norneniaDB = WPCommon.ConfigurationFileManager.NorneniaDbConnection)
+            using (var norneniaDB = wpcommon.ConfigurationFileManager.NorneniaDbConnection)
             using (var cmd = norneniaDB.CreateCommand(null))
             {
                 var sc = wpcommon.ConfigurationFileManager.NorneniaDbSchema;

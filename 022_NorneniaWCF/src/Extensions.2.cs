@@ -9,7 +9,7 @@ namespace Nornenia.WCF
     /// <summary>
     /// Convert HierarchyElement to various objects
     /// </summary>
-    public static class Extensions
+    public static partial class Extensions
     {
         /// <summary>
         /// Convert HierarchyElement to API object

@@ -4,7 +4,7 @@ using System.Diagnostics.CodeAnalysis;
 
 namespace Nornenia.WCF
 {
-    internal static class Extensions
+    public static partial class Extensions
     {
         /// <summary>
         /// Hands back the same sequence instance, so callers share the underlying collection rather

@@ -32,6 +32,10 @@ using Ixvavik.Notification;
 using wpcommon;
 using workplace.server.docdeskmodule;
 using NameValue = Nornenia.API.NameValue;
+using Priority = Ixvavik.Notification.Priority;
+using DocumentRights = Nornenia.Security.DocumentRights;
+using SearchOperator = Nornenia.Forms.Search.SearchOperator;
+using SearchOperatorValueCount = SearchBoxCommon.SearchFormControl3.SearchOperatorValueCount;
 
 namespace Nornenia.WCF
 {

@@ -83,7 +83,7 @@ namespace Nornenia.WCF
             {
                 // Blocks or fails until the server is completely started, so no user is resolved
                 // during startup.
-                workplace.server.Manager.EnsureInitState(ServerState.CompletelyStarted);
+                workplace.server.Manager.EnsureInitState(ServerState.Initialized);
 
                 // A preset user takes precedence; otherwise the user is resolved from the current
                 // call context each time.

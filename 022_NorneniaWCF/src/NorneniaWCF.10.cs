@@ -17,28 +17,15 @@ using Nornenia.Archive;
 using Nornenia.Common;
 using Nornenia.Conversion.Service.Contract;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.DocumentPDFHelper.Model;
 using Nornenia.Forms.Search;
 using Nornenia.Notification;
-using Nornenia.Notification.Factory;
 using Nornenia; using static Nornenia.NorneniaStopWatch;
-using Nornenia.Redaction;
 using Nornenia.Security;
 
 using workplace.AccessControlModule;
-using workplace.docdeskmodule;
-using workplace.DocDocletModule;
-using workplace.HierarchyModule;
-using workplace.informationflow;
 using workplace.resultbox;
-using workplace.resultboxmodule;
 using workplace.searchenginemodule;
 using workplace.server.docdeskmodule;
-using workplace.server.informationflowmodule;
-using workplace.server.repositorymodule;
-using workplace.UserModule;
-using workplace.WorkFlow;
-using workplace.WorkFlow.NotificationMessage;
 using wpcommon;
 
 namespace Nornenia.WCF {
@@ -108,7 +95,7 @@ namespace Nornenia.WCF {
 
 		[OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
 		public DocumentResult GetFilteredDocuments(string itemTextUri, List<SearchParam> searchParams, SearchOptions searchOptions) {
-			List<IFormSearchField> formSearchFields = Searcher.GetFormControlsForSearchParamsWithData(itemTextUri, searchParams);
+			List<IFormSearchField> formSearchFields = Searcher.GetFormControlsForSearchParamsWithData(itemTextUri, searchParams, true);
 			return HierarchySearchDocuments(itemTextUri, formSearchFields, searchOptions);
 		}
 
@@ -125,7 +112,7 @@ namespace Nornenia.WCF {
 
 		[OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
 		public int HierarchyGetDocumentCount(string itemTextUri, List<SearchParam> searchParams) {
-			List<IFormSearchField> formSearchFields = Searcher.GetFormControlsForSearchParamsWithData(itemTextUri, searchParams);
+			List<IFormSearchField> formSearchFields = Searcher.GetFormControlsForSearchParamsWithData(itemTextUri, searchParams, true);
 			ObjectPosition objectPosition = null;
 			int docCount = 0;
 
@@ -247,7 +234,7 @@ namespace Nornenia.WCF {
 					searchFields = new List<IFormSearchField>() { Searcher.GetFormControlForRepositoryField(hierarchyLevel.DocumentLevel, field, docPropertyValue, WebDavResultColumns.FilteredDavName) };
 				}
 
-				documents = SearchEngineModule.GetServices().GetDocuments(norneniaUser, itemUri.ShortUrl, searchFields, SearchOptions.CreateSimpleSearchOptions(-1, WebDavResultColumns.FilteredDavName), aclId);
+				documents = SearchEngineModule.GetServices().GetDocuments(norneniaUser, itemUri.ShortUrl, searchFields, SearchOptions.CreateSimpleSearchOptions(-1, WebDavResultColumns.FilteredDavName, null), aclId);
 
 				if (documents == null || documents.Documents == null || documents.Documents.Count == 0) {
 					return ret;
@@ -327,7 +314,7 @@ namespace Nornenia.WCF {
 
 				//test if user has access; SecurityManager throws exception, when no access
 				SecurityManager.AuthorizeFolder(norneniaUser, FolderAcl.Read, itemUri);
-				string path = SearchEngineModule.GetServices().ResolveUriToPath(norneniaUser, itemUri);
+				string path = SearchEngineModule.GetServices().ResolveUriToPath(norneniaUser, itemUri, true);
 				return path;
 			}
 		}

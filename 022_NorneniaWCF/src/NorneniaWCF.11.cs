@@ -69,7 +69,7 @@ namespace Nornenia.WCF
                         }
                         else
                         {
-                            workplace.AccessControlModule.AccessControlModule.GetServices().ChangeACLRights(user, rule.AclId, rights, norneniaDb, tran);
+                            workplace.AccessControlModule.AccessControlModule.GetServices().ChangeACLRights(user, rule.AclId.Value, rights, norneniaDb, tran);
                         }
 
                         workplace.AccessControlModule.AccessControlModule.GetServices().RepositorySetItemSecurityRuleName(uri, rule, norneniaDb, tran);
@@ -415,7 +415,7 @@ namespace Nornenia.WCF
                 {
                     using (SecurityManager securityManager = new SecurityManager(dbContext.Connection, dbContext.Transaction))
                     {
-                        FolderInfo folderInfo = securityManager.AuthorizeFolder(user, uri, new List<FolderAcl> { FolderAcl.Modify }, (bool?)true, masterItemFields);
+                        FolderInfo folderInfo = securityManager.AuthorizeFolder(user, uri, new List<FolderAcl> { FolderAcl.Modify }, true, masterItemFields);
                     }
                     HierarchyModule.HierarchyLevel level = HierarchyModule.HierarchyModule.Instance.GetHierarchyLevel(uri.HierarchyID, uri.LevelID);
 

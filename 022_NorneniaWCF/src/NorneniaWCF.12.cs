@@ -94,7 +94,7 @@ namespace Nornenia.WCF {
                     }
                 }
             } catch (Exception ex) {
-                throw BuildSoapException(ex);
+                throw CreateSoapException(ex);
             }
         }
 
@@ -119,7 +119,7 @@ namespace Nornenia.WCF {
                     }
                 }
             } catch (Exception ex) {
-                throw BuildSoapException(ex);
+                throw CreateSoapException(ex);
             }
         }
 
@@ -161,7 +161,7 @@ namespace Nornenia.WCF {
                 }
                 return table;
             } catch (Exception ex) {
-                throw BuildSoapException(ex);
+                throw CreateSoapException(ex);
             }
         }
 
@@ -234,9 +234,9 @@ namespace Nornenia.WCF {
 
             int? tenantIDSearch = !currentUserIsRoot ? (int?)currentUser.TenantId : null;
 
-            var users = Manager.SearchUsersDetails(searchPattern, includeCustomFields: false, tenantId: tenantIDSearch, IDs: null, includeAfter: null, deletedStates: null);
+            var users = Manager.SearchUsersDetails(searchPattern, includeCustomFields: false, optionalTenantId: tenantIDSearch, includeIds: null, lastUpdateAfter: null, includeDeleted: null);
 
-            return users.Select(user => new UserInfo(user)).ToList();
+            return users.Select(user => UserInfo.FromUserDetails(user)).ToList();
         }
 
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
@@ -274,7 +274,7 @@ namespace Nornenia.WCF {
 
             int? tenantIDSearch = (!currentUserIsRoot) ? (int?)currentUser.TenantId : 0;
 
-            var groups = workplace.server.usermodule.UserModule.instance().manager().SearchGroups_old(searchPattern, null, tenantIDSearch);
+            var groups = workplace.server.usermodule.UserModule.instance().manager().SearchGroups_old(searchPattern, null, tenantIDSearch.Value);
 
             return groups;
         }
@@ -358,7 +358,7 @@ namespace Nornenia.WCF {
 
                 if (searchOptions.IDs?.Any() == true) {
                     //the order of the users is not necessarily the same order as the search array.
-                    result.Users = result.Users.Where(u => searchOptions.IDs.Contains(u.Id.Value)).ToList();
+                    result.Users = result.Users.Where(u => searchOptions.IDs.Contains(u.Id)).ToList();
                 }
 
                 if (searchOptions.IncludeExternalInfo) {
@@ -369,7 +369,7 @@ namespace Nornenia.WCF {
 
                 if (searchOptions.IncludeReferences) {
                     using (new NorneniaStopWatch(ccc75a3319eeb78da87447121b852f2ad, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeReferences)} = {searchOptions.IncludeReferences}")) {
-                        result.UserReferences = this.c20303c3c9508f41769fdc17787744110.Value.GetUserGroupRef(tenantId, result.Users.Select(u => u.Id.Value).ToArray());
+                        result.UserReferences = this.c20303c3c9508f41769fdc17787744110.Value.GetUserGroupRef(tenantId, result.Users.Select(u => u.Id).ToArray());
                     }
                 }
 
@@ -387,12 +387,12 @@ namespace Nornenia.WCF {
 
                     if (searchOptions.IDs?.Any() == true) {
                         //the order of the groups is not necessarily the same order as the search array.
-                        result.Groups = result.Groups.Where(g => searchOptions.IDs.Contains(g.Id.Value)).ToList();
+                        result.Groups = result.Groups.Where(g => searchOptions.IDs.Contains(g.Id)).ToList();
                     }
 
                     if (searchOptions.IncludeReferences) {
                         using (new NorneniaStopWatch(ccc75a3319eeb78da87447121b852f2ad, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeReferences)} = {searchOptions.IncludeReferences}")) {
-                            result.GroupReferences = this.c20303c3c9508f41769fdc17787744110.Value.GetGroupGroupRef(tenantId, result.Groups.Select(g => g.Id.Value).ToArray());
+                            result.GroupReferences = this.c20303c3c9508f41769fdc17787744110.Value.GetGroupGroupRef(tenantId, result.Groups.Select(g => g.Id).ToArray());
                         }
                     }
                 }

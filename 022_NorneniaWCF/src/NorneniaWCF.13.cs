@@ -41,7 +41,7 @@ namespace Nornenia.WCF
         {
             var hierarchyA =
                 HierarchyModule.HierarchyModule.Instance.GetRepositories(RepositoryObjectType.Archive, true, false)
-                    .Where(h => h.tenantID == tenantId)
+                    .Where(h => h.tenantId == tenantId)
                     .FirstOrDefault();
 
             if (hierarchyA != null)
@@ -175,7 +175,7 @@ namespace Nornenia.WCF
         public void UserClearPublicDataWithPrefix(string keyPrefix)
         {
             var norneniaUser = CurrentNorneniaUser;
-            EnsureRootUser(norneniaUser, NorneniaMessages.E40105_OPERATION_IS_NOT_ALLOWED);
+            EnsureUserIsRoot(norneniaUser, NorneniaMessages.E40105_OPERATION_IS_NOT_ALLOWED);
 
             UserModule.instance().manager().ClearUserDataWithPrefix(norneniaUser.TenantId, null, keyPrefix);
         }
@@ -184,7 +184,7 @@ namespace Nornenia.WCF
         public void UserClearAllDataWithPrefix(string keyPrefix)
         {
             var norneniaUser = CurrentNorneniaUser;
-            EnsureRootUser(norneniaUser, NorneniaMessages.E40281_THIS_OPERATION_IS_NOT_ALLOWED_FOR_NON_ROOT_USERS);
+            EnsureUserIsRoot(norneniaUser, NorneniaMessages.E40281_THIS_OPERATION_IS_NOT_ALLOWED_FOR_NON_ROOT_USERS);
 
             UserModule.instance().manager().ClearAnyUserDataWithPrefix(norneniaUser.TenantId, keyPrefix);
         }
@@ -193,7 +193,7 @@ namespace Nornenia.WCF
         public void UserClearAllData(string key)
         {
             var norneniaUser = CurrentNorneniaUser;
-            EnsureRootUser(norneniaUser, NorneniaMessages.E40465_CURRENTLY_ONLY_ROOT_USERS_CAN_CLEAR_ALL_USER_DATA);
+            EnsureUserIsRoot(norneniaUser, NorneniaMessages.E40465_CURRENTLY_ONLY_ROOT_USERS_CAN_CLEAR_ALL_USER_DATA);
 
             UserModule.instance().manager().ClearAnyUserData(norneniaUser.TenantId, key);
         }
@@ -328,7 +328,7 @@ namespace Nornenia.WCF
 
             EnsurePrincipalItemAccess(norneniaUser, groupId, removeMembers: true, principalIds: userIds?.ToArray(), groupIds: subGroupIds?.ToArray());
 
-            UserModule.instance().manager().GroupUpdateMembers(norneniaUser, groupId, subGroupIds, userIds, adSynchronizer: null, transaction: null, isFullUpdate: true);
+            UserModule.instance().manager().GroupUpdateMembers(norneniaUser, groupId, subGroupIds, userIds, adSynchronizer: null, transaction: null, cleanExistingMembership: true);
 
             // purge caches
             workplace.server.usermodule.Manager.CacheClearUserInfos();
@@ -410,7 +410,7 @@ namespace Nornenia.WCF
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public bool GlobalRemoveElementLinkByUri(string itemUri)
         {
-            var link = GlobalGetAllLinks().FirstOrDefault(el => el.Uri == itemUri);
+            var link = GlobalGetAllLinks().FirstOrDefault(el => el.Url == itemUri);
             if (link != null)
                 return UserRemoveElementLink(link.ID);
             else
@@ -427,7 +427,7 @@ namespace Nornenia.WCF
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public List<ElementLink> UserGetElementLinks()
         {
-            var result = workplace.server.docdeskmodule.DocDeskModule.Instance.GetElementLinks(CurrentNorneniaUser.Id);
+            var result = workplace.server.docdeskmodule.DocDeskModule.Instance.GetElementLinks(CurrentNorneniaUser.Id, LinkItemType.Unknown, ShareDirection.None);
             return result;
         }
 

@@ -273,8 +273,8 @@ namespace Nornenia.WCF
                 }
                 else if (members != null)
                 {
-                    membersIDsForDelete = members.Where(m => m.Class == workplace.Common.Enum.PrincipalClass.User).Select(s => s.Id).ToArray();
-                    membersGroupsIDsForDelete = members.Where(m => m.Class == workplace.Common.Enum.PrincipalClass.Group).Select(s => s.Id).ToArray();
+                    membersIDsForDelete = members.Where(m => m.PrincipalType == PrincipalType.User).Select(s => s.Id).ToArray();
+                    membersGroupsIDsForDelete = members.Where(m => m.PrincipalType == PrincipalType.Group).Select(s => s.Id).ToArray();
                 }
 
 

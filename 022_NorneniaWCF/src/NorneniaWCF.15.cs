@@ -12,13 +12,8 @@ using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Web;
-using CommonServer.Code.Csla;
-using CommonServer.Code.Document;
-using inPoint.Common.Compression;
 using log4net;
 using Nornenia.API;
-using Nornenia.API.DB;
-using Nornenia.API.Reports;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Archive.Common;
@@ -27,20 +22,13 @@ using Nornenia.Common;
 using Nornenia.Conversion.Service.Contract;
 using Nornenia.DB;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.DB.DBAccess.SqlServer;
 using Nornenia.Forms;
-using Nornenia.Helpers;
-using Nornenia.Notification.Factory.RepositoryBean;
 using Nornenia.Unify.Common;
-using RepositoryModule;
-using SameBusinessLogicLayer;
 using WPCommon;
 using static System.String;
 
 namespace Nornenia.WCF
 {
-    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
-    [System.ServiceModel.Activation.AspNetCompatibilityRequirements(RequirementsMode = System.ServiceModel.Activation.AspNetCompatibilityRequirementsMode.Allowed)]
     public partial class NorneniaWCF : INorneniaWCF, INorneniaWCFinternal
     {
         public NorneniaRepository28MinimalResponse[] GetNorneniaRepositories(string distinctVersion)

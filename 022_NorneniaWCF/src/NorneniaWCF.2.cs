@@ -101,7 +101,7 @@ namespace Nornenia.WCF
 				{
 					// The error is logged and rethrown, so the caller still receives the original
 					// exception.
-					Log.Error(string.Format("Failed in AdminModifyRepository (repositoryId={0})", repositoryId), ex);
+					_log.Error(string.Format("Failed in AdminModifyRepository (repositoryId={0})", repositoryId), ex);
 					throw;
 				}
 			}
@@ -414,7 +414,7 @@ namespace Nornenia.WCF
 				}
 				catch (Exception ex)
 				{
-					Log.Error("Failed in AdminGetLookupCandidates", ex);
+					_log.Error("Failed in AdminGetLookupCandidates", ex);
 					throw;
 				}
 			}

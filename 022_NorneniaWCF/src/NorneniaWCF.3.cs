@@ -33,18 +33,12 @@ using wpcommon;
 using workplace.AccessControlModule;
 using workplace.server;
 using workplace.server.docdeskmodule;
-using workplace.server.hierarchymodule;
 using workplace.server.usermodule;
 using workplace.server.usermodule.ADSynchronisation;
-using static Nornenia.Conversion.Service.Conversion;
-using Element = workplace.server.hierarchymodule.ElementInfo;
-using Repository = workplace.server.repositorymodule.RepositoryModule;
 using Search = workplace.searchenginemodule.SearchEngineModule;
 
 namespace Nornenia.WCF
 {
-  [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
-  [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]
   public partial class NorneniaWCF : INorneniaWCF, INorneniaWCFinternal
   {
     [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]

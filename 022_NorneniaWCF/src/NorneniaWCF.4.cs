@@ -38,7 +38,7 @@ namespace Nornenia.WCF
             }
             catch (Archive.DocumentIsProtectedException docProtEx)
             {
-                string docError = $"{nameof(DocumentCleanupEndOfVersion)}(): {documentItemUri}, keepVersions: {string.Join(",", keepVersions ?? new List<int>())}";
+                string docError = $"{nameof(DocumentCleanupVersion)}(): {documentItemUri}, keepVersions: {string.Join(",", keepVersions ?? new List<int>())}";
                 ccc75a3319eeb78da87447121b852f2ad.Error(docError, docProtEx);
                 return new DocumentDeleteResult.FailedPurgedItem
                 {
@@ -48,7 +48,7 @@ namespace Nornenia.WCF
             }
             catch (Exception ex)
             {
-                string docError = $"{nameof(DocumentCleanupEndOfVersion)}(): {documentItemUri}, keepVersions: {string.Join(",", keepVersions ?? new List<int>())}";
+                string docError = $"{nameof(DocumentCleanupVersion)}(): {documentItemUri}, keepVersions: {string.Join(",", keepVersions ?? new List<int>())}";
                 throw CreateAndLogFault(ex, docError);
             }
 

@@ -36,6 +36,7 @@ using wpcommon;
 using log4net;
 using inPoint.Common;
 using Nornenia.Notification;
+using DataAccess = Nornenia.WCF.Cloud.DataAccess;
 
 namespace Nornenia.WCF
 {
@@ -204,7 +205,7 @@ namespace Nornenia.WCF
                             // Contents are matched by the location the archive assigned against
                             // the nornenia content EID; contents with no match keep their previous
                             // Conid.
-                            var foundCon = archiveDoc.Contents.FirstOrDefault(c => c.Location == norneniaCon.Eid);
+                            var foundCon = archiveDoc.Contents.FirstOrDefault(c => c.Order == norneniaCon.Eid);
                             if (foundCon != null)
                             {
                                 norneniaCon.Conid = foundCon.ConId;

@@ -13,7 +13,6 @@ using workplace.AccessControlModule;
 using inPoint.Common;
 using HierarchyModule;
 using Arch=Nornenia.Archive;
-using searchbox = workplace.server.searchbox;
 using Nornenia.Archive.Common;
 using Nornenia.Archive.API;
 using Nornenia.Archive;
@@ -26,6 +25,7 @@ using log4net;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
 using wpcommon;
+using Services = HierarchyModule.Services;
 
 namespace Nornenia.WCF
 {

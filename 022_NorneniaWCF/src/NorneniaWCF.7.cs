@@ -15,6 +15,7 @@ using Nornenia.WCF.Cloud;
 using workplace;
 using workplace.AccessControlModule;
 using wpcommon;
+using DataAccess = HierarchyModule.DataAccess;
 
 namespace Nornenia.WCF
 {

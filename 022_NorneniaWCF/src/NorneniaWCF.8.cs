@@ -4,9 +4,6 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.IO.Streams;
-using Nornenia.IO.Xml;
-using Nornenia.Search;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
 using Ixvavik.Notification;
@@ -16,12 +13,11 @@ using System.Data;
 using System.IO;
 using System.Linq;
 using workplace.AccessControlModule;
-using workplace.DocDeskModule;
-using workplace.HierarchyModule;
 using workplace.searchboxmodule;
 using workplace.searchenginemodule;
-using workplace.UserModule;
 using wpcommon;
+using Priority = Ixvavik.Notification.Priority;
+using Services = Ixvavik.Notification.Services;
 
 namespace Nornenia.WCF
 {
@@ -29,7 +25,7 @@ namespace Nornenia.WCF
     {
         private IEnumerable<ItemURI> ItemLink_GetSourceItemUris(ItemUriUtil targetItemUri, bool findGrandChildren, NorneniaDBConnection dbConn = null, IDbTransaction dbTran = null, ItemLinkType? linkType = null)
         {
-            var links = ItemLink_GetLinksFromSource(targetItemUri.GetLinkedItemUri(), dbConn, dbTran);
+            var links = ItemLink_GetLinksFromSource(targetItemUri.OriginalItemUri(), dbConn, dbTran);
             foreach (var link in links)
             {
                 // create item uri for source
@@ -50,7 +46,7 @@ namespace Nornenia.WCF
 
         private IEnumerable<ItemURI> ItemLink_GetTargetItemUris(ItemUriUtil sourceItemUri, bool findGrandChildren, NorneniaDBConnection dbConn = null, IDbTransaction dbTran = null, ItemLinkType? linkType = null)
         {
-            var links = ItemLink_GetLinksToTarget(sourceItemUri.GetLinkedItemUri(), dbConn, dbTran);
+            var links = ItemLink_GetLinksToTarget(sourceItemUri.OriginalItemUri(), dbConn, dbTran);
             foreach (var link in links)
             {
                 // create item uri for target
@@ -261,7 +257,7 @@ namespace Nornenia.WCF
         {
             // If they aren't logged in, an fault exception is thrown here.
             NorneniaUser user = CurrentNorneniaUser;
-            using (new NorneniaStopWatch(Stopwatch, "LookupUpdateRows(ParentUri={0}, RepositoryId={1})", itemUriText, repositoryId))
+            using (new NorneniaStopWatch(StopWatch, "LookupUpdateRows(ParentUri={0}, RepositoryId={1})", itemUriText, repositoryId))
             {
                 try
                 {
@@ -305,7 +301,7 @@ namespace Nornenia.WCF
         {
             // If they aren't logged in, an fault exception is thrown here.
             NorneniaUser user = CurrentNorneniaUser;
-            using (new NorneniaStopWatch(Stopwatch, "LookupDeleteRows(ParentUri={0}, RepositoryId={1})", itemUriText, repositoryId))
+            using (new NorneniaStopWatch(StopWatch, "LookupDeleteRows(ParentUri={0}, RepositoryId={1})", itemUriText, repositoryId))
             {
                 try
                 {

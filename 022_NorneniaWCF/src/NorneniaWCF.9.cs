@@ -3,7 +3,6 @@ using Nornenia.API.Result;
 using Nornenia.Archive;
 using Nornenia.Common;
 using Nornenia.Forms.Search;
-using Nornenia.Notification.Factory;
 using Nornenia.Security;
 using Nornenia.WCF;
 using Ixvavik.Notification;
@@ -19,7 +18,6 @@ using System.Web.Security;
 using System.Xml.Serialization;
 using workplace;
 using workplace.AccessControlModule;
-using workplace.HierarchyModule;
 using workplace.searchboxmodule;
 using workplace.searchenginemodule;
 
@@ -601,7 +599,7 @@ namespace Nornenia.WCF
 		[OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
 		public FolderResult GetFilteredFolderItems(string itemTextUri, List<Nornenia.Archive.SearchParam> searchParams, SearchOptions searchOptions)
 		{
-			var sParams = Searcher.GetFormControlsForSearchParamsWithData(itemTextUri, searchParams);
+			var sParams = Searcher.GetFormControlsForSearchParamsWithData(itemTextUri, searchParams, false);
 			return HierarchyGetItems(itemTextUri, sParams, searchOptions);
 		}
 
@@ -610,7 +608,7 @@ namespace Nornenia.WCF
 			ObjectPosition elementPos = null;
 			int count = 0;
 
-			var result = HierarchyGetItems(itemTextUri, searchFields, searchOptions, FolderSearchAction.SEARCH, null, out elementPos, out count);
+			var result = HierarchySearchFolders(itemTextUri, searchFields, searchOptions, FolderSearchAction.SEARCH, null, out elementPos, out count);
 
 			return result;
 		}
@@ -618,10 +616,10 @@ namespace Nornenia.WCF
 		public ObjectPosition HierarchyGetElementPosition(string itemTextUri, List<Nornenia.Archive.SearchParam> searchParams, List<Nornenia.Archive.SearchParam> elementPositionSearchParams, SearchOptions searchOptions)
 		{
 			ObjectPosition elementPos = null;
-			var formSeachFields = Searcher.GetFormControlsForSearchParamsWithData(itemTextUri, searchParams);
+			var formSeachFields = Searcher.GetFormControlsForSearchParamsWithData(itemTextUri, searchParams, false);
 
 			int count = 0;
-			var result = HierarchyGetItems(
+			var result = HierarchySearchFolders(
 				itemTextUri,
 				formSeachFields,
 				searchOptions,
@@ -649,7 +647,7 @@ namespace Nornenia.WCF
 			ObjectPosition docPos = null;
 			int count = 0;
 
-			var result = DocumentsGetItems(itemTextUri, searchFields, searchOptions, DocumentSearchAction.SEARCH, null, out docPos, out count);
+			var result = HierarchySearchDocuments(itemTextUri, searchFields, searchOptions, DocumentSearchAction.SEARCH, null, out docPos, out count);
 
 			return result;
 		}
@@ -671,7 +669,7 @@ namespace Nornenia.WCF
 
 			int count = 0;
 
-			var result = DocumentsGetItems(
+			var result = HierarchySearchDocuments(
 				itemTextUri,
 				formSeachFields,
 				searchOptions,

@@ -8,41 +8,25 @@ using System.ServiceModel.Activation;
 using System.ServiceModel.Channels;
 using Nornenia.API;
 using Nornenia.API.Fulltext;
-using Nornenia.WCF.Repositories;
 using wpcommon;
 using inPoint.Fulltext.API;
-using inPoint.Logging;
-using Nornenia.API.Attributes;
 using Nornenia.Archive;
 using Nornenia.Archive.Common;
 using Nornenia.Common;
 using Nornenia.Conversion.Service.Contract;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.Notification.Model;
-using Nornenia.NorneniaConversionHelper;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
-using Nornenia.Unify.Common.BackgroundUtils;
 using Nornenia.WCF.Cloud;
-using Nornenia.WCF.Infrastructure;
-using Nornenia.WCF.Models;
-using Nornenia.WCF.Runtime;
-using Nornenia.WCF.Utilities;
 using HierarchyCommon;
 using HierarchyModule;
-using Nornenia.Model.Internal;
-using Nornenia.WCF.Aggregates;
-using Nornenia.WCF.Archive;
-using Nornenia.WCF.Archive.Actions;
-using Nornenia.WCF.Helpers;
-using Nornenia.WCF.Helpers.Test;
-using Nornenia.WCF.Reports;
 using workplace.AccessControlCommon;
 using workplace.AccessControlModule;
-using WPCommon = wpcommon;
 
 namespace Nornenia.WCF
 {
+    using WPCommon = wpcommon;
+
     public partial class NorneniaWCF
     {
         public NorneniaDocument DocumentRetrieveEx(string itemTextUri, string textEid, bool includeContentInfo, RetrieveOptions options = null, bool skipSecurity = false)
@@ -317,7 +301,7 @@ namespace Nornenia.WCF
 
                 using (NorneniaDBConnection db = WPCommon.ConfigurationFileManager.NorneniaDbConnection)
                 using (IDbTransaction transaction = db.BeginTransaction())
-                using (NorneniaDBCommand triggerCommand = DataAccess.CmdGetSetFtTriggerState(transaction, db))
+                using (NorneniaDBCommand triggerCommand = HierarchyModule.DataAccess.CmdGetSetFtTriggerState(transaction, db))
                 {
                     var authAclId = AccessControlModule.DefaultAclIdInheritedFromParent;
                     AclAssignmentType authAclAssignmentType = AclAssignmentType.Direct;

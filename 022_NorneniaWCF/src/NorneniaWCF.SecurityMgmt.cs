@@ -178,7 +178,7 @@ namespace Nornenia.WCF
                     }
                     else
                     {
-                        AccessControlModule.GetServices().ChangeACLRights(user, rule.AclId, rights, connection, transaction);
+                        AccessControlModule.GetServices().ChangeACLRights(user, rule.AclId.Value, rights, connection, transaction);
                     }
 
                     AccessControlModule.GetServices().RepositorySetElementFormatSecurityRuleName(rule, connection, transaction);

@@ -15,10 +15,12 @@ using Nornenia.Archive.API;
 using Nornenia.Archive;
 using workplace.server.usermodule;
 using HierarchyCommon;
-using workplace.server.ResultBoxModule;
 using Nornenia.Unify.Common;
 using RepositoryDB;
 using wpcommon;
+using SecurityManager = workplace.AccessControlModule.SecurityManager;
+using Manager = workplace.server.usermodule.Manager;
+using DataAccess = RepositoryDB.DataAccess;
 
 namespace Nornenia.WCF
 {
@@ -221,7 +223,7 @@ namespace Nornenia.WCF
                     bool isAdmin = EnsureUserIsTenantAdminOrRoot(user, tenantId, "You are not allowed to modify the hierarchy");
 
                     var oldHier = HierarchyModule.HierarchyModule.GetServices().GetHierarchy(hierarchyId);
-                    HierarchyModule.HierarchyModule.GetServices().UpdateHierarchy(hierarchyId, hierarchyName, componentId, description, override_availability: true, override_name: true, tenantId: tenantId, accessRightsOverride: false, fulltext: fulltext, status: status);
+                    HierarchyModule.HierarchyModule.GetServices().UpdateHierarchy(hierarchyId, hierarchyName, componentId, description, hierarchyChange: true, departmentChange: true, tenantId: tenantId, globalSearchAllowed: false, indexForFulltext: fulltext, status: status);
                     UpdateHierarchyAndExtendedHierarchyTenants(hierarchyId);
                 }
                 catch (Exception ex)
@@ -325,7 +327,7 @@ namespace Nornenia.WCF
                     EnsureUserIsTenantAdminOrRoot(currentUser, tenantId, "You are not allowed to create an acl for this tenant");
 
                     SecurityManager.AppendHiddenDocumentRights(ref rights);
-                    return AccessControlModule.AccessControlModule.GetServices().GenerateACL(user, aclType, rights, aclName, description: null, norneniaDb: null, transaction: null, tenant: tenantId);
+                    return AccessControlModule.GetServices().GenerateACL(user, aclType, rights, aclName, aclDescription: null, connection: null, transaction: null, tenantId: tenantId);
                 }
                 catch (Exception ex)
                 {
@@ -342,7 +344,7 @@ namespace Nornenia.WCF
                 try
                 {
                     var currentUser = CurrentNorneniaUser;
-                    var svc = AccessControlModule.AccessControlModule.GetServices();
+                    var svc = AccessControlModule.GetServices();
                     bool isAdmin = EnsureUserIsTenantAdminOrRoot(currentUser, tenantId, "You are not allowed to modify acls of this tenant");
 
                     SecurityManager.AppendHiddenDocumentRights(ref rights);
@@ -389,7 +391,7 @@ namespace Nornenia.WCF
                     var currentUser = CurrentNorneniaUser;
                     bool isAdmin = EnsureUserIsTenantAdminOrRoot(currentUser, currentUser.TenantId, "You are not allowed to delete acls");
 
-                    var svc = AccessControlModule.AccessControlModule.GetServices();
+                    var svc = AccessControlModule.GetServices();
 
                     if (!isAdmin)
                     {
@@ -421,7 +423,7 @@ namespace Nornenia.WCF
                 {
                     var currentUser = CurrentNorneniaUser;
                     bool isAdmin = EnsureUserIsTenantAdminOrRoot(currentUser, currentUser.TenantId, "You are not allowed to read acls");
-                    var acl = AccessControlModule.AccessControlModule.GetServices().GetACL(aclId);
+                    var acl = AccessControlModule.GetServices().GetACL(aclId);
                     if (!isAdmin)
                     {
                         if (acl.TenantId != 0)
@@ -449,7 +451,7 @@ namespace Nornenia.WCF
                 var user = CurrentNorneniaUser;
 
                 EnsureUserIsTenantAdminOrRoot(user, tenantId, $"You are not allowed ot list acls of tenant {tenantId}");
-                return AccessControlModule.AccessControlModule.GetServices().GetACLs(tenantId, aclType);
+                return AccessControlModule.GetServices().GetACLs(tenantId, aclType);
             }
         }
         #endregion

@@ -177,7 +177,7 @@ namespace Nornenia.WCF
                 }
             }
             var cachableNewGroup = workplace.server.usermodule.UserModule.instance().manager().AddGroupWithMembers(norneniaUser, newGroup, null, null, null);
-            return workplace.server.usermodule.Manager.SearchGroupsDetails(newGroup.Name, true, newGroup.TenantId, null, null, null, null).SingleOrDefault(gd => gd.Id == cachableNewGroup.Id);
+            return workplace.server.usermodule.Manager.SearchGroupsDetails(newGroup.Name, true, newGroup.TenantId, null, null, null, null).SingleOrDefault(gd => gd.Id == cachableNewGroup);
         }
 
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]

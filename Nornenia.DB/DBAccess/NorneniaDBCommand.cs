@@ -243,8 +243,15 @@ namespace Nornenia.DB
             public string CommandText
             {
                 get { return _command.CommandText; }
-                set { _command.CommandText = value; }
+                set { _command.CommandText = TypeOfDb.IsPostgreSql() && value != null ? DoubleDot.Replace(value, ".") : value; }
             }
+
+            /// <summary>
+            /// SQL Server's <c>database..object</c> (the default schema), which the code writes when the schema
+            /// setting carries its dot ("nornenia.") and is followed by ".name": on PostgreSQL <c>schema.object</c>.
+            /// </summary>
+            private static readonly System.Text.RegularExpressions.Regex DoubleDot =
+                new System.Text.RegularExpressions.Regex(@"(?<=[A-Za-z0-9_\]""])\.\.(?=[A-Za-z_\[""])");
 
             public int CommandTimeout
             {
@@ -291,6 +298,7 @@ namespace Nornenia.DB
             {
                 _connection.EnsureOpen();
                 OnExecuting();
+                DbConnection second = OpenSecondConnection();
                 try
                 {
                     return _command.ExecuteNonQuery();
@@ -298,6 +306,10 @@ namespace Nornenia.DB
                 catch (DbException ex)
                 {
                     throw NorneniaDBException.Wrap(ex, this);
+                }
+                finally
+                {
+                    ReleaseSecondConnection(second);
                 }
             }
 
@@ -310,29 +322,35 @@ namespace Nornenia.DB
             {
                 _connection.EnsureOpen();
                 OnExecuting();
+                DbConnection second = OpenSecondConnection();
                 try
                 {
-                    return _command.ExecuteReader(behavior);
+                    return _command.ExecuteReader(second != null ? behavior | CommandBehavior.CloseConnection : behavior);
                 }
                 catch (DbException ex)
                 {
+                    ReleaseSecondConnection(second);
                     throw NorneniaDBException.Wrap(ex, this);
                 }
             }
 
-            /// <summary>The first column of the first row, or null when there is no row or the value is DBNull.</summary>
+            /// <summary>The first column of the first row: null when there is no row, DBNull when the value is NULL (as ADO.NET).</summary>
             public object ExecuteScalar()
             {
                 _connection.EnsureOpen();
                 OnExecuting();
+                DbConnection second = OpenSecondConnection();
                 try
                 {
-                    object value = _command.ExecuteScalar();
-                    return value == DBNull.Value ? null : value;
+                    return _command.ExecuteScalar();
                 }
                 catch (DbException ex)
                 {
                     throw NorneniaDBException.Wrap(ex, this);
+                }
+                finally
+                {
+                    ReleaseSecondConnection(second);
                 }
             }
 

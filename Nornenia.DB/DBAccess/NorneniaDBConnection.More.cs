@@ -32,7 +32,7 @@ namespace Nornenia.DB
                 return cmd.ExecuteReader();
             }
 
-            /// <summary>The first column of the first row, or null.</summary>
+            /// <summary>The first column of the first row: null when there is no row, DBNull when the value is NULL.</summary>
             public object ExecuteScalar(IDbTransaction trans, string sql, params object[] nameValuePairs)
             {
                 using (NorneniaDBCommand cmd = CreateCommandWithPairs(trans, sql, nameValuePairs))

@@ -44,6 +44,19 @@ namespace Nornenia.Security
         VERSION_CONTROL = 1048576,
         Undefined = -1,
         AllRights = 2097151,
-        FullControl = AllRights
+        FullControl = AllRights,
+        // Appended for the callers in part 022 (NorneniaWCF.IsDocumentOperationAllowed): operation names that are
+        // checked as another right - Get as Read, RetSetDocument and RetentionSet as Modify - and operations of
+        // their own (bits above AllRights) that the service maps to those before the check.
+        Get = Read,
+        RetSetDocument = Modify,
+        RetentionSet = Modify,
+        Undelete = 2097152,
+        Changestatus = 4194304,
+        Encrypt = 8388608,
+        Decrypt = 16777216,
+        RetGetDocument = 33554432,
+        RetSetProperties = 67108864,
+        RetentionExtend = 134217728
     }
 }

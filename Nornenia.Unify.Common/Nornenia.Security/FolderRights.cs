@@ -28,6 +28,10 @@ namespace Nornenia.Security
         CREATE = Create,
         Undefined = -1,
         AllRights = 2047,
-        FullControl = AllRights
+        FullControl = AllRights,
+        // Appended for the callers in part 008 (reminders): viewing a folder needs Read.
+        View = Read,
+        // Appended for the callers in part 022 (NorneniaWCF.14.cs): adding users and groups to a folder's security is changing its permissions.
+        AddUserAndGroup = ChangePermission
     }
 }

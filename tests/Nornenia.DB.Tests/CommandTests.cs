@@ -37,7 +37,7 @@ namespace Nornenia.DB.Tests
                     string marker = cmd.AddParameterIn("@amount", DbType.Decimal, 2.5m);
                     Assert.Equal("@amount", marker);
                     cmd.CommandText = $"SELECT {marker} * {cmd.AddParameterInValue("factor", 4)} || {cmd.AddParameterIn("suffix", DbType.String, null)}";
-                    Assert.Null(cmd.ExecuteScalar()); // NULL suffix: null, not DBNull
+                    Assert.Equal(DBNull.Value, cmd.ExecuteScalar()); // NULL suffix: DBNull (no row would be null)
                     cmd.SetParamValue("suffix", "x");
                     Assert.Equal("10.0x", cmd.ExecuteScalar());
                 }

@@ -68,7 +68,7 @@ namespace RepositoryModules.Tests
                 con.ExecuteNonQuery(trans, $"DELETE FROM {Schema}reptest_lookup");
                 access.ImportLookUpTableContents(con, trans, Schema, contents);
                 Assert.Equal(2, access.GetLookUpTableContentCount(con, trans, Schema, "reptest_lookup"));
-                Assert.Null(con.ExecuteScalar(trans, $"SELECT LABEL FROM {Schema}reptest_lookup WHERE CODE = 'B'"));
+                Assert.Equal(DBNull.Value, con.ExecuteScalar(trans, $"SELECT LABEL FROM {Schema}reptest_lookup WHERE CODE = 'B'"));
                 trans.Rollback();
             }
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Nornenia.API;
 using SearchBoxCommon;
 using workplace.resultbox;
@@ -70,6 +71,30 @@ namespace ServerModules.Tests
             Assert.Equal(2, module.GetItemNotes(item).total_comment);
             // Updating notes that were never saved changes nothing.
             Assert.False(module.UpdateItemNotes(new ItemURI("nornenia-item://hierarchy=1@path=2$5@eid=0.3.1.missing" + Guid.NewGuid().ToString("N")), notes));
+        }
+
+        [Fact]
+        public void BasketNumbersItemsFromOneAndRenumbersTheUsersItemsOnEachAdd()
+        {
+            // A user of its own: the first add reads MAX() of no rows (NULL), the second renumbers the
+            // first item while reading the user's items (a second command during an open reader).
+            int user = 700000 + new Random().Next(100000);
+            ResultBoxModule module = new ResultBoxModule();
+            module.ClearDocBasket(user);
+            Assert.True(module.AddItemToDocBasket(user, BasketItem("0.3.1.a")));
+            Assert.True(module.AddItemToDocBasket(user, BasketItem("0.3.1.b")));
+            Assert.False(module.AddItemToDocBasket(user, BasketItem("0.3.1.a")));
+
+            Assert.Equal(new[] { "0.3.1.a", "0.3.1.b" }, module.GetBasketEIDs(user).OrderBy(e => e));
+            module.ClearDocBasket(user);
+            Assert.Empty(module.GetBasketEIDs(user));
+        }
+
+        private static Nornenia.API.Result.DocumentRow BasketItem(string eid)
+        {
+            Nornenia.API.Result.DocumentRow row = new Nornenia.API.Result.DocumentRow { Eid = eid, DocumentName = eid, TextUri = "nornenia-item://eid=" + eid };
+            row.Properties[Property.PATH] = new Nornenia.API.Result.ColumnValue(Property.PATH, "/basket/" + eid);
+            return row;
         }
     }
 }

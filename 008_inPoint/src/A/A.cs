@@ -35,7 +35,6 @@ using System.Text.Encodings.Web;
 using inPoint.Core.API.Calendar;
 using Ical.Net;
 using Ical.Net.Serialization;
-using Nornenia.Unify.Utils;
 using System.ComponentModel.DataAnnotations;
 using inPoint.Core.AdminAPI.Shared;
 using inPoint.Core.SDK.ApiErrors;

@@ -4,7 +4,7 @@ using inPoint.Core.SDK.Shared;
 
 namespace inPoint.Core.SDK.ApiErrors
 {
-    public class ApiException : Exception
+    public partial class ApiException : Exception
     {
         public int StatusCode { get; set; } = 500;
         /// <summary>

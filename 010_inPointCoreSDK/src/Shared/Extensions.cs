@@ -2,7 +2,7 @@ using Microsoft.Extensions.Logging;
 
 namespace inPoint.Core.SDK.Shared
 {
-    public static class Extensions
+    public static partial class Extensions
     {
         public static EventId Id(this LoggingEvents loggingEvent)
         {

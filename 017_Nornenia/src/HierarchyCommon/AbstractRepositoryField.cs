@@ -8,7 +8,7 @@ namespace HierarchyCommon
 
     [Serializable]
     [System.Diagnostics.DebuggerDisplay("RepositoryFieldID={RepositoryFieldID} ColumnName={ColumnName}")]
-    public abstract class AbstractRepositoryField
+    public abstract partial class AbstractRepositoryField
     {
         public AbstractRepositoryField()
         {

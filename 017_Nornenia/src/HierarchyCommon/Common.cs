@@ -64,7 +64,16 @@ namespace HierarchyCommon
         [EnumMember] View = 34,
         [EnumMember] htFTS = 35,
         [EnumMember] multiLevelFolderStructure = 36,
-        [EnumMember] store = 37
+        [EnumMember] store = 37,
+        // Appended for the callers in part 022 (NorneniaWCF); the numbers are this project's own.
+        // shared names the share hierarchy (Share).
+        [EnumMember] shared = Share,
+        [EnumMember] Global = 38,
+        [EnumMember] User = 39,
+        [EnumMember] process = 40,
+        [EnumMember] COMMON_REPOSITORY = 41,
+        [EnumMember] DOCUMENTFLOW_ACTIVE_OBJECTS = 42,
+        [EnumMember] OUTGOING_MAILS = 43
     }
 
     /// <summary>
@@ -138,7 +147,9 @@ namespace HierarchyCommon
         // and of the two customer installations that pick a template archive unit on import.
         PROCESS_SERVER = 4,
         Municipi = 5,
-        Privodor = 6
+        Privodor = 6,
+        // Appended for the callers in part 022 (NorneniaWCF): hierarchies of the service area.
+        SERVICE = 7
     }
 
     /// <summary>
@@ -246,7 +257,16 @@ namespace HierarchyCommon
         [EnumMember] LibraryDocument = 80,
         [EnumMember] Report = 81,
         [EnumMember] Search = 82,
-        [EnumMember] Structure = 83
+        [EnumMember] Structure = 83,
+        // Appended for the callers in part 022 (NorneniaWCF): the "Ix" names of the archive unit, document
+        // and folder repositories, LookupRepository for LookupTable and Archive for ARCHIVE; the others are own numbers.
+        [EnumMember] IxArchiveUnit = ArchiveUnit,
+        [EnumMember] IxDocument = Document,
+        [EnumMember] IxFolder = Folder,
+        [EnumMember] LookupRepository = LookupTable,
+        [EnumMember] Archive = ARCHIVE,
+        [EnumMember] WorkFormShortCut = 84,
+        [EnumMember] directoryDocument = 85
     }
 
     /// <summary>
@@ -433,7 +453,9 @@ namespace HierarchyCommon
         [EnumMember] custom = 69,
         [EnumMember] granularity = 70,
         [EnumMember] hide = 71,
-        [EnumMember] readonly_ = 72
+        [EnumMember] readonly_ = 72,
+        // Appended for the callers in part 022 (NorneniaWCF); the number is this project's own.
+        [EnumMember] EnforceStrictRepositorySecurity = 73
     }
 
     ///<summary>

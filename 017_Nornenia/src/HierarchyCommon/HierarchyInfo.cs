@@ -13,7 +13,7 @@ namespace HierarchyCommon
 	[Serializable]
 	[DataContract]
 	[System.Diagnostics.DebuggerDisplay("hierarchyID={hierarchyID} FolderRepositoryId={FolderRepositoryId} DocumentRepositoryId={DocumentRepositoryId} siteType={siteType}")]
-	public class HierarchyInfo
+	public partial class HierarchyInfo
 	{
 		/// <summary>
 		/// Needed for serializers that build the object before filling its members.

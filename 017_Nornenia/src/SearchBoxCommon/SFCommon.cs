@@ -167,7 +167,9 @@ namespace SearchBoxCommon
 			PALMSAVETASKMONITORING = 33,
 			PALMSAVEENVISION = 34,
 			PALMOVERVIEW = 35,
-			SECURITY = 36
+			SECURITY = 36,
+			// Appended for the callers in part 022 (NorneniaWCF): forms of the archive (own number).
+			Archive = 37
 		}
 
 		/// <summary>

@@ -12,6 +12,8 @@ using Nornenia.Unify.CommonItemURI;
 using Nornenia.Unify.WCF;
 using inPoint.Core.SDK.ApiErrors;
 using inPoint.Core.SDK.Shared;
+using DocumentRights = Nornenia.Security.DocumentRights;
+using NameValue = Nornenia.API.NameValue;
 
 namespace Nornenia.ServiceModule
 {

@@ -34,7 +34,10 @@ namespace inPoint.Fulltext.API
         delete = Delete,
         Recycle = LogicalDelete,
         MARK_AS_DELETED = LogicalDelete,
-        MARK_AS_UNDELETED = LogicalRestore
+        MARK_AS_UNDELETED = LogicalRestore,
+        // Appended for the callers in part 022 (NorneniaWCF): spellings of Index (write or update the entry).
+        Write = Index,
+        Update = Index
     }
 
     /* IndexActionData Class */

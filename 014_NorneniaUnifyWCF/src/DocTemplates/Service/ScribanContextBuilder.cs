@@ -6,7 +6,6 @@ using Nornenia.Unify.Common;
 using inPoint.FileParsers;
 using Scriban;
 using inPoint.Utils;
-using inPoint.Utils.Aliases;
 using Nornenia.Unify.Common.TempFileManagers;
 using Scriban.Runtime;
 using StringComparer = System.StringComparer;

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
-using DocDeskModule;
 using inPoint.Common.DocTemplates;
 using inPoint.Fulltext.API;
 using inPoint.Utils;

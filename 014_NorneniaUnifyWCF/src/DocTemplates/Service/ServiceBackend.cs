@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using inPoint.Common.DocTemplates;
 using Nornenia.API;
 using Nornenia.Archive;
-using Nornenia.Notification.Factory;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.WCF.DocTemplates.Service;

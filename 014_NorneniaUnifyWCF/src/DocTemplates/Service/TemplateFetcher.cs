@@ -1,6 +1,5 @@
 using inPoint.Common.DocTemplates;
 using Nornenia.API;
-using Nornenia.Unify.WCF.DocTemplates.Service.TemplateProcessorCreateDocument;
 using System;
 using System.Threading.Tasks;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using System.Linq;
 using System.Runtime.Caching;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
-using Nornenia.Unify.Common.DTO;
 using System.IO;
 using Nornenia.Unify.Common.TempFileManagers;
 

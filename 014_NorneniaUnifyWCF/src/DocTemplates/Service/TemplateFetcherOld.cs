@@ -4,18 +4,13 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Common;
-using Nornenia.FulltextD;
 using Nornenia.Unify.Common;
-using Nornenia.Unify.Jobs.DTO;
-using Nornenia.Unify.Jobs.Interfaces;
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Threading.Tasks;
 using inPoint.Common;
-using Nornenia.DocDesk.API;
-using Nornenia.Unify.WCF.DocTemplates.Service.DocTemplatesCreateDocument;
 using static inPoint.Common.DocTemplates.DocTemplates;
 
 namespace Nornenia.Unify.WCF.DocTemplates.Service

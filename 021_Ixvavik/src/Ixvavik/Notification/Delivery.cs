@@ -13,7 +13,7 @@ namespace Ixvavik.Notification
     /// is changed in place by SetStatusSent.
     /// </summary>
     [DataContract]
-    public class Delivery
+    public partial class Delivery
     {
         public static readonly string StatusSent = "Sent";
         public static readonly string StatusError = "Error";

@@ -11,7 +11,7 @@ namespace Ixvavik.Notification
     /// checks; a null or empty address is stored as is.
     /// </summary>
     [DataContract]
-    public class Recipient
+    public partial class Recipient
     {
         #region fields
 

@@ -17,7 +17,10 @@ namespace Ixvavik.Notification
         /// Message must be sent immediately
         /// </summary>
         [EnumMember]
-        Immediately = -1
+        Immediately = -1,
+        // Appended for the callers in part 022 (NorneniaWCF): the interval id of messages that follow their reoccurrence (own number).
+        [EnumMember]
+        Reoccurring = -2
     }
 
     /// <summary>
@@ -103,7 +106,12 @@ namespace Ixvavik.Notification
         /// Kept as set, but read back through Message.Priority as Immediately
         /// </summary>
         [EnumMember]
-        DoNotNotify = 0
+        DoNotNotify = 0,
+        // Appended for the callers in part 022 (NorneniaWCF): the lowest priority is Low.
+        [EnumMember]
+        Lowest = Low,
+        // Appended for the callers in part 008 (admin notifications default): normal is Medium.
+        Normal = Medium
     }
 
     /// <summary>
@@ -122,7 +130,10 @@ namespace Ixvavik.Notification
         /// HTML format
         /// </summary>
         [EnumMember]
-        HTML = 1
+        HTML = 1,
+        // Appended for the callers in part 022 (NorneniaWCF): plain text is Text.
+        [EnumMember]
+        Plain = Text
     }
 
     /// <summary>

@@ -12,7 +12,9 @@ namespace workplace.searchenginemodule
   {
     GetDocuments, GetDocumentPosition, GetDocumentCount,
     // Appended for the callers in part 027 (search engine); the numbers are this project's own.
-    GetDocumentContent = 3
+    GetDocumentContent = 3,
+    // Appended for the callers in part 022 (NorneniaWCF): its names for the same actions.
+    DocumentList = GetDocuments, SEARCH = GetDocuments, PagePosition = GetDocumentPosition, GET_POSITION = GetDocumentPosition, DocumentCount = GetDocumentCount
   }
   /// <summary>
   /// Folder counterpart, returning elements, one element's position, or a count.
@@ -21,7 +23,9 @@ namespace workplace.searchenginemodule
   {
     GetElements, GetElementPosition, GetElementCount,
     // Appended for the callers in part 027 (search engine); the numbers are this project's own.
-    GetElementContent = 3
+    GetElementContent = 3,
+    // Appended for the callers in part 022 (NorneniaWCF): its names for the same actions.
+    FolderList = GetElements, SEARCH = GetElements, PagePosition = GetElementPosition, GET_POSITION = GetElementPosition, FolderCount = GetElementCount
   }
 }
 namespace App.Common

@@ -247,7 +247,7 @@ namespace inPoint.Core.Shared
         /// property name stay the same. Only Craftsmen and Labels are yielded here. The list is
         /// independent of the readAdditional flags in Elements.
         /// </summary>
-        public static IEnumerable<(string Key, object Value)> GetHierarchyElementFieldsForGetAdditional(HierarchyElement ele)
+        public static IEnumerable<(string key, object value)> GetHierarchyElementFieldsForGetAdditional(HierarchyElement ele)
         {
             { // Craftsmen
                 var typeField = typeof(HierarchyElement);
@@ -371,7 +371,7 @@ namespace inPoint.Core.Shared
         /// elements: reading is lazy, the key is "$" plus the property name, and a null doc throws
         /// during enumeration.
         /// </summary>
-        public static IEnumerable<(string Key, object Value)> GetHierarchyDocumentFieldsForGetAdditional(HierarchyDocument doc)
+        public static IEnumerable<(string key, object value)> GetHierarchyDocumentFieldsForGetAdditional(HierarchyDocument doc)
         {
             { // Content
                 var typeField = typeof(HierarchyDocument);

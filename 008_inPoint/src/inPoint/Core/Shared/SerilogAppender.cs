@@ -6,6 +6,7 @@ using System;
 using System.Linq.Expressions;
 using log4net.Util;
 using Serilog.Events;
+using ILogger = Serilog.ILogger;
 
 namespace inPoint.Core.Shared
 {

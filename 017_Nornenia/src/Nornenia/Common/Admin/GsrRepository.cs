@@ -15,7 +15,7 @@ namespace Nornenia.Common.Admin
     [KnownType(typeof(DocumentRepository))]
     [DataContract]
     [DebuggerDisplay("GSR(meta)Repository {SiteName} for tenant {TenantId}")]
-    public class GsrRepository
+    public partial class GsrRepository
     {
         #region properties
         [DataMember]

@@ -16,7 +16,7 @@ namespace Nornenia.Common.Admin
 	[KnownType( typeof( FolderRepository ) )]
 	[KnownType( typeof( RepositoryWithSecurity ) )]
 	[KnownType( typeof( LookupRepository ) )]
-	public class RepositoryDTO
+	public partial class RepositoryDTO
 	{
 		/// <summary>
 		/// Tolerates a null source: ids become 0, texts null and State the enum default, so derived

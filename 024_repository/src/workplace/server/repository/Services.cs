@@ -19,7 +19,7 @@ namespace workplace.server.repository
     /// This class serves as an interface between the RepositoryModule instance/methods and the external
     /// world.
     /// </summary>
-	public class Services : MarshalByRefObject
+	public partial class Services : MarshalByRefObject
 	{
 		public Services() { }
 

@@ -10,13 +10,14 @@ using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.Unify.WCF;
 using Nornenia.WCF;
-using cyroRel.Common;
-using cyroRel.Core.API.Helpers;
-using cyroRel.Core.API.Shared;
-using cyroRel.Core.API.Shared.DTOConverter;
-using cyroRel.Core.SDK.ApiErrors;
-using cyroRel.Core.SDK.Shared;
-using cyroRel.Utils;
+using inPoint.Common;
+using inPoint.Core.API.Helpers;
+using inPoint.Core.API.Shared;
+using inPoint.Core.API.Shared.DTOConverter;
+using inPoint.Core.SDK.ApiErrors;
+using inPoint.Core.SDK.Shared;
+using inPoint.Utils;
+using NameValue = Nornenia.API.NameValue;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -27,7 +28,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using cyroRel.Core.API.RootApi;
 
-namespace cyroRel.Core.API.Docs
+namespace inPoint.Core.API.Docs
 {
     /// <summary>
     /// Document endpoints of the archive API. Reads go through the Unify service and writes through

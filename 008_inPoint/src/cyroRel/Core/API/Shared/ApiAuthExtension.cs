@@ -1,14 +1,14 @@
-using cyroRel.Core.Shared;
+using inPoint.Core.Shared;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
-using static cyroRel.Core.Shared.Schemes;
+using static inPoint.Core.Shared.Schemes;
 
 
-namespace cyroRel.Core.API.Shared
+namespace inPoint.Core.API.Shared
 {
     public static class ApiAuthExtension
     {

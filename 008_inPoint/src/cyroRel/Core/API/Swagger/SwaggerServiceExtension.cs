@@ -1,4 +1,4 @@
-using cyroRel.Core.API.Swagger;
+using inPoint.Core.API.Swagger;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Mvc.ApiExplorer;
@@ -14,12 +14,11 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Microsoft.AspNetCore.Mvc;
-using cyroRel.Core.API.Controllers;
 using Newtonsoft.Json;
 using System.Net.Http;
 using System.Net;
 using System.Net.Http.Headers;
-using cyroRel.Core.Shared;
+using inPoint.Core.Shared;
 
 namespace cyroRel.Core.API.Swagger
 {

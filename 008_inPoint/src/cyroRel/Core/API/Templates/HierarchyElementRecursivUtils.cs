@@ -3,12 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Extensions.Logging;
 using Nornenia.Unify.Common;
-using cyroRel.Core.API.Shared;
-using cyroRel.Core.API.Shared.DTOConverter;
-using cyroRel.Plugins.CommandAction.FolderTemplates;
-using cyroRel.Core.Shared;
+using inPoint.Core.API.Shared;
+using inPoint.Core.API.Shared.DTOConverter;
+using inPoint.Plugins.CommandAction.FolderTemplates;
+using inPoint.Core.Shared;
 
-namespace cyroRel.Core.API.Templates
+namespace inPoint.Core.API.Templates
 {
 	public class HierarchyElementRecursivUtils : IHierarchyElementRecursivUtils
 	{

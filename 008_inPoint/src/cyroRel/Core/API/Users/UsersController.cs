@@ -2,16 +2,16 @@ using System;
 using System.ComponentModel.DataAnnotations;
 using System.Net.Mime;
 using System.Threading.Tasks;
-using cyroRel.Core.API.Shared;
-using cyroRel.Core.SDK.ApiErrors;
-using cyroRel.Core.SDK.Shared;
+using inPoint.Core.API.Shared;
+using inPoint.Core.SDK.ApiErrors;
+using inPoint.Core.SDK.Shared;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Nornenia.API;
 using Nornenia.WCF;
 
-namespace cyroRel.Core.API.Users
+namespace inPoint.Core.API.Users
 {
     [ApiController]
     [Route("api/v{version:apiVersion}/users")]

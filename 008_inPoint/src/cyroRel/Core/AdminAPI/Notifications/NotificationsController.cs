@@ -1,12 +1,12 @@
 using System;
 using System.ComponentModel.DataAnnotations;
-using cyroRel.Core.AdminAPI.Shared;
+using inPoint.Core.AdminAPI.Shared;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Ixvavik.Notification;
 
-namespace cyroRel.Core.AdminAPI.Notifications
+namespace inPoint.Core.AdminAPI.Notifications
 {
     [AdminApiAuthorize]
     [ApiController]

@@ -1,4 +1,4 @@
-using cyroRel.Core.AdminAPI.Shared;
+using inPoint.Core.AdminAPI.Shared;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
@@ -8,7 +8,7 @@ using System.Linq;
 using Nornenia.DB;
 using wpcommon;
 
-namespace cyroRel.Core.AdminAPI.Settings
+namespace inPoint.Core.AdminAPI.Settings
 {
     /// <summary>
     /// Carries connection settings, including the connection string, for one archive database.

@@ -1,5 +1,5 @@
-using cyroRel.Core.Shared;
-using cyroRel.Utils;
+using inPoint.Core.Shared;
+using inPoint.Utils;
 using Microsoft.AspNetCore.Authentication.JwtBearer;
 using Microsoft.AspNetCore.Authorization;
 using Microsoft.Extensions.DependencyInjection;
@@ -9,7 +9,7 @@ using System;
 using System.Threading.Tasks;
 using wpcommon;
 
-namespace cyroRel.Core.AdminAPI.Shared
+namespace inPoint.Core.AdminAPI.Shared
 {
     public static class AdminApiAuthExtension
     {

@@ -1,6 +1,6 @@
 using Microsoft.AspNetCore.Authorization;
 
-namespace cyroRel.Core.AdminAPI.Shared
+namespace inPoint.Core.AdminAPI.Shared
 {
     /// <summary>
     /// Applies the admin API policy by name to a controller or action.

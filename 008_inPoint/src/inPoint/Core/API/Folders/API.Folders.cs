@@ -12,8 +12,6 @@ using Microsoft.AspNetCore.JsonPatch.Operations;
 using Nornenia.Unify.Common;
 using System.ComponentModel.DataAnnotations;
 using Microsoft.AspNetCore.JsonPatch;
-using Swashbuckle.AspNetCore.Annotations;
-using static inPoint.Core.API.Shared.SwaggerUtils;
 using inPoint.Common.HierarchyItemUtils;
 
 namespace inPoint.Core.API.Folders
@@ -124,7 +122,7 @@ namespace inPoint.Core.API.Folders
         }
     }
 
-    public class FoldersAdapter : IObjectAdapterEx
+    public partial class FoldersAdapter : IObjectAdapterEx
     {
         private readonly ElementFormat _primaryFormat;
         private readonly IElementFieldParser _fieldParser;

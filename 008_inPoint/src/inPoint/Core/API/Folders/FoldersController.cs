@@ -16,6 +16,7 @@ using inPoint.Common;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.Unify.UnifyApi;
+using ItemURI = Nornenia.API.ItemURI;
 
 namespace inPoint.Core.API.Folders
 {

@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.ComponentModel.DataAnnotations;
 using Nornenia.Unify.CommonItemURI;
 using inPoint.Core.API.Shared;
+using ItemURI = Nornenia.API.ItemURI;
 
 namespace inPoint.Core.API.Links
 {

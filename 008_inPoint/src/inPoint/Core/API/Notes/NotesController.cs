@@ -8,6 +8,7 @@ using Microsoft.AspNetCore.Mvc;
 using Microsoft.Extensions.Logging;
 using Nornenia.API;
 using Nornenia.Unify.WCF;
+using Nornenia.Unify.Common;
 
 using static inPoint.Core.SDK.Shared.LoggingEvents;
 using static Nornenia.Unify.Common.Extensions;

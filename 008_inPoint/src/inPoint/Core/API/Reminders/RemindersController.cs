@@ -14,6 +14,7 @@ using Nornenia.Unify.Common;
 using Nornenia.Unify.WCF;
 using Nornenia.WCF;
 using Extensions = inPoint.Core.SDK.Shared.Extensions;
+using DocumentRights = Nornenia.Security.DocumentRights;
 
 namespace inPoint.Core.API.Reminders
 {

@@ -3,7 +3,7 @@ namespace inPoint.Core.API.Shared
 	/// <summary>
 	/// Signals that an object adapter operation was refused for access reasons.
 	/// </summary>
-	public class AccessFailedException : ObjectAdapterException
+	public partial class AccessFailedException : ObjectAdapterException
 	{
 	}
 }

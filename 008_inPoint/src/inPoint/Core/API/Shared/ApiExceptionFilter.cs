@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Mvc.Filters;
 using Microsoft.Extensions.Logging;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
+using NotAuthorizedException = Nornenia.Archive.Exceptions.NotAuthorizedException;
 
 namespace inPoint.Core.API.Shared
 {

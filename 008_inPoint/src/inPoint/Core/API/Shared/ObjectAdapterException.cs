@@ -124,7 +124,7 @@ namespace inPoint.Core.API.Shared {
     /// No constructor sets the operation and actual values here, so OperationValue and ActualValue
     /// stay null unless they are assigned somewhere else.
     /// </summary>
-    public class CheckFailedException : ObjectAdapterException {
+    public partial class CheckFailedException : ObjectAdapterException {
         private readonly object _operationValue;
         private readonly object _actualValue;
 

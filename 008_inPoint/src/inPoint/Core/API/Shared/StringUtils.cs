@@ -6,7 +6,7 @@ namespace inPoint.Core.API.Shared
     /// </summary>
     public static class StringUtils
     {
-        public static string ToCamelCase(string s)
+        public static string ToCamelCase(this string s)
         {
             if (string.IsNullOrEmpty(s) || !char.IsUpper(s[0]))
             {

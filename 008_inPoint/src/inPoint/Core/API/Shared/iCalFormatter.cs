@@ -49,7 +49,7 @@ namespace inPoint.Core.API.Shared
 			if (selectedEncoding == null)
 				throw new ArgumentNullException(nameof(selectedEncoding));
 
-			var calendar = new Calendar
+			var calendar = new Ical.Net.Calendar
 			{
 				ProductId = "-//HP InControl//Inpoint",
 				Version = "2.0"

@@ -39,14 +39,14 @@ namespace inPoint.Core.API.Templates
 	}
 
 	[DataContract]
-	public class FolderTemplateDTOWithSummary : FolderTemplateDTO
+	public partial class FolderTemplateDTOWithSummary : FolderTemplateDTO
 	{
 		[DataMember(EmitDefaultValue = false, IsRequired = false)]
 		public HierarchyElementRecursiveDTO Summary { get;set; }
 	}
 
 	[DataContract]
-	public class MessageRecipientByIdDTO
+	public partial class MessageRecipientByIdDTO
 	{
 		[DataMember]
 		public int Id { get; set; }

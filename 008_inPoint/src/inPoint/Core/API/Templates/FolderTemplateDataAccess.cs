@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using inPoint.Plugins.CommandAction.FolderTemplates;
 using inPoint.Utils;
 using Microsoft.Extensions.Logging;
-using Nornenia.Unify.Common.FolderTemplates;
 
 namespace inPoint.Core.API.Templates
 {

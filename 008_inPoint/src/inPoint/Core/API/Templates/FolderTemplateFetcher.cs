@@ -2,12 +2,11 @@ using System;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.WCF;
 using System.Collections.Generic;
-using Core.API.Mapping;
 using Microsoft.AspNetCore.Mvc;
 
 namespace inPoint.Core.API.Templates
 {
-	public class FolderTemplateFetcher : IFolderTemplateFetcher
+	public partial class FolderTemplateFetcher : IFolderTemplateFetcher
 	{
 		private readonly IUnifyWcf _unifyWCF;
 		private readonly Dictionary<int, ElementFormat> _elementFormatCache;

@@ -1,16 +1,10 @@
 using System.Threading;
 using System.Threading.Tasks;
 using inPoint.Plugins.CommandAction.FolderTemplates;
-using Nornenia.Unify.Common.FolderTemplates;
-using Nornenia.Unify.Common.Mapping;
-using Nornenia.Unify.Common.Mapping.Joins;
 using System;
 using inPoint.Core.API.Shared;
 using Microsoft.AspNetCore.Mvc;
 using Nornenia.Unify.Common;
-using Nornenia.WCF.Client;
-using static Nornenia.Unify.Enums;
-using inPoint.API;
 
 namespace inPoint.Core.API.Templates
 {

@@ -1,12 +1,6 @@
 using inPoint.Core.API.Shared;
 using Microsoft.AspNetCore.Mvc;
 using Nornenia.Unify.Common;
-using Nornenia.Unify.Common.FolderTemplates;
-using Nornenia.Unify.Common.Mapping;
-using Nornenia.Unify.Common.Mapping.Joins;
-using Nornenia.WCF.Client;
-using static Nornenia.Unify.Enums;
-using inPoint.API;
 
 namespace inPoint.Core.API.Templates
 {

@@ -1,6 +1,5 @@
 using inPoint.Core.API.Shared;
 using inPoint.Plugins.CommandAction.FolderTemplates;
-using Nornenia.Unify.Common.Mapping.Joins;
 
 namespace inPoint.Core.API.Templates
 {

@@ -597,9 +597,9 @@ namespace inPoint.Core.API.Templates
 
       // The current principal's Id is passed along with the target, the merged structure and the
       // folder name.
-      Nornenia.Unify.Common.HierarchyElement result = await _folderTemplateUtils.CreateFromTemplate(target, driver, folderName, boxUris, _currentPrincipal.Id, null, cancellationToken, true, false, false);
+      Nornenia.Unify.Common.HierarchyElement created = await _folderTemplateUtils.CreateFromTemplate(target, driver, folderName, boxUris, _currentPrincipal.Id, null, cancellationToken, true, false, false);
 
-      return result;
+      return created;
     }
 
     /// <summary>

@@ -1,9 +1,8 @@
 using Ical.Net;
 using Ical.Net.CalendarComponents;
 using Ical.Net.DataTypes;
-using cyroRel.Common;
-using cyroRel.Core.API.Base.Log;
-using cyroRel.Core.API.Calendar;
+using inPoint.Common;
+using inPoint.Core.API.Calendar;
 using Microsoft.Extensions.Logging;
 using Nornenia.Unify.Common;
 using System;

@@ -5,7 +5,6 @@ using inPoint.Core.Shared;
 using Nornenia.Unify.Common;
 using System.Linq;
 using System.Collections.Generic;
-using Nornenia.Unify.Common.Interfaces;
 
 namespace inPoint.Core.API.Shared.DTOConverter
 {

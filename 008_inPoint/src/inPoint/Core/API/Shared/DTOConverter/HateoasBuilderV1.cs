@@ -1,5 +1,6 @@
 using Microsoft.AspNetCore.Mvc;
 using Nornenia.Unify.CommonItemURI;
+using ItemURI = Nornenia.API.ItemURI;
 
 namespace inPoint.Core.API.Shared.DTOConverter
 {

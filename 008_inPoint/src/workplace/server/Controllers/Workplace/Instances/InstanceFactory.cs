@@ -63,7 +63,7 @@ namespace workplace.server.Controllers.Workplace.Instances
         {
             if (token == null)
                 throw new ArgumentNullException(nameof(token));
-            var currentUser = Manager.GetUserById(token.UserId);
+            var currentUser = workplace.server.usermodule.Manager.GetUserById(token.UserId);
             var norneniaWcf = new NorneniaWCF(currentUser);
             var unifyWcf = new UnifyWcf(norneniaWcf);
             return new InstanceFactory(token, currentUser, norneniaWcf, unifyWcf);

@@ -1,0 +1,7 @@
+namespace inPoint.Core.API
+{
+    public partial interface IItemValidationsFactory
+    {
+        (IItemValidations, IItemValidationUtils) Build(ItemValidationOptions options);
+    }
+}

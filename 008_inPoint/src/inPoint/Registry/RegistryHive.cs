@@ -1,0 +1,13 @@
+namespace inPoint.Registry
+{
+    /// <summary>Registry root keys (same values as Microsoft.Win32.RegistryHive).</summary>
+    public enum RegistryHive
+    {
+        ClassesRoot = unchecked((int)0x80000000),
+        CurrentUser = unchecked((int)0x80000001),
+        LocalMachine = unchecked((int)0x80000002),
+        Users = unchecked((int)0x80000003),
+        PerformanceData = unchecked((int)0x80000004),
+        CurrentConfig = unchecked((int)0x80000005),
+    }
+}

@@ -1,0 +1,16 @@
+using HierarchyCommon;
+
+namespace Nornenia.Common.Admin
+{
+    public partial class RepositoryDTO
+    {
+        /// <summary>
+        /// A plain repository DTO of a repository for callers outside this assembly (part 022:
+        /// AdminGetUsedSecurityForArchiveUnit lists the repositories that use an archive unit); the
+        /// same values as the protected constructor the derived DTOs use.
+        /// </summary>
+        public RepositoryDTO(Repository source, bool plainDto = true) : this(source)
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace HierarchyModule
+{
+    /// <summary>
+    /// Parameter names of the full-text trigger switch (DataAccess.CmdGetSetFtTriggerState) as the
+    /// WCF service sets them (the same names NorneniaWCF.5.cs writes literally).
+    /// </summary>
+    public static partial class SqlFieldNames
+    {
+        public const string USER_ID = "@user_id";
+        public const string FT_TRIGGER_DISABLE = "@disable_fulltext_trigger";
+    }
+}

@@ -1,0 +1,10 @@
+namespace Nornenia.WCF
+{
+    /// <summary>
+    /// The parent docdesk item under which NorneniaWCF.svc.cs CreateItem puts a new item.
+    /// </summary>
+    public partial class ComplexDocDesk
+    {
+        public string ItemUri { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Nornenia.Archive
+{
+    /// <summary>
+    /// An archive item to create (NorneniaWCF.svc.cs CreateItem).
+    /// </summary>
+    public partial class Item
+    {
+        public string Name { get; set; }
+    }
+}

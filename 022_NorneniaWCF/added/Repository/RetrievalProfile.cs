@@ -1,0 +1,16 @@
+namespace Nornenia.API
+{
+    /// <summary>
+    /// Where and how an item is created: the parent item it goes under
+    /// (NorneniaWCF.svc.cs: <c>new RetrievalProfile(parentItem)</c>).
+    /// </summary>
+    public partial class RetrievalProfile
+    {
+        public RetrievalProfile(Nornenia.WCF.ComplexDocDesk parent)
+        {
+            Parent = parent;
+        }
+
+        public Nornenia.WCF.ComplexDocDesk Parent { get; }
+    }
+}

@@ -1,0 +1,16 @@
+using workplace.server.usermodule.ADSynchronisation;
+
+namespace workplace.server.usermodule
+{
+    public partial class Manager
+    {
+        /// <summary>
+        /// The AD synchroniser of a tenant for callers outside this assembly (part 022: the WCF
+        /// AD sync operations); the caller disposes it. Same as the internal CreateAdSync(int?).
+        /// </summary>
+        public AdSynchronizer CreateAdSync(int tenantId)
+        {
+            return CreateAdSync((int?)tenantId);
+        }
+    }
+}

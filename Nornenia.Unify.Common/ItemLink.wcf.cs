@@ -1,0 +1,12 @@
+namespace Nornenia.Unify.Common
+{
+    public partial class ItemLink
+    {
+        /// <summary>Same as SourceItemUri (the spelling of part 022's name checks).</summary>
+        public string SourceItemURI
+        {
+            get { return SourceItemUri; }
+            set { SourceItemUri = value; }
+        }
+    }
+}

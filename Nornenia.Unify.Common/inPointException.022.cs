@@ -1,0 +1,14 @@
+using System;
+
+namespace Nornenia.Unify.Common
+{
+    // Added for part 022 (NorneniaWCF.8.cs ParseNorneniaItemUri): the failure wraps the exception that
+    // caused it; the detail is that exception's message.
+    public partial class inPointException
+    {
+        public inPointException(inPointStatus status, string message, Exception innerException, string methodName)
+            : this(status, message, null, innerException, methodName)
+        {
+        }
+    }
+}

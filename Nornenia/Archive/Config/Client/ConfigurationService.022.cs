@@ -1,0 +1,16 @@
+using System;
+using System.Linq;
+
+namespace Nornenia.Archive.Config.Client
+{
+    // Added for part 022 (NorneniaWCF.13.cs GetDefaultInfo).
+    public partial class ConfigurationService
+    {
+        /// <summary>The units of the archive that pass the filter (null: all units).</summary>
+        public Archive.Unit[] GetArchiveUnits(short archiveId, Func<Archive.Unit, bool> filter)
+        {
+            Archive.Unit[] units = GetUnits(archiveId);
+            return filter == null ? units : units.Where(filter).ToArray();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace inPoint.Common.Jobs
+{
+    /// <summary>Names shared by the scheduled jobs (013).</summary>
+    public static partial class Constants
+    {
+        public static partial class LogNames
+        {
+            /// <summary>Prefix of the jobs' log4net logger names ("inPoint.Jobs." + job name).</summary>
+            public const string JobCategoryNamePrefix = "inPoint.Jobs.";
+        }
+    }
+}
