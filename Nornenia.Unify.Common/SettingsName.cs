@@ -8,6 +8,46 @@ namespace Nornenia.Unify.Common
     {
         PublishModeDocumentVisible,
         FullTextUser,
-        FullTextPassword
+        FullTextPassword,
+        // Settings the version clean-up job (013 VersionCleanUpJob) reads: the kind of versions kept
+        // (CleanupKeepVersionType) and how many, and the fulltext index it searches.
+        CleanupKeepVersions,
+        CleanupKeepVersionsFolder,
+        SearchIndexPath,
+        SearchLuceneVersion,
+        FullTextIndexSendCredsAs,
+        SearchIndexMapping,
+        // Appended for the callers in part 014 (UnifyWcf): workflow (Axonivy) endpoints and report menu,
+        // the default search folder of the WCF search, WebDAV root, and the configured search scopes.
+        AxonivyEnterpriseWorkflowEngineUrl,
+        Axonivy_B2B_Engine_SOAP_Endpoint,
+        InvolvedIvyApplications,
+        IvyWorkflowReport_Host,
+        ReportMenu_Display,
+        WCF_SearchDefaultFolder,
+        WCF_SearchInSubFolders,
+        WdavUseNetworkShareAsRoot,
+        installation_search_scopes,
+        installation_search_scopes_document_archive,
+        user_installation_search_scopes,
+        user_installation_search_scopes_document_archive,
+        // Appended for the callers in part 014 (SearchManager; helper unify2)
+        CategoriesFulltext,
+        ConstFacetMax,
+        CONTEXTOR_MAXIMUM_DISPLAYED_VALUES,
+        // Appended for the callers in part 014 (UnifyWcf.43.cs fulltext searcher and index settings, UnifyWcf.asmx.cs
+        // Axonivy task list; helper unify4)
+        FullTextEnabled,
+        FullTextHost,
+        FullTextIndexName,
+        FullTextIndexMapping,
+        FullTextNumberOfShards,
+        FullTextNumberOfReplicas,
+        FullTextBatchSize,
+        FullTextTimeout,
+        TenantSchema,
+        AXNEnabledApplications,
+        AXNUrlBase,
+        AXNUrlBaseV70
     }
 }

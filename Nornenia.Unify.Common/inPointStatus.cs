@@ -98,5 +98,12 @@ namespace Nornenia.Unify.Common
         e_Generic = 88,
         e_InvalidParameter = 89,
         e_Unauthorized = 90,
+        // Appended for the callers in part 014 (UnifyWcf.22.cs, which names this enum cyroRelStatus).
+        Unify_ItemURI_Conflicting = 91,
+        Hierarchy_URLConflict = 92,
+        Internal_Error = InternalError,
+        Unify_http_not_supported = 93,
+        Hierarchy_General = 94,
+        Portal_DocDesk_General = 95,
     }
 }

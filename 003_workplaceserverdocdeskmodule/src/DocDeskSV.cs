@@ -23,7 +23,10 @@ namespace workplace.server.docdeskmodule
 		[EnumMember]
 		None = -1,
 		[EnumMember]
-		Star = 2
+		Star = 2,
+		// Appended for the callers in part 014 (UnifyWcf.31.cs, helper unify4): links of every direction, i.e. no direction filter.
+		[EnumMember]
+		All = None
 	}
 
 

@@ -10,7 +10,7 @@ namespace workplace.server.docdeskmodule
     /// </summary>
     [Serializable]
     [DataContract]
-    public class ElementLink
+    public partial class ElementLink
     {
         public ElementLink()
         {

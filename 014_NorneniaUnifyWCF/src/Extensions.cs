@@ -14,7 +14,7 @@ using System.Runtime.Caching;
 
 namespace Nornenia.Unify.WCF
 {
-    public static class Extensions
+    public static partial class Extensions
     {
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 

@@ -234,7 +234,7 @@ namespace Nornenia.Unify.WCF
                 CategoryFieldMap mapping = null;
                 // The read takes the lock because another call may add a map at the same time; the
                 // lock is released before the slower lookups below.
-                lock (cacheLock) { mapping = categoryFieldMaps.FirstOrDefault(m => m.CategoryName == categoryName); }
+                lock (cacheLock) { mapping = categoryFieldMaps.FirstOrDefault(m => m.Category == categoryName); }
                 if (mapping == null) //not found -> add
                 {
                     //are the fields from the MailSettings

@@ -81,7 +81,7 @@ namespace Nornenia.Unify.WCF
                 // built outside the lock.
                 lock (cacheLock)
                 {
-                    map = categoryFieldMaps.FirstOrDefault(m => m.CategoryName == attribute.Name);
+                    map = categoryFieldMaps.FirstOrDefault(m => m.Category == attribute.Name);
                 }
                 if (map != null)
                 {
@@ -114,7 +114,7 @@ namespace Nornenia.Unify.WCF
                 CategoryFieldMap map;
                 lock (cacheLock)
                 {
-                    map = categoryFieldMaps.FirstOrDefault(m => m.CategoryName == attribute.Name);
+                    map = categoryFieldMaps.FirstOrDefault(m => m.Category == attribute.Name);
                 }
                 if (map != null)
                 {
@@ -175,7 +175,7 @@ namespace Nornenia.Unify.WCF
                         var selectedElementItemUri = new ItemURI(searchURI.SelectedElementItemURI);
                         // List categories are left out of the contextor results.
                         items = categoryFieldMaps.Where(category => !category.IsListCategory)
-                            .Select(category => category.CategoryName).ToList();
+                            .Select(category => category.Category).ToList();
                     }
                     foreach (var categoryName in items)
                     {

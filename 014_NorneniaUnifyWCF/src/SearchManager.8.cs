@@ -10,7 +10,9 @@ namespace Nornenia.Unify.WCF {
 		
 		public enum FieldType {
 			Document,
-			Element
+			Element,
+			// Appended for the callers in part 014 (HitConverter)
+			DocumentField = Document
 		}
 
 		public static partial class HitConverter {

@@ -14,7 +14,7 @@ namespace Nornenia.Unify.WCF {
     /// <summary>
     /// Contains application settings and provides conversion and accessors
     /// </summary>
-    public class SettingsProvider {
+    public partial class SettingsProvider {
         public SettingsLevel SettingsLevel ;
 
         public Dictionary<

@@ -1,7 +1,7 @@
 using Nornenia.API;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Notification;
-using Nornenia.Security;
+using Nornenia.Security; using DocumentRights = Nornenia.Security.DocumentRights;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.Utils;

@@ -403,7 +403,7 @@ namespace Nornenia.Unify.WCF
                 try
                 {
                     // The -1 count and empty strings are passed as given to GetDocuments.
-                    DocumentCollection documents = norneniaWcf.GetDocuments(parsedItemUri.ToString(), -1, "", "");
+                    DocumentResult documents = norneniaWcf.GetDocuments(parsedItemUri.ToString(), -1, "", "");
                     if (documents != null && documents.Documents != null)
                     {
                         log.Info($"GetMailBoxDocuments - [{mailboxHID}:{parsedItemUri.Eid}] - returned {documents.Documents.Count} docs");

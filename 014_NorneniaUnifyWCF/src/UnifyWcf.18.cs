@@ -2,7 +2,7 @@ using log4net;
 using Nornenia.API;
 using Nornenia.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
-using Nornenia.Security;
+using Nornenia.Security; using DocumentRights = Nornenia.Security.DocumentRights;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
 using System;

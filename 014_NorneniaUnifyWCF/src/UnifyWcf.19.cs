@@ -7,7 +7,7 @@ using System.ServiceModel;
 using System.Linq;
 using Nornenia.Unify.Common;
 using Nornenia.API;
-using Nornenia.Security;
+using Nornenia.Security; using DocumentRights = Nornenia.Security.DocumentRights;
 using Messages;
 using Exception = System.Exception;
 using NameValue = Nornenia.Unify.CommonItemURI.NameValue;

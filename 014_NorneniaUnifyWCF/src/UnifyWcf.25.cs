@@ -6,7 +6,7 @@ using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Common;
-using Nornenia.Security;
+using Nornenia.Security; using DocumentRights = Nornenia.Security.DocumentRights;
 using Nornenia.WCF;
 using Nornenia.Unify.Common;
 using System.Runtime.Caching;

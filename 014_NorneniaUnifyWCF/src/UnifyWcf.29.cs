@@ -28,7 +28,7 @@ using WPCommon;
 
 using workplace.AccessControlCommon;
 using workplace.server.usermodule;
-using System.ServiceModel.Web;
+using System.ServiceModel.Web; using DocumentRights = Nornenia.Security.DocumentRights;
 
 namespace Nornenia.Unify.WCF
 {

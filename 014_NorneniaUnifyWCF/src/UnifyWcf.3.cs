@@ -26,7 +26,7 @@ namespace Nornenia.Unify.WCF
             string bc = GetBreadcrumb(share.ItemUri);
 
             string itemName = bc.Split('/').Last();
-            UserInfo shareCreator = CallNorneniaWcf<UserInfo>("GetUser" + share.CreatorId.ToString(), (INorneniaWCF pw) => pw.GetUser(share.CreatorId));
+            UserInfo shareCreator = CallNorneniaWcf<UserInfo>("GetUser" + share.CreatorId.ToString(), (INorneniaWCF pw) => pw.UserGetById(share.CreatorId));
             Dictionary<string, string> Replacements = new Dictionary<string, string>();
 
             Replacements.Add("name", itemName);
@@ -86,7 +86,7 @@ namespace Nornenia.Unify.WCF
             string bc = GetBreadcrumb(reminder.ItemUri);
 
             string itemName = bc.Split('/').Last();
-            UserInfo reminderCreator = CallNorneniaWcf<UserInfo>("GetUser" + reminder.CreatorID.ToString(), (INorneniaWCF pw) => pw.GetUser(reminder.CreatorID));
+            UserInfo reminderCreator = CallNorneniaWcf<UserInfo>("GetUser" + reminder.CreatorID.ToString(), (INorneniaWCF pw) => pw.UserGetById(reminder.CreatorID));
             Dictionary<string, string> Replacements = new Dictionary<string, string>();
             Replacements.Add("name", itemName);
             Replacements.Add("Reason", reminder.Reason);

@@ -15,7 +15,7 @@ using TreeItem = Nornenia.Unify.Common.TreeItem;
 using SiteItem = Nornenia.Unify.Common.SiteItem;
 using Reminder = Nornenia.Unify.Common.Reminder;
 using HierarchyDocument = Nornenia.Unify.Common.HierarchyDocument;
-using ElementLink = workplace.server.docdeskmodule.ElementLink;
+using ElementLink = workplace.server.docdeskmodule.ElementLink; using DocumentRights = Nornenia.Security.DocumentRights;
 
 
 namespace Nornenia.Unify.WCF

@@ -360,7 +360,7 @@ namespace Nornenia.Unify.WCF
                     // The remote display name wins. Otherwise any name already on the element is
                     // kept, and as a last resort the numeric id is shown as text, so the creator
                     // name is never left empty.
-                    var user = CallNorneniaWcf<UserInfo>(StringResources.GetString(20629) + element.CreatorId.ToString(), wcf => wcf.GetUser(element.CreatorId));
+                    var user = CallNorneniaWcf<UserInfo>(StringResources.GetString(20629) + element.CreatorId.ToString(), wcf => wcf.UserGetById(element.CreatorId));
                     if (user != null && !string.IsNullOrEmpty(user.DisplayName))
                         element.CreatorName = user.DisplayName;
                     else if (!string.IsNullOrEmpty(element.CreatorName))
@@ -380,7 +380,7 @@ namespace Nornenia.Unify.WCF
                 {
                     // An editor not found remotely keeps whatever ModifiedName the element already
                     // had, which may be empty.
-                    var user = CallNorneniaWcf<UserInfo>(StringResources.GetString(20629) + element.ModifiedId.ToString(), wcf => wcf.GetUser(element.ModifiedId));
+                    var user = CallNorneniaWcf<UserInfo>(StringResources.GetString(20629) + element.ModifiedId.ToString(), wcf => wcf.UserGetById(element.ModifiedId));
                     if (user != null && !string.IsNullOrEmpty(user.DisplayName))
                         element.ModifiedName = user.DisplayName;
                 }

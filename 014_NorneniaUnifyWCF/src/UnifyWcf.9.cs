@@ -49,7 +49,7 @@ namespace Nornenia.Unify.WCF
                     // time. The "user-id-" string is passed as the call key.
                     var api = CallNorneniaWcf<UserInfo>("user-id-" + document.CreatorId.ToString(), (wcfClient) =>
                     {
-                        return wcfClient.FindUserInfoById(document.CreatorId);
+                        return wcfClient.UserGetById(document.CreatorId);
                     });
                     // Fallback order is the service display name, then any name already on the
                     // document, then the numeric id as text. For example, id 42 with nothing else
@@ -152,7 +152,7 @@ namespace Nornenia.Unify.WCF
                 {
                     var api = CallNorneniaWcf<UserInfo>("user-id-" + document.CheckoutId.ToString(), (wcfClient) =>
                     {
-                        return wcfClient.FindUserInfoById(document.CheckoutId);
+                        return wcfClient.UserGetById(document.CheckoutId);
                     });
                     if (api != null
                         && !string.IsNullOrEmpty(api.DisplayName)

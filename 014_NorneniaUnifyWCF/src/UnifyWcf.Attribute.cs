@@ -8,7 +8,7 @@ using Nornenia.Unify.CommonItemURI;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
 using Convert = System.Convert;
-using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
+using NameValue = Nornenia.Unify.CommonItemURI.NameValue; using DocumentRights = Nornenia.Security.DocumentRights;
 using log4net;
 
 namespace Nornenia.Unify.WCF

@@ -7,7 +7,7 @@ using Nornenia.WCF;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.ServiceModel;
+using System.ServiceModel; using DocumentRights = Nornenia.Security.DocumentRights;
 
 #endregion
 

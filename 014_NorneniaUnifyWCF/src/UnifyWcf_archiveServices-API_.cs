@@ -14,7 +14,7 @@ using System.Security;
 using System.Security.Principal;
 using inPoint.Common;
 using inPoint.Jobs;
-using JobManager = inPoint.Jobs.JobManager; using IJobManager = Nornenia.Archive.Jobs.IJobManager;
+using JobManager = inPoint.Jobs.JobManager; using IJobManager = Nornenia.Archive.Jobs.IJobManager; using SecurityManager = workplace.AccessControlModule.SecurityManager;
 using System.ServiceModel.Activation;
 using Nornenia.Security;
 using workplace.AccessControlModule;

@@ -31,6 +31,14 @@ namespace Nornenia.API
 		ADSyncSidHistory = 4,
 		// Appended for the callers in part 022 (NorneniaWCF): another spelling of NORNENIA.
 		[EnumMember]
-		NorneNia = inPoint
+		NorneNia = inPoint,
+		// Appended for the callers in part 014 (UnifyWcf): principals of the product itself, from a directory (LDAP/AD),
+		// and from a cloud user store (number of its own).
+		[EnumMember]
+		Internal = inPoint,
+		[EnumMember]
+		LDAP = AD,
+		[EnumMember]
+		CloudUserStore = 5
 	}
 }

@@ -24,6 +24,7 @@ using Nornenia.DB;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Forms;
 using Nornenia.Unify.Common;
+using SameBusinessLogicLayer;
 using WPCommon;
 using static System.String;
 

@@ -32,6 +32,41 @@ namespace Nornenia.Security
         // Appended for the callers in part 008 (reminders): viewing a folder needs Read.
         View = Read,
         // Appended for the callers in part 022 (NorneniaWCF.14.cs): adding users and groups to a folder's security is changing its permissions.
-        AddUserAndGroup = ChangePermission
+        AddUserAndGroup = ChangePermission,
+        // Appended for the callers in part 014 (UnifyWcf): the older folder-right names, each the right above that covers it.
+        ViewItem = Read,
+        READ_FOLDER = Read,
+        ReadCheckOutInfo = Read,
+        CreateFolders = Create,
+        WriteDocument = Create,
+        Update = Modify,
+        ModifyProperty = Modify,
+        ModifyChildProperty = Modify,
+        ChangeFields = Modify,
+        CheckInOut = Modify,
+        Move = Modify,
+        ManagePermissions = ChangePermission,
+        // Appended for the callers in part 014 (UnifyWcf.26-47/U/Attribute, helper unify4): the workplace right names.
+        // Those that SecurityGetRights tells apart in one switch get their own value; the rest name the right above that covers them.
+        ReadFromDirectory = Read,
+        CreateDirectory = Create,
+        WriteToDirectory = Modify,
+        DeleteDirectory = Delete,
+        SetDirectoryRights = ChangePermission,
+        ManageSettings = ChangeFormat,
+        BrowseDirectory = 2048,
+        ModifyDirectoryName = 4096,
+        SetInsertDocumentRights = 8192,
+        ChangeProperties = 16384,
+        Root = 32768,
+        Maximum = FullControl,
+        ListFolder = Read,
+        Search = Read,
+        FR_READ = Read,
+        // Appended for the callers in part 014 (Extensions.CreateNorneniaRights, ReminderManager; helper unify2).
+        AddSubfolder = Create,
+        Write = Modify,
+        CreateOwnReminders = Reminder,
+        FR_WRITE = Modify
     }
 }

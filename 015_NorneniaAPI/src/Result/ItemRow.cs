@@ -10,7 +10,7 @@ namespace Nornenia.API.Result
     [Serializable]
     [DataContract]
     [DebuggerDisplay("PK={PrimaryKeyValue} Uri={TextUri}")]
-    public class ItemRow : IItemRow, IRowDescription
+    public partial class ItemRow : IItemRow, IRowDescription
     {
         public ItemRow()
         {

@@ -73,7 +73,11 @@ namespace HierarchyCommon
         [EnumMember] process = 40,
         [EnumMember] COMMON_REPOSITORY = 41,
         [EnumMember] DOCUMENTFLOW_ACTIVE_OBJECTS = 42,
-        [EnumMember] OUTGOING_MAILS = 43
+        [EnumMember] OUTGOING_MAILS = 43,
+        // Appended for the callers in part 014 (UnifyWcf): DMS names the standard document hierarchy; the tenant
+        // administration hierarchy has a number of its own.
+        [EnumMember] DMS = Standard,
+        [EnumMember] TenantAdministration = 44
     }
 
     /// <summary>

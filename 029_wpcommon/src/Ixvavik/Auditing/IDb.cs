@@ -53,7 +53,9 @@ namespace Ixvavik.Auditing
         auac_Delete             = 40,
         auac_Modify             = 41,
         // Appended for the callers in part 027 (search engine); the numbers are this project's own.
-        Run = 42
+        Run = 42,
+        // Appended for the callers in part 014 (ReminderManager); the number is this project's own.
+        Create = 43
     }
 
     public enum AuditSource
@@ -92,6 +94,8 @@ namespace Ixvavik.Auditing
         PAMDESKTOP           = 22,
         asrc_HierarchyModule = 23,
         // Appended for the callers in part 027 (search engine); the numbers are this project's own.
-        SearchModule = 101
+        SearchModule = 101,
+        // Appended for the callers in part 014 (ReminderManager); the number is this project's own.
+        UnifyReminder = 24
     }
 }

@@ -7,6 +7,7 @@ using inPoint.Core.API.Shared;
 using inPoint.Core.Config;
 using inPoint.Core.Shared;
 using inPoint.Registry;
+using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
@@ -62,6 +63,13 @@ namespace inPoint.Core.API
                 .AddCustomMediaTypes();
 
             services.AddApiAuth(logger);
+            // Windows authentication comes from HTTP.sys (no IISPATH) or IIS (ASPNETCORE_PORT set by
+            // the IIS module); on any other host the policy's "Windows" scheme gets a stand-in.
+            if (Configuration["IISPATH"] != null && string.IsNullOrEmpty(System.Environment.GetEnvironmentVariable("ASPNETCORE_PORT")))
+            {
+                services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, NoWindowsAuthenticationHandler>(
+                    Microsoft.AspNetCore.Server.HttpSys.HttpSysDefaults.AuthenticationScheme, null);
+            }
             services.AddAdminApiAuth(logger, true);
             services.AddOurSwagger();
 

@@ -32,9 +32,9 @@ namespace inPoint.Core.API.Templates
             return System.Threading.Tasks.Task.FromResult<inPoint.Common.FolderTemplates.FolderFetcher_AclInfo>(result);
         }
 
-        public System.Threading.Tasks.Task<System.Collections.Generic.List<Nornenia.Security.SecurityRule>> Security_RepositoryGetItemSecurityRuleAsync(string itemUri)
+        public System.Threading.Tasks.Task<System.Collections.Generic.List<workplace.AccessControlCommon.SecurityRule>> Security_RepositoryGetItemSecurityRuleAsync(string itemUri)
         {
-            return System.Threading.Tasks.Task.FromResult<System.Collections.Generic.List<Nornenia.Security.SecurityRule>>(_norneniaWcf.RepositoryGetItemSecurityRules(itemUri));
+            return System.Threading.Tasks.Task.FromResult<System.Collections.Generic.List<workplace.AccessControlCommon.SecurityRule>>(_norneniaWcf.RepositoryGetItemSecurityRules(itemUri));
         }
 
         /// <summary>

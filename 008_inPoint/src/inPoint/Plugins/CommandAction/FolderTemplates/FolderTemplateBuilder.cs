@@ -4,6 +4,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using inPoint.Common.FolderTemplates;
 using inPoint.Core.API.Templates;
+using System.Linq;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
 
@@ -31,8 +32,9 @@ namespace inPoint.Plugins.CommandAction.FolderTemplates
             cancellationToken.ThrowIfCancellationRequested();
 
             FolderFetcher_AclInfo acl = await _fetcher.Security_RepositoryGetSecurityAsync(element.ItemUri);
-            List<SecurityRule> rules = await _fetcher.Security_RepositoryGetItemSecurityRuleAsync(element.ItemUri);
-            var result = new HierarchyElementRecursive(element, acl == null, acl?.Rights, rules, true);
+            List<workplace.AccessControlCommon.SecurityRule> rules = await _fetcher.Security_RepositoryGetItemSecurityRuleAsync(element.ItemUri);
+            var result = new HierarchyElementRecursive(element, acl == null, acl?.Rights,
+                rules?.Select(rule => new HierarchyElementRule { Rule = rule }).ToList(), true);
 
             List<HierarchyElement> children = await _fetcher.Element_GetChildsWithLinksAsync(element.ItemUri);
             if (children != null)

@@ -1,0 +1,131 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Nornenia.Unify.Common;
+
+namespace Nornenia.Unify.WCF
+{
+    /// <summary>
+    /// Constants of the fulltext index that the category filters use (helper unify2, part 014).
+    /// </summary>
+    public static class ARConst
+    {
+        /// <summary>
+        /// Prefix of element columns in the fulltext index. The indexer of this tree writes element
+        /// properties under their plain column names, so the prefix is empty.
+        /// </summary>
+        public const string FieldPrefix = "";
+    }
+
+    public partial class SearchManager
+    {
+        public partial class CategoryResolver
+        {
+            public partial class CategoryFieldMap
+            {
+                private List<FieldDescription> fieldDescriptions = new List<FieldDescription>();
+
+                /// <summary>
+                /// A list category is one whose fields hold several values (multiple selection);
+                /// the contextor leaves those out of its per-category counts.
+                /// </summary>
+                public bool IsListCategory
+                {
+                    get { return FieldDescriptions != null && FieldDescriptions.Count > 0 && FieldDescriptions.All(fd => fd.IsMultipleSelection); }
+                }
+            }
+
+            public partial class FieldDescription
+            {
+                /// <summary>Document sites on which a document field is searched (the same three the single-field filter uses).</summary>
+                private static readonly HierarchySiteType[] DocumentSites = { HierarchySiteType.NoRevision, HierarchySiteType.News, HierarchySiteType.Current };
+
+                public DocumentField? DocumentField { get => documentField; set => documentField = value; }
+                public ElementField? ElementField { get => elementField; set => elementField = value; }
+                public HierarchySiteType SiteType { get => siteType; set => siteType = value; }
+
+                /// <summary>True when the form field allows several values.</summary>
+                public bool IsMultipleSelection { get; set; }
+
+                /// <summary>Data type of the described field.</summary>
+                public TypeEnum Type
+                {
+                    get
+                    {
+                        if (FieldType == FieldType.Document && DocumentField.HasValue)
+                            return HierarchyDocument.Type(DocumentField.Value);
+                        return HierarchyElement.Type(ElementField.GetValueOrDefault());
+                    }
+                }
+
+                /// <summary>
+                /// One filter for this field: a document field is filtered on its own site, an
+                /// element field by its (prefixed) index column. Each filter is optional (Should),
+                /// so a hit in any field of the category matches.
+                /// </summary>
+                public List<SearchParameter> CreateFilter(SearchAttribute attribute)
+                {
+                    List<SearchParameter> ret = new List<SearchParameter>();
+                    SearchParameter param = null;
+                    if (FieldType == FieldType.Document && DocumentField.HasValue)
+                    {
+                        param = SearchParameter.CreateFilterDocumentFieldValue(DocumentField.Value, SiteType, attribute);
+                    }
+                    else if (FieldType == FieldType.Element && ElementField.HasValue)
+                    {
+                        param = SearchParameter.CreateFilterFieldValue(ARConst.FieldPrefix + HierarchyElement.ColumnName(ElementField.Value), attribute);
+                    }
+                    if (param != null)
+                    {
+                        param.Occurance = SearchOccurance.Should;
+                        ret.Add(param);
+                    }
+                    return ret;
+                }
+
+                /// <summary>
+                /// Collects the fields of every element format whose common name is the category
+                /// (case-insensitive): element fields once (site All), document fields once per
+                /// document site.
+                /// </summary>
+                public static List<FieldDescription> Create(SearchManager searchManager, string category, List<ElementFormat> elementFormats)
+                {
+                    List<FieldDescription> ret = new List<FieldDescription>();
+                    if (string.IsNullOrEmpty(category) || elementFormats == null) return ret;
+                    foreach (ElementFormat format in elementFormats)
+                    {
+                        if (format == null) continue;
+                        foreach (ElementFieldViewSettings setting in format.ElementFieldViewSettings ?? new List<ElementFieldViewSettings>())
+                        {
+                            if (string.Equals(setting.CommonName, category, StringComparison.OrdinalIgnoreCase))
+                            {
+                                ret.Add(new FieldDescription(format, setting.Field, HierarchySiteType.All) { IsMultipleSelection = setting.IsMultipleSelection, owner = searchManager });
+                            }
+                        }
+                        foreach (DocumentFieldViewSettings setting in format.DocumentFieldViewSettings ?? new List<DocumentFieldViewSettings>())
+                        {
+                            if (string.Equals(setting.CommonName, category, StringComparison.OrdinalIgnoreCase))
+                            {
+                                foreach (HierarchySiteType site in DocumentSites)
+                                {
+                                    ret.Add(new FieldDescription(format, setting.Field, site) { IsMultipleSelection = setting.IsMultipleSelection, owner = searchManager });
+                                }
+                            }
+                        }
+                    }
+                    return ret;
+                }
+            }
+        }
+
+        public static partial class HitConverter
+        {
+            public partial class MailFieldDescription
+            {
+                private MailField fieldKey;
+                private Type valueType;
+                private string columnName;
+            }
+        }
+    }
+}

@@ -1,0 +1,39 @@
+using Nornenia.Unify.Common;
+
+namespace Nornenia.Unify.WCF
+{
+    /// <summary>
+    /// Members of UnifyWcf that only helper unify2's files (Nornenia.Unify.WCF*.cs) use.
+    /// </summary>
+    public partial class UnifyWcf
+    {
+        /// <summary>Class name written into the trace lines and passed as caller name to ItemUriUtil.OriginalItemURI.</summary>
+        private const string class_name = nameof(UnifyWcf);
+
+        /// <summary>
+        /// Prefix of the item URIs under which search results are cached (UnifyWCF.36 stores them
+        /// under "searchresult..." session ids, UnifyWcf.34 reads them back the same way).
+        /// </summary>
+        private const string cacheRoot = "searchresult";
+
+        /// <summary>Caller name of the archive-side list paging (Nornenia.Unify.WCF.2.cs).</summary>
+        private static class Archive
+        {
+            internal const string ClassName = nameof(UnifyWcf) + ".Archive";
+        }
+
+        /// <summary>Columns of the document list filters (names as HierarchyDocument/HierarchyElement.ColumnName give them).</summary>
+        private static class Documents
+        {
+            internal const string ClassName = nameof(UnifyWcf) + ".Documents";
+            internal static readonly string IsDocumentCol = HierarchyElement.ColumnName(ElementField.IsDocument);
+            internal static readonly string DocTypeIdCol = HierarchyDocument.ColumnName(DocumentField.DocType);
+        }
+
+        /// <summary>Columns of the element list filters.</summary>
+        private static class Elements
+        {
+            internal static readonly string ElementIsDeletedCol = HierarchyElement.ColumnName(ElementField.Deleted);
+        }
+    }
+}

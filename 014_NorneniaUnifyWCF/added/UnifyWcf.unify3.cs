@@ -1,0 +1,154 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using log4net;
+using Nornenia.API;
+using Nornenia.Unify.Common;
+using Nornenia.Unify.Common.Search;
+using Nornenia.Unify.CommonItemURI;
+using inPoint.Common;
+
+namespace Nornenia.Unify.WCF
+{
+    // Members of UnifyWcf that only the files UnifyWCF*.cs and UnifyWcf.2-25.cs use (helper unify3).
+    public partial class UnifyWcf
+    {
+        /// <summary>Logger of the doc-template operations (UnifyWCF.46.cs).</summary>
+        private static readonly ILog logger = LogManager.GetLogger(typeof(UnifyWcf).FullName + ".DocTemplates");
+
+        /// <summary>Name under which the Unify service logs its calls (UnifyWcf.25.cs).</summary>
+        private const string NorneniaUnifyName = "NorneniaUnify";
+
+        /// <summary>Description value that holds a new document's size (the archive's FILESIZE value).</summary>
+        private const string MY_SIZE = "FILESIZE";
+
+        /// <summary>Path of the Axonivy HS service below the workflow engine url (see UnifyWcf.asmx.cs: "/HSService").</summary>
+        private const string InPointHsUrl = "HSService";
+
+        /// <summary>The user the service runs for (the NorneniaWCF's current user).</summary>
+        private NorneniaUser CurrentUser => norneniaWcf.CurrentNorneniaUser;
+
+        /// <summary>The login name of the current user.</summary>
+        private string UserName => CurrentUser?.Name;
+
+        /// <summary>Tooltip field of a mail: the setting's caption and the mail's value of that field (null setting: null).</summary>
+        private ToolTipField MyGetToolTipField(MailBoxDocument mail, MailFieldViewSettings setting)
+        {
+            return setting == null ? null : CreateToolTipField(setting, mail?[setting.Field]);
+        }
+
+        /// <summary>Tooltip field of a document: the setting's caption and the document's value of that field.</summary>
+        private ToolTipField MyGetToolTipField(HierarchyDocument document, DocumentFieldViewSettings setting)
+        {
+            return setting == null ? null : CreateToolTipField(setting, document?[setting.Field]);
+        }
+
+        /// <summary>Tooltip field of a folder element: the setting's caption and the element's value of that field.</summary>
+        private ToolTipField MyGetToolTipField(HierarchyElement element, ElementFieldViewSettings setting)
+        {
+            return setting == null ? null : CreateToolTipField(setting, element?[setting.Field]);
+        }
+
+        private static ToolTipField CreateToolTipField(FieldViewSettings setting, object value)
+        {
+            string text;
+            if (value == null)
+                text = null;
+            else if (value is DateTime)
+                text = ((DateTime)value).ToString("s", System.Globalization.CultureInfo.InvariantCulture);
+            else if (value is IFormattable)
+                text = ((IFormattable)value).ToString(null, System.Globalization.CultureInfo.InvariantCulture);
+            else
+                text = value.ToString();
+            return new ToolTipField
+            {
+                Id = setting.Id,
+                Name = setting.FieldName,
+                Caption = string.IsNullOrEmpty(setting.Caption) ? setting.FieldLabel : setting.Caption,
+                FieldType = setting.FieldType,
+                Value = text
+            };
+        }
+    
+        /// <summary>The fulltext search of UnifyWcf.9.cs (arguments in its order) through the search manager.</summary>
+        private SearchResult DoFulltextSearch_2(List<SearchParameter> searchParams, int page, int pageSize, SearchURI searchUri)
+        {
+            return searchManager.DoFulltextSearch(searchUri, searchParams ?? new List<SearchParameter>(), page, pageSize);
+        }
+    
+        /// <summary>
+        /// The user kinds of UnifyWcf.6.cs and .17.cs: the source of a UnifyUser, and Any (-1) as the
+        /// user/group selector of a settings look-up.
+        /// </summary>
+        internal static class UserType
+        {
+            public const UnifyUserType Internal = UnifyUserType.Internal;
+            public const UnifyUserType LDAP = UnifyUserType.LDAP;
+            public const UnifyUserType CloudAD = UnifyUserType.CloudAD;
+            public const int Any = -1;
+        }
+
+        /// <summary>How the default folder of the WCF search is searched (setting WCF_SearchInSubFolders): the folder only, or with its subfolders.</summary>
+        internal enum SearchType
+        {
+            FolderIsEqual,
+            FolderIsIncluded
+        }
+
+        /// <summary>Values of the named settings for the current user at tenant and user level (no item context).</summary>
+        public Dictionary<string, string> Setting_GetValues(string[] names)
+        {
+            return Setting_GetValues(names, 0, 0, 0, null);
+        }
+
+        /// <summary>
+        /// Values of the named settings for the user given by <paramref name="userName"/> (or <paramref name="userId"/>;
+        /// the current user when neither is given), at the user's tenant and user level. <paramref name="userGroup"/> and
+        /// <paramref name="groupMask"/> select users and groups; UserType.Any (-1) and 0 select all, other values are
+        /// not told apart by the settings table.
+        /// </summary>
+        public Dictionary<string, string> Setting_GetValues(string[] names, int userGroup, int groupMask, int userId, string userName, bool currentTenantOnly = true)
+        {
+            try
+            {
+                NorneniaUser currentUser = norneniaWcf.CurrentNorneniaUser;
+                int tenantId = currentUser.TenantId;
+                int settingsUserId = currentUser.Id.Value;
+                if (!string.IsNullOrEmpty(userName) && !string.Equals(userName, currentUser.Name, StringComparison.OrdinalIgnoreCase))
+                {
+                    UserDetails details = workplace.server.usermodule.Manager.FindUserDetailsByNameTenantId(userName, tenantId);
+                    if (details == null)
+                        throw new inPointException(inPointStatus.UserNotExist, $"User '{userName}' not found in tenant {tenantId}.");
+                    settingsUserId = details.Id;
+                }
+                else if (userId > 0)
+                {
+                    settingsUserId = userId;
+                }
+                var dataAccess = new HierarchyModule.Settings.SettingsDataAccess();
+                return dataAccess.GetValues(names, tenantId, 0, 0, 0, settingsUserId, null);
+            }
+            catch (Exception e)
+            {
+                throw BuildFaultException(e, $"Unable to get values of settings {string.Join(",", names ?? new string[0])} for user '{userName}' ({userId})", nameof(Setting_GetValues));
+            }
+        }
+    
+        /// <summary>State of SetServerSettings for its log line (UnifyWcf.13.cs).</summary>
+        private sealed class SetSettingsContext
+        {
+            internal UnifyUserData Settings;
+
+            internal string DescribeSettings()
+            {
+                return "SetServerSettings: " + (Settings == null ? "<null>" : Settings.ToString());
+            }
+        }
+
+        /// <summary>State of GetServerSettings: the settings read (UnifyWcf.13.cs; DescribeUser is in UnifyWcf.44.cs).</summary>
+        private sealed partial class GetSettingsContext
+        {
+            internal UnifyUserData User;
+        }
+    }
+}

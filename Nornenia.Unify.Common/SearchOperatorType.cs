@@ -1,0 +1,16 @@
+using System.Runtime.Serialization;
+
+namespace Nornenia.Unify.Common
+{
+    /// <summary>
+    /// Comparison of a search parameter (SearchParameter.SearchOp): an exact match, or a range whose
+    /// low and high values are both given. Used by 014's SearchManager.
+    /// </summary>
+    [DataContract]
+    public enum SearchOperatorType
+    {
+        [EnumMember] NotSet = 0,
+        [EnumMember] Equal = 1,
+        [EnumMember] RangeSearch_LowValuePresent_HighValuePresent = 2,
+    }
+}

@@ -1,0 +1,54 @@
+using System.Runtime.Serialization;
+
+namespace Nornenia.Unify.Common
+{
+    // Added for the callers in part 014 (UnifyWcf.28/29/39, svc.cs, archiveServices-API_.cs; helper unify4).
+    public partial class SiteItem
+    {
+        /// <summary>Id of the site item as shares name their location (HierarchyItemShareInfo.SiteItemLocation): the hierarchy id.</summary>
+        public int ItemId
+        {
+            get { return HierarchyId; }
+            set { HierarchyId = value; }
+        }
+
+        /// <summary>WCF label of the site (e.g. the mail archive label, see WcfUtil.WCFMAILARCHIVE).</summary>
+        [DataMember]
+        public string WcfLabel { get; set; }
+
+        /// <summary>Repository of the site: its hierarchy (ItemRow.RepositoryId reads the same from an item's URI).</summary>
+        public int RepositoryId
+        {
+            get { return HierarchyId; }
+        }
+
+        /// <summary>Name of the special-folder column set of the site (typeof(SpecialFolder).Name for special sites), null for plain sites.</summary>
+        [DataMember]
+        public string SpsColName { get; set; }
+
+        /// <summary>The site's root URI with the module (hierarchy) it belongs to.</summary>
+        public RootUriInfo SiteRootUri
+        {
+            get { return new RootUriInfo(RootUrl, HierarchyId); }
+        }
+
+        /// <summary>Root URI of a site: its text and the id of the hierarchy module it addresses.</summary>
+        public sealed class RootUriInfo
+        {
+            public RootUriInfo(string url, int moduleId)
+            {
+                Url = url;
+                ModuleId = moduleId;
+            }
+
+            public string Url { get; private set; }
+
+            public int ModuleId { get; private set; }
+
+            public override string ToString()
+            {
+                return Url;
+            }
+        }
+    }
+}

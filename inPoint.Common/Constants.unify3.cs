@@ -1,0 +1,10 @@
+namespace inPoint.Common
+{
+    // Added for the callers in part 014 (UnifyWcf.17.cs; helper unify3): cache-key prefixes of the user and
+    // group look-ups, followed by the id.
+    public static partial class Constants
+    {
+        public const string CACHEKEY_USERDETAILSBYID = "UnifyWcf.UserDetailsById:";
+        public const string CACHEKEY_GROUPSBYID = "UnifyWcf.GroupById:";
+    }
+}
