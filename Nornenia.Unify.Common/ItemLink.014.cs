@@ -1,5 +1,3 @@
-using Nornenia.Archive;
-
 namespace Nornenia.Unify.Common
 {
     // Added for part 014 (UnifyWcf.22.cs, UnifyWCF.2.asmx.cs, UnifyWCF.35.cs).
@@ -13,19 +11,12 @@ namespace Nornenia.Unify.Common
         }
 
         /// <summary>Short url of the linked item: its item uri, for a document followed by "/" and the EID's path form.</summary>
-        public string SourceShortUrl => ShortUrl(SourceItemUri, SourceEid);
+        public string SourceShortUrl => Source.ShortUrl;
 
         /// <summary>Short url of the item that shows the link (item uri, plus "/" and the EID's path form for a document).</summary>
-        public string TargetShortUrl => ShortUrl(TargetItemUri, TargetEid);
+        public string TargetShortUrl => new ItemLinkEnd(TargetItemUri, TargetEid).ShortUrl;
 
         /// <summary>True when the source of the link is a folder item (no document EID): the side the element lists show.</summary>
         public bool IsSourceDI => string.IsNullOrEmpty(SourceEid);
-
-        private static string ShortUrl(string itemUri, string eid)
-        {
-            if (string.IsNullOrEmpty(eid) || string.IsNullOrEmpty(itemUri))
-                return itemUri;
-            return itemUri.TrimEnd('/') + "/" + new EID(eid).PathFormat();
-        }
     }
 }

@@ -41,11 +41,19 @@ namespace Nornenia.Unify.Common
         [DataMember]
         public string Description { get; set; }
 
-        /// <summary>The linked item (same as <see cref="SourceItemUri"/>).</summary>
-        public string Source
+        /// <summary>
+        /// The linked item: its item uri with the document EID (<see cref="ItemLinkEnd.ShortUrl"/>); reads as that text
+        /// (part 014 uses link.Source.ShortUrl, part 008 the text). Setting it sets <see cref="SourceItemUri"/> and
+        /// <see cref="SourceEid"/>.
+        /// </summary>
+        public ItemLinkEnd Source
         {
-            get { return SourceItemUri; }
-            set { SourceItemUri = value; }
+            get { return new ItemLinkEnd(SourceItemUri, SourceEid); }
+            set
+            {
+                SourceItemUri = value?.ItemUri;
+                SourceEid = value?.Eid;
+            }
         }
 
         /// <summary>The item that shows the link (same as <see cref="TargetItemUri"/>).</summary>

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.Serialization;
 
 namespace Nornenia.Unify.Common
@@ -25,6 +26,47 @@ namespace Nornenia.Unify.Common
         /// <summary>Name of the special-folder column set of the site (typeof(SpecialFolder).Name for special sites), null for plain sites.</summary>
         [DataMember]
         public string SpsColName { get; set; }
+
+        /// <summary>The site item's id under its other spelling (SiteItem.ID).</summary>
+        public int Id
+        {
+            get { return ID; }
+            set { ID = value; }
+        }
+
+        private bool? secure;
+
+        /// <summary>A secured site (its items are counted and listed apart, UnifyWcf.38.cs); by default the mail box site.</summary>
+        [DataMember]
+        public bool Secure
+        {
+            get { return secure ?? SiteType == HierarchySiteType.MailBox; }
+            set { secure = value; }
+        }
+
+        /// <summary>Key of the site's base path (the URI all its items lie below) in Properties.</summary>
+        public const string BasePathProperty = "BasePath";
+
+        private Dictionary<string, string> properties;
+
+        /// <summary>Named properties of the site; BasePath defaults to the site's root URL (UnifyWcf.34.cs matches items by it).</summary>
+        [DataMember]
+        public Dictionary<string, string> Properties
+        {
+            get
+            {
+                if (properties == null)
+                {
+                    properties = new Dictionary<string, string>();
+                }
+                if (!properties.ContainsKey(BasePathProperty) && !string.IsNullOrEmpty(RootUrl))
+                {
+                    properties[BasePathProperty] = RootUrl;
+                }
+                return properties;
+            }
+            set { properties = value; }
+        }
 
         /// <summary>The site's root URI with the module (hierarchy) it belongs to.</summary>
         public RootUriInfo SiteRootUri

@@ -31,7 +31,7 @@ using Nornenia.Unify.Common;
 namespace workplace.server.docdeskmodule
 {
     [WorkplaceModelPlugin]
-    public class DocDeskModule : IModuleModel
+    public partial class DocDeskModule : IModuleModel
     {
         #region Fields
 

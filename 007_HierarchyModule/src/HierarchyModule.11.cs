@@ -42,7 +42,9 @@ namespace HierarchyModule
             /// An alias with the same underlying value as MailboxSynchronizationJob. The two cannot
             /// be told apart at runtime, and converting the value to a string may give either name.
             /// </summary>
-            inPointJobs = MailboxSynchronizationJob
+            inPointJobs = MailboxSynchronizationJob,
+            // Appended for the callers in part 013 (RelocationJobWorker starts the module itself); initialized like IIS.
+            necLes
         }
 
 	    #endregion

@@ -15,7 +15,7 @@ using AutoUnlockJobHost;
 
 namespace inPoint.Jobs
 {
-    public class JobManager : IJobManager
+    public partial class JobManager : IJobManager
     {
         internal static JobTable Table;
 

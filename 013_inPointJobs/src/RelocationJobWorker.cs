@@ -13,8 +13,6 @@ using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Job;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.Utils.Dynamic;
-using Nornenia.WCF.Helper;
-using Nornenia.WCF.Login;
 
 using inPoint.Common.Jobs;
 

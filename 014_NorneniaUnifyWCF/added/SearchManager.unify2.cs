@@ -19,8 +19,51 @@ namespace Nornenia.Unify.WCF
 
     public partial class SearchManager
     {
+        /// <summary>Recent searches are the user's links of type SavedSearch (SaveSearchTermAsRecent writes them).</summary>
+        private static bool IsSavedSearchLink(workplace.server.docdeskmodule.ElementLink link)
+        {
+            return link != null && link.LinkType == Nornenia.Archive.API.LinkType.SavedSearch && !string.IsNullOrEmpty(link.Url);
+        }
+
+        /// <summary>Favorites are the user's links of the default link type with a search in their url (SaveSearchTermAsFavorite writes them).</summary>
+        private static bool IsValidUrlLink(workplace.server.docdeskmodule.ElementLink link)
+        {
+            return link != null && link.LinkType == default(Nornenia.Archive.API.LinkType) && !string.IsNullOrEmpty(link.Url);
+        }
+
+        private static RecentSearchItem ToRecentSearchItem(workplace.server.docdeskmodule.ElementLink link)
+        {
+            return new RecentSearchItem { LinkId = link.ID, SearchTerm = link.Url, CreatedOn = link.CreatedOn };
+        }
+
+        /// <summary>The favorite's session id is its link id, the key of its favorite-search item URI.</summary>
+        private static FavoriteSearchItem ToFavoriteSearchItem(workplace.server.docdeskmodule.ElementLink link)
+        {
+            return new FavoriteSearchItem
+            {
+                LinkId = link.ID,
+                Name = link.Name,
+                SearchTerm = link.Url,
+                SearchFormSessionId = link.ID.ToString(),
+                CreatedOn = link.CreatedOn
+            };
+        }
+
+        private static DateTime GetCreatedOn(RecentSearchItem item)
+        {
+            return item.CreatedOn;
+        }
+
+        private static string GetFavoriteName(FavoriteSearchItem item)
+        {
+            return item.Name ?? string.Empty;
+        }
+
         public partial class CategoryResolver
         {
+            /// <summary>Name of the index property that holds a form's identity (the contextor prefixes form ids with it).</summary>
+            private static readonly string _FormIdentityPropertyName = Nornenia.Unify.Common.Constants.FormIdentityPropertyName;
+
             public partial class CategoryFieldMap
             {
                 private List<FieldDescription> fieldDescriptions = new List<FieldDescription>();

@@ -133,7 +133,7 @@ namespace Nornenia.Unify.WCF
             int tenantId = CurrentTenantId;
             int formatId = formatInfo.FormatId;
             ElementType type = formatInfo.ElementType;
-            int hierarchyId = new Nornenia.Unify.CommonItemURI.ItemURI(element.ItemUri).HierarchyID;
+            int hierarchyId = new Nornenia.API.ItemURI(element.ItemUri).HierarchyID;
             string itemUri = element.ItemUri.TrimEnd('/');
             bool addToFulltext = wpcommon.ConfigurationFileManager.IndexElasticSearch;
 
@@ -176,6 +176,12 @@ namespace Nornenia.Unify.WCF
         public List<ElementFormat> GetElementFormats(int[] formatIds)
         {
             return elementFormatManager.GetElementFormats(formatIds, CurrentTenantId);
+        }
+
+        /// <summary>The default mail field settings with the captions in the current user's language.</summary>
+        public List<MailFieldViewSettings> GetMailFieldViewSettings()
+        {
+            return elementFormatManager.GetLocalizedMailFieldSettings();
         }
 
         public List<FormField> GetFormFields()

@@ -16,16 +16,18 @@ namespace Nornenia.Unify.WCF
         /// </summary>
         private const string cacheRoot = "searchresult";
 
-        /// <summary>Caller name of the archive-side list paging (Nornenia.Unify.WCF.2.cs).</summary>
-        private static class Archive
+        /// <summary>
+        /// The settings provider of the current user's tenant (SearchManager.CategoryResolver asks
+        /// with the NorneniaWCF only).
+        /// </summary>
+        public static SettingsProvider GetSettingsProvider(Nornenia.WCF.NorneniaWCF norneniaWCF)
         {
-            internal const string ClassName = nameof(UnifyWcf) + ".Archive";
+            return GetSettingsProvider(norneniaWCF, norneniaWCF.CurrentNorneniaUser.TenantId);
         }
 
         /// <summary>Columns of the document list filters (names as HierarchyDocument/HierarchyElement.ColumnName give them).</summary>
         private static class Documents
         {
-            internal const string ClassName = nameof(UnifyWcf) + ".Documents";
             internal static readonly string IsDocumentCol = HierarchyElement.ColumnName(ElementField.IsDocument);
             internal static readonly string DocTypeIdCol = HierarchyDocument.ColumnName(DocumentField.DocType);
         }

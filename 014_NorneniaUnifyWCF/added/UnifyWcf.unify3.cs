@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.ServiceModel.Syndication;
 using log4net;
 using Nornenia.API;
 using Nornenia.Unify.Common;
@@ -68,12 +69,6 @@ namespace Nornenia.Unify.WCF
                 FieldType = setting.FieldType,
                 Value = text
             };
-        }
-    
-        /// <summary>The fulltext search of UnifyWcf.9.cs (arguments in its order) through the search manager.</summary>
-        private SearchResult DoFulltextSearch_2(List<SearchParameter> searchParams, int page, int pageSize, SearchURI searchUri)
-        {
-            return searchManager.DoFulltextSearch(searchUri, searchParams ?? new List<SearchParameter>(), page, pageSize);
         }
     
         /// <summary>
@@ -149,6 +144,92 @@ namespace Nornenia.Unify.WCF
         private sealed partial class GetSettingsContext
         {
             internal UnifyUserData User;
+        }
+    
+        /// <summary>
+        /// The kind of documents below the folder: Mail for the standard mailbox hierarchy, Base for any other
+        /// (and for an empty or unreadable uri).
+        /// </summary>
+        private ExtendedDocumentType GetExtendedDocumentTypeForFolder(string itemUri)
+        {
+            if (string.IsNullOrEmpty(itemUri))
+                return ExtendedDocumentType.Base;
+            try
+            {
+                int hierarchyId = new Nornenia.API.ItemURI(itemUri).HierarchyID;
+                int mailboxHierarchyId = norneniaWcf.GetStandardHierarchyId(HierarchySiteType.Mailboxes);
+                return hierarchyId != 0 && hierarchyId == mailboxHierarchyId ? ExtendedDocumentType.Mail : ExtendedDocumentType.Base;
+            }
+            catch (Exception ex)
+            {
+                log.Warn("GetExtendedDocumentTypeForFolder: cannot read item uri " + itemUri, ex);
+                return ExtendedDocumentType.Base;
+            }
+        }
+    
+        /// <summary>
+        /// The item uris of a locked document to check one by one (UnifyWcf.18.cs GetDocumentLocks): each distinct
+        /// uri once, in order, without nulls.
+        /// </summary>
+        private static IEnumerable<Nornenia.API.ItemURI> EnumerateUris(IEnumerable<Nornenia.API.ItemURI> uris)
+        {
+            var seen = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+            foreach (var uri in uris ?? Enumerable.Empty<Nornenia.API.ItemURI>())
+            {
+                if (uri != null && seen.Add(uri.ShortUrl))
+                    yield return uri;
+            }
+        }
+    
+        // The feed (IUnifyFeed, UnifyWCF.cs GetFeed): its item sequences run lazily through the iterator classes of
+        // UnifyWcf.42.cs/.43.cs, created as the compiler creates an iterator (state -2, parameters in the public fields).
+
+        /// <summary>Feed items of the shares of the current user since <paramref name="fromDate"/>.</summary>
+        private IEnumerable<SyndicationItem> getShares(Dictionary<Nornenia.Unify.Common.SystemLocalization.DefaultFeedTemplates, string> templates, DateTime fromDate)
+        {
+            return new ShareInfoFeedIterator(-2) { Owner = this, FeedTemplates = templates, RequestedCutoff = fromDate };
+        }
+
+        /// <summary>Feed items of the folders and documents below a subscribed item modified since <paramref name="fromDate"/> (fulltext search).</summary>
+        private IEnumerable<SyndicationItem> GetIntraFindItems(Dictionary<Nornenia.Unify.Common.SystemLocalization.DefaultFeedTemplates, string> templates, string elementUri, DateTime fromDate)
+        {
+            return new IntraFindItemsIterator(-2) { Owner = this, FeedTemplates = templates, ItemUri9 = elementUri, RequestedCutoff = fromDate };
+        }
+
+        /// <summary>
+        /// Feed items of a subscribed item with the Elasticsearch index: the service's fulltext search (SearchManager)
+        /// runs on that index, so the items are those of <see cref="GetIntraFindItems"/>.
+        /// </summary>
+        private IEnumerable<SyndicationItem> GetElasticItems(Dictionary<Nornenia.Unify.Common.SystemLocalization.DefaultFeedTemplates, string> templates, string elementUri, DateTime fromDate)
+        {
+            return GetIntraFindItems(templates, elementUri, fromDate);
+        }
+
+        /// <summary>The current user's reminders due since <paramref name="from"/> (feed, UnifyWcf.3.cs getReminders).</summary>
+        private List<Reminder> GetFeedRemindersFromDB(DateTime from)
+        {
+            NorneniaUser user = norneniaWcf.CurrentNorneniaUser;
+            return reminderManager.GetReminders(norneniaWcf, null, user.Id.Value, null, from, null, false) ?? new List<Reminder>();
+        }
+    
+        /// <summary>
+        /// One sort key of a purge item list as the purge data access reads it (UnifyWcf.4.cs): "Property asc" or
+        /// "Property desc"; the property names are those of PurgeRequestItems.
+        /// </summary>
+        private static string GetSortString(DocListSort sort)
+        {
+            if (sort == null || string.IsNullOrWhiteSpace(sort.PropertyName))
+                throw new ArgumentException("A sort entry needs a property name.");
+            return sort.PropertyName.Trim() + (sort.Direction == System.ComponentModel.ListSortDirection.Descending ? " desc" : " asc");
+        }
+    
+        /// <summary>
+        /// The search forms the current user may use (IUnifyWcf operation), without their form definitions: a client
+        /// fetches a form's definition with GetSearchForm(id).
+        /// </summary>
+        public List<SearchFormInfo> ListSearchFormInfos()
+        {
+            return ListSearchFormInfos(true);
         }
     }
 }

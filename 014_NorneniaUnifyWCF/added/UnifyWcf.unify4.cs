@@ -63,6 +63,12 @@ namespace Nornenia.Unify.WCF
         {
         }
 
+        /// <summary>Kind of resource a link is made for (UnifyWcf.39.cs passes Unknown as LinkUtil.CreateIfNeeded's link id: no link id).</summary>
+        private enum ResourceType : ushort
+        {
+            Unknown = 0
+        }
+
         /// <summary>The document-list schema of an item with all its properties.</summary>
         private DocListSchema DocListGetSchema(object uri)
         {

@@ -14,7 +14,7 @@ using Nornenia.Unify.Common;
 
 namespace Nornenia.Unify.WCF
 {
-    public class DataAccess
+    public partial class DataAccess
     {
 
         private static IP_FORMAT_OWNER ipFormatOwner;
@@ -1077,7 +1077,7 @@ namespace Nornenia.Unify.WCF
         /// </summary>
         static internal bool ContainsAncestorUri(string sub, HashSet<string> parentCand)
         {
-            foreach (var path in SplitPath(sub, Nornenia.Unify.CommonItemURI.ItemURI.HierarchyTree.separator))
+            foreach (var path in SplitPath(sub, Nornenia.API.ItemURI.HierarchyTree.separator))
             {
                 if (parentCand.Contains(path)) return true;
             }

@@ -223,7 +223,7 @@ namespace Nornenia.Unify.WCF
         {
             List<ElementFormatInfoWithCount> elementFormatInfos = new List<ElementFormatInfoWithCount>();
 
-            var uri = new Nornenia.Unify.CommonItemURI.ItemURI(element.ItemUri);
+            var uri = new Nornenia.API.ItemURI(element.ItemUri);
             int hierachyId = uri.HierarchyID;
             using (NorneniaDBConnection norneniaConnection = _unifyConfiguration.DbConnection)
             {

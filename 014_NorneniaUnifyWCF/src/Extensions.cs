@@ -1,6 +1,7 @@
 using log4net;
 using Nornenia.API;
 using Nornenia.Security;
+using DocumentRights = Nornenia.Security.DocumentRights;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.WCF.AxonivyHSService;
 using Nornenia.Unify.CommonItemURI;
@@ -133,7 +134,7 @@ namespace Nornenia.Unify.WCF
         /// Maps element permissions to folder and document rights; sets keep each right only once
         /// when several permissions grant it.
         /// </summary>
-        public static Tuple<HashSet<FolderRights>, HashSet<DocumentRights>> CreateNorneniaRights(ElementAllowedActions permissions)
+        public static Tuple<HashSet<FolderRights>, HashSet<DocumentRights>> CreateNorneniaRights(this ElementAllowedActions permissions)
         {
             var folderRights = new HashSet<FolderRights>();
             var documentRights = new HashSet<DocumentRights>();
@@ -180,7 +181,7 @@ namespace Nornenia.Unify.WCF
         /// Documents have no delete or child-creation permissions, so only Read and Modify are
         /// mapped here.
         /// </summary>
-        public static Tuple<HashSet<FolderRights>, HashSet<DocumentRights>> CreateNorneniaRights(DocumentAllowedActions permissions)
+        public static Tuple<HashSet<FolderRights>, HashSet<DocumentRights>> CreateNorneniaRights(this DocumentAllowedActions permissions)
         {
             var folderRights = new HashSet<FolderRights>();
             var documentRights = new HashSet<DocumentRights>();

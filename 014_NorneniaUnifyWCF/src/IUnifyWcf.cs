@@ -3,6 +3,7 @@ using inPoint.Common.DocTemplates;
 using inPoint.Common.Purge;
 using Nornenia.API;
 using Nornenia.Unify.Common;
+using Search = Nornenia.Unify.Common.Search; using Job = Nornenia.Unify.Common.Job;
 using Nornenia.Unify.CommonItemURI;
 using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
 using System;
@@ -164,7 +165,7 @@ namespace Nornenia.Unify.WCF
         /// in-process callers that hold an IUnifyWcf implementation can call it, and the ValueTuple
         /// return never has to be serialized.
         /// </summary>
-        ValueTuple<HierarchyDocument, IDictionary<string, object>> GetDocumentWithExtra(string documentItemUri, bool returnDeleted = false);
+        (HierarchyDocument doc, IDictionary<string, object> extra) GetDocumentWithExtra(string documentItemUri, bool returnDeleted = false);
 
         [OperationContract]
         List<HierarchyDocument> GetMultipleDocuments(List<string> itemUris, bool returnDeleted = false);

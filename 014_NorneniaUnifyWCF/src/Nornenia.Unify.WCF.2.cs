@@ -30,32 +30,32 @@ namespace Nornenia.Unify.WCF
       /// </summary>
       public int DocListGetPostionForJumpTo(DocListPageRequest request, NameValue nameValue)
       {
-         log.MyInfo(Nornenia.API.Extensions.MethodName(), Archive.ClassName);
+         log.MyInfo(Nornenia.API.Extensions.MethodName(), class_name);
          log.Debug(() => $"request={request} nameValue={nameValue}");
          // Every early exit returns 0, the same value the caller gets when the lookup finds
          // nothing.
          if (request == null || nameValue == null || string.IsNullOrEmpty(nameValue.Name) || nameValue.IsEmpty || !nameValue.HasValue)
          {
-            log.MyInfo(Nornenia.API.Extensions.MethodName(), Archive.ClassName);
+            log.MyInfo(Nornenia.API.Extensions.MethodName(), class_name);
             log.Debug($"result={0}");
             return 0;
          }
          var originalItemUri = new Nornenia.API.ItemUriUtil(TryCreateItemUri(request.Uri as string));
          if (originalItemUri == null)
          {
-            log.MyInfo(Nornenia.API.Extensions.MethodName(), Archive.ClassName);
+            log.MyInfo(Nornenia.API.Extensions.MethodName(), class_name);
             log.Debug($"result={0}");
             return 0;
          }
          var schemaMap = SchemaRetriever.GetSchema(
              SchemaDetails.Documents,
-             originalItemUri.OriginalItemURI(Archive.ClassName).HierarchyID,
-             Convert.ToInt32(originalItemUri.OriginalItemURI(Archive.ClassName).FirstPrimaryKeyAsString)
+             originalItemUri.OriginalItemURI(class_name).HierarchyID,
+             Convert.ToInt32(originalItemUri.OriginalItemURI(class_name).FirstPrimaryKeyAsString)
              );
          var columnName = schemaMap.FindColumnNames(nameValue.Name).FirstOrDefault();
          if (columnName == null)
          {
-            log.MyInfo(Nornenia.API.Extensions.MethodName(), Archive.ClassName);
+            log.MyInfo(Nornenia.API.Extensions.MethodName(), class_name);
             log.Debug($"result={0}");
             return 0;
          }
@@ -66,14 +66,14 @@ namespace Nornenia.Unify.WCF
          // The typed prefix becomes a LIKE "starts with" match on the resolved column. The prefix
          // is passed through as given, so "_" or "%" typed by the user act as wildcards here.
          var searchParams = new List<SearchParam> { new SearchParam(columnName, false, SearchOperator.Like, (nameValue.Value as string) + "%") };
-         var returnPosition = norneniaWcf.HierarchyGetDocumentPosition((string)originalItemUri.OriginalItemURI(Archive.ClassName), extendedSearchCriterias, searchParams, searchOptions)?.Position ?? 0;
+         var returnPosition = norneniaWcf.HierarchyGetDocumentPosition((string)originalItemUri.OriginalItemURI(class_name), extendedSearchCriterias, searchParams, searchOptions)?.Position ?? 0;
          var relatedCount = CountLinkedDocuments(originalItemUri);
          // Linked related-content documents come ahead of the folder's own documents in the list,
          // so a found position is shifted past them. A miss (0) stays 0 so callers can still tell
          // "not found" from a real position; for example, position 5 with 3 readable linked
          // documents becomes 8.
          returnPosition = returnPosition > 0 ? returnPosition + relatedCount : returnPosition;
-         log.MyInfo(Nornenia.API.Extensions.MethodName(), Archive.ClassName);
+         log.MyInfo(Nornenia.API.Extensions.MethodName(), class_name);
          log.Debug($"result={returnPosition}");
          return returnPosition;
       }
@@ -84,7 +84,7 @@ namespace Nornenia.Unify.WCF
       private int CountLinkedDocuments(Nornenia.API.ItemUriUtil itemUri)
       {
          int count = 0;
-         var itemLinks = norneniaWcf.ItemLink_GetLinksToTarget((string)itemUri.OriginalItemURI(Documents.ClassName), null, null, ItemLinkType.RelatedContent);
+         var itemLinks = norneniaWcf.ItemLink_GetLinksToTarget((string)itemUri.OriginalItemURI(class_name), null, null, ItemLinkType.RelatedContent);
          // Links whose attribute value cannot be parsed as an item URI are not counted.
          foreach (var itemLink in itemLinks.Where(f => TryCreateItemUri(f.AttributeValue) != null))
          {
@@ -172,8 +172,8 @@ namespace Nornenia.Unify.WCF
                {
                   schemaMap = SchemaRetriever.GetSchema(
                     schema,
-                    itemUri.OriginalItemURI(Archive.ClassName).HierarchyID,
-                    Convert.ToInt32(itemUri.OriginalItemURI(Archive.ClassName).FirstPrimaryKeyAsString)
+                    itemUri.OriginalItemURI(class_name).HierarchyID,
+                    Convert.ToInt32(itemUri.OriginalItemURI(class_name).FirstPrimaryKeyAsString)
                 );
                }
                foreach (DocListFilter filter in filters)
@@ -337,7 +337,7 @@ namespace Nornenia.Unify.WCF
 
       public inPoint.Common.DocTemplates.DocTemplateInfoBase DocTemplate_CreateOrGet(string documentItemUri, bool returnTemplate, string pluginVersionForOldStyleTemplates)
       {
-         log.MyInfo(Nornenia.API.Extensions.MethodName(), Archive.ClassName);
+         log.MyInfo(Nornenia.API.Extensions.MethodName(), class_name);
          log.Debug($"documentItemUri={documentItemUri}");
          log.Debug(() => $"returnTemplate={returnTemplate}");
          log.Debug($"pluginVersionForOldStyleTemplates={pluginVersionForOldStyleTemplates}");

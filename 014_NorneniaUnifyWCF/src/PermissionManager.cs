@@ -6,7 +6,7 @@ using Messages;
 
 namespace Nornenia.Unify.WCF
 {
-    public class PermissionManager : workplace.AccessControlModule.PermissionManager
+    public partial class PermissionManager : workplace.AccessControlModule.PermissionManager
     {
         private UnifyWcfConfiguration DatabaseContext;
         private const string PermissionDescriptionsCacheKey = "unifyPermissionDescriptions";

@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Nornenia.Security;
+using DocumentRights = Nornenia.Security.DocumentRights;
 using logger = log4net.ILog;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;

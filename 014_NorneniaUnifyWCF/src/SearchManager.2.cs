@@ -17,6 +17,7 @@ using Newtonsoft.Json;
 using Nornenia.API;
 using workplace.searchboxmodule.NorneniaFTSearchService;
 using SearchOccurance = workplace.searchboxmodule.NorneniaFTSearchService.SearchOccurance;
+using SearchParam = workplace.searchboxmodule.NorneniaFTSearchService.SearchParam; using SearchOperator = workplace.searchboxmodule.NorneniaFTSearchService.SearchOperator;
 
 namespace Nornenia.Unify.WCF
 {

@@ -5,7 +5,7 @@ using Nornenia.Archive.Common;
 using Nornenia.Common;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
-using FulltextManager = Nornenia.Unify.WCF.Fulltext.FulltextManager;
+using ItemURI = Nornenia.API.ItemURI;
 using Newtonsoft.Json.Linq;
 using Nornenia.WCF;
 using Nornenia; using static Nornenia.NorneniaStopWatch;
@@ -14,7 +14,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
-using ElementVersionType = Nornenia.Hierarchy.Common.ElementVersionType;
 using log4net;
 
 namespace Nornenia.Unify.WCF

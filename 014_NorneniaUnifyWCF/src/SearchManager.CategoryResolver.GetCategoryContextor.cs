@@ -288,7 +288,7 @@ namespace Nornenia.Unify.WCF
                     FieldName = StringResources.GetString(103893),
                     Occurance = SearchOccurance.Must,
                     SearchOp = SearchOperatorType.Equal,
-                    Values = new CommonItemURI.ItemURI(searchURI.SelectedElementItemURI).ShortUrl,
+                    Values = new API.ItemURI(searchURI.SelectedElementItemURI).ShortUrl,
                     UseLevelLookup = false
                 };
             }
@@ -323,14 +323,14 @@ namespace Nornenia.Unify.WCF
                     {
                         Category = this.Category,
                         FieldDescriptions = this.FieldDescriptions?.ToList(),
-                        ItemUriFilter = ItemUriFilter == null ? null : new CommonItemURI.ItemURI($"{ItemUriFilter}"),
+                        ItemUriFilter = ItemUriFilter == null ? null : new API.ItemURI($"{ItemUriFilter}"),
                         Type = this.Type
                     };
                     return clone;
                 }
 
                 public CategoryFieldMapType Type { get; set; }
-                public CommonItemURI.ItemURI ItemUriFilter { get; set; }
+                public API.ItemURI ItemUriFilter { get; set; }
                 public string Category { get; set; }
             }
         }

@@ -8,6 +8,7 @@ using Nornenia.Unify.Common;
 using Nornenia.Common;
 using Nornenia.Archive;
 using workplace.searchboxmodule.NorneniaFTSearchService;
+using SearchParam = workplace.searchboxmodule.NorneniaFTSearchService.SearchParam; using SearchOperator = workplace.searchboxmodule.NorneniaFTSearchService.SearchOperator;
 using System.Web;
 using HierarchyCommon;
 using Nornenia; using static Nornenia.NorneniaStopWatch;
@@ -99,7 +100,7 @@ namespace Nornenia.Unify.WCF
         private List<string> BuildSiteFilters(HierarchySiteType hierarchyType, DocumentField lookupDocField)
         {
             List<string> docPairList = new List<string>();
-            var validHierarchyList = norneniaWcf.SiteItems.Where(s => s.Type == hierarchyType)?.ToList();
+            var validHierarchyList = norneniaWcf.SiteItems.Where(s => s.SiteType == hierarchyType)?.ToList();
             if (validHierarchyList != null)
             {
                 if (validHierarchyList.Count() > 0)
@@ -128,7 +129,7 @@ namespace Nornenia.Unify.WCF
         /// </summary>
         private string GetMailFieldColumn(MailField mailboxField)
         {
-            var siteItem = norneniaWcf.SiteItems.FirstOrDefault(s => s.Type == HierarchySiteType.MailBox);
+            var siteItem = norneniaWcf.SiteItems.FirstOrDefault(s => s.SiteType == HierarchySiteType.MailBox);
             if (siteItem != null)
             {
                 var level = HierarchyModule.HierarchyModule.GetServices().GetRootHierarchyLevel(siteItem.HierarchyId);

@@ -1,4 +1,3 @@
-using Log = inPoint.Log;
 using Nornenia.API;
 using Nornenia.Archive.API;
 using Nornenia.Common;
@@ -428,7 +427,7 @@ namespace Nornenia.Unify.WCF
 								// read, so the URI queued for indexing refers to the stored link.
 								itemLink.Id = createdLinkId;
 								Nornenia.API.ItemURI linkItemUri = new Nornenia.API.ItemURI(itemLink.LinkItemUri.ToString());
-								HierarchyModule.HierarchyModule hierarchyServices = HierarchyModule.HierarchyModule.GetServices();
+								HierarchyModule.Services hierarchyServices = HierarchyModule.HierarchyModule.GetServices();
 								hierarchyServices.InsertFTRequest(linkItemUri, false, IndexAction.ModifiedItem, null, DBcon, transaction);
 							}
 							transaction.Commit();

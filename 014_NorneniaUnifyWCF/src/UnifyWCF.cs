@@ -106,7 +106,7 @@ namespace Nornenia.Unify.WCF
         {
             // An unknown key yields an empty string rather than null, so every template placed in
             // the dictionary is non-null.
-            var localization = localizations.FirstOrDefault(loc => loc.LocalizationKey == localizationId);
+            var localization = localizations.FirstOrDefault(loc => loc.Id == localizationId);
             if (localization == null)
                 return string.Empty;
             return localization.Value;

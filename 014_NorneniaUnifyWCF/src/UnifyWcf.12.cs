@@ -15,7 +15,6 @@ using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
 using wpcommon;
-using Folder = workplace.server.folderModule.Folder;
 
 namespace Nornenia.Unify.WCF {
     public partial class UnifyWcf : IUnifyWcf, IUnifyFeed {
@@ -255,7 +254,7 @@ namespace Nornenia.Unify.WCF {
                     hierarchyElement.ItemUri = shareInfo.ItemUri;
                     hierarchyElement.SiteType = HierarchySiteType.Element;
                     // The hierarchy id is needed because child counts are looked up per hierarchy.
-                    var hierarchyId = (new CommonItemURI.ItemURI(shareInfo.ItemUri)).HierarchyID;
+                    var hierarchyId = (new API.ItemURI(shareInfo.ItemUri)).HierarchyID;
 
                     using (var connection = configuration.DbConnection) {
                         hierarchyElement.NumberOfChildren = dataAccess.GetElementChildCount(connection, null, hierarchyElement.Id, hierarchyId);

@@ -3,6 +3,7 @@ using Nornenia.Archive;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
+using ItemURI = Nornenia.API.ItemURI;
 using Nornenia.WCF;
 using System;
 using System.Collections;

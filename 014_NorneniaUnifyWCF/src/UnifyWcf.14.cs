@@ -133,7 +133,7 @@ namespace Nornenia.Unify.WCF
                 Dictionary<int, ElementType> hierarchyToType = new Dictionary<int, ElementType>();
                 foreach (var itemUri in distinctItemUris)
                 {
-                    var iu = new Nornenia.Unify.CommonItemURI.ItemURI(itemUri);
+                    var iu = new Nornenia.API.ItemURI(itemUri);
                     // PrimaryKeysAsString must parse as a single Int32. A composite or non-numeric
                     // key makes Convert.ToInt32 throw, and the exception is not caught here.
                     iuriToHierarchyPK.Add(itemUri, new Tuple<int, int>(iu.HierarchyID, Convert.ToInt32(iu.PrimaryKeysAsString)));
@@ -169,7 +169,7 @@ namespace Nornenia.Unify.WCF
                 Dictionary<int, HierarchySiteType> hierarchyToType = new Dictionary<int, HierarchySiteType>();
                 foreach (var itemUri in distinctItemUris)
                 {
-                    var iu = new Nornenia.Unify.CommonItemURI.ItemURI(itemUri);
+                    var iu = new Nornenia.API.ItemURI(itemUri);
                     hierarchyToItemUri.Add(itemUri, iu.HierarchyID);
                 }
                 foreach (var hierarchyId in hierarchyToItemUri.Values.Distinct())

@@ -24,7 +24,6 @@ using System.Web;
 using System.Web.Security;
 using workplace;
 using workplace.AccessControlModule;
-using workplace.Common;
 
 namespace Nornenia.Unify.WCF
 {

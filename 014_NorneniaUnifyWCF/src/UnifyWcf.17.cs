@@ -25,7 +25,6 @@ using System.Web;
 using workplace.server;
 using workplace.server.docdeskmodule;
 using wpcommon;
-using tm = workplace.server.searchenginemodule.TokenManager;
 
 namespace Nornenia.Unify.WCF
 {

@@ -27,7 +27,7 @@ namespace Nornenia.Unify.WCF
         /// <returns></returns>
         public string CheckMySite()
         {
-            NorneniaUser user = null;
+            UserInfo user = null;
             log.Info(Messages.StringResources.GetString(38268));
 
             user = norneniaWcf.WhoAmIEx();

@@ -1,5 +1,4 @@
 using HierarchyModule;
-using HierarchyModule.Hierarchy;
 using HierarchyModule.ItemLinks;
 using Nornenia.API;
 using Nornenia.Unify.Common;
@@ -192,11 +191,11 @@ namespace Nornenia.Unify.WCF
         /// <summary>
         /// Unlike TryCreateItemUri, a parse error here becomes a fault sent back to the client.
         /// </summary>
-        private CommonItemURI.ItemURI CreateCommonItemUri(string itemUri, [System.Runtime.CompilerServices.CallerMemberName] string exceptionFunctionName = "")
+        private API.ItemURI CreateCommonItemUri(string itemUri, [System.Runtime.CompilerServices.CallerMemberName] string exceptionFunctionName = "")
         {
             try
             {
-                return new CommonItemURI.ItemURI(itemUri);
+                return new API.ItemURI(itemUri);
             }
             catch (Exception ex)
             {
@@ -209,7 +208,7 @@ namespace Nornenia.Unify.WCF
         /// Only primary, secondary and transfer-zone hierarchies are accepted; any other site type
         /// is refused with a fault naming the short url.
         /// </summary>
-        private HierarchySiteType GetValidHierarchySiteType(CommonItemURI.ItemURI itemUriFull, [System.Runtime.CompilerServices.CallerMemberName] string exceptionFunctionName = "")
+        private HierarchySiteType GetValidHierarchySiteType(API.ItemURI itemUriFull, [System.Runtime.CompilerServices.CallerMemberName] string exceptionFunctionName = "")
         {
             HierarchySiteType t = norneniaWcf.GetSiteTypeById(itemUriFull.HierarchyID);
             if (t != HierarchySiteType.Primary && t != HierarchySiteType.Secondary && t != HierarchySiteType.TransferZone)

@@ -22,7 +22,6 @@ using inPoint.Common;
 using inPoint.Web.Secure;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using searchboxmodule;
 using System.ServiceModel.Activation;
 using System.Web.Hosting;
 using Nornenia.Extensions;

@@ -6,9 +6,7 @@ using System.Linq;
 using System.ServiceModel;
 using log4net;
 using Nornenia.Unify.Common;
-using Nornenia.Unify.WCF.Utils;
 using Nornenia.WCF;
-using Utils = Nornenia.Unify.WCF.Utils.DefaultCaseUtils;
 using static Nornenia.Unify.Common.Extensions;
 using System.ServiceModel.Web;
 using System.ServiceModel.Activation;
@@ -377,7 +375,7 @@ namespace Nornenia.Unify.WCF
 
             Layout layout = null;
 
-            Nornenia.Unify.CommonItemURI.ItemURI norneniaItemUri = new Nornenia.Unify.CommonItemURI.ItemURI(itemUri);
+            Nornenia.API.ItemURI norneniaItemUri = new Nornenia.API.ItemURI(itemUri);
             // norneniaItemUri was just built with new, so this is never null. A bad URI fails in the
             // constructor instead.
             if (norneniaItemUri == null) { return layout; }

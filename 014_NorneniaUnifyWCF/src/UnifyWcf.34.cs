@@ -32,7 +32,7 @@ namespace Nornenia.Unify.WCF
         public List<Dictionary<string, object>> DocListGetPageWithLinks(DocListPageRequest request)
         {
             Extensions.MyInfo(log, "START", "inPoint.Hierarchy.UnifyWcf");
-            Extensions.Debug(log, () => "START #IN: params: uri: " + (request.Uri ?? "<empty>") + "; maxcount: " + request.MaxCount + "; index: " + request.RequestedIndex + "; filter: " + string.Join(",", request.Filter));
+            Extensions.Debug(log, () => "START #IN: params: uri: " + (request.Uri ?? "<empty>") + "; maxcount: " + request.PageSize + "; index: " + request.RequestedIndex + "; filter: " + string.Join(",", request.Filter));
             // The index is shifted by one before the search options are built from this request,
             // so the callee receives a one-based index. A request for index 0 is passed on as 1.
             // The caller's request object is changed as well.

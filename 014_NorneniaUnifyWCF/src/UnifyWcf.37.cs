@@ -149,7 +149,7 @@ namespace Nornenia.Unify.WCF
         public CreateDocumentResponse DocTemplate_CreateDocument(CreateDocumentRequest request)
         {
             log.MyInfo(nameof(UnifyWcf), nameof(DocTemplate_CreateDocument));
-            log.Debug(() => $"TemplateId={request.TemplateId}");
+            log.Debug(() => $"TemplateId={request.DocTemplateId}");
 
             // The whole current user is handed on, not just a tenant id, so creation runs in that
             // user's context; it may be null when nobody is logged in.

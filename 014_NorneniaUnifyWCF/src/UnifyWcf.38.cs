@@ -5,7 +5,6 @@ using Nornenia.Archive;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.WCF;
-using searchboxmodule;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -1,4 +1,3 @@
-extern alias HierarchyModule;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,7 +12,6 @@ using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
 using Nornenia.WCF;
-using HierarchyModule::Nornenia.Unify.Common;
 
 namespace Nornenia.Unify.WCF
 {

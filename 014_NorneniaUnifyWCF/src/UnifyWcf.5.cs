@@ -270,7 +270,7 @@ namespace Nornenia.Unify.WCF
             if (string.IsNullOrEmpty(itemUri)) return default(HierarchySiteType);
             try
             {
-                Nornenia.Unify.CommonItemURI.ItemURI itemURI = new Nornenia.Unify.CommonItemURI.ItemURI(itemUri);
+                Nornenia.API.ItemURI itemURI = new Nornenia.API.ItemURI(itemUri);
                 return GetHierarchySiteType(itemURI);
             }
             catch (Exception ex)
@@ -280,7 +280,7 @@ namespace Nornenia.Unify.WCF
             }
         }
 
-        public HierarchySiteType GetHierarchySiteType(Nornenia.Unify.CommonItemURI.ItemURI itemURI)
+        public HierarchySiteType GetHierarchySiteType(Nornenia.API.ItemURI itemURI)
         {
             if (itemURI != null) return Extensions.GetSiteTypeById(norneniaWcf, itemURI.HierarchyID);
             return default(HierarchySiteType);

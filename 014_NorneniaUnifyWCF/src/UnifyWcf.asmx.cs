@@ -25,10 +25,6 @@ using inPoint.Web.Secure;
 using workplace.server.docdeskmodule;
 using inPoint.Common;
 using Messages;
-using BUTask = HierarchyModule.Tasks.Task;
-using BUTaskAssignment = HierarchyModule.Tasks.TaskPerson;
-using BUTaskDelegation = HierarchyModule.Tasks.TaskDelegation;
-using BUTaskReminder = HierarchyModule.Tasks.TaskReminder;
 
 
 namespace Nornenia.Unify.WCF

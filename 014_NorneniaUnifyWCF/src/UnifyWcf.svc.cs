@@ -184,7 +184,7 @@ namespace Nornenia.Unify.WCF
 
         private void SendShareNotification(Dictionary<string, string> propertyMapping, List<int> shareUserIds, List<int> shareUserGroupIds, string shareUri)
         {
-            var shareInfo = new CommonItemURI.ItemURI(shareUri);
+            var shareInfo = new API.ItemURI(shareUri);
             var notificationMessages = BuildNotifications(shareUserIds, shareUserGroupIds, shareInfo);
 
             // The share part is stripped only after BuildNotifications has picked templates from
@@ -224,7 +224,7 @@ namespace Nornenia.Unify.WCF
             }
         }
 
-        private List<NotificationMessage> BuildNotifications(List<int> shareUserIds, List<int> shareUserGroupIds, CommonItemURI.ItemURI itemUri)
+        private List<NotificationMessage> BuildNotifications(List<int> shareUserIds, List<int> shareUserGroupIds, API.ItemURI itemUri)
         {
             var serverSettings = norneniaWcf.ServerSettings;
 
@@ -297,7 +297,7 @@ namespace Nornenia.Unify.WCF
         /// match ignores case, and any language that does not match falls back to the EN templates.
         /// Both out values start empty, so they stay empty only if the chosen setting is empty.
         /// </summary>
-        private void GetShareTemplates(CommonItemURI.ItemURI itemUri, out string title, out string bodyString)
+        private void GetShareTemplates(API.ItemURI itemUri, out string title, out string bodyString)
         {
             var serverSettings = norneniaWcf.ServerSettings;
             title = string.Empty;
@@ -332,7 +332,7 @@ namespace Nornenia.Unify.WCF
         /// <summary>
         /// Same selection rule as GetShareTemplates, but it reads the ShareGroup settings.
         /// </summary>
-        private void GetShareGroupTemplates(CommonItemURI.ItemURI itemUri, out string title, out string bodyString)
+        private void GetShareGroupTemplates(API.ItemURI itemUri, out string title, out string bodyString)
         {
             var serverSettings = norneniaWcf.ServerSettings;
             title = string.Empty;

@@ -1,11 +1,11 @@
-using NorneniaConfig = Nornenia.Unify.WCF.wpcommon.ConfigurationFileManager;
+using NorneniaConfig = wpcommon.ConfigurationFileManager;
 
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
     /// For now we are using the common configuration source for unify
     /// </summary>
-    public class UnifyWcfConfiguration
+    public partial class UnifyWcfConfiguration
     {
         public UnifyWcfConfiguration()
         {

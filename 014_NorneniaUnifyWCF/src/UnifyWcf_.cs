@@ -6,7 +6,6 @@ using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Notification;
 using Nornenia.Security;
 using Nornenia.Unify.CommonItemURI;
-using searchboxmodule;
 using Scriban;
 using Scriban.Runtime;
 using System;
@@ -18,7 +17,6 @@ using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.ServiceModel.Web;
 using System.Text;
-using Nornenia.DB.DBAccess.SQLQuery;
 using wpcommon;
 using Nornenia.Unify.Common;
 using Messages;
@@ -26,8 +24,6 @@ using API = Nornenia.API;
 
 namespace Nornenia.Unify.WCF
 {
-    [AspNetCompatibilityRequirements(RequirementsMode = AspNetCompatibilityRequirementsMode.Allowed)]
-    [ServiceBehavior(IncludeExceptionDetailInFaults = true)]
     public partial class UnifyWcf : IUnifyWcf, IUnifyFeed
     {
         private sealed partial class AssignedRightsEnumerator : IEnumerable<AssignedRights>, IEnumerable, IEnumerator<AssignedRights>, IDisposable, IEnumerator

@@ -23,7 +23,7 @@ namespace HierarchyModule.Settings
     /// ConfigurationFileManager, or shares the connection and transaction the caller passes in.
     /// Write methods commit before they return.
     /// </summary>
-    public class SettingsDataAccess
+    public partial class SettingsDataAccess
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(SettingsDataAccess));
 

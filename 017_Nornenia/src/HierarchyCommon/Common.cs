@@ -77,7 +77,11 @@ namespace HierarchyCommon
         // Appended for the callers in part 014 (UnifyWcf): DMS names the standard document hierarchy; the tenant
         // administration hierarchy has a number of its own.
         [EnumMember] DMS = Standard,
-        [EnumMember] TenantAdministration = 44
+        [EnumMember] TenantAdministration = 44,
+        // Appended for the callers in part 013 (VersionCleanUpJob): the test/live hierarchies and the area hierarchies
+        // of a tenant; the numbers are this project's own.
+        [EnumMember] TestLive = 45,
+        [EnumMember] Area = 46
     }
 
     /// <summary>

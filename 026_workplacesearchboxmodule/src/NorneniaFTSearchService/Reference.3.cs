@@ -23,6 +23,13 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         NORNENIA_SYS_INFO = 100,
+        
+        // Appended for the callers in part 014 (SearchManager: file-system and mail-system hits).
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        IDX_FILE_SYSTEM = 16,
+        
+        [System.Runtime.Serialization.EnumMemberAttribute()]
+        IDX_MAIL_SYSTEM = 32,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -72,6 +79,13 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         GroupEnd = 101,
+        
+        // Appended for the callers in part 014 (SearchManager): other names of the same operators.
+        EQUAL = Equal,
+        SearchOpStart = GroupBegin,
+        SearchOpEnd = GroupEnd,
+        OpenParanthesis = GroupBegin,
+        CloseParanthesis = GroupEnd,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]

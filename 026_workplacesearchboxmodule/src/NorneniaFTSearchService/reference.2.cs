@@ -5,7 +5,7 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService {
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    public class NorneniaFTSearchClient : System.ServiceModel.ClientBase<NorneniaFTSearchService.NorneniaFTSearch>, NorneniaFTSearchService.NorneniaFTSearch {
+    public partial class NorneniaFTSearchClient : System.ServiceModel.ClientBase<NorneniaFTSearchService.NorneniaFTSearch>, NorneniaFTSearchService.NorneniaFTSearch {
         
         public NorneniaFTSearchClient() {
         }

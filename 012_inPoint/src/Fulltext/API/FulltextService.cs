@@ -37,7 +37,14 @@ namespace inPoint.Fulltext.API
         MARK_AS_UNDELETED = LogicalRestore,
         // Appended for the callers in part 022 (NorneniaWCF): spellings of Index (write or update the entry).
         Write = Index,
-        Update = Index
+        Update = Index,
+        // Appended for the callers in part 014 (UnifyWcf settings and item links): a changed item is re-indexed,
+        // a deleted item link is the DeleteLink action, and re-indexing an element format is FormatChange.
+        ModifiedItem = Index,
+        DeletedItemLink = DeleteLink,
+        IndexElementFormat = FormatChange,
+        // Appended for part 014 (ElementFormatManager.ModifyElementFormat: a changed format re-indexes its site).
+        UpdateFormatId = FormatChange
     }
 
     /* IndexActionData Class */

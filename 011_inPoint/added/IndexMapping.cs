@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace inPoint.Fulltext
+{
+    /// <summary>
+    /// The fulltext index mapping setting (FullTextIndexMapping / SearchIndexMapping, stored as JSON): which index
+    /// holds which hierarchies. Its Mappings go to the Searcher (part 014 UnifyWcf.43.cs, part 013 VersionCleanUpJob;
+    /// helper unify4).
+    /// </summary>
+    public class IndexMapping
+    {
+        public List<IndexMap> Mappings { get; set; } = new List<IndexMap>();
+    }
+}

@@ -1,0 +1,26 @@
+using System.Collections.Generic;
+
+namespace workplace.server.usermodule
+{
+    // Added for part 013 (VersionCleanUpJob runs over every tenant).
+    public partial class Manager
+    {
+        /// <summary>
+        /// The configurations of all tenants (IP_TENANTS), each as <see cref="GetTenantConfig"/> gives it.
+        /// With <paramref name="reload"/> the cached configurations are dropped first, so they are read again.
+        /// </summary>
+        public List<TenantConfig> ListTenantConfig(bool reload)
+        {
+            var result = new List<TenantConfig>();
+            foreach (var tenant in ListAllTenants())
+            {
+                if (reload)
+                {
+                    RemoveTenantConfig(tenant.Id);
+                }
+                result.Add(GetTenantConfig(tenant.Id));
+            }
+            return result;
+        }
+    }
+}

@@ -1,0 +1,17 @@
+namespace wpcommon
+{
+    // Added for part 014 (UnifyWcf.4.cs: hierarchy ids in multi-tenant URLs).
+    public partial class ConfigurationFileManager
+    {
+        private static IntConfigItem _multitenantHierarchyURLsUseType = new IntConfigItem("MultitenantHierarchyURLsUseType", 0);
+
+        /// <summary>
+        /// How a tenant's hierarchy ids appear in URLs outside tenant 1 (setting MultitenantHierarchyURLsUseType):
+        /// 0 = hierarchy id + "10" + tenant number, otherwise hierarchy id + the tenant number in six digits.
+        /// </summary>
+        public static int MultitenantHierarchyURLsUseType
+        {
+            get { return _multitenantHierarchyURLsUseType.Value; }
+        }
+    }
+}

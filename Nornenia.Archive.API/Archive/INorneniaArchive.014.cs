@@ -1,0 +1,14 @@
+using Nornenia.DB;
+
+namespace Nornenia.Archive
+{
+    // Added for part 014 (UnifyWCF.32.cs): the archive on a caller's connection without a transaction.
+    public static partial class NorneniaArchiveConnectionExtensions
+    {
+        /// <summary>Sets the connection the archive uses for <paramref name="archiveId"/>, outside any transaction.</summary>
+        public static void SetDbConnection(this INorneniaArchive archive, short archiveId, DBAccess.NorneniaDBConnection connection)
+        {
+            archive.SetDbConnection(archiveId, connection, null);
+        }
+    }
+}

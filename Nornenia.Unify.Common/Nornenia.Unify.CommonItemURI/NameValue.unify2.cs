@@ -1,0 +1,14 @@
+using System;
+
+namespace Nornenia.Unify.CommonItemURI
+{
+    // Added for the callers in part 014 (Nornenia.Unify.WCF.2.cs document position look-up, helper unify2).
+    public partial class NameValue
+    {
+        /// <summary>True when a value is set (not null, not DBNull).</summary>
+        public bool HasValue => Value != null && !(Value is DBNull);
+
+        /// <summary>True when the value is an empty or blank text.</summary>
+        public bool IsEmpty => Value is string && string.IsNullOrWhiteSpace((string)Value);
+    }
+}

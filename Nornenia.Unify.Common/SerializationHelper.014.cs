@@ -1,0 +1,14 @@
+namespace Nornenia.Unify.Common
+{
+    // Added for part 014 (UnifyWCF.32.cs, .36.cs: saved and favourite searches are stored as JSON).
+    public static partial class SerializationHelper
+    {
+        /// <summary>A search query from its JSON text (as <see cref="ToJSON{T}"/> writes it); null for empty text.</summary>
+        public static Search.SearchQuery FromJSONSearchQuery(string json)
+        {
+            if (string.IsNullOrWhiteSpace(json))
+                return null;
+            return FromJSON<Search.SearchQuery>(json);
+        }
+    }
+}

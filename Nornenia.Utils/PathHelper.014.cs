@@ -1,0 +1,26 @@
+namespace Nornenia.Utils
+{
+    // Added for part 014 (UnifyWcf.18.cs: the name of a user's personal folder).
+    public static partial class PathHelper
+    {
+        /// <summary>
+        /// A folder name made from <paramref name="name"/>: without the characters a file name must not hold, without
+        /// leading/trailing blanks and trailing dots (Windows drops them), cut to <paramref name="maxLength"/>
+        /// characters (0 or less: no limit). Null stays null.
+        /// </summary>
+        public static string CreateValidFolderName(string name, int maxLength)
+        {
+            string result = RemoveInvalidNameChars(name);
+            if (result == null)
+            {
+                return null;
+            }
+            result = result.Trim().TrimEnd('.');
+            if (maxLength > 0 && result.Length > maxLength)
+            {
+                result = result.Substring(0, maxLength).Trim().TrimEnd('.');
+            }
+            return result;
+        }
+    }
+}
