@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Runtime.Serialization;
 using System.ServiceModel.Channels;
 using log4net;
 using Nornenia.API;
@@ -69,7 +70,8 @@ namespace inPoint.Jobs
             get
             {
                 AddressHeader header = m_customHeaders?.FirstOrDefault(h => h != null && h.Name == UserNameHeader);
-                return header?.GetValue<string>();
+                // The header's own name and namespace as the root (Mono's GetValue<T>() expects <string>).
+                return header?.GetValue<string>(new DataContractSerializer(typeof(string), header.Name, header.Namespace));
             }
         }
 

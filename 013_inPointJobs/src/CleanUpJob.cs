@@ -319,7 +319,7 @@ namespace inPoint.Jobs
               using (var taskDAO = JobManager.CreateDeleteCommand(conn2))
                 using (var inPointSysteDao = JobManager.CreateFindCommand(conn2))
                 {
-                  cmd.CommandText = string.Format("SELECT j.JOB_ID, j.JOB_NAME, j.SETTINGS FROM {0}DBO.JOB_QUEUE j WHERE (j.JOB_STATUS = 3) AND (j.FINISH_DATE<:LIMIT_DATE)", ConfigurationFileManager.NorneniaDbSchema);
+                  cmd.CommandText = string.Format("SELECT j.JOB_ID, j.JOB_NAME, j.SETTINGS FROM {0}DBO.JOB_QUEUE j WHERE (j.JOB_STATUS = 3) AND (j.FINISH_DATE<:LIMIT_DATE)", ConfigurationFileManager.NorneniaDbSchema, cmd.AddParameterIn("LIMIT_DATE", DbType.DateTime, targetDate));
 
                   using (IDataReader dr = cmd.ExecuteReader())
                   {
@@ -464,7 +464,7 @@ namespace inPoint.Jobs
           using (NorneniaDBConnection conn2 = ConfigurationFileManager.NorneniaDbConnection)
           using (var taskDAO = JobManager.CreateDeleteCommand(conn2))
           {
-            cmd.CommandText = string.Format("select JOB_ID,CREATE_DATE,JOB_TYPE from {0}DBO.poise_inpoint_jobs WHERE (STATUS = 2) AND (CREATE_DATE<:LIMIT_DATE)", ConfigurationFileManager.NorneniaDbSchema, -2, 0);
+            cmd.CommandText = string.Format("select JOB_ID,CREATE_DATE,JOB_TYPE from {0}DBO.poise_inpoint_jobs WHERE (STATUS = 2) AND (CREATE_DATE<:LIMIT_DATE)", ConfigurationFileManager.NorneniaDbSchema, -2, 0, cmd.AddParameterIn("LIMIT_DATE", DbType.DateTime, targetDate));
             using (var dr = cmd.ExecuteReader())
             {
               while (dr.Read() && CanContinue)

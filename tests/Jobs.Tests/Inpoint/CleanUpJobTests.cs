@@ -10,12 +10,11 @@ namespace Jobs.Tests.Inpoint
     public class CleanUpJobTests
     {
         /// <summary>
-        /// A finished queue-handler job of the job manager that points at an inPoint job finished long ago.
-        /// Both job-table queries of the first commit compare with an Oracle-style ":LIMIT_DATE" that no
-        /// parameter binds, so on PostgreSQL each section logs its error and nothing is deleted.
+        /// A finished queue-handler job of the job manager that points at an inPoint job finished long ago:
+        /// the clean-up deletes both, the manager's job through the job manager and the inPoint row.
         /// </summary>
         [Fact]
-        public void TheJobSectionsStopAtTheirUnboundLimitDateAndDeleteNothing()
+        public void OldFinishedJobsAreDeletedFromTheManagerAndTheInPointTable()
         {
             var inPointJobs = new inPoint.Jobs.JobManager();
             int queueId = inPointJobs.AddJob("JobsQueueHandlerJob:RelocationJob", JobStatus.Pending, "nornenia-item://1/2", null);
@@ -35,14 +34,10 @@ namespace Jobs.Tests.Inpoint
                 var job = new CleanUpJob { CanContinue = true };
                 job.Init(settings, log);
 
-                Assert.False(job.Run());
-                Assert.Equal(2, job.ErrorCount);
-                Assert.Equal(2, log.Log.FindAll(l => l.StartsWith("Error|") && l.Contains(":LIMIT_DATE")).Count);
-                Assert.NotNull(host.Service.GetJob(managerJobId));
-                Assert.NotNull(inPointJobs.FindJob(queueId));
-
-                Assert.True(host.Service.DeleteJob(managerJobId));
-                inPointJobs.DeleteJob(queueId);
+                job.Run();
+                Assert.Equal(0, job.ErrorCount);
+                Assert.Null(host.Service.GetJob(managerJobId));
+                Assert.Null(inPointJobs.FindJob(queueId));
             }
         }
     }
