@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.Serialization;
 using System.ServiceModel.Channels;
 using log4net;
 using Nornenia.API;
@@ -70,8 +69,15 @@ namespace inPoint.Jobs
             get
             {
                 AddressHeader header = m_customHeaders?.FirstOrDefault(h => h != null && h.Name == UserNameHeader);
-                // The header's own name and namespace as the root (Mono's GetValue<T>() expects <string>).
-                return header?.GetValue<string>(new DataContractSerializer(typeof(string), header.Name, header.Namespace));
+                if (header == null) return null;
+                // The header's text, read as XML: Mono writes the value as a <string> element inside the header and
+                // its GetValue<string>() does not read it back.
+                using (var reader = header.GetAddressHeaderReader())
+                {
+                    var doc = new System.Xml.XmlDocument();
+                    doc.Load(reader);
+                    return doc.DocumentElement.InnerText;
+                }
             }
         }
 

@@ -12,9 +12,9 @@ namespace JobManager.Tests
     {
         /// <summary>
         /// The job lists the enabled tenant, takes its cancelled (Supercede) request for this machine and starts
-        /// the workplace modules to write the audit. Module start reads "{schema}DocumentColumn" (schema with its
-        /// dot) while the tenant list reads "{schema}.IP_TENANTS" (without): with this configuration (no dot)
-        /// the start fails, the job logs it and the request stays cancelled, not superseded.
+        /// the workplace modules to write the audit (the CSV/zip document). The hierarchy module's start calls the
+        /// repository procedure, whose name is not given for PostgreSQL (see README "Module start"): the job logs
+        /// it and the request stays cancelled, not superseded; no audit document is written.
         /// </summary>
         [Fact]
         public void ACancelledRequestIsTakenByTheJobUntilTheModulesStart()
@@ -37,7 +37,7 @@ namespace JobManager.Tests
             LogEntry entry = Assert.Single(log);
             Assert.Equal("Purge job error", entry.Title);
             Assert.Contains("Exception when verifying purge request cancelled " + pid, entry.Message);
-            Assert.Contains("documentcolumn", entry.Message);
+            Assert.Contains("\":=\"", entry.Message);
             Db.Scalar("DELETE FROM nornenia.ip_purge_request WHERE pid=@p", "p", pid);
         }
     }
