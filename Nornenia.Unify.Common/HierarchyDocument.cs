@@ -16,12 +16,10 @@ namespace Nornenia.Unify.Common
     /// </summary>
     [Serializable]
     [DataContract]
-    public partial class HierarchyDocument
+    public partial class HierarchyDocument : HierarchyItem
     {
         /// <summary>Text EID of the document.</summary>
         [DataMember] public string Id { get; set; }
-        [DataMember] public string Name { get; set; }
-        [DataMember] public string WebDavName { get; set; }
         [DataMember] public string ImportName { get; set; }
         [DataMember] public string Extension { get; set; }
         [DataMember] public long FileSize { get; set; }
@@ -34,12 +32,6 @@ namespace Nornenia.Unify.Common
         [DataMember] public int SysType { get; set; }
         [DataMember] public int ContentCount { get; set; }
         [DataMember] public string Content { get; set; }
-        [DataMember] public string ItemUri { get; set; }
-        [DataMember] public int CreatorId { get; set; }
-        [DataMember] public string CreatorName { get; set; }
-        [DataMember] public DateTime CreationDate { get; set; }
-        [DataMember] public int ModifiedId { get; set; }
-        [DataMember] public string ModifiedName { get; set; }
         [DataMember] public string LastModifiedName { get; set; }
         [DataMember] public string LastModifiedMachine { get; set; }
         [DataMember] public DateTime? ModifiedDate { get; set; }
@@ -49,7 +41,6 @@ namespace Nornenia.Unify.Common
         [DataMember] public DateTime? CheckoutDate { get; set; }
         /// <summary>Check-out state (int of the archive's check-out status).</summary>
         [DataMember] public int CheckoutStatus { get; set; }
-        [DataMember] public bool Deleted { get; set; }
         [DataMember] public ItemStatuses ItemStatus { get; set; }
         [DataMember] public List<string> CustomStatus { get; set; }
 

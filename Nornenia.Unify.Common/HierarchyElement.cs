@@ -16,7 +16,7 @@ namespace Nornenia.Unify.Common
     /// </summary>
     [Serializable]
     [DataContract]
-    public partial class HierarchyElement
+    public partial class HierarchyElement : HierarchyItem
     {
         [DataMember] public int Id { get; set; }
         [DataMember] public int SiteId { get; set; }
@@ -25,19 +25,10 @@ namespace Nornenia.Unify.Common
         [DataMember] public int ShareId { get; set; }
         [DataMember] public ElementType ElementType { get; set; }
         [DataMember] public HierarchySiteType SiteType { get; set; }
-        [DataMember] public string Name { get; set; }
-        [DataMember] public string WebDavName { get; set; }
         [DataMember] public string ImportName { get; set; }
         [DataMember] public string Description { get; set; }
         [DataMember] public string ImageEID { get; set; }
-        [DataMember] public string ItemUri { get; set; }
-        [DataMember] public int CreatorId { get; set; }
-        [DataMember] public string CreatorName { get; set; }
-        [DataMember] public DateTime CreationDate { get; set; }
-        [DataMember] public int ModifiedId { get; set; }
-        [DataMember] public string ModifiedName { get; set; }
         [DataMember] public DateTime ModifiedDate { get; set; }
-        [DataMember] public bool Deleted { get; set; }
         [DataMember] public int NumberOfChildren { get; set; }
         [DataMember] public ItemStatuses ItemStatus { get; set; }
         [DataMember] public List<string> CustomStatus { get; set; }

@@ -12,5 +12,9 @@ namespace Nornenia.Unify.Common
         [EnumMember] NotSet = 0,
         [EnumMember] Equal = 1,
         [EnumMember] RangeSearch_LowValuePresent_HighValuePresent = 2,
+        /// <summary>Opens a bracket of alternatives (SearchParameter.CreateGroup).</summary>
+        [EnumMember] SearchOpStart = 3,
+        /// <summary>Closes a bracket opened by SearchOpStart.</summary>
+        [EnumMember] SearchOpEnd = 4,
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Nornenia.Unify.Common;
+using SearchOccurance = Nornenia.Unify.Common.Search.SearchOccurance;
 
 namespace Nornenia.Unify.WCF
 {

@@ -6,6 +6,7 @@ using System.Linq;
 using Nornenia.API;
 using Nornenia.Common;
 using Nornenia.Unify.Common;
+using SearcherType = Nornenia.Unify.Common.Search.SearcherType;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.WCF;
 using Nornenia; using static Nornenia.NorneniaStopWatch;

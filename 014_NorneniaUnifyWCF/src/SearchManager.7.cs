@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Nornenia.Unify.Common;
+using SearchOccurance = Nornenia.Unify.Common.Search.SearchOccurance;
 using ValueType = Nornenia.Unify.Common.ValueType;
 
 namespace Nornenia.Unify.WCF

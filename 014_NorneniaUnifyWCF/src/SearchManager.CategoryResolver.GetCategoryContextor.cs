@@ -1,4 +1,5 @@
 using Nornenia.Unify.Common;
+using SearchOccurance = Nornenia.Unify.Common.Search.SearchOccurance;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -12,7 +12,6 @@ using System.ServiceModel;
 using System.ServiceModel.Activation;
 using System.Text;
 using System.Configuration;
-using SearchBox = Nornenia.Unify.Common.SearchBox;
 using IHS = Nornenia.Unify.WCF.AxonivyHSService.HSService;
 using HSClient = Nornenia.Unify.WCF.AxonivyHSService.HSServiceClient;
 using IPSS = Nornenia.Unify.WCF.AxonivyProcessStartService.ProcessStartService;

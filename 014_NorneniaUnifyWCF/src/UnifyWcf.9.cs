@@ -14,8 +14,6 @@ using Newtonsoft.Json;
 using System.Runtime.Caching;
 using inPoint.Common;
 using inPoint.Web.Secure;
-using CommonNotification = Nornenia.Common.Notification;
-using HierarchyNotification = Nornenia.Unify.Common.Notification;
 using inPoint.Jobs;
 using Nornenia.Unify.Common.Search;
 using wpcommon;
