@@ -7,6 +7,7 @@ using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
 using Nornenia.Unify.CommonItemURI;
 using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
+using DefaultFeedTemplates = Nornenia.Unify.Common.SystemLocalization.DefaultFeedTemplates;
 
 namespace Nornenia.Unify.WCF {
     public partial class UnifyWcf : IUnifyWcf, IUnifyFeed {

@@ -3,7 +3,7 @@ using Nornenia.Unify.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Usr = Nornenia.Unify.UserModule.UserConstants;
+using Usr = Nornenia.Unify.WCF.UserConstants;
 
 namespace Nornenia.Unify.WCF
 {

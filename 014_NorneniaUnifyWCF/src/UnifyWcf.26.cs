@@ -27,7 +27,7 @@ using System.Web.Hosting;
 using Nornenia.Extensions;
 using System.Data;
 using inPoint.Common.Utils;
-using Users = Nornenia.Unify.Common.Users; using DocumentRights = Nornenia.Security.DocumentRights;
+using DocumentRights = Nornenia.Security.DocumentRights;
 using inPoint.Jobs;
 
 namespace Nornenia.Unify.WCF
