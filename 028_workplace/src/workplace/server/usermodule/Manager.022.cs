@@ -12,5 +12,11 @@ namespace workplace.server.usermodule
         {
             return CreateAdSync((int?)tenantId);
         }
+
+        /// <summary>Removes the cached entries of the user with this id (the name is looked up; NorneniaWCF.13.cs).</summary>
+        public static void CacheClearUserInfo(int userId)
+        {
+            CacheClearUserInfo(userId, null);
+        }
     }
 }
