@@ -56,11 +56,21 @@ namespace Nornenia.Unify.Common
             }
         }
 
-        /// <summary>The item that shows the link (same as <see cref="TargetItemUri"/>).</summary>
-        public string Target
+        /// <summary>
+        /// The item that shows the link: reads as the text of <see cref="TargetItemUri"/> (as before), with the kind of
+        /// the target item (a document when the link carries a <see cref="TargetEid"/>, a folder otherwise; part 014
+        /// UnifyWCF.33.cs reads link.Target.ItemType). Setting it sets <see cref="TargetItemUri"/>.
+        /// </summary>
+        public ItemLinkEnd Target
         {
-            get { return TargetItemUri; }
-            set { TargetItemUri = value; }
+            get
+            {
+                return new ItemLinkEnd(TargetItemUri, null)
+                {
+                    ItemType = string.IsNullOrEmpty(TargetEid) ? Search.ItemType.Folder : Search.ItemType.Document
+                };
+            }
+            set { TargetItemUri = value?.ItemUri; }
         }
 
         /// <summary>The item uri of the shortcut itself (target folder plus link entry), when known.</summary>

@@ -28,7 +28,11 @@ namespace Nornenia.Unify.Common
         [DataMember] public DocumentField? DocField { get; set; }
         [DataMember] public ElementField? ElementField { get; set; }
         [DataMember] public MailField? MailField { get; set; }
-        [DataMember] public HierarchySiteType? SiteType { get; set; }
+        /// <summary>
+        /// Site type whose columns / folder tables the field is looked up in. Unset (the default, for a
+        /// descriptor that names none) looks the field up in the folder tables of all employee sites.
+        /// </summary>
+        [DataMember] public HierarchySiteType SiteType { get; set; } = HierarchySiteType.Unset;
         [DataMember] public bool UseLevelLookup { get; set; }
 
         public override string ToString()

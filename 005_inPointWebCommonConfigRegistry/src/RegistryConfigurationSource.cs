@@ -18,7 +18,8 @@ namespace inPoint.Web.Common.Config.Registry
             }
 
             // Checked here, after the prefix check, so other operating systems fail when the
-            // configuration is built rather than when the source is added.
+            // configuration is built rather than when the source is added. Mono supplies a registry
+            // of its own on every system.
             if (!isWindows())
             {
                 throw new ArgumentException("RegistryConfiguration can only be used under Windows!");
@@ -28,7 +29,7 @@ namespace inPoint.Web.Common.Config.Registry
         }
         private static bool isWindows()
         {
-            return RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
+            return RuntimeInformation.IsOSPlatform(OSPlatform.Windows) || Type.GetType("Mono.Runtime") != null;
         }
     }
 }

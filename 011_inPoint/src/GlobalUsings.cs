@@ -1,12 +1,13 @@
 // Name bindings for part 011 (C# global using aliases; no first-commit line changes):
 // - ItemURI lives in Nornenia.API (part 015); some files of this part name it with only the
 //   Nornenia.Unify.CommonItemURI using.
-// - NameValue: the part's index items hold Nornenia.API.NameValue (see IndexItem); a second type of
-//   that name in Nornenia.Unify.CommonItemURI made the files that import both ambiguous.
+// - NameValue: the part's index items hold Nornenia.API.NameValue (see IndexItem); the files that import
+//   both Nornenia.API and Nornenia.Unify.CommonItemURI (IndexerWorker*.cs) say so with a file alias.
+//   Searcher.cs imports only Nornenia.Unify.CommonItemURI, so its free-text rows are that NameValue, as
+//   part 014 reads them (UnifyWcf.4.cs SearchFreeText, UnifyWCF.cs GetNameValue).
 // - FieldType: the only use in this part is NEST's sort type (FieldSort.UnmappedType).
 // - DbAccess: the part's spelling of the static database helper class Nornenia.DB.DBAccess.
 global using ItemURI = Nornenia.API.ItemURI;
-global using NameValue = Nornenia.API.NameValue;
 global using FieldType = Nest.FieldType;
 global using DbAccess = Nornenia.DB.DBAccess;
 // - IndexAction, SearchParam, SearchOperator, SourceFilter: NEST, Nornenia.Archive and

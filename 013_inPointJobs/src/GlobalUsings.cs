@@ -7,8 +7,7 @@ global using SecurityRule = workplace.AccessControlCommon.SecurityRule;
 global using SecurityRuleParam = workplace.AccessControlCommon.SecurityRuleParam;
 global using SearchParam = Nornenia.Unify.Common.Search.SearchParam;
 // - VersionCleanUpJob also names the search operators of those parameters (both namespaces have a
-//   SearchOperator), builds item URIs without importing Nornenia.API, and takes the fulltext searcher's
-//   rows (List<List<Nornenia.API.NameValue>>) while importing Nornenia.Unify.CommonItemURI.
+//   SearchOperator) and builds item URIs without importing Nornenia.API. The fulltext searcher's rows are
+//   Nornenia.Unify.CommonItemURI.NameValue, the NameValue its own using names.
 global using SearchOperator = Nornenia.Unify.Common.Search.SearchOperator;
 global using ItemURI = Nornenia.API.ItemURI;
-global using NameValue = Nornenia.API.NameValue;

@@ -120,7 +120,7 @@ namespace Nornenia.Unify.WCF
                     }
                     if (param != null)
                     {
-                        param.Occurance = SearchOccurance.Should;
+                        param.Occurance = Nornenia.Unify.Common.Search.SearchOccurance.Should;
                         ret.Add(param);
                     }
                     return ret;

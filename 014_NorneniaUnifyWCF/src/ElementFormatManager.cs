@@ -14,7 +14,7 @@ using static Nornenia.Unify.Common.SystemLocalization;
 
 namespace Nornenia.Unify.WCF
 {
-    public class ElementFormatManager : IElementFormatManager
+    public partial class ElementFormatManager : IElementFormatManager
     {
         #region Private members
         private NorneniaWCF _norneniaWCF;

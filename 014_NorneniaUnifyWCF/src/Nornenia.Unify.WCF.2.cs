@@ -22,6 +22,7 @@ using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
 
 namespace Nornenia.Unify.WCF
 {
+   using CommonItemURI = global::Nornenia.API.ItemURI;
    public partial class UnifyWcf : IUnifyWcf, IUnifyFeed
    {
       /// <summary>

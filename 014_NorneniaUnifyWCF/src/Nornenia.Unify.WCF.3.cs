@@ -8,6 +8,7 @@ using Nornenia.Unify.Common.Search;
 using Nornenia.Unify.CommonItemURI;
 using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
 using DefaultFeedTemplates = Nornenia.Unify.Common.SystemLocalization.DefaultFeedTemplates;
+using ItemType = Nornenia.Unify.Common.Search.ItemType;
 
 namespace Nornenia.Unify.WCF {
     public partial class UnifyWcf : IUnifyWcf, IUnifyFeed {

@@ -52,8 +52,8 @@ namespace Nornenia.Unify.WCF
                         _SearchParam = new SearchParam()
                         {
                             Name = _List.First(),
-                            Occurance = _Parameter.Occurance,
-                            SearchOp = _Parameter.SearchOp,
+                            Occurance = _Parameter.Occurance.ToFt(),
+                            SearchOp = _Parameter.SearchOp.ToFt(),
                             Values = _Parameter.Values
                         };
 
@@ -65,14 +65,14 @@ namespace Nornenia.Unify.WCF
                     // column list yields just the start and end markers.
                     var _SearchOpStart = new SearchParam();
                     _SearchOpStart.SearchOp = SearchOperator.SearchOpStart;
-                    _SearchOpStart.Occurance = _Parameter.Occurance;
+                    _SearchOpStart.Occurance = _Parameter.Occurance.ToFt();
                     _SearchList.Add(_SearchOpStart);
 
                     foreach (var item in _List)
                     {
                         _SearchParam = new SearchParam();
                         _SearchParam.Occurance = SearchOccurance.SHOULD;
-                        _SearchParam.SearchOp = _Parameter.SearchOp;
+                        _SearchParam.SearchOp = _Parameter.SearchOp.ToFt();
                         _SearchParam.Values = _Parameter.Values;
                         _SearchParam.Name = item;
 
@@ -81,7 +81,7 @@ namespace Nornenia.Unify.WCF
 
                     var _SearchOpEnd = new SearchParam();
                     _SearchOpEnd.SearchOp = SearchOperator.SearchOpEnd;
-                    _SearchOpEnd.Occurance = _Parameter.Occurance;
+                    _SearchOpEnd.Occurance = _Parameter.Occurance.ToFt();
                     _SearchList.Add(_SearchOpEnd);
 
                     return _SearchList;
@@ -90,7 +90,7 @@ namespace Nornenia.Unify.WCF
 
                     var _SOPStart = new SearchParam();
                     _SOPStart.SearchOp = SearchOperator.SearchOpStart;
-                    _SOPStart.Occurance = _Parameter.Occurance;
+                    _SOPStart.Occurance = _Parameter.Occurance.ToFt();
                     _SearchList.Add(_SOPStart);
 
                     // Element fields are indexed once per folder level, so each level reference
@@ -102,7 +102,7 @@ namespace Nornenia.Unify.WCF
                         var StrLevel = item;
                         _SearchParam = new SearchParam();
                         _SearchParam.Occurance = SearchOccurance.SHOULD;
-                        _SearchParam.SearchOp = _Parameter.SearchOp;
+                        _SearchParam.SearchOp = _Parameter.SearchOp.ToFt();
                         _SearchParam.Values = _Parameter.Values;
                         // For example, a level reference "L2" and column "Title" give the field
                         // name "L2.Title".
@@ -113,7 +113,7 @@ namespace Nornenia.Unify.WCF
 
                     var _SOPEnd = new SearchParam();
                     _SOPEnd.SearchOp = SearchOperator.SearchOpEnd;
-                    _SOPEnd.Occurance = _Parameter.Occurance;
+                    _SOPEnd.Occurance = _Parameter.Occurance.ToFt();
                     _SearchList.Add(_SOPEnd);
                     return _SearchList;
                 // Reached when neither DocumentField nor ElementField is set. Named, mail and bare
@@ -128,8 +128,8 @@ namespace Nornenia.Unify.WCF
                         {
                             _SearchParam = new SearchParam()
                             {
-                                Occurance = _Parameter.Occurance,
-                                SearchOp = _Parameter.SearchOp,
+                                Occurance = _Parameter.Occurance.ToFt(),
+                                SearchOp = _Parameter.SearchOp.ToFt(),
                                 Values = _Parameter.Values,
                                 Name = _Parameter.FieldName
                             };
@@ -142,7 +142,7 @@ namespace Nornenia.Unify.WCF
                         {
                             var _SOPStart2 = new SearchParam();
                             _SOPStart2.SearchOp = SearchOperator.SearchOpStart;
-                            _SOPStart2.Occurance = _Parameter.Occurance;
+                            _SOPStart2.Occurance = _Parameter.Occurance.ToFt();
                             _SearchList.Add(_SOPStart2);
 
                             var _Columns = norneniaWcf.GetColumnLevelReferences(_Parameter.FieldName, GetFolderTableNames(_Parameter.SiteType));
@@ -159,7 +159,7 @@ namespace Nornenia.Unify.WCF
                                     _SearchParam = new SearchParam()
                                     {
                                         Occurance = SearchOccurance.SHOULD,
-                                        SearchOp = _Parameter.SearchOp,
+                                        SearchOp = _Parameter.SearchOp.ToFt(),
                                         Values = _Parameter.Values,
                                         Name = Str + "." + _Parameter.FieldName
                                     };
@@ -175,7 +175,7 @@ namespace Nornenia.Unify.WCF
 
                                     var _SPField = new SearchParam();
                                     _SPField.Occurance = SearchOccurance.MUST;
-                                    _SPField.SearchOp = _Parameter.SearchOp;
+                                    _SPField.SearchOp = _Parameter.SearchOp.ToFt();
                                     _SPField.Values = _Parameter.Values;
                                     _SPField.Name = Str + "." + _Parameter.FieldName;
                                     _ListSearchLevel.Add(_SPField);
@@ -195,7 +195,7 @@ namespace Nornenia.Unify.WCF
 
                             var _SOPEnd2 = new SearchParam();
                             _SOPEnd2.SearchOp = SearchOperator.SearchOpEnd;
-                            _SOPEnd2.Occurance = _Parameter.Occurance;
+                            _SOPEnd2.Occurance = _Parameter.Occurance.ToFt();
                             _SearchList.Add(_SOPEnd2);
                             return _SearchList;
                         }
@@ -206,8 +206,8 @@ namespace Nornenia.Unify.WCF
                     {
                         _SearchParam = new SearchParam()
                         {
-                            Occurance = _Parameter.Occurance,
-                            SearchOp = _Parameter.SearchOp,
+                            Occurance = _Parameter.Occurance.ToFt(),
+                            SearchOp = _Parameter.SearchOp.ToFt(),
                             Values = _Parameter.Values,
                             Name = GetMailFieldColumn(_Parameter.MailField.Value)
                         };
@@ -221,8 +221,8 @@ namespace Nornenia.Unify.WCF
                          // in the list.
                          _SearchParam = new SearchParam()
                          {
-                             Occurance = _Parameter.Occurance,
-                             SearchOp = _Parameter.SearchOp
+                             Occurance = _Parameter.Occurance.ToFt(),
+                             SearchOp = _Parameter.SearchOp.ToFt()
                          };
 
                          _SearchList.Add(_SearchParam);

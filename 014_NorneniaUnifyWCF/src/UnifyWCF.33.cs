@@ -9,6 +9,7 @@ using Nornenia.WCF;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
 using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
+using ItemType = Nornenia.Unify.Common.Search.ItemType;
 
 namespace Nornenia.Unify.WCF
 {

@@ -8,6 +8,7 @@ using Nornenia.Archive.API;
 using Nornenia.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
+using Constants = inPoint.Common.Constants;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.WCF;
 using System;

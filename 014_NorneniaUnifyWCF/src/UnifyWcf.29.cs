@@ -20,6 +20,7 @@ using Nornenia.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Security;
 using Nornenia.Unify.Common;
+using Constants = Messages.Constants;
 using Nornenia.Unify.CommonItemURI;
 using Nornenia.Utils;
 using Nornenia.WCF;

@@ -143,7 +143,7 @@ namespace Nornenia.Unify.WCF
                 var service = ServiceClient;
                 return service.DeleteDocTemplateAsync(tenantId, templateId);
             });
-            log.Info(() => $"DocTemplateChanges.DeletedTemplateId={result.DeletedTemplateId}");
+            log.Info(() => $"DocTemplateChanges.DeletedTemplateId={templateId}");
             return result;
         }
         public CreateDocumentResponse DocTemplate_CreateDocument(CreateDocumentRequest request)

@@ -29,6 +29,7 @@ using Newtonsoft.Json.Linq;
 using wpcommon;
 using Nornenia.Unify.CommonItemURI;
 using NameValue = Nornenia.Unify.CommonItemURI.NameValue;
+using SearchParam = Nornenia.Archive.SearchParam;
 using inPoint.Jobs.Purge;
 using inPoint.Jobs;
 
@@ -133,7 +134,7 @@ namespace Nornenia.Unify.WCF
 		{
 			// One Searcher is cached per tenant and reused across calls. DeleteAllSearchers
 			// empties the cache, so each tenant's next search builds a new one.
-			return searcherCache.GetOrAdd(tenantId, _ => new Searcher(new[] { NorneniaWCF.TENANT, tenantId.ToString() }));
+			return searcherCache.GetOrAdd(tenantId, _ => new SearcherContext { Owner = this, TenantId2 = tenantId }.CreateSearcher(tenantId));
 		}
 
 		public void DeleteAllSearchers()

@@ -13,6 +13,7 @@ using System.ServiceModel;
 using System.Security;
 using System.Security.Principal;
 using inPoint.Common;
+using Constants = inPoint.Common.Constants;
 using inPoint.Jobs;
 using JobManager = inPoint.Jobs.JobManager; using IJobManager = Nornenia.Archive.Jobs.IJobManager; using SecurityManager = workplace.AccessControlModule.SecurityManager;
 using System.ServiceModel.Activation;

@@ -14,6 +14,8 @@ namespace Nornenia.Archive
         Greater = 3,
         GreaterThan = Greater,
         GreaterOrEqual = 4,
+        /// <summary>Same as GreaterOrEqual (part 014 UnifyWCF.33.cs; helper s3wcf).</summary>
+        GreaterThanEqual = GreaterOrEqual,
         Less = 5,
         LessThan = Less,
         LessOrEqual = 6,

@@ -139,9 +139,10 @@ namespace Nornenia.Config
                         return found;
                     }
                 }
-                catch (ConfigurationErrorsException)
+                catch (Exception ex) when (ex is ConfigurationErrorsException || ex is NotImplementedException)
                 {
-                    // A section whose type cannot be loaded is not the one looked for.
+                    // A section whose type cannot be loaded is not the one looked for (Mono's machine-wide
+                    // sections such as system.net/requestCaching throw NotImplementedException when read).
                 }
             }
             for (int i = 0; i < groups.Count; i++)

@@ -39,12 +39,13 @@ namespace Basics.Tests
         }
 
         [Fact]
-        public void SourceRefusesOutsideWindows()
+        public void SourceNeedsPrefixAndBuildsUnderMono()
         {
             var builder = new ConfigurationBuilder();
             Assert.Throws<ArgumentNullException>(() => builder.AddRegistry(null).Build());
-            if (Environment.OSVersion.Platform != PlatformID.Win32NT)
-                Assert.Throws<ArgumentException>(() => new ConfigurationBuilder().AddRegistry(@"Software\Any").Build());
+            // Program.CreateWebHostBuilder reads this prefix first; Mono supplies the registry.
+            IConfigurationRoot config = new ConfigurationBuilder().AddRegistry32Bit(@"SOFTWARE\inPoint\Api.Core", "Api.Core").Build();
+            Assert.Null(config["Api.Core:none"]);
         }
     }
 }

@@ -44,6 +44,10 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         MustNot = 3,
+        
+        // Appended for the callers in part 014 (SearchManager): upper-case names of the same values.
+        MUST = Must,
+        SHOULD = Should,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Runtime.Serialization", "4.0.0.0")]
@@ -112,6 +116,14 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService {
         
         [System.Runtime.Serialization.EnumMemberAttribute()]
         FolderAndCombined = 6,
+        
+        // Appended for the callers in part 014 (SearchManager): the service knows no searcher of these
+        // names, so they stand for the searchers that do the same work. AllWords (the plain search
+        // over all words of an item) is the combined body and metadata searcher; Contextor (the
+        // facet value count of ContextorSearch) is the service's default, as 026's own
+        // NorneniaFormDataAdapter sends it for ContextorSearch.
+        AllWords = Combined,
+        Contextor = NotSet,
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]

@@ -15,6 +15,7 @@ using Nornenia.Archive.Common;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using static Nornenia.NorneniaStopWatch;
 using Nornenia.Unify.CommonItemURI;
+using NameValue = Nornenia.API.NameValue;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
 using System;

@@ -10,6 +10,7 @@ using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.Common.Search;
 using Nornenia.Unify.CommonItemURI;
+using NameValue = Nornenia.API.NameValue;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -6,6 +6,7 @@ using Nornenia.Archive;
 using Nornenia.Archive.API;
 using Nornenia.Unify.Common;
 using Nornenia.Unify.CommonItemURI;
+using NameValue = Nornenia.API.NameValue;
 using Nornenia.Unify.Common.Search;
 using Nest;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;

@@ -18,6 +18,7 @@ using Nornenia.WCF;
 
 namespace Nornenia.Unify.WCF.DocTemplates.Service
 {
+  using DocTemplates = global::inPoint.Common.DocTemplates.DocTemplates;
   public class Service : IService
   {
     private readonly IServiceBackend _backend;

@@ -95,7 +95,7 @@ namespace Nornenia.Unify.WCF.DocTemplates.Service
 			{
 				// Authorization runs before the archive is touched, so an unauthorized call fails
 				// before any file is read; the returned link is not used.
-				var docLink = security.AuthorizeDocument(user, itemUri, new[] { DocumentAcl.Read, DocumentAcl.View }.ToList());
+				var docLink = security.AuthorizeDocument(user, itemUri, new[] { DocumentAcl.Read, DocumentAcl.View }.ToList(), true);
 			}
 
 			var archive = wpcommon.NorneniaArchiveHelper.ConnectForUser(user, norneniaWcf_.FindClientHost());

@@ -12,6 +12,7 @@ using Nornenia.Unify.Common.TempFileManagers;
 
 namespace Nornenia.Unify.WCF.DocTemplates.Service
 {
+    using DocTemplates = global::inPoint.Common.DocTemplates.DocTemplates;
     /// <summary>
     /// Fetches template files into temporary work files and computes target document names. It is
     /// its own backend for temp files and plugin lookup unless a different backend is injected.

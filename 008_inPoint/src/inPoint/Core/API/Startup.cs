@@ -5,6 +5,8 @@ using inPoint.Core.AdminAPI.Shared;
 using inPoint.Core.API.Services.SearchQueryBinder;
 using inPoint.Core.API.Shared;
 using inPoint.Core.Config;
+using inPoint.Core.LegacyWcf;
+using inPoint.Core.LegacyWcf.Shared;
 using inPoint.Core.Shared;
 using inPoint.Registry;
 using Microsoft.AspNetCore.Authentication;
@@ -27,10 +29,12 @@ namespace inPoint.Core.API
     /// </summary>
     public class Startup
     {
-        public Startup(IConfiguration configuration, IHostingEnvironment environment)
+        public Startup(IConfiguration configuration, IHostingEnvironment environment, ILoggerFactory loggerFactory)
         {
             Configuration = configuration;
             Environment = environment;
+            // The module start in ConfigureServices logs through ApplicationLogging.
+            ApplicationLogging.LoggerFactory = loggerFactory;
         }
 
         public IConfiguration Configuration { get; }
@@ -51,6 +55,13 @@ namespace inPoint.Core.API
             services.AddSingleton<IOptions<AuthenticationConfig>>(Options.Create(LoadAuthenticationConfig(Configuration.GetSection("Authentication"))));
             services.Configure<FirewallConfig>(Configuration.GetSection("Firewall"));
             services.AddHttpContextAccessor();
+
+            // The modules' settings file (General:configFile) is named before anything reads
+            // wpcommon.ConfigurationFileManager (the token authentication below reads it first).
+            if (!BuildMode)
+            {
+                services.AddModulesManager(generalConfig.configFile, logger);
+            }
 
             services.AddApiVersioning();
             services.AddMvc(options =>
@@ -78,8 +89,13 @@ namespace inPoint.Core.API
 
             if (!BuildMode)
             {
-                services.AddModulesManager(generalConfig.configFile, logger);
                 services.AddNorneniaServices(true);
+                // The legacy WCF services (UnifyWcf, NorneniaWCF) are hosted beside the API only on request.
+                if (generalConfig.enableLegacyWcf)
+                {
+                    services.AddSingleton<WcfServiceLoader>();
+                    services.AddSingleton<IWcfServiceLoader>(_ => _.GetRequiredService<WcfServiceLoader>());
+                }
             }
         }
 
@@ -92,7 +108,7 @@ namespace inPoint.Core.API
             return config;
         }
 
-        public void Configure(IApplicationBuilder app, ILoggerFactory loggerFactory)
+        public void Configure(IApplicationBuilder app, ILoggerFactory loggerFactory, IApplicationLifetime lifetime)
         {
             ApplicationLogging.LoggerFactory = loggerFactory;
             ILogger logger = loggerFactory.CreateLogger<Startup>();
@@ -104,6 +120,13 @@ namespace inPoint.Core.API
             app.UseAuthentication();
             app.UseOurSwagger(string.IsNullOrEmpty(generalConfig.BaseName) ? "/" : generalConfig.BaseName);
             app.UseMvc();
+
+            WcfServiceLoader legacyWcf = app.ApplicationServices.GetService<WcfServiceLoader>();
+            if (legacyWcf != null)
+            {
+                lifetime.ApplicationStarted.Register(legacyWcf.LoadServices);
+                lifetime.ApplicationStopping.Register(legacyWcf.StopServices);
+            }
         }
     }
 }

@@ -26,7 +26,6 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using cyroRel.Core.API.RootApi;
 
 namespace inPoint.Core.API.Docs
 {
@@ -37,7 +36,7 @@ namespace inPoint.Core.API.Docs
     [ApiAuthorize]
     [ApiController]
     [Route("api/v{version:apiVersion}/docs")]
-    public class DocsController : Controller
+    public partial class DocsController : Controller
     {
         private readonly ILogger _Logger;
         private readonly IDTOConverter_Document _DTOConverter;

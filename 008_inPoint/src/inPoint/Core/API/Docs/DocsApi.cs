@@ -32,10 +32,10 @@ namespace inPoint.Core.API.Docs
         private readonly INorneniaWCF _norneniaWcf;
         private readonly IUnifyWcf _unifyWcf;
         private readonly IPrincipalInfo _currentUser;
-        private readonly DTOConverter_DocumentV1 _dtoConverter;
+        private readonly IDTOConverter_Document _dtoConverter;
         private readonly ILogger _logger;
 
-        public DocsApi(INorneniaWCF norneniaWcf, IUnifyWcf unifyWcf, IPrincipalInfo currentUser, DTOConverter_DocumentV1 dtoConverter, ILogger logger)
+        public DocsApi(INorneniaWCF norneniaWcf, IUnifyWcf unifyWcf, IPrincipalInfo currentUser, IDTOConverter_Document dtoConverter, ILogger logger)
         {
             _norneniaWcf = norneniaWcf ?? throw new ArgumentNullException(nameof(norneniaWcf));
             _unifyWcf = unifyWcf ?? throw new ArgumentNullException(nameof(unifyWcf));
@@ -294,7 +294,12 @@ namespace inPoint.Core.API.Docs
             if (response != null)
             {
                 if (addLinkToHeader && url != null && !string.IsNullOrEmpty(getDocumentRouteName))
-                    response.Headers["Location"] = url.Link(getDocumentRouteName, new { itemUri = docItemUri });
+                {
+                    // Link gives null when no route has that name; then no Location header is written.
+                    string link = url.Link(getDocumentRouteName, new { itemUri = docItemUri });
+                    if (link != null)
+                        response.Headers["Location"] = link;
+                }
                 if (addETagHeader)
                     response.Headers["ETag"] = "\"" + doc.GetHashCode() + "\"";
             }

@@ -17,7 +17,7 @@ namespace inPoint.Core.API.Rights {
     [ApiController]
     [ApiAuthorize]
     [Produces("application/json")]
-    public class RightsController: Controller {
+    public partial class RightsController: Controller {
         private readonly ILogger  logger;
         private readonly IUnifyWcf unifyWCF;
 

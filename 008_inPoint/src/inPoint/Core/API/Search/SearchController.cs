@@ -178,7 +178,7 @@ namespace inPoint.Core.API.Search
         {
             _logger.LogInformation(LoggingEvents.LIST_ITEMS, "GetForms called");
             // Lists every saved form, not only center forms.
-            List<SearchFormInfo> searchForms = _unifyWCF.ListSearchFormInfos(returnCenterFormsOnly: false);
+            List<SearchFormInfo> searchForms = _unifyWCF.ListSearchFormInfos(removeFormInfo: false);
             // The work is synchronous; Task.FromResult only wraps the finished list to fit the
             // async signature.
             return await Task.FromResult(searchForms.Select(ToDTOExtensions.ToDTO).ToList());

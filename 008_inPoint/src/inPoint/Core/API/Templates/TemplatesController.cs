@@ -1,8 +1,6 @@
-using inPoint.API;
 using inPoint.Common.FolderTemplates;
 using inPoint.Core.API.Shared;
 using inPoint.Core.API.Shared.DTOConverter;
-using inPoint.Core.API.Shared.Filters;
 using inPoint.Core.SDK;
 using inPoint.Core.SDK.ApiErrors;
 using inPoint.Core.SDK.Shared;

@@ -1,7 +1,7 @@
 using System;
 using System.Xml.Serialization;
 
-namespace Nornenia.Unify.WCF.DocTemplates
+namespace inPoint.Common.DocTemplates
 {
     /// <summary>The field list of an old-style template (Template.FieldsCollection).</summary>
     [Obsolete("Only used by old style templates")]

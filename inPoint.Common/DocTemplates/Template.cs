@@ -1,11 +1,11 @@
 using System;
 using System.Xml.Serialization;
 
-namespace Nornenia.Unify.WCF.DocTemplates
+namespace inPoint.Common.DocTemplates
 {
     /// <summary>
     /// An old-style (plug-in file) document template as read from the template XML
-    /// (DocTemplates.Service.Service.ConvertOldTemplate). Only the members the caller reads.
+    /// (read by DocTemplates.Load; converted by 014 DocTemplates.Service.Service.ConvertOldTemplate). Only the members the caller reads.
     /// </summary>
     [Obsolete("Only used by old style templates")]
     [XmlType("Template")]

@@ -1,0 +1,29 @@
+using System;
+using log4net;
+
+namespace Nornenia.Unify.Common
+{
+    // Added for the callers in part 014 (DocTemplates/Service/Service.cs, UnifyWcf.8.cs via 'Ex.',
+    // UnifyWcf.23.cs via 'using static'; helper s3tmpl). Plain static methods like Debug in
+    // Extensions.unify4.cs: the message is built only when the level is on.
+    public static partial class Extensions
+    {
+        /// <summary>Info line built only when info is on.</summary>
+        public static void Info(ILog log, Func<object> message)
+        {
+            if (log != null && log.IsInfoEnabled && message != null)
+            {
+                log.Info(message().ToStringEx());
+            }
+        }
+
+        /// <summary>Error line built only when error is on.</summary>
+        public static void Error(ILog log, Func<object> message)
+        {
+            if (log != null && log.IsErrorEnabled && message != null)
+            {
+                log.Error(message().ToStringEx());
+            }
+        }
+    }
+}

@@ -1,0 +1,27 @@
+namespace Nornenia.API
+{
+    // Added for part 014 (Nornenia.Unify.WCF.2.cs DocTemplate_CreateOrGet calls CommonItemURI.Create(text)
+    // for the user and the document of the request; helper s3tmpl).
+    public partial class ItemURI
+    {
+        /// <summary>
+        /// The item uri of a text, or null when the text is empty or is no item uri (callers that need
+        /// one check for null and refuse the request).
+        /// </summary>
+        public static ItemURI Create(string text)
+        {
+            if (string.IsNullOrWhiteSpace(text))
+            {
+                return null;
+            }
+            try
+            {
+                return new ItemURI(text.Trim());
+            }
+            catch (System.Exception)
+            {
+                return null;
+            }
+        }
+    }
+}

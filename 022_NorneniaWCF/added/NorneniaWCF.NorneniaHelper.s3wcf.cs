@@ -1,0 +1,27 @@
+namespace Nornenia.WCF
+{
+    // Added for part 014 (UnifyWcf.10.cs: NorneniaWcfService.NorneniaHelper.WPManager.ServerSettings.ImageDocumentName;
+    // helper s3wcf).
+    public partial class NorneniaWCF
+    {
+        /// <summary>Helper view of this service instance (its workplace manager side).</summary>
+        public NorneniaWcfHelper NorneniaHelper
+        {
+            get { return new NorneniaWcfHelper(this); }
+        }
+    }
+
+    /// <summary>
+    /// What NorneniaWCF.NorneniaHelper gives: the workplace manager, i.e. the service instance itself, whose
+    /// ServerSettings are the tenant's stored Unify server settings.
+    /// </summary>
+    public sealed class NorneniaWcfHelper
+    {
+        internal NorneniaWcfHelper(NorneniaWCF service)
+        {
+            WPManager = service;
+        }
+
+        public NorneniaWCF WPManager { get; private set; }
+    }
+}
