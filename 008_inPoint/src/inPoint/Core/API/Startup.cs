@@ -13,8 +13,10 @@ using Microsoft.AspNetCore.Authentication;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc;
+using Microsoft.AspNetCore.Mvc.ApplicationModels;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.DependencyInjection.Extensions;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 
@@ -72,6 +74,10 @@ namespace inPoint.Core.API
                     options.ModelMetadataDetailsProviders.Add(new RequiredBindingMetadataProvider());
                 })
                 .AddCustomMediaTypes();
+            services.TryAddEnumerable(ServiceDescriptor.Transient<IApplicationModelProvider, TypeBindingSourceProvider>());
+            // Body parameters carry [FromBody]; the query options bind through their types' own
+            // [ModelBinder] (ASP.NET Core 2.1's inference would read them from the body as well).
+
 
             services.AddApiAuth(logger);
             // Windows authentication comes from HTTP.sys (no IISPATH) or IIS (ASPNETCORE_PORT set by

@@ -10,7 +10,8 @@ namespace inPoint.Core.Shared
 
         public const string CoreKeySchemeName = ApiKeyAuthenticationHandler.AuthenticationScheme;
 
-        /// <summary>The HTTP bearer scheme named in the swagger document.</summary>
-        public const string Bearer = "Bearer";
+        /// <summary>The HTTP bearer scheme named in the swagger document: the HTTP scheme's own (lower-case)
+        /// name, which is also the definition's key beside the OAuth2 "Bearer" definition.</summary>
+        public const string Bearer = "bearer";
     }
 }

@@ -63,7 +63,8 @@ namespace cyroRel.Core.API.Swagger
                 });
 
                 // A document includes an action only when this returns true. "All" takes actions
-                // whose declaring type's assembly-qualified name starts with "cyroRel.Core". Every
+                // whose declaring type's assembly-qualified name starts with "inPoint.Core" (the
+                // controllers' namespace; "cyroRel.Core" is its other name). Every
                 // other document takes those starting with "nornenia". The match is case-sensitive and
                 // does not look at the version. Actions whose method cannot be resolved are never
                 // included.
@@ -73,7 +74,7 @@ namespace cyroRel.Core.API.Swagger
 
                     if (docName == "All")
                     {
-                        if (methodInfo.DeclaringType.AssemblyQualifiedName.StartsWith("cyroRel.Core"))
+                        if (methodInfo.DeclaringType.AssemblyQualifiedName.StartsWith("inPoint.Core"))
                             return true;
                     }
 
