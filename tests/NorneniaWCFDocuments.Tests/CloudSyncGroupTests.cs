@@ -12,7 +12,7 @@ namespace NorneniaWCFDocuments.Tests
 {
     /// <summary>
     /// The O365 cloud-sync group of a document that DocumentCreateEx stores and DocumentRetrieveEx reads
-    /// back (Nornenia.WCF.DatabaseNames on PostgreSQL, schema/325_wcf_cloudsync.sql). NorneniaWCF itself is
+    /// back (Nornenia.WCF.DatabaseNames on PostgreSQL), in the store that the cloud-item lookup reads. NorneniaWCF itself is
     /// not created: its static constructor starts the hierarchy module, which stops at hidden SQL here.
     /// </summary>
     public class CloudSyncGroupTests
@@ -40,6 +40,7 @@ namespace NorneniaWCFDocuments.Tests
 
                 CloudSyncO365 read = names.GetGroupOfDocument(db, null, eid);
                 Assert.True(read.IsFilled);
+                Assert.True(new DALCloud("nornenia").GetCloudSyncO365(db, null, eid).IsFilled);
                 var desc = new List<NameValue> { new NameValue("O365_DRIVEID", "old"), new NameValue("Title", "t") };
                 read.EnsureVisualState(desc);
                 Assert.Equal(2, desc.Count);

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
-using Newtonsoft.Json;
 using Nornenia.API;
 using Nornenia.Archive;
 using Nornenia.Archive.API;
@@ -14,9 +12,10 @@ namespace Nornenia.WCF
 {
     /// <summary>
     /// Database access of the O365 cloud-sync documents (NorneniaWCF.DocumentOperations.cs): the
-    /// group of a document (its O365_ attributes) in table CloudSyncGroupOfDocument of the Nornenia
-    /// schema (schema/325_wcf_cloudsync.sql), and the flag that keeps the fulltext conversion away
-    /// from a new cloud document.
+    /// group of a document (its O365_ attributes), kept in the same store as the cloud-sync values
+    /// that DocumentModify adds and the cloud-item lookup reads (Cloud.DataAccess, table
+    /// NORNENIA_CLOUDSYNC, schema/330_wcf_cloudsync.sql), and the flag that keeps the fulltext
+    /// conversion away from a new cloud document.
     /// </summary>
     public class DatabaseNames
     {
@@ -30,50 +29,26 @@ namespace Nornenia.WCF
 
         public string Schema { get; }
 
-        private string Table
-        {
-            get { return (string.IsNullOrEmpty(Schema) ? "" : Schema + ".") + "CloudSyncGroupOfDocument"; }
-        }
-
         /// <summary>The cloud-sync group of the document, or null when it has none.</summary>
         public CloudSyncO365 GetGroupOfDocument(NorneniaDBConnection db, IDbTransaction transaction, EID eid)
         {
             if (eid == null)
                 return null;
-            using (NorneniaDBCommand cmd = db.CreateCommand(transaction))
-            {
-                string pEid = cmd.AddParameterIn("eid", DbType.String, eid.TextEid);
-                cmd.CommandText = "SELECT Attributes FROM " + Table + " WHERE Eid = " + pEid;
-                object value = cmd.ExecuteScalar();
-                if (value == null || value == DBNull.Value)
-                    return null;
-                var attributes = JsonConvert.DeserializeObject<Dictionary<string, object>>(Convert.ToString(value));
-                return CloudSyncO365.TryCreate(attributes.Select(a => new NameValue(a.Key, a.Value)));
-            }
+            return new DALCloud(Schema).GetCloudSyncO365(db, transaction, eid);
         }
 
-        /// <summary>Stores the cloud-sync group of a newly archived document; the id of the group row.</summary>
+        /// <summary>Stores the cloud-sync group of a newly archived document; the number of values stored.
+        /// A document that has a group already is refused.</summary>
         public int InsertGroupOfDocument(NorneniaDBConnection db, IDbTransaction transaction, EID eid, CloudSyncO365 cloudSync)
         {
             if (eid == null)
                 throw new ArgumentNullException(nameof(eid));
             if (cloudSync == null)
                 throw new ArgumentNullException(nameof(cloudSync));
-            var attributes = new Dictionary<string, object>();
-            cloudSync.GetAttributes(attributes);
-            using (NorneniaDBCommand cmd = db.CreateCommand(transaction))
-            {
-                string pEid = cmd.AddParameterIn("eid", DbType.String, eid.TextEid);
-                string pAttributes = cmd.AddParameterIn("attributes", DbType.String, JsonConvert.SerializeObject(attributes));
-                cmd.CommandText = "INSERT INTO " + Table + " (Eid, Attributes) VALUES (" + pEid + ", " + pAttributes + ")";
-                cmd.ExecuteNonQuery();
-            }
-            using (NorneniaDBCommand cmd = db.CreateCommand(transaction))
-            {
-                string pEid = cmd.AddParameterIn("eid", DbType.String, eid.TextEid);
-                cmd.CommandText = "SELECT GroupId FROM " + Table + " WHERE Eid = " + pEid;
-                return Convert.ToInt32(cmd.ExecuteScalar());
-            }
+            int written = new Cloud.DataAccess(Schema).AddCloudInfoIfDoesNotExist(db, transaction, eid, cloudSync);
+            if (written == 0)
+                throw new InvalidOperationException("The document " + eid.TextEid + " has a cloud-sync group already.");
+            return written;
         }
 
         /// <summary>Marks the document so that its new content is not converted to text (the cloud keeps the editable original).</summary>
