@@ -74,10 +74,9 @@ namespace inPoint.Core.API
                     options.ModelMetadataDetailsProviders.Add(new RequiredBindingMetadataProvider());
                 })
                 .AddCustomMediaTypes();
-            services.TryAddEnumerable(ServiceDescriptor.Transient<IApplicationModelProvider, TypeBindingSourceProvider>());
             // Body parameters carry [FromBody]; the query options bind through their types' own
             // [ModelBinder] (ASP.NET Core 2.1's inference would read them from the body as well).
-
+            services.TryAddEnumerable(ServiceDescriptor.Transient<IApplicationModelProvider, TypeBindingSourceProvider>());
 
             services.AddApiAuth(logger);
             // Windows authentication comes from HTTP.sys (no IISPATH) or IIS (ASPNETCORE_PORT set by

@@ -294,12 +294,7 @@ namespace inPoint.Core.API.Docs
             if (response != null)
             {
                 if (addLinkToHeader && url != null && !string.IsNullOrEmpty(getDocumentRouteName))
-                {
-                    // Link gives null when no route has that name; then no Location header is written.
-                    string link = url.Link(getDocumentRouteName, new { itemUri = docItemUri });
-                    if (link != null)
-                        response.Headers["Location"] = link;
-                }
+                    response.Headers["Location"] = url.Link(getDocumentRouteName, new { itemUri = docItemUri });
                 if (addETagHeader)
                     response.Headers["ETag"] = "\"" + doc.GetHashCode() + "\"";
             }
