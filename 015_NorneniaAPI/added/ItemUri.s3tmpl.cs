@@ -5,23 +5,12 @@ namespace Nornenia.API
     public partial class ItemURI
     {
         /// <summary>
-        /// The item uri of a text, or null when the text is empty or is no item uri (callers that need
-        /// one check for null and refuse the request).
+        /// The item uri of a text (trimmed), or null when the text is empty or is no item uri (callers that
+        /// need one check for null and refuse the request).
         /// </summary>
         public static ItemURI Create(string text)
         {
-            if (string.IsNullOrWhiteSpace(text))
-            {
-                return null;
-            }
-            try
-            {
-                return new ItemURI(text.Trim());
-            }
-            catch (System.Exception)
-            {
-                return null;
-            }
+            return text?.Trim().ToItemURIOrDefault();
         }
     }
 }
