@@ -243,15 +243,23 @@ namespace Nornenia.DB
             public string CommandText
             {
                 get { return _command.CommandText; }
-                set { _command.CommandText = TypeOfDb.IsPostgreSql() && value != null ? DoubleDot.Replace(value, ".") : value; }
+                set { _command.CommandText = TypeOfDb.IsPostgreSql() && value != null ? DoubleDot.Replace(BracketedName.Replace(value, m => m.Groups[1].Success ? m.Groups[1].Value : m.Value), ".") : value; }
             }
 
             /// <summary>
             /// SQL Server's <c>database..object</c> (the default schema), which the code writes when the schema
-            /// setting carries its dot ("nornenia.") and is followed by ".name": on PostgreSQL <c>schema.object</c>.
+            /// setting carries its dot ("nornenia.") and is followed by ".name" (or, with an empty Oracle package
+            /// name between, "..name"): on PostgreSQL <c>schema.object</c>.
             /// </summary>
             private static readonly System.Text.RegularExpressions.Regex DoubleDot =
-                new System.Text.RegularExpressions.Regex(@"(?<=[A-Za-z0-9_\]""])\.\.(?=[A-Za-z_\[""])");
+                new System.Text.RegularExpressions.Regex(@"(?<=[A-Za-z0-9_\]""])\.{2,3}(?=[A-Za-z_\[""])");
+
+            /// <summary>
+            /// SQL Server's bracketed names (<c>[NAME]</c>, <c>[schema.].[NAME]</c>): on PostgreSQL the plain name.
+            /// String literals are matched first and stay as they are.
+            /// </summary>
+            private static readonly System.Text.RegularExpressions.Regex BracketedName =
+                new System.Text.RegularExpressions.Regex(@"'(?:[^']|'')*'|\[([A-Za-z_][A-Za-z0-9_]*\.?)\]");
 
             public int CommandTimeout
             {

@@ -165,5 +165,30 @@ namespace Nornenia.DB.Tests
             using (var con = Db.Connect())
                 Assert.Equal(1, Count(con, "NAME = 'kept'") + Count(con, "NAME = 'rolled back'"));
         }
+    
+
+        [Fact]
+        public void SqlServerBracketsAndThreeDotProcedureNamesReachPostgreSqlAsPlainNames()
+        {
+            string name = _table.Substring("nornenia.".Length);
+            using (var con = Db.Connect())
+            {
+                // 028's user lookup: "[" + schema + "].[NorneniaTenants]" and AdSynchronizer's schema + "[NAME]" (schema "nornenia.").
+                con.ExecuteNonQuery(null, $"INSERT INTO nornenia.[{name}] (NAME) VALUES ('[kept]')");
+                Assert.Equal("[kept]", con.ExecuteScalar(null, $"SELECT t.NAME FROM [nornenia.].[{name}] t WHERE t.NAME LIKE '[%'"));
+
+                // 021's procedure names: NorneniaDbSchemaDot + "" (no Oracle package) + ".NAME".
+                con.ExecuteNonQuery(null, $"CREATE FUNCTION {_table}_fn(total int) RETURNS int AS 'SELECT total * 2' LANGUAGE sql");
+                try
+                {
+                    using (var proc = con.CreateProc(null, $"nornenia...{name}_fn", new Dictionary<string, object> { { "total", 21 } }))
+                        Assert.Equal(42, proc.ExecuteScalar());
+                }
+                finally
+                {
+                    con.ExecuteNonQuery(null, $"DROP FUNCTION {_table}_fn(int)");
+                }
+            }
+        }
     }
 }
