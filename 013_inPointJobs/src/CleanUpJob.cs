@@ -464,7 +464,7 @@ namespace inPoint.Jobs
           using (NorneniaDBConnection conn2 = ConfigurationFileManager.NorneniaDbConnection)
           using (var taskDAO = JobManager.CreateDeleteCommand(conn2))
           {
-            cmd.CommandText = string.Format("select JOB_ID,CREATE_DATE,JOB_TYPE from {0}DBO.poise_inpoint_jobs WHERE (STATUS = 2) AND (CREATE_DATE<:LIMIT_DATE)", ConfigurationFileManager.NorneniaDbSchema, -2, 0, cmd.AddParameterIn("LIMIT_DATE", DbType.DateTime, targetDate));
+            cmd.CommandText = string.Format("select JOB_ID,CREATE_DATE,FINISH_DATE,JOB_TYPE from {0}DBO.poise_inpoint_jobs WHERE (STATUS = 2) AND (CREATE_DATE<:LIMIT_DATE)", ConfigurationFileManager.NorneniaDbSchema, -2, 0, cmd.AddParameterIn("LIMIT_DATE", DbType.DateTime, targetDate));
             using (var dr = cmd.ExecuteReader())
             {
               while (dr.Read() && CanContinue)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using inPoint.Jobs;
 using Nornenia.Archive.Jobs;
 using Nornenia.JobManager.Stub;
@@ -9,35 +10,55 @@ namespace Jobs.Tests.Inpoint
 {
     public class CleanUpJobTests
     {
+        private static int QueueRow(inPoint.Jobs.JobManager inPointJobs, int ageDays, JobStatus status = JobStatus.Finished)
+        {
+            int id = inPointJobs.AddJob("JobsQueueHandlerJob:RelocationJob", JobStatus.Pending, "nornenia-item://1/2", null);
+            inPointJobs.SaveDone(id, true, "done");
+            Db.Scalar("UPDATE nornenia.poise_inpoint_jobs SET status=@s, create_date = now() - make_interval(days => @d), finish_date = now() - make_interval(days => @d) WHERE job_id=@id",
+                "s", (int)status, "d", ageDays, "id", id);
+            return id;
+        }
+
         /// <summary>
-        /// A finished queue-handler job of the job manager that points at an inPoint job finished long ago:
-        /// the clean-up deletes both, the manager's job through the job manager and the inPoint row.
+        /// CleanUpJob with the settings a user leaves as they are (nothing skipped, DeleteAgeDaysJobs 30), created and
+        /// started by the job manager: the recycle bin, reminders and shares are empty; a finished queue-handler job of
+        /// the job manager and its inPoint row, and an inPoint row of its own, finished 60 days ago, are deleted (the
+        /// manager's job through the job manager; the inPoint row of its own is one that the queue section takes, status
+        /// Processing); those finished 5 days ago stay.
         /// </summary>
         [Fact]
-        public void OldFinishedJobsAreDeletedFromTheManagerAndTheInPointTable()
+        public void DefaultSettingsDeleteOldFinishedJobsFromBothJobTables()
         {
             var inPointJobs = new inPoint.Jobs.JobManager();
-            int queueId = inPointJobs.AddJob("JobsQueueHandlerJob:RelocationJob", JobStatus.Pending, "nornenia-item://1/2", null);
-            inPointJobs.SaveDone(queueId, true, "done");
-            Db.Scalar("UPDATE nornenia.poise_inpoint_jobs SET finish_date = now() - interval '60 days' WHERE job_id=@id", "id", queueId);
+            int oldRow = QueueRow(inPointJobs, 60), recentRow = QueueRow(inPointJobs, 5), oldQueueOnlyRow = QueueRow(inPointJobs, 60, JobStatus.Processing);
 
             using (var host = new JobManagerHost("http://127.0.0.1:18734/JobManager", TimeSpan.Zero, new JobManagerService(Db.Cs)))
             {
-                var desc = new JobDescription { JobClass = typeof(NotificationJob).AssemblyQualifiedName, JobName = "queue " + queueId };
-                desc.WriteSettingsXML(new JobsQueueHandlerJobSettings { JobsQueueId = queueId });
-                string managerJobId = host.Service.CreateJob(desc);
-                Db.Scalar("UPDATE dbo.job_queue SET job_status=3, finish_date = now() - interval '60 days' WHERE job_id=@id", "id", managerJobId);
+                Func<int, int, string> managerJob = (queueId, ageDays) =>
+                {
+                    var desc = new JobDescription { JobClass = typeof(NotificationJob).AssemblyQualifiedName, JobName = "queue " + queueId };
+                    desc.WriteSettingsXML(new JobsQueueHandlerJobSettings { JobsQueueId = queueId });
+                    string id = host.Service.CreateJob(desc);
+                    Db.Scalar("UPDATE dbo.job_queue SET job_status=3, finish_date = now() - make_interval(days => @d) WHERE job_id=@id", "d", ageDays, "id", id);
+                    return id;
+                };
+                string oldJob = managerJob(oldRow, 60), recentJob = managerJob(recentRow, 5);
 
-                var settings = new JobDescription { JobId = "c1", JobName = "cleanup" };
-                settings.WriteSettingsXML(new CleanUpJobSettings { SkipRecycleBin = true, SkipReminder = true, SkipShare = true, DeleteAgeDaysJobs = 30 });
-                var log = new Recorder();
-                var job = new CleanUpJob { CanContinue = true };
-                job.Init(settings, log);
+                var cleanUp = new JobDescription { JobClass = typeof(CleanUpJob).AssemblyQualifiedName, Active = true };
+                cleanUp.WriteSettingsXML(new CleanUpJobSettings { DeleteAgeDaysJobs = 30 });
+                string cleanUpId = host.Service.CreateJob(cleanUp);
+                Assert.True(host.Service.StartJobAsync(cleanUpId).Wait(TimeSpan.FromSeconds(60)));
 
-                job.Run();
-                Assert.Equal(0, job.ErrorCount);
-                Assert.Null(host.Service.GetJob(managerJobId));
-                Assert.Null(inPointJobs.FindJob(queueId));
+                JobDescription done = host.Service.GetJob(cleanUpId);
+                Assert.Equal(0, done.CurErrors);
+                Assert.DoesNotContain(host.Service.GetLog(cleanUpId), e => e.Title.Contains("Error") || e.Title.Contains("failed"));
+                Assert.Null(host.Service.GetJob(oldJob));
+                Assert.Null(inPointJobs.FindJob(oldRow));
+                Assert.Null(inPointJobs.FindJob(oldQueueOnlyRow));
+                Assert.NotNull(host.Service.GetJob(recentJob));
+                Assert.NotNull(inPointJobs.FindJob(recentRow));
+                host.Service.DeleteJob(recentJob);
+                inPointJobs.DeleteJob(recentRow);
             }
         }
     }
