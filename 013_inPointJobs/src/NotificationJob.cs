@@ -82,6 +82,8 @@ namespace inPoint.Jobs
             m_Logger = log4net.LogManager.GetLogger("inPoint.Jobs.NotificationJob" + "." + desc.JobName);
             stopwatch = new SwLog("inPoint.Jobs.NotificationJob" + "." + desc.JobName);
 
+            // Without job settings (null) the NotificationSettings section of the configuration file is read.
+            m_jobSettings = desc.ReadSettingsXML<NotificationJobSettings>(true);
             var m_NotifConfigManager = new NotificationConfigurationManager(m_jobSettings);
             try
             {

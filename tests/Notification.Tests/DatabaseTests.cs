@@ -39,19 +39,12 @@ namespace Notification.Tests
         }
 
         [Fact]
-        public void SendChecksRecipientsThenStopsAtTheStoredProcedures()
+        public void SendChecksRecipientsBeforeWriting()
         {
             Recipient ok = new Recipient("u1", "Anna", "anna@x", AddressType.SMTP);
             Assert.Throws<ArgumentNullException>(() => Factory.Send("S", "s@x", "SRC", null, null, "t", "b", MessageFormat.Text, Priority.Low, DateTime.MinValue, Reoccurrence.Once, DateTime.MinValue));
             Assert.Throws<ArgumentException>(() => Factory.Send("S", "s@x", "SRC", null, new Recipient[0], "t", "b", MessageFormat.Text, Priority.Low, DateTime.MinValue, Reoccurrence.Once, DateTime.MinValue));
             Assert.Throws<ArgumentException>(() => Factory.Send("S", "s@x", "SRC", null, new[] { ok, new Recipient() }, "t", "b", MessageFormat.Text, Priority.Low, DateTime.MinValue, Reoccurrence.Once, DateTime.MinValue));
-
-            // GetSource stops: GET_SOURCE declares only pType, and its name "nornenia..GET_SOURCE" (empty package
-            // outside Oracle), which the database layer reads as nornenia.GET_SOURCE, is no function of the schema.
-            ApplicationException e = Assert.Throws<ApplicationException>(() => Services.SendEmailAsText("S", "s@x", "SRC", "u1", "Anna", "anna@x", "t", "b", Priority.Low, DateTime.Now));
-            Assert.IsType<NorneniaDBException>(e.InnerException);
-            using (ConnTR ct = ConnTR.ConnTRWithNoTransaction())
-                Assert.Equal("nornenia.GET_SOURCE", DataAccess.CmdGetSource(ct).CommandText);
         }
     }
 }

@@ -155,7 +155,7 @@ namespace Localization
                     // them.
                     using (NorneniaDBCommand cmd = Ixvavik.Notification.DataAccess.CmdGetAttachments(conn))
                     {
-                        cmd.SetParamValue("@msgid", message.Id);
+                        cmd.SetParamValue("pId", message.Id);
                         using (IDataReader dr = cmd.ExecuteReader())
                         {
                             while (dr.Read())
@@ -207,11 +207,15 @@ namespace Localization
                     // authentication module array is overwritten with the third, so that module is
                     // tried in place of the original one. This depends on private field names and
                     // array order, and fi or fi2 is null if they differ, failing before any mail
-                    // is sent.
+                    // is sent. Mono's SmtpClient has no field "transport" (nor these modules), so
+                    // under Mono the mail is sent without the swap.
+                    if (Type.GetType("Mono.Runtime") == null)
+                    {
                     FieldInfo fi = client.GetType().GetField("transport", BindingFlags.Instance | BindingFlags.NonPublic);
                     FieldInfo fi2 = fi.GetValue(client).GetType().GetField("authenticationModules", BindingFlags.Instance | BindingFlags.NonPublic);
                     Array oarr = (Array)fi2.GetValue(fi.GetValue(client));
                     oarr.SetValue(oarr.GetValue(2), 1);
+                    }
 
                     client.Send(mail);
                 }

@@ -118,10 +118,10 @@ namespace Ixvavik.Notification
 			NorneniaDBCommand cmd = ct.Conn.CreateCommand(ct.Transaction);
 			cmd.CommandType = CommandType.StoredProcedure;
 			cmd.CommandText = wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot + NotifPackageName + ".GET_USER";
-			cmd.AddParameterIn("pMachineName", DbType.String, null, 150);
-			// pRetVal defaults to 0 here, unlike the typed-only parameters elsewhere that are
+			cmd.AddParameterIn("UserTextID", DbType.String, null, 150);
+			// RecipientType defaults to 0 here, unlike the typed-only parameters elsewhere that are
 			// created without a value.
-			cmd.AddParameterIn("pRetVal", DbType.Int16, 0);
+			cmd.AddParameterIn("RecipientType", DbType.Int16, 0);
 			if (wpcommon.ConfigurationFileManager.NorneniaDbType.IsOracle())
                 cmd.AddParameterCursor("cur1");
 			return cmd;
@@ -140,14 +140,14 @@ namespace Ixvavik.Notification
 			NorneniaDBCommand cmd = ct.Conn.CreateCommand(ct.Transaction);
 			cmd.CommandType = CommandType.StoredProcedure;
 			cmd.CommandText = wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot + NotifPackageName + ".CREATE_USER";
-			cmd.AddParameterIn("pMachineName", DbType.String, null, 150);
-			cmd.AddParameterIn("pEncodedExcuse", DbType.String, null, 256);
-			cmd.AddParameterIn("pSNumberSystem", DbType.String, null, 254);
-			cmd.AddParameterIn("pRetVal", DbType.Int16, 0);
-			cmd.AddParameterIn("pType", DbType.Int32, 0);
+			cmd.AddParameterIn("UserTextID", DbType.String, null, 150);
+			cmd.AddParameterIn("UserName", DbType.String, null, 256);
+			cmd.AddParameterIn("Email", DbType.String, null, 254);
+			cmd.AddParameterIn("RecipientType", DbType.Int16, 0);
+			cmd.AddParameterIn("ExternalId", DbType.Int32, 0);
 			// The id of the created user is returned here as a 32-bit value. The by-user delivery
 			// queries take pId as Int32 to match.
-			cmd.AddParameterOut("pId", DbType.Int32);
+			cmd.AddParameterOut("NotificationUserId", DbType.Int32);
 			return cmd;
 		}
 		public static NorneniaDBCommand CmdUpdateUser(ConnTR ct)
@@ -155,10 +155,10 @@ namespace Ixvavik.Notification
 			NorneniaDBCommand cmd = ct.Conn.CreateCommand(ct.Transaction);
 			cmd.CommandType = CommandType.StoredProcedure;
 			cmd.CommandText = wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot + NotifPackageName + ".UPDATE_USER";
-			cmd.AddParameterIn("pId", DbType.String, null, 150);
-			cmd.AddParameterIn("pEncodedExcuse", DbType.String, null, 256);
-			cmd.AddParameterIn("pSNumberSystem", DbType.String, null, 254);
-			cmd.AddParameterIn("pRetVal", DbType.Int16, 0);
+			cmd.AddParameterIn("NotificationUserId", DbType.Int32, null);
+			cmd.AddParameterIn("UserName", DbType.String, null, 256);
+			cmd.AddParameterIn("Email", DbType.String, null, 254);
+			cmd.AddParameterIn("RecipientType", DbType.Int16, 0);
 			return cmd;
 		}
 		public static NorneniaDBCommand CmdSetStatusSent(ConnTR ct)
@@ -292,8 +292,8 @@ namespace Ixvavik.Notification
 			NorneniaDBCommand cmd = ct.Conn.CreateCommand(ct.Transaction);
 			cmd.CommandType = CommandType.StoredProcedure;
 			cmd.CommandText = wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot + NotifPackageName + ".CLEAN_UP";
-			cmd.AddParameterInType("pRetVal", DbType.Int32);
-			cmd.AddParameterOut("pRetVal", DbType.Int64);
+			cmd.AddParameterInType("p_Retries", DbType.Int32);
+			cmd.AddParameterOut("p_Rows", DbType.Int64);
 			return cmd;
 		}
 		public static NorneniaDBCommand CmdDeleteMessage(ConnTR ct)

@@ -106,17 +106,17 @@ namespace Ixvavik.Notification
         {
             using (var cmdDeliveryUpdateStatus = DataAccess.CmdSetStatusSent(ct))
             {
-                cmdDeliveryUpdateStatus.SetParamValue("ID", DeliveryId);
-                cmdDeliveryUpdateStatus.SetParamValue("STATUS", StatusSent);
+                cmdDeliveryUpdateStatus.SetParamValue("pDeliveryId", DeliveryId);
+                cmdDeliveryUpdateStatus.SetParamValue("pServerId", StatusSent);
                 CalculateNextDeliveryDate();
                 // Called before the value is bound: the row gets the date that
                 // CalculateNextDeliveryDate has just rolled forward, not the one read from the
                 // store.
-                cmdDeliveryUpdateStatus.SetParamValue("NEXT_DELIVERY_DATE", NextDeliveryDate);
+                cmdDeliveryUpdateStatus.SetParamValue("pExpireDate", NextDeliveryDate);
                 // LastDeliveryDate is set on the object even if the update later throws, so the
                 // object may no longer match the stored row.
                 LastDeliveryDate = DateTime.Now;
-                cmdDeliveryUpdateStatus.SetParamValue("LAST_DELIVERY_DATE", LastDeliveryDate);
+                cmdDeliveryUpdateStatus.SetParamValue("pStatusChangedTime", LastDeliveryDate);
 
                 var i = cmdDeliveryUpdateStatus.ExecuteNonQuery();
             }
@@ -126,8 +126,8 @@ namespace Ixvavik.Notification
         {
             using (var cmdDeliveryUpdateStatus = DataAccess.CmdSetStatusError(ct))
             {
-                cmdDeliveryUpdateStatus.SetParamValue("ID", DeliveryId);
-                cmdDeliveryUpdateStatus.SetParamValue("STATUS", StatusError);
+                cmdDeliveryUpdateStatus.SetParamValue("pDeliveryId", DeliveryId);
+                cmdDeliveryUpdateStatus.SetParamValue("pServerId", StatusError);
 
                 var s = ex.ToString();
                 // Trims the exception text to at most 500 characters, so a long stack trace fits
@@ -135,7 +135,7 @@ namespace Ixvavik.Notification
                 // before any update runs.
                 if (s.Length > 500)
                     s = s.Substring(0, 500);
-                cmdDeliveryUpdateStatus.SetParamValue("STATUS_MESSAGE", s);
+                cmdDeliveryUpdateStatus.SetParamValue("pErrorLog", s);
 
                 var i = cmdDeliveryUpdateStatus.ExecuteNonQuery();
             }
@@ -145,10 +145,10 @@ namespace Ixvavik.Notification
         {
             using (var cmdDeliveries = DataAccess.CmdGetDeliveries(ct))
             {
-                cmdDeliveries.SetParamValue("INTERVAL_ID",  intervalId);
+                cmdDeliveries.SetParamValue("pStatus",  intervalId);
                 // The configured retry count is passed to the query together with the interval id;
                 // most of the other list queries do the same.
-                cmdDeliveries.SetParamValue("RETRIES", NotificationConfigurationManager.Retries);
+                cmdDeliveries.SetParamValue("pRetVal", NotificationConfigurationManager.Retries);
 
                 return ReadDeliveries(cmdDeliveries);
             }

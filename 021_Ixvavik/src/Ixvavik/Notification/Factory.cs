@@ -464,7 +464,7 @@ namespace Ixvavik.Notification
         {
             using (var cmdI = DataAccess.CmdGetSource(ct))
             {
-                cmdI.SetParamValue(SourceGateway.COL_NAME, sourceName);
+                cmdI.SetParamValue("pType", sourceName);
 
                 using (IDataReader dr = cmdI.ExecuteReader())
                 {
