@@ -94,7 +94,10 @@ namespace Nornenia.DB
             return columns;
         }
 
-        /// <summary>Reads the types and sizes of the declared columns from INFORMATION_SCHEMA.COLUMNS; returns false when the table is not there.</summary>
+        /// <summary>
+        /// Reads the types and sizes of the declared columns from INFORMATION_SCHEMA.COLUMNS, and the table's other
+        /// columns into <see cref="additionalColumns"/>; returns false when the table is not there.
+        /// </summary>
         public bool ReadTableDefinition(NorneniaDBConnection dbConn, IDbTransaction trans)
         {
             bool found = false;
@@ -110,9 +113,10 @@ namespace Nornenia.DB
                     while (reader.Read())
                     {
                         found = true;
-                        ColumnInfo col = this[reader.ConvertValue<string>(0)];
+                        string name = reader.ConvertValue<string>(0);
+                        ColumnInfo col = this[name] ?? additionalColumns.Find(c => string.Equals(c.Name, name, StringComparison.OrdinalIgnoreCase));
                         if (col == null)
-                            continue;
+                            additionalColumns.Add(col = new ColumnInfo(name) { Table = this });
                         col.TypeName = reader.ConvertValue<string>(1);
                         int charLength = reader.ConvertValue<int>(2, 0);
                         int precision = reader.ConvertValue<int>(3, 0);

@@ -18,12 +18,7 @@ INSERT INTO nornenia.version (major, minor, build, revision, "timestamp", versio
 SELECT 2019, 3, 0, 2, TIMESTAMP '2019-01-01 00:00:00', 'schema/310_modulestart.sql', 'DB'
 WHERE NOT EXISTS (SELECT 1 FROM nornenia.version WHERE versiontype = 'DB');
 
-CREATE TABLE IF NOT EXISTS nornenia.nornenia_usergroupref (
-    group_id    integer NOT NULL,
-    user_id     integer NOT NULL,
-    memberlevel integer NOT NULL DEFAULT 0,
-    PRIMARY KEY (group_id, user_id)
-);
+-- NORNENIA_USERGROUPREF itself is made in 285_adsync.sql, with the AD sync's other tables.
 CREATE INDEX IF NOT EXISTS nornenia_usergroupref_user ON nornenia.nornenia_usergroupref (user_id);
 
 -- The hierarchy module's start (007 DataAccess.GetRepositoryEntries) first reads the custom columns of the

@@ -79,10 +79,12 @@ namespace System.DirectoryServices.AccountManagement
                     yield return v.ToString();
         }
 
-        /// <summary>A fresh entry on each call, bound with the context's credentials.</summary>
+        /// <summary>A fresh entry on each call, bound with the context's credentials; the context's Dispose closes it.</summary>
         public object GetUnderlyingObject()
         {
-            return Context.Entry(DistinguishedName);
+            DirectoryEntry de = Context.Entry(DistinguishedName);
+            Context.HandedOut.Add(de);
+            return de;
         }
 
         /// <summary>The groups in the given context that list this principal as a direct member.</summary>

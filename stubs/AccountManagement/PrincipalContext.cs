@@ -156,8 +156,17 @@ namespace System.DirectoryServices.AccountManagement
             return found.Count == 0 ? null : found[0];
         }
 
+        /// <summary>
+        /// Entries handed out by Principal.GetUnderlyingObject. Their callers (028's AdAccess) do not dispose them, and
+        /// Mono's LDAP connection, left open to its finalizer, fails there and ends the process: Dispose closes them.
+        /// </summary>
+        internal readonly List<DirectoryEntry> HandedOut = new List<DirectoryEntry>();
+
         public void Dispose()
         {
+            foreach (DirectoryEntry de in HandedOut)
+                de.Close();
+            HandedOut.Clear();
         }
     }
 }

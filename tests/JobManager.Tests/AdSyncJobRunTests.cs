@@ -1,16 +1,22 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using Nornenia.API;
 using Nornenia.Archive.Jobs;
 using Nornenia.JobManager.Stub;
+using Npgsql;
 using workplace.server.usermodule.ADSynchronisation;
 using Xunit;
 
 namespace JobManager.Tests
 {
-    /// <summary>028's AdSyncJob created, started and listed through the job manager's WCF contract over HTTP.</summary>
+    /// <summary>
+    /// 028's AdSyncJob created, started and listed through the job manager's WCF contract over HTTP, and run by the
+    /// stand-in against slapd (stubs/AccountManagement/setup-slapd.sh, settings in App.config) into the user-module
+    /// tables (schema/285_adsync.sql).
+    /// </summary>
     public class AdSyncJobRunTests
     {
         private static JobDescription AdSync(int tenant, AdSyncJobSettings settings)
@@ -75,29 +81,133 @@ namespace JobManager.Tests
             }
         }
 
-        [Fact]
-        public void ARunIsRecordedInTheJobTableThatCleanUpJobReads()
+        private const string Cs = "Host=127.0.0.1;Port=5432;Database=nornenia;Username=nornenia;Password=nornenia;Enlist=false";
+        private const string Groups = "(SELECT group_id FROM nornenia.nornenia_groupref WHERE ldappath LIKE @dir)";
+
+        /// <summary>A run-once sync of users, groups (ImportGroups) and memberships, nested members included (Recursive).</summary>
+        private static AdSyncJobSettings Sync(string group, string tenantGroup)
         {
-            const string cs = "Host=127.0.0.1;Port=5432;Database=nornenia;Username=nornenia;Password=nornenia;Enlist=false";
-            var service = new JobManagerService(cs);
-            string id = service.CreateJob(AdSync(1, new AdSyncJobSettings { RunOnce = true, SyncGroupsMembersName = new[] { "DMS_Users" } }));
+            return new AdSyncJobSettings
+            {
+                SyncSetting = AdSynchronizeSetting.SynchronizeObject | AdSynchronizeSetting.SyncToProperties | AdSynchronizeSetting.UpdateGroupMembership,
+                RunOnce = true,
+                Recursive = true,
+                ImportGroups = true,
+                SyncGroupsMembersName = group == null ? null : new[] { group },
+                TenantGroup = tenantGroup,
+            };
+        }
 
-            Assert.True(service.StartJobAsync(id).Wait(TimeSpan.FromSeconds(30)));
-
-            // Mono has no System.DirectoryServices.AccountManagement: AdSyncJob logs "Error on intializing Tenant"
-            // and stays scheduled (Idle); where the directory answers, RunOnce finishes it (Finished).
-            JobDescription d = service.GetJob(id);
-            Assert.NotEmpty(service.GetLog(id));
-            Assert.Contains(d.Status, new[] { JobState.Idle, JobState.Finished });
-            using (var con = new Npgsql.NpgsqlConnection(cs))
-            using (var cmd = con.CreateCommand())
+        private static List<string> Sql(string sql, object v = null)
+        {
+            var rows = new List<string>();
+            using (var con = new NpgsqlConnection(Cs))
+            using (var cmd = new NpgsqlCommand(sql, con))
             {
                 con.Open();
-                cmd.CommandText = "SELECT j.JOB_STATUS FROM nornenia.DBO.JOB_QUEUE j WHERE j.JOB_ID = @id AND j.LAST_RUN IS NOT NULL";
-                cmd.Parameters.AddWithValue("id", id);
-                Assert.Equal((int)d.Status, cmd.ExecuteScalar());
-                Assert.True(service.DeleteJob(id));
-                Assert.Null(cmd.ExecuteScalar());
+                cmd.Parameters.AddWithValue("dir", "%,dc=nornenia,dc=test");
+                cmd.Parameters.AddWithValue("v", v ?? DBNull.Value);
+                using (var r = cmd.ExecuteReader())
+                    while (r.Read())
+                        rows.Add(string.Join("|", Enumerable.Range(0, r.FieldCount).Select(i => r[i])));
+            }
+            return rows;
+        }
+
+        /// <summary>
+        /// The rows of the directory's (dc=nornenia,dc=test) users and groups: users, groups, memberships, the group in
+        /// its group (the second run also adds each group's own row and one with SUBGROUP_ID 0 to NORNENIA_GROUPGROUPREF:
+        /// it reads back the SUBGROUP_ID of all the group's USERGROUPREF rows), the number of membership rows, the ids.
+        /// </summary>
+        private static List<string> Rows()
+        {
+            return Sql("SELECT user_name, full_name, user_email, downlevel_logon_name, tenant_id, deleted FROM nornenia.nornenia_userreference WHERE ldappath LIKE @dir ORDER BY 1")
+                .Concat(Sql("SELECT group_name, displayname, downlevel_logon_name, tenant_id FROM nornenia.nornenia_groupref WHERE ldappath LIKE @dir ORDER BY 1"))
+                .Concat(Sql("SELECT g.group_name, u.user_name FROM nornenia.nornenia_usergroupref m JOIN nornenia.nornenia_groupref g ON g.group_id = m.group_id " +
+                    "JOIN nornenia.nornenia_userreference u ON u.user_id = m.user_id WHERE u.ldappath LIKE @dir ORDER BY 1"))
+                .Concat(Sql("SELECT g.group_name, s.group_name FROM nornenia.nornenia_groupgroupref r JOIN nornenia.nornenia_groupref g ON g.group_id = r.group_id " +
+                    "JOIN nornenia.nornenia_groupref s ON s.group_id = r.subgroup_id AND s.group_id <> r.group_id WHERE g.ldappath LIKE @dir"))
+                .Concat(Sql("SELECT count(*) FROM nornenia.nornenia_usergroupref WHERE group_id IN " + Groups))
+                .Concat(Sql("SELECT string_agg(user_id::text, ',' ORDER BY user_id) FROM nornenia.nornenia_userreference WHERE ldappath LIKE @dir"))
+                .Concat(Sql("SELECT string_agg(group_id::text, ',' ORDER BY group_id) FROM nornenia.nornenia_groupref WHERE ldappath LIKE @dir"))
+                .ToList();
+        }
+
+        private static void Clean()
+        {
+            Sql("DELETE FROM nornenia.nornenia_usergroupref WHERE group_id IN " + Groups +
+                " OR user_id IN (SELECT user_id FROM nornenia.nornenia_userreference WHERE ldappath LIKE @dir)");
+            Sql("DELETE FROM nornenia.nornenia_groupgroupref WHERE group_id IN " + Groups);
+            Sql("DELETE FROM nornenia.nornenia_groupref WHERE ldappath LIKE @dir");
+            Sql("DELETE FROM nornenia.nornenia_userreference WHERE ldappath LIKE @dir");
+        }
+
+        private static string[] Expected(int tenant)
+        {
+            return new[]
+            {
+                "adsync1@nornenia.test|AD Sync One|adsync1@nornenia.test|nornenia\\adsync1|" + tenant + "|0",
+                "adsync2@nornenia.test|AD Sync Two|adsync2@nornenia.test|nornenia\\adsync2|" + tenant + "|0",
+                "adsubgroup|AD Sub Group|nornenia\\adsubgroup|" + tenant,
+                "adsyncgroup|AD Sync Group|nornenia\\adsyncgroup|" + tenant,
+                "adsubgroup|adsync2@nornenia.test",
+                "adsyncgroup|adsync1@nornenia.test",
+                "adsyncgroup|adsubgroup",
+                "4", // the two memberships and each group's own row
+            };
+        }
+
+        [Fact]
+        public void OneTenantsSyncWritesTheDirectorysUsersGroupsAndMembershipsAndASecondRunChangesNothing()
+        {
+            Clean();
+            var service = new JobManagerService(Cs);
+            string id = service.CreateJob(AdSync(1, Sync(@"nornenia\adsyncgroup", null)));
+            try
+            {
+                Assert.True(service.StartJobAsync(id).Wait(TimeSpan.FromSeconds(60)));
+                JobDescription d = service.GetJob(id);
+                Assert.Equal(JobState.Finished, d.Status);
+                Assert.Equal(0, d.CurErrors);
+                Assert.StartsWith("User:adsyncgroup updated:0 imported:2 ", Assert.Single(service.GetLog(id)).Message);
+                Assert.Equal(new[] { ((int)JobState.Finished).ToString() }, Sql("SELECT job_status FROM dbo.job_queue WHERE job_id = @v", id));
+                List<string> rows = Rows();
+                Assert.Equal(Expected(1), rows.Take(8));
+
+                // The users and groups are found again by their GUIDs and updated; the memberships are written again,
+                // which NORNENIA_USERGROUPREF's key ignores.
+                Assert.True(service.StartJobAsync(id).Wait(TimeSpan.FromSeconds(60)));
+                Assert.Equal(JobState.Finished, service.GetJob(id).Status);
+                Assert.StartsWith("User:adsyncgroup updated:2 imported:0", service.GetLog(id).Last().Message);
+                Assert.Equal(rows, Rows());
+            }
+            finally
+            {
+                service.DeleteJob(id);
+                Clean();
+            }
+        }
+
+        [Fact]
+        public void TheAllTenantsModeSyncsEachTenantsGroupNamedByTheTemplateIntoThatTenant()
+        {
+            const int tenant = 1717;
+            Clean();
+            Sql("INSERT INTO nornenia.ip_tenants (id, name) VALUES (@v, 'adsyncgroup') ON CONFLICT DO NOTHING", tenant);
+            var service = new JobManagerService();
+            string id = service.CreateJob(AdSync(0, Sync(null, @"nornenia\%TENANT_NAME%")));
+            try
+            {
+                Assert.True(service.StartJobAsync(id).Wait(TimeSpan.FromSeconds(60)));
+                Assert.Equal(JobState.Finished, service.GetJob(id).Status);
+                // Other tenants of the table (other tests') have no such group: "Unable to find configured Groups".
+                Assert.Contains(service.GetLog(id), e => e.Message.StartsWith("User:adsyncgroup updated:0 imported:2"));
+                Assert.Equal(Expected(tenant), Rows().Take(8));
+            }
+            finally
+            {
+                Clean();
+                Sql("DELETE FROM nornenia.ip_tenants WHERE id = @v", tenant);
             }
         }
 

@@ -208,7 +208,7 @@ namespace Nornenia.ADSynchronization
                                 continue;
                             }
 
-                            workplace.server.usermodule.ADSynchronisation.CustomPrincipalColumns item = new workplace.server.usermodule.ADSynchronisation.CustomPrincipalColumns(adEntryName, ldapName, activeDirectoryValueType, columnInfo);
+                            workplace.server.usermodule.ADSynchronisation.CustomPrincipalColumns item = new workplace.server.usermodule.ADSynchronisation.CustomPrincipalColumns(adEntryName, activeDirectoryValueType, ldapName, columnInfo);
                             list.Add(item);
                         }
                     }

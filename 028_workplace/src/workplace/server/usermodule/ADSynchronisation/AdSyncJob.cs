@@ -232,7 +232,7 @@ namespace workplace.server.usermodule.ADSynchronisation
                             var elapsed = syncGroupStop.Elapsed;
                             jobExecuter.LogError(JobDesc.JobId, ErrorCount, Processed, string.Empty,
                                 "Update User:{0}", string.Format("User:{0} updated:{1} imported:{2} removed:{3} delFailed:{4} duration:{5}min {6}sec",
-                                group.SamAccountName, Imported, Updated, RemovedFromGroup, UpdateFailed, (int)syncGroupStop.Elapsed.TotalMinutes, elapsed.Seconds));
+                                group.SamAccountName, Updated, Imported, RemovedFromGroup, UpdateFailed, (int)syncGroupStop.Elapsed.TotalMinutes, elapsed.Seconds));
                         }
                         catch (Exception exx)
                         {

@@ -1736,7 +1736,7 @@ namespace workplace.server.usermodule.ADSynchronisation
             {
                 // GROUP_ID is created with the placeholder 0 and rebound per auto-import group; a
                 // user in several such groups is returned once per group.
-                cmd.CommandText = $"select USER_ID, USER_NAME, GUID, LDAPPATH, DOWNLEVEL_LOGON_NAME, DELETED, TENANT_ID from {DB_NAME}USERGROUPREF join {DB_NAME}USERREFERENCE on {DB_NAME}USERGROUPREF.USER_ID={DB_NAME}USERREFERENCE.USER_Id where GROUP_ID={cmd.AddParameterIn(DataAccess.TabNorneniaGroupref.GROUP_ID, 0)}";
+                cmd.CommandText = $"select {DB_NAME}USERGROUPREF.USER_ID, USER_NAME, GUID, LDAPPATH, DOWNLEVEL_LOGON_NAME, DELETED, TENANT_ID from {DB_NAME}USERGROUPREF join {DB_NAME}USERREFERENCE on {DB_NAME}USERGROUPREF.USER_ID={DB_NAME}USERREFERENCE.USER_Id where GROUP_ID={cmd.AddParameterIn(DataAccess.TabNorneniaGroupref.GROUP_ID, 0)}";
                 foreach (CachedPrincipal group in tmp)
                 {
                     cmd.SetParamValue(0, group.NorneniaId);
@@ -1769,7 +1769,7 @@ namespace workplace.server.usermodule.ADSynchronisation
             using (NorneniaDBCommand cmd = dbConn.CreateCommand(tran))
             {
                 cmd.CommandText = string.Format(
-                    "select USER_ID, USER_NAME, GUID, LDAPPATH, DOWNLEVEL_LOGON_NAME, DELETED, TENANT_ID from {0}USERGROUPREF join {0}USERREFERENCE on {0}USERGROUPREF.USER_ID={0}USERREFERENCE.USER_Id "
+                    "select {0}USERGROUPREF.USER_ID, USER_NAME, GUID, LDAPPATH, DOWNLEVEL_LOGON_NAME, DELETED, TENANT_ID from {0}USERGROUPREF join {0}USERREFERENCE on {0}USERGROUPREF.USER_ID={0}USERREFERENCE.USER_Id "
                     + "where GROUP_ID IN (select GROUP_ID from {0}GROUPREFERENCE where GUID = {2}){1}",
                     DB_NAME,
                     recursive ? "" : " and MEMBERLEVEL = 1",
