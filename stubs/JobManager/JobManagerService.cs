@@ -1,7 +1,7 @@
 // Stand-in for the NORNENIA job-manager service (another program that schedules and runs jobs).
 // It keeps the jobs, their status, counters and log in memory, creates each job from its
-// AssemblyQualifiedName (JobDescription.JobClass, looked up in AppBase when not loaded), calls Init
-// once and Run on its schedules or on request, and serves the WCF contract IJobManager (see
+// AssemblyQualifiedName (JobDescription.JobClass, looked up in AppBase when not loaded, and the assemblies
+// it needs with it), calls Init once and Run on its schedules or on request, and serves the WCF contract IJobManager (see
 // JobManagerHost) as well as IJobManagerForJob for the jobs it runs.
 using System;
 using System.Collections.Generic;
@@ -443,6 +443,23 @@ namespace Nornenia.JobManager.Stub
 
         #region helpers
 
+        /// <summary>The AppBase folders of the jobs loaded from there: their other assemblies are looked up there too.</summary>
+        private static readonly HashSet<string> AppBases = CreateAppBases();
+
+        private static HashSet<string> CreateAppBases()
+        {
+            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
+            {
+                string file = new AssemblyName(e.Name).Name + ".dll";
+                lock (AppBases)
+                    foreach (string dir in AppBases)
+                        if (File.Exists(Path.Combine(dir, file)))
+                            return Assembly.LoadFrom(Path.Combine(dir, file));
+                return null;
+            };
+            return new HashSet<string>(StringComparer.Ordinal);
+        }
+
         /// <summary>The job class named by an AssemblyQualifiedName, loaded from <paramref name="appBase"/> when not found.</summary>
         public static Type ResolveJobClass(string jobClass, string appBase)
         {
@@ -456,7 +473,11 @@ namespace Nornenia.JobManager.Stub
                 string assemblyName = new AssemblyName(jobClass.Substring(comma + 1).Trim()).Name;
                 string path = Path.Combine(appBase, assemblyName + ".dll");
                 if (File.Exists(path))
+                {
+                    lock (AppBases)
+                        AppBases.Add(appBase);
                     type = Assembly.LoadFrom(path).GetType(jobClass.Substring(0, comma).Trim(), false);
+                }
             }
             if (type == null)
                 throw new ArgumentException("Job class not found: " + jobClass, nameof(jobClass));
