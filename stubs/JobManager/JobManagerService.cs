@@ -1,8 +1,8 @@
 // Stand-in for the NORNENIA job-manager service (another program that schedules and runs jobs).
 // It keeps the jobs, their status, counters and log in memory, creates each job from its
 // AssemblyQualifiedName (JobDescription.JobClass, looked up in AppBase when not loaded, and the assemblies
-// it needs with it), calls Init once and Run on its schedules or on request, and serves the WCF contract IJobManager (see
-// JobManagerHost) as well as IJobManagerForJob for the jobs it runs.
+// it needs with it), calls Init once and Run on its schedules or on request, and serves the WCF contract
+// IJobManager (see JobManagerHost) as well as IJobManagerForJob for the jobs it runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -444,20 +444,21 @@ namespace Nornenia.JobManager.Stub
         #region helpers
 
         /// <summary>The AppBase folders of the jobs loaded from there: their other assemblies are looked up there too.</summary>
-        private static readonly HashSet<string> AppBases = CreateAppBases();
+        private static readonly HashSet<string> AppBases = new HashSet<string>(StringComparer.Ordinal);
 
-        private static HashSet<string> CreateAppBases()
+        static JobManagerService()
         {
-            AppDomain.CurrentDomain.AssemblyResolve += (sender, e) =>
-            {
-                string file = new AssemblyName(e.Name).Name + ".dll";
-                lock (AppBases)
-                    foreach (string dir in AppBases)
-                        if (File.Exists(Path.Combine(dir, file)))
-                            return Assembly.LoadFrom(Path.Combine(dir, file));
-                return null;
-            };
-            return new HashSet<string>(StringComparer.Ordinal);
+            AppDomain.CurrentDomain.AssemblyResolve += LoadFromAppBases;
+        }
+
+        private static Assembly LoadFromAppBases(object sender, ResolveEventArgs e)
+        {
+            string file = new AssemblyName(e.Name).Name + ".dll";
+            lock (AppBases)
+                foreach (string path in AppBases.Select(dir => Path.Combine(dir, file)))
+                    if (File.Exists(path))
+                        return Assembly.LoadFrom(path);
+            return null;
         }
 
         /// <summary>The job class named by an AssemblyQualifiedName, loaded from <paramref name="appBase"/> when not found.</summary>
