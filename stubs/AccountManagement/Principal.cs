@@ -79,12 +79,10 @@ namespace System.DirectoryServices.AccountManagement
                     yield return v.ToString();
         }
 
-        /// <summary>A fresh entry on each call, bound with the context's credentials; the context's Dispose closes it.</summary>
+        /// <summary>A fresh entry on each call, bound with the context's credentials.</summary>
         public object GetUnderlyingObject()
         {
-            DirectoryEntry de = Context.Entry(DistinguishedName);
-            Context.HandedOut.Add(de);
-            return de;
+            return Context.Entry(DistinguishedName);
         }
 
         /// <summary>The groups in the given context that list this principal as a direct member.</summary>

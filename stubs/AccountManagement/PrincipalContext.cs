@@ -100,7 +100,21 @@ namespace System.DirectoryServices.AccountManagement
 
         private DirectoryEntry Entry(string dn, string user, string pass)
         {
-            return new DirectoryEntry("LDAP://" + Name + "/" + dn, user, pass, AuthenticationTypes.None);
+            return KeepOpen(new DirectoryEntry("LDAP://" + Name + "/" + dn, user, pass, AuthenticationTypes.None));
+        }
+
+        /// <summary>
+        /// The entries and searchers this stand-in opens stay referenced, and their connections open, for the life of
+        /// the process: Mono's LDAP client ends the process when a connection is closed (Dispose) or finalized while
+        /// its reader thread still reads (ObjectDisposedException or NullReferenceException on that thread).
+        /// </summary>
+        private static readonly List<IDisposable> KeptOpen = new List<IDisposable>();
+
+        private static T KeepOpen<T>(T opened) where T : IDisposable
+        {
+            lock (KeptOpen)
+                KeptOpen.Add(opened);
+            return opened;
         }
 
         internal static string DnOf(SearchResult result)
@@ -122,11 +136,8 @@ namespace System.DirectoryServices.AccountManagement
             var list = new List<SearchResult>();
             try
             {
-                using (var searcher = new DirectorySearcher(root, filter, LoadedAttributes, scope))
-                {
-                    foreach (SearchResult r in searcher.FindAll())
-                        list.Add(r);
-                }
+                foreach (SearchResult r in KeepOpen(new DirectorySearcher(root, filter, LoadedAttributes, scope)).FindAll())
+                    list.Add(r);
             }
             catch (DirectoryServicesCOMException)
             {
@@ -156,17 +167,8 @@ namespace System.DirectoryServices.AccountManagement
             return found.Count == 0 ? null : found[0];
         }
 
-        /// <summary>
-        /// Entries handed out by Principal.GetUnderlyingObject. Their callers (028's AdAccess) do not dispose them, and
-        /// Mono's LDAP connection, left open to its finalizer, fails there and ends the process: Dispose closes them.
-        /// </summary>
-        internal readonly List<DirectoryEntry> HandedOut = new List<DirectoryEntry>();
-
         public void Dispose()
         {
-            foreach (DirectoryEntry de in HandedOut)
-                de.Close();
-            HandedOut.Clear();
         }
     }
 }
