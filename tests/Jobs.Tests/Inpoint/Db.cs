@@ -2,6 +2,10 @@ using System;
 using System.Collections.Generic;
 using Nornenia.Archive.Jobs;
 using Npgsql;
+using Xunit;
+
+// The tests that start the job-manager stand-in or run jobs read the configuration while others do; Mono's configuration reader is not thread-safe.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace Jobs.Tests.Inpoint
 {
