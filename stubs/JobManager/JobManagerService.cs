@@ -467,6 +467,10 @@ namespace Nornenia.JobManager.Stub
             if (string.IsNullOrWhiteSpace(jobClass))
                 throw new ArgumentException("The job has no job class.", nameof(jobClass));
 
+            // The job's assembly may already be loaded from another job's AppBase: its other assemblies are looked up here too.
+            if (!string.IsNullOrEmpty(appBase))
+                lock (AppBases)
+                    AppBases.Add(appBase);
             Type type = Type.GetType(jobClass, false);
             int comma = jobClass.IndexOf(',');
             if (type == null && comma > 0 && !string.IsNullOrEmpty(appBase))
@@ -474,11 +478,7 @@ namespace Nornenia.JobManager.Stub
                 string assemblyName = new AssemblyName(jobClass.Substring(comma + 1).Trim()).Name;
                 string path = Path.Combine(appBase, assemblyName + ".dll");
                 if (File.Exists(path))
-                {
-                    lock (AppBases)
-                        AppBases.Add(appBase);
                     type = Assembly.LoadFrom(path).GetType(jobClass.Substring(0, comma).Trim(), false);
-                }
             }
             if (type == null)
                 throw new ArgumentException("Job class not found: " + jobClass, nameof(jobClass));
