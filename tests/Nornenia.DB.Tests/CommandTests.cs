@@ -165,7 +165,6 @@ namespace Nornenia.DB.Tests
             using (var con = Db.Connect())
                 Assert.Equal(1, Count(con, "NAME = 'kept'") + Count(con, "NAME = 'rolled back'"));
         }
-    
 
         [Fact]
         public void SqlServerBracketsAndThreeDotProcedureNamesReachPostgreSqlAsPlainNames()
