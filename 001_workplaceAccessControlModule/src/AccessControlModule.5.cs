@@ -436,7 +436,7 @@ namespace workplace.AccessControlModule
                                         string sql = string.Format(@"
                                     SELECT {0}
                                     FROM {1}.{2} HPP_TABLE
-                                    WHERE USER_ID = {3}
+                                    WHERE (USER_ID = {3}
                                         ",
                                             selectId, //0
                                             r.owner, //1
@@ -463,7 +463,7 @@ namespace workplace.AccessControlModule
 
                                         }
                                         sql += string.Format(@"
-                                    OR right_id = {0}
+                                    ) AND right_id = {0}
 
                                     ", cmd.AddParameterIn("READ_RIGHT_ID", DbType.Int32, aclRightTypeId)//0
                                                     );
