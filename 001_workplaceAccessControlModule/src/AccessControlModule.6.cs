@@ -251,6 +251,11 @@ namespace workplace.AccessControlModule
                 updateUpperRangeCheck.AddConditionEqual(Scripts.Constants.RepositoryRightIdParameter, DbType.Int32, 3);
                 updateUpperRangeCheck.AddSet(Scripts.Constants.RuleOrderParameter, 0);
 
+                // Every volume rule of the repository is first set to Length + 1, for example 4
+                // for three rules.
+                updateUpperRangeCheck.SetParamValue(Scripts.Constants.RuleOrderParameter, ruleIdsInOrder.Length + 1);
+                updateUpperRangeCheck.Execute();
+
                 // Rule orders are one-based in the given sequence: for ids {7, 3, 9}, rule 7 gets
                 // 1, rule 3 gets 2 and rule 9 gets 3.
                 for (int i = 0; i < ruleIdsInOrder.Length; i++)
@@ -267,13 +272,6 @@ namespace workplace.AccessControlModule
                     }
                 }
 
-                if (hasChanges)
-                {
-                    // Every volume rule of the repository is then set to Length + 1, for example 4
-                    // for three rules.
-                    updateUpperRangeCheck.SetParamValue(Scripts.Constants.RuleOrderParameter, ruleIdsInOrder.Length + 1);
-                    int affectedRows = updateUpperRangeCheck.Execute();
-                }
                 // The commit takes effect only when this call owns the connection; with a shared
                 // transaction the caller decides.
                 dbcontext.Commit();
