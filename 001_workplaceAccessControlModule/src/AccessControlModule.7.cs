@@ -222,8 +222,8 @@ namespace workplace.AccessControlModule
                localConnection = connection;
             }
 
-            // If a connection is given but no transaction, a new transaction is begun on it but
-            // never committed or disposed here.
+            // If a connection is given but no transaction, a new transaction is begun on it and
+            // committed and disposed here.
             if (transaction == null)
             {
                localTransaction = localConnection.BeginTransaction();
@@ -244,9 +244,8 @@ namespace workplace.AccessControlModule
                ruleIdNew = Convert.ToInt32(ins.AutoKeyValue);
             }
 
-            // Commit depends on connection, not on transaction. A transaction passed in with a
-            // null connection is therefore committed and disposed here.
-            if (connection == null)
+            // A transaction passed in with a null connection is also committed and disposed here.
+            if (connection == null || transaction == null)
             {
                localTransaction.Commit();
             }
@@ -255,14 +254,19 @@ namespace workplace.AccessControlModule
          }
          finally
          {
-            // Local resources are disposed only when no connection was supplied, matching the
-            // ownership rule above.
+            // Local resources are disposed when no connection was supplied, and a transaction
+            // begun here is disposed as well.
             if (connection == null)
             {
                localTransaction.Dispose();
                localTransaction = null;
                localConnection.Dispose();
                localConnection = null;
+            }
+            else if (transaction == null && localTransaction != null)
+            {
+               localTransaction.Dispose();
+               localTransaction = null;
             }
          }
       }
@@ -405,8 +409,11 @@ namespace workplace.AccessControlModule
                            // countfound is filled with the parameter's rule type as a number.
                            insertCommand.SetParamValue("countfound", (int)param.RuleParamType);
                            // Only one token column is set per value. A string goes to texttoken, a
-                           // DateTime to datetimetoken, and anything else to integertoken. Values
-                           // from an earlier pass are not reset.
+                           // DateTime to datetimetoken, and anything else to integertoken. The
+                           // other token columns are reset to null.
+                           insertCommand.SetParamValue("texttoken", null);
+                           insertCommand.SetParamValue("datetimetoken", null);
+                           insertCommand.SetParamValue("integertoken", null);
                            if (param.Values is string)
                            {
                               insertCommand.SetParamValue("texttoken", param.Values);
@@ -482,13 +489,13 @@ namespace workplace.AccessControlModule
                delCommand.Execute();
 
                // Check if this was the last (first) rule, we have to handle ACLs carefully when adding and removing rules:
-               var rules = RepositoryGetSecurityRules(false, uri, null, 0, connection, transaction);
+               var rules = RepositoryGetSecurityRules(false, uri, null, 0, context.Connection, context.Transaction);
                if (rules != null && rules.Count == 1)
                {
                   var rule = rules.FirstOrDefault(r => r.RuleType != SecurityRuleType.ANY);
                   if (rule != null)
                   {
-                     RepositoryDeleteItemSecurityRule(uri, rule.RuleId, connection, transaction);
+                     RepositoryDeleteItemSecurityRule(uri, rule.RuleId, context.Connection, context.Transaction);
                   }
                }
 
@@ -541,7 +548,7 @@ namespace workplace.AccessControlModule
                delCommand.Execute();
             }
 
-            if (connection == null)
+            if (connection == null || transaction == null)
             {
                localTransaction.Commit();
             }
@@ -559,6 +566,11 @@ namespace workplace.AccessControlModule
                localTransaction = null;
                localConnection.Dispose();
                localConnection = null;
+            }
+            else if (transaction == null && localTransaction != null)
+            {
+               localTransaction.Dispose();
+               localTransaction = null;
             }
          }
       }
@@ -600,7 +612,7 @@ namespace workplace.AccessControlModule
                command.Execute();
             }
 
-            if (connection == null)
+            if (connection == null || transaction == null)
             {
                localTransaction.Commit();
             }
@@ -616,6 +628,11 @@ namespace workplace.AccessControlModule
                localTransaction = null;
                localConnection.Dispose();
                localConnection = null;
+            }
+            else if (transaction == null && localTransaction != null)
+            {
+               localTransaction.Dispose();
+               localTransaction = null;
             }
          }
       }
@@ -655,7 +672,7 @@ namespace workplace.AccessControlModule
                command.Execute();
             }
 
-            if (connection == null)
+            if (connection == null || transaction == null)
             {
                localTransaction.Commit();
             }
@@ -671,6 +688,11 @@ namespace workplace.AccessControlModule
                localTransaction = null;
                localConnection.Dispose();
                localConnection = null;
+            }
+            else if (transaction == null && localTransaction != null)
+            {
+               localTransaction.Dispose();
+               localTransaction = null;
             }
          }
       }
