@@ -179,7 +179,7 @@ namespace workplace.AccessControlModule
             {
                 // Folders under the same parent that still use another ACL block the delete as
                 // well.
-                s.FormatCommandText(@"SELECT OtherFolders.{0}.ACLId from {0} OtherFolders WHERE OtherFolders.prsParentId=:parentId AND OtherFolders.ACLId NOT IN (SELECT ChildFolders.{1} FROM ({0} ChildFolders WHERE ChildFolders.prsParentId=:parentId))", wpcommon.ConfigurationFileManager.NorneniaDbSchema, currentInClause, parameterName);
+                s.FormatCommandText(@"SELECT OtherFolders.ACLId from {0} OtherFolders WHERE OtherFolders.prsParentId=:parentId AND OtherFolders.ACLId NOT IN (SELECT ChildFolders.{1} FROM ({0} ChildFolders WHERE ChildFolders.prsParentId=:parentId))", currentInClause, parameterName);
                 var aclId = s.ExecuteScalar();
                 if (aclId != null && aclId != DBNull.Value)
                 {
@@ -315,7 +315,7 @@ namespace workplace.AccessControlModule
                 // only update attribute model on sites with new data model
                 using (var cmd = connection.CreateCommand(transaction))
                 {
-                    cmd.CommandText = string.Format("exec {0}.NorneniaReevaluateDocuments_{1}_ByUri", repository.owner, repository.GetSiteTableNamePrefix());
+                    cmd.CommandText = string.Format("{0}.NorneniaReevaluateDocuments_{1}_ByUri", repository.owner, repository.GetSiteTableNamePrefix());
                     cmd.CommandType = CommandType.StoredProcedure;
                     var objectId = cmd.AddParameterIn(_dataaccess.id, DbType.Int32, Convert.ToInt32(uri.FirstPrimaryKeyAsString));
                     int returnValue = cmd.ExecuteNonQuery();
