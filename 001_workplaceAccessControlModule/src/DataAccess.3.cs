@@ -173,8 +173,8 @@ namespace workplace.AccessControlModule
         {
             string sAclEntityTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entity";
 
-            // ACL_ID -1 selects the object's default row, with no user or group join. The query
-            // uses @ syntax on every database type, so Oracle gets an @ placeholder too.
+            // ACL_ID -1 selects the object's default row, with no user or group join. Oracle
+            // gets a : placeholder, every other database type an @ placeholder.
             string szSQL = "SELECT" +
                 " a.READ_RIGHT," +
                 " a.WRITE_RIGHT," +
@@ -183,7 +183,7 @@ namespace workplace.AccessControlModule
                 " a.DELETE_RIGHT" +
                 " FROM " + sAclEntityTable + " a WHERE" +
                 " a.ACL_ID = -1" +
-                " AND a.OBJECT_ID = @OBJECT_ID";
+                " AND a.OBJECT_ID = " + (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle() ? ":OBJECT_ID" : "@OBJECT_ID");
 
             NorneniaDBCommand command = _connection.CreateCommand();
             command.CommandType = CommandType.Text;
@@ -377,8 +377,8 @@ namespace workplace.AccessControlModule
             }
             else if (userId != -1)
             {
-                // The same clause is put into two OR branches of the final query, so it limits
-                // both of them.
+                // The same clause is put into every OR branch of the final query, so it limits
+                // each of them.
                 privateClause = " AND ((PRIVATE = 'Y' AND CREATED_BY = " + userId.ToString() + ") OR PRIVATE = 'N')";
             }
 
@@ -393,14 +393,15 @@ namespace workplace.AccessControlModule
 
             command.CommandType = CommandType.Text;
             // The OR branches are not grouped, so AND binds tighter: each filter applies only to
-            // the branch it is joined to. szNamePrefix joins the nornenia_acl_index branch,
+            // the branch it is joined to. szNamePrefix, privateClause, aclTypeClause and
+            // sharedClause join the nornenia_acl_index branch,
             // privateClause, aclTypeClause and sharedClause join the ACL_ID = -1 branch, and the
             // last group joins the CREATED_BY branch. Changing the order of these pieces changes
             // which rows match.
             command.CommandText = "SELECT ACL_ID, NAME, ACLTYPE, PRIVATE" +
                 " FROM " + c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_ref" +
                 " WHERE (ACL_ID IN (SELECT distinct ACL_ID FROM " + c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_index)" +
-                szNamePrefix +
+                szNamePrefix + privateClause + aclTypeClause + sharedClause +
                 " OR ACL_ID = -1" +
                 privateClause + aclTypeClause + sharedClause +
                 " OR CREATED_BY = " + c718eb9fdcfa0fc1825274648ef7bc853 + "pamsa.context$getLogin()" +
@@ -485,7 +486,7 @@ namespace workplace.AccessControlModule
             command.CommandText = "SELECT count(ACL_ID)" +
                 " FROM " + c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_ref" +
                 " WHERE (ACL_ID IN (SELECT distinct ACL_ID FROM " + c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_index)" +
-                szNamePrefix +
+                szNamePrefix + privateClause + aclTypeClause + sharedClause +
                 " OR ACL_ID = -1" +
                 privateClause + aclTypeClause + sharedClause +
                 " OR CREATED_BY = " + c718eb9fdcfa0fc1825274648ef7bc853 + "pamsa.context$getLogin()" +
