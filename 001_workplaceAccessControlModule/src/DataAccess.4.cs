@@ -157,7 +157,7 @@ namespace workplace.AccessControlModule
 						           and acl.[CTLevel] in ({0})
                             )
                         )
-                        ", cmd.AddParameterInValue("ctLevel", ct_levels));
+                        ", string.Join(",", ct_levels.Split(',').Select((lvl, i) => cmd.AddParameterInValue("ctLevel" + i, lvl.Trim()))));
                 }
 
                 //filter visible entries
