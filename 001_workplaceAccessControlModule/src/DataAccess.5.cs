@@ -193,8 +193,8 @@ namespace workplace.AccessControlModule
             {
                 using (IDataReader reader = con.ExecuteSelect(null,
                     string.Format(
-    "SELECT acl.*, rref.* FROM {0}wflacl acl left outer join wflaclrightref rref on acl.id = rref.wflaclid ",
-    ConfigurationFileManager.NorneniaDbSchema)))
+    "SELECT acl.*, rref.* FROM {0}wflacl acl left outer join wflaclrightref rref on acl.id = rref.wflaclid ORDER BY acl.id, rref.{1}, rref.{2}",
+    ConfigurationFileManager.NorneniaDbSchema, c06d203d4fe47c029e09a55f7189167f6.c79ab03df286d2064b02707e11ef094c0, c06d203d4fe47c029e09a55f7189167f6.cc1e600f825a3826a09f7ddf888971384)))
                 {
                     result = ReadAcls(reader);
                 }
@@ -273,7 +273,7 @@ namespace workplace.AccessControlModule
                     // instead, so the value is never left unset.
                     acl.objTypeOrModuleId = reader.IsDBNull(reader.GetOrdinal(c06d203d4fe47c029e09a55f7189167f6.cc471d9831c3af732b880ce8b334d9ea7)) ? Convert.ToInt32(reader[c06d203d4fe47c029e09a55f7189167f6.c81acc84660c225ccdd7a779ab1cf64e9]) : Convert.ToInt32(reader[c06d203d4fe47c029e09a55f7189167f6.cc471d9831c3af732b880ce8b334d9ea7]);
                     // This uses the same fallback pattern for the description.
-                    acl.objTypeOrModuleDescription = reader.IsDBNull(reader.GetOrdinal(c06d203d4fe47c029e09a55f7189167f6.c16377c3b0fba74a7098fc11696315112)) ? Convert.ToString(reader[c06d203d4fe47c029e09a55f7189167f6.c81407fcf79b73e1165fe929f7596c9ag]) : Convert.ToString(reader[c06d203d4fe47c029e09a55f7189167f6.c16377c3b0fba74a7098fc11696315112]);
+                    acl.objTypeOrModuleDescription = reader.IsDBNull(reader.GetOrdinal(c06d203d4fe47c029e09a55f7189167f6.c16377c3b0fba74a7098fc11696315112)) ? Convert.ToString(reader[c06d203d4fe47c029e09a55f7189167f6.c81407fcf79b73e1165fe929f7596c9af]) : Convert.ToString(reader[c06d203d4fe47c029e09a55f7189167f6.c16377c3b0fba74a7098fc11696315112]);
                     acl.isPrivate = Convert.ToBoolean(reader[c06d203d4fe47c029e09a55f7189167f6.cc43829be3a710ec2da7034ea03d7763d]);
                     // A null creator or modifier becomes 1, not 0.
                     acl.createdBy = reader.IsDBNull(reader.GetOrdinal(c06d203d4fe47c029e09a55f7189167f6.cf46fbef4c789941b27c0a24b4be144af)) ? 1 : Convert.ToInt32(reader[c06d203d4fe47c029e09a55f7189167f6.cf46fbef4c789941b27c0a24b4be144af]);

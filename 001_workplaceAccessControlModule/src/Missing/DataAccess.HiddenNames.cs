@@ -31,7 +31,6 @@ namespace workplace.AccessControlModule
             public static string c79ab03df286d2064b02707e11ef094c0 { get { return Get("c79ab03df286d2064b02707e11ef094c0"); } }
             public static string c7d0ed249c639e3438ac25c6a11804545 { get { return Get("c7d0ed249c639e3438ac25c6a11804545"); } }
             public static string c81407fcf79b73e1165fe929f7596c9af { get { return Get("c81407fcf79b73e1165fe929f7596c9af"); } }
-            public static string c81407fcf79b73e1165fe929f7596c9ag { get { return Get("c81407fcf79b73e1165fe929f7596c9ag"); } }
             public static string c81acc84660c225ccdd7a779ab1cf64e9 { get { return Get("c81acc84660c225ccdd7a779ab1cf64e9"); } }
             public static string c85e3aba5ad927832a04a1798f931bc4e { get { return Get("c85e3aba5ad927832a04a1798f931bc4e"); } }
             public static string c8f4bb4cf76b8f49cc7bfbb8d99650572 { get { return Get("c8f4bb4cf76b8f49cc7bfbb8d99650572"); } }
