@@ -52,13 +52,15 @@ namespace workplace.AccessControlModule
                                 }
                                 else 
                                 {
-                                    // AddSet and AddConditionEqual are called on the same update
-                                    // command on every pass through this branch. Later passes
-                                    // therefore add further set and condition entries to the one
-                                    // created above the loops.
-                                    cmdUpdateAclMember.AddSet(Resources._allowed, DbType.Int32, ur.Allowed);
-                                    cmdUpdateAclMember.AddConditionEqual(Resources._rule_acl_rights, DbType.Int32, objectRightID);
-                                    cmdUpdateAclMember.Execute();
+                                    // A separate update command is created on every pass through
+                                    // this branch, so each one carries only its own set and
+                                    // condition entries.
+                                    using (DBCommandBuilderLogger.Update cmdUpdateAclRight = con.CreateUpdateLogger(trans, string.Format(Resources._dbaccess__acl_members___0, aclsSchema)))
+                                    {
+                                        cmdUpdateAclRight.AddSet(Resources._allowed, DbType.Int32, ur.Allowed);
+                                        cmdUpdateAclRight.AddConditionEqual(Resources._rule_acl_rights, DbType.Int32, objectRightID);
+                                        cmdUpdateAclRight.Execute();
+                                    }
                                 }  
 
                             }
@@ -214,7 +216,7 @@ namespace workplace.AccessControlModule
 
                 // A group id of 0 from the name lookup lets the update go ahead. When a row does
                 // come back, the save is refused if its module internal id differs from this
-                // ACL's. If it matches, nothing is written.
+                // ACL's. If it matches, the update goes ahead.
                 if (totalModIntId == 0)
                 {
                     UpdateACL(currentUser, con, trans, aclsSchema, acl);
@@ -225,6 +227,7 @@ namespace workplace.AccessControlModule
                     {
                         throw new Exception(string.Format(Resources._exceptions_acl_Already_exist_in_the_system, acl.aclName));
                     }
+                    UpdateACL(currentUser, con, trans, aclsSchema, acl);
                 }
             }
         }
