@@ -484,9 +484,9 @@ namespace workplace.AccessControlModule
         public NorneniaDBCommand CmdGetAccessControlListRead(NorneniaDBConnection dbConn, int aclId)
         {
             NorneniaDBCommand cmd = dbConn.CreateCommand(null);
-            // The ACL table is listed in FROM without an alias and without a join condition, so
-            // each matching row is repeated once for every row of that table.
-            cmd.FormatCommandText("SELECT b.GROUP_ID,a.RIGHT_ID FROM {0}, {1} a, {2} b WHERE {3} = a.acl_id AND  (a.RIGHT_ID = {4}  or  a.RIGHT_ID = {5})",
+            // The ACL table and the right table are joined to the rights rows on their keys, so
+            // each matching rights row is returned once, with the ACL's tenant.
+            cmd.FormatCommandText("SELECT a.USER_ID,a.GROUP_ID,a.RIGHT_ID,ACL.TENANT_ID FROM {0} ACL, {1} a, {2} b WHERE {3} = a.acl_id AND ACL.ACL_ID = a.ACL_ID AND b.RIGHT_ID = a.RIGHT_ID AND  (a.RIGHT_ID = {4}  or  a.RIGHT_ID = {5})",
                 norneniaAclref.TableName,
                 c6322a0e8ea34a2cc6d527f0f4f6d574d.TableName,
                 c2f048a7da56d669ff211f2e64d749105.TableName,
