@@ -234,7 +234,7 @@ namespace workplace.AccessControlModule
 				.Replace("{NORNENIA_ACLSCHEMA}", ConfigurationFileManager.NorneniaDbSchema)
 				.Replace("{fullTableName}", fullTableName)
 				.Replace("{fkColumnName}", fkColumnName)
-				.Replace("{urlToBeReplaced}", uri.ShortRootUrl)
+				.Replace("{urlToBeReplaced}", uri.ShortRootUrl?.Replace("'", "''"))
 				;
 
 			// The scripts already carry their own parameter prefixes, so the command must not add
@@ -277,7 +277,7 @@ namespace workplace.AccessControlModule
 				.Replace("{fullDescTableDocument}", level.DocumentLevel.Repository.fullTableName)
 				.Replace("{batchSize}", batchSize.ToString())
 				.Replace("{fkColumnName}", level.Repository.FirstPrimaryKey.ColumnName)
-				.Replace("{urlToBeReplaced}", uri.ShortRootUrl)
+				.Replace("{urlToBeReplaced}", uri.ShortRootUrl?.Replace("'", "''"))
 				;
 
 			cmd.AutoParamPrefix = false;
@@ -319,7 +319,7 @@ namespace workplace.AccessControlModule
 				// pass removes rows whose Y_TEC_ID is no longer under the folder and adds the
 				// missing ones; the next check sees the INSERT's row count, so the loop runs until
 				// nothing new is inserted.
-				cmd.CommandText = "UPDATE " + folderLevel.Repository.fullTableName + " SET " + folderLevel.Repository.FirstPrimaryKey.ColumnName + " = " + fkColumnName +
+				cmd.CommandText = "UPDATE " + folderLevel.Repository.fullTableName + " SET " + folderLevel.Repository.FirstPrimaryKey.ColumnName + " = " + fkColumnName + " WHERE " + folderLevel.Repository.FirstPrimaryKey.ColumnName + " = " + fkColumnName +
 						@"
 WHILE(1 = 1)
 BEGIN
@@ -338,7 +338,7 @@ SET @execCount = 1";
 			{   // ORACLE
 				// Oracle has no @@ROWCOUNT loop here: the three statements each run once and
 				// execCount is never set.
-				cmd.CommandText = "UPDATE " + folderLevel.Repository.fullTableName + " SET " + folderLevel.Repository.FirstPrimaryKey.ColumnName + " = " + fkColumnName +
+				cmd.CommandText = "UPDATE " + folderLevel.Repository.fullTableName + " SET " + folderLevel.Repository.FirstPrimaryKey.ColumnName + " = " + fkColumnName + " WHERE " + folderLevel.Repository.FirstPrimaryKey.ColumnName + " = " + fkColumnName +
 						@";
 
 -- remove deleted childs
