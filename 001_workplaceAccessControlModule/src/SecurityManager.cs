@@ -236,6 +236,10 @@ namespace workplace.AccessControlModule
                         {
                             itemUri = docUriOrLink;
                         }
+                        else
+                        {
+                            return false;
+                        }
                     }
                 }
                 // allow create in desk for tenant user
