@@ -30,7 +30,7 @@ namespace workplace
                 }
 
                 // Values are captured here, before the order and Html_id adjustments further down.
-                // Those later changes are not part of this dictionary.
+                // Those entries are refreshed after the adjustments, before the insert is built.
                 Dictionary<string, object> changedValues = new Dictionary<string, object>();
                 if (string.IsNullOrEmpty(customAction.Title))
                 {
@@ -107,12 +107,15 @@ namespace workplace
                 List<int> lTenants = new List<int>();
                 lTenants.Add(customAction.TenantId);
 
-                // The GUID returned by localization is written back to the action only.
-                // changedValues already holds the earlier GUID.
+                // The GUID returned by localization is written back to the action and to
+                // changedValues.
                 if (ConfigurationFileManager.CustomLocalization)
+                {
                     customAction.GUID =
                         LocalizationUtilityDB.SaveLocalization(dbconnect, transaction, customAction.GUID,
                             customAction.Title);
+                    changedValues[Constants.CustomActions_GUID] = customAction.GUID <= 0 ? (object)DBNull.Value : customAction.GUID;
+                }
 
 
                 // Silent callers skip ordering, duplicate detection and the commit. They pass
@@ -202,6 +205,10 @@ namespace workplace
 
                 }
                 
+                changedValues[Constants.CustomActions_MenuItemOrder] = customAction.MenuItemOrder;
+                changedValues[Constants.CustomActions_TBButtonOrder] = customAction.TbButtonOrder;
+                changedValues[Constants.CustomActions_Html_id] = customAction.Html_id;
+
                 // A logging connection produces a logged insert. Any other connection falls back
                 // to the plain insert.
                 DBConnectionLogger dbContext = dbconnect as DBConnectionLogger;
