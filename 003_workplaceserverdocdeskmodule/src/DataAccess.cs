@@ -239,6 +239,8 @@ namespace workplace.server.docdeskmodule
             NorneniaDBCommand myCommand = conn.CreateCommand();
             myCommand.CommandType = CommandType.Text;
 
+            string v_aclId = myCommand.AddParameterInType(s_acl_id, DbType.Int32);
+
             myCommand.CommandText =
 @"SELECT 
 P_ID
@@ -247,9 +249,7 @@ P_ID
 ,ACL_INSTANCE_ID
 FROM " + this._tblPools + @"
 WHERE
-ACL_INSTANCE_ID=:" + s_acl_id;
-
-            string v_aclId = myCommand.AddParameterInType(s_acl_id, DbType.Int32);
+ACL_INSTANCE_ID=" + v_aclId;
 
             return myCommand;
         }
