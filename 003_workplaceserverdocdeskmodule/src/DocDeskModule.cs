@@ -78,7 +78,7 @@ namespace workplace.server.docdeskmodule
 
             try 
             {
-                string localization_location = "Workplace,Server,DocDeskModule";
+                string localization_location = "DocDeskModule.Resources.Strings";
                 rm = new ResourceManager(localization_location, System.Reflection.Assembly.GetAssembly(GetType()));
                 string test = rm.GetString("DESK_DESCR");
                 } catch (Exception ex) { string a = ex.Message; }
@@ -278,7 +278,7 @@ namespace workplace.server.docdeskmodule
                     }
                     else if (_dataAccess.TypeOfDb.IsOracle())
                     {
-                        command.CommandText = String.Format("SELECT \"ID\" FROM \"pamrecentdocs\" WHERE \"LINKITEMTYPE\" = 1 AND \"NAME\" = {0} AND ROWNUM <= 1", command.AddParameterIn("p_Name", DbType.String, in_sEID));
+                        command.CommandText = String.Format("SELECT \"ID\" FROM " + _dataAccess.Schema + ".\"PAMRECENTDOCS\" WHERE \"LINKITEMTYPE\" = 1 AND \"NAME\" = {0} AND ROWNUM <= 1", command.AddParameterIn("p_Name", DbType.String, in_sEID));
                     }
                     object retVal = command.ExecuteScalar();
                     if (retVal != null && retVal != DBNull.Value)
@@ -341,7 +341,7 @@ namespace workplace.server.docdeskmodule
                     StringBuilder strBuilder = new StringBuilder();
                     StringBuilder whereBuilder = strBuilder.AppendFormat(@"SELECT ID, CreatorID, StartDate, ExpirationDate, Name, Url, LinkItemType, LinkType, AclID, DeskUserID, DeskGroupID, CreatedOn
 FROM {0}.PAMRECENTDOCS
-WHERE {1} >= ExpirationDate", _dataAccess.Schema, command.AddParameterIn("p_ExpirationDateNow", DbType.Date, DateTime.Now.Date));
+WHERE ExpirationDate >= {1}", _dataAccess.Schema, command.AddParameterIn("p_ExpirationDateNow", DbType.Date, DateTime.Now.Date));
 
                     if (norneniaUserId.Value != -1)
                     {
@@ -900,7 +900,7 @@ WHERE {1} >= ExpirationDate", _dataAccess.Schema, command.AddParameterIn("p_Expi
                         }
                         else
                         {
-                            sqlScript = string.Format(@"create view ""{0}"" as select ""{1}"", 0 as ""Token"",0 as ""Token2"" from ""{0}"".""{1}""", owner, tableName, view);
+                            sqlScript = string.Format(@"create view ""{0}"".""{3}"" as select ""{2}"", 0 as ""Token"",0 as ""Token2"" from ""{0}"".""{1}""", owner, tableName, view, name);
                             command.CommandText = sqlScript;
                             int executescript = command.ExecuteNonQuery();
 
@@ -993,7 +993,7 @@ WHERE {1} >= ExpirationDate", _dataAccess.Schema, command.AddParameterIn("p_Expi
                                 }
                                 else
                                 {
-                                    sqlScript = string.Format(@"sp_createMandantView N'{0}_vw',N'{1}', N'{2}',N'{3}','{4}')", owner, tableName, ("V_" + tableName).Substring(0, Math.Min(30, tableName.Length + 2)), foreignKey + "Id", FolderFields.Id.ToString());
+                                    sqlScript = string.Format(@"sp_createMandantView N'{0}_vw',N'{1}', N'{2}',N'{3}','{4}'", owner, tableName, ("V_" + tableName).Substring(0, Math.Min(30, tableName.Length + 2)), foreignKey + "Id", FolderFields.Id.ToString());
                                 }
                                 command.CommandText = sqlScript;
                                 command.ExecuteNonQuery();
@@ -1024,7 +1024,7 @@ WHERE {1} >= ExpirationDate", _dataAccess.Schema, command.AddParameterIn("p_Expi
                                 }
                                 else
                                 {
-                                    sqlScript = string.Format(@"sp_createMandantView N'{0}_vw',N'{1}', N'{2}',N'{3}','{4}')", owner, tableName, ("V_" + tableName).Substring(0, Math.Min(30, tableName.Length + 2)), foreignKey + "Id", FolderFields.Id.ToString());
+                                    sqlScript = string.Format(@"sp_createMandantView N'{0}_vw',N'{1}', N'{2}',N'{3}','{4}'", owner, tableName, ("V_" + tableName).Substring(0, Math.Min(30, tableName.Length + 2)), foreignKey + "Id", FolderFields.Id.ToString());
                                 }
                                 command.CommandText = sqlScript;
                                 int executescript = command.ExecuteNonQuery();
