@@ -27,9 +27,9 @@ namespace RepositoryModules.Tests
                 {
                     con.ExecuteNonQuery(null, "DELETE FROM nornenia.tab_checkout WHERE id BETWEEN 900001 AND 900004");
                     con.ExecuteNonQuery(null, $"INSERT INTO nornenia.tab_object_9_{type} VALUES (900002)");
-                    // The record's objectid is the id that is deleted, so each row points at itself.
+                    // Each row's objectid equals its id.
                     con.ExecuteNonQuery(null, "INSERT INTO nornenia.tab_checkout VALUES "
-                        + "(900001, 900001, 1, NULL, NULL, NULL, NULL), "                 // purpose 1: always cleared
+                        + "(900001, 900001, 1, NULL, NULL, NULL, NULL), "                 // purpose 1, not a file operation: kept
                         + "(900002, 900002, 2, 'FILE_OPERATION', 'x', 1, 1), "            // object still there: kept
                         + "(900003, 900003, 2, 'FILE_OPERATION', 'x', 1, 1), "            // object gone: cleared
                         + "(900004, 900004, 3, 'FILE_OPERATION', 'x', 1, 1)");            // other purpose: kept
@@ -39,12 +39,44 @@ namespace RepositoryModules.Tests
                     SetField(job, "SharedCakvesPath", type);
                     typeof(AutomaticUndoCheckOutSV).GetMethod("AutomaticUndoCheckOut", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(job, null);
 
-                    Assert.Equal("900002,900004", Convert.ToString(con.ExecuteScalar(null,
+                    Assert.Equal("900001,900002,900004", Convert.ToString(con.ExecuteScalar(null,
                         "SELECT string_agg(id::text, ',' ORDER BY id) FROM nornenia.tab_checkout WHERE id BETWEEN 900001 AND 900004")));
                 }
                 finally
                 {
                     con.ExecuteNonQuery(null, "DELETE FROM nornenia.tab_checkout WHERE id BETWEEN 900001 AND 900004");
+                    con.ExecuteNonQuery(null, $"DROP TABLE nornenia.tab_object_9_{type}");
+                }
+            }
+        }
+
+        [Fact]
+        public void ACheckOutIsClearedByItsOwnIdAndAPurposeOneCheckOutOfAnExistingObjectStays()
+        {
+            string type = "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (NorneniaDBConnection con = ConnectNorneniaDB(ConnectionString, DatabaseType.PostgreSql))
+            {
+                con.ExecuteNonQuery(null, $"CREATE TABLE nornenia.tab_object_9_{type} (id integer PRIMARY KEY)");
+                try
+                {
+                    con.ExecuteNonQuery(null, "DELETE FROM nornenia.tab_checkout WHERE id BETWEEN 900011 AND 900013");
+                    con.ExecuteNonQuery(null, $"INSERT INTO nornenia.tab_object_9_{type} VALUES (800012)");
+                    con.ExecuteNonQuery(null, "INSERT INTO nornenia.tab_checkout VALUES "
+                        + "(900011, 900013, 2, 'FILE_OPERATION', 'x', 1, 1), "            // object 900013 gone: cleared
+                        + "(900012, 800012, 1, 'FILE_OPERATION', 'x', 1, 1), "            // purpose 1, object there: kept
+                        + "(900013, 800013, 3, 'FILE_OPERATION', 'x', 1, 1)");            // other purpose: kept
+
+                    var job = new AutomaticUndoCheckOutSV();
+                    SetField(job, "NorneniaDbSchema", "nornenia");
+                    SetField(job, "SharedCakvesPath", type);
+                    typeof(AutomaticUndoCheckOutSV).GetMethod("AutomaticUndoCheckOut", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(job, null);
+
+                    Assert.Equal("900012,900013", Convert.ToString(con.ExecuteScalar(null,
+                        "SELECT string_agg(id::text, ',' ORDER BY id) FROM nornenia.tab_checkout WHERE id BETWEEN 900011 AND 900013")));
+                }
+                finally
+                {
+                    con.ExecuteNonQuery(null, "DELETE FROM nornenia.tab_checkout WHERE id BETWEEN 900011 AND 900013");
                     con.ExecuteNonQuery(null, $"DROP TABLE nornenia.tab_object_9_{type}");
                 }
             }

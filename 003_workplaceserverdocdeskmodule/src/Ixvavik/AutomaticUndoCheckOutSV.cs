@@ -139,7 +139,7 @@ namespace Ixvavik
                 {
                     foreach (string str in strArray)
                     {
-                        string str2 = string.Concat(new object[] { "select id, objectid,'", str, "' SYSARCHIVECAPTION  from ", this.NorneniaDbSchema, ".tab_checkout t where t.purpose = 1 or t.purpose = 2 and not exists (select id from ", this.NorneniaDbSchema, ".tab_object_9_", str, " where ID = t.OBJECTID) and ROLE = 'FILE_OPERATION' and TYPEIFIER is not null and t.OPERATORID is not null and t.OWNERID is not null" });
+                        string str2 = string.Concat(new object[] { "select id, objectid,'", str, "' SYSARCHIVECAPTION  from ", this.NorneniaDbSchema, ".tab_checkout t where (t.purpose = 1 or t.purpose = 2) and not exists (select id from ", this.NorneniaDbSchema, ".tab_object_9_", str, " where ID = t.OBJECTID) and ROLE = 'FILE_OPERATION' and TYPEIFIER is not null and t.OPERATORID is not null and t.OWNERID is not null" });
                         using (NorneniaDBCommand command = connection.CreateCommand(null, str2))
                         {
                             using (IDataReader reader = command.ExecuteReader())
@@ -179,7 +179,7 @@ namespace Ixvavik
                     NorneniaDBCommand command = connection.CreateCommand(null);
                     try
                     {
-                        command.CommandText = "delete from tab_checkout where id = " + _record.CheckedOutBy + " ";
+                        command.CommandText = "delete from tab_checkout where id = " + _record.Revision + " ";
                         command.ExecuteNonQuery();
                     }
                     finally
