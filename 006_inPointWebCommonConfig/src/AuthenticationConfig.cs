@@ -182,7 +182,7 @@ namespace inPoint.Web.Common.Config
     {
         public bool Enabled { get; set; } = false;
         public string ClientId { get; set; } = "inPoint.WF";
-        public string ClientSecret { get; set; } = "inPoint.WF";
+        public string ClientSecret { get; set; }
         public int AccessTokenLifetime { get; set; } = 3600; // 1 hour
         /// <summary>
         /// Held as a Uri, so the value must parse as a URI when bound.
@@ -190,8 +190,8 @@ namespace inPoint.Web.Common.Config
         public Uri RedirectUrl { get; set; }
 
         /// <summary>
-        /// Null checks only; the id and secret defaults satisfy them, leaving RedirectUrl as the
-        /// value that must be configured.
+        /// Null checks only; the id default satisfies them, leaving ClientSecret and RedirectUrl as
+        /// the values that must be configured.
         /// </summary>
         public bool IsValid()
         {
