@@ -23,31 +23,40 @@ namespace HierarchyModule
 		public static string GetLevelCustomGroups(int userId, int levelId)
 		{
 			string key = userId.ToString() + PackedStringTable.ReadString(387) + levelId.ToString();
-			if (CustomGroup.customLevelGroupingDict.ContainsKey(key))
+			lock (CustomGroup.syncRoot)
 			{
-				return CustomGroup.customLevelGroupingDict[key];
+				if (CustomGroup.customLevelGroupingDict.ContainsKey(key))
+				{
+					return CustomGroup.customLevelGroupingDict[key];
+				}
+				return null;
 			}
-			return null;
 		}
 
 		public static string GetLevelCustomGroupsWithAlias(int userId, int levelId)
 		{
 			string key = userId.ToString() + PackedStringTable.ReadString(387) + levelId.ToString();
-			if (CustomGroup.customLevelGroupingWithAliasDict.ContainsKey(key))
+			lock (CustomGroup.syncRoot)
 			{
-				return CustomGroup.customLevelGroupingWithAliasDict[key];
+				if (CustomGroup.customLevelGroupingWithAliasDict.ContainsKey(key))
+				{
+					return CustomGroup.customLevelGroupingWithAliasDict[key];
+				}
+				return null;
 			}
-			return null;
 		}
 
 		public static string GetRepCustomGroups(int userId, int repositoryId)
 		{
 			string key = userId.ToString() + PackedStringTable.ReadString(390) + repositoryId.ToString();
-			if (CustomGroup.customLevelGroupingDict.ContainsKey(key))
+			lock (CustomGroup.syncRoot)
 			{
-				return CustomGroup.customLevelGroupingDict[key];
+				if (CustomGroup.customLevelGroupingDict.ContainsKey(key))
+				{
+					return CustomGroup.customLevelGroupingDict[key];
+				}
+				return null;
 			}
-			return null;
 		}
 
 		/// <summary>
@@ -57,14 +66,17 @@ namespace HierarchyModule
 		/// </summary>
 		public static void LoadCustomGroups()
 		{
-			CustomGroup.LoadCustomGroups(null);
-			CustomGroup.LoadReplCustomGroups();
+			lock (CustomGroup.syncRoot)
+			{
+				CustomGroup.LoadCustomGroups(null);
+				CustomGroup.LoadReplCustomGroups();
+			}
 		}
 
 		private static void LoadCustomGroups(int? userId)
 		{
-			// Both lookups are cleared before the query runs, so readers on other threads see
-			// empty results until loading finishes, and see nothing at all if the query throws.
+			// Both lookups are cleared before the query runs, so readers see nothing at all if
+			// the query throws.
 			CustomGroup.customLevelGroupingDict.Clear();
 			CustomGroup.customLevelGroupingWithAliasDict.Clear();
 			using (NorneniaDBConnection norneniaDBConnection = ConfigurationFileManager.NorneniaDbConnection)
@@ -278,10 +290,13 @@ namespace HierarchyModule
 						// The cached entry is dropped before the delete runs, so a failed
 						// transaction leaves the cache missing an entry that the database still
 						// holds until the next reload.
-						if (CustomGroup.customLevelGroupingDict.ContainsKey(key))
+						lock (CustomGroup.syncRoot)
 						{
-							CustomGroup.customLevelGroupingDict.Remove(key);
-							CustomGroup.customLevelGroupingWithAliasDict.Remove(key);
+							if (CustomGroup.customLevelGroupingDict.ContainsKey(key))
+							{
+								CustomGroup.customLevelGroupingDict.Remove(key);
+								CustomGroup.customLevelGroupingWithAliasDict.Remove(key);
+							}
 						}
 						// The delete always runs first, so a save replaces the whole existing
 						// grouping instead of merging into it.
@@ -339,11 +354,18 @@ namespace HierarchyModule
 
 		private static void DelayedReloadAfterUpdate(object userId)
 		{
-			// Waits two seconds before reloading after an update has been committed.
-			Thread.Sleep(2000);
-			// Reloads every user, not only the one passed in, because LoadCustomGroups clears both
-			// dictionaries before refilling them.
-			CustomGroup.LoadCustomGroups(null);
+			try
+			{
+				// Waits two seconds before reloading after an update has been committed.
+				Thread.Sleep(2000);
+				// Reloads every user, not only the one passed in, because LoadCustomGroups clears both
+				// dictionaries before refilling them.
+				CustomGroup.LoadCustomGroups();
+			}
+			catch (Exception ex)
+			{
+				CustomGroup.log.Error(ex.Message, ex);
+			}
 		}
 
 		private static readonly log4net.ILog log = log4net.LogManager.GetLogger(PackedStringTable.ReadString(2946));
@@ -351,5 +373,7 @@ namespace HierarchyModule
 		private static Dictionary<string, string> customLevelGroupingDict = new Dictionary<string, string>();
 
 		private static Dictionary<string, string> customLevelGroupingWithAliasDict = new Dictionary<string, string>();
+
+		private static readonly object syncRoot = new object();
 	}
 }
