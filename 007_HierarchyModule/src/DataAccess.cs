@@ -153,7 +153,7 @@ namespace HierarchyModule
                         // value is bound as a parameter and only the placeholder is concatenated
                         // into the SQL.
                         if (hierarchyID != 0)
-                            squesry = "WHERE HIERARCHYID = " + command.AddParameterIn("HIERARCHYID", DbType.Int32, hierarchyID) + " ";
+                            squesry = "WHERE HD.HIERARCHYID = " + command.AddParameterIn("HIERARCHYID", DbType.Int32, hierarchyID) + " ";
                         // This value is only built and never used in the query text.
                         String IS_NUMERIC_DEF = ConfigurationFileManager.IsMSSQL ? "SELECT 1" : "SELECT TO_NUMBER(1)";
                         // Rows come ordered by hierarchy, then level descending, so all rows of
@@ -291,12 +291,11 @@ namespace HierarchyModule
                                     // When IDFFROMUPPERLEVEL changes between rows, later levels
                                     // hang under the most recent object level instead of the
                                     // current parent. With 0 as the first value and a first row
-                                    // whose value is not 0, the parent becomes
-                                    // diffIDFCurrentHierarchyLevel, which is still null at that
-                                    // point.
+                                    // whose value is not 0, no object level has been seen yet,
+                                    // so the current parent is kept.
                                     if (lastIDFFromUpperLevel != idsFromUpperLevel)
                                     {
-                                        currentHierarchyLevel = diffIDFCurrentHierarchyLevel;
+                                        currentHierarchyLevel = diffIDFCurrentHierarchyLevel ?? currentHierarchyLevel;
                                         lastIDFFromUpperLevel = idsFromUpperLevel;
                                     }
                                     currentHierarchyLevel2 = new HierarchyLevel
@@ -325,7 +324,7 @@ namespace HierarchyModule
                                         if (currentHierarchyLevel2.Level > 1)
                                         {
                                             currentInnerJoinTables.Append(", INNER JOIN ");
-                                            currentLeftOuterJoinTables.Append(", LEFT OUTER JOIN");
+                                            currentLeftOuterJoinTables.Append(", LEFT OUTER JOIN ");
 
                                             // The condition is inserted at position 0, so deeper
                                             // levels put their parent-to-child key condition in
@@ -427,7 +426,7 @@ namespace HierarchyModule
                     if (hierarchyType != HierarchyCommon.HierarchyType.NONE)
                         filters.Add("HIERARCHYTYPE = " + command.AddParameterIn("HIERARCHYTYPE", DbType.AnsiString, hierarchyType.ToString(), 50) + " ");
                     if (!string.IsNullOrEmpty(componentID))
-                        filters.Add("COMPONENTID = " + command.AddParameterIn("COMPONENTID", DbType.AnsiString, componentID, 30) + " ");
+                        filters.Add("HD.COMPONENTID = " + command.AddParameterIn("COMPONENTID", DbType.AnsiString, componentID, 30) + " ");
                     // Filters are combined with AND. A default of 0, NONE or an empty componentID
                     // leaves that filter out, and with no filters there is no WHERE.
                     var where = string.Join(" AND ", filters);
