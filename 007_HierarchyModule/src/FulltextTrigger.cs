@@ -305,9 +305,9 @@ namespace HierarchyModule
 			get {
 				if (wpcommon.ConfigurationFileManager.NorneniaDbType.IsOracle()) 
 				{
-					// The Oracle declaration names a local "new.URI" that is initialised from
+					// The Oracle declaration names a local "URI" that is initialised from
 					// :new.URI.
-					return String.Format(@"new.{0} varchar(1024) := :new.{0};",UriVariable);
+					return String.Format(@"URI varchar(1024) := {0};",UriVariable);
 				} 
 				else 
 				{
@@ -371,7 +371,7 @@ end if; end;
 					result += String.Format(@"
 
 BEGIN
-select {0}UTILS.GetNewIdForFt('FT_DOCS_REQUESTS') N into :new.{1} from dual;
+select {0}UTILS.GetNewIdForFt('FT_DOCS_REQUESTS') N into {1} from dual;
 declare
 fulltext_tb_count integer;
 begin
@@ -379,7 +379,7 @@ select count(*) into fulltext_tb_count from all_objects where object_name like '
 if fulltext_tb_count<>0 then
 insert into FT_DOCS_REQUESTS
 (HIERARCHY_ID,CURRENT_LEVEL,ID,COLUMN_ID,CREATED,ACTION, URI) values
-({2},{4},:new.{1},0,sysdate,'INSERT', '0');
+({2},{4},{1},0,sysdate,'INSERT', '0');
 end if; end;
 end;
 ", wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot, UriVariable, hierarchyId, System.Convert.ToInt32(checkExistence), level);
@@ -395,17 +395,17 @@ end;
 					uriValue = "ToUri";
 				}
 
-			// The verbatim string keeps "\r\n" as four literal characters rather than a line
-			// break, and the same holds for the folder statement below.
-			result = String.Format(@"\r\nINSERT INTO 
+			// The leading line break is added outside the verbatim string, and the same holds
+			// for the folder statement below.
+			result = String.Format("\r\n" + @"INSERT INTO 
 [{0}FT_DOCS_REQUESTS]
 (Uri)
-values ({1})", wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot, UriVariable, hierarchyId, uriValue, 
+values (@{1})", wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot, UriVariable, hierarchyId, uriValue, 
 			                       System.Convert.ToInt32(checkExistence), level);
 				
 				// Additional trigger for URI folder
 				if (!isDocument) {
-					result += String.Format(@"\r\nInsert into 
+					result += String.Format("\r\n" + @"Insert into 
 [{0}FT_DOCS_REQUESTS]
 (HIERARCHY_ID,CURRENT_LEVEL,ID,COLUMN_ID,CREATED,ACTION)
 values ({2},{4},'{1}',0,getdate(),'INSERT')", wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot, UriVariable, hierarchyId, System.Convert.ToInt32(checkExistence), level);
@@ -465,11 +465,11 @@ fetch RECORDSET into {3};",
 			{
 				// The anonymous NULL block is appended after the statement, so the command text
 				// holds more than one statement.
-				cmd.CommandText = String.Format("DROP TRIGGER {0}{1}.{2}",wpcommon.ConfigurationFileManager.NorneniaDbSchema, insertTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
+				cmd.CommandText = String.Format("DROP TRIGGER {0}.{1}",wpcommon.ConfigurationFileManager.NorneniaDbSchema, insertTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
 				cmd.ExecuteNonQuery();
-				cmd.CommandText = String.Format("DROP TRIGGER {0}{1}.{2}",wpcommon.ConfigurationFileManager.NorneniaDbSchema, updateTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
+				cmd.CommandText = String.Format("DROP TRIGGER {0}.{1}",wpcommon.ConfigurationFileManager.NorneniaDbSchema, updateTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
 				cmd.ExecuteNonQuery();
-				cmd.CommandText = String.Format("DROP TRIGGER {0}{1}.{2}",wpcommon.ConfigurationFileManager.NorneniaDbSchema, deleteTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
+				cmd.CommandText = String.Format("DROP TRIGGER {0}.{1}",wpcommon.ConfigurationFileManager.NorneniaDbSchema, deleteTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
 				cmd.ExecuteNonQuery();
 			}
 		}
@@ -495,11 +495,11 @@ fetch RECORDSET into {3};",
 			} 
 			else if (wpcommon.ConfigurationFileManager.NorneniaDbType.IsOracle()) 
 			{
-				cmd.CommandText = String.Format("ALTER TRIGGER {0}{1}.{2}",wpcommon.ConfigurationFileManager.NorneniaDbSchema, insertTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
+				cmd.CommandText = String.Format("ALTER TRIGGER {0}.{1} ENABLE",wpcommon.ConfigurationFileManager.NorneniaDbSchema, insertTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
 				cmd.ExecuteNonQuery();
-				cmd.CommandText = String.Format("ALTER TRIGGER {0}{1}.{2}",wpcommon.ConfigurationFileManager.NorneniaDbSchema, updateTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
+				cmd.CommandText = String.Format("ALTER TRIGGER {0}.{1} ENABLE",wpcommon.ConfigurationFileManager.NorneniaDbSchema, updateTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
 				cmd.ExecuteNonQuery();
-				cmd.CommandText = String.Format("ALTER TRIGGER {0}{1}.{2}",wpcommon.ConfigurationFileManager.NorneniaDbSchema, deleteTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
+				cmd.CommandText = String.Format("ALTER TRIGGER {0}.{1} ENABLE",wpcommon.ConfigurationFileManager.NorneniaDbSchema, deleteTrigger, owner) + ";\r\nBEGIN\r\nNULL;\r\nEND;";
 				cmd.ExecuteNonQuery();
 			}
 		}
