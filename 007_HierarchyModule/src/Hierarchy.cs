@@ -500,7 +500,7 @@ namespace HierarchyModule
 
 					if (retLevel != null)
 					{
-						break;
+						return retLevel;
 					}
 				}
 			}
@@ -571,9 +571,9 @@ namespace HierarchyModule
 		/// <returns>The list of levels found, or null.</returns>
 		private HierarchyLevelList GetLevelsAtDepth(HierarchyLevel pLevel, int pLevelID)
 		{
-			// The result is null when no object level at this depth is found in the branch. On a
-			// match, the list is replaced by a new one holding only that level, and the loop goes
-			// on to the remaining siblings.
+			// The result is null when no object level at this depth is found in the branch. Every
+			// match in the branch is added to the list, and the loop goes on to the remaining
+			// siblings.
 			HierarchyLevelList list = null;
 
 			foreach (KeyValuePair<int, ObjectLevel> pair in pLevel.ObjectLevels)
@@ -582,17 +582,22 @@ namespace HierarchyModule
 
 				if(pLevelID == clevel.HierarchyLevel.Level)
 				{
-					list = new HierarchyLevelList();
+					if (list == null)
+						list = new HierarchyLevelList();
 
 					list.Add(clevel.HierarchyLevel);
 				}
 				else
 				{
-					list = GetLevelsAtDepth(clevel.HierarchyLevel, pLevelID);
+					HierarchyLevelList subList = GetLevelsAtDepth(clevel.HierarchyLevel, pLevelID);
 
-					if (list != null)
+					if (subList != null)
 					{
-						break;
+						if (list == null)
+							list = new HierarchyLevelList();
+
+						foreach (HierarchyLevel subLevel in subList)
+							list.Add(subLevel);
 					}
 				}
 			}
@@ -759,6 +764,8 @@ namespace HierarchyModule
 				ObjectLevel clevel = pair.Value;
 				
 				ResultFormat3 resFormat2 = clevel.HierarchyLevel.ResultFormat;
+				uri = p_uri;
+				imgSrc = p_imgSrc;
 
 				// get id column dataType
 				FieldType idColDataType = clevel.HierarchyLevel.Repository.FirstPrimaryKey.DataType;
