@@ -656,7 +656,7 @@ namespace HierarchyModule {
                                                 if (restore)
                                                 {
                                                     sysInsertCmd.CommandText = string.Format(
-                                                        "DELETE FROM {0}NORNENIA_RECYCLE_BIN WHERE OWNER = {1} AND URL = {2} ",
+                                                        "DELETE FROM {0}NORNENIA_RECYCLE_BIN WHERE EID = {1} AND URL = {2} ",
                                                         (object)documentRepositoryCheckEid.owner,
                                                         (object)sysInsertCmd.AddParameterIn(PackedStringTable.ReadString(42030), DbType.AnsiString,
                                                            (object) string.Empty, 50),
