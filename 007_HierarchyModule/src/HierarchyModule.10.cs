@@ -100,15 +100,15 @@ namespace HierarchyModule
 				HierarchyLevel l = h.RootHierarchyLevel;
 
 
-				dbCommand.CommandText = string.Format(
-					@" select {0} from {1} where IsRoot = 1;",
-					l.FolderLevel.PrimaryKeys[0].ColumnName, l.FolderLevel.FullTableName);					
-
 				if (l.HasFolderLevel) {
+					dbCommand.CommandText = string.Format(
+						@" select {0} from {1} where IsRoot = 1;",
+						l.FolderLevel.PrimaryKeys[0].ColumnName, l.FolderLevel.FullTableName);					
 					levelIdout = l.FolderLevel.LevelID;
 				}
 				else {
 					levelIdout = -1;				
+					return new List<object>();
 				}
 
 				List<object> values = new List<object>();
@@ -222,15 +222,15 @@ namespace HierarchyModule
 					System.Data.DbType childForeignKeyDataType = Nornenia.DB.DBAccess.GetDbType(childHierarchyLevel.ForeignKeyDataType);
 					if (IsStringDbType(childForeignKeyDataType))
 					{
-						parameterName = dbCommand.AddParameterInType(childForeignKey, childForeignKeyDataType, currentHierarchyLevel.ForeignKeyMaxLength);
+						parameterName = dbCommand.AddParameterInType(childForeignKey, childForeignKeyDataType, childHierarchyLevel.ForeignKeyMaxLength);
 					}
 					else {
 						parameterName = dbCommand.AddParameterInType(childForeignKey, childForeignKeyDataType);
 					}
 
 					string sqlCmd = string.Format(
-						@" select {0} from {1} where {2}={3} {4} ;",
-						childPKColumn, childTablename, childForeignKey, parameterName, (useAccessBox ? $" AND {HierarchyModuleGlobal.buildAccessBoxExpression(childHierarchyLevel)}" : ""));
+						@" select {0} from {1} where ({2}={3}",
+						childPKColumn, childTablename, childForeignKey, parameterName);
 					if (childHierarchyLevel.Recursive) //recursiver folder wert muss vererbt werden.
 					{
 						// When a recursive level first appears under a non-recursive one, rows
@@ -243,6 +243,7 @@ namespace HierarchyModule
 							}
 						}
 					}
+					sqlCmd += ")" + (useAccessBox ? $" AND {HierarchyModuleGlobal.buildAccessBoxExpression(childHierarchyLevel)}" : "") + " ;";
 
 					dbCommand.CommandText = sqlCmd;
 					foreach (var commonId in commonParameter)
