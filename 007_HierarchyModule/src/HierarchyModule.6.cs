@@ -260,12 +260,14 @@ namespace HierarchyModule
                             }
 
                             bool bFoundSomething = false;
+                            List<ItemURI> levelUris = new List<ItemURI>();
 
                             using (IDataReader rd = sqlStatement.ExecuteReader())
                             {
                                 while (rd.Read())
                                 {
                                     bFoundSomething = true;
+                                    uri = new ItemURI(hierarchy.HierarchyID);
                                     int lastLevelId = 0;
                                     NameValueStringList pks = new NameValueStringList();
                                     foreach (SQLFieldInfo sqlField in sqlFields)
@@ -289,11 +291,10 @@ namespace HierarchyModule
 
                                     // add the last primary keys to the hierarchy 
                                     hierarchyTree = uri.Hierarchy.AddChild(lastLevelId, pks);
+                                    levelUris.Add(uri);
                                 }
                             }
-                            // uri is created once per hierarchy and added once for every level
-                            // that returned rows. The same object can appear in the list more than
-                            // once.
+                            // A new uri is created for every row read, and each one is added once.
                             if (bFoundSomething)
                             {
                                 if ((rep.repositoryObjectType == RepositoryObjectType.ArchiveObjectTableDoc) ||
@@ -302,10 +303,11 @@ namespace HierarchyModule
                                     // For table and process archive documents the EID is built
                                     // from the first primary key value. primaryKeys must hold at
                                     // least one entry here.
-                                    uri.Eid = new EID(archive.Location, rep.archiveID, (short)rep.archiveUnitID,
+                                    foreach (ItemURI rowUri in levelUris)
+                                        rowUri.Eid = new EID(archive.Location, rep.archiveID, (short)rep.archiveUnitID,
                                         primaryKeys[0].Value.ToString());
                                 }
-                                uris.Add(uri);
+                                uris.AddRange(levelUris);
                             }
                         }
                     }
@@ -438,16 +440,15 @@ namespace HierarchyModule
                     }
 
                     // For link tables the filter is an existence check on the parent level, using
-                    // TOP 1 on SQL Server or ROWNUM on Oracle. It is joined with AND only when the
-                    // parent level has its own WHERE condition.
+                    // TOP 1 on SQL Server or ROWNUM on Oracle. It is joined with AND only when a
+                    // level WHERE condition is already there.
                     if (eFtRequestSource == FulltextTrigger.FtRequestSource.LinkTable)
                     {
                         currentLevel = levelInfo.ParentLevel;
 
-                        // This check reads the parent's condition, while whereClause above was
-                        // filled from levelInfo. If only the current level has a condition, the
-                        // two parts are put together without AND between them.
-                        if (!string.IsNullOrEmpty(currentLevel.WhereCondition))
+                        // whereClause above was filled from levelInfo's condition, so AND is
+                        // added only when that condition is present.
+                        if (!string.IsNullOrEmpty(whereClause))
                         {
                             whereClause += Module.HierarchyModule.FullTextRebuild.AND_STMT;
                         }
