@@ -227,7 +227,7 @@ namespace HierarchyModule
                     pkColumnName = "PK_ID";
                     pkColumnExpression = string.Format(PackedStringTable.ReadString(50961), pkColumnName);
                     createFunctionSql = string.Format(PackedStringTable.ReadString(51064), wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot);
-                    dropFunctionSql = string.Format("DROP FUNCTION IF EXISTS {0}FTEXT_TRIGGER_INSERT();", wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot);
+                    dropFunctionSql = string.Format("DROP FUNCTION IF EXISTS {0}FTEXT_TRIGGER_INSERT;", wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot);
                 }
 
                 // Two connections are opened because the reader on the first stays open while the
@@ -267,7 +267,7 @@ namespace HierarchyModule
                         // The function name and every placeholder are fixed here once; the same
                         // parameters are reassigned per table by ExecuteTriggerCommand, so their
                         // names must match the SetParamValue names there.
-                        sqlCmd_triggerCheck.CommandText = String.Format("{0}CHECK_FTEXT_TRIGGER_EXISTS({1}, {2}, {3},{4},{5})", wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot, sqlCmd_triggerCheck.AddParameterIn("R_DESCR_TAB_NAME", DbType.AnsiString, "", 255), sqlCmd_triggerCheck.AddParameterIn("R_FTEXT_TAB_NAME", DbType.AnsiString, "", 255), sqlCmd_triggerCheck.AddParameterIn("R_SECURITY_TABLE_NAME", DbType.AnsiString, "", 255), sqlCmd_triggerCheck.AddParameterIn("SITE_NAME", DbType.AnsiString, "", 50), sqlCmd_triggerCheck.AddParameterIn("FTEXT_TRIGGER_NAME", DbType.AnsiString, "", 255));
+                        sqlCmd_triggerCheck.CommandText = String.Format("select {0}CHECK_FTEXT_TRIGGER_EXISTS({1}, {2}, {3},{4},{5})", wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot, sqlCmd_triggerCheck.AddParameterIn("R_DESCR_TAB_NAME", DbType.AnsiString, "", 255), sqlCmd_triggerCheck.AddParameterIn("R_FTEXT_TAB_NAME", DbType.AnsiString, "", 255), sqlCmd_triggerCheck.AddParameterIn("R_SECURITY_TABLE_NAME", DbType.AnsiString, "", 255), sqlCmd_triggerCheck.AddParameterIn("SITE_NAME", DbType.AnsiString, "", 50), sqlCmd_triggerCheck.AddParameterIn("FTEXT_TRIGGER_NAME", DbType.AnsiString, "", 255));
 
                         // Built once and reused for every table by
                         // ExecuteRepositoryTriggerCommand; the placeholder order here is the
