@@ -379,9 +379,9 @@ namespace HierarchyModule
 										, false, PackedStringTable.ReadString(54073), false, foreignKeys, true);
 								}
 							}
-							// The permission rebuild text is appended to triggerSql. Both branches
-							// below then assign triggerSql again, so the appended text is replaced
-							// before the command runs.
+							// The permission rebuild text is kept in rebuildSql. Both branches
+							// below build triggerSql again and append it before the command runs.
+							string rebuildSql = "";
 							if (rebuildPermissions)
 							{
 								string innerSql = PackedStringTable.ReadString(49716) + tableName + PackedStringTable.ReadString(54162) + mssqlColumnName;
@@ -394,14 +394,14 @@ namespace HierarchyModule
 									whereSql = PackedStringTable.ReadString(54365) + mssqlColumnName + PackedStringTable.ReadString(54376);
 								}
 
-								triggerSql += string.Format(PackedStringTable.ReadString(54469)
+								rebuildSql = string.Format(PackedStringTable.ReadString(54469)
 									, ConfigurationFileManager.NorneniaDbSchemaDot, 4, Ixvavik.Auditing.Action.Update
 									, innerSql, PackedStringTable.ReadString(54721), whereSql);
 							}
 							if (repository.repositoryObjectType == RepositoryObjectType.Category)
 							{
 								triggerSql = BuildFulltextSql(repository, requestSource
-									, false, PackedStringTable.ReadString(54073), false, foreignKeys, true);
+									, false, PackedStringTable.ReadString(54073), false, foreignKeys, true) + rebuildSql;
 								triggerCommand.CommandText = string.Format(FulltextTrigger.FolderPermUpdateTrigger, schema, updateTriggerName
 									, PackedStringTable.ReadString(54112), tableName
 									, 1, triggerSql, 7, keyTableDeclaration, keyColumnName, keyJoin);
@@ -409,7 +409,7 @@ namespace HierarchyModule
 							else
 							{
 								triggerSql = BuildFulltextSql(repository, requestSource
-									, false, PackedStringTable.ReadString(54073), false, foreignKeys, true);
+									, false, PackedStringTable.ReadString(54073), false, foreignKeys, true) + rebuildSql;
 								triggerCommand.CommandText = string.Format(FulltextTrigger.DescPermUpdateTrigger, schema, updateTriggerName
 									, PackedStringTable.ReadString(54112), tableName
 									, 1, triggerSql, descTableName, keyTableDeclaration, keyColumnName, keyJoin);
@@ -447,7 +447,7 @@ namespace HierarchyModule
 			{
 				// When no connection is passed, this method owns the connection and transaction:
 				// it commits them itself and disposes both in the finally block. A caller that
-				// passes a connection keeps ownership and must commit.
+				// passes a transaction keeps ownership of it and must commit.
 				if (connection == null)
 				{
 					iConnection = ConfigurationFileManager.NorneniaDbConnection;
@@ -457,7 +457,7 @@ namespace HierarchyModule
 					iConnection = connection;
 				}
 				// A connection passed without a transaction gets a new transaction here that is
-				// neither committed nor disposed by this method.
+				// committed and disposed by this method.
 				if (transaction == null)
 				{
 					iTransaction = iConnection.BeginTransaction();
@@ -491,7 +491,7 @@ namespace HierarchyModule
 
 					// Commit happens only after every EID has been sent, so with an owned
 					// transaction a failure on any entry leaves none of them committed.
-					if (connection == null)
+					if (transaction == null)
 					{
 						iTransaction.Commit();
 					}
@@ -499,13 +499,13 @@ namespace HierarchyModule
 			}
 			finally
 			{
+				if (transaction == null && iTransaction != null)
+				{
+					iTransaction.Dispose();
+					iTransaction = null;
+				}
 				if (connection == null)
 				{
-					if (iTransaction != null)
-					{
-						iTransaction.Dispose();
-						iTransaction = null;
-					}
 
 					if (iConnection != null)
 					{
