@@ -63,10 +63,9 @@ namespace HierarchyModule
 
                     int intRet = cmd.ExecuteNonQuery();
 
-                    // The commit only happens when this method created the connection and
-                    // transaction itself. A caller-supplied connection leaves commit and disposal
-                    // to the caller, even if the caller passed a connection without a transaction.
-                    if (connection == null)
+                    // The commit only happens when this method created the transaction itself.
+                    // A caller-supplied transaction leaves commit and disposal to the caller.
+                    if (transaction == null)
                     { transactionToUse.Commit(); }
 
                     return true;
@@ -76,9 +75,12 @@ namespace HierarchyModule
             {
                 // A transaction started here is disposed without a commit if ExecuteNonQuery
                 // throws, which rolls back the request.
-                if (connection == null)
+                if (transaction == null && transactionToUse != null)
                 {
                     transactionToUse.Dispose(); transactionToUse = null;
+                }
+                if (connection == null)
+                {
                     connectionToUse.Dispose(); connectionToUse = null;
                 }
             }
@@ -315,7 +317,7 @@ namespace HierarchyModule
                         // Reads the EIDs of all documents whose foreign key points at the cleared
                         // folder. They are collected into a list first because further commands
                         // run on the same connection and transaction while the loop runs.
-                        cmdSelectRecords.CommandText = string.Format("SELECT eid FROM {0} WHERE {1}=@FOLDER_ID", hLevel.DocumentLevel.FullTableName,
+                        cmdSelectRecords.CommandText = string.Format("SELECT eid FROM {0} WHERE {1}={2}", hLevel.DocumentLevel.FullTableName, hLevel.DocumentLevel.ForeignKey,
                             cmdSelectRecords.AddParameterIn(@"FOLDER_ID", DbType.Int32, Convert.ToInt32(itemUri.FirstPrimaryKeyAsString)));
 
                         List<string> eids = new List<string>();
@@ -369,7 +371,7 @@ namespace HierarchyModule
                     {
                         // Only direct child folders of the cleared item are selected; their own
                         // contents are not walked here.
-                        cmdSelectFolderRecords.CommandText = string.Format("SELECT pkey FROM {0} WHERE {1}=@FOLDER_ID", hLevel.FullTableName,
+                        cmdSelectFolderRecords.CommandText = string.Format("SELECT pkey FROM {0} WHERE {1}={2}", hLevel.FullTableName, hLevel.ForeignKey,
                             cmdSelectFolderRecords.AddParameterIn("@FOLDER_ID", DbType.Int32, Convert.ToInt32(itemUri.FirstPrimaryKeyAsString)));
 
                         List<int> folderIds = new List<int>();
