@@ -547,17 +547,18 @@ namespace HierarchyModule.ItemLinks
             {
                 using (var cmd = context.Connection.CreateCommand(context.Transaction))
                 {
-                    // Both parameters are created before the SQL text because their placeholder
+                    // The parameters are created before the SQL text because their placeholder
                     // names are spliced into it.
                     var paramTarget = cmd.AddParameterIn(_dbTableInfo.TargetItemUri, targetUri);
                     var paramSource = cmd.AddParameterIn(_dbTableInfo.SourceItemUri, sourceUri);
+                    var paramTenant = cmd.AddParameterIn(_dbTableInfo.TenantId, tenantId);
                     if (cmd.IsMSSQL)
                     {
                         // A recursive CTE starts from the links leaving sourceUri and joins each
                         // target to the next source. The id comes back as text so the final scalar
                         // is a string.
-                        cmd.CommandText = "WITH linksCte as(SELECT CAST(" + _dbTableInfo.Id.Name + " AS NVARCHAR(MAX)) as " + _dbTableInfo.Id.Name + ", " + _dbTableInfo.SourceItemUri.Name + ", " + _dbTableInfo.TargetItemUri.Name + " FROM " + _dbTableInfo.TableName + " WHERE " + _dbTableInfo.SourceItemUri.Name + " = " + paramSource + "  UNION ALL " +
-                          "SELECT link2.item_link_id, link2.source_item_uri, link2.target_item_uri FROM linksCte as link1 INNER JOIN " + _dbTableInfo.TableName + " link2 on (link1.target_item_uri = link2.source_item_uri)  ) SELECT CAST(MAX(DISTINCT " + _dbTableInfo.Id.Name + ") as NVARCHAR(MAX)) as " + _dbTableInfo.Id.Name + " FROM linksCte WHERE " + _dbTableInfo.TargetItemUri.Name + " = " + paramTarget;
+                        cmd.CommandText = "WITH linksCte as(SELECT CAST(" + _dbTableInfo.Id.Name + " AS NVARCHAR(MAX)) as " + _dbTableInfo.Id.Name + ", " + _dbTableInfo.SourceItemUri.Name + ", " + _dbTableInfo.TargetItemUri.Name + " FROM " + _dbTableInfo.TableName + " WHERE " + _dbTableInfo.SourceItemUri.Name + " = " + paramSource + " AND " + _dbTableInfo.TenantId.Name + " = " + paramTenant + "  UNION ALL " +
+                          "SELECT link2.item_link_id, link2.source_item_uri, link2.target_item_uri FROM linksCte as link1 INNER JOIN " + _dbTableInfo.TableName + " link2 on (link1.target_item_uri = link2.source_item_uri AND link2." + _dbTableInfo.TenantId.Name + " = " + paramTenant + ")  ) SELECT CAST(MAX(DISTINCT " + _dbTableInfo.Id.Name + ") as NVARCHAR(MAX)) as " + _dbTableInfo.Id.Name + " FROM linksCte WHERE " + _dbTableInfo.TargetItemUri.Name + " = " + paramTarget;
                     }
                     else
                     {
@@ -566,7 +567,8 @@ namespace HierarchyModule.ItemLinks
                         // result is capped at VARCHAR(4000).
                         cmd.CommandText = "SELECT CAST(MAX(DISTINCT LISTAGG(" + _dbTableInfo.Id.Name + ",',') WITHIN GROUP (ORDER BY " + _dbTableInfo.Id.Name + ") ) as VARCHAR(4000)) as " + _dbTableInfo.Id.Name + " From " + _dbTableInfo.TableName + " WHERE " + _dbTableInfo.TargetItemUri.Name + " = " + paramTarget +
                             " AND REGEXP_LIKE(" + _dbTableInfo.Id.Name + ",SYS_CONNECT_BY_PATH(" + _dbTableInfo.SourceItemUri.Name + ",','), " +
-                            paramSource + ") CONNECT BY NOCYCLE PRIOR " + _dbTableInfo.SourceItemUri.Name + " = " + _dbTableInfo.TargetItemUri.Name;
+                            paramSource + ") AND " + _dbTableInfo.TenantId.Name + " = " + paramTenant + " CONNECT BY NOCYCLE PRIOR " + _dbTableInfo.SourceItemUri.Name + " = " + _dbTableInfo.TargetItemUri.Name +
+                            " AND PRIOR " + _dbTableInfo.TenantId.Name + " = " + _dbTableInfo.TenantId.Name;
                     }
                     // A NULL scalar becomes null, and null is treated as "no path".
                     var ids = DBAccess.ConvertValue<string>(cmd.ExecuteScalar(), (string)null);
