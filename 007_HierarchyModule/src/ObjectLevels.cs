@@ -24,13 +24,13 @@ namespace HierarchyModule
 		}
 
 		/// <summary>
-		/// On an empty dictionary MoveNext returns false, and reading Value then throws rather than
-		/// returning null.
+		/// On an empty dictionary MoveNext returns false, and null is then returned.
 		/// </summary>
 		public ObjectLevel GetFirstLevel()
 		{
 			IDictionaryEnumerator e = this.GetEnumerator();
-			e.MoveNext();
+			if (!e.MoveNext())
+				return null;
 	        return e.Value as ObjectLevel;
 		}
 
