@@ -216,9 +216,9 @@ namespace HierarchyModule
             using (NorneniaDBConnection conn = wpcommon.ConfigurationFileManager.NorneniaDbConnection)
             {
                 // The join is constrained on both hid and lid, so it is true only when the level
-                // belongs to the given hierarchy. The join target tblhierarchy has no schema
-                // prefix, unlike tblhierarchylevel.
-                using (NorneniaDBCommand cmd = conn.CreateSelect(null, 1, "h.lid", wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot + "tblhierarchylevel h join tblhierarchy a on h.hid = a.hid", "a.hid", hierarchyID, "h.lid", levelId))
+                // belongs to the given hierarchy. Both tblhierarchy and tblhierarchylevel carry
+                // the schema prefix.
+                using (NorneniaDBCommand cmd = conn.CreateSelect(null, 1, "h.lid", wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot + "tblhierarchylevel h join " + wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot + "tblhierarchy a on h.hid = a.hid", "a.hid", hierarchyID, "h.lid", levelId))
                 {
                     object result = cmd.ExecuteScalar();
                     // Both null (no row) and DBNull are treated as not found.
