@@ -88,7 +88,7 @@ namespace HierarchyModule.Settings
         {
             if (cmd.IsMSSQL)
             {
-                return "[Level] in (select distinct res.Level from (";
+                return "([Level] in (select distinct res.Level from (";
             }
 
             return "(Level in (select distinct res.Level from (";
@@ -298,7 +298,7 @@ namespace HierarchyModule.Settings
                 return;
             }
 
-            StringBuilder w = sb.AppendFormat("and {0} in ({1}, null)",
+            StringBuilder w = sb.AppendFormat("and ({0} = {1} or {0} is null)",
                     SettingTableDefinition.ItemUri.Name,
                     cmd.AddParameterIn(SettingTableDefinition.ItemUri, i),
                     ItemSize(cmd)
@@ -473,9 +473,9 @@ namespace HierarchyModule.Settings
                         curCmd.AddParameterIn("ForUser", SettingTableDefinition.UserId, forUser));
                     
                     curCmd.FormatCommandText(
-                    "SELECT Value, s.*, GroupId, case when h.UserId is null then 1 else 0 end as [DontExport] FROM {0} s left join {1} h on s.UserId = h.UserId WHERE {2} and [Level] >= {3} {4} {5} ORDER BY Level, HierarchyId DESC {6}",
-                    hierarchySettingTable,
+                    "SELECT s.*, case when h.UserId is null then 1 else 0 end as [DontExport], GroupId FROM {0} s left join {1} h on s.UserId = h.UserId WHERE {2} and [Level] >= {3} {4} {5} ORDER BY Level, HierarchyId DESC {6}",
                     SettingTableDefinition.TableName,
+                    hierarchySettingTable,
                     curCmd.AddParameterIn(SettingTableDefinition.Name, "*"),
                     curCmd.AddParameterIn(SettingTableDefinition.Level, (int)maxLevel),
                     enabledCondition(curCmd, true),
@@ -1104,7 +1104,7 @@ namespace HierarchyModule.Settings
                     Initialised(sb, curCmd, SettingTableDefinition.UserId, 0);
                     Where(sb, curCmd, null);
 
-                    curCmd.FormatCommandText("SELECT * FROM {0} WHERE {1} {2}",
+                    curCmd.FormatCommandText("SELECT * FROM {0} WHERE 1=1 {1} {2}",
                         SettingTableDefinition.TableName,
                         enabledCondition(curCmd, true),
                         sb
