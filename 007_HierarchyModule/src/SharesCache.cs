@@ -70,8 +70,8 @@ namespace HierarchyModule
       }
     }
     /// <summary>
-    /// On a miss shareIds ends up null, not empty; on a hit it is the cached list itself, read
-    /// outside the lock.
+    /// On a miss shareIds ends up null, not empty; on a hit it is a copy of the cached list, taken
+    /// inside the lock.
     /// </summary>
     public bool TryGet(ItemURI.HierarchyLevel hierarchyLevel, string eid, out List<int> shareIds)
     {
@@ -79,7 +79,10 @@ namespace HierarchyModule
       lock (lckCache)
       {
         var key = GetKey(hierarchyLevel, eid);
-        return sharesCache.TryGetValue(key, out shareIds);
+        List<int> cached;
+        var found = sharesCache.TryGetValue(key, out cached);
+        shareIds = found ? new List<int>(cached) : null;
+        return found;
       }
     }
     public void AddAllSharesToCache()
@@ -97,7 +100,7 @@ namespace HierarchyModule
               (ConfigurationFileManager.NorneniaDbSchemaDot),
               0,
               1,
-              1,
+              0,
               cmd.AddParameterIn("@date", System.Data.DbType.DateTime, DateTime.Now.Date.AddDays(1))
             );
 
