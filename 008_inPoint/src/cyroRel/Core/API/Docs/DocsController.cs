@@ -242,8 +242,8 @@ namespace inPoint.Core.API.Docs
 
             Md5Value md5 = null;
             FileResult fileStreamResult = null;
-            var msAccept = "application/ms-word";
-            // Conversion runs only when the client asks for application/ms-word and the stored
+            var msAccept = "application/pdf";
+            // Conversion runs only when the client asks for application/pdf and the stored
             // file is not already of that type. Every other Accept value gets the stored content
             // unchanged.
             if (!msAccept.Equals(contentType, StringComparison.InvariantCultureIgnoreCase) && msAccept.Equals(accept, StringComparison.InvariantCultureIgnoreCase))
@@ -332,7 +332,7 @@ namespace inPoint.Core.API.Docs
                     var stream = NorneniaWCF._fileCache.GetFileStream(fileHandle.CacheFile, true);
                     // The converted file gets the original base name with a .pdf extension, for
                     // example "report.docx" becomes "report.pdf".
-                    result.File = File(stream, "application/ms-word", fileName);
+                    result.File = File(stream, "application/pdf", fileName);
                     return await Task.FromResult(result);
                 }
 
@@ -537,15 +537,15 @@ namespace inPoint.Core.API.Docs
             var format = _unifyWCF.GetElementFormatByItemUri(itemUri);
             var norneniaDoc = new NorneniaDocument { Desc = new List<NameValue>() };
             _DocApi.CopyFieldsToDocument(fields, format, norneniaDoc, true);
-            // The value mapped to "jcr:lastModified" is treated as the new name and validated for
+            // The value mapped to the name column is treated as the new name and validated for
             // the target. When the service recommends another name, that name is written instead.
-            var name = (norneniaDoc.Desc.FirstOrDefault(x => x.Name == "jcr:lastModified")?.Value as string);
+            var name = (norneniaDoc.Desc.FirstOrDefault(x => x.Name == HierarchyDocument.ColumnName(DocumentField.Name))?.Value as string);
             if (name != null)
             {
                 var validateNameResult = _unifyWCF.ValidateDocumentNameForUpdate(name, itemUri);
                 if (validateNameResult != null && validateNameResult.RecommendedName != null)
                 {
-                    norneniaDoc.Desc.FirstOrDefault(x => x.Name == "jcr:lastModified").Value = validateNameResult.RecommendedName;
+                    norneniaDoc.Desc.FirstOrDefault(x => x.Name == HierarchyDocument.ColumnName(DocumentField.Name)).Value = validateNameResult.RecommendedName;
                 }
             }
             _NorneniaWCF.DocumentModify(itemUri, norneniaDoc, new ArchiveOptions { RawMode = false });
