@@ -31,11 +31,11 @@ namespace inPoint.Core.API.Shared
             services.AddAuthentication(Microsoft.AspNetCore.Server.HttpSys.HttpSysDefaults.AuthenticationScheme);
 
             // Register API-Key as a secondary authentication scheme
-            services.AddAuthentication(CoreSchemeName).AddScheme<AuthenticationSchemeOptions, BasicAuthenticationHandler>(CoreSchemeName, null);
-            // Registering another handler does not move the default scheme, because each
-            // AddAuthentication call that names a scheme overwrites it and the last call names
-            // this scheme; only the HTTP.sys scheme is also listed in the policy below.
-            services.AddAuthentication(CoreKeySchemeName).AddScheme<AuthenticationSchemeOptions, ApiKeyAuthenticationHandler>(CoreKeySchemeName, null);
+            services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, BasicAuthenticationHandler>(CoreSchemeName, null);
+            // Registering another handler does not move the default scheme, because these
+            // AddAuthentication calls name no scheme and so leave the AD default in place;
+            // only the HTTP.sys scheme is also listed in the policy below.
+            services.AddAuthentication().AddScheme<AuthenticationSchemeOptions, ApiKeyAuthenticationHandler>(CoreKeySchemeName, null);
             services.AddApiTokenAuth(logger, true);
 
             // Create the authentication policy that Authentication Handler or Policy Handler will use when authenticating
