@@ -114,7 +114,7 @@ namespace cyroRel.Core.API.Swagger
                         {
                             AuthorizationCode = new OpenApiOAuthFlow()
                             {
-                                AuthorizationUrl = new Uri(auth + "/.well-known/openid-configuration"),
+                                AuthorizationUrl = new Uri(auth + "/connect/authorize"),
                                 TokenUrl = new Uri(auth + "/connect/token"),
                                 Scopes = new Dictionary<string, string> { { "CoreApi", "Access the Core API" } }
                             }
