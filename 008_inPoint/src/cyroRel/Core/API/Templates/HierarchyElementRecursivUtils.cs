@@ -209,9 +209,10 @@ namespace inPoint.Core.API.Templates
 
 		private static void LogPath(HierarchyElementRecursiveDTO self, string breadCrumb)
 		{
-			// Add throws if the Folder already has a "checktrail" entry. Calling this twice on the
-			// same subtree, or merging a tree that was already merged, fails here.
-			self?.Folder?.Add("checktrail", breadCrumb);
+			// An existing "checktrail" entry is kept. Calling this twice on the same subtree, or
+			// merging a tree that was already merged, leaves the first mark in place.
+			if (self?.Folder != null && !self.Folder.ContainsKey("checktrail"))
+				self.Folder.Add("checktrail", breadCrumb);
 			self?.Children?.Foreach(x => LogPath(x, breadCrumb));
 		}
 
