@@ -86,11 +86,11 @@ namespace inPoint.Core.AdminAPI.Shared
                             if (string.IsNullOrEmpty(identityAuthority))
                             {
 
-                                logger.LogError(c.Exception, "AdminApiServer: AccessTokenValidation for {clientIp} failed. Check Issuer '{$Issuer}'. Does 'APPLICATION/site_identity.txt' exists? Self authority used!", c.HttpContext.Connection.RemoteIpAddress);
+                                logger.LogError(c.Exception, "AdminApiServer: AccessTokenValidation for {clientIp} failed. Check Issuer '{$Issuer}'. Does 'APPLICATION/site_identity.txt' exists? Self authority used!", c.HttpContext.Connection.RemoteIpAddress, identityAuthority);
                             }
                             else
                             {
-                                logger.LogError(c.Exception, "AdminApiServer: AccessTokenValidation for {clientIp} failed. Check Issuer '{$Issuer}'", c.HttpContext.Connection.RemoteIpAddress);
+                                logger.LogError(c.Exception, "AdminApiServer: AccessTokenValidation for {clientIp} failed. Check Issuer '{$Issuer}'", c.HttpContext.Connection.RemoteIpAddress, identityAuthority);
                             }
                             // NoResult leaves the principal unset, so the request continues
                             // without an authenticated user and the policy rejects it.
