@@ -4,6 +4,7 @@ using System.ComponentModel.DataAnnotations;
 using System.Data;
 using System.Linq;
 using System.Net.Http;
+using System.Security.Cryptography;
 using System.ServiceModel;
 using System.Threading;
 using System.Threading.Tasks;
@@ -60,8 +61,18 @@ namespace inPoint.Core.API.Calendar
             this.logger = logger;
             calendarConfig = configuration?.GetSection("Calendar").Get<CalendarConfig>() ?? new CalendarConfig();
             if(string.IsNullOrWhiteSpace(this.calendarConfig.TokenSecret))
-                this.calendarConfig.TokenSecret = "";
+                this.calendarConfig.TokenSecret = fallbackTokenSecret;
             this.registryUtil = registryUtil;
+        }
+
+        private static readonly string fallbackTokenSecret = CreateFallbackTokenSecret();
+
+        private static string CreateFallbackTokenSecret()
+        {
+            byte[] bytes = new byte[32];
+            using (RandomNumberGenerator rng = RandomNumberGenerator.Create())
+                rng.GetBytes(bytes);
+            return Convert.ToBase64String(bytes);
         }
 
         private static readonly IEqualityComparer<Reminder> reminderComparote = new GenericEqualityComparer<Reminder>((c1, c2) => c1.ReminderID == c2.ReminderID, (c) => (c.ReminderID.HasValue ? c.ReminderID.Value.GetHashCode() : 0));
@@ -87,7 +98,7 @@ namespace inPoint.Core.API.Calendar
             [FromServices] INorneniaWCF norneniaWCF = null,
             [FromServices] IUnifyWcf unifyWCF = null)
         {
-            logger.LogInformation(LoggingEvents.ApiGeneralOperations, "Build with validation periodic Token for user {1} with reminders {2}, shares {3}, search form {4} (common name {5}, Load Items {6}) and with period {7}-{8}", otherUserId, includeReminders, false, seachFormId, searchCommonName, from, to);
+            logger.LogInformation(LoggingEvents.ApiGeneralOperations, "Build with validation periodic Token for user {1} with reminders {2}, shares {3}, search form {4} (common name {5}, Load Items {6}) and with period {7}-{8}", otherUserId, includeReminders, false, seachFormId, searchCommonName, searchLoadItems, from, to);
 
             if (norneniaWCF == null) throw new ArgumentNullException(nameof(norneniaWCF));
 
