@@ -772,10 +772,10 @@ namespace inPoint.Core.API.Folders
             // unconditionally.
             if (ifMatch != null)
             {
-                // Unlike the summary check, the If-Match value is compared against the bare hash
-                // code, without ETAGTEMPLATE formatting and ignoring case. A null element turns
+                // Like the summary check, the If-Match value is compared against the hash code
+                // formatted with ETAGTEMPLATE, ignoring case. A null element turns
                 // the right side into null, so any supplied If-Match then fails with 412.
-                if (!ifMatch.Equals(hierarchyElement?.GetHashCode().ToString(CultureInfo.InvariantCulture), StringComparison.InvariantCultureIgnoreCase))
+                if (!ifMatch.Equals(hierarchyElement == null ? null : string.Format(FoldersAdapter.ETAGTEMPLATE, hierarchyElement.GetHashCode()), StringComparison.InvariantCultureIgnoreCase))
                 {
                     throw ApiException.IfMatchError(loggingEvent, "The folder has been changed since it was fetched");
                 }
