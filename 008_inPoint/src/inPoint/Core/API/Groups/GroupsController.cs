@@ -84,6 +84,10 @@ namespace inPoint.Core.API.Groups
         {
             LogInformation(_logger, LogGroupCreate, "CreateGroup called - Request: {Request}", request.ToStringEx());
 
+            if (!_norneniaWCF.IsRoot() && _currentUser.TenantId != request.TenantId)
+                throw new ApiException(TenantAdminApiUpdateForbiddenId, 403,
+                    "Insufficient rights (not my tenant)");
+
             var result = _norneniaWCF.GroupCreate(request.TenantId, request.Name, request.Description,
                 request.Email);
 
@@ -106,6 +110,8 @@ namespace inPoint.Core.API.Groups
             LogInformation(_logger, LogGroupUpdate, "UpdateGroup called - GroupId: {GroupId}", id);
 
             var groupDetails = request.ToGroupDetails(id);
+
+            CheckForGroupAuthorization(true, id, groupDetails);
 
             var updated = _norneniaWCF.GroupUpdate(groupDetails);
 
@@ -130,6 +136,8 @@ namespace inPoint.Core.API.Groups
         public async Task<bool> DeleteGroup([Required] int id)
         {
             LogInformation(_logger, LogGroupDelete, "DeleteGroup called - GroupId: {GroupId}", id);
+
+            CheckForGroupAuthorization(true, id);
 
             _norneniaWCF.GroupDelete(id);
 
@@ -159,7 +167,7 @@ namespace inPoint.Core.API.Groups
                         "Insufficient rights (not owner)");
             }
 
-            if (isTenantAdmin)
+            if (isTenantAdmin || !_norneniaWCF.IsRoot())
             {
                 if ((existingGroup != null && _currentUser.TenantId != existingGroup.TenantId) ||
                     (requestGroup!=null && _currentUser.TenantId != requestGroup.TenantId))
