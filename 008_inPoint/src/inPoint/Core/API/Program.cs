@@ -175,9 +175,10 @@ namespace inPoint.Core.API
                 // "--console" is removed so the command-line configuration provider does not
                 // receive it.
                 var host = CreateWebHostBuilder(args.Where(x => x != "--console").ToArray());
-                // When an "applicationName" setting is present, the host runs in the foreground
-                // even in service mode.
-                bool runAsApplication = host.GetSetting("applicationName") != null;
+                // When an "applicationName" setting other than the startup assembly's name is
+                // present, the host runs in the foreground even in service mode.
+                string applicationName = host.GetSetting("applicationName");
+                bool runAsApplication = applicationName != null && applicationName != typeof(Startup).Assembly.GetName().Name;
 
                 if (isService && !runAsApplication)
                 {
