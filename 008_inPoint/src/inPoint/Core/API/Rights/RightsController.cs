@@ -195,9 +195,9 @@ namespace inPoint.Core.API.Rights {
         public IActionResult SetSecurityItem([Required] [ItemUriRequired(ItemUriRequiredAttribute.RequiredMode.Valid)] [FromQuery] string itemUri, [Required] [FromBody] List<ItemRightDTO> rights, [FromQuery] bool removeChildrenRights) {
             logger.LogInformation(LoggingEvents.HTTP.Patch, "Setting rights for item '{ItemUri}' to '{Rights}' RemoveChildren: '{RemoveChildren}'.", itemUri.ToStringEx(), rights.ToStringEx(), removeChildrenRights);
             if(Request.Headers.ContainsKey(HeaderNames.IfMatch)) {
-                // The If-Match check hashes the raw rights list, while GetSecurityItem issues its
-                // tag from the DTO list; the two are compared as they stand.
-                var currentRights = unifyWCF.SecurityGetRights(itemUri);
+                // The If-Match check hashes the DTO list, the same form GetSecurityItem issues its
+                // tag from.
+                var currentRights = SetItemEtagHeaders(itemUri: itemUri, setEtagResponseHeader: false);
 
                 if(!Request.Headers[HeaderNames.IfMatch].Contains(currentRights.HashCodeIfNotNull().ToString(CultureInfo.InvariantCulture))) {
                     throw ApiException.IfMatchError(LoggingEvents.HTTP.Patch, "The supplied ETag is not up-to-date. Check the ETag of the item rights by querying it with GET first!");
