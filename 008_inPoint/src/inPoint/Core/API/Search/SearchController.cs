@@ -204,8 +204,9 @@ namespace inPoint.Core.API.Search
         private IActionResult GetSearchResult(DataQueryOptions dataQueryOptions, string accept, SearchResult res)
         {
             // Picks GeoJSON by prefix, so both "application/geo+json" and
-            // "application/geo+json+hateoas" land here. A missing Accept header leaves accept null
-            // and this call throws.
+            // "application/geo+json+hateoas" land here. A missing Accept header leaves accept null,
+            // which is treated as empty.
+            accept = accept ?? string.Empty;
             if (accept.StartsWith("application/geo+json", StringComparison.OrdinalIgnoreCase))
             {
                 return Ok(res.ToGeoJsonDTO(Url, Hateoas.HasHateoasSuffix(accept), _hateoasBuilder));
