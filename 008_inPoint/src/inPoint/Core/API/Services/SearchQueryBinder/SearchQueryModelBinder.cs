@@ -75,15 +75,15 @@ namespace inPoint.Core.API.Services.SearchQueryBinder
                             //тип объекта
                             switch (rj.Name.ToLowerInvariant())
                             {
-                                case nameof(GeoPoint):
+                                case "geopoint":
                                     GeoPointValue gp = rj.Value.ToObject<GeoPointValue>();
                                     parameter.Values = gp;
                                     break;
-                                case nameof(GeoCircle):
+                                case "geocircle":
                                     GeoCircle gc = rj.Value.ToObject<GeoCircle>();
                                     parameter.Values = gc;
                                     break;
-                                case nameof(GeoShape):
+                                case "geoshape":
                                     GeoShape gs = rj.Value.ToObject<GeoShape>();
                                     parameter.Values = gs;
                                     break;
