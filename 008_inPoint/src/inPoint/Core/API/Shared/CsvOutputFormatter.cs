@@ -42,7 +42,7 @@ namespace inPoint.Core.API.Shared {
             })) {
                 // Leading "sep=;" line tells spreadsheet apps which delimiter to use, so the
                 // header becomes the second line.
-                _cw.WriteComment("sep=" + _cw.Configuration.Delimiter);
+                _cw.WriteField("sep=" + _cw.Configuration.Delimiter, false);
                 await _cw.NextRecordAsync();
 
                 // Only an exact List<IDictionary<string, object>> takes the dictionary path; any
@@ -89,14 +89,13 @@ namespace inPoint.Core.API.Shared {
         }
 
         private async Task writeCSV(Type type, object context, CsvWriter cw) {
-            cw.WriteHeader(type);
-            await cw.NextRecordAsync();
-
-            // Matches only when the declared type is exactly IEnumerable; other types, including
-            // concrete collections, take the single-record branch.
-            if (type == typeof(IEnumerable)) {
+            // Any collection type (other than string) is written one row per item; other types
+            // take the single-record branch.
+            if (typeof(IEnumerable).IsAssignableFrom(type) && type != typeof(string)) {
                 cw.WriteRecords(context as IEnumerable);
             } else {
+                cw.WriteHeader(type);
+                await cw.NextRecordAsync();
                 cw.WriteRecord<object>(context);
             }
         }
