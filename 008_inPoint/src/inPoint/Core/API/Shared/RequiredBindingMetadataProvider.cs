@@ -12,13 +12,14 @@ namespace inPoint.Core.API.Shared
         public void CreateBindingMetadata(
             BindingMetadataProviderContext context)
         {
+            GetBindingMetadata(context);
         }
 
         public void GetBindingMetadata(BindingMetadataProviderContext context)
         {
             // Only attributes on properties are checked. A match makes model binding fail when no
             // value is supplied, rather than leaving the property at its default.
-            if (context.PropertyAttributes.OfType<ItemUriRequiredAttribute>().Any())
+            if (context.PropertyAttributes?.OfType<ItemUriRequiredAttribute>().Any() == true)
             {
                 context.BindingMetadata.IsBindingRequired = true;
             }
