@@ -64,11 +64,12 @@ namespace inPoint.Core.API.Shared
 			// response.
 			var serialized = serializer.SerializeToString(calendar);
 
-			// Disposing the writer flushes the text into the response body in the encoding chosen
-			// during content negotiation.
+			// The writer is flushed asynchronously, writing the text into the response body in the
+			// encoding chosen during content negotiation.
 			using (var writer = context.WriterFactory(context.HttpContext.Response.Body, selectedEncoding))
 			{
 				await writer.WriteAsync(serialized);
+				await writer.FlushAsync();
 			}
 		}
 	}
