@@ -296,10 +296,9 @@ namespace inPoint.Core.API.Templates
 		{
 			if (path.IsNullOrEmpty())
 			{
-				// The list is normalised on the template side only; the operand is compared as
-				// given, so an operand that carries ExtendedProperties in any nested folder can
-				// differ from an otherwise equal template.
-				return new PropInfo(info.Path, () => typeof(List<HierarchyElementRecursiveDTO>), () => children, o => GetCheckList(children).IsEqual(o as IEnumerable<HierarchyElementRecursiveDTO>, null));
+				// The list is normalised on both the template side and the operand side, so
+				// ExtendedProperties in any nested folder is ignored in the comparison.
+				return new PropInfo(info.Path, () => typeof(List<HierarchyElementRecursiveDTO>), () => children, o => GetCheckList(children).IsEqual(GetCheckList(o as IEnumerable<HierarchyElementRecursiveDTO>), null));
 			}
 
 			var index = path.Take(1).SingleOrDefault();
