@@ -212,9 +212,9 @@ namespace inPoint.Core.API.Templates
       if (result == null)
         return StatusCode(StatusCodes.Status404NotFound);
 
-      // An empty array is a success and returns 204 with the empty array as body. For example,
+      // An empty array is a success and returns 204 with no body. For example,
       // three templates give 200 and none give 204.
-      return StatusCode(result.Length != 0 ? StatusCodes.Status200OK : StatusCodes.Status204NoContent, result);
+      return result.Length != 0 ? StatusCode(StatusCodes.Status200OK, result) : StatusCode(StatusCodes.Status204NoContent);
     }
 
     /// <summary>
