@@ -146,6 +146,21 @@ namespace inPoint.Core.AdminAPI.Users
 			}
 		}
 
+		private void CheckUserAccess(int userId, string expectedUserMessage, bool allowSelf = false)
+		{
+			UserDetails user = NorneniaWCF.GetUser(userId);
+			if (user is null && !_norneniaWCF.IsRoot())
+			{
+				throw new Core.SDK.ApiErrors.ApiException($"user not found by id {userId}", LoggingEvents.CORE_GET_ITEM_WARNING);
+			}
+
+			CheckAccess(
+				user?.TenantId ?? 0,
+				"user does not belong to your tenant",
+				expectedUserMessage,
+				() => !allowSelf || _norneniaWCF.CurrentNorneniaUser.Id != userId);
+		}
+
 		[HttpPatch("{id}", Name = "AdminUpdateUser")]
 		public ActionResult<UserDetails> UpdateUser(
 			[Required] int id,
@@ -159,7 +174,7 @@ namespace inPoint.Core.AdminAPI.Users
 			_logger.LogInformation(LoggingEvents.CORE_UPDATE_ITEM_WARNING, "UpdateUser(id, patch)");
 
 			var nonReplaceOperations = patch.Operations.Where(o => !IsOperation(o.op));
-			if (nonReplaceOperations.Any(o => IsProtectedUserPath(o.path)))
+			if (patch.Operations.Any(o => IsProtectedUserPath(o.path)))
 			{
 				ModelState.AddModelError(nameof(patch), $"{nameof(patch)} contains unknown operations");
 
@@ -247,6 +262,8 @@ namespace inPoint.Core.AdminAPI.Users
 		public ActionResult<bool> DisableUser(
 			int id)
 		{
+			CheckUserAccess(id, "user does not have sufficient rights to delete the user");
+
 			return Ok(_userModuleManager.SetUserDeleteState(NorneniaUser.GetRootUser(), id, null, null, UserDeletionState.Deleted));
 		}
 
@@ -258,6 +275,8 @@ namespace inPoint.Core.AdminAPI.Users
 		public ActionResult<bool> EnableUser(
 			int id)
 		{
+			CheckUserAccess(id, "user does not have sufficient rights to undelete the user");
+
 			return Ok(_userModuleManager.SetUserDeleteState(NorneniaUser.GetRootUser(), id, null, null, UserDeletionState.NotDeleted));
 		}
 
@@ -269,6 +288,8 @@ namespace inPoint.Core.AdminAPI.Users
 			{
 				throw new ArgumentNullException(nameof(loginInfo));
 			}
+
+			CheckUserAccess(loginInfo.UserId, "user does not have sufficient rights to create the login information", true);
 
 			var createdLoginInfo = CreateUserLoginInfoInternal(loginInfo);
 
@@ -338,6 +359,8 @@ namespace inPoint.Core.AdminAPI.Users
 		public ActionResult<UserLocalLoginInfo> GetLoginInfo(
 			int id)
 		{
+			CheckUserAccess(id, "user does not have sufficient rights to read the login information", true);
+
 			var loginInfo = _userModuleManager.GetUserLocalLoginInfo(id);
 			return Ok(loginInfo);
 		}
@@ -352,8 +375,9 @@ namespace inPoint.Core.AdminAPI.Users
 				throw new ArgumentNullException(nameof(patch));
 			}
 
+			CheckUserAccess(id, "user does not have sufficient rights to edit the login information", true);
+
 			if (patch.Operations
-				.Where(o => !IsOperation(o.op))
 				.Where(o => IsProtectedLoginInfoPath(o.path))
 				.Any())
 			{
@@ -401,6 +425,11 @@ namespace inPoint.Core.AdminAPI.Users
 						connection,
 						transaction);
 
+					if (!changed)
+					{
+						throw new Core.SDK.ApiErrors.ApiException($"failed to update local login info for user {id}", LoggingEvents.CORE_UPDATE_ITEM_WARNING);
+					}
+
 					var updatedLocalLoginInfo = _userModuleManager.GetUserLocalLoginInfo(id, connection, transaction);
 
 					transaction.Commit();
@@ -413,6 +442,8 @@ namespace inPoint.Core.AdminAPI.Users
 		[HttpDelete("login/{id}", Name = "DeleteLoginInfo")]
 		public ActionResult<bool> DeleteLoginInfo(int id)
 		{
+			CheckUserAccess(id, "user does not have sufficient rights to delete the login information");
+
 			return Ok(_userModuleManager.DeleteUserLocalLoginInfo(id));
 		}
 
