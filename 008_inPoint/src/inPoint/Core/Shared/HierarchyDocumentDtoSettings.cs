@@ -148,9 +148,9 @@ namespace inPoint.Core.Shared
 
         /// <summary>
         /// The extra keys are built only on first use and then kept. Each entry gets the "$" prefix
-        /// added to a string that already starts with "$".
+        /// added once.
         /// </summary>
-        private static readonly Lazy<string[]> AdditionalKeys = new Lazy<string[]>(() => new[] { $"{ElementTypeKey}{nameof(ElementField.PID)}", $"{ElementTypeKey}{nameof(ElementField.SS)}", $"{ElementTypeKey}{MarkKey}" }.Select(cf => $"{ElementTypeKey}{cf}").ToArray());
+        private static readonly Lazy<string[]> AdditionalKeys = new Lazy<string[]>(() => new[] { nameof(ElementField.PID), nameof(ElementField.SS), MarkKey }.Select(cf => $"{ElementTypeKey}{cf}").ToArray());
 
         /// <summary>
         /// Built once on first access. Lazy defaults to thread-safe initialization, so concurrent
