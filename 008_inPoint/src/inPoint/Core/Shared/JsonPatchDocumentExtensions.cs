@@ -55,7 +55,7 @@ namespace inPoint.Core.Shared
             foreach (var addedPropertyName in targetProperties.Except(sourceProperties))
             {
                 var addedProperty = target.Property(addedPropertyName);
-                var newValue = ((JValue) addedProperty.Value).Value;
+                var newValue = addedProperty.Value is JValue ? ((JValue) addedProperty.Value).Value : addedProperty.Value;
                 patchDoc.Add(path + addedProperty.Name, newValue);
             }
 
@@ -66,8 +66,8 @@ namespace inPoint.Core.Shared
             {
                 var sourceProp = source.Property(name);
                 var targetProp = target.Property(name);
-                var sourceValue = ((JValue) sourceProp.Value).Value;
-                var targetValue = ((JValue) targetProp.Value).Value;
+                var sourceValue = sourceProp.Value is JValue ? ((JValue) sourceProp.Value).Value : sourceProp.Value;
+                var targetValue = targetProp.Value is JValue ? ((JValue) targetProp.Value).Value : targetProp.Value;
 
                 if (sourceValue == null && targetValue == null)
                     continue;
