@@ -51,6 +51,7 @@ namespace inPoint.Core.Shared
             catch (Exception ex)
             {
                 logger.LogCritical(ex, "Couldn't initialize application.");
+                throw;
             }
         }
     }
