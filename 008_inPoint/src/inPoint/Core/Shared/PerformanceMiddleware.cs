@@ -34,6 +34,9 @@ namespace inPoint.Core.Shared
             {
                 await _next(httpContext);
                 sw.Stop();
+
+                Log.Information(MessageTemplate,
+                    httpContext.Request.Method, httpContext.Request.Path, httpContext.Response.StatusCode, sw.Elapsed.TotalMilliseconds);
             }
             catch (Exception ex) when (LogError(httpContext, sw, ex))
             {
