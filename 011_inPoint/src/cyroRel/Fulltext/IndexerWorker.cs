@@ -216,7 +216,7 @@ ORDER BY HLEVEL DESC";
             using (SharedDBCommand db = new SharedDBCommand(conn))
             {
                 IndexStatus status = WriteDocumentFull(db, qItem);
-                WriteDocumentFull(db, null);
+                WriteItemToIndex(db, null);
                 return status;
             }
         }
