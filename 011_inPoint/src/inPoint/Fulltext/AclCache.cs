@@ -79,7 +79,7 @@ namespace inPoint.Fulltext
                 {
                     retVal[pair.Key] = GetAllowedList(this._cacheACL[pair.Key], isFolder);
                 }
-                else if (!this._cacheACL.ContainsKey(pair.Key) || this._cacheACL[pair.Key].LastModified < pair.Value)
+                else if (!this._cacheACL.ContainsKey(pair.Key) || this._cacheACL[pair.Key] == null || this._cacheACL[pair.Key].LastModified < pair.Value)
                 {
                     wasLoaded.Add(pair.Key);
                 }
