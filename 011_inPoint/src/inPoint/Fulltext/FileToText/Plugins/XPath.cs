@@ -173,7 +173,10 @@ namespace inPoint.Fulltext.FileToText.Plugins
 
 				// Node-set results convert to true when they are non-empty, so a path can serve as
 				// a test without an explicit comparison.
-				return Convert.ToBoolean(navigator.Evaluate(check));
+				var checkResult = navigator.Evaluate(check);
+				if (checkResult is XPathNodeIterator nodes)
+					return nodes.MoveNext();
+				return Convert.ToBoolean(checkResult);
 			}
 
 			/// <summary>
@@ -337,10 +340,16 @@ namespace inPoint.Fulltext.FileToText.Plugins
 							// dropped and the stream is repositioned to the body bytes.
 							sr.DiscardBufferedData();
 							var pos = FindPattern(data, headerLength, data.Length - headerLength, headerTail);
+							var tailLength = headerTail.Length;
+							if (pos == 0)
+							{
+								tailLength = 2;
+								pos = FindPattern(data, headerLength, data.Length - headerLength, Encoding.ASCII.GetBytes("\n\n"));
+							}
 							// Turns the array index from FindPattern into a stream offset:
-							// (match-1)+4-20+1 = match-16, which is the index of the first body
-							// byte, match+4, minus the 20 skipped bytes.
-							ms.Position = pos + headerTail.Length - headerLength + 1;
+							// (match-1)+4-20+1 = match-16 for a CRLF tail, which is the index of the first body
+							// byte, match+4, minus the 20 skipped bytes. Without any tail the body is empty.
+							ms.Position = pos == 0 ? ms.Length : pos + tailLength - headerLength + 1;
 							var ct = new ContentType(transferType);
 							// Only text/plain and text/html parts are collected; other media types
 							// are dropped.
@@ -379,12 +388,12 @@ namespace inPoint.Fulltext.FileToText.Plugins
 			}
 
 			/// <summary>
-			/// "=" followed by CRLF is a soft line break and is removed. Any other "=XY" gives code
-			/// point 0xXY as one char, so multi-byte sequences are not recombined into one
-			/// character.
+			/// "=" followed by CRLF is a soft line break and is removed. Any other "=XY" gives the
+			/// byte 0xXY; consecutive bytes are decoded together with the reader's encoding.
 			/// </summary>
 			static void ReadQuotedPrintable(StreamReader source, StringBuilder sbTarget)
 			{
+				var pending = new List<byte>();
 				for (var rb = source.Read(); rb != -1; rb = source.Read())
 				{
 					if (rb == '=')
@@ -393,15 +402,24 @@ namespace inPoint.Fulltext.FileToText.Plugins
 						source.Read(hex, 0, 2);
 						if (hex[0] != '\r' || hex[1] != '\n')
 						{
-							var c = char.ConvertFromUtf32(Convert.ToInt32(new string(hex), 16));
-							sbTarget.Append(c);
+							pending.Add(Convert.ToByte(new string(hex), 16));
 						}
 					}
 					else
 					{
+						FlushBytes(source, pending, sbTarget);
 						sbTarget.Append((char)rb);
 					}
 				}
+				FlushBytes(source, pending, sbTarget);
+			}
+
+			private static void FlushBytes(StreamReader source, List<byte> pending, StringBuilder sbTarget)
+			{
+				if (pending.Count == 0)
+					return;
+				sbTarget.Append(source.CurrentEncoding.GetString(pending.ToArray()));
+				pending.Clear();
 			}
 		}
 
