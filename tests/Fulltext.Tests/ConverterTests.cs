@@ -56,6 +56,15 @@ namespace Fulltext.Tests
         }
 
         [Fact]
+        public void XmlCleanKeepsTextOfCdataSections()
+        {
+            var c = new XmlClean();
+            c.Init(new Dictionary<string, string>());
+            string body = c.Extract(Write("c.xml", "<doc><p><![CDATA[offer for the crane]]></p></doc>"), null).Body;
+            Assert.Contains("offer for the crane", body);
+        }
+
+        [Fact]
         public void XPathUsesTheFirstRuleWhoseTestPasses()
         {
             var c = new XPath();

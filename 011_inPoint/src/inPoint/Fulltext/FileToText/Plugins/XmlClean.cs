@@ -51,6 +51,7 @@ namespace inPoint.Fulltext.FileToText.Plugins
                 }
                 break;
               case XmlNodeType.Text:
+              case XmlNodeType.CDATA:
                 sb.AppendLine(reader.Value);
                 break;
               case XmlNodeType.Comment:
