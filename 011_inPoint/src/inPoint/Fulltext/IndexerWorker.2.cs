@@ -82,11 +82,11 @@ namespace inPoint.Fulltext
                     esClient.Map<ItemToIndex>(m => IndexExtension.CreateDynamicTemplates(m.Index(idxName), analyzer));
                 }
 
-                if (getFieldResponse.GetMapping(idxName, "allGeoRaster") is IKeywordProperty)
+                if (!(getFieldResponse.GetMapping(idxName, "allGeoRaster") is IKeywordProperty))
                 {
                     esClient.Map<ItemToIndex>(m => m.Index(idxName).Properties(p => p.Keyword(t => t.Name(e => e.AllGeoRaster).Store(false).Index().Fields(ff => ff))));
                 }
-                if (getFieldResponse.GetMapping(idxName, "geoRaster") is IKeywordProperty)
+                if (!(getFieldResponse.GetMapping(idxName, "geoRaster") is IKeywordProperty))
                 {
                     esClient.Map<ItemToIndex>(m => m.Index(idxName).Properties(p => p.Keyword(t => t.Name(e => e.GeoRaster).Store().Index().Fields(ff => ff))));
                 }
