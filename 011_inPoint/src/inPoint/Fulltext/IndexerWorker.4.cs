@@ -612,9 +612,10 @@ namespace inPoint.Fulltext {
                             Console.WriteLine($"Total Count: {scrollResponse.SearchResponse.Total}, Slice: {scrollResponse.Slice}, Scroll: {scrollResponse.Scroll}");
                         }
 
+                        lock (hashCheck) {
                         foreach (var doc in scrollResponse.SearchResponse.Documents) {
-                            // docCount and hashCheck are changed from the scroll callbacks without
-                            // locking.
+                            // docCount and hashCheck are changed from the scroll callbacks under
+                            // a lock on hashCheck.
                             docCount++;
 
                             //check unique folders
@@ -624,6 +625,7 @@ namespace inPoint.Fulltext {
                                     hashCheck.Add(key);
                                 }
                             }
+                        }
                         }
                     },
 
