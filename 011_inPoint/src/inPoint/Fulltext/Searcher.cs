@@ -1709,7 +1709,7 @@ namespace inPoint.Fulltext
                     return new GeoDistanceQuery
                     {
                         Field = fieldName,
-                        Distance = new Distance((double)circle.Radius, DistanceUnit.Centimeters),
+                        Distance = new Distance((double)circle.Radius, DistanceUnit.Meters),
                         Location = Extensions.ConvertToGeoLocation(circle),
                     };
                 }
