@@ -24,9 +24,9 @@ namespace inPoint.Jobs
             #region constants
 
             /// <summary>Uses a day</summary>
-            private const string RXP_DAY_H_MM_SS = @"d\.h[\:mm][\:ss]";
+            private const string RXP_DAY_H_MM_SS = @"d\.h\:mm\:ss";
             /// <summary>uses only hours</summary>
-            private const string RXP_H_MM_SS = @"h\:mm[\:ss]";
+            private const string RXP_H_MM_SS = @"h\:mm\:ss";
             /// <summary>full timespan</summary>
             private const string RXP_FULLTS = @"d\.h\:mm\:ss";
             #endregion constants
@@ -79,7 +79,7 @@ namespace inPoint.Jobs
                     // The formats are tried in this order and the first match wins. All parsing
                     // uses the invariant culture, so the separators do not depend on the server
                     // locale.
-                    foreach (string s in new[] { RXP_DAY_H_MM_SS, @"d\.h[\:mm]", @"d\.h", RXP_H_MM_SS, @"h\:mm" })
+                    foreach (string s in new[] { RXP_DAY_H_MM_SS, @"d\.h\:mm", @"d\.h", RXP_H_MM_SS, @"h\:mm" })
                     {
                         if (TimeSpan.TryParseExact(value, s, System.Globalization.CultureInfo.InvariantCulture, out TimeOutTS))
                             return;
@@ -377,7 +377,7 @@ namespace AutoUnlockJobHost
         /// Performe check in job action.<br></br>
         /// </summary>
         /// <returns>
-        /// The current error count of the job.
+        /// The number of documents checked in for this unit.
         /// </returns>
         int ProcessUnit(Nornenia.Archive.INorneniaArchive archive, NorneniaDBCommand cmd, ArchiveInfo ai, ArchiveInfo.UnitInfo ui)
         {
@@ -396,7 +396,7 @@ namespace AutoUnlockJobHost
             using (new Nornenia.NorneniaStopWatch(mPerfLog, "{0}/{1} Unit", ai.Id, ui.Id, tsilenced))
             {
                 mLogger.InfoFormat("Job {0}, Archive {1} ({2}), Unit {3} ({4}), doc older than {5}", JobDesc.JobName, ai.Name, ai.Id, ui.Name, ui.Id, tsilenced);
-                cmd.SetParamValue("status", ui.Id);
+                cmd.SetParamValue("status", (int)LogicalDocMainStatus.CheckedOut);
                 cmd.SetParamValue("enddate", tsilenced);
                 using (IDataReader dr = cmd.ExecuteReaderIgnoreNoObject())
                 {
@@ -410,6 +410,7 @@ namespace AutoUnlockJobHost
                             // The first column is read as a string document id.
                             eid = new Nornenia.Archive.EID(archive.Location, ai.Id, ui.Id, dr.GetString(0));
                             archive.CheckIn(eid);
+                            processed++;
                         }
                         catch (Exception ex)
                         {
@@ -425,7 +426,7 @@ namespace AutoUnlockJobHost
                 }
             }
 
-            return ErrorCount;
+            return processed;
         }
 
         #endregion methods

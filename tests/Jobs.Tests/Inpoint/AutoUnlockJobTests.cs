@@ -27,8 +27,7 @@ namespace Jobs.Tests.Inpoint
 
         /// <summary>
         /// Archive 1, unit 1 of the archive stand-in with a two-day timeout: the document locked three days
-        /// ago is checked in, the one locked 30 hours ago stays locked. (The settings are written as XML text:
-        /// the settings class writes its TimeOut with a format TimeSpan does not take, "d\.h[\:mm][\:ss]".)
+        /// ago is checked in, the one locked 30 hours ago stays locked.
         /// </summary>
         [Fact]
         public void DocumentsLockedLongerThanTheTimeoutAreCheckedIn()
@@ -48,6 +47,27 @@ namespace Jobs.Tests.Inpoint
             Assert.Null(Db.Scalar("SELECT checkout_date FROM nornenia.arcstub_document WHERE docid=@d", "d", old.DocID));
             Assert.NotNull(Db.Scalar("SELECT checkout_date FROM nornenia.arcstub_document WHERE docid=@d", "d", recent.DocID));
             Assert.DoesNotContain(log.Log, l => l.Contains(old.DocID));
+            archive.CheckIn(recent);
+        }
+
+        /// <summary>
+        /// A timeout in the documented form d.h:mm:ss is read: with two days the document locked 30 hours ago
+        /// stays locked (not the default of one day).
+        /// </summary>
+        [Fact]
+        public void TimeoutWithMinutesAndSecondsIsRead()
+        {
+            INorneniaArchive archive = NorneniaArchiveConnect.GetNorneniaArchive(new PAUser(4711, "unlock-test", 0), "testhost");
+            EID recent = StoreLocked(archive, 30);
+
+            var settings = new JobDescription { JobId = "u2", JobName = "unlock" };
+            settings.Settings = Encoding.UTF8.GetBytes("<AutoUnlockJobSettings><ArchiveUnits><ArchiveUnit ArchiveId=\"1\" UnitId=\"1\" TimeOut=\"2.0:00:00\" /></ArchiveUnits></AutoUnlockJobSettings>");
+            var job = (Job)Activator.CreateInstance(Type.GetType("AutoUnlockJobHost.AutoUnlockJob, inPoint.Jobs"));
+            job.CanContinue = true;
+            job.Init(settings, new Recorder());
+
+            job.Run();
+            Assert.NotNull(Db.Scalar("SELECT checkout_date FROM nornenia.arcstub_document WHERE docid=@d", "d", recent.DocID));
             archive.CheckIn(recent);
         }
     }
