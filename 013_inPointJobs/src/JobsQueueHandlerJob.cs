@@ -246,7 +246,7 @@ namespace inPoint.Jobs
             {
                 m_WpModules.HierarchyMod.UpdateAfterMove(m_WpModules.RootUser, tenant, oldItemUri, newItemUri, dbCtxWp, dbCtxWp);
                 dbCtxWp.Commit();
-                dbCtxWp.Commit();
+                dbCtx.Commit();
             }
         }
     }
