@@ -143,6 +143,7 @@ namespace inPoint.Jobs.Purge
      }
      else
      {
+      int cur;
       do
       {
        PurgeRequest req;
@@ -152,10 +153,11 @@ namespace inPoint.Jobs.Purge
        }
        if(req == null)
         break;
-       processed += ProcessPurgeRequest(archInfo,db, req);
+       cur = ProcessPurgeRequest(archInfo,db, req);
+       processed += cur;
        if(!CanContinue)
         break;
-      }while(processed > 0);
+      }while(cur > 0);
      }
     }
 
@@ -361,7 +363,7 @@ namespace inPoint.Jobs.Purge
      var csvstring = settings.CsvStringCharOrDefault;
      var csvstringstring = csvstring+csvstring;
      var csvsep = settings.CsvSeparatorOrDefault;
-     csvWriter.WriteLine(string.Format("ID{0}Status{0}Name{0}Uri{0}ErrorLog{0}ArchiveErrorLog{0}RetentionDate",csvsep));
+     csvWriter.WriteLine(string.Format("ID{0}Status{0}ErrorLog{0}Uri{0}RetentionDate",csvsep));
      PrintPurgeSummaryEntries(csvWriter, cmd, csvstring, csvstringstring, csvsep);
 
      if(req.IsRecursive)
