@@ -202,7 +202,7 @@ namespace inPoint.Jobs
 				{
 					up.AddCondition(JobManager.JobColumns.job_desc_id, Nornenia.Utils.Dynamic.CriteriaOperator.EqualTo, current.JobId);
 					up.AddSet(JobManager.JobColumns.status, (int)JobStatus.Processing);
-					up.AddSet(JobManager.JobColumns.settings_file, current.Resume);
+					up.AddSet(JobManager.JobColumns.job_config_xml, current.Resume);
 					up.Prepare();
 					RelocationJobSetting settings = current.Settings;
 					for (int i = lastEid; i < eids.Count; i++)
@@ -229,7 +229,7 @@ namespace inPoint.Jobs
 						// RewriteDocument returns, so a failure leaves the previous marker and the
 						// failing document is retried.
 						current.Resume = eid.TextEid;
-						up.SetParamValue(JobManager.JobColumns.settings_file.Name, current.Resume);
+						up.SetParamValue(JobManager.JobColumns.job_config_xml.Name, current.Resume);
 						int rows = up.Execute();
 						Processed++;
 						_logger.InfoFormat("RelocationJob: {0} src {1}/{2} {3} created {4}"
@@ -240,6 +240,8 @@ namespace inPoint.Jobs
 						if (!CanContinue)
 						{
 							_logger.InfoFormat("RelocationJob {0} is stopping. No errors have occurred.", current.JobId);
+							up.SetParamValue(JobManager.JobColumns.status.Name, (int)JobStatus.Pending);
+							up.Execute();
 							return;
 						}
 					}
