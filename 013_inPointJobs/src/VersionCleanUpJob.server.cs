@@ -226,12 +226,12 @@ namespace inPoint.Jobs
                         if (a.SourceSetting.Id == b.SourceSetting.Id) return 0;
                         else if (levela == SettingsLevel.FolderOrDocument)
                         {
-                            if (String.Equals(a.SourceSetting.Value, b.SourceSetting.Value, StringComparison.InvariantCultureIgnoreCase))
+                            if (String.Equals(a.SimpleUrl, b.SimpleUrl, StringComparison.InvariantCultureIgnoreCase))
                             {
                                 return 0;
                             }
-                            int klenfirst = b.SourceSetting.Value.Length;
-                            return  klenfirst.CompareTo(a.SourceSetting.Value.Length);
+                            int klenfirst = a.SimpleUrl.Length;
+                            return  klenfirst.CompareTo(b.SimpleUrl.Length);
                         }
                         return 0;
                     });
@@ -296,7 +296,7 @@ namespace inPoint.Jobs
             foreach (var folderSetting in folderSettings)
             {
                 var tenantSetting = m_Settings.GetSetting(SettingsName.CleanupKeepVersions.ToString(), folderSetting.TenantId, folderSetting.HierarchyId, folderSetting.SiteId, folderSetting.FormatId, 0, folderSetting.ItemUri);
-                if (!Enum.TryParse(tenantSetting.Value, out CleanupKeepVersionType cleanupKeepVersionType))
+                if (!Enum.TryParse(tenantSetting.Value, true, out CleanupKeepVersionType cleanupKeepVersionType))
                 {
                     throw new ArgumentOutOfRangeException(string.Format(inPoint.Jobs.Properties.Resources.Exception_InvalidCleanupKeepVersionType,
                         new object[] { tenantSetting.Id, tenantSetting.Value, tenantSetting.ToString() }));
@@ -436,10 +436,10 @@ namespace inPoint.Jobs
                     {
                         if (!CanContinue) break;
                         var trid = "";
+                        DateTime docModified = DateTime.MinValue;
                         try
                         {
                             string docUri = null;
-                            DateTime docModified = DateTime.MinValue;
                             int docFormatId = 0;
                             foreach (var nameValue in r)
                             {
@@ -487,6 +487,7 @@ namespace inPoint.Jobs
                         }
                         catch (Exception ex)
                         {
+                            if (docModified != DateTime.MinValue) tenantDateTimeCurrentStart = docModified;
                             ErrorCount++;
                             string log = string.Format(inPoint.Jobs.Properties.Resources.CleanupForTenant_Exception, new object[] { tenantDesc.Name, tenantDesc.Id, r[0].Value, ex.Message });
                             logger.Error(log, ex);
@@ -779,7 +780,7 @@ namespace inPoint.Jobs
                 logger.Debug(logStr);
             }
 
-            if (keepVersions.Count >= versions.Count)
+            if (versions.Count(v => keepVersions.Contains(v.Version)) >= versions.Count)
             {
                 logger.Debug(() => string.Format(inPoint.Jobs.Properties.Resources.CleanupForTenant_NotToBeCleaned, type, versionsToKeep, valuesModified, item, versions.Count
                     ));
