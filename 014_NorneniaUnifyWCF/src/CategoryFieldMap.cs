@@ -82,7 +82,7 @@ namespace Nornenia.Unify.WCF
                        // Takes this path only if the first document description names one of these
                        // text-like fields. The All check then requires every description to share
                        // that document field or the first element field. When there is no element
-                       // description, the All check always passes.
+                       // description, every description must share that document field.
                        if (docDesc != null && 
                            (docDesc.DocumentField == DocumentField.Name||
                             docDesc.DocumentField == DocumentField.Keyword ||
@@ -108,7 +108,7 @@ namespace Nornenia.Unify.WCF
                             docDesc.DocumentField == DocumentField.LibraryId ||
                             docDesc.DocumentField == DocumentField.LibraryName ||
                             docDesc.DocumentField == DocumentField.LibraryFileName) &&
-                            FieldDescriptions.All(fDesc=>fDesc.DocumentField == docDesc.DocumentField || elementDesc == null || fDesc.ElementField == elementDesc.ElementField )
+                            FieldDescriptions.All(fDesc=>fDesc.DocumentField == docDesc.DocumentField || (elementDesc != null && fDesc.ElementField == elementDesc.ElementField) )
                            )
                         {
                             // The cast cannot fail, because the list check above only matches a
