@@ -320,7 +320,7 @@ namespace Nornenia.Unify.WCF
                     // Without indexing, only the reset runs, as a single statement for both
                     // databases.
                     cmd.CommandText = string.Format(
-                        "UPDATE {0} t SET t.ELEMENT_FORMAT_ID = {1}, t.MODIFIED_BY = 1 WHERE t.ELEMENT_FORMAT_ID = {2} AND t.SITE_ID = {3}",
+                        "UPDATE {0} SET ELEMENT_FORMAT_ID = {1}, MODIFIED_BY = 1 WHERE ELEMENT_FORMAT_ID = {2} AND SITE_ID = {3}",
                         FolderTableNames[hierarchyId],
                         cmd.AddParameterIn("DEFAULT_FORMAT_ID", DbType.Int32, 0),
                         cmd.AddParameterIn("ELEMENT_FORMAT_ID", DbType.Int32, currentFormatId),
@@ -933,8 +933,8 @@ namespace Nornenia.Unify.WCF
                   "SELECT counts.ID, count(counts.child_id) elements FROM " +
                   "(SELECT par.ID, chi.ID as child_id " +
                   "FROM {0} par JOIN {0} chi " +
-                  "ON chi.PARENT_ID = par.ID AND par.PARENT_ID = {1}) as counts " +
-                  "WHERE counts.ID != ({1}) " +
+                  "ON chi.PARENT_ID = par.ID AND par.PARENT_ID IN ({1})) as counts " +
+                  "WHERE counts.ID NOT IN ({1}) " +
                   "GROUP BY counts.ID", query, where);
             }
 
