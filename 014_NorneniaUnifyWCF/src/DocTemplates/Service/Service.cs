@@ -291,18 +291,29 @@ namespace Nornenia.Unify.WCF.DocTemplates.Service
         }
       }
 
-      // Any non-null IsMessage value, true or false, keeps only templates whose document name ends
-      // in "_tmp.msg", ignoring case. A null DocumentName counts as empty and never matches.
+      // A true IsMessage value keeps only templates whose document name ends in "_tmp.msg",
+      // ignoring case, and false keeps only the others. A null DocumentName counts as empty.
       if (searchFilter.IsMessage != null)
-        templates = templates?.Where(t => (t.DocumentName ?? "").EndsWith("_tmp.msg", StringComparison.InvariantCultureIgnoreCase));
+        templates = templates?.Where(t => (t.DocumentName ?? "").EndsWith("_tmp.msg", StringComparison.InvariantCultureIgnoreCase) == searchFilter.IsMessage.Value);
 
       if (searchFilter.HasIDs)
         templates = templates.Where(t => searchFilter.IDs.Contains(t.Id));
 
-      // Path comparison ignores case and uses the unnormalized filter path.
-      // FetchFromHierarchyModule only normalizes the copy it passes to the module.
+      // Path comparison ignores case and accepts the filter path as given or its normalized
+      // first-item URI, which is what FetchFromHierarchyModule passes to the module.
       if (searchFilter.HasTemplatePath)
-        templates = templates.Where(t => string.Equals(t.TemplatePath, searchFilter.TemplatePath, StringComparison.InvariantCultureIgnoreCase));
+      {
+        var normalizedPath = searchFilter.TemplatePath;
+        try
+        {
+          normalizedPath = new ItemUriUtil(normalizedPath).OriginalItemUri("first_item");
+        }
+        catch
+        {
+        }
+        templates = templates.Where(t => string.Equals(t.TemplatePath, searchFilter.TemplatePath, StringComparison.InvariantCultureIgnoreCase)
+          || string.Equals(t.TemplatePath, normalizedPath, StringComparison.InvariantCultureIgnoreCase));
+      }
 
       return templates;
     }
