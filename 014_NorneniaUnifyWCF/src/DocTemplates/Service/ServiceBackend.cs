@@ -109,9 +109,9 @@ namespace Nornenia.Unify.WCF.DocTemplates.Service
 
 			using (FileOut serverFile = archive.GetFile(file.Id))
 			{
-				// CreateNew throws IOException if the destination already exists; the overwrite
-				// flag is not consulted.
-				using (var output = File.Open(destinationPath, FileMode.CreateNew))
+				// CreateNew throws IOException if the destination already exists, unless the
+				// overwrite flag is set, in which case the file is replaced.
+				using (var output = File.Open(destinationPath, overwriteDownloadFiles == true ? FileMode.Create : FileMode.CreateNew))
 				{
 					await serverFile.File.CopyToAsync(output);
 				}
