@@ -246,6 +246,11 @@ namespace Nornenia.Unify.WCF
             var cacheKey = GetCacheKey(formatId);
             // Try get from cache by id if not contained: get from database and put it into cache
             var elementFormat = workplace.ServerCache.Get<ElementFormat>(cacheKey);
+            HashSet<int> tenantFormatIds = null;
+            if (elementFormat != null && formatId != 0 && !(_tenantsWithEF.TryGetValue(tenantId, out tenantFormatIds) && tenantFormatIds.Contains(formatId)))
+            {
+                elementFormat = null;
+            }
             // The cached instance is returned and localized in place, so callers share and modify
             // the same object.
             if (elementFormat == null)
@@ -1035,9 +1040,9 @@ namespace Nornenia.Unify.WCF
                 else
                 {
                     #region Egyéb formátum kitöltése
-                    // The format is always looked up with tenant id 1, whatever tenant the results
-                    // belong to. A null format throws at the debug line below.
-                    var format = GetElementFormat(structure.FirstOrDefault().FormatId, 1);
+                    // The format is looked up with the current user's tenant. A null format throws
+                    // at the debug line below.
+                    var format = GetElementFormat(structure.FirstOrDefault().FormatId, _norneniaWCF.CurrentNorneniaUser.TenantId);
                     Log.Debug(() => $"for format {format.Caption.ToStringEx()} We saved these ExtraFields");
                     foreach (SearchResultItem resultItem in structure)
                     {
@@ -1166,10 +1171,13 @@ namespace Nornenia.Unify.WCF
                             }
 
                             var creationField = format.GetSetting(ElementField.CreationDate);
-                            // No null check here, so an item with an ElementType but no
-                            // CreationDate extra field throws at this line.
-                            createdDateField.SetFieldsFromViewSettings(creationField);
-                            docFields.Add(createdDateField);
+                            // An item with an ElementType but no CreationDate extra field gets no
+                            // creation date field.
+                            if (createdDateField != null)
+                            {
+                                createdDateField.SetFieldsFromViewSettings(creationField);
+                                docFields.Add(createdDateField);
+                            }
 
 
                             foreach (SearchResultItemExtraField searchResultItemField in resultItem.ExtraFields.Where(x => x.ElementField.HasValue ))
@@ -1193,9 +1201,9 @@ namespace Nornenia.Unify.WCF
                                 }
                             }
                             // When CreationDate was missing, editDateField keeps whatever the item
-                            // carried and may be null, which throws here; when it is present, the
-                            // edit date is never earlier than the creation date.
-                            resultItem.ModifiedDate = Convert.ToDateTime(editDateField.Value);
+                            // carried and may be null, which yields the minimum date here; when it
+                            // is present, the edit date is never earlier than the creation date.
+                            resultItem.ModifiedDate = Convert.ToDateTime(editDateField?.Value);
                         }
                         else
                         {
@@ -1254,16 +1262,18 @@ namespace Nornenia.Unify.WCF
                                 }
                                 catch (Exception exc)
                                 {
-                                    Log.Exception(exc, $"Cannot get UserInfo for DocType: {fileNameField.Value.ToStringEx()}");
+                                    Log.Exception(exc, $"Cannot get UserInfo for DocType: {fileNameField?.Value.ToStringEx()}");
                                 }
                             }
 
 
                             var creatorSetting = format.GetSetting(DocumentField.Creator);
-                            // creatorField is used without a null check; a document item with no
-                            // Creator extra field throws here and aborts the whole result list.
-                            creatorField.SetFieldsFromViewSettings(creatorSetting);
-                            docFields.Add(creatorField);
+                            // A document item with no Creator extra field gets no creator field.
+                            if (creatorField != null)
+                            {
+                                creatorField.SetFieldsFromViewSettings(creatorSetting);
+                                docFields.Add(creatorField);
+                            }
 
                             var docNameField = resultItem.GetExtraField(DocumentField.DocType);
                             var docId = new SearchResultItemExtraField();
@@ -1275,8 +1285,8 @@ namespace Nornenia.Unify.WCF
                             {
                                 docNameField = new SearchResultItemExtraField();
                                 docNameField.DocumentField = DocumentField.DocType;
-                                docNameField.Value = creatorField.Value;
-                                docId.Value = fileNameField.Value;
+                                docNameField.Value = creatorField?.Value;
+                                docId.Value = fileNameField?.Value;
                             }
                             else
                             {
@@ -1332,9 +1342,12 @@ namespace Nornenia.Unify.WCF
 
                             var creationDateSetting = format.GetSetting(DocumentField.CreationDate);
                             // As with elements, a document without a CreationDate extra field
-                            // throws at this line.
-                            creationField.SetFieldsFromViewSettings(creationDateSetting);
-                            docFields.Add(creationField);
+                            // gets no creation date field.
+                            if (creationField != null)
+                            {
+                                creationField.SetFieldsFromViewSettings(creationDateSetting);
+                                docFields.Add(creationField);
+                            }
 
                             // The fields already added above are skipped so that no field appears
                             // twice in ExtraFields.
@@ -1359,7 +1372,7 @@ namespace Nornenia.Unify.WCF
                                     }
                                 }
                             }
-                            resultItem.ModifiedDate = Convert.ToDateTime(editDateField.Value);
+                            resultItem.ModifiedDate = Convert.ToDateTime(editDateField?.Value);
                         }
                         resultItem.ExtraFields = docFields;
                     }
