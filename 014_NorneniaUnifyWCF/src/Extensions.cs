@@ -51,8 +51,8 @@ namespace Nornenia.Unify.WCF
         }
 
         /// <summary>
-        /// Returns the hierarchy ids of sites whose SiteType equals siteType exactly; null when
-        /// there are no sites.
+        /// Returns the hierarchy ids of sites whose SiteType equals siteType, or of every site for
+        /// All; null when there are no sites.
         /// </summary>
         internal static List<int> GetHierarchyIdsBySiteType(this NorneniaWCF ws, HierarchySiteType siteType)
         {
@@ -60,10 +60,9 @@ namespace Nornenia.Unify.WCF
             if (siteType == HierarchySiteType.All || siteType == HierarchySiteType.Provider
                 || siteType == HierarchySiteType.External || siteType == HierarchySiteType.Internal)
             {
-                // An All filter is also compared by equality here, so it matches only sites whose
-                // type is All.
+                // An All filter matches every site; other filters are compared by equality.
                 return sites?.Count > 0
-                    ? sites.Where(site => site.SiteType == siteType)
+                    ? sites.Where(site => siteType == HierarchySiteType.All || site.SiteType == siteType)
                         .Select(site => site.HierarchyId)
                         .ToList()
                     : null;
