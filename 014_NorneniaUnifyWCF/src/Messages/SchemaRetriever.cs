@@ -95,9 +95,10 @@ namespace Messages
         /// <returns></returns>
         public SchemaMap GetFlatAUSchemaInternal(SchemaDetails details, int hierarchyId, int tenantId)
         {
-            // The format for the AU is dereferenced without a null check, so a hierarchy with an
-            // AU site but no AU format throws here.
+            // A hierarchy with an AU site but no AU format falls back to the default schema.
             var format = elementFormatManager.GetElementFormatForAU(hierarchyId, tenantId);
+            if (format == null)
+                return GetDefaultSchema(details);
             SchemaMap schemaMap = new SchemaMap(format.Id);
 
             if (details == SchemaDetails.Documents)
