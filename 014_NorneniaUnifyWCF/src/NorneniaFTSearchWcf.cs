@@ -24,7 +24,7 @@ namespace Nornenia.Unify.WCF
                     var hash = ConfigurationManager.GetSection("applicationSettings") as System.Collections.Hashtable;
                     string url = hash["Nornenia.Unify.WCF_NorneniaFTSearchService_NorneniaFTSearch"] as string;
 
-                    if (!string.IsNullOrEmpty(_url))
+                    if (string.IsNullOrEmpty(url))
                         url = "net.tcp://{serverName}:9009/NorneniaFTSearchWcf";
 
                     url = url.TrimEnd('/');
