@@ -57,8 +57,8 @@ namespace Nornenia.Unify.WCF
             //Check if user has permission to ReporitiesPermission.CreateOwnReminders permission on this item(s)
             bool isOK = false;
 
-            // An update is allowed without further checks on the stored item when the current user
-            // created the stored reminder. Otherwise the user needs CreateOwnReminders on the
+            // An update is allowed without further checks when the current user created the stored
+            // reminder and keeps it on the same item. Otherwise the user needs CreateOwnReminders on the
             // stored item and also, below, on the item the reminder is being set to. If no stored
             // row exists, only the new item is checked.
             if (toCreateUpdate.ReminderID.HasValue)
@@ -70,7 +70,7 @@ namespace Nornenia.Unify.WCF
                 }
                 // The creator shortcut compares against the stored CreatorID, not the one sent in
                 // the request.
-                if (stored != null && stored.CreatorID == currUserId) isOK = true;
+                if (stored != null && stored.CreatorID == currUserId) isOK = Equals(stored.ItemURI, toCreateUpdate.ItemURI);
                 else if (stored != null && !CheckRight_CreateOwnReminders(norneniaWCF, stored.ItemURI)) return -1;
             }
             // This also covers creation. A new reminder always needs the right on its target item,
