@@ -301,7 +301,7 @@ namespace Nornenia.Unify.WCF
         {
             using (new NorneniaStopWatch(stopWatch, "DoFulltextSearch"))
             {
-                // The proxy is not disposed here, unlike in SearchByHash.
+                // The proxy is disposed right after the search call.
                 workplace.searchboxmodule.NorneniaFTSearchService.NorneniaFTSearchClient norneniaFtSearchClient =
                     ftSearch.NewProxy;
                 var wcfeError =  new workplace.searchboxmodule.NorneniaFTSearchService.FtWcfError();
@@ -366,10 +366,17 @@ namespace Nornenia.Unify.WCF
 
                     swTotalTime = Stopwatch.StartNew();
                     var searchTerm = BuildSearchTerm(searchUri, searchUri.SearchTerm);
-                    results = norneniaFtSearchClient.SearchFulltext(searchTerm, filters,
-                        userIDbkp,
-                        page, CreateSearchOptions(pageSize, searchUri.SortByMailField,
-                            searchUri.SortDescending), out wcfeError);
+                    try
+                    {
+                        results = norneniaFtSearchClient.SearchFulltext(searchTerm, filters,
+                            userIDbkp,
+                            page, CreateSearchOptions(pageSize, searchUri.SortByMailField,
+                                searchUri.SortDescending), out wcfeError);
+                    }
+                    finally
+                    {
+                        ((IDisposable)norneniaFtSearchClient).Dispose();
+                    }
 
                     // On a service error the method returns an empty result with the fixed
                     // TotalTime 3333 instead of the measured time. Callers can tell this case
@@ -543,11 +550,18 @@ namespace Nornenia.Unify.WCF
             NorneniaUserId userID = norneniaWcf.CurrentNorneniaUser.Id;
             // The service is asked for 5 options, and Take(5) also caps the list locally in case
             // more come back. A null suggestions result throws.
-            var suggestions = norneniaFtSearchClient.DidYouMeanSearch(searchTermRes, (int)userID.Value,
-                CreateSearchOptions(5, MailField.None, false));
-            foreach (var suggestion in suggestions.Take(5))
+            try
             {
-                suggestionRefs.Add(ToSearchSuggestion(suggestion));
+                var suggestions = norneniaFtSearchClient.DidYouMeanSearch(searchTermRes, (int)userID.Value,
+                    CreateSearchOptions(5, MailField.None, false));
+                foreach (var suggestion in suggestions.Take(5))
+                {
+                    suggestionRefs.Add(ToSearchSuggestion(suggestion));
+                }
+            }
+            finally
+            {
+                ((IDisposable)norneniaFtSearchClient).Dispose();
             }
 
             return suggestionRefs;
@@ -586,11 +600,18 @@ namespace Nornenia.Unify.WCF
             // Only the word at the caret is sent, and never with the wildcard, regardless of
             // UseWildCard.
             var searchTermRes = BuildSearchTerm(searchURI, searchURI.WordAtCaret, false);
-            foreach (var suggestion in norneniaFtSearchClient.SearchAsYouType(searchTermRes, filters,
-                         (int)this.norneniaWcf.CurrentNorneniaUser.Id.Value,
-                         CreateSearchOptions(5, searchURI.SortByMailField, searchURI.SortDescending)).Take(5))
+            try
             {
-                suggestionRefs.Add(ToSearchSuggestion(suggestion));
+                foreach (var suggestion in norneniaFtSearchClient.SearchAsYouType(searchTermRes, filters,
+                             (int)this.norneniaWcf.CurrentNorneniaUser.Id.Value,
+                             CreateSearchOptions(5, searchURI.SortByMailField, searchURI.SortDescending)).Take(5))
+                {
+                    suggestionRefs.Add(ToSearchSuggestion(suggestion));
+                }
+            }
+            finally
+            {
+                ((IDisposable)norneniaFtSearchClient).Dispose();
             }
 
             return suggestionRefs;
