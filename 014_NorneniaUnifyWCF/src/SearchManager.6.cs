@@ -44,7 +44,7 @@ namespace Nornenia.Unify.WCF
                     List<SearchAttribute> attList = attributes.Where(a => a.AttributeType == searchAttribute).ToList();//only the current attribute
 
                     //groups ( grouped by attName )
-                    foreach (IGrouping<string, SearchAttribute> group in attList.GroupBy(n => n.Name))
+                    foreach (IGrouping<string, SearchAttribute> group in attList.Where(n => n.AttributeType != SearchAttributeType.Query).GroupBy(n => n.Name))
                     {
                         //multisearch
                         if (group.Count() > 1)
