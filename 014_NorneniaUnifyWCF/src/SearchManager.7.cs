@@ -265,9 +265,9 @@ namespace Nornenia.Unify.WCF
                     }
                     foreach (var date in dates)
                     {
-                        // A FromDate only becomes a range when the operator is Missing. Otherwise
+                        // A FromDate becomes a range unless the operator is Missing. In that case
                         // the templates are returned with whatever values they were created with.
-                        if (attribute.Operator == SearchAttributeOperator.Missing)
+                        if (attribute.Operator != SearchAttributeOperator.Missing)
                         {
                             date.Occurance = SearchOccurance.Should;
                             date.SearchOp = SearchOperatorType.RangeSearch_LowValuePresent_HighValuePresent;
