@@ -260,7 +260,7 @@ namespace Nornenia.Unify.WCF {
 
                 LOGGER.Warn ( ( ) => "CascadingSetting has no converter: " + name + "-->" + defaultValue ) ;
                 return defaultValue ;
-            } catch ( NotSupportedException ) {
+            } catch ( Exception ) {
                 LOGGER.Warn ( ( ) => "CascadingSetting: " + name + " not process: " + strValue + "-->" + defaultValue ) ;
                 return defaultValue ;
             }
