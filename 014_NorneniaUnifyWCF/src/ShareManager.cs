@@ -137,8 +137,8 @@ namespace Nornenia.Unify.WCF {
                     currentID = id;
                     presenter = new ShareRights();
                 }
-                int? groupId = ConvertValue<int?>(reader, 6, null);
-                int? userId = ConvertValue<int?>(reader, 7, null);
+                int? userId = ConvertValue<int?>(reader, 6, null);
+                int? groupId = ConvertValue<int?>(reader, 7, null);
                 var rightId = ConvertValue<int>(reader, 8, -1);
                 // A row without a right id (-1) still keeps the share in the result. The share
                 // just gets no entry from that row, so a share whose rows all lack rights is
@@ -218,8 +218,8 @@ namespace Nornenia.Unify.WCF {
                     currentID = id;
                     presenter = new ShareRights();
                 }
-                int? groupId = ConvertValue<int?>(reader, 6, null);
-                int? userId = ConvertValue<int?>(reader, 7, null);
+                int? userId = ConvertValue<int?>(reader, 6, null);
+                int? groupId = ConvertValue<int?>(reader, 7, null);
                 var rightId = ConvertValue<int>(reader, 8, -1);
                 if (rightId != -1)
                     presenter.AddRights(userId, groupId, rightId);
