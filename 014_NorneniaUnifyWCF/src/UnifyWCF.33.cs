@@ -133,7 +133,7 @@ namespace Nornenia.Unify.WCF
             // search for next element with specified value (reuse existing PS function)
             var pageElementsSearchParams = new List<SearchParam>()
             {
-                new SearchParam(shortName, false, SearchOperator.GreaterThanEqual, $"{nameValue.Value as string}")
+                new SearchParam(shortName, false, SearchOperator.GreaterThanEqual, $"{nameValue.Value}")
             };
 
             var h = norneniaWcf.HierarchyGetElementPosition((string)uri.OriginalItemURI("LOCAL"), searchParams, pageElementsSearchParams, searchOptions);
