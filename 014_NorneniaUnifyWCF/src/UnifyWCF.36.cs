@@ -237,7 +237,8 @@ namespace Nornenia.Unify.WCF
                 return 0;
             }
 
-            ItemUriUtil uri = new ItemUriUtil(TryCreateItemUri(selectUri as string));
+            ItemURI parsedUri = TryCreateItemUri(selectUri as string);
+            ItemUriUtil uri = parsedUri == null ? null : new ItemUriUtil(parsedUri);
             if (uri == null)
             {
                 Extensions.MyInfo(log, "PAMWCF.SetResultValue", "DocListGetPositionForSelect");
