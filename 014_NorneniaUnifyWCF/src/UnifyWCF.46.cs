@@ -22,9 +22,9 @@ namespace Nornenia.Unify.WCF
 
             try
             {
-                // Result blocks this request thread until Find finishes. Any failure comes out
-                // wrapped in an AggregateException, so the catch below sees that wrapper.
-                var res = Task.Run(() => this.ServiceClient.Find(profileUserId, filter, userName)).Result;
+                // GetResult blocks this request thread until Find finishes. Any failure comes out
+                // as the original exception, so the catch below sees the real cause.
+                var res = Task.Run(() => this.ServiceClient.Find(profileUserId, filter, userName)).GetAwaiter().GetResult();
 
                 // The null-conditional access logs an empty count instead of throwing when Find
                 // returns null.
@@ -49,9 +49,9 @@ namespace Nornenia.Unify.WCF
 
             try
             {
-                // Blocks until the lookup completes. Failures come out wrapped in an
-                // AggregateException and are caught below.
-                var res = Task.Run(() => this.ServiceClient.GetByTemplatePath(profileUserId, templatePath, userName)).Result;
+                // Blocks until the lookup completes. Failures come out as the original
+                // exception and are caught below.
+                var res = Task.Run(() => this.ServiceClient.GetByTemplatePath(profileUserId, templatePath, userName)).GetAwaiter().GetResult();
 
                 logger.Debug(nameof(GetTemplateByName) + $": Результат {res}");
 
@@ -72,9 +72,9 @@ namespace Nornenia.Unify.WCF
 
             try
             {
-                // Blocks until the lookup completes. Failures come out wrapped in an
-                // AggregateException and are caught below.
-                var res = Task.Run(() => this.ServiceClient.GetByTemplateId(profileUserId, templateId, userName)).Result;
+                // Blocks until the lookup completes. Failures come out as the original
+                // exception and are caught below.
+                var res = Task.Run(() => this.ServiceClient.GetByTemplateId(profileUserId, templateId, userName)).GetAwaiter().GetResult();
 
                 logger.Debug(nameof(GetTemplateById) + $": Результат {res}");
 
@@ -95,7 +95,7 @@ namespace Nornenia.Unify.WCF
             {
                 // Only profileUserId and model are passed here; the caller's name is used only in
                 // the log line above.
-                var res = Task.Run(() => this.ServiceClient.Update(profileUserId, model)).Result;
+                var res = Task.Run(() => this.ServiceClient.Update(profileUserId, model)).GetAwaiter().GetResult();
 
                 logger.Debug(nameof(Update) + $": Update завершен ({res})");
 
@@ -117,7 +117,7 @@ namespace Nornenia.Unify.WCF
             {
                 // Only profileUserId and templateId are passed here; the caller's name is used
                 // only in the log line above.
-                var res = Task.Run(() => this.ServiceClient.Delete(profileUserId, templateId)).Result;
+                var res = Task.Run(() => this.ServiceClient.Delete(profileUserId, templateId)).GetAwaiter().GetResult();
 
                 logger.Debug(nameof(Delete) + $": Delete завершен ({res})");
 
@@ -141,9 +141,9 @@ namespace Nornenia.Unify.WCF
                 // pool thread and uses the captured value.
                 var user = this.CurrentUser;
 
-                // Blocks until creation completes. Failures come out wrapped in an
-                // AggregateException and are caught below.
-                var response = Task.Run(() => this.ServiceClient.CreateFromDocTemplate(model, user)).Result;
+                // Blocks until creation completes. Failures come out as the original
+                // exception and are caught below.
+                var response = Task.Run(() => this.ServiceClient.CreateFromDocTemplate(model, user)).GetAwaiter().GetResult();
 
                 logger.Debug(nameof(CreateDocumentFromTemplate) + ": Создание документа по шаблону завершено (" + response.ToStringEx() + ")");
 
@@ -163,9 +163,9 @@ namespace Nornenia.Unify.WCF
 
             try
             {
-                // Blocks until the replacement completes. Failures come out wrapped in an
-                // AggregateException and are caught below.
-                var response = Task.Run(() => this.ServiceClient.ReplacePlaceholders(model)).Result;
+                // Blocks until the replacement completes. Failures come out as the original
+                // exception and are caught below.
+                var response = Task.Run(() => this.ServiceClient.ReplacePlaceholders(model)).GetAwaiter().GetResult();
 
                 logger.Debug(nameof(GetPlaceholders) + ": Получение плейсхолдеров завершено (" + response.ToStringEx() + ")");
 
@@ -185,9 +185,9 @@ namespace Nornenia.Unify.WCF
 
             try
             {
-                // Blocks until the value is built. Failures come out wrapped in an
-                // AggregateException and are caught below.
-                var response = Task.Run(() => this.ServiceClient.ReplacePlaceholderValue(templateName, model)).Result;
+                // Blocks until the value is built. Failures come out as the original
+                // exception and are caught below.
+                var response = Task.Run(() => this.ServiceClient.ReplacePlaceholderValue(templateName, model)).GetAwaiter().GetResult();
 
                 logger.Debug(nameof(GetReplacedDocumentName) + ": Получение плейсхолдеров завершено (" + response.ToStringEx() + ")");
 
