@@ -213,10 +213,11 @@ namespace Nornenia.Unify.WCF
                         ItemUri = itemURI.HasEid ? (breadcrumbPosition != levelCount ? itemURI.GetUri(breadcrumbPosition) : itemURI) : itemURI.GetUri(breadcrumbPosition)
                     };
 
-                    // This branch is not reversed, so items stay in leaf-to-site order.
+                    // Items are gathered leaf first and reversed after the loop.
                     result.Add(bcItem);
                     breadcrumbPosition--;
                 }
+                result.Reverse();
             }
             else
             {
