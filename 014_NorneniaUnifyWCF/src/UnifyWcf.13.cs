@@ -95,7 +95,7 @@ namespace Nornenia.Unify.WCF
         {
             Hashtable hashtable = ConfigurationManager.GetSection(ResourceStrings.StringLookup.GetString(33689)) as Hashtable;
 
-            string NetworkShareRoot = hashtable[ResourceStrings.StringLookup.GetString(33712)].ToString();
+            string NetworkShareRoot = hashtable[ResourceStrings.StringLookup.GetString(33712)]?.ToString();
             if (string.IsNullOrEmpty(NetworkShareRoot))
             {
                 NetworkShareRoot = hashtable[ResourceStrings.StringLookup.GetString(33737)]?.ToString() + ResourceStrings.StringLookup.GetString(33752);
