@@ -53,10 +53,9 @@ namespace Nornenia.Unify.WCF
         /// </summary>
         private void FillReminders(NorneniaWCF NorneniaWCF, List<Reminder> remindersList, Reminder.FillOptions fillOptions)
         {
-            // Enum.HasFlag(None) is true for every value, because any value ANDed with zero equals
-            // zero. So this returns for every fillOptions, and no ACL check or fill below is ever
-            // reached through this path.
-            if (fillOptions.HasFlag(Reminder.FillOptions.None))
+            // None asks for the raw list (DeleteItemDependentObjects deletes every reminder of the
+            // item with it), so neither the ACL check nor any fill below runs.
+            if (fillOptions == Reminder.FillOptions.None)
                 return;
             var norneniaUser = norneniaWcf.CurrentNorneniaUser;
 
@@ -152,11 +151,9 @@ namespace Nornenia.Unify.WCF
                 foreach (var reminder in remindersList)
                 {
                     var iuri = iuriToHierarchyPK[reminder.ItemUri];
-                    // The match is made on the hierarchy id (Item1) alone, and the first element
-                    // with that id wins. Two items in the same hierarchy with different primary
-                    // keys therefore get the same type. The hierarchyToType dictionary is filled
-                    // but not read here.
-                    var element = elements.FirstOrDefault(x => x.Id == iuri.Item1);
+                    // The match is made on the hierarchy id (Item1) and the element primary key
+                    // (Item2). The hierarchyToType dictionary is filled but not read here.
+                    var element = elements.FirstOrDefault(x => x.HierarchyId == iuri.Item1 && x.Id == iuri.Item2);
                     if (element != null)
                         reminder.ElementType = element.Type;
                 }
