@@ -240,7 +240,7 @@ namespace Nornenia.Unify.WCF
                 var file = new FileInfo(eventArgs.FullPath);
                 // Hidden or system files, such as temporary files written by editors or the OS, do
                 // not invalidate the cache.
-                if (file.Attributes.HasFlag(FileAttributes.Hidden) || file.Attributes.HasFlag(FileAttributes.System))    // Hidden/System
+                if ((file.Exists || Directory.Exists(file.FullName)) && (file.Attributes.HasFlag(FileAttributes.Hidden) || file.Attributes.HasFlag(FileAttributes.System)))    // Hidden/System
                 {
                     log.InfoFormat("DataRootWatcher ignored: {0} Attribute {1} {2}.", file.FullName, file.Attributes, eventArgs.ChangeType);
                     return;
@@ -457,7 +457,7 @@ namespace Nornenia.Unify.WCF
             {
                 // Only a dotted version without a wildcard selects a version folder; "", null, "3"
                 // or "2.*" all resolve to the plain DataRoot folder.
-                if (fileVersion.Contains('.') && !fileVersion.Contains("*"))
+                if (fileVersion.Contains('.') && !fileVersion.Contains("*") && fileVersion.IndexOfAny(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }) < 0)
                 {
                     var strings = fileVersion.Split('.');
                     // Walks from the most specific version prefix to the least and returns the
