@@ -410,6 +410,8 @@ namespace Nornenia.Unify.WCF
 
                 SettingsDataAccess settingsDataAccess = new SettingsDataAccess();
 
+                ResolveHierarchyId(siteId, ref hierarchyId);
+
                 using (NorneniaDBConnection connection = ConfigurationFileManager.NorneniaDbConnection)
                 using (IDbTransaction transaction = connection.BeginTransaction())
                 {
