@@ -55,10 +55,9 @@ namespace Nornenia.Unify.WCF
                 try
                 {
                     target.EidVersion = 0;
-                    // A conflict is raised only when an existing link points at a specific
-                    // non-zero version of the same document; links stored with version 0 never
-                    // block a new link.
-                    if (links?.Any(l => l.HasEid && l.EidVersion != 0 && l.IsSameDocInvariant(target)) == true)
+                    // A conflict is raised when an existing link points at any version of the
+                    // same document, including links stored with version 0.
+                    if (links?.Any(l => l.HasEid && l.IsSameDocInvariant(target)) == true)
                     {
                         var msg = string.Format(TextResource.LinksDocAlreadyExistReFile, target);
                         throw new cyroRelException(cyroRelStatus.Unify_ItemURI_Conflicting, msg, exceptionFunctionName);
