@@ -261,8 +261,9 @@ namespace Nornenia.Unify.WCF
             }
             catch (ArgumentException aex)
             {
-                BuildFaultException(aex, $"UnifyWcf.Workflow_UploadFile: uploadId='{uploadId}', data.Length='{(data == null ? -1 : data.Length)}'", MethodBase.GetCurrentMethod().Name).Detail.ErrorCode = inPointStatus.Bad_Syntax;
-                throw aex;
+                var fex = BuildFaultException(aex, $"UnifyWcf.Workflow_UploadFile: uploadId='{uploadId}', data.Length='{(data == null ? -1 : data.Length)}'", MethodBase.GetCurrentMethod().Name);
+                fex.Detail.ErrorCode = inPointStatus.Bad_Syntax;
+                throw fex;
             }
             catch (Exception ex)
             {
