@@ -331,7 +331,7 @@ namespace Nornenia.Unify.WCF
                 // move.
                 NorneniaDocument norneniaDocument = norneniaWcf.DocumentRetrieve(sourceDocumentItemUri, string.Empty, true, new RetrieveOptions() { RawMode = true });
                 NorneniaDocument newNorneniaDocument = norneniaDocument.ChangeNorneniaDocument(sourceDocument);
-                returnValue = norneniaWcf.DocumentMove(sourceDocumentItemUri, targetFolderItemUri, norneniaDocument);
+                returnValue = norneniaWcf.DocumentMove(sourceDocumentItemUri, targetFolderItemUri, newNorneniaDocument);
             }
             catch (Exception ex)
             {
