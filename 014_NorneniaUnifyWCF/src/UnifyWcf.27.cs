@@ -44,15 +44,15 @@ namespace Nornenia.Unify.WCF
                     if (pageSize.HasValue && pageNum.HasValue)
                     {
                         List<UserNote> newResult = new List<UserNote>();
-                        // Both levels page with the same pageSize and pageNum. With pageSize 10
-                        // and pageNum 2, the top-level notes at positions 20 to 29 (newest first)
-                        // are kept, and each keeps only its own replies at positions 20 to 29. A
-                        // note with fewer replies than that ends up with an empty reply list.
+                        // Top-level notes page with pageSize and pageNum; replies are limited to
+                        // pageSize. With pageSize 10 and pageNum 2, the top-level notes at
+                        // positions 20 to 29 (newest first) are kept, and each keeps only its own
+                        // newest 10 replies.
                         if (result?.OrderByDescending(x => x.when).Skip(pageSize.Value * pageNum.Value).Take(pageSize.Value).ToList() is List<UserNote> hlp1)
                             foreach (var x in hlp1)
                             {
                                 List<UserNote> hlp = x.childrens;
-                                var childrens = hlp?.OrderByDescending(y => y.when).Skip(pageSize.Value * pageNum.Value).Take(pageSize.Value).ToList();
+                                var childrens = hlp?.OrderByDescending(y => y.when).Take(pageSize.Value).ToList();
                                 // Replies of replies are cleared, so a paged response holds at
                                 // most two levels below the root list.
                                 childrens?.ForEach(y => y.childrens = new List<UserNote>());
