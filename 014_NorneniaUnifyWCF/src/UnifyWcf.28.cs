@@ -128,11 +128,10 @@ namespace Nornenia.Unify.WCF
                                                     {
                                                         // This lookup reads DocumentFieldViewSettings on
                                                         // every extra field. A field whose
-                                                        // DocumentFieldViewSettings is null makes this
-                                                        // throw, and the catch then ends the page with the
-                                                        // rows already built.
+                                                        // DocumentFieldViewSettings is null is skipped.
                                                         var extraField =
                                                             item.ExtraFields.FirstOrDefault(extraFld =>
+                                                                extraFld.Item.DocumentFieldViewSettings != null &&
                                                                 extraFld.Item.DocumentFieldViewSettings.ColumnName ==
                                                                 documentFieldViewSettings.ColumnName);
                                                         // Columns with no matching setting or field are left
@@ -173,10 +172,10 @@ namespace Nornenia.Unify.WCF
                                                     if (elementFieldViewSettings != null)
                                                     {
                                                         // As with document fields, a field whose
-                                                        // ElementFieldViewSettings is null makes this throw
-                                                        // and stops the page.
+                                                        // ElementFieldViewSettings is null is skipped.
                                                         var extraField =
                                                             item.ExtraFields.FirstOrDefault(extraFld =>
+                                                                extraFld.Item.ElementFieldViewSettings != null &&
                                                                 extraFld.Item.ElementFieldViewSettings.ColumnName ==
                                                                 elementFieldViewSettings.ColumnName);
                                                         if (extraField != null)
@@ -205,7 +204,7 @@ namespace Nornenia.Unify.WCF
                                                 }
                                                 else if (SchemaMap.TITLE.ColumnName.Equals(mapValue.ColumnName))
                                                 {
-                                                    row[mapValue.CommonName] = item.FileExtension;
+                                                    row[mapValue.CommonName] = item.Title;
                                                 }
                                                 else
                                                 {
