@@ -282,6 +282,16 @@ namespace Nornenia.Unify.WCF
 
             NorneniaUser currentUser = norneniaWcf.CurrentNorneniaUser;
 
+            if (!workplace.server.usermodule.Manager.IsTenantAdmin(currentUser))
+            {
+                if (!norneniaWcf.IsRoot(currentUser))
+                {
+                    throw new NotAuthorizedException(
+                        "Only tenant admin or NorneNia root can modify global site"
+                    );
+                }
+            }
+
             GlobalSite current = GlobalSite_Get(modifySite.ItemUri);
 
             using (NorneniaDBConnection connection = configuration.DbConnection)
