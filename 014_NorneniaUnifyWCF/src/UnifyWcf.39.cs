@@ -171,7 +171,7 @@ namespace Nornenia.Unify.WCF
             foreach (RecycleBinEntry item in recycleBinItems)
             {
                 //Posto svi elementi iz recycle bin-a se nalaze u resource strukturi i u njoj imaju svoj element Eid ne bi trebali da se nadju 'prazni' itemi (itemi bez Eid)
-                if (item.Eid == null)
+                if (item.Eid != null)
                 {
                     if (!string.IsNullOrEmpty(item.ItemUri))
                     {
