@@ -29,6 +29,7 @@ namespace Nornenia.Unify.WCF
                 foreach (var link in linkLike)
                 {
                     var uri = new ItemURI((string)link.LinkItemUri);
+                    yield return uri;
                 }
             }
         }
