@@ -15,15 +15,16 @@ namespace Nornenia.Unify.WCF
     /// </summary>
     public class FolderCacheDependency : CacheDependency
     {
+        private FileSystemWatcher fsw;
+
         /// <summary>
         /// Watches dirName and every subfolder for changes to files matching *.xml. dirName must
         /// name an existing folder or the watcher constructor throws.
         /// </summary>
         public FolderCacheDependency(string dirName)
         {
-            // The watcher is held only by its event handlers and is never disposed, so it keeps
-            // raising events after the dependency is removed from the cache.
-            var fsw = new FileSystemWatcher(dirName, "*.xml")
+            // The watcher is held for the life of the dependency and disposed with it.
+            fsw = new FileSystemWatcher(dirName, "*.xml")
             {
                 IncludeSubdirectories = true,
                 NotifyFilter = NotifyFilters.FileName |
@@ -44,6 +45,16 @@ namespace Nornenia.Unify.WCF
             // Raising starts only here, after all handlers are attached, so no event is missed
             // between setup steps.
             fsw.EnableRaisingEvents = true;
+        }
+
+        protected override void DependencyDispose()
+        {
+            if (fsw != null)
+            {
+                fsw.EnableRaisingEvents = false;
+                fsw.Dispose();
+            }
+            base.DependencyDispose();
         }
 
         private void Fsw_TriggerHandler1(object sender, RenamedEventArgs e)
