@@ -124,7 +124,7 @@ namespace Nornenia.Unify.WCF
                                     //Load all "virtual" items (Items that should be searchable, but are not physically in the database
                                     using (DBAccess.NorneniaDBCommand cmd = connection.CreateCommand(transaction))
                                     {
-                                        cmd.CommandText = string.Format("select dbo.fn_GetFiledFolderUri({0},SHAREUID),STARTFOLDERNAME, SHAREISDOCUMENT from {0} where TIMESTAMPCHANGED <= {1}", sqlTablename, cmd.AddParameterIn("@pdDate", DbType.DateTime, DateTime.UtcNow));
+                                        cmd.CommandText = string.Format("select dbo.fn_GetFiledFolderUri({0}.STARTFOLDERID,SHAREUID),STARTFOLDERNAME, SHAREISDOCUMENT from {0} where TIMESTAMPCHANGED <= {1}", sqlTablename, cmd.AddParameterIn("@pdDate", DbType.DateTime, DateTime.UtcNow));
                                         using (IDataReader reader = cmd.ExecuteReader())
                                         {
                                             ReadIndexActions(reader, insertList);
