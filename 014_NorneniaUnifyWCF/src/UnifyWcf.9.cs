@@ -85,10 +85,10 @@ namespace Nornenia.Unify.WCF
                 else
                 {
                     MemoryCache memCache = System.Runtime.Caching.MemoryCache.Default;
-                    // The cache key is the raw modifier name prefixed with a constant. A later
-                    // lookup with the same name within MinutesToCacheUser minutes is answered from
-                    // the cache instead of the user manager.
-                    string cacheKey = NotifyConstants.MailExtension + document.ModifiedName;
+                    // The cache key is the raw modifier name prefixed with a constant and the tenant
+                    // id. A later lookup with the same name in the same tenant within
+                    // MinutesToCacheUser minutes is answered from the cache instead of the user manager.
+                    string cacheKey = NotifyConstants.MailExtension + norneniaWcf.CurrentNorneniaUser.TenantId + ":" + document.ModifiedName;
                     UserDetails pu = null;
                     if (memCache.Contains(cacheKey)) //item stored in cache, retrive and return it
                     {
