@@ -436,9 +436,9 @@ namespace Nornenia.Unify.WCF
 
             if (isAxnCredentialSpecified)
             {
-                // TransportCredentialOnly sends Basic credentials over plain HTTP, without
-                // requiring HTTPS.
-                binding.Security.Mode = BasicHttpSecurityMode.TransportCredentialOnly;
+                // An https engine URL takes Transport security; a plain http one keeps
+                // TransportCredentialOnly, which sends Basic credentials without HTTPS.
+                binding.Security.Mode = axnUrl.StartsWith(Uri.UriSchemeHttps + ":", StringComparison.OrdinalIgnoreCase) ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.TransportCredentialOnly;
             }
 
             var endpoint = new EndpointAddress(axnUrl);
