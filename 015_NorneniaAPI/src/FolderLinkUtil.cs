@@ -41,8 +41,8 @@ namespace Nornenia.API
                     var folderUri = parentFolder.GetLinkedItemUri();
                     var us = new ItemURI(parentFolder);
                     // Drops the last hierarchy level of the copy, leaving the folder's own parent,
-                    // with the index taken from the linked folder uri.
-                    us.Hierarchy.Levels.RemoveAt(folderUri.Hierarchy.LevelCount-1);
+                    // with the index taken from the copy itself.
+                    us.Hierarchy.Levels.RemoveAt(us.Hierarchy.LevelCount-1);
                     // The existing parent uri is reused as the link address.
                     return new FolderLinkUtil(folderUri, us, () => parentFolder);
                 }
