@@ -111,6 +111,7 @@ namespace Nornenia.API
 		public ItemUriUtil VerifyNoDocument([System.Runtime.CompilerServices.CallerMemberName] string methodName = "")
 		{
 			// A link is rejected first, so a document link fails before the document check.
+			if (IsSpecialUri) return this;
 			VerifyNoDocumentLink(methodName);
 			ItemURI itemUri = ItemURI(methodName);
 			if (itemUri != null)
