@@ -45,7 +45,19 @@ namespace Nornenia.API.Loader
                 }
                 return null;
             }
-            set { this[component] = value; }
+            set
+            {
+                DependentObject existing = this[component];
+                int index = existing == null ? -1 : IndexOf(existing);
+                if (index >= 0)
+                {
+                    base[index] = value;
+                }
+                else
+                {
+                    Add(value);
+                }
+            }
         }
 
         /// <summary>
