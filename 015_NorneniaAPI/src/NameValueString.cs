@@ -57,11 +57,15 @@ namespace Nornenia.API
         }
 
         /// <summary>
-        /// Only a NameValue argument can compare equal; another NameValueString always returns
-        /// false.
+        /// A NameValueString or NameValue argument with the same name and value compares equal.
         /// </summary>
         public override bool Equals(object obj)
         {
+            NameValueString other = obj as NameValueString;
+            if ((object)other != null)
+                return string.Equals(Name, other.Name)
+                    && (IsEmpty ? other.IsEmpty : !other.IsEmpty && object.Equals(Value, other.Value));
+
             NameValue compareTo = obj as NameValue;
 
             if ((object)compareTo == null)
