@@ -44,7 +44,7 @@ namespace Nornenia.API
                     if (string.IsNullOrEmpty(nameValue.Name))
                         throw new ArgumentException(
                             string.Format("Das NameValuePair enthält als Element eine Null/Leere - Angabe und kann damit nicht in eine ReferenceURI convertiert werden! Das Format darf Elemente wie {0} (Viertes Element trennen), {1} (Erstes Element PK), {2} (Zweites, usw. PK) nicht enthalten.",
-                            ItemURI.HierarchyLevel.separator, ItemURI.HierarchyLevel.pkSeparator));
+                            ItemURI.HierarchyLevel.separator, ItemURI.HierarchyLevel.pkSeparator, ItemURI.HierarchyLevel.pkElementStart));
                     i++;
                     // Every element after the first is prefixed by pkSeparator, and each name sits
                     // between pkElementStart and pkElementEnd with the value after it.
