@@ -226,9 +226,9 @@ namespace Nornenia.API
         /// </summary>
         public static NorneniaUser GetRootUser()
         {
-            // Root user has id 1 and an empty email; IsRootUser is still false after the
+            // Root user has id 1 and an empty email; IsRootUser is set after the
             // constructor.
-            return new NorneniaUser(1, "root", "", "", null, null);
+            return new NorneniaUser(1, "root", "", "", null, null) { IsRootUser = true };
         }
 
         public override string ToString()
