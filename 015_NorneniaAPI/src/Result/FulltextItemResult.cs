@@ -100,9 +100,9 @@ namespace Nornenia.API.Result
 					{
 						throw new ApplicationException("");
 					}
-					// The counts are compared before the other item's own AclId is merged in
-					// below.
-					if (item.ParentAclIds.Count != otherItem.ParentAclIds.Count)
+					// The counts are compared as they will be after the other item's own AclId
+					// is merged in below.
+					if (item.ParentAclIds.Count != otherItem.ParentAclIds.Union(new[] { otherItem.AclId }).Count())
 					{
 						throw new ApplicationException("");
 					}
