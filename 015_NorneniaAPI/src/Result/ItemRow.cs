@@ -66,6 +66,6 @@ namespace Nornenia.API.Result
         /// null makes this getter throw.
         /// </summary>
         [DataMember]
-        public List<ColumnValue> PropertiesList { get { return Properties.Values.ToList(); } }
+        public List<ColumnValue> PropertiesList { get { return Properties.Values.ToList(); } internal set { } } // to allow serialization
     }
 }
