@@ -47,9 +47,9 @@ namespace Nornenia.API
 		{
 			if ( url.IndexOf( module ) != 0) throw new Exception( "Malformed XmlItemURI URI, first part must be '" + module + "'."); 
 
-			// Skips the module and the three characters after it, so the base item path starts
+			// Skips the module and the one separator character after it, so the base item path starts
 			// right after them.
-			int moduleStartIndex = module.Length + 3;
+			int moduleStartIndex = module.Length + 1;
 			int moduleEndIndex = url.IndexOf("@SchemaID=");
 
 			seUrlPath = url.Substring( moduleStartIndex, moduleEndIndex - moduleStartIndex );
@@ -257,7 +257,7 @@ namespace Nornenia.API
 		{
 			if ( url.IndexOf( module) != 0) throw new Exception( "Malformed XmlItemURI URI, first part must be '" + module + "'."); 
 
-			int moduleStartIndex = module.Length + 3;
+			int moduleStartIndex = module.Length + 1;
 			int moduleEndIndex = url.IndexOf("@SchemaID=");
 
 			seUrlPath = url.Substring( moduleStartIndex, moduleEndIndex - moduleStartIndex );

@@ -63,5 +63,16 @@ namespace Nornenia.API.Tests
             list = new NameValueStringList { new NameValueString("a", "1"), new NameValueString("b", "2") };
             Assert.Equal("[a]1![b]2", list.ToString());
         }
+
+        [Fact]
+        public void XmlItemUriReadsBackItsOwnUrl()
+        {
+            const string url = "Nornenia.API://Archive/hierarchy=1@path=2$5@SchemaID=3@EID=0.3.1.000123@Level=0"
+                + "@ArchiveUnit=u@ArchiveUnitID=4@LevelPageNumber=1@XPathPrefix=p@1/a/b";
+            var uri = new XmlItemURI(url);
+            Assert.Equal(1, uri.HierarchyID);
+            Assert.Equal("nornenia-item://hierarchy=1@path=2$5", uri.GetItemUri().ToString());
+            Assert.Equal(url, new XmlItemURI(uri.Url).Url);
+        }
     }
 }
