@@ -337,9 +337,8 @@ namespace Nornenia.Archive.Common
 
 		/// <summary>
 		/// This rereads only the sections that have already been cached. Afterwards, every static
-		/// string setting is overwritten with its raw value, with no default and no callback. A key
-		/// that is no longer present therefore becomes null rather than falling back to its
-		/// default.
+		/// string setting is overwritten with its configured value, with no callback. A key
+		/// that is no longer present therefore falls back to its default, or null if it has none.
 		/// </summary>
 		public static void ReloadSettings()
 		{
@@ -372,7 +371,9 @@ namespace Nornenia.Archive.Common
 					if (fi.FieldType.Name == (typeof(NorneniaConfigString)).Name)
 					{
 						NorneniaConfigString entry = (NorneniaConfigString)fi.GetValue(null);
-						entry.Value = GetNorneniaSetting(entry.Name);
+						string entryDefault = (string)typeof(NorneniaConfigString)
+							.GetField("defaultValue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(entry);
+						entry.Value = entryDefault == null ? GetNorneniaSetting(entry.Name) : GetNorneniaSetting(entry.Name, entryDefault);
 						fi.SetValue(null, entry);
 					}
 				}
