@@ -61,7 +61,7 @@ namespace Nornenia.Archive.Common
                     throw new Exception(string.Format("Contenttyp kann nicht umgewandelt werden. Die Datei ist zu groß ({0}).", stream.Length));
                 }
                 var contentData = new byte[stream.Length];
-                stream.Read(contentData, 0, Convert.ToInt32(stream.Length));
+                ReadFully(stream, contentData);
                 return contentData;
             }
         }
@@ -254,7 +254,7 @@ namespace Nornenia.Archive.Common
             byte[] data = new byte[cont.File.Size];
             using (FileOut file = archive.GetFile(cont.File.Id))
             {
-                int size = file.File.Read(data, 0, Convert.ToInt32(file.File.Length));
+                int size = ReadFully(file.File, data);
             }
             MemoryStream ms = new MemoryStream(instance.Convert(cont.File.Name, data));
             // The OCR text is stored under the original name with a "trs" extension.
@@ -308,7 +308,7 @@ namespace Nornenia.Archive.Common
             byte[] data = new byte[cont.File.Size];
             using (FileOut file = archive.GetFile(cont.File.Id))
             {
-                file.File.Read(data, 0, Convert.ToInt32(file.File.Length));
+                ReadFully(file.File, data);
             }
             MemoryStream ms = new MemoryStream(instance.Convert(cont.File.Name, data));
             // The TIFF rendition keeps the base name and takes a "tif" extension.
@@ -357,7 +357,7 @@ namespace Nornenia.Archive.Common
             byte[] data = new byte[cont.File.Size];
             using (FileOut file = archive.GetFile(cont.File.Id))
             {
-                int size = file.File.Read(data, 0, Convert.ToInt32(file.File.Length));
+                int size = ReadFully(file.File, data);
             }
             MemoryStream ms = new MemoryStream(ThumbnailWSProxy.Convert(cont.File.Name, data));
             // The thumbnail is stored under the original name with an "es3" extension.
@@ -463,7 +463,7 @@ namespace Nornenia.Archive.Common
             // The watermark, header and footer are joined in that fixed order behind a
             // "NORNENIAPdfProps:" prefix, each followed by ";*", so an empty field still keeps its
             // place. For example "W", "H" and "" give "NORNENIAPdfProps:W;*H;*;*".
-            return Convert.FromBase64String("NORNENIAPdfProps:" + watermark + ";*" + header + ";*" + footer + ";*");
+            return Encoding.UTF8.GetBytes("NORNENIAPdfProps:" + watermark + ";*" + header + ";*" + footer + ";*");
         }
 
         private static String ArrayToString(string[] arrayStr)
@@ -476,6 +476,21 @@ namespace Nornenia.Archive.Common
                 destStr = destStr + item + "|$";
             }
             return destStr;
+        }
+
+        private static int ReadFully(Stream stream, byte[] buffer)
+        {
+            int offset = 0;
+            while (offset < buffer.Length)
+            {
+                int read = stream.Read(buffer, offset, buffer.Length - offset);
+                if (read <= 0)
+                {
+                    break;
+                }
+                offset += read;
+            }
+            return offset;
         }
     }
 }

@@ -94,5 +94,25 @@ namespace ArchiveServer.Tests
             File.Delete(config);
             Assert.Contains("NorneniaArchive.Server", ex.Message);
         }
+
+        [Fact]
+        public void FileContentIsReadWholeFromAStreamThatGivesItInParts()
+        {
+            byte[] data = Encoding.UTF8.GetBytes("content given in parts");
+            Assert.Equal(data, Conversion.GetFileContent(new FileOut(new PartStream(data), "a.txt", data.Length, null)));
+        }
+
+        [Fact]
+        public void PdfStampPropertiesAreJoinedBehindTheirPrefix()
+        {
+            Assert.Equal("NORNENIAPdfProps:W;*H;*;*", Encoding.UTF8.GetString(Conversion.GetMetaData("W", "H", "")));
+        }
+
+        /// <summary>A stream that gives at most four bytes a read, as a network stream may.</summary>
+        private class PartStream : MemoryStream
+        {
+            public PartStream(byte[] data) : base(data) { }
+            public override int Read(byte[] buffer, int offset, int count) { return base.Read(buffer, offset, Math.Min(count, 4)); }
+        }
     }
 }
