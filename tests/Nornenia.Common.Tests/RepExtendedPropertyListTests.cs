@@ -1,4 +1,5 @@
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Xml.Serialization;
 using HierarchyCommon;
 using Xunit;
@@ -32,6 +33,21 @@ namespace NorneniaCommonTests
 
             Assert.Equal(2, back.Count);
             Assert.Equal("desc", back[RepExtendedPropertyKeys.sortorder_direction]);
+        }
+
+        [Fact]
+        public void BinaryRoundTripKeepsEntries()
+        {
+            var list = new RepExtendedPropertyList();
+            list[RepExtendedPropertyKeys.sortorder] = "name";
+            var formatter = new BinaryFormatter();
+            var stream = new MemoryStream();
+            formatter.Serialize(stream, list);
+            stream.Position = 0;
+
+            var back = (RepExtendedPropertyList)formatter.Deserialize(stream);
+
+            Assert.Equal("name", back[RepExtendedPropertyKeys.sortorder]);
         }
     }
 }

@@ -15,10 +15,10 @@ namespace HierarchyCommon
         public RepExtendedPropertyList() : base() { }
 
         /// <summary>
-        /// This constructor takes nothing from the serialization info, so the deserialized object
-        /// starts out empty.
+        /// This constructor hands the serialization info to the base dictionary, which restores
+        /// the stored entries.
         /// </summary>
-        public RepExtendedPropertyList(SerializationInfo info, StreamingContext context) { }
+        public RepExtendedPropertyList(SerializationInfo info, StreamingContext context) : base(info, context) { }
         #endregion constructors
 
         public string this[RepExtendedPropertyKeys key]
