@@ -80,7 +80,7 @@ namespace HierarchyCommon
 
 
         // Matches <areaCode><1 digit>_nnn...nnn_, throws away areacode and tenantId
-        private static readonly Lazy<Regex> SiteNameMatcher = new Lazy<Regex>(() => new Regex(@"^[a-zA-Z]+_(.+?)_.*$", RegexOptions.IgnoreCase));
+        private static readonly Lazy<Regex> SiteNameMatcher = new Lazy<Regex>(() => new Regex(@"^[a-zA-Z]+_(.+?)_(.*)$", RegexOptions.IgnoreCase));
 
         public static string GetSiteNameFromComponentId(string componentId)
         {
