@@ -22,7 +22,7 @@ namespace NorneniaCommonTests
             string ddl = table.GetSqlCreateTableDDLCommand();
 
             Assert.StartsWith("CREATE TABLE DOCS", ddl);
-            Assert.Contains("ID INT(4) NOT NULL,TITLE NVARCHAR(50) NULL,CONSTRAINT PK_DOCS PRIMARY KEY (ID)", ddl);
+            Assert.Contains("ID INT NOT NULL,TITLE NVARCHAR(50) NULL,CONSTRAINT PK_DOCS PRIMARY KEY (ID)", ddl);
             Assert.DoesNotContain("NVARCHAR(80)", ddl);
         }
 

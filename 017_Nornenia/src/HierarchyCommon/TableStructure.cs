@@ -153,13 +153,13 @@ namespace HierarchyCommon
 
         /// <summary>
         /// Builds an Oracle CREATE TABLE statement. If the table is not already Oracle, each column
-        /// is converted from SQL Server. This permanently sets dbType to Oracle on this instance,
-        /// so later calls treat the columns as Oracle even though the stored columns are not
-        /// converted.
+        /// is converted from SQL Server. dbType is set to Oracle only for the duration of the
+        /// call and then restored, so this instance keeps its original dbType.
         /// </summary>
         public string GetOraCreateTableDDLCommand(bool createTriggerAndSeq)
         {
             List<ColumnStructure> localcolumns = new List<ColumnStructure>();
+            Nornenia.DB.DatabaseType tempDBtype = this.dbType;
             if (this.dbType.IsOracle())
             {
                 localcolumns.AddRange(this.columns);
@@ -216,7 +216,7 @@ namespace HierarchyCommon
             {
                 seqAndTriggerCMD += "CREATE OR REPLACE TRIGGER Tgr_" + this.Name + Environment.NewLine;
                 seqAndTriggerCMD += "Before INSERT ON " + this.Name + Environment.NewLine + "for each row" + Environment.NewLine + "BEGIN" + Environment.NewLine;
-                seqAndTriggerCMD += "if :new.Gid is null or :new.Gid=0 then" + Environment.NewLine + "select Seq_" + this.Name + ".NEXTVAL" + "INTO :new.Gid FROM dual;" + Environment.NewLine +
+                seqAndTriggerCMD += "if :new.Gid is null or :new.Gid=0 then" + Environment.NewLine + "select Seq_" + this.Name + ".NEXTVAL" + " INTO :new.Gid FROM dual;" + Environment.NewLine +
                                  "end if; " + Environment.NewLine + "END;";
             }
 
@@ -231,7 +231,7 @@ namespace HierarchyCommon
                     {
                         seqAndTriggerCMD = "CREATE OR REPLACE TRIGGER Tgr_" + this.Name + Environment.NewLine;
                         seqAndTriggerCMD += "Before INSERT ON " + this.Name + Environment.NewLine + "for each row" + Environment.NewLine + "BEGIN" + Environment.NewLine;
-                        seqAndTriggerCMD += "if :new." + column.Name + " is null or :new." + column.Name + "=0 then" + Environment.NewLine + "select Seq_" + this.Name + ".NEXTVAL" + "INTO :new." + column.Name + " FROM dual;" + Environment.NewLine +
+                        seqAndTriggerCMD += "if :new." + column.Name + " is null or :new." + column.Name + "=0 then" + Environment.NewLine + "select Seq_" + this.Name + ".NEXTVAL" + " INTO :new." + column.Name + " FROM dual;" + Environment.NewLine +
                                          "end if; " + Environment.NewLine + "END;";
                         break;
                     }
@@ -239,6 +239,7 @@ namespace HierarchyCommon
             }
 
             baseCmd = string.Format(baseCmd, Environment.NewLine, ColumnCMD, seqAndTriggerCMD);
+            this.dbType = tempDBtype;
 
             return baseCmd;
         }
@@ -281,8 +282,11 @@ namespace HierarchyCommon
             else if (cs.OraDataType == "NUMBER" || cs.OraDataType == "BINARY_FLOAT" || cs.OraDataType == "BINARY_DOUBLE")
             {
                 // DataLength is converted to Int32, so a fractional or out-of-range value is
-                // rounded or throws here.
-                colCmd += "(" + System.Convert.ToInt32(cs.DataLength).ToString() + ")";
+                // rounded or throws here. Only NUMBER with a length set takes a size.
+                if (cs.OraDataType == "NUMBER" && cs.DataLength > 0)
+                {
+                    colCmd += "(" + System.Convert.ToInt32(cs.DataLength).ToString() + ")";
+                }
             }
             else if (cs.OraDataType == "DECIMAL")
             {
@@ -340,7 +344,7 @@ namespace HierarchyCommon
 
         /// <summary>
         /// The type is set to Oracle only for the duration of the call and then restored, so this
-        /// instance keeps its original dbType. This differs from GetOraCreateTableDDLCommand.
+        /// instance keeps its original dbType. This matches GetOraCreateTableDDLCommand.
         /// </summary>
         public string GetOraCreateColumnDDLCommand(ColumnStructure column)
         {
@@ -388,13 +392,13 @@ namespace HierarchyCommon
         }
 
         /// <summary>
-        /// The flag is ignored. The history table "_H" is always dropped first, and the table's
+        /// When the flag is true, the history table "_H" is dropped first. The table's
         /// statement has no trailing semicolon.
         /// </summary>
         public string GetSqlDropTableDDLCommand(bool IncludeTaskHistoryTable)
         {
-            return string.Format("{0}DROP table {1}; " + Environment.NewLine + "DROP TABLE {2} ",
-                Environment.NewLine, Name + "_H", Name);
+            return string.Format("{0}{1}DROP TABLE {2} ",
+                Environment.NewLine, IncludeTaskHistoryTable ? "DROP table " + Name + "_H; " + Environment.NewLine : "", Name);
         }
 
         public string GetSqlDropTableDDLCommand()
@@ -410,7 +414,7 @@ namespace HierarchyCommon
 
         /// <summary>
         /// Builds a SQL Server CREATE TABLE statement. Columns with duplicate names keep only their
-        /// first occurrence. Columns not already SQL Server are converted from Oracle. Unlike the
+        /// first occurrence. Columns not already SQL Server are converted from Oracle. As in the
         /// Oracle builder, dbType is not changed.
         /// </summary>
         public string GetSqlCreateTableDDLCommand()
@@ -531,14 +535,7 @@ namespace HierarchyCommon
             }
             else if (type == "INT" || type == "BIGINT")
             {
-                if (cs.DataLength >= 1073741823)
-                {
-                    colCmd += "(max)";
-                }
-                else
-                {
-                    colCmd += "(" + System.Convert.ToInt32(cs.DataLength).ToString() + ")";
-                }
+                // Integer types take no width in SQL Server.
             }
             else if (type == "DECIMAL" || type == "FLOAT")
             {
@@ -888,11 +885,11 @@ namespace HierarchyCommon
                     break;
 
                 case "DATETIME":
-                    oraColumn.OraDataType = "NUMBER";
+                    oraColumn.OraDataType = "DATE";
                     break;
 
                 case "SMALLDATETIME":
-                    oraColumn.OraDataType = "NUMBER";
+                    oraColumn.OraDataType = "DATE";
                     break;
 
                 case "IMAGE":
