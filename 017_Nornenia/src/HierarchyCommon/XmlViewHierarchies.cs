@@ -55,6 +55,7 @@ namespace HierarchyCommon
 		/// <param name="info">Needed to serialize.</param>
 		/// <param name="context">Needed to serialize.</param>
 		public XmlViewHierarchies(SerializationInfo info, StreamingContext context)
+			: base(info, context)
 		{
 		}
 
@@ -81,7 +82,8 @@ namespace HierarchyCommon
             // the outer serializer continues at the next sibling.
             var reader1 = reader.ReadSubtree();
             document.Load(reader1);
-            if (reader.NodeType == XmlNodeType.EndElement)
+            if (reader.NodeType == XmlNodeType.EndElement
+                || (reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement))
             {
                 if (!reader.EOF)
                     reader.Read();
