@@ -4,7 +4,7 @@ using System.Web.UI;
 namespace Nornenia.Common.Pagelets
 {
     /// <summary>
-    /// Base for page tiles; on load it registers a script function that returns the control's ID,
+    /// Base for page tiles; on load it registers a script function that returns the control's client ID,
     /// so client code can find its box.
     /// </summary>
     public class PageletBase : UserControl, IPagelet
@@ -35,7 +35,7 @@ namespace Nornenia.Common.Pagelets
 
         public string jsGetBoxClientID
         {
-            get { return string.Format("'{0}'", ID);}
+            get { return string.Format("'{0}'", ClientID);}
         }
 
         PageletSetup _PageletSetup;
