@@ -42,9 +42,10 @@ namespace Nornenia.Loader
             XmlReader subtreeReader = reader.ReadSubtree();
             doc.Load(subtreeReader);
 
-            // ReadSubtree leaves the outer reader on the end tag; stepping past it lets the
-            // caller's serializer continue with the next sibling.
-            if (reader.NodeType == XmlNodeType.EndElement)
+            // ReadSubtree leaves the outer reader on the end tag, or on the element itself when it is
+            // empty; stepping past it lets the caller's serializer continue with the next sibling.
+            if (reader.NodeType == XmlNodeType.EndElement
+                || (reader.NodeType == XmlNodeType.Element && reader.IsEmptyElement))
             {
                 if (reader.EOF == false)
                 {
@@ -55,9 +56,8 @@ namespace Nornenia.Loader
             foreach (XmlNode childNode in doc.FirstChild.ChildNodes)
             {
                 var ms = new System.IO.MemoryStream();
-                // ASCII encoding turns any non-ASCII character in the XML into '?', so such text
-                // does not survive the round trip.
-                byte[] data = new System.Text.ASCIIEncoding().GetBytes(childNode.OuterXml);
+                // UTF-8 encoding keeps every character of the XML, matching the serializer's default.
+                byte[] data = new System.Text.UTF8Encoding(false).GetBytes(childNode.OuterXml);
                 ms.Write(data, 0, data.GetLength(0));
                 ms.Position = 0;
                 T comp = Deserialize(ms);
