@@ -387,6 +387,15 @@ namespace Nornenia.Security
                 denyList.Add(DocumentRights.Modify);
             }
 
+            if (documentRightList.DeleteContentsAllowed)
+            {
+                allowedList.Add(DocumentRights.Delete);
+            }
+            else
+            {
+                denyList.Add(DocumentRights.Delete);
+            }
+
             if (documentRightList.ChangePermission)
             {
                 allowedList.Add(DocumentRights.ChangePermission);
