@@ -49,9 +49,9 @@ namespace SearchBoxCommon
         public string orderDocsAscDesc;
         public ResultModeType resultMode;
         /// <summary>
-        /// XmlSerializer cannot handle Dictionary, so serializing this type throws even when this
-        /// field is null.
+        /// XmlSerializer cannot handle Dictionary, so this field is left out of the XML.
         /// </summary>
+        [XmlIgnore]
         public Dictionary<int, string> sortValues;
 
         public SearchContent()
