@@ -348,8 +348,8 @@ namespace SearchBoxCommon
 
     public static string SwitchHtmlFormToEditMode(string htmlForm)
     {
-      htmlForm = htmlForm.Replace("visibility: hidden", "toolbarbutton_first");
-      htmlForm = htmlForm.Replace("toolbarbutton_first_dip", "visibility: visible");
+      htmlForm = htmlForm.Replace("visibility: visible", "visibility: hidden");
+      htmlForm = htmlForm.Replace("toolbarbutton_first", "toolbarbutton_first_dip");
       htmlForm = htmlForm.Replace("toolbarbutton_last", "toolbarbutton_last_dip");
 
       return htmlForm;
