@@ -191,11 +191,8 @@ namespace SearchBoxCommon {
 				sb.Append("<table border='0' cellspacing='5'  cellpadding='3' width='100%'>\r\n");
 				foreach (SearchFormControl3 sfc in this.searchFormControls) {
 					caption = sfc.caption;
-					// Captions are HTML-encoded only inside a web request, and outside one they go
-					// out raw.
-					if (HttpContext.Current != null) {
-						caption = HttpContext.Current.Server.HtmlEncode(caption);
-					}
+					// Captions are always HTML-encoded, inside or outside a web request.
+					caption = HttpUtility.HtmlEncode(caption);
 					switch (sfc.formControlType) {
 						case FormControlType2.TextBox:
 						case FormControlType2.DropDown:
@@ -329,9 +326,7 @@ namespace SearchBoxCommon {
 				foreach (SearchFormControl3 sfc in this.searchFormControls) {
 
 					caption = sfc.caption;
-					if (HttpContext.Current != null) {
-						caption = HttpContext.Current.Server.HtmlEncode(caption);
-					}
+					caption = HttpUtility.HtmlEncode(caption);
 					if (sfc.formControlType == FormControlType2.TextBox || sfc.formControlType == FormControlType2.DropDown || sfc.formControlType == FormControlType2.DropDownList) {
 						string ctrlClass = "";
 						string ctrlOperatorOption = "";
