@@ -39,6 +39,12 @@ namespace Nornenia.Forms.Controls
             IsVisible = true;
         }
 
+        [OnDeserializing]
+        private void RestoreEnableEvents(StreamingContext context)
+        {
+            EnableEvents = true;
+        }
+
         [DataMember]
         public int GUID { get; set; }
         [DataMember]
