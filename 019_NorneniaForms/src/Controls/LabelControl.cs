@@ -23,8 +23,8 @@ namespace Nornenia.Forms.Controls
         public bool IsExpanded
         {
             get { return _isExpanded; }
-            // The event carries the name "isExpanded" with a lower-case i.
-            set { _isExpanded = value; RaisePropertyChanged("isExpanded"); }
+            // The event carries the property name "IsExpanded".
+            set { _isExpanded = value; RaisePropertyChanged("IsExpanded"); }
         }
     }
 }
