@@ -61,5 +61,30 @@ namespace Nornenia.Forms.Tests
             field.SearchOperator = "between";
             Assert.Equal(SearchFieldOperator.Between, field.Operator);
         }
+
+        [Fact]
+        public void DecimalValuesOnFloatFieldsAreNumbers()
+        {
+            var parameters = new List<Param>();
+
+            string sql = TextField("rate", "=", "2,5").MakeSqlCondition("", FieldType.Float, DatabaseType.PostgreSql, ref parameters, false);
+
+            Assert.Equal("wb.rate = @rate0", sql);
+            Assert.Equal(2.5, parameters[0].Value);
+        }
+
+        [Fact]
+        public void LessOrEqualOnADateIncludesThatWholeDay()
+        {
+            var field = new SearchDateField { ColumnName = "created", OperatorsList = new SearchOperators { new SearchOperator("<=", "<=") } };
+            field.SearchOperator = "<=";
+            field.Value = "05.02.2020||dd.MM.yyyy";
+            var parameters = new List<Param>();
+
+            string sql = field.MakeSqlCondition("", FieldType.Date, DatabaseType.PostgreSql, ref parameters, false);
+
+            Assert.Equal("wb.created <= @created0", sql);
+            Assert.Equal(new DateTime(2020, 2, 5, 23, 59, 59), parameters[0].Value);
+        }
     }
 }

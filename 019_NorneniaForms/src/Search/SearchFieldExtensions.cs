@@ -171,12 +171,11 @@ namespace Nornenia.Forms.Search
 
             if ((searchField.IsNull()))
             {
-                // For Equal or Like a null value becomes a null test; the column named here is
-                // paramName, not fieldName.
+                // For Equal or Like a null value becomes a null test on the column fieldName.
                 if (op == SearchFieldOperator.Equal || op == SearchFieldOperator.Like)
                 {                    
                     sbQueryString.AppendFormat("wb.{0} IS {1} NULL",
-                        paramName,                        
+                        fieldName,                        
                         useNot ? "not " : "");
                     return sbQueryString.ToString();
                 }
@@ -480,7 +479,7 @@ namespace Nornenia.Forms.Search
           DateTime searchDate = Convert.ToDateTime(minValue, clt);
           // Greater than a date means after its last second, so times later on the same day do not
           // match.
-          if (searchField.SearchOperator == ">")
+          if (searchField.SearchOperator == ">" || searchField.SearchOperator == "<=")
             searchDate = dateAtTheEndOfDay(searchDate);
           return string.Format("wb.{0} {1} {2}", fieldKey, searchField.SearchOperator,
             parameter(dbType, dbParams, addIndex(paramFieldName, ref sqlParamIndex), searchDate));
@@ -539,6 +538,8 @@ namespace Nornenia.Forms.Search
                     return value;
                 case DBAccess.FieldType.Double:
                 case DBAccess.FieldType.TimeSpan:
+                case DBAccess.FieldType.Currency:
+                case DBAccess.FieldType.Float:
                     // A comma is read as decimal separator, e.g. "3,5" becomes 3.5; thousands
                     // separators are not supported.
                     value = value.Replace(',', '.');
@@ -549,8 +550,6 @@ namespace Nornenia.Forms.Search
                 case DBAccess.FieldType.Long:
                 case DBAccess.FieldType.Integer:
                 case DBAccess.FieldType.YesNo:
-                case DBAccess.FieldType.Currency:
-                case DBAccess.FieldType.Float:
                 case DBAccess.FieldType.Byte:
                 case DBAccess.FieldType.Short:
                     // Values with a decimal point fail long.Parse and throw a FormatException.
