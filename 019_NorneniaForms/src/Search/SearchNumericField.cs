@@ -43,7 +43,7 @@ namespace Nornenia.Forms.Search
                 if (value != SearchFieldOperator.GroupBegin.ToString()
                     && value != SearchFieldOperator.GroupEnd.ToString())
                 {
-                    if (!OperatorsList.Contains(value))
+                    if (OperatorsList != null && !OperatorsList.Contains(value))
                         throw new ArgumentOutOfRangeException("SearchOperator");
                 }
 
@@ -60,7 +60,7 @@ namespace Nornenia.Forms.Search
             set
             {
                 _occurance = value;
-                RaisePropertyChanged("Occurence");
+                RaisePropertyChanged("Occurance");
             }
         }
         [DataMember]
