@@ -34,7 +34,7 @@ namespace Nornenia.Forms.Search
         /// </summary>
         public bool Contains(string searchOperator)
         {
-            return this.Select(c => String.Compare(c.Name, searchOperator, true) == 0).ToArray().Length > 0;
+            return this.Where(c => String.Compare(c.Name, searchOperator, true) == 0).ToArray().Length > 0;
         }
 
     }
