@@ -327,7 +327,7 @@ namespace Ixvavik.Notification
 			cmd.AddParameterIn("pFrom", DbType.String, null, 500);
 			cmd.AddParameterIn("pRetryCount", DbType.Int32, null);
 			cmd.AddParameterIn("pStatus", DbType.Int32, null);
-			cmd.AddParameterOut("pType", DbType.Int32);
+			cmd.AddParameterOut("pId", DbType.Int32);
 			return cmd;
 		}
 		public static NorneniaDBCommand CmdAddAttachment(ConnTR ct)
