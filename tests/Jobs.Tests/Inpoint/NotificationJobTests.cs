@@ -72,6 +72,22 @@ namespace Jobs.Tests.Inpoint
         }
 
         [Fact]
+        public void AFailedDeliveryLeavesTheDeliverySentBeforeItMarkedSent()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "notification-mails-" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            var mailServer = new MailServer(0, folder);
+            mailServer.Start();
+            Guid sent = Services.SendEmailAsText("Archive", "archive@nornenia.test", "Nornenia.Archive", "anna", "Anna", "anna@nornenia.test", "First", "Hello", Priority.Low, DateTime.Now);
+            Guid failed = Services.SendEmailAsText("Archive", "archive@nornenia.test", "Nornenia.Archive", "carl", "Carl", "no address", "Second", "Hello", Priority.Low, DateTime.Now);
+
+            RunJob(mailServer.Port);
+
+            Assert.Equal("Sent:0", DeliveryAndDelete(sent));
+            Assert.Equal("Error:1", DeliveryAndDelete(failed));
+            Directory.Delete(folder, true);
+        }
+
+        [Fact]
         public void WithTheSmtpPortClosedTheDeliveryIsMarkedFailedWithItsTry()
         {
             Guid id = Services.SendEmailAsText("Archive", "archive@nornenia.test", "Nornenia.Archive", "anna", "Anna", "anna@nornenia.test", "Closed", "Hello", Priority.Low, DateTime.Now);

@@ -168,20 +168,6 @@ namespace Ixvavik.Notification
                                     cmdAtt.SetParamValue(MessageAttachmentGateway.COL_NAME, Path.GetFileName(sSourceFile));
                                     cmdAtt.SetParamValue(MessageAttachmentGateway.COL_FILE, imgTemp);
                                     int rows2 = cmdAtt.ExecuteNonQuery();
-
-                                    //Apaga os arquivos temporários criados com fotos
-                                    try
-                                    {
-                                        // The source file is deleted once its row is inserted,
-                                        // even before the transaction commits. If a later step
-                                        // fails and rolls back, the file is already gone. A failed
-                                        // delete is only logged and does not stop the send.
-                                        System.IO.File.Delete(sSourceFile);
-                                    }
-                                    catch (Exception e)
-                                    {
-                                        log.ErrorFormat("Erro ao remover o arquivo temporário [{0}] do alerta [{1}]. Descrição: {2}", sSourceFile, title, e.ToString());
-                                    }
                                 }
                             }
                         }
@@ -205,6 +191,24 @@ namespace Ixvavik.Notification
                         }
                     }
                     cs.TR.Commit();
+
+                    if (attachments != null)
+                    {
+                        foreach (string sSourceFile in attachments)
+                        {
+                            //Apaga os arquivos temporários criados com fotos
+                            try
+                            {
+                                // The source files are deleted only after the transaction commits.
+                                // A failed delete is only logged and does not stop the send.
+                                System.IO.File.Delete(sSourceFile);
+                            }
+                            catch (Exception e)
+                            {
+                                log.ErrorFormat("Erro ao remover o arquivo temporário [{0}] do alerta [{1}]. Descrição: {2}", sSourceFile, title, e.ToString());
+                            }
+                        }
+                    }
                 }
 
                 return guid;
@@ -303,6 +307,8 @@ namespace Ixvavik.Notification
                 Deliver(dev.Recipient, dev.Message, ct);
 
                 dev.SetStatusSent(ct);
+
+                ct.CommitAndCreateTransaction();
 
                 log.InfoFormat("Sent message to [{0}] address [{1}].",
                     dev.Recipient.Name,
