@@ -89,14 +89,14 @@ namespace Ixvavik.Notification
             // MinValue serves as the "not found yet" marker for both loops below.
             NextDelivery = DateTime.MinValue;
             DateTime now = DateTime.Now;
-            foreach (DayOfWeek d in Days)
+            foreach (DayOfWeek d in Days.OrderBy(x => x))
             {
                 // Only days later in the current week (or today) are tried; earlier days fall
                 // through to next week's fallback.
                 if (d >= now.DayOfWeek)
                 {
                     int days = d - now.DayOfWeek;
-                    foreach (TimeSpan t in Hours)
+                    foreach (TimeSpan t in Hours.OrderBy(x => x))
                     {
                         // The time is built on today's date and shifted by the day difference,
                         // e.g. Tuesday 10:00 seen on Monday gives tomorrow at 10:00.
@@ -113,12 +113,12 @@ namespace Ixvavik.Notification
                         break;
                 }
             }
-            // Nothing left this week: use the first listed day and hour in the following week.
+            // Nothing left this week: use the earliest listed day and hour in the following week.
             // Days and Hours must be non-empty here.
             if (NextDelivery == DateTime.MinValue)
             {
-                DayOfWeek day = Days[0];
-                TimeSpan time = Hours[0];
+                DayOfWeek day = Days.Min();
+                TimeSpan time = Hours.Min();
 
                 System.DayOfWeek START_OF_WEEK = System.DayOfWeek.Sunday;
                 // Days left until next Sunday, e.g. now is Wednesday (3): 0 + 7 - 3 = 4.
