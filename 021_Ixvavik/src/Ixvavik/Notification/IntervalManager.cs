@@ -1,6 +1,7 @@
 using log4net;
 using Nornenia.DB; using static Nornenia.DB.DBAccess;
 using System;
+using System.Linq;
 
 namespace Ixvavik.Notification
 {
@@ -36,19 +37,17 @@ namespace Ixvavik.Notification
                             t.Hours, t.Minutes, t.Seconds).AddDays(days);
                         if (next < now)
                             continue;
-                        interval.NextDelivery = next;
-                        break;
+                        if (interval.NextDelivery == DateTime.MinValue || next < interval.NextDelivery)
+                            interval.NextDelivery = next;
                     }
-                    if (interval.NextDelivery != DateTime.MinValue)
-                        break;
                 }
             }
-            // Fallback to the first listed day and hour of next week; Days and Hours must be
+            // Fallback to the earliest listed day and hour of next week; Days and Hours must be
             // non-empty.
             if (interval.NextDelivery == DateTime.MinValue)
             {
-                DayOfWeek day = interval.Days[0];
-                TimeSpan time = interval.Hours[0];
+                DayOfWeek day = interval.Days.Min();
+                TimeSpan time = interval.Hours.Min();
 
                 System.DayOfWeek START_OF_WEEK = System.DayOfWeek.Sunday;
                 // Days to next Sunday plus the target day index, e.g. Friday (5) to Tuesday (2) is
