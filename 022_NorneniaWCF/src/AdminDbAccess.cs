@@ -119,7 +119,7 @@ namespace Nornenia.WCF
                 var sc = wpcommon.ConfigurationFileManager.NorneniaDbSchema;
                 string pOwner = cmd.AddParameterIn("owner", DbType.String, owner);
                 string pTableName = cmd.AddParameterIn("tableName", DbType.String, tableName);
-                cmd.CommandText = $"SELECT Id FROM {sc}.Repository WHERE RepositoryTable.Owner = {pOwner} AND RepositoryTable.Name = {pTableName}";
+                cmd.CommandText = $"SELECT Id FROM {sc}.Repository RepositoryTable WHERE RepositoryTable.Owner = {pOwner} AND RepositoryTable.Name = {pTableName}";
 
                 List<int> result = new List<int>();
 
