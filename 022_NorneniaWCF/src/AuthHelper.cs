@@ -71,7 +71,8 @@ namespace Nornenia.WCF
                         {
                             logger.Debug(() => "Authorization Header found in IncomingRequest.Header");
 
-                            return GetImpersonationUserIdFromToken(temp);
+                            int schemeEnd = temp.IndexOf(' ');
+                            return GetImpersonationUserIdFromToken(schemeEnd >= 0 ? temp.Substring(schemeEnd + 1).Trim() : temp);
                         }
                     }
                 }
