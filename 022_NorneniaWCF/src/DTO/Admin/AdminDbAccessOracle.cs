@@ -107,7 +107,7 @@ where " + dboSchema + @".tj_eleresiu_tsz.DELETEDBY is null and " + dboSchema + @
 				var dboSchema = ConfigurationFileManager.NorneniaDbSchema;
 				String tenantIdParam = cmd.AddParameterIn("tenantId", System.Data.DbType.String, tenantId);
 				cmd.CommandText = @"
-select " + dboSchema + @".tj_eleresiu_tsz.group_tsz as groupId, " + dboSchema + @".tj_eleresiu_tsz.datatipus as datatipus, " + dboSchema + @".tj_eleresiu_tsz.ord_index, " + dboSchema + @".tj_eleresiu_tsz.group_tsz2 " + @"
+select " + dboSchema + @".tj_eleresiu_tsz.group_tsz as groupId, " + dboSchema + @".tj_eleresiu_tsz.datatipus as datatipus, " + tenantIdParam + @", " + dboSchema + @".tj_eleresiu_tsz.group_tsz2, " + dboSchema + @".tj_eleresiu_tsz.ord_index " + @"
 from " + dboSchema + @".tj_eleresiu_tsz, " + dboSchema + @".conriso 
 where " + dboSchema + @".tj_eleresiu_tsz.DELETEDBY is null and " + dboSchema + @".conriso.ucode = " + dboSchema + @".tj_eleresiu_tsz.datatipus and " + dboSchema + @".conriso.DELETEDBY is null and " + dboSchema + @".conriso.logindex = " + tenantIdParam;
 				// Appended after the tenant condition, so only rows with a second group id remain.
