@@ -15,12 +15,12 @@ namespace Nornenia.WCF.DTO.Admin
 		private const string TableMetaColumns = "INFORMATION_SCHEMA.COLUMNS";
 
 		/// <summary>
-		/// Only format arguments 1 and 2 are used: {1} becomes TableMetaTables and {2} becomes
-		/// TableMetaColumns. Changing the order of the arguments changes which view each SELECT
-		/// reads.
+		/// Only format arguments 0, 1, 2 and 5 are used: {1} becomes TableMetaTables, {2} becomes
+		/// TableMetaColumns, and {0} and {5} are the table and view type codes. Changing the order
+		/// of the arguments changes which view each SELECT reads.
 		/// </summary>
 		private readonly string m_CommandSqlCandidates = string.Format(@"
-SELECT TABLE_SCHEMA AS OWNER, TABLE_NAME, TABLE_TYPE
+SELECT TABLE_SCHEMA AS OWNER, TABLE_NAME, CASE TABLE_TYPE WHEN 'BASE TABLE' THEN {0} ELSE {5} END AS TABLE_TYPE
 FROM {1}
 WHERE
 	(
@@ -69,10 +69,10 @@ WHERE
 
 			using (var connection = ConfigurationFileManager.NorneniaDbConnection)
 			{
-				// The result keeps only column types that are not in the text list. Types are
+				// The result keeps only column types that are in the text list. Types are
 				// compared without regard to case.
 				return connection.ListValidColumnTypes()
-					.Where(columnInfo => !ValidLookupTypes1.Contains(columnInfo.Type, StringComparer.OrdinalIgnoreCase))
+					.Where(columnInfo => ValidLookupTypes1.Contains(columnInfo.Type, StringComparer.OrdinalIgnoreCase))
 					.ToList();
 			}
 
