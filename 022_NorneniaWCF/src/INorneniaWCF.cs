@@ -56,11 +56,11 @@ namespace Nornenia.WCF
     {
         // API - ActionsManager
         [OperationContract, FaultContract(typeof(inPointFault))]
-        [WebGet(UriTemplate = "actions?pagelet={pagelet}&dept={tenantId}&user={userId}", ResponseFormat = WebMessageFormat.Json)]
+        [WebGet(UriTemplate = "actions/user?pagelet={pagelet}&user={userId}", ResponseFormat = WebMessageFormat.Json)]
         CustomActionList GetActions(string pagelet, int userId);
 
         /// <summary>
-        /// This shares its UriTemplate with GetActions, and here the dept query value binds to
+        /// Unlike the GetActions route, this one has a dept query value, which binds to
         /// tenantId. The REST route and the SOAP operation name are separate, so the method name
         /// alone identifies it over SOAP.
         /// </summary>
@@ -1004,10 +1004,10 @@ namespace Nornenia.WCF
         Nornenia.API.Result.DocumentResult GetDocuments(string itemTextUri, int page, string orderBy, string sortOrder);
 
         /// <summary>
-        /// Uses the same folderItems template as the folder operations.
+        /// Declares its own documents/filter template.
         /// </summary>
         [OperationContract]
-        [WebGet(UriTemplate = "folderItems?uri={itemTextUri}")]
+        [WebGet(UriTemplate = "documents/filter?uri={itemTextUri}")]
         Nornenia.API.Result.DocumentResult GetFilteredDocuments(string itemTextUri, List<SearchParam> searchParams, SearchOptions searchOptions);
 
         [OperationContract]
@@ -1020,19 +1020,19 @@ namespace Nornenia.WCF
         int HierarchyGetDocumentCount(string itemTextUri, List<SearchParam> searchParams);
 
         /// <summary>
-        /// Declares the same documents template as GetDocuments. The search fields are declared as
+        /// Declares its own documents/search template. The search fields are declared as
         /// the IFormSearchField interface, so their concrete types must be among the service known
         /// types.
         /// </summary>
         [OperationContract]
-        [WebGet(UriTemplate = "documents?uri={itemTextUri}&page={page}&orderBy={orderBy}&sortOrder={sortOrder}")]
+        [WebGet(UriTemplate = "documents/search?uri={itemTextUri}")]
         Nornenia.API.Result.DocumentResult HierarchySearchDocuments(string itemTextUri, List<IFormSearchField> searchFields, SearchOptions searchOptions);
 
         /// <summary>
-        /// Declares the same documents template as GetDocuments and HierarchySearchDocuments.
+        /// Declares its own documents/position template.
         /// </summary>
         [OperationContract]
-        [WebGet(UriTemplate = "documents?uri={itemTextUri}&page={page}&orderBy={orderBy}&sortOrder={sortOrder}")]
+        [WebGet(UriTemplate = "documents/position?uri={itemTextUri}")]
         Nornenia.API.Result.ObjectPosition HierarchyGetDocumentPosition(string itemTextUri, List<SearchParam> searchParams, List<SearchParam> docPositionSearchParams, SearchOptions searchOptions);
 
         //
