@@ -538,16 +538,6 @@ namespace Nornenia.WCF
 
 
 
-                    // The exception is thrown only after all inserts and deletes are done, so
-                    // every valid name has already been applied. The cache clear and reload below
-                    // are skipped in this case.
-                    if( unknownColumnsInCallerList.Count() > 0 )
-                    {
-                        // Example: with table columns A and B and a request for A and X, field A
-                        // is inserted if missing, and the message reports X.
-                        throw new ArgumentException( $"{updatedFieldsCount} columns were updated but the table backing repository {repositoryId} does not include these columns: " + string.Join( ", ", unknownColumnsInCallerList.Select( c => c ) ), nameof( visibleColumnNames ) );
-                    }
-
                     // Refresh so that client GetRepo query does a good job of grabbing all fields without them being implicitly marked deleted
                     workplace.searchenginemodule.SearchEngineModule.GetServices().ClearHierarchyAndRepositoryFromCache();
 
@@ -556,6 +546,15 @@ namespace Nornenia.WCF
                     hm.FillTmpAllTabColumns( repository.owner, repository.tableName );
                     // The reload runs last so it picks up the fields changed above.
                     hm.ReloadRepository( repositoryId, false /*only null db columns*/ );
+
+                    // The exception is thrown only after all inserts and deletes are done and the
+                    // cache is cleared and reloaded, so every valid name has already been applied.
+                    if( unknownColumnsInCallerList.Count() > 0 )
+                    {
+                        // Example: with table columns A and B and a request for A and X, field A
+                        // is inserted if missing, and the message reports X.
+                        throw new ArgumentException( $"{updatedFieldsCount} columns were updated but the table backing repository {repositoryId} does not include these columns: " + string.Join( ", ", unknownColumnsInCallerList.Select( c => c ) ), nameof( visibleColumnNames ) );
+                    }
 
                     return updatedFieldsCount;
                 }
