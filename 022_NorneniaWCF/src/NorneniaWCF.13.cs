@@ -142,6 +142,7 @@ namespace Nornenia.WCF
         public void UserClearPublicData(string pageId)
         {
             var norneniaUser = CurrentNorneniaUser;
+            pageId = GetPublicPageId(pageId);
             UserModule.instance().manager().ClearUserData(norneniaUser.TenantId, null, pageId);
         }
 
