@@ -265,6 +265,7 @@ namespace Nornenia.WCF
                 if (membersIDs != null)
                 {
                     membersIDsForDelete = membersIDs;
+                    membersGroupsIDsForDelete = membersGroupsIDs;
                 }
                 else if (membersGroupsIDs != null)
                 {
