@@ -59,5 +59,43 @@ namespace UnifySearch.Tests
             Assert.Equal("25", defaults[SettingsName.ConstFacetMax].Settings[0].Value);
             Assert.Null(SettingsDefaults.Load(new Dictionary<string, string> { { "Other", "1" } }));
         }
+
+        [Fact]
+        public void CategoryOnTwoDocumentFieldsFiltersBoth()
+        {
+            var map = new SearchManager.CategoryResolver.CategoryFieldMap(null);
+            map.FieldDescriptions.Add(new SearchManager.CategoryResolver.FieldDescription(null, DocumentField.Name, HierarchySiteType.Current));
+            map.FieldDescriptions.Add(new SearchManager.CategoryResolver.FieldDescription(null, DocumentField.Keyword, HierarchySiteType.Current));
+            var attribute = new SearchAttribute("Subject", "offer", SearchAttributeDisplayType.Text, Nornenia.Unify.Common.ValueType.ValueTypeString,
+                SearchAttributeType.Value, SearchAttributeOperator.NotSet, null);
+
+            List<SearchParameter> filters = map.CreateFilter(attribute, HierarchySiteType.Current);
+
+            Assert.Contains(filters, f => f.DocumentField == DocumentField.Name);
+            Assert.Contains(filters, f => f.DocumentField == DocumentField.Keyword);
+        }
+
+        [Fact]
+        public void ArchiveUnitWithoutFormatGetsTheDefaultSchema()
+        {
+            var wcf = (Nornenia.WCF.INorneniaWCFinternal)new NoWcf().GetTransparentProxy();
+            var retriever = new Messages.SchemaRetriever(wcf, new NoFormats());
+
+            SchemaMap schema = retriever.GetFlatAUSchemaInternal(SchemaDetails.Documents, 3, 1);
+
+            Assert.True(schema.ContainsColumn(SchemaMap.ITEMURI));
+        }
+
+        private sealed class NoFormats : IElementFormatManager
+        {
+            public ElementFormat GetElementFormatForFolderId(int hierarchyId, int folderId, int tenantId) => null;
+            public ElementFormat GetElementFormatForAU(int hierarchyId, int tenantId) => null;
+        }
+
+        private sealed class NoWcf : System.Runtime.Remoting.Proxies.RealProxy
+        {
+            public NoWcf() : base(typeof(Nornenia.WCF.INorneniaWCFinternal)) { }
+            public override System.Runtime.Remoting.Messaging.IMessage Invoke(System.Runtime.Remoting.Messaging.IMessage msg) => throw new NotSupportedException();
+        }
     }
 }
