@@ -34,5 +34,14 @@ namespace Notification.Tests
             IntervalDB weekly = new IntervalDB(6, "Weekly", null, ((int)now.DayOfWeek).ToString(), "00:00");
             Assert.Equal(now.Date.AddDays(7), IntervalManager.CalculateNextDelivery(weekly));
         }
+
+        [Fact]
+        public void NextDeliveryIsTheEarliestOfDaysListedOutOfOrder()
+        {
+            // Every day at midnight, listed from Saturday down: the next one is tomorrow's.
+            IntervalDB daily = new IntervalDB(7, "Daily", null, "6;5;4;3;2;1;0", "00:00");
+            Assert.Equal(DateTime.Today.AddDays(1), daily.NextDelivery);
+            Assert.Equal(DateTime.Today.AddDays(1), IntervalManager.CalculateNextDelivery(daily));
+        }
     }
 }
