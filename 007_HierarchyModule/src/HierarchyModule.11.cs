@@ -227,10 +227,10 @@ namespace HierarchyModule
 		public DocumentLevel GetFirstLevel()
 		{
 			// Takes the first entry in the dictionary's enumeration order, so which level counts
-			// as first depends on that order. The code does not check the result of MoveNext: on
-			// an empty collection, reading Value is not guarded.
+			// as first depends on that order. An empty collection gives null.
 			IDictionaryEnumerator enumerator = (IDictionaryEnumerator) GetEnumerator();
-			enumerator.MoveNext();
+			if (!enumerator.MoveNext())
+				return null;
 			// The "as" cast yields null rather than throwing if the entry value is not a
 			// DocumentLevel.
 			return enumerator.Value as DocumentLevel;
