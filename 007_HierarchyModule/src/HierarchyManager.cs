@@ -1237,18 +1237,21 @@ namespace HierarchyModule {
                                 (object) docItemUri.Eid));
                     }
 
-                    // A supplied connection means the caller owns commit and disposal. Only an
-                    // internally opened connection is committed and disposed here.
-                    if (connection == null)
+                    // A supplied transaction means the caller owns its commit and disposal. A
+                    // transaction begun here is committed and disposed here.
+                    if (transaction == null)
                         transaction1.Commit();
                 }
             }
             finally
             {
-                if (connection == null)
+                if (transaction == null && transaction1 != null)
                 {
                     transaction1.Dispose();
                     transaction1 = (IDbTransaction) null;
+                }
+                if (connection == null)
+                {
                     connection1.Dispose();
                     connection1 = (NorneniaDBConnection) null;
                 }
@@ -1530,10 +1533,9 @@ namespace HierarchyModule {
                                     services.InsertFTRequest(updatedItemUri, false, IndexAction.Create, (IndexActionData)null, connection, transaction);
                                 }
                                 dbContext.Commit();
-                                // The transaction is committed here only if this method opened the
-                                // connection. A caller that supplies a connection commits it
-                                // itself.
-                                if (connection == null)
+                                // The transaction is committed here only if this method began
+                                // it. A caller that supplies a transaction commits it itself.
+                                if (transaction == null)
                                     transInternal.Commit();
                             }
                         }
@@ -1542,12 +1544,14 @@ namespace HierarchyModule {
             }
             finally
             {
-                // Connection and transaction are disposed only when this method created the
-                // connection.
-                if (connection == null)
+                // Connection and transaction are disposed only when this method created them.
+                if (transaction == null && transInternal != null)
                 {
                     transInternal.Dispose();
                     transInternal = null;
+                }
+                if (connection == null)
+                {
                     dbConnInternal.Dispose();
                     dbConnInternal = null;
                 }

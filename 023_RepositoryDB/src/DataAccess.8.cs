@@ -25,9 +25,9 @@ namespace RepositoryDB
         /// <summary>
         /// Checks that the repository is preprocessed and that one property is supplied per custom
         /// column, then updates the permission table and inserts one access row per right. A null
-        /// connection makes this method open, commit and dispose its own connection and
-        /// transaction. With a caller's connection, nothing is committed or disposed here and the
-        /// caller owns the transaction.
+        /// connection makes this method open and dispose its own connection, and a null
+        /// transaction makes it begin, commit and dispose its own transaction. A caller's
+        /// transaction is neither committed nor disposed here.
         /// </summary>
         public static void SetPreprocessedSecurity(
           Repository rep,
@@ -50,8 +50,6 @@ namespace RepositoryDB
                     norneniaDbConnection = wpcommon.ConfigurationFileManager.NorneniaDbConnection;
                 else
                     norneniaDbConnection = connection;
-                // A transaction is begun only when none is passed, but commit and dispose below
-                // test connection, not transaction.
                 if (transaction == null)
                     dbTransaction = norneniaDbConnection.BeginTransaction();
                 else
@@ -176,17 +174,20 @@ namespace RepositoryDB
                 }
                 // With no commit, a failure leaves the locally begun transaction uncommitted when
                 // it is disposed in finally.
-                if (connection == null)
+                if (transaction == null)
                     ((IDbTransaction)dbTransaction).Commit();
             }
             finally
             {
                 // Only objects created here are released; a caller's connection and transaction
                 // are left open.
-                if (connection == null)
+                if (transaction == null && dbTransaction != null)
                 {
                     ((IDisposable)dbTransaction).Dispose();
                     dbTransaction = (IDbTransaction)null;
+                }
+                if (connection == null)
+                {
                     ((IDisposable)norneniaDbConnection).Dispose();
                     norneniaDbConnection = (NorneniaDBConnection)null;
                 }
