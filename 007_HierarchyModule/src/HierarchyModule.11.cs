@@ -196,7 +196,7 @@ namespace HierarchyModule
 		/// </summary>
 		/// <param name="info">Serialization info</param>
 		/// <param name="context">Streaming context</param>
-		public DocumentLevels(SerializationInfo info, StreamingContext context) : base()
+		public DocumentLevels(SerializationInfo info, StreamingContext context) : base(info, context)
 		{
 		}
 

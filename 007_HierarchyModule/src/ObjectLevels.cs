@@ -10,7 +10,7 @@ namespace HierarchyModule
 	[Serializable]
 	public class ObjectLevels : ComponentDictionary<ObjectLevel>, IComponentList
 	{
-        public ObjectLevels(SerializationInfo info, StreamingContext context)
+        public ObjectLevels(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
 

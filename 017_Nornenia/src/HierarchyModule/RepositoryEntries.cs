@@ -13,10 +13,9 @@ namespace HierarchyModule
     public class RepositoryEntries : ComponentDictionary<HierarchyCommon.Repository>, IComponentList
     {
         /// <summary>
-        /// Deserialization constructor that restores nothing, so entries are not rebuilt from the
-        /// stream.
+        /// Deserialization constructor; the base dictionary restores the entries from the stream.
         /// </summary>
-        public RepositoryEntries(SerializationInfo info, StreamingContext context)
+        public RepositoryEntries(SerializationInfo info, StreamingContext context) : base(info, context)
         {
         }
 

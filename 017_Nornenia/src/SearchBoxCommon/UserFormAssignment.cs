@@ -14,9 +14,9 @@ namespace SearchBoxCommon
     public class UserFormAssignments : ComponentDictionary<UserFormAssignment>
     {
         /// <summary>
-        /// Serialization constructor that reads no state, so nothing from the stream is restored.
+        /// Serialization constructor; the base dictionary restores the entries from the stream.
         /// </summary>
-        public UserFormAssignments(SerializationInfo info, StreamingContext context)
+        public UserFormAssignments(SerializationInfo info, StreamingContext context) : base(info, context)
         { 
         }
         public UserFormAssignments()
