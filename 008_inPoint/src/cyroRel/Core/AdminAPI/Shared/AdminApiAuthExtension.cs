@@ -42,7 +42,7 @@ namespace inPoint.Core.AdminAPI.Shared
                 }
             }
 
-            services.AddAuthentication(AuthenticationScheme)
+            services.AddAuthentication()
                 .AddJwtBearer(AuthenticationScheme, options =>
                 {
                     // Tokens must carry an expiry, be signed, and match the issuer and audience; a

@@ -34,7 +34,7 @@ namespace inPoint.Core.API.Shared
                 }
             }
             // https://docs.microsoft.com/en-us/aspnet/core/security/authentication/configure-jwt-bearer-authentication?view=aspnetcore-2.1
-            services.AddAuthentication("CoreApiScheme")
+            services.AddAuthentication()
                 .AddJwtBearer("CoreApiScheme", options =>
                 {
                     // The issuer must equal the authority string exactly, so the configured value
