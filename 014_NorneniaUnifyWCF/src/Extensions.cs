@@ -482,7 +482,7 @@ namespace Nornenia.Unify.WCF
                     return defaultValue;
                 }
             }
-            catch (NotSupportedException)
+            catch (Exception)
             {
                 _log.Warn(() => $"{valueStr.ToStringEx()} conversion is not supported. Returning default setting '{defaultValue.ToStringEx()}'.");
                 return defaultValue;
