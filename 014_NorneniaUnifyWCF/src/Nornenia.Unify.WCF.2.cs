@@ -66,7 +66,7 @@ namespace Nornenia.Unify.WCF
          var searchOptions = BuildSearchOptions(request, schemaMap);
          // The typed prefix becomes a LIKE "starts with" match on the resolved column. The prefix
          // is passed through as given, so "_" or "%" typed by the user act as wildcards here.
-         var searchParams = new List<SearchParam> { new SearchParam(columnName, false, SearchOperator.Like, (nameValue.Value as string) + "%") };
+         var searchParams = new List<SearchParam> { new SearchParam(columnName, false, SearchOperator.Like, nameValue.Value + "%") };
          var returnPosition = norneniaWcf.HierarchyGetDocumentPosition((string)originalItemUri.OriginalItemURI(class_name), extendedSearchCriterias, searchParams, searchOptions)?.Position ?? 0;
          var relatedCount = CountLinkedDocuments(originalItemUri);
          // Linked related-content documents come ahead of the folder's own documents in the list,
