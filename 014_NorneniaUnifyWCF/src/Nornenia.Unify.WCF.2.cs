@@ -41,7 +41,8 @@ namespace Nornenia.Unify.WCF
             log.Debug($"result={0}");
             return 0;
          }
-         var originalItemUri = new Nornenia.API.ItemUriUtil(TryCreateItemUri(request.Uri as string));
+         var parsedUri = TryCreateItemUri(request.Uri as string);
+         var originalItemUri = parsedUri == null ? null : new Nornenia.API.ItemUriUtil(parsedUri);
          if (originalItemUri == null)
          {
             log.MyInfo(Nornenia.API.Extensions.MethodName(), class_name);

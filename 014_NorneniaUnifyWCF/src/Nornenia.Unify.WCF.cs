@@ -97,9 +97,8 @@ namespace Nornenia.Unify.WCF
                 else
                 {
                     // GET ITEMURI OBJECT
-                    Nornenia.API.ItemUriUtil itemUri = new Nornenia.API.ItemUriUtil(TryCreateItemUri(itemUriString));
-                    // The constructor has just run, so this check never sees null; an unparsable
-                    // URI has to be caught inside TryCreateItemUri or ItemUriUtil instead.
+                    var parsedUri = TryCreateItemUri(itemUriString);
+                    Nornenia.API.ItemUriUtil itemUri = parsedUri == null ? null : new Nornenia.API.ItemUriUtil(parsedUri);
                     if (itemUri == null)
                     {
                         return null;

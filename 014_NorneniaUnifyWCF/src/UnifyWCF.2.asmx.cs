@@ -65,7 +65,8 @@ namespace Nornenia.Unify.WCF
 						throw new NotImplementedException("Not Implemented");
 					}
 
-					var itemUriUtil = new ItemUriUtil(ParseItemUriWithoutEid(uri));
+					var parsedUri = ParseItemUriWithoutEid(uri);
+					var itemUriUtil = parsedUri == null ? null : new ItemUriUtil(parsedUri);
 					if (itemUriUtil == null)
 					{
 						result = null;
@@ -236,7 +237,8 @@ namespace Nornenia.Unify.WCF
 			}
 			else
 			{
-				ItemUriUtil itemUriUtil = new ItemUriUtil(ParseItemUriWithoutEid(shortUri));
+				var parsedUri = ParseItemUriWithoutEid(shortUri);
+				ItemUriUtil itemUriUtil = parsedUri == null ? null : new ItemUriUtil(parsedUri);
 				if (itemUriUtil == null)
 				{
 					retVal = 0;

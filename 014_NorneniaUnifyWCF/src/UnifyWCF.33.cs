@@ -39,7 +39,8 @@ namespace Nornenia.Unify.WCF
                 return 0;
             }
 
-            var uri = new ItemUriUtil(ParseItemUriWithoutEid(sUri));
+            var parsedUri = ParseItemUriWithoutEid(sUri);
+            var uri = parsedUri == null ? null : new ItemUriUtil(parsedUri);
             if(uri == null)
             {
                 log.MyInfo("END", "LOCAL");
@@ -100,7 +101,8 @@ namespace Nornenia.Unify.WCF
                 return 0;
             }
 
-            var uri = new ItemUriUtil(ParseItemUriWithoutEid(request.Uri as string));
+            var parsedUri = ParseItemUriWithoutEid(request.Uri as string);
+            var uri = parsedUri == null ? null : new ItemUriUtil(parsedUri);
             if (uri == null)
             {
                 log.MyInfo("END", "LOCAL");

@@ -76,7 +76,8 @@ namespace Nornenia.Unify.WCF
                 }
                 else
                 {
-                    ItemUriUtil prop = new ItemUriUtil(TryCreateItemUri(uri));
+                    var parsedUri = TryCreateItemUri(uri);
+                    ItemUriUtil prop = parsedUri == null ? null : new ItemUriUtil(parsedUri);
                     if (prop == null)
                     {
                         ret = null;
@@ -344,9 +345,8 @@ namespace Nornenia.Unify.WCF
             }
             else
             {
-                // The null check below can never be true, because the constructor result is never
-                // null.
-                ItemUriUtil prop = new ItemUriUtil(TryCreateItemUri(uriString));
+                var parsedUri = TryCreateItemUri(uriString);
+                ItemUriUtil prop = parsedUri == null ? null : new ItemUriUtil(parsedUri);
                 if (prop == null)
                 {
                     retInt = 0;
