@@ -18,7 +18,7 @@ namespace Nornenia.Unify.WCF
             List<string> words = new List<string>();
             words.Add(searchURI.WordAtCaret);
             List<SearchSuggestion> suggestions = new List<SearchSuggestion>();
-            var proxy = ftSearch.NewProxy;
+            using var proxy = ftSearch.NewProxy;
             // The filters from the URI are appended to the caller's list, so that list grows with
             // each call that reuses it.
             searchParams.AddRange(searchURI.GetSearchParameterFilter());
@@ -71,7 +71,7 @@ namespace Nornenia.Unify.WCF
             // list, so callers cannot tell it apart from no matches.
             try
             {
-                contextorResults = proxy.ContextorSearchAny(term, ftSearchParams, columns, norneniaWcf.CurrentNorneniaUser.Id.Value, searchOptions, maxResults);
+                using (proxy) contextorResults = proxy.ContextorSearchAny(term, ftSearchParams, columns, norneniaWcf.CurrentNorneniaUser.Id.Value, searchOptions, maxResults);
             }
             catch (Exception ex)
             {
