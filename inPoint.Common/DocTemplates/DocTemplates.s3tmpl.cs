@@ -159,7 +159,7 @@ namespace inPoint.Common.DocTemplates
         private static string GetVersionDirectory(string baseDir, string pluginVersion)
         {
             string parent = Path.Combine(baseDir, "DataRoot");
-            if (!string.IsNullOrEmpty(pluginVersion) && pluginVersion.Contains('.') && !pluginVersion.Contains("*"))
+            if (!string.IsNullOrEmpty(pluginVersion) && pluginVersion.Contains('.') && !pluginVersion.Contains("*") && pluginVersion.IndexOfAny(new[] { Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar }) < 0)
             {
                 string[] parts = pluginVersion.Split('.');
                 for (int i = parts.Length; i > 0; i--)
