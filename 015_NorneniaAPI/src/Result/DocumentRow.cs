@@ -167,7 +167,7 @@ namespace Nornenia.API.Result
         /// properties list
         /// </summary>
         [DataMember]
-        public List<ColumnValue> PropertiesList { get { return Properties.Values.ToList(); } }
+        public List<ColumnValue> PropertiesList { get { return Properties.Values.ToList(); } internal set { } } // to allow serialization
         
         /// <summary>
         /// Constructor.
