@@ -44,10 +44,10 @@ namespace Nornenia.Forms.Search
                 // accepted even when the list lacks them.
                 if (value != SearchFieldOperator.GroupBegin.ToString() && value != SearchFieldOperator.GroupEnd.ToString())
                 {
-                    // Any other operator must be in the list. Otherwise
+                    // Any other operator must be in the list, when one is set. Otherwise
                     // ArgumentOutOfRangeException is thrown, the current operator is kept and no
                     // change is raised.
-                    if (!OperatorsList.Contains(value))
+                    if (OperatorsList != null && !OperatorsList.Contains(value))
                     {
                         throw new ArgumentOutOfRangeException("SearchOperator");
                     }

@@ -37,7 +37,7 @@ namespace Nornenia.Forms.Search
                 if (value != SearchFieldOperator.GroupBegin.ToString()
                     && value != SearchFieldOperator.GroupEnd.ToString())
                 {
-                    if (!OperatorsList.Contains(value))
+                    if (OperatorsList != null && !OperatorsList.Contains(value))
                         throw new ArgumentOutOfRangeException("SearchOperator");
                 }
 
