@@ -53,7 +53,7 @@ namespace Nornenia.Forms.Search
             set
             {
                 _occurance = value;
-                RaisePropertyChanged("Occurence");
+                RaisePropertyChanged("Occurance");
             }
         }
         [DataMember]

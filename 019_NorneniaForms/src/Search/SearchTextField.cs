@@ -64,7 +64,7 @@ namespace Nornenia.Forms.Search
             set
             {
                 _occurance = value;
-                RaisePropertyChanged("Occurence");
+                RaisePropertyChanged("Occurance");
             }
         }
         [DataMember]
