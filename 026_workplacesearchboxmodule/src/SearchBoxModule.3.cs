@@ -94,13 +94,8 @@ namespace workplace.searchboxmodule
 						}
 						str = string.Concat(str, "<td style='padding-left:10px;' nowrap>");
 						str1 = itemColumn3.Caption;
-						if (HttpContext.Current != null)
-						{
-							// Captions are HTML-encoded only inside a web request. Outside one,
-							// such as a service call without HttpContext, the caption is written
-							// as it is.
-							str1 = HttpContext.Current.Server.HtmlEncode(str1);
-						}
+						// Captions are always HTML-encoded, inside or outside a web request.
+						str1 = HttpUtility.HtmlEncode(str1);
 						str = string.Concat(str, "<span id='span_head_", itemColumn3.DataField, "'>", str1, "</span></td>");
 						if (write)
 						{
