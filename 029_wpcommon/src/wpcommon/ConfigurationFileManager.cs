@@ -1374,10 +1374,10 @@ namespace wpcommon
                     {
                         StringConfigItem value = (StringConfigItem)fInfo.GetValue(null);
                         // Assigning Value marks the item loaded with the raw setting, so its
-                        // ValueLoaded handler does not run and no default is passed. A missing key
-                        // becomes null instead of the default. Decryption, slash trimming,
-                        // lower-casing and directory creation are not reapplied.
-                        value.Value = getDecryptedString(value.Key);
+                        // ValueLoaded handler does not run. A missing key falls back to the
+                        // default. Decryption, slash trimming, lower-casing and directory creation
+                        // are not reapplied.
+                        value.Value = getDecryptedString(value.Key, value.DefaultValue);
                         fInfo.SetValue(null, value);
                     }
                     if (fInfo.FieldType.Name == typeof(GlobalizationConfigItem).Name)
