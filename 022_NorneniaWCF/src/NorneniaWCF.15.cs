@@ -931,17 +931,17 @@ namespace Nornenia.WCF
                         useFlag = true;
                     }
 
-                    if (Nornenia.API.Data.RepositoryModule.Repository.Get(repositoryNewName, uri.TenantId, uri.ProcessId) !=
+                    if (Nornenia.API.Data.RepositoryModule.Repository.Get(repositoryNewName, uri.TenantId, uri.ProcessId) ==
                         null)
                     {
+                        LockType lockType = new LockType(LockType.GROUP_REPO, LockType.LOCK_MESSAGING);
+                        int returned = -1;
                         try
                         {
                             var lId = new Data.Scheduler.Jobs.JobLockBase("Repo_Rename", Thread.CurrentThread.ManagedThreadId, Environment.MachineName, "-1").ToString();
                             if (Util.GetSetting(PropertyKeys.UseDatabase.EnableArchiveMartCacheKey, false))
                                 repository.setRepositoryFlag(ArchiveRepository.RepositoryFlag.ArchiveMart_pending, uri.UserId,
                                     uri.TenantId, processId);
-                            int returned;
-                            LockType lockType = new LockType(LockType.GROUP_REPO, LockType.LOCK_MESSAGING);
                             if (useFlag)
                             {
                                 returned = ArchiveService.LockObject(this.DatabaseConnection,
@@ -1009,8 +1009,8 @@ namespace Nornenia.WCF
                                 {
                                     archiveQuery.ChangeCasingForRepository(oldRepoName.ToLower(), newN, ucnameArchivePath.ToLower());
                                 }
-                                ArchiveService.UnlockObject(this.DatabaseConnection, repository.RootFolder.User.ID,
-                                    repository.RootFolder.Tenant.ID, repository.RootFolder.Process.ProcessID,
+                                ArchiveService.UnlockObject(this.DatabaseConnection, useFlag ? repository.RootFolder.User.ID : tenantId,
+                                    useFlag ? repository.RootFolder.Tenant.ID : tenantId, useFlag ? repository.RootFolder.Process.ProcessID : uri.ProcessId,
                                     repository.ID, lockType);
                                 res.Guid = "0";
                                 res.Response =
@@ -1041,6 +1041,11 @@ namespace Nornenia.WCF
                         {
 
                             Debug(e);
+                            if (returned == 0)
+                                ArchiveService.UnlockObject(this.DatabaseConnection, useFlag ? repository.RootFolder.User.ID : tenantId,
+                                    useFlag ? repository.RootFolder.Tenant.ID : tenantId, useFlag ? repository.RootFolder.Process.ProcessID : uri.ProcessId,
+                                    repository.ID, lockType);
+                            throw;
                         }
                     }
                     else
