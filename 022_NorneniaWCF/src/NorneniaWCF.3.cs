@@ -359,8 +359,14 @@ namespace Nornenia.WCF
       {
         var user = CurrentNorneniaUser;
         // The tenant check looks up the stored job by job.JobId, so it runs against the job as
-        // saved, not the Tenant value in the incoming description.
-        JobManagerAndCheckTenant(user, job.JobId).UpdateJob(job);
+        // saved, not the Tenant value in the incoming description; a caller who is neither root
+        // nor tenant admin therefore saves the job under their own tenant.
+        IJobManager manager = JobManagerAndCheckTenant(user, job.JobId);
+        if (!UserIsAdminOrTenantAdmin(user, Nornenia.Language.NorneniaLang.ManageTenantAccessDenied))
+        {
+          job.Tenant = user.TenantId;
+        }
+        manager.UpdateJob(job);
       }
       catch (Exception ex)
       {
@@ -406,13 +412,13 @@ namespace Nornenia.WCF
 
     private NorneniaFileHandle CreateFileHandle(INorneniaArchive archive, INorneniaFileInfo fileInfo, string fileName)
     {
+      string cachedName;
       using (FileOut fileOut = archive.GetFile(fileInfo.Id))
       {
-        // The file is cached under the given name, and that same name is used for the info file
-        // and the handle. The overload taking bytes below uses the name returned by AddFile
-        // instead.
-        _fileCache.AddFile(fileOut.File, fileName);
-        using (Stream infoStream = _fileCache.AddInfoFile(fileName))
+        // The name returned by AddFile is used for the info file and the handle, since it may
+        // differ from fileName.
+        cachedName = _fileCache.AddFile(fileOut.File, fileName);
+        using (Stream infoStream = _fileCache.AddInfoFile(cachedName))
         {
           var formatter = new BinaryFormatter();
           // The info file holds the serialized MD5 of the content, stored next to the cached file
@@ -420,7 +426,7 @@ namespace Nornenia.WCF
           formatter.Serialize(infoStream, fileOut.Md5);
         }
       }
-      return NorneniaFileHandleServer.Create(fileName);
+      return NorneniaFileHandleServer.Create(cachedName);
     }
 
     private NorneniaFileHandle CreateFileHandle(byte[] data, string fileName)
