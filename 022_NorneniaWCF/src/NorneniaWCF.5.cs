@@ -140,12 +140,16 @@ namespace Nornenia.WCF
                             docName = nameUni.RecommendedName;
                         }
                     }
-                    // An empty existing name property is not overwritten here; a new property is
+                    // An empty existing name property receives the computed name; a new property is
                     // added only when none exists.
                     if (nameProp == null)
                     {
                         nameProp = new NameValue(NameField.DOCUMENT_PROP_NAME, docName);
                         webDoc.Desc.Add(nameProp);
+                    }
+                    else
+                    {
+                        nameProp.Value = docName;
                     }
 
                 }
