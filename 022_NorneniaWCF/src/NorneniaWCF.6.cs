@@ -216,7 +216,7 @@ namespace Nornenia.WCF
             // except STORE_SCHEME_ID, which is always kept. Both comparisons ignore case.
             for (int i = 0; i < retDoc.UserProps.Keys.Count; i++) {
                 // The key list is rebuilt on every pass, so after a Remove the next key shifts
-                // down to the index that is about to be skipped by i++.
+                // down to the current index, which is then visited again.
                 var name = retDoc.UserProps.Keys.ToList()[i];
                 if (!string.Equals(name, Nornenia.Archive.Common.DescNames.STORE_SCHEME_ID, StringComparison.InvariantCultureIgnoreCase)) {
                     var nameValue = updAttrib.FirstOrDefault(nv => string.Equals(nv.Name, name, StringComparison.InvariantCultureIgnoreCase));
@@ -224,6 +224,9 @@ namespace Nornenia.WCF
                         retDoc.UserProps[name].Value = nameValue.Value;
                     } else {
                         bool ret = retDoc.UserProps.Remove(name);
+                        if (ret) {
+                            i--;
+                        }
                     }
                 }
             }
