@@ -240,7 +240,7 @@ namespace Nornenia.WCF
 	        if (nameTestCreate != null) {
 		        // A clash is renamed to the recommended unique name only when the found item is
 		        // not the target folder itself.
-		        if (!nameTestCreate.FoundItemUri.Equals(targetFolderItemURIObj.ToString(), StringComparison.InvariantCultureIgnoreCase)) {
+		        if (!string.Equals(nameTestCreate.FoundItemUri, targetFolderItemURIObj.ToString(), StringComparison.InvariantCultureIgnoreCase)) {
 			        // Change name in  attribute list...
 			        retDoc.UserProps[Nornenia.Archive.Common.DescNames.OBJECT_NAME].Value = nameTestCreate.RecommendedName;
 		        }

@@ -217,9 +217,8 @@ namespace Nornenia.WCF
                     if (foundItemUri == null)
                     {
                         // Null means the requested name was free as given; a result object is
-                        // returned only when a suffix had to be added or the name was shortened
-                        // and then clashed.
-                        if (suffixNumber == 0)
+                        // returned only when a suffix had to be added or the name was shortened.
+                        if (suffixNumber == 0 && result.RecommendedName == null)
                             return null;
                         result.RecommendedName = webDavName;
                         return result;

@@ -150,7 +150,7 @@ namespace Nornenia.WCF
             if (result != null)
             {
                 // Add the recommended name
-                if (!result.FoundItemUri.Equals(itemUri, StringComparison.InvariantCultureIgnoreCase))
+                if (!string.Equals(result.FoundItemUri, itemUri, StringComparison.InvariantCultureIgnoreCase))
                 {
                     parameters.RemoveAll(parameter => string.Equals(parameter.Name, docName, StringComparison.OrdinalIgnoreCase));
                     parameters.Add(new NameValue(docName, result.RecommendedName));

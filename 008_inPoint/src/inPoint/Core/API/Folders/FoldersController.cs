@@ -600,7 +600,7 @@ namespace inPoint.Core.API.Folders
             // The move goes ahead if no clash was found, or if the only match is the target folder
             // itself, compared case-insensitively. Any other existing match falls through to the
             // error below.
-            if((nameVal == null) || (nameVal.FoundItemUri.Equals(destUri.ShortUrl, StringComparison.InvariantCultureIgnoreCase))) {
+            if((nameVal == null) || string.Equals(nameVal.FoundItemUri, destUri.ShortUrl, StringComparison.InvariantCultureIgnoreCase)) {
                 var itemUriNew = await validationUtils.MoveElement(sourceFolders.Source, sourceFolders.Target);
                 var folder = unifyWCF.GetHierarchyElement(itemUriNew);
                 var element = GetItemSummary(itemUriNew, true, true, accept, dataQueryOptions.IncludeAdditionalFields(), folder);
