@@ -38,7 +38,7 @@ namespace Nornenia.WCF
                 // recursive call
                 if (findGrandChildren)
                 {
-                    foreach (var result in ItemLink_GetSourceItemUris(new ItemUriUtil(uri.ToString()), true, dbConn))
+                    foreach (var result in ItemLink_GetSourceItemUris(new ItemUriUtil(uri.ToString()), true, dbConn, dbTran))
                         yield return result;
                 }
             }
@@ -59,7 +59,7 @@ namespace Nornenia.WCF
                 // recursive call
                 if (findGrandChildren)
                 {
-                    foreach (var result in ItemLink_GetTargetItemUris(new ItemUriUtil(uri.ToString()), true, dbConn))
+                    foreach (var result in ItemLink_GetTargetItemUris(new ItemUriUtil(uri.ToString()), true, dbConn, dbTran))
                         yield return result;
                 }
             }
@@ -162,7 +162,7 @@ namespace Nornenia.WCF
 
         private static int GetMaxNameLength(bool isFolder, ElementFormat format)
         {
-            return isFolder ? format.GetSetting(DocumentField.Document).GetValue(x => x.MaxNameLength, 100) : format.GetSetting(ElementField.Folder).GetValue(x => x.MaxNameLength, 100);
+            return isFolder ? format.GetSetting(ElementField.Folder).GetValue(x => x.MaxNameLength, 100) : format.GetSetting(DocumentField.Document).GetValue(x => x.MaxNameLength, 100);
 
         }
 
