@@ -481,7 +481,7 @@ namespace Nornenia.WCF
 		[OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
 		public Ixvavik.Notification.FixInterval NotificationGetImmediateIntervalId()
 		{
-			return Ixvavik.Notification.FixInterval.Reoccurring;
+			return Ixvavik.Notification.FixInterval.Immediately;
 		}
 
 		#region private

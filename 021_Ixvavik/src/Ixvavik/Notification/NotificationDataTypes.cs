@@ -17,10 +17,7 @@ namespace Ixvavik.Notification
         /// Message must be sent immediately
         /// </summary>
         [EnumMember]
-        Immediately = -1,
-        // Appended for the callers in part 022 (NorneniaWCF): the interval id of messages that follow their reoccurrence (own number).
-        [EnumMember]
-        Reoccurring = -2
+        Immediately = -1
     }
 
     /// <summary>
