@@ -369,9 +369,10 @@ namespace Nornenia.WCF
                         if (fetchConIds)
                         {
                             webDoc.Eid = eid;
+                            int contentIndex = 0;
                             foreach (var norneniaContent in webDoc.Contents)
                             {
-                                var archiveContent = archiveDoc.Contents.FirstOrDefault(c => c.ConId == norneniaContent.Conid);
+                                var archiveContent = archiveDoc.Contents.ElementAtOrDefault(contentIndex++);
                                 if (archiveContent != null)
                                     norneniaContent.Conid = archiveContent.ConId;
                             }
