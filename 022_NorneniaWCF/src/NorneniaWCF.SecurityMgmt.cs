@@ -522,7 +522,7 @@ namespace Nornenia.WCF
                     {
                         FolderInfo parentFolderInfo = null;
                         // A root administrator may proceed even without folder permissions; in
-                        // that case parentFolderInfo stays null when the rule is created.
+                        // that case the folder's ACL id is read directly from the URI.
                         try
                         {
                             parentFolderInfo = secManager.AuthorizeFolder(user, nUri, new List<FolderAcl> { FolderAcl.Read, FolderAcl.ChangePermissions }, true, null);
@@ -533,7 +533,7 @@ namespace Nornenia.WCF
                                 throw;
                         }
 
-                        ruleId = AccessControlModule.GetServices().RepositoryCreateItemSecurityRule(user, nUri, name, description, parentFolderInfo.AclId, connection, transaction, SecurityRuleType.PrimaryRecord);
+                        ruleId = AccessControlModule.GetServices().RepositoryCreateItemSecurityRule(user, nUri, name, description, parentFolderInfo?.AclId ?? secManager.GetAclId(nUri), connection, transaction, SecurityRuleType.PrimaryRecord);
                         transaction.Commit();
                     }
                 }
