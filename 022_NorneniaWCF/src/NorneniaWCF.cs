@@ -131,7 +131,8 @@ namespace Nornenia.WCF
             }
             foreach (var v in _htTenantHierarchyId.Values)
             {
-                v[HierarchySiteType.Portal] = def_hid;
+                if (!v.ContainsKey(HierarchySiteType.Portal))
+                    v[HierarchySiteType.Portal] = def_hid;
             }
             TValidCaches = true;
             THierarchyGlobalIdCacheIsValid = true;
