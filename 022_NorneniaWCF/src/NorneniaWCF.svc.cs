@@ -65,6 +65,10 @@ namespace Nornenia.WCF
             accessMgr.GetHierarchies(out hiers);
 
             var gsr = hiers.FirstOrDefault(h => string.Equals(h.componentID, gsrRepositoryId, StringComparison.CurrentCultureIgnoreCase));
+            if (gsr == null)
+            {
+                throw new POptiAppsException(POptiAppsErrorCodes.NOT_FOUND, $"Repository with id : {gsrRepositoryId} not found.");
+            }
             var repositories = GetDbAccess().GetRepositories(userInfo.TenantId, gsr.id, (int) RepositoryType.Folder);
             return repositories.Select(f => new FolderRepository(f)).ToList();
 		}
