@@ -162,9 +162,13 @@ namespace Nornenia.WCF
             {
                 if (!IsTenantAdmin(norneniaUser))
                 {
-                    if (ownerIdIsSpecified)
+                    if (ownerIdIsSpecified && newGroup.OwnerUserId != norneniaUser.Id)
                     {
                         throw new NotAuthorizedException("Ein Nutzer ohne Mandant-Admin-Rechte darf keine Gruppe für eine andere userId anlegen");
+                    }
+                    if (!ownerIdIsSpecified)
+                    {
+                        newGroup.OwnerUserId = norneniaUser.Id.Value;
                     }
                     if (newGroup.OwnerUserId != norneniaUser.Id)
                     {
@@ -218,6 +222,7 @@ namespace Nornenia.WCF
             if (result > 0)
             {
                 workplace.server.usermodule.Manager.CacheClearUserInfos();
+                workplace.AccessControlModule.SecurityManager.CacheClearSecurity();
             }
             return result;
         }
