@@ -507,7 +507,7 @@ namespace RepositoryDB
                         cmd.AddParameterIn("I_BB_XLINK_REPOSITORY", System.Data.DbType.Int32, masterRepositoryItem);
                         cmd.AddParameterIn("I_TABLE_UNIT", System.Data.DbType.Int32, archiveUnitID);
 
-                        cmd.AddParameterIn("I_OWNER", System.Data.DbType.String, tableName);
+                        cmd.AddParameterIn("I_OWNER", System.Data.DbType.String, owner);
                         cmd.Transaction = trans;
 
                         var retVal = cmd.ExecuteNonQuery();
