@@ -186,12 +186,11 @@ namespace RepositoryDB
 
                     cmdCol.CommandText = string.Format(
                         @"
-select count(sc.colid) from {2} so 
-join {2} sc
-    on sc.id = so.id 
-where so.parent_obj = OBJECT_ID('{0}.{1}', 'U') and (sc.name LIKE '%PK__%' OR sc.name LIKE '%PRIMARY%')"
+select count(*) from {2} so 
+where so.parent_obj = OBJECT_ID('{0}.{1}', 'U') and (so.name LIKE '%PK__%' OR so.name LIKE '%PRIMARY%')"
                         , EscapeSqlLiteral(owner), EscapeSqlLiteral(tableName), _dbSchemaSys);
-                    colCount = Convert.ToInt32(cmdCol.ExecuteScalar());
+                    if (_dbType == DatabaseType.MSSql)
+                        colCount = Convert.ToInt32(cmdCol.ExecuteScalar());
                 }
 
                 if (colCount > 0)
@@ -621,7 +620,7 @@ where so.parent_obj = OBJECT_ID('{0}.{1}', 'U') and (sc.name LIKE '%PK__%' OR sc
                 case DatabaseType.Oracle:
                 case DatabaseType.OracleNoTTS:
                 case DatabaseType.OracleDV:
-                    selectcommand = string.Format(@"select number = count(*) from {0}.v$datafile where name like '%' || @sqlFileName || '%'", schema);
+                    selectcommand = string.Format(@"select count(*) from {0}.v$datafile where name like '%' || @sqlDataFileName || '%'", schema);
                     break;
                 case DatabaseType.None:
                 case DatabaseType.PostgreSql:
