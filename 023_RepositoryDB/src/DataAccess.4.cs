@@ -285,12 +285,12 @@ namespace RepositoryDB
 				{
 					case AreaCode.Municipi:
 						// FirstOrDefault returns null when the archive has no units, and the
-						// component schemes then apply. If GetUnits returns null, this line
-						// throws.
-						templateUnit = units.FirstOrDefault();
+						// component schemes then apply. If GetUnits returns null, templateUnit
+						// stays null as well.
+						templateUnit = units == null ? null : units.FirstOrDefault();
 						break;
 					case AreaCode.Privodor:
-						templateUnit = units.FirstOrDefault(unit => unit.Name == "Imports");
+						templateUnit = units == null ? null : units.FirstOrDefault(unit => unit.Name == "Imports");
 						break;
 				}
 
