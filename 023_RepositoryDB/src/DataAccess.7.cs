@@ -197,7 +197,7 @@ namespace RepositoryDB
                     // subquery makes Oracle raise an error. For a composite key only the first
                     // column returned is used.
                     sql = String.Format("select column_name from all_cons_columns "
-                        + "where r_owner='{0}' and constraint_name =(select constraint_name "
+                        + "where owner='{0}' and constraint_name =(select constraint_name "
                         + "from all_constraints where owner='{0}' and table_name='{1}' and constraint_type='P')",
                         EscapeSqlLiteral(owner), EscapeSqlLiteral(tableName));
                     break;
@@ -278,7 +278,7 @@ namespace RepositoryDB
                     if (ctxt.Connection.IsOracle)
                     {
                         sql = String.Format("SELECT COLUMN_NAME, IDENTITY_COLUMN,NULLABLE, "
-                            + "DATA_TYPE, DATA_LENGTH, DATA_PRECISION, DATA_DEFAULT AS COLUMN_DEFAULT,VIRTUAL_COLUMN "
+                            + "DATA_TYPE, DATA_LENGTH, DATA_PRECISION, DATA_SCALE, CHAR_LENGTH, DATA_DEFAULT AS COLUMN_DEFAULT,VIRTUAL_COLUMN "
                             + "FROM ALL_TAB_COLUMNS WHERE OWNER='{0}' AND TABLE_NAME='{1}'",
                             EscapeSqlLiteral(owner), EscapeSqlLiteral(tableName));
                         // -1 asks the provider to fetch the whole LONG value; DATA_DEFAULT is a
@@ -292,8 +292,9 @@ namespace RepositoryDB
                             +" IS_COMPUTED AS IDENTITY_COLUMN,"
                             +" CASE WHEN IS_NULLABLE = 'NO' THEN 'N' ELSE 'Y' END AS NULLABLE,"
                             +" DATA_TYPE,"
-                            +" CHARACTER_MAXIMUM_LENGTH,"
-                            +" NUMERIC_PRECISION,"
+                            +" CHARACTER_MAXIMUM_LENGTH AS DATA_LENGTH,"
+                            +" NUMERIC_PRECISION AS DATA_PRECISION,"
+                            +" NUMERIC_SCALE,"
                             +" COLUMN_DEFAULT,"
                             +" IS_COMPUTED AS VIRTUAL_COLUMN"
                             + " FROM INFORMATION_SCHEMA.COLUMNS WHERE TABLE_SCHEMA='{0}' AND TABLE_NAME='{2}'",
@@ -314,10 +315,10 @@ namespace RepositoryDB
                             if (rValue.DbType == DatabaseType.MSSQL)
                             {
                                 column.SqlDataType = reader.IsDBNull(reader.GetOrdinal("DATA_TYPE")) ? "" : Convert.ToString(reader["DATA_TYPE"]);
-                                column.Nullable = reader.IsDBNull(reader.GetOrdinal("NULLABLE")) ? true : Convert.ToBoolean(reader["NULLABLE"]);
-                                // -99999 marks "no precision reported"; DataPrecision below uses
+                                column.Nullable = reader.IsDBNull(reader.GetOrdinal("NULLABLE")) ? true : Convert.ToString(reader["NULLABLE"]) == "Y";
+                                // -99999 marks "no scale reported"; DataPrecision below uses
                                 // the same marker, so both stay -99999 for non-numeric columns.
-                                column.DataScale = reader.IsDBNull(reader.GetOrdinal("NUMERIC_PRECISION")) ? -99999 : Convert.ToInt32(reader["NUMERIC_PRECISION"]);
+                                column.DataScale = reader.IsDBNull(reader.GetOrdinal("NUMERIC_SCALE")) ? -99999 : Convert.ToInt32(reader["NUMERIC_SCALE"]);
                                 column.ColumnDefault = reader.ConvertValue<string>("COLUMN_DEFAULT");
                             }
                             else if (rValue.DbType.IsOracle())
@@ -334,7 +335,7 @@ namespace RepositoryDB
                                 {
                                     column.Nullable = false;
                                 }
-                                column.DataScale = reader.IsDBNull(reader.GetOrdinal("DATA_PRECISION")) ? -99999 : Convert.ToInt32(reader["DATA_PRECISION"]);
+                                column.DataScale = reader.IsDBNull(reader.GetOrdinal("DATA_SCALE")) ? -99999 : Convert.ToInt32(reader["DATA_SCALE"]);
 
                                 if (!column.IsComputed)
                                 {
@@ -356,8 +357,8 @@ namespace RepositoryDB
                                 if (column.IsStringDbType)
                                 {
                                     // For Oracle string types the length is read from
-                                    // DATA_PRECISION instead of DATA_LENGTH.
-                                    column.DataLength = reader.ConvertValue<int>("DATA_PRECISION");
+                                    // CHAR_LENGTH instead of DATA_LENGTH.
+                                    column.DataLength = reader.ConvertValue<int>("CHAR_LENGTH");
                                 }
                                 else
                                 {
@@ -383,10 +384,9 @@ namespace RepositoryDB
 
                     if (ident != null)
                     {
-                        // SqlDataType is only filled on the MSSQL path; on Oracle it is left as
-                        // the ColumnStructure default, so this call assumes that default is not
-                        // null.
-                        bool isIdentity = ident.SqlDataType.ToUpper().Contains("IDENTITY");
+                        // On MSSQL the key column found above is the identity column, so its
+                        // seed and increment are read from the server.
+                        bool isIdentity = rValue.DbType == DatabaseType.MSSQL;
                         if (isIdentity)
                         {
                             sql = string.Format("SELECT ISNULL(IDENT_INCR(t.name),0), ISNULL(IDENT_SEED(t.name),0) FROM sys.tables t join sys.schemas s on t.schema_id = s.schema_id where s.name = '{0}' and t.name = '{1}'", EscapeSqlLiteral(owner), EscapeSqlLiteral(tableName));
