@@ -272,13 +272,12 @@ namespace RepositoryDB
                 else if (_dbType.IsOracle())
                 {
                     _getLinkTables.CommandType = CommandType.Text;
-                    // LIKE 'link' has no wildcard, so it only matches a table named exactly
-                    // "link".
+                    // Link tables are the user's tables whose names end in "link".
                     _getLinkTables.CommandText = "SELECT DISTINCT LOWER(dt.table_name) as fulltablename "
                                                     + "FROM ALL_TABLES dt "
                                                     + "WHERE OWNER = USER "
                                                     + "AND NOT LOWER(dt.table_name) LIKE (LOWER(USER) || '.%') "
-                                                    + "AND LOWER(dt.table_name) LIKE 'link' "
+                                                    + "AND LOWER(dt.table_name) LIKE '%link' "
                                                     + "AND NOT LOWER(dt.table_name) LIKE 'NORNENIA.%'";
                 }
                 string tableOwner5 = _getLinkTables.AddParameterIn(ApiLookupConstants.PARAM_TABLE_OWNER, DbType.AnsiString, null, 50);
