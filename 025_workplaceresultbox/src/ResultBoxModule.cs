@@ -130,7 +130,7 @@ namespace workplace.resultbox
 								captionColumn = r.Kids.Columns[2];	// put this as default
 							}
 							DataColumn hrefColumn = r.Kids.Columns[Resource.URICOLUMNNAME];
-							log.Debug(iidFormat.displayName);
+							log.Debug(iidFormat != null ? iidFormat.displayName : iid);
 							foreach (DataRow row in r.Kids.Rows)
 							{
 								// The caption is reset for each row so that a failed lookup shows
@@ -148,7 +148,7 @@ namespace workplace.resultbox
 								// Child nodes use descid "Results", which this method accepts.
 								// Expanding a child therefore calls back here with its path as the
 								// key.
-								results.Add(new UserTreeNode(new UserNodeData("Results", theCaption, thePath, iidFormat.treenodeicon)));
+								results.Add(new UserTreeNode(new UserNodeData("Results", theCaption, thePath, iidFormat != null ? iidFormat.treenodeicon : null)));
 							}
 						}
 					}
