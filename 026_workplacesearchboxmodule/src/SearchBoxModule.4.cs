@@ -155,8 +155,8 @@ namespace workplace.searchboxmodule
                     uiId = string.Format(@"kg_{0}_{1}", control.levelID, field.ColumnName);
                 }
                 // The argument order is max first, then min, and rangeMessage is passed twice.
-                validationScriptForOneField = @"NameValidator.addValidationRule(ValidatorFunctions.Range, '" + targetId + "','" + targetId + "', '" + uiId + "', '" + rangeMessage + "', '" + exceptioninfo + "', '" + decimalSep + "', '" + max + "', '" + min + "', " + precision + ", " + scale + ", '" +
-                    exceptioninfoDateTime + "', '" + rangeMessage + @"');";
+                validationScriptForOneField = @"NameValidator.addValidationRule(ValidatorFunctions.Range, '" + targetId + "','" + targetId + "', '" + uiId + "', '" + EscapeJsLiteral(rangeMessage) + "', '" + exceptioninfo + "', '" + EscapeJsLiteral(decimalSep) + "', '" + EscapeJsLiteral(max) + "', '" + EscapeJsLiteral(min) + "', " + precision + ", " + scale + ", '" +
+                    EscapeJsLiteral(exceptioninfoDateTime) + "', '" + EscapeJsLiteral(rangeMessage) + @"');";
 
                 fieldsToValidate.Add("" + targetId);
             }
@@ -170,11 +170,16 @@ namespace workplace.searchboxmodule
                 if ((control != null && control.necessary) || (!field.Nullable && !forBackupKey))
                 {
                     string registerFunctionName = localizedErrorMsgs["NORNENIA_JS_IS_NECESSARY"].ToString();
-                    validationScriptForOneField = validationScriptForOneField + @"NameValidator.addValidationRule(ValidatorFunctions.NotEmpty, '" + targetId + "','" + targetId + "', '" + registerFunctionName + "', '" + registerFunctionName + "');";
+                    validationScriptForOneField = validationScriptForOneField + @"NameValidator.addValidationRule(ValidatorFunctions.NotEmpty, '" + targetId + "','" + targetId + "', '" + EscapeJsLiteral(registerFunctionName) + "', '" + EscapeJsLiteral(registerFunctionName) + "');";
                     int added = fieldsToValidate.Add("" + targetId);
                 }
             }
             return validationScriptForOneField;
+        }
+
+        private static string EscapeJsLiteral(string value)
+        {
+            return value == null ? value : value.Replace("\\", "\\\\").Replace("'", "\\'");
         }
 
         public string GetHtmlForm(NorneniaUserId norneniaUserId, SearchForm searchForm, bool emptyForm, Hashtable localizedErrorMsgs)
