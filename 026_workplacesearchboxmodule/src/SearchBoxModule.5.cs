@@ -298,7 +298,7 @@ namespace workplace.searchboxmodule
                         {
                             if (_searchForm.FormType == FormType2.Edit && _languageLabelsAdded && !disabled)
                             {
-                                _searchFormControl = _searchFormControl + "<a class=\"reset-link\" data-target=\"" + controlID + "\" href=\"javascript:resetValue('" + controlID + "');\">" + rm.GetString("ResetValue");
+                                _searchFormControl = _searchFormControl + "<a class=\"reset-link\" data-target=\"" + controlID + "\" href=\"javascript:resetValue('" + controlID + "');\">" + rm.GetString("ResetValue") + "</a>";
                             }
                         }
                         else
@@ -322,7 +322,8 @@ namespace workplace.searchboxmodule
                             placeHolderTag = "<#" + _placeHolder + "_lookup_" + sfc.columnName + "#>";
                             if ((_repository.repositoryObjectType == RepositoryObjectType.Dokument ||
                                 _repository.repositoryObjectType == RepositoryObjectType.File ||
-                                _repository.repositoryObjectType == RepositoryObjectType.FileInfo) &&
+                                _repository.repositoryObjectType == RepositoryObjectType.FileInfo ||
+                                _repository.repositoryObjectType == RepositoryObjectType.Smail) &&
                                 _readOnlyDocColumns.Contains(sfc.columnName))
                             {
                                 _searchFormControl = "";
@@ -377,13 +378,13 @@ namespace workplace.searchboxmodule
                                     // The caption goes into a single-quoted JavaScript string
                                     // inside an onclick attribute. It is HTML-encoded first, then
                                     // apostrophes are escaped so they do not end the string.
-                                    caption = caption.Replace("'", "\\'");
+                                    caption = caption.Replace("&#39;", "\\&#39;");
                                 }
 
                                 string headerText = sfc.lookupHeaderText == null ? "" : HttpUtility.HtmlEncode(sfc.lookupHeaderText);
                                 // The same escaping applies to the header text. A null header
                                 // becomes an empty string.
-                                headerText = headerText.Replace("'", "\\'");
+                                headerText = headerText.Replace("&#39;", "\\&#39;");
 
                                 lookupScript = "openLookupDialog(" + sfc.lookupRepositoryID.ToString() + ", '" + lookupControlID + "_key', '" + lookupControlID + "', '" + caption + "','" + headerText + "', '" + dependentControlIDs + "', " + lookupFunction + parentParams + ", " + parentRepositoryFieldID.ToString() + ", " + (parentRequired ? "true" : "false") + ", '" + sfc.lookupRepositoryInternalID + "');";
                                 // The hidden key field is named controlID + "_key", the same id
@@ -405,7 +406,7 @@ namespace workplace.searchboxmodule
 
                                 if (_searchForm.FormType == FormType2.Edit && _languageLabelsAdded && !disabled)
                                 {
-                                    _searchFormControl = _searchFormControl + "<a class=\"reset-link\" data-target=\"" + lookupFieldID + "\" href=\"javascript:resetValue('" + lookupFieldID + "');\">" + rm.GetString("ResetValue");
+                                    _searchFormControl = _searchFormControl + "<a class=\"reset-link\" data-target=\"" + lookupFieldID + "\" href=\"javascript:resetValue('" + lookupFieldID + "');\">" + rm.GetString("ResetValue") + "</a>";
                                 }
                             }
 
@@ -453,7 +454,7 @@ namespace workplace.searchboxmodule
 
                         // Whatever captionOf_ token is left after localization is removed, so the
                         // raw token never reaches the page.
-                        _sb.Replace("captionOf_" + sfc.columnName, "");
+                        _sb = new StringBuilder(Regex.Replace(_sb.ToString(), "captionOf_" + sfc.columnName + "\\b", ""));
                     }
                     else if (sfc.formControlType == FormControlType2.Lookup || sfc.formControlType == FormControlType2.Combobox)
                     {
@@ -481,7 +482,7 @@ namespace workplace.searchboxmodule
                             }
                         }
 
-                        _sb.Replace("captionOf_" + sfc.columnName, "");
+                        _sb = new StringBuilder(Regex.Replace(_sb.ToString(), "captionOf_" + sfc.columnName + "\\b", ""));
                     }
                 }
             }
