@@ -38,6 +38,7 @@ namespace workplace.searchboxmodule
 					dbNameInString += "'" + (name ?? string.Empty).Replace("'", "''") + "'";
 					dbNameInString += ",";
 				}
+				dbNameInString = dbNameInString.TrimEnd(',');
 				dbNameInString += ")"; //end
 			}
 
