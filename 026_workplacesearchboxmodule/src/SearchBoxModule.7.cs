@@ -163,7 +163,7 @@ namespace workplace.searchboxmodule
                             {
                                 sbFilterCond.Append(UPPER_SPACE + GeneralConstants.SQL_PARENTHESES_LEFT);
                                 sbFilterCond.Append(cmd.AddParameterIn(Params.ROW_NUM_SEPARATOR + filterCount.ToString(), DbType.String, filterString, filterString.Length));
-                                sbFilterCond.Append(GeneralConstants.SQL_PARENTHESES_RIGHT + GeneralConstants.SQL_OR_UPPER + GeneralConstants.SQL_PARENTHESES_LEFT);
+                                sbFilterCond.Append(GeneralConstants.SQL_PARENTHESES_RIGHT + GeneralConstants.SQL_OR_UPPER);
                             }
                         }
                     }
