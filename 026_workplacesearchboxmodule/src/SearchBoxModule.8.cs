@@ -105,16 +105,16 @@ namespace workplace.searchboxmodule
                     if (sb != null)
                     {
                         // Closes the "(" that sb was created with. The concatenated filter
-                        // expression is appended straight after the last select column, so
-                        // sqlSelect ends up as the column list directly followed by this
-                        // expression.
+                        // expression is appended after the last select column and a comma, so
+                        // sqlSelect ends up as the column list followed by this
+                        // expression, named "-INDEX".
                         sb.Append(")");
 
-                        sqlSelect += sb.ToString();
+                        sqlSelect += ", " + sb.ToString() + " AS \"-INDEX\"";
                         // The count/paging select list gets a quoted "-INDEX" name in place of the
                         // filter expression; it is passed as the first argument to
                         // SetCommandTextWithPaging.
-                        sqlSelectCountItems += "\"-INDEX\"";
+                        sqlSelectCountItems += ", \"-INDEX\"";
                     }
 
                     // The filter text is split on every character of AppConstants.WildcardMask and
@@ -141,13 +141,15 @@ namespace workplace.searchboxmodule
                             filterWhereCmd.Append(" AND ");
                         }
 
+                        filterWhereCmd.Append(sb.ToString() + " LIKE ");
+
                         // mssql
                         if (ConfigurationFileManager.IsMSSQL)
                         {
-                            filterWhereCmd.Append(" LOWER(");
+                            filterWhereCmd.Append(" '%' + LOWER(");
                             filterWhereCmd.Append(cmd.AddParameterIn("id" + ii.ToString(), DbType.String,
                                 filter, filter.Length));
-                            filterWhereCmd.Append(") ");
+                            filterWhereCmd.Append(") + '%' ");
                         }
                         else if (ConfigurationFileManager.IsOracle)
                         {
@@ -161,6 +163,8 @@ namespace workplace.searchboxmodule
                             filterWhereCmd.Append(" || '%') ");
                         }
                     }
+
+                    if (filterWhereCmd != null) filterWhereCmd.Append(")");
                 }
 
                 //---
@@ -198,18 +202,22 @@ namespace workplace.searchboxmodule
                         // "id"; GetConditionEqual throws if the repository has no such field.
                         sbWhereCmd.Append(GetConditionEqual(repository, "id", value, cmd));
                     }
+
+                    sbWhereCmd.Append(")");
                 }
 
                 //---
                 // order results
 
-                filterCmd.AppendFormat(@"{0} FROM {1} {2} {3}", sqlSelect, repository.fullTableName, sbWhereCmd,
+                filterCmd.AppendFormat(@"{0} FROM {1} {2}{3} {4}", sqlSelect, repository.fullTableName,
+                    sbWhereCmd.Length > 0 || filterWhereCmd != null ? "WHERE " : "", sbWhereCmd,
                     ConfigurationFileManager.IsMSSQL ? "" : string.Empty);
 
                 if (filterWhereCmd != null)
                 {
                     // The filter group is appended after the FROM clause and any key condition
-                    // built above.
+                    // built above, joined to it with AND.
+                    if (sbWhereCmd.Length > 0) filterCmd.Append(" AND ");
                     filterCmd.AppendFormat(filterWhereCmd.ToString());
                 }
 
@@ -322,7 +330,7 @@ namespace workplace.searchboxmodule
             {
                 // The parameter is named after the column and typed and sized from the field's
                 // DbType and DataLength.
-                return cmd.QuoteName(repositoryField.ColumnName) + ".ID = " + cmd.AddParameterIn(repositoryField.ColumnName,
+                return cmd.QuoteName(repositoryField.ColumnName) + " = " + cmd.AddParameterIn(repositoryField.ColumnName,
                     repositoryField.DbType, value, repositoryField.DataLength);
             }
         }
@@ -487,7 +495,7 @@ namespace workplace.searchboxmodule
             {
                 // The delete condition is built from the seqIds list through
                 // DBUtility.GetListConditionForIN on the same connection and transaction.
-                cmd.AddConditionString(String.Format(@"s.""USERID"" IN ({0})",
+                cmd.AddConditionString(String.Format(@"{0} IN ({1})", keyRepositoryField.ColumnName,
                     DBUtility.GetListConditionForIN(context.Connection, context.Transaction, seqIds.ToArray())));
 
                 var result = cmd.Execute();
