@@ -249,7 +249,7 @@ namespace workplace.searchenginemodule
                                         if (whereClauseWithoutTableName == "")
                                         {
                                             whereClauseWithoutTableName = "Docs" + docline.HierarchyLevel.LevelID.ToString() + ".Doc_Id = desc" +
-                                                docline.HierarchyLevel.LevelName + ".Doc_Id and desc" + docline.HierarchyLevel.LevelID.ToString() + "." 
+                                                docline.HierarchyLevel.LevelName + ".Doc_Id and desc" + docline.HierarchyLevel.LevelName + "." 
                                                 + hl.Repository.FirstPrimaryKey.ColumnName + " = desc" + hl.LevelName + "." + hl.Repository.FirstPrimaryKey.ColumnName;
                                         }
                                         alreadyHandled.Add(docline.HierarchyLevel.FullTableName);
