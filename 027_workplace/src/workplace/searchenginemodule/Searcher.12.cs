@@ -146,23 +146,23 @@ namespace workplace.searchenginemodule {
 
             if (this.FormControls != null && this.FormControls.All(control => control is SearchParameterField)) {
                 StringBuilder searchCriteriaBuilder = new StringBuilder();
-                // parenClosing is true when a condition has already been written in the current
-                // group. It decides whether the next condition needs a leading AND/OR, and it is
-                // reset when a new group opens so that " (" is not followed by an operator.
+                // parenClosing is true when a condition or a closed group has already been
+                // written in the current group. It decides whether the next condition or group
+                // needs a leading AND/OR, and it is reset when a new group opens so that " (" is
+                // not followed by an operator.
                 var parenClosing = false;
                 foreach (SearchParameterField control in this.FormControls) {
                     if (control.Operator == SearchFieldOperator.Parantheses_Close) {
-                        // A closing marker after a written condition also emits its own AND/OR
-                        // before ")". The text that follows the parenthesis therefore starts with
-                        // that connector instead of getting one from the next condition.
-                        if (parenClosing)
-                            searchCriteriaBuilder.Append(control.Occurance == SearchFieldOccurance.Should ? " OR " : " AND ");
                         searchCriteriaBuilder.Append(")");
-                        parenClosing = false;
+                        parenClosing = true;
                         continue;
                     } else if (control.Operator == SearchFieldOperator.Parantheses_Open) {
+                        // An opening marker after a written condition emits its own AND/OR
+                        // before " (".
+                        if (parenClosing)
+                            searchCriteriaBuilder.Append(control.Occurance == SearchFieldOccurance.Should ? " OR " : " AND ");
                         searchCriteriaBuilder.Append(" (");
-                        parenClosing = true;
+                        parenClosing = false;
                         continue;
                     }
 
