@@ -468,7 +468,7 @@ namespace workplace.searchenginemodule
 				if (reader.Read())
 				{
 					string name = DBAccess.ConvertValue<string>(reader, 0, "");
-					var linked = DBAccess.ConvertValue<int>(reader, 1, 0) > 0;
+					var linked = reader.FieldCount > 1 && DBAccess.ConvertValue<int>(reader, 1, 0) > 0;
 					if (linked)
 					{
 						isLink = true;
