@@ -21,14 +21,12 @@ namespace workplace.searchenginemodule
         /// </summary>
         public int MarkAsNotIndexed(string textUri, string textEid, int maxRetries)
         {
-            // Any exception is logged and turned into -1, so callers cannot tell a failure from
-            // the initial -1 when nothing was marked.
+            // Any exception is logged and turned into -1.
             try
             {
                 ItemURI uri = new ItemURI(textUri);
                 HierarchyCommon.HierarchyInfo hIer = HierarchyModule.HierarchyModule.Instance.GetHierarchy(uri.HierarchyID);
-                // Starts at -1; in the root branch counts are added to it, so a root call marking
-                // N rows returns N - 1.
+                // Starts at -1; the root branch resets it to 0 before adding counts to it.
                 int retval = -1;
 
                 using (NorneniaDBConnection dbConn = ConfigurationFileManager.NorneniaDbConnection)
@@ -46,6 +44,7 @@ namespace workplace.searchenginemodule
                             // Archive unit IDs already handled; several document levels can share
                             // one archive unit table, which must be reset only once. For levels
                             // with AU IDs 3, 3, 7 only two calls are made.
+                            retval = 0;
                             List<int> tables = new List<int>();
                             foreach (HierarchyModule.HierarchyLevel docHierarchyLevel in arDocHierarchyLevels)
                             {
@@ -140,13 +139,14 @@ namespace workplace.searchenginemodule
                             // since it will be done for all tables for the specific repository
                             // (We can delete all items for all levels of a repository at once)
 
+                            retval = 0;
                             List<int> repositories = new List<int>();
                             foreach (HierarchyModule.HierarchyLevel items_level in arItemHierarchyLevels)
                             {
                                 if (!repositories.Contains(items_level.Repository.repositoryID))
                                 {
-                                    // Adds to the initial -1, so the root result is one less than
-                                    // the rows affected.
+                                    // Adds to retval, which is reset to 0 for the root, so the
+                                    // root result is the rows affected.
                                     retval += MarkAsNotIndexedItemsAll(dbConn, items_level.FullTableName);
                                 }
                                 repositories.Add(items_level.Repository.repositoryID);
