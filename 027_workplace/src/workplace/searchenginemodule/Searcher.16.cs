@@ -297,11 +297,10 @@ namespace workplace.searchenginemodule
                                     throw new ApplicationException("Schema has changed. Try to update Workplace metadata cache. ItemUri is " + this.ItemURI.ToString());
                                 }
 
-                                // Each condition is followed by the keyword chosen from keyCount.
-                                // With two keys the text reads "(pk1 = p) (pk2 = q) AND", so the
-                                // order of operators depends on the keyword coming after each
-                                // condition.
-                                key += String.Format(" ({0}.{1} = {2}) {3}", hierarchyLevel.LevelID, pkField.ColumnName,
+                                // Each condition is preceded by the keyword chosen from keyCount.
+                                // With two keys the text reads "(pk1 = p) AND (pk2 = q)", so the
+                                // keyword comes before each condition after the first.
+                                key += String.Format(" {3} ({0}.{1} = {2})", hierarchyLevel.LevelID, pkField.ColumnName,
                                     command.AddParameterIn(pkField.ColumnName, pkField.DbType, nameValue.Value),
                                     keyCount > 1 ? "AND" : "");
                             }
