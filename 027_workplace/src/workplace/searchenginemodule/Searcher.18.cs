@@ -32,15 +32,15 @@ namespace workplace.searchenginemodule
                     {
                         if (ConfigurationFileManager.IsMSSQL)
                         {
-                            // The {6} slot receives whatever AddParameterIn returns, so the item
+                            // The {7} slot receives whatever AddParameterIn returns, so the item
                             // key reaches the SQL as a command parameter, not as text. The key is
                             // read from the first URI segment and parsed with Convert.ToInt32,
                             // which throws FormatException on non-numeric text.
                             sb.Append(string.Format(
-@"SELECT * INTO #searchTempRows FROM (SELECT {0} FROM {1}
-INNER JOIN {2}  ON 
-    {2}.{3} 
-    = {1}.{4} WHERE {5} = {6}) t1 OPTION (MAXRECURSION {7}); SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {8}; DROP TABLE #searchTempRows; ",
+@"SELECT * INTO #searchTempRows FROM (SELECT {0}, {1} FROM {2}
+INNER JOIN {3}  ON 
+    {3}.{4} 
+    = {2}.{5} WHERE {6} = {7}) t1 OPTION (MAXRECURSION {8}); SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {9}; DROP TABLE #searchTempRows; ",
                                 GetOrderByClause("Document"),
                                 DocLevel.Repository.fullDescTableName,
                                 DocLevel.Repository.fullTableName,
@@ -84,13 +84,13 @@ INNER JOIN {3}  ON
                         if (ConfigurationFileManager.IsMSSQL)
                         {
                             // Outside document sites the filter is built only from the recursive
-                            // level, so this template has one placeholder fewer than the
+                            // level, so this template has two placeholders fewer than the
                             // document-site branch.
                             sb.Append(string.Format(
 @"SELECT * INTO #searchTempRows FROM (SELECT {0} FROM {1}
 INNER JOIN {2} ON 
 {2}.{3} = {1}.{4}
-WHERE {5} = {6}) t1 OPTION (MAXRECURSION {7}); SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {8}; DROP TABLE #searchTempRows; ",
+WHERE {3}.{4} = {5}) t1 OPTION (MAXRECURSION {6}); SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {7}; DROP TABLE #searchTempRows; ",
                                 GetOrderByClause("Document"),
                                 DocLevel.Repository.fullDescTableName,
                                 DocLevel.Repository.fullTableName,
@@ -190,7 +190,7 @@ SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {6}
                     // RecursiveFields is empty, so a folder CTE needs at least one recursive
                     // field.
                     SQLFieldInfo first = RecursiveFields.First();
-                    sb.Append("{0}, ");
+                    sb.Append(string.Format("[d{0}], ", first.LevelId));
                 }
                 else if (cteType == CTEType.Document)
                 {
@@ -258,7 +258,7 @@ SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {6}
                     // double-quoted so that names containing spaces or '#' stay intact.
                     sb.Append(string.Format(@"""d{0}"" d{0}, ", RecursiveLevel.LevelID));
                     sb.Append(string.Format(@"1 ""d{0} {1} EarliestVisibleStatus"", ", RecursiveLevel.LevelID, SearchBoxCommon.NamedItemURI.TextConnector));
-                    sb.Append(string.Format(@"2 ""d{0} {1} LatestVisibleStatus"", ", RecursiveLevel.LevelID));
+                    sb.Append(string.Format(@"2 ""d{0} {1} LatestVisibleStatus"", ", RecursiveLevel.LevelID, SearchBoxCommon.NamedItemURI.TextConnector));
                 }
                 else if (cteType == CTEType.Document)
                 {
@@ -357,9 +357,9 @@ SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {6}
                         sb.Append(" WHERE ");
                         if (ItemURI.IsRoot)
                         {
-                            // Without a non-recursive level, the root is matched on the RootRecID
+                            // Without a non-recursive level, the root is matched on the #RecordID
                             // column with a parameter value of 0.
-                            sb.Append(string.Format("{0}.{1} = {2}", RecursiveLevel.LevelName, "RootRecID", cmdGetItemsRec.AddParameterIn("RootRecID", DbType.Int32, 0)));
+                            sb.Append(string.Format("{0}.{1} = {2}", RecursiveLevel.LevelName, "#RecordID", cmdGetItemsRec.AddParameterIn("RootRecID", DbType.Int32, 0)));
                         }
                         else
                         {
@@ -404,6 +404,7 @@ SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {6}
                             string.Format(" ON {0}.{1} = {2}.#RecordID"
                             , RecursiveLevel.LevelName
                             , RecursiveLevel.Repository.FirstPrimaryKey.ColumnName
+                            , ConfigurationFileManager.NorneniaDbSchemaDot + "EXECUTE_REPLACEMENT"
                             ));
 
                     // The non-recursive level is joined only when one exists. An INNER JOIN drops
@@ -413,7 +414,7 @@ SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {6}
                         sb.Append(INNER_JOIN);
                         sb.Append(NonRecursiveLevel.FullTableName);
                         sb.Append(" " + NonRecursiveLevel.LevelName);
-                        sb.Append(string.Format(" ON {0}.{1} = {2}.{3}.#ID"
+                        sb.Append(string.Format(" ON {0}.{2} = {1}.#ID"
                             , NonRecursiveLevel.LevelName
                             , RecursiveLevel.LevelName
                             , NonRecursiveLevel.Repository.FirstPrimaryKey.ColumnName
@@ -433,20 +434,19 @@ SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {6}
                         sb.Append(INNER_JOIN);
                         sb.Append(NonRecursiveLevel.FullTableName);
                         sb.Append(" " + NonRecursiveLevel.LevelName);
-                        sb.Append(string.Format(" ON {0}.{1} = {2}.{3}.#ID"
+                        sb.Append(string.Format(" ON {0}.{2} = {1}.\"#ID\""
                             , NonRecursiveLevel.LevelName
                             , RecursiveLevel.LevelName
                             , NonRecursiveLevel.Repository.FirstPrimaryKey.ColumnName
                             , "ANameTable"
                                 ));
                     }
-                    sb.Append(" WHERE ");
-                    sb.Append(RecursiveLevel.LevelName);
-                    sb.Append(" ON ANCHOR.\"d");
+                    sb.Append(INNER_JOIN);
+                    sb.Append(" NORNENIA_HierarchyMigration " + ConfigurationFileManager.NorneniaDbSchemaDot + "EXECUTE_REPLACEMENT ANCHOR");
+                    sb.Append(" ON ANCHOR.\"d" + RecursiveLevel.LevelID);
                     sb.Append("\"=");
                     sb.Append(RecursiveLevel.LevelName);
                     sb.Append("." + RecursiveLevel.Repository.FirstPrimaryKey.ColumnName + " ");
-                    sb.Append(" NORNENIA_HierarchyMigration " + ConfigurationFileManager.NorneniaDbSchemaDot + "EXECUTE_REPLACEMENT ANCHOR");
                 }
             }
         }
