@@ -210,9 +210,10 @@ namespace workplace.searchenginemodule
                     }
                     try
                     {
-                        // Only one row is requested, starting at row 1, into a table named after
-                        // the level's full table name; the lookups below depend on that name.
-                        DataAccess.FillResultDataSet(User, foreignKeys, itemLevel.FullTableName, cmdParams, true, 1, 1, ds);
+                        // One row is requested (two for a goto lookup, so further matches can be
+                        // detected), starting at row 1, into a table named after the level's full
+                        // table name; the lookups below depend on that name.
+                        DataAccess.FillResultDataSet(User, foreignKeys, itemLevel.FullTableName, cmdParams, true, 1, gotoItem ? 2 : 1, ds);
                         DataTable dTable1 = ds.Tables[itemLevel.FullTableName];
                         if (dTable1 != null)
                         {
