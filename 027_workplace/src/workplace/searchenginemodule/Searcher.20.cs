@@ -38,7 +38,7 @@ namespace workplace.searchenginemodule
 					if (cteType == CTEType.Folder)
 						AppendAnchorFolderFromUpClause(cmdGetItemsRec, sb);
 					sb.Append(@"			Union	All
-					Select			, ");
+					Select			Level + 1, ");
 					AppendRecursiveFieldsABSQL(sb);
 					sb.Append(")");
 					if (cteType == CTEType.Folder)
