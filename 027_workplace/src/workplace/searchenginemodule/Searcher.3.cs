@@ -162,9 +162,8 @@ namespace workplace.searchenginemodule
 
 
                         // In normal mode every primary key gets an equality against a named bind
-                        // parameter. Each condition ends with " AND ", and the statement must
-                        // supply the next condition. Pre-select mode uses 1=1 in their place and
-                        // binds nothing.
+                        // parameter. Each condition ends with " AND ", and 1=1 closes the list.
+                        // Pre-select mode uses 1=1 alone and binds nothing.
                         if (!PerformPreSelect)
                         {
                             foreach (RepositoryField field in level.PrimaryKeys)
@@ -172,6 +171,7 @@ namespace workplace.searchenginemodule
                                 statement += level.LevelName + "." + field.ColumnName + string.Format(" = {0}{1} AND ", DBUtility.ParameterPrefix, field.ColumnName);
 
                             }
+                            statement += " 1=1 ";
                         }
                         else
                         {
