@@ -243,7 +243,8 @@ namespace workplace.searchenginemodule
                             {
                                 string stmt1 = BuildLevelStatement(SearchEngineModule.GetHierarchyService(), i, hl, folderRepository, folderFieldList, sfc,
                                          selectParams, childDocLevel, documentPath, fullTextDocListSearchStmt, out folderFilter, recursiveDocSearch,
-                                         masterItemLevel, maxSQLLevel, itemFound, out specSearchFields, out propsMetaDataFields, out fieldNotFound);
+                                         masterItemLevel, maxSQLLevel, itemFound, out specSearchFields, out propsMetaDataFields, out bool levelFieldNotFound);
+                                fieldNotFound |= levelFieldNotFound;
                                 // The first matching level opens the query; each later one is
                                 // combined with INTERSECT, so a row must satisfy every qualifying
                                 // level. Both parts refer to the CTE named r, which is only
