@@ -340,7 +340,7 @@ namespace workplace.searchenginemodule
 			  }
         traceInfo?.Set("", cmdParams);
 
-        if (outParams != null) {
+        if (outParams != null && !ReferenceEquals(outParams, cmdParams)) {
 					outParams.AddRange(cmdParams);
 				}
 			}
