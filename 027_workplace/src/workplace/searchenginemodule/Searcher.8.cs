@@ -242,15 +242,15 @@ namespace workplace.searchenginemodule
         }
 
         /// <summary>
-        /// Generates the search query with the default result count and no paging
+        /// Generates the search query with the default result count for the first page
         /// </summary>
         private string BuildSearchQuery(HierarchyModule.HierarchyLevelList levelList, List<CmdParameterInfo> cmdParams, out bool hasExtendedMatch,
             out List<bool> useFTArray, out string wherePostfix, out Dictionary<string, FlatSQLLevelInfo> sqlAliasDictionary,
             bool isWithoutEntitlements, out Dictionary<int, FtMarkAsNotIndexedQuery> ftArray)
         {
-            // Defaults: resultCount 10, no fulltext repeat, page 0, and documents included.
+            // Defaults: resultCount 10, no fulltext repeat, page 1, and documents included.
             return BuildSearchQuery(levelList, cmdParams, out hasExtendedMatch, out useFTArray, out wherePostfix, out sqlAliasDictionary,
-                isWithoutEntitlements, out ftArray, 10, 0, 0, false);
+                isWithoutEntitlements, out ftArray, 10, 0, 1, false);
         }
 
         /// <summary>
@@ -471,8 +471,7 @@ namespace workplace.searchenginemodule
                 int modulo = PageSize;
                 // Pages are 1-based, so with PageSize 20 and pageNr 3, min is 41 and max is 61;
                 // max is one past the last row of the page, and that is the pair handed to
-                // WrapWithPaging. A pageNr of 0, which the short overload passes, gives a negative
-                // min.
+                // WrapWithPaging. A pageNr of 0 gives a negative min.
                 int min = (pageNr - 1) * modulo + 1;
                 int max = min + modulo;
                 whereConditions = WrapWithPaging(whereConditions, wherePostfix, min, max);
