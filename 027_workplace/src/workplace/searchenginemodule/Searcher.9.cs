@@ -63,13 +63,13 @@ namespace workplace.searchenginemodule
             }
 
             // A form search selects distinct primary keys so that rows matching several conditions
-            // are listed once. If no form field matched, whereClause is empty and the statement
-            // ends in a bare WHERE.
+            // are listed once. If no form field matched, whereClause is empty and an always-true
+            // condition is used so the statement stays valid.
             return string.Format(@"SELECT {0} FROM {1} WHERE {2}",
                 (isFormSearch ?
                     ("DISTINCT " + level.Repository.FirstPrimaryKey.ColumnName) : ""),
                 structTable,
-                (isFormSearch ? whereClause :
+                (isFormSearch ? (string.IsNullOrEmpty(whereClause) ? "1 = 1" : whereClause) :
                         (level.Repository.FirstPrimaryKey.ColumnName + " = "
                             + wpcommon.DBUtility.ParameterPrefix + level.Repository.FirstPrimaryKey.ColumnName + " ")));
         }
@@ -124,8 +124,9 @@ namespace workplace.searchenginemodule
 
                 if (withoutHint & wantLastPage)
                 {
-                    if (rowsInserted > 0)
-                        records = DataAccess.GetRowCount(User, queryString_FindMaxRows, cmdParameters);
+                    // The first window lies at negative row numbers and fills no rows, so the
+                    // count is always taken from the unwrapped query.
+                    records = DataAccess.GetRowCount(User, queryString_FindMaxRows, cmdParameters);
                     // Pages are sized pageSize - 1 because each fetch carries one extra row. With
                     // 45 records and pageSize 21, this gives ceiling(45 / 20) = 3 pages. A
                     // pageSize of 1 divides by zero and gives infinity, which Convert.ToInt32
