@@ -579,7 +579,7 @@ namespace workplace.searchenginemodule {
                                 string rootPath = itemPath;
                                 while(endIndx >= 0) {
                                     endIndx  = rootPath.IndexOf("\\");
-                                    rootPath = rootPath.Substring(endIndx + 2);
+                                    rootPath = rootPath.Substring(Math.Min(endIndx + 2, rootPath.Length));
                                     startIndx ++;
                                 }
                             }
