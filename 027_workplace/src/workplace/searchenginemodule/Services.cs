@@ -176,9 +176,9 @@ namespace workplace.searchenginemodule
                     // result columns therefore decides the order of the ancestor pairs.
                     if (tmpUriNodeColumnName.FirstOrDefault(c => String.Compare(dataColumn.ColumnName, c, true) == 0) != null)
                     {
-                        // value is null when the cell is DBNull, so a null ancestor caption throws
-                        // here.
-                        dataValue = value.ToString();
+                        // value is null when the cell is DBNull, so a null ancestor caption is
+                        // added as an empty string here.
+                        dataValue = value == null ? "" : value.ToString();
                         itemRow.ItemUris.Add(dataValue);
 
                         textItemUri = (ItemURI)textItemUri.Parent;
@@ -499,12 +499,12 @@ namespace workplace.searchenginemodule
         }
 
         /// <summary>
-        /// Returns defaultValue when the key is absent or its entry is null. Otherwise it converts
+        /// Returns defaultValue when the key is absent or its entry or value is null. Otherwise it converts
         /// item.Value with Convert.ChangeType, which throws if the value cannot be converted to T.
         /// </summary>
         private T ConvertValueCheckDBNull<T>(Dictionary<string, ColumnValue> rowDict, string paramName, T defaultValue)
         {
-            if (!rowDict.TryGetValue(paramName, out var item) || item == null)
+            if (!rowDict.TryGetValue(paramName, out var item) || item == null || item.Value == null)
             {
                 return defaultValue;
             }
