@@ -103,7 +103,7 @@ AND EXISTS
 (
 SELECT 1 FROM {0}
   WHERE {0}.{1} = {2}.{3}
-)", documentLevel.LevelName, documentLevel.Repository.FirstPrimaryKey, documentLevel.DocumentLevel.LevelID, documentLevel.DocumentLevel.ForeignKey);
+)", documentLevel.LevelName, documentLevel.Repository.FirstPrimaryKey.ColumnName, documentLevel.DocumentLevel.LevelName, documentLevel.DocumentLevel.ForeignKey);
 
                             statement += string.Format(@"
     {0}
