@@ -410,7 +410,7 @@ namespace Nornenia.ADSynchronization
         public List<string> GetAllMembers(string ldapPath)
         {
             List<string> memberPaths = new List<string>();
-            DirectorySearcher deSearch = new DirectorySearcher(ldapPath);
+            DirectorySearcher deSearch = new DirectorySearcher(new DirectoryEntry(ldapPath));
             deSearch.Filter = "(&(member=*))";
             // ok, this is a hack... 
             // ad retuns the values between member[index]=value.
@@ -441,9 +441,7 @@ namespace Nornenia.ADSynchronization
                 deSearch.PropertiesToLoad.Clear();
                 int index = deSearch.PropertiesToLoad.Add(rangename);
                 SearchResult result = deSearch.FindOne();
-                // The searcher is disposed after every FindOne, yet it is used again on the next
-                // loop.
-                deSearch.Dispose();
+                // The searcher is reused on every loop and disposed once the loop ends.
 
                 // try to get rangename
                 if (result.Properties.Contains(rangename))
@@ -463,6 +461,7 @@ namespace Nornenia.ADSynchronization
                 else
                 {
                     // no values returned
+                    if (finished) sucess = true;
                     finished = true;
                 }
 
@@ -473,6 +472,7 @@ namespace Nornenia.ADSynchronization
                     end = start + (increment - 1);
                 }
             } while (!sucess);
+            deSearch.Dispose();
 
             return memberPaths;
         }
@@ -692,14 +692,16 @@ namespace Nornenia.ADSynchronization
                     // check for group-cycles or duplicate only keys.
                     if (refs.Contains(groupUserRef) == false)
                     {
+                        // Level is part of equality, so each group is walked once per base id to end a cycle.
+                        bool walked = refs.Exists(r => r.ParentId == groupUserRef.ParentId && r.ChildId == baseId);
                         refs.Add(groupUserRef);
+                        if (!walked)
+                            group.GetReferences(refs, baseId, level + 1);
                     }
                     else
                     {
                         Log.WarnFormat("Found Group <=> Group membership with Group {0} as member of Group {1} with membership level {2}.", groupUserRef.ParentId, groupUserRef.ChildId, groupUserRef.Level);
                     }
-
-                    group.GetReferences(refs, baseId, level + 1);
                 }
             }
             finally
