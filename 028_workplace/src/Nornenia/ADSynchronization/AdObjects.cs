@@ -565,7 +565,7 @@ namespace Nornenia.ADSynchronization
             using (new NorneniaStopWatch(LOGTIMES))
             {
                 // The directory is only searched by cn when the base lookup finds nothing; when
-                // the base finds an entry, null is returned instead of that entry.
+                // the base finds an entry, that entry is returned.
                 DirectoryEntry result = base.GetDirectoryEntry();
                 if (result == null)
                 {
@@ -591,7 +591,7 @@ namespace Nornenia.ADSynchronization
                     return result;
                 }
                 else
-                    return null;
+                    return result;
             }
         }
 
