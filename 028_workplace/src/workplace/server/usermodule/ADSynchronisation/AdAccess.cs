@@ -203,7 +203,7 @@ namespace workplace.server.usermodule.ADSynchronisation
         }
 
         /// <summary>
-        /// Appends the GUID of every tombstoned object directly under the container to guidList,
+        /// Appends the GUID of every tombstoned object anywhere below the container to guidList,
         /// skipping GUIDs already present, so several domains can share one list.
         /// </summary>
         private void FindDeletedUsers(string ldapContainer, string domain, ref List<Guid> guidList)
@@ -224,7 +224,7 @@ namespace workplace.server.usermodule.ADSynchronisation
                             new DirectorySearcher(root, "(isDeleted=TRUE)"))
                         {
                             ds.CacheResults = false;
-                            ds.SearchScope = SearchScope.OneLevel;
+                            ds.SearchScope = SearchScope.Subtree;
                             // Without Tombstone the directory hides deleted objects and the
                             // isDeleted filter would return nothing.
                             ds.Tombstone = true;
