@@ -203,8 +203,8 @@ namespace workplace.server.usermodule.ADSynchronisation
                     {
                         jobExecuter.LogError(JobDesc.JobId, 1, 0, null, "Unable to find configured Groups", string.Format("None of the configured Groups found in AD. TentantId:{0}", TenantToHandle));
                         // With no groups found, the job is finished unless IncludeAllKnownGroups
-                        // is set.
-                        if (!settings.IncludeAllKnownGroups)
+                        // or TenantGroup is set.
+                        if (!settings.IncludeAllKnownGroups && string.IsNullOrEmpty(settings.TenantGroup))
                             jobExecuter.SetToFinished(JobDesc.JobId);
                         return true;
                     }
