@@ -725,9 +725,8 @@ namespace workplace.server.usermodule.ADSynchronisation
             {
                 DataAccess.NORNENIA_GROUPREF tab = DataAccess.TabNorneniaGroupref;
                 NorneniaDBConnection dbConn = GetDbConnection();
-                // This shares cmdInsertGroupRef with ImportADGroup. When that method created the
-                // command first, DOWNLEVEL_LOGON_NAME is a parameter here too and is not rebound,
-                // so it keeps the last value written.
+                // This shares cmdInsertGroupRef with ImportADGroup, so both build the same
+                // parameters. DOWNLEVEL_LOGON_NAME is written as null here.
                 if (cmdInsertGroupRef == null)
                 {
                     NorneniaDBCommandBuilder.Insert cmd = dbConn.CreateInsert(transaction, tab.TableName);
@@ -749,6 +748,7 @@ namespace workplace.server.usermodule.ADSynchronisation
                     cmd.AddValue(tab.OWNER, group.OwnerUserId != 0);
                     cmd.AddValue(tab.OWNER_USER_ID, group.OwnerUserId);
                     cmd.AddValue(tab.TENANT_ID, _tenantId);
+                    cmd.AddValue(tab.DOWNLEVEL_LOGON_NAME, (string)null);
                     cmd.SetAutoKeyParameter(tab.GROUP_ID.Name, tab.GROUP_ID.DataType, tab.GROUP_ID.Len1);
                     cmdInsertGroupRef = cmd;
                 }
@@ -771,6 +771,7 @@ namespace workplace.server.usermodule.ADSynchronisation
                     cmdInsertGroupRef.SetParamValue(tab.OWNER.Name, group.OwnerUserId != 0);
                     cmdInsertGroupRef.SetParamValue(tab.OWNER_USER_ID.Name, group.OwnerUserId);
                     ColumnParamExtensions.SetParameter(cmdInsertGroupRef, tab.TENANT_ID, _tenantId);
+                    ColumnParamExtensions.SetParameter(cmdInsertGroupRef, tab.DOWNLEVEL_LOGON_NAME, (string)null);
                 }
                 cmdInsertGroupRef.Execute();
                 int groupId = ConvertValue<int>(cmdInsertGroupRef.AutoKeyValue, -1);
@@ -889,7 +890,21 @@ namespace workplace.server.usermodule.ADSynchronisation
                 cmdSyncUserGroupsHighMemberLevel.Transaction = transaction;
             }
             cmdSyncUserGroupsHighMemberLevel.SetParamValue(0, groupId);
-            cmdSyncUserGroupsHighMemberLevel.ExecuteNonQuery();
+            List<int> userIds = new List<int>();
+            using (IDataReader reader = cmdSyncUserGroupsHighMemberLevel.ExecuteReader())
+            {
+                while (reader.Read())
+                {
+                    userIds.Add(ConvertValue<int>(reader, 0, 0));
+                }
+            }
+            foreach (int userId in userIds)
+            {
+                if (userId > 0)
+                {
+                    SyncGroupHighLevelMembershipForUser(userId, transaction, false);
+                }
+            }
         }
 
         public void UpdateDeletedUsers()
@@ -990,10 +1005,9 @@ namespace workplace.server.usermodule.ADSynchronisation
                         
                         List<int> memberOfGroup = GetGroupsForUser(cachedPrincipals, up);
 
-                        // Groups already stored for the user are appended to those found in the
-                        // directory before the old rows are deleted. As a result,
-                        // removeFromGroups=false never drops a stored membership, and ids can
-                        // appear twice.
+                        // Stored groups of the user that are not synchronised from the directory
+                        // are appended to those found in the directory before the old rows are
+                        // deleted, so such memberships are kept and no stored id is added twice.
                         using (NorneniaDBCommand cmdGroups = PrepareSelectGroupsOfUser(_curDB, tran))
                         {
                             cmdGroups.SetParamValue(0, cachedPrincipal.NorneniaId);
@@ -1001,7 +1015,11 @@ namespace workplace.server.usermodule.ADSynchronisation
                             {
                                 while (reader.Read())
                                 {
-                                    memberOfGroup.Add(ConvertValue<int>(reader, 0, 0));
+                                    int storedGroupId = ConvertValue<int>(reader, 0, 0);
+                                    if (!memberOfGroup.Contains(storedGroupId) && !cachedPrincipals.Any(c => c.NorneniaId == storedGroupId))
+                                    {
+                                        memberOfGroup.Add(storedGroupId);
+                                    }
                                 }
                             }
                         }
