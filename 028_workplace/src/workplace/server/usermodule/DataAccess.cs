@@ -798,6 +798,7 @@ namespace workplace.server.usermodule
                                       "DOWNLEVEL_LOGON_NAME as field5,group_id  as id2,1 as field7,0 as field8  " +
                                       "from {0}Nornenia_groupref where (group_name like @SEARCH) and DELETED=0 and ", Schema, tenantIdParam);
 
+                cmdTextBuilder.Append("(");
                 bool scopeOr = false;
                 // scopeOr records whether a scope condition has already been written, so that the
                 // "my groups" condition is joined with OR.
@@ -825,6 +826,7 @@ namespace workplace.server.usermodule
                         @"(group_id in (Select user_group from nornenia_user_group where user_id ={0})) ",
                         cmd.AddParameterIn("@OWNER", DbType.Int32, ownerId));
                 }
+                cmdTextBuilder.Append(")");
             }
 
             // The format string has no placeholder. The call only registers @SEARCH, with a null
@@ -1474,7 +1476,7 @@ namespace workplace.server.usermodule
 
             using (var cmd = NorneniaDBCommandBuilder.SelectCommand((NorneniaDBConnection)con, trans, _mselectModules4Tenant, VarsModule))
             {
-                ExistModule = Convert.ToInt32(cmd.ExecuteScalar());
+                ExistModule = cmd.ExecuteScalar() == null ? 0 : 1;
             }
             if (ExistModule == 0)
             {
