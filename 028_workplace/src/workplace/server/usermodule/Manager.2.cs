@@ -239,7 +239,7 @@ namespace workplace.server.usermodule
                             FullName = fullName,
                             DisplayName = displayName,
                             Email = email,
-                            Name = ssoAccount,
+                            Name = name,
                         };
 
                         result.Add(userInGroup);
@@ -434,7 +434,8 @@ namespace workplace.server.usermodule
                     string separator = (or.Length == 0 ? "" : " OR ");
                     or.AppendFormat("{0}{1}.dbo.pamuserusergroup.US_ID = {2}", separator, ConfigurationFileManager.NorneniaDbSchema, userId);
                 }
-                command.CommandText = or.ToString();
+                query.AppendFormat("SELECT DISTINCT {0}.dbo.pamuserusergroup.GP_ID FROM {0}.dbo.pamuserusergroup WHERE {1}", ConfigurationFileManager.NorneniaDbSchema, or);
+                command.CommandText = query.ToString();
                 using (IDataReader dbReader = command.ExecuteReader())
                 {
                     // The result must contain a GP_ID column. Its ordinal is looked up once and
