@@ -96,10 +96,9 @@ namespace workplace.server.usermodule
 					}
 					else
 					{
-						// The schema prefix is joined onto the parameter placeholder here, unlike
-						// the other branches.
-						sqlBuilder.Append(" WHERE (lower(user_name) = " + ConfigurationFileManager.NorneniaDbSchema + "." + command.AddParameterInValue("user_name", userName.ToLower()));
-						sqlBuilder.Append(" AND tenant_id = " + command.AddParameterInValue("tenant_id", tenantId.GetValueOrDefault()));
+						// The name is matched within the given tenant.
+						sqlBuilder.Append(" WHERE (lower(user_name) = " + command.AddParameterInValue("user_name", userName.ToLower()));
+						sqlBuilder.Append(" AND NorneniaUser.tenant_id = " + command.AddParameterInValue("tenant_id", tenantId.GetValueOrDefault()));
 					}
 				}
 				else
@@ -202,8 +201,8 @@ namespace workplace.server.usermodule
 				var num = cmd.Execute();
 				var value = cmd.AutoKeyValue.ConvertValue(-1);
 
-				// The audit entry uses userDetails.Id, not the newly generated key.
-				DBAuditModule.Write(userDetails.Id, AuditSource.UserSource, Action.UserWriteback, userDetails.Id, ResourceStrings.audit_user_write);
+				// The audit entry uses the newly generated key.
+				DBAuditModule.Write(value, AuditSource.UserSource, Action.UserWriteback, value, ResourceStrings.audit_user_write);
 
 				// Commit runs only after the audit write, so the insert and its audit entry land
 				// together.
