@@ -45,6 +45,7 @@ namespace workplace.server.usermodule
                         usedCn = "," + String.Join(",", customUserProps.Select(t => t.Name));
                     sb.Append($" select {DataAccess.TabNorneniaUser.ID},isnull(d.{DataAccess.TabNorneniaUserDisplay.DISPLAY_NAME.Name},'') {DataAccess.TabNorneniaUserDisplay.DISPLAY_NAME.Name}," +
                         $" {DataAccess.TabNorneniaUser.DELETED},{DataAccess.TabNorneniaUser.TENANT_ID}," +
+                        $" f.{DataAccess.TabNorneniaUserExternal.FULL_NAME},f.{DataAccess.TabNorneniaUserExternal.EMAIL},f.{DataAccess.TabNorneniaUserExternal.FIRST_NAME},f.{DataAccess.TabNorneniaUserExternal.LAST_NAME},f.{DataAccess.TabNorneniaUserExternal.DESCRIPTION},f.{DataAccess.TabNorneniaUserExternal.EXTERN_ID},f.{DataAccess.TabNorneniaUserExternal.LAST_AD_UPDATE}," +
                         $" isnull(g.{DataAccess.TabNorneniaUserGuid.GUID},'') {DataAccess.TabNorneniaUserGuid.GUID},{DataAccess.TabNorneniaUser.HIDDEN},isnull(f.{DataAccess.TabNorneniaUserExternal.LDAP_PATH},'') {DataAccess.TabNorneniaUserExternal.LDAP_PATH},{DataAccess.TabNorneniaUser.NAME} {usedCn}" +
                         $" from {wpcommon.ConfigurationFileManager.NorneniaDbSchema}.{DataAccess.TabNorneniaUser.TableName} ");
 
@@ -53,9 +54,9 @@ namespace workplace.server.usermodule
                 {
                     // In this branch NAME is aliased as the display-name column, so position 2
                     // holds the account name.
-                    sb.Append($" select {DataAccess.TabNorneniaUser.ID},{DataAccess.TabNorneniaUser.NAME} {DataAccess.TabNorneniaUserDisplay.DISPLAY_NAME.Name}," +
+                    sb.Append($" select {DataAccess.TabNorneniaUser.ID},{DataAccess.TabNorneniaUser.NAME},{DataAccess.TabNorneniaUser.NAME} {DataAccess.TabNorneniaUserDisplay.DISPLAY_NAME.Name}," +
                         $" {DataAccess.TabNorneniaUser.DELETED},{DataAccess.TabNorneniaUser.TENANT_ID}," +
-                        $" {DataAccess.TabNorneniaUser.HIDDEN} from {wpcommon.ConfigurationFileManager.NorneniaDbSchema}.{DataAccess.TabNorneniaUser.TableName} ");
+                        $" {DataAccess.TabNorneniaUser.HIDDEN},isnull(g.{DataAccess.TabNorneniaUserGuid.GUID},'') {DataAccess.TabNorneniaUserGuid.GUID},{DataAccess.TabNorneniaUser.NAME} from {wpcommon.ConfigurationFileManager.NorneniaDbSchema}.{DataAccess.TabNorneniaUser.TableName} ");
                 }
                 using (var cmd = dbContext.Connection.CreateCommand(dbContext.Transaction))
                 {
@@ -69,12 +70,13 @@ namespace workplace.server.usermodule
                         // date is clamped to avoid an out-of-range parameter error.
                         if (updatedSince < (DateTime)SqlDateTime.MinValue) updatedSince = (DateTime)SqlDateTime.MinValue; // limit date to mssql min datetime value
                         if (updatedSince > (DateTime)SqlDateTime.MaxValue) updatedSince = (DateTime)SqlDateTime.MaxValue; // limit date to mssql max datetime value
-                        // This is the only place a "where" is written, and every later condition
-                        // starts with "and". When updatedSince is null the SQL therefore reads
-                        // "from table and ...".
+                        // Every later condition starts with "and", so a "where" is always written,
+                        // here or in the else below.
                         sb.Append($" where {DataAccess.TabNorneniaUser.MTIME} > {cmd.AddParameterIn("updatedSince", DbType.DateTime, updatedSince.Value)} ");
 
                     }
+                    else
+                        sb.Append(" where 1=1 ");
                     // The filter and tenant conditions use the alias "d", and the details branch
                     // also uses "g" and "f". The from-clause here names only the user table.
                     if (tenantUsedIds?.Any() == true)
@@ -102,7 +104,7 @@ namespace workplace.server.usermodule
         }
         /// <summary>
         /// Reads columns by position: 0 id, 2 display name, 3 deleted, 4 tenant, 5 hidden, 6
-        /// principal-source text, 7 name. The short select fills only positions 0 to 4.
+        /// principal-source text, 7 name. The short select fills all of these positions.
         /// </summary>
         private static PrincipalInfo ReadPrincipalInfo(IDataReader reader, PrincipalType principalType)
         {
