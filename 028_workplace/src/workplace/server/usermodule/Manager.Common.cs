@@ -58,7 +58,7 @@ namespace workplace.server.usermodule
 
 				// The column list and aliases must be the same in both halves of the union. The
 				// reader below fetches them by name, and the outer x.* passes them through.
-				selectFrom += @"select g.GROUP_ID as GROUP_ID,
+				if (findgroups) selectFrom += @"select g.GROUP_ID as GROUP_ID,
 										g.DESCRIPTION as NAME,
 										g.DESCRIPTION as DESCRIPTION,
 										g.USER_TYPE,
@@ -72,11 +72,10 @@ namespace workplace.server.usermodule
 									 and g.user_type = 0" + queryWhereGroup + ")";
 						}
 						// The closing ")" that ends each half is added with that half. This join
-						// only adds the ") union (" between them, so the brackets balance only
-						// when both halves are present.
+						// only adds the " union " between them, inside the bracket of x.
 						if(findgroups & findusers)
 						{
-							selectFrom += ") union ( ";
+							selectFrom += " union ";
 						}
 						if (findusers)
 						{
@@ -89,7 +88,7 @@ namespace workplace.server.usermodule
 										u.DISPLAY_NAME as DISPLAY_NAME
 									 from " + schema + @".USERS u
 									 where ((lower(u.name) like lower(" + pdbcmd.AddParameterIn("P_SEARCH_USERNAME", DbType.String, searchPattern) + @")) or (lower(u.description) like lower(" +
-									 pdbcmd.AddParameterIn("P_SEARCH_USERDESC", DbType.String, searchPattern) + @"))) " + queryWhereUser + ")";
+									 pdbcmd.AddParameterIn("P_SEARCH_USERDESC", DbType.String, searchPattern) + @")) " + queryWhereUser + ")";
 
 						}
 						// The sort runs on the NAME alias. For users that is the login name,
@@ -98,7 +97,7 @@ namespace workplace.server.usermodule
 						selectFrom += (@"	order by name ");
 						if (pdbcon.IsOracle && maxRecordCount > 0)
 						{
-							selectFrom += @"	FETCH NEXT " + maxRecordCount.ToString();
+							selectFrom += @"	FETCH NEXT " + maxRecordCount.ToString() + " ROWS ONLY";
 						}
 
 						selectFrom += ") x";
