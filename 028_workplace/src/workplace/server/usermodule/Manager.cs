@@ -157,17 +157,19 @@ namespace workplace.server.usermodule
                         // Names and e-mails are lowercased before the comparison.
                         // GetNorneniaUserByNameWithDomain also writes names lowercased, so the stored
                         // values and the lookups stay in the same case.
-                        command.AddParameterIn("userName", System.Data.DbType.String, username.ToLower(), 255);
+                        sqlTextSelect += command.AddParameterIn("userName", System.Data.DbType.String, username.ToLower(), 255);
                     }
                     else if (guid != null)
                     {
                         sqlTextSelect = GetSchemaPrefix() + " WHERE \"userGuid\" = ";
                         var parameterName = command.AddParameterIn("userGuid", System.Data.DbType.AnsiString, guid.ToString(), 128);
+                        sqlTextSelect += parameterName;
                     }
                     else if (userEmail != null)
                     {
                         sqlTextSelect = GetSchemaPrefix() + " WHERE \"Email\" = ";
                         var parameterName = command.AddParameterIn("userEmail", System.Data.DbType.AnsiString, userEmail.ToLower(), 350);
+                        sqlTextSelect += parameterName;
                     }
                     else if (userId == 0 && username != null)
                     {
@@ -196,7 +198,7 @@ namespace workplace.server.usermodule
                     else
                     {
                         sqlTextSelect = GetSchemaPrefix() + " WHERE \"UserId\" = ";
-                        command.AddParameterInValue("userId", userId);
+                        sqlTextSelect += command.AddParameterInValue("userId", userId);
                     }
 
                     Nornenia.API.NorneniaUser norneniaUser = null;
@@ -313,9 +315,12 @@ namespace workplace.server.usermodule
             // name with a single backslash takes precedence over the guid in that lookup.
             Nornenia.API.NorneniaUser norneniaUser = GetNorneniaUser(userNameWithDomain, 0, userGuid, null);
 
-            // This is an ordinal, case-sensitive comparison of the bare user name against the
-            // stored name.
-            if (!String.Equals(userName, norneniaUser.Name))
+            // This is an ordinal, case-insensitive comparison of the bare user name against the
+            // bare part of the stored name.
+            string storedDomainName;
+            string storedUserName;
+            UserModule.GetUserNameWithoutDomain(norneniaUser.Name, out storedDomainName, out storedUserName);
+            if (!String.Equals(userName, storedUserName, StringComparison.OrdinalIgnoreCase))
             {
                 throw new Exception(String.Format("DB entry for user guid '{0}' is belongs to different user name '{1}' instead of '{2}' in user store",
                     userGuid, userName, norneniaUser.Name));
@@ -328,7 +333,7 @@ namespace workplace.server.usermodule
                 {
                     // The row is keyed by guid, so a renamed directory account gets its current
                     // domain-qualified name, lowercased.
-                    cmd.CommandText = String.Format("UPDATE {0} SET \"Name\" = {1} WHERE \"userGuid\" = {2}",
+                    cmd.CommandText = String.Format("UPDATE {0}\"Users\" SET \"Name\" = {1} WHERE \"userGuid\" = {2}",
                         ConfigurationFileManager.NorneniaDbSchemaDot,
                         cmd.AddParameterIn("userName", System.Data.DbType.String, userNameWithDomain.ToLower(), 255),
                         cmd.AddParameterIn("userGuid", System.Data.DbType.AnsiString, userGuid.ToString(), 128));
@@ -380,7 +385,7 @@ namespace workplace.server.usermodule
         /// </summary>
         private static string GetSchemaPrefix()
         {
-            return "SELECT \"UserId\", \"Name\", \"Language\", \"Email\", \"AuthenticationType\", \"userGuid\", \"Description\", \"UserModifiedInterop\", \"TenantId\" FROM " + ConfigurationFileManager.NorneniaDbSchema + "\"Users\"";
+            return "SELECT \"UserId\", \"Name\", \"Language\", \"Email\", \"AuthenticationType\", \"userGuid\", \"Description\", \"UserModifiedInterop\", \"TenantId\" FROM " + ConfigurationFileManager.NorneniaDbSchemaDot + "\"Users\"";
         }
 
         /// <summary>
@@ -393,12 +398,12 @@ namespace workplace.server.usermodule
             string username = DBAccess.GetValue<string>(reader, 1, "");
             string language = DBAccess.GetValue<string>(reader, 2, "").Trim();
             string email = DBAccess.GetValue<string>(reader, 3, "");
-            string user_modified = DBAccess.GetValue<string>(reader, 5, "").Trim();
-            string user_modifiedInterop = DBAccess.GetValue<string>(reader, 6, "").Trim();
-            string userDescription = DBAccess.GetValue<string>(reader, 7, "").Trim();
-            string userGuid = DBAccess.GetValue<string>(reader, 8, "").Trim();
-            string authenticationType = DBAccess.GetValue<string>(reader, 9);
-            int tenantId = DBAccess.ConvertValue<int>(reader, 10, 0);
+            string user_modified = DBAccess.GetValue<string>(reader, 7, "").Trim();
+            string user_modifiedInterop = DBAccess.GetValue<string>(reader, 7, "").Trim();
+            string userDescription = DBAccess.GetValue<string>(reader, 6, "").Trim();
+            string userGuid = DBAccess.GetValue<string>(reader, 5, "").Trim();
+            string authenticationType = DBAccess.GetValue<string>(reader, 4);
+            int tenantId = DBAccess.ConvertValue<int>(reader, 8, 0);
 
             // Missing modification dates are only logged. The user is still returned.
             if (string.IsNullOrEmpty(user_modified) || string.IsNullOrEmpty(user_modifiedInterop))
@@ -417,13 +422,13 @@ namespace workplace.server.usermodule
 
         /// <summary>
         /// Returns true when at least one of the listed groups or users has a row with a different
-        /// tenant. The early false applies only when both arrays are non-null and empty.
+        /// tenant. The early false applies when each array is null or empty.
         /// </summary>
         internal bool AnyMemberExists(Nornenia.API.NorneniaUser norneniaUser, int[] userIds, int[] groupIds, 
             DBAccess.NorneniaDBConnection connection = null, System.Data.IDbTransaction transaction = null)
         {
-            if ((null != userIds && 0 == userIds.Length) &&
-                (null != groupIds && 0 == groupIds.Length))
+            if ((null == userIds || 0 == userIds.Length) &&
+                (null == groupIds || 0 == groupIds.Length))
             {
                 return false;
             }
@@ -675,9 +680,10 @@ namespace workplace.server.usermodule
                 {
                     using (var cmd = conn.CreateCommand(null))
                     {
-                        cmd.CommandText = @"SELECT """ + FieldName + @""" FROM " + this.dataAccess.Schema + 
+                        cmd.CommandText = @"SELECT """ + FieldName + @""" FROM " + ConfigurationFileManager.NorneniaDbSchemaDot + 
                             @"""Users"" WHERE ""UserId"" = ";
                         var parameterName = cmd.AddParameterIn("userId", DbType.Int32, UserID);
+                        cmd.CommandText += parameterName;
 
                         object result = cmd.ExecuteScalar();
                         // Null means no row for this id. A stored DBNull would give an empty
