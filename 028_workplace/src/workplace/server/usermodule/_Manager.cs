@@ -136,7 +136,7 @@ namespace workplace.server.usermodule
                     string fullUri = new Uri(new Uri(ConfigurationFileManager.IdentityAuthority), String.Format("/login/user/{0}", userId)).AbsoluteUri;
 
                     HttpWebRequest request = (HttpWebRequest)WebRequest.Create(fullUri);
-                    WebResponse response = request.GetResponse();
+                    using (WebResponse response = request.GetResponse()) { }
                 }
                 catch (Exception ex)
                 {
