@@ -41,7 +41,7 @@ namespace wpcommon.Tests
         {
             FileAssociations associations = ConfigurationFileManager.FileAssociations;
             Assert.True(associations.Find(".TIF").UseGdiPlus);
-            Assert.True(associations.Find("txt").Download); // any text but "false" counts as true
+            Assert.False(associations.Find("txt").Download); // "False" counts as false, in any letter case
             Assert.True(associations.Find(".pdf").UseNorneniaViewer);
             Assert.NotNull(associations.Find("eform"));
             Assert.Equal("tif", associations.NorneniaDVGdiPlusExtensions);

@@ -97,9 +97,9 @@ namespace Ixvavik.Core
             {
                 if (string.Equals(val, "true", StringComparison.CurrentCultureIgnoreCase) == true)
                     return true;
-                // Only the exact lowercase "false" gives false; any other non-empty text, such as
-                // "False", "no" or "0", gives true.
-                if (string.Equals(val, "false") == false)
+                // "false" in any letter case gives false; any other non-empty text, such as
+                // "no" or "0", gives true.
+                if (string.Equals(val, "false", StringComparison.CurrentCultureIgnoreCase) == false)
                     return true;
             }
             return false;
