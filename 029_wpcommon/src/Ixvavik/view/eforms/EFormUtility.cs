@@ -59,11 +59,24 @@ namespace Ixvavik.view.eforms
             DirectoryInfo eformdi = new DirectoryInfo (EformTempDir);
             foreach (DirectoryInfo di in eformdi.GetDirectories())
             {
-                // Only folders whose name holds the session id followed by "_" are removed, so
-                // session "12" does not match a folder for "123".
-                if (di.Name.Contains(sessionId + "_"))
+                // Only folders whose name holds the session id, not preceded by a letter or digit and
+                // followed by "_", are removed, so neither "12" nor "23" matches a folder for "123".
+                if (HoldsSessionId(di.Name, sessionId))
                     di.Delete(true);
             }
+        }
+
+        private static bool HoldsSessionId(string name, string sessionId)
+        {
+            string token = sessionId + "_";
+            int i = name.IndexOf(token, StringComparison.Ordinal);
+            while (i >= 0)
+            {
+                if (i == 0 || !char.IsLetterOrDigit(name[i - 1]))
+                    return true;
+                i = name.IndexOf(token, i + 1, StringComparison.Ordinal);
+            }
+            return false;
         }
 
         public static FileInfo GetEFormHtml(DirectoryInfo nornenia4WebDirectory,DirectoryInfo destinationDirectory, string xmlFileName, string xslFileName, string htmlFileName)
