@@ -30,13 +30,13 @@ namespace Ixvavik.view.eforms
 		static readonly ILog log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
 		/// <summary>
-		/// Trailing and leading backslashes are stripped so paths built by appending a "\name"
+		/// Trailing backslashes are stripped so paths built by appending a "\name"
 		/// never contain a doubled separator, e.g. "C:\app\" becomes "C:\app".
 		/// </summary>
 		private string BaseDirString()
 		{
 			char[] charsToTrim = { '\\' };
-			return basedir.FullName.Trim(charsToTrim);
+			return basedir.FullName.TrimEnd(charsToTrim);
 		}
 		/// <summary>
 		/// Runs the form's sheet through the base sheet, saves the result to a temp .xsl file,
@@ -286,11 +286,11 @@ namespace Ixvavik.view.eforms
                         tr = new StreamReader(source);
                         content = tr.ReadToEnd();
 
-                        // Each readable source overwrites the dummy element's content, so after
-                        // the loop only the last inlined file remains inside it; the include
+                        // Each readable source is appended to the dummy element's content, so after
+                        // the loop every inlined file remains inside it; the include
                         // itself is removed in every case so the transform does not load the file
                         // again.
-                        dummy.InnerXml = "<xslcontainer>" + content + "</xslcontainer>";
+                        dummy.InnerXml += "<xslcontainer>" + content + "</xslcontainer>";
                         XmlNode includedcontent = includenode.ParentNode.RemoveChild(includenode);
 
                     }
