@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using wpcommon;
 using Xunit;
 
@@ -27,10 +28,26 @@ namespace wpcommon.Tests
         }
 
         [Fact]
-        public void FileNameWithoutSubNumberIsRejected()
+        public void FileNameWithoutSubNumberGetsZeroAndOtherNamesAreRejected()
         {
-            Assert.Throws<FormatException>(() => Script("ins-20200101.sql"));
+            Assert.Equal(0, Script("ins-20200101.sql").SubNumber);
             Assert.Throws<FormatException>(() => Script("readme.sql"));
+        }
+
+        [Fact]
+        public void ScriptWithWindowsLineEndingsIsSplitIntoStatements()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ins-20240102-01_crlf" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".sql");
+            File.WriteAllText(file, "SELECT 1\r\n;\r\nSELECT 2");
+            try
+            {
+                List<ConfigurationDBScriptLine> lines = new ConfigurationDBScript(new FileInfo(file)).GetLines();
+                Assert.Equal(new[] { "SELECT 1", "SELECT 2" }, lines.Select(l => l.Statement).ToArray());
+            }
+            finally
+            {
+                File.Delete(file);
+            }
         }
     }
 }

@@ -82,9 +82,9 @@ namespace wpcommon
 			Regex regEx = new Regex(@"(ins|exe|del|ren)-(\d{8})(-(\d{2}))?(\w*).sql", RegexOptions.IgnoreCase);
 			Match m = regEx.Match(file.Name);
 			Number = int.Parse(m.Groups[2].Value);
-			// The sub-number is optional; when absent, Groups[4] is empty and int.Parse throws, so
-			// a name like "ins-20200101.sql" only parses if the two-digit "-NN" suffix is present.
-			SubNumber = int.Parse(m.Groups[4].Value);
+			// The sub-number is optional; when absent, Groups[4] is empty and the sub-number is 0,
+			// so a name like "ins-20200101.sql" parses without the two-digit "-NN" suffix.
+			SubNumber = m.Groups[4].Success ? int.Parse(m.Groups[4].Value) : 0;
 			// Name is whatever word characters follow the numbers, for example "_users" in
 			// "ins-20200101-01_users.sql"; it may be empty.
 			Name = m.Groups[5].Value;
@@ -570,7 +570,7 @@ namespace wpcommon
 
 			// Line endings are normalised to the platform newline so the split pattern below can
 			// match.
-			wholeScript = wholeScript.Replace(System.Environment.NewLine, n);
+			wholeScript = wholeScript.Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", n);
 
 			// On MSSQL statements are separated by a line holding a single space; otherwise by a
 			// line holding ";". For example "A\r\n;\r\nB" on Oracle yields "A" and "B".
