@@ -208,13 +208,14 @@ WHERE PML_AREA=" + commandSelectIDAfterDelete.AddParameterIn("PML_AREA", DbType.
                     int rows = commandSelectIDAfterDelete.ExecuteNonQuery();
 
 
-                    //delete localization texts in all languages for specific area
+                    //delete localization texts in the given language for specific area
                     if (!deleteAllLang)
                     {
                         commandDelete.CommandText =
                             string.Format(
                             @"DELETE FROM {0}PMPL_AP_TEXTS
-                                    WHERE PML_AREA = " + commandDelete.AddParameterIn("PML_AREA", DbType.AnsiString, area),
+                                    WHERE PML_AREA = " + commandDelete.AddParameterIn("PML_AREA", DbType.AnsiString, area)
+                                    + " AND PML_NATIVE_LANG = " + commandDelete.AddParameterIn("PML_NATIVE_LANG", DbType.AnsiString, language),
                                 ConfigurationFileManager.NorneniaDbSchemaDot);
                     }
                     else
@@ -850,8 +851,8 @@ WHERE PML_AREA=" + commandSelectForSource.AddParameterIn("PML_AREA", DbType.Ansi
 
 
                             commandSelectNewID.CommandText =
-                                string.Format(@"SELECT FROM {0}PMPL_AP_TEXTS X WHERE PMI_ID=" + commandSelectNewID.AddParameterIn("PMI_NEW_ID", DbType.Int32, 1) + @" AND 
- PML_AREA=" + commandSelectNewID.AddParameterIn("PML_AREA", DbType.Int32, 2),
+                                string.Format(@"SELECT PMI_ID FROM {0}PMPL_AP_TEXTS X WHERE PMI_ID=" + commandSelectNewID.AddParameterIn("PMI_NEW_ID", DbType.Int32, 1) + @" AND 
+ PML_AREA=" + commandSelectNewID.AddParameterIn("PML_AREA", DbType.AnsiString, 2),
                                     ConfigurationFileManager.NorneniaDbSchemaDot);
 
                             using (IDataReader rd = commandSelectForSource.ExecuteReader())
