@@ -38,7 +38,7 @@ namespace wpcommon
 			{
 				// A missing node makes SelectSingleNode return null, which surfaces here as a
 				// failed read rather than a null result.
-				return _doc.SelectSingleNode("/item/" + name).Value;
+				return _doc.SelectSingleNode("/item/" + name).InnerText;
 			}
 			catch( Exception ex )
 			{
