@@ -189,7 +189,8 @@ namespace wpcommon
 			threadStarted = new Nullable<bool>(false);
 			
 			// Thread did not has name
-			Thread.CurrentThread.Name = "Initialize";
+			if(Thread.CurrentThread.Name == null)
+				Thread.CurrentThread.Name = "Initialize";
 			_log.Debug("(1)Threadpool thread start processing");
 			_log.Debug("in context of work with type: "+typeof(T).ToString());
 			
@@ -274,13 +275,13 @@ namespace wpcommon
 						// Set args variable
 						args.ProcessedObject = thisobject;
 						args.ThreadIndex = threadIndex;
-
-						// send event
-						this.ThreadPoolEvent(this, args);
 						
 						try
 						{
 							
+							// send event
+							this.ThreadPoolEvent(this, args);
+
 							if(args.ClassInstance != null)
 							{
 								// get type and method info
