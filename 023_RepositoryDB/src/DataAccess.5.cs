@@ -107,7 +107,7 @@ namespace RepositoryDB
             var archiveObj = Nornenia.Archive.Common.NorneniaArchiveConnect.GetNorneniaArchiveAnonymous();
 
             bool exists = false;
-            foreach (var archUnit in archUnitList)
+            foreach (var archUnit in archUnitList ?? new Archive.Unit[0])
             {
                 // Units are matched by name ignoring case within one archive. An existing unit
                 // keeps its id and only has its tables synchronized.
