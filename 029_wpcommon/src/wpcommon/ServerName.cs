@@ -44,7 +44,11 @@ namespace wpcommon
 
 			set
 			{
-				// The setter inserts at the index instead of replacing the element already there.
+				// The setter replaces the element already at the index.
+				if (BaseGet(index) != null)
+				{
+					BaseRemoveAt(index);
+				}
 				BaseAdd(index, value);
 			}
 		}
