@@ -29,7 +29,7 @@ namespace UserModule.Tests
             Execute("DELETE FROM nornenia.userdata_7");
         }
 
-        private static void Execute(string sql)
+        internal static void Execute(string sql)
         {
             using (NorneniaDBConnection con = ConfigurationFileManager.NorneniaDbConnection)
             using (NorneniaDBCommand cmd = con.CreateCommand(null, sql))
