@@ -212,6 +212,54 @@ namespace JobManager.Tests
         }
 
         [Fact]
+        public void AMembershipThatTheDirectoryNoLongerHoldsIsRemovedByTheNextRun()
+        {
+            Clean();
+            var service = new JobManagerService();
+            string id = service.CreateJob(AdSync(1, Sync(@"nornenia\adsyncgroup", null)));
+            try
+            {
+                Assert.True(service.StartJobAsync(id).Wait(TimeSpan.FromSeconds(60)));
+                List<string> rows = Rows();
+                // adsync1 left adsubgroup in the directory (it never was a member there).
+                Sql("INSERT INTO nornenia.nornenia_usergroupref (group_id, user_id, memberlevel) SELECT g.group_id, u.user_id, 1 " +
+                    "FROM nornenia.nornenia_groupref g, nornenia.nornenia_userreference u WHERE g.group_name = 'adsubgroup' AND g.ldappath LIKE @dir " +
+                    "AND u.user_name = 'adsync1@nornenia.test'");
+                Assert.NotEqual(rows, Rows());
+
+                Assert.True(service.StartJobAsync(id).Wait(TimeSpan.FromSeconds(60)));
+                Assert.Equal(rows, Rows());
+            }
+            finally
+            {
+                service.DeleteJob(id);
+                Clean();
+            }
+        }
+
+        [Fact]
+        public void InTheAllTenantsModeATenantWithoutItsGroupDoesNotFinishTheJob()
+        {
+            const int tenant = 1718;
+            Sql("INSERT INTO nornenia.ip_tenants (id, name) VALUES (@v, 'nosuchadgroup') ON CONFLICT DO NOTHING", tenant);
+            var service = new JobManagerService();
+            AdSyncJobSettings settings = Sync(null, @"nornenia\%TENANT_NAME%");
+            settings.RunOnce = false;
+            string id = service.CreateJob(AdSync(0, settings));
+            try
+            {
+                Assert.True(service.StartJobAsync(id).Wait(TimeSpan.FromSeconds(60)));
+                Assert.Contains(service.GetLog(id), e => e.Title == "Unable to find configured Groups");
+                Assert.Equal(JobState.Idle, service.GetJob(id).Status);
+            }
+            finally
+            {
+                service.DeleteJob(id);
+                Sql("DELETE FROM nornenia.ip_tenants WHERE id = @v", tenant);
+            }
+        }
+
+        [Fact]
         public void AClassThatIsNoJobIsRefused()
         {
             var service = new JobManagerService();
