@@ -16,11 +16,12 @@ namespace ServerModules.Tests
         private class Upstream : IModuleProcessing
         {
             public List<Message> Received = new List<Message>();
+            public Ixvavik.Result Answer;
 
             protected override void UpstreamWork(ref Message m)
             {
                 Received.Add(m);
-                m.Payload = new Ixvavik.Result();
+                m.Payload = Answer ?? new Ixvavik.Result();
             }
 
             protected override void DownstreamWork(ref Message m)
@@ -53,6 +54,24 @@ namespace ServerModules.Tests
             Message second = upstream.Received[1];
             Assert.Equal("date", ((SearchContent)second.Payload).orderKidsBy);
             Assert.True(second.ChangeSortOrder);
+        }
+
+        [Fact]
+        public void KidsOfALevelWithoutResultFormatAreExpanded()
+        {
+            // Level id 0: the hierarchy module gives no result format for this level.
+            System.Data.DataTable kids = new System.Data.DataTable("kids");
+            kids.Columns.Add("ID");
+            kids.Columns.Add("TYPE");
+            kids.Columns.Add("NAME");
+            kids.Columns.Add("URI");
+            kids.ExtendedProperties["LevelName"] = "main~0~7";
+            Ixvavik.Result answer = new Ixvavik.Result();
+            answer.SetKids(kids);
+            ResultBoxModule module = new ResultBoxModule();
+            module.SetUpstreamOut(new Upstream { Answer = answer });
+
+            Assert.Empty(module.getkids(new NorneniaUserId(5), "s1", "Results", "0.1.2"));
         }
 
         [Fact]
