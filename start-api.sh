@@ -10,8 +10,8 @@ if ! pg_lsclusters -h 2>/dev/null | grep -q online; then
     pg_ctlcluster 15 main start
 fi
 sh schema/create-db.sh
-dotnet build 008_inPoint/inPoint.Core.API.csproj -c Release -nologo -clp:ErrorsOnly
+dotnet build inPoint.Core.API/inPoint.Core.API.csproj -c Release -nologo -clp:ErrorsOnly
 
 # Its settings are read from the program's folder (appsettings.json, log4net.config, inPoint.Core.config).
-cd 008_inPoint/bin/Release
+cd inPoint.Core.API/bin/Release
 exec mono inPoint.Core.API.Service.exe --console --IISPATH=. --urls="http://127.0.0.1:$port"

@@ -1,5 +1,5 @@
 -- Tables of the result box (part 025, workplace.resultbox.ResultBoxModule): the document basket of each
--- user and the notes kept per item URI. Column names follow the SQL in 025_workplaceresultbox/src/Resource.cs.
+-- user and the notes kept per item URI. Column names follow the SQL in workplace.resultbox/src/Resource.cs.
 -- Safe to load again.
 
 CREATE TABLE IF NOT EXISTS nornenia.nornenia_doc_basket (

@@ -2,7 +2,7 @@
 -- serialized controls (also saved queries "storage" and recent queries "recentqueries", told apart by
 -- FORM_TYPE, the text of SearchBoxCommon.SearchForm.GetStringFormType), the assignment of forms to users
 -- and groups, and the recent-query log. Column names follow the SQL in
--- 026_workplacesearchboxmodule/src/DataAccess.cs and the column names of Properties/Resources.cs.
+-- workplace.searchboxmodule/src/DataAccess.cs and the column names of Properties/Resources.cs.
 -- The stored procedures the module also calls (CREATE_CUSTOM_SEARCH, SetPublished, PUBLISH_SEARCHFORM,
 -- USER_HAS_FORM, GET_FORM_OR_REP) are in 265_searchbox_procedures.sql.
 -- Safe to load again.

@@ -29,7 +29,7 @@ namespace CoreApi.Tests
             string slot = Environment.GetEnvironmentVariable("BUILD_SLOT");
             foreach (string bin in new[] { Path.GetFileName(Path.GetDirectoryName(own)), "bin." + slot, "bin" })
             {
-                string folder = Path.Combine(root, "008_inPoint", bin, "Release");
+                string folder = Path.Combine(root, "inPoint.Core.API", bin, "Release");
                 if (File.Exists(Path.Combine(folder, ExeName)))
                     return folder;
             }

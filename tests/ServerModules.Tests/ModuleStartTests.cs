@@ -14,7 +14,7 @@ namespace ServerModules.Tests
 {
     /// <summary>
     /// Workplace server (002): the module start that 008's ModulesManagerLoader runs, with the settings
-    /// file shipped beside the main code (002_workplaceserver/ModuleStart.config).
+    /// file shipped beside the main code (workplace.server/ModuleStart.config).
     /// </summary>
     public class ModuleStartTests
     {
