@@ -325,7 +325,7 @@ namespace HierarchyModule
 			LinkTable = 1,
 			ArchiveUnit = 2,
 			PermTable = 3,
-			// Appended for the callers in this part; the numbers are this project's own.
+			// Used by the hierarchy module's fulltext requests; the numbers are this project's own.
 			Undefined = 4,
 			PermTreeMasterView = 5,
 			WholeRepository = 6,

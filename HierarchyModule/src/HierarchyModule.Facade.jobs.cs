@@ -8,7 +8,7 @@ using static Nornenia.DB.DBAccess;
 namespace HierarchyModule
 {
     /// <summary>
-    /// Module members that the scheduled jobs (part 013: CleanUpJob, PurgeJob) call on
+    /// Module members that the scheduled jobs (CleanUpJob, PurgeJob) call on
     /// <see cref="HierarchyModule.Instance"/>; they hand the call on to the hierarchy manager.
     /// </summary>
     public partial class HierarchyModule

@@ -9,7 +9,7 @@ using static Nornenia.DB.DBAccess;
 namespace HierarchyModule
 {
     /// <summary>
-    /// Module members that the WCF service (part 022: document delete/purge, desk removal, document
+    /// Module members that the WCF service (document delete/purge, desk removal, document
     /// move and repository item move) calls on <see cref="HierarchyModule.Instance"/>; they hand the
     /// call on to the hierarchy manager.
     /// </summary>

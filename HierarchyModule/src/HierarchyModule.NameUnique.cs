@@ -2,7 +2,7 @@ using System;
 
 namespace HierarchyModule
 {
-    // Added for part 014 (UnifyWCF.32.cs ElementIsNameUnique, itself obsolete).
+    // Called by UnifyWCF.ElementIsNameUnique (itself obsolete).
     public partial class HierarchyModule
     {
         /// <summary>The name check on an own connection (see the 5-argument overload).</summary>

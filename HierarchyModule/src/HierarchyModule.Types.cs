@@ -43,7 +43,7 @@ namespace HierarchyModule
             /// be told apart at runtime, and converting the value to a string may give either name.
             /// </summary>
             inPointJobs = MailboxSynchronizationJob,
-            // Appended for the callers in part 013 (RelocationJobWorker starts the module itself); initialized like IIS.
+            // Used when RelocationJobWorker starts the module itself; initialized like IIS.
             necLes
         }
 

@@ -3,7 +3,7 @@ namespace HierarchyModule
     public partial class HierarchyModule
     {
         /// <summary>
-        /// Added for part 027 (Searcher.GetItemsForIndexer): the document levels of the hierarchy, as the
+        /// The document levels of the hierarchy (used by Searcher.GetItemsForIndexer), as the
         /// hierarchy manager collects them.
         /// </summary>
         public HierarchyLevelList GetAllDocHierarchyLevels(int hierarchyID)

@@ -4,7 +4,7 @@ using static Nornenia.DB.DBAccess;
 
 namespace HierarchyModule.Settings
 {
-    // Added for part 014 (UnifyWcf.20.cs Setting_Get).
+    // Called by UnifyWcf.Setting_Get.
     public partial class SettingsDataAccess
     {
         /// <summary>

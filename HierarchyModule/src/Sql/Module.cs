@@ -3,7 +3,7 @@ namespace HierarchyModule
     /// <summary>
     /// SQL fragments of the hierarchy module, grouped as the callers name them
     /// (<c>Module.HierarchyModule.&lt;group&gt;.&lt;fragment&gt;</c>). They build the URI expressions and the
-    /// fulltext-request statements of <see cref="global::HierarchyModule.HierarchyModule"/> (HierarchyModule.6.cs).
+    /// fulltext-request statements of <see cref="global::HierarchyModule.HierarchyModule"/> (BuildUriConditionSql, BuildFulltextSql).
     /// </summary>
     internal static class Module
     {
