@@ -2,8 +2,8 @@ namespace RepositoryDB
 {
     /// <summary>
     /// Parameter names of the lookup commands that DataAccess.initialized prepares (table owner as input;
-    /// the table, view and node lists that the lookup functions return as output). No part holds them and
-    /// the callers name no namespace for them, so they stand in the part's own namespace.
+    /// the table, view and node lists that the lookup functions return as output). The callers name no
+    /// namespace for them, so they stand in the module's own namespace.
     /// </summary>
     public static partial class ApiLookupConstants
     {

@@ -229,7 +229,7 @@ where so.parent_obj = OBJECT_ID('{0}.{1}', 'U') and (so.name LIKE '%PK__%' OR so
             
         }
 
-#if DUPLICATE_MEMBER // stands twice: the same EscapeSqlLiteral is built from DataAccess.7.cs
+#if DUPLICATE_MEMBER // a second copy: the EscapeSqlLiteral that is built stands with the static methods (GetTablePrimaryKeyColumn)
         private static string EscapeSqlLiteral(string value)
         {
             return value == null ? null : value.Replace("'", "''");

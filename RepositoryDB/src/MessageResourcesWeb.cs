@@ -2,8 +2,8 @@ namespace RepositoryDB
 {
     /// <summary>
     /// The error texts that DataAccess throws when a required argument is missing or a table has no
-    /// primary key. No part holds the message resources and the callers name no namespace for them, so
-    /// they stand in the part's own namespace. Written from the callers in DataAccess.3.cs.
+    /// primary key. The callers name no namespace for them, so they stand in the module's own
+    /// namespace. Written from the callers (CreateLookupRepositoryItem, InsertRepositoryField, CreateLinkTable).
     /// </summary>
     public static partial class MessageResourcesWeb
     {
