@@ -1,8 +1,8 @@
 namespace workplace.resultbox
 {
     /// <summary>
-    /// Names, resource keys and SQL pieces of the result box (missing from the part; written from
-    /// ResultBoxModule's calls). Every SQL text is completed as
+    /// Names, resource keys and SQL pieces of the result box (written from ResultBoxModule's
+    /// calls). Every SQL text is completed as
     /// <c>String.Format(X_START + schemaDot + X_END, parameters...)</c>, so each *_END begins with the
     /// table name (without schema) and its {n} placeholders take the parameter names (or the literal
     /// values) in the order the caller passes them.
@@ -11,7 +11,7 @@ namespace workplace.resultbox
     internal static class Resource
     {
         // ---- names --------------------------------------------------------------------------
-        /// <summary>Base name of the module's string resources (captions); the part ships no .resources.</summary>
+        /// <summary>Base name of the module's string resources (captions); the project ships no .resources.</summary>
         internal const string WORKPLACE_RESULT_BOX = "workplace.resultbox.Resources";
         internal const string LOGGERNAME = "ResultBoxModule";
         /// <summary>Folder below the temp directory for packaging files.</summary>

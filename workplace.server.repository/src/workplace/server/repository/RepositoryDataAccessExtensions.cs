@@ -6,7 +6,7 @@ namespace workplace.server.repository
 {
     /// <summary>
     /// The four-argument ImportRepositoryItem that Services.ImportRepository calls: the data access
-    /// interface of RepositoryDB (023) only has the form with import arguments, so this one imports
+    /// interface of RepositoryDB only has the form with import arguments, so this one imports
     /// without them (null), as RepositoryModule.ImportRepository does when it is given none.
     /// </summary>
     internal static class RepositoryDataAccessExtensions

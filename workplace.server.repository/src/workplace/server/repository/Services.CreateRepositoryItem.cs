@@ -2,7 +2,7 @@ using HierarchyCommon;
 
 namespace workplace.server.repository
 {
-    // Added for part 022 (NorneniaWCF+Admin.cs AdminImportLookupRepository): the create call without
+    // Used by NorneniaWCF.AdminImportLookupRepository: the create call without
     // custom permission table, preprocessed permission structure and ancestor repository.
     public partial class Services
     {
