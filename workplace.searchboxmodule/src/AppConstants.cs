@@ -1,7 +1,7 @@
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added (missing from the first commit): constants of the lookup-table reader (SearchBoxModule.8.cs).
+    /// Constants of the lookup-table code (LookupGetRows, LookupUpdateRow, LookupDeleteRows).
     /// </summary>
     internal static class AppConstants
     {

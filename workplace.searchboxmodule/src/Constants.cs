@@ -1,7 +1,7 @@
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added (missing from the first commit): names of the image resources of the search form toolbar, read from the module's resource file (SearchBoxModule.2.cs).
+    /// Names of the image resources of the search form toolbar, read from the module's resource file (GetHtmlForm).
     /// </summary>
     internal static class Constants
     {

@@ -5,8 +5,8 @@ using Nornenia.API;
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added: the lookup-table overloads that Services.cs calls and the first commit does not hold;
-    /// they pass on to the two readers of DataAccess.cs.
+    /// The lookup-table overloads that Services calls; they pass on to the two full
+    /// GetLookupTableRows readers.
     /// </summary>
     public partial class DataAccess
     {

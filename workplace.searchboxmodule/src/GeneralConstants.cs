@@ -1,7 +1,7 @@
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added (missing from the first commit): SQL fragments of the master/link lookup query (SearchBoxModule.7.cs), SQL Server and Oracle branches. The values follow how the caller strings them together: the filter words are matched with LIKE against the ROW_TEXT column that concatenates the key columns.
+    /// SQL fragments of the master/link lookup query (LookupGetMasterLinkRows), SQL Server and Oracle branches. The values follow how the caller strings them together: the filter words are matched with LIKE against the ROW_TEXT column that concatenates the key columns.
     /// </summary>
     internal static class GeneralConstants
     {

@@ -1,7 +1,7 @@
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added (missing from the first commit): reserved names of the master/link lookup query (SearchBoxModule.7.cs): row-link column used for ordering, row-number column, and the base name of the filter / link-value parameters. Repository fields with these names are left out of the select list.
+    /// Reserved names of the master/link lookup query (LookupGetMasterLinkRows): row-link column used for ordering, row-number column, and the base name of the filter / link-value parameters. Repository fields with these names are left out of the select list.
     /// </summary>
     internal static class Params
     {

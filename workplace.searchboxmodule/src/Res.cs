@@ -1,7 +1,7 @@
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added (missing from the first commit): error texts of the lookup-table reader (SearchBoxModule.8.cs); format items as the callers pass them.
+    /// Error texts of the lookup-table code (LookupGetRows, LookupUpdateRow, LookupDeleteRows); format items as the callers pass them.
     /// </summary>
     internal static class Res
     {

@@ -1,7 +1,7 @@
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added (missing from the first commit): the LIKE wildcard characters on which a master/link lookup filter is split into words (SearchBoxModule.7.cs).
+    /// The LIKE wildcard characters on which a master/link lookup filter is split into words (LookupGetMasterLinkRows).
     /// </summary>
     internal static class SQLParameters
     {

@@ -12,21 +12,21 @@ using HierarchyCommon;
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added: members of the search box module that its first-commit files call but that no file
-    /// of the first commit holds. Written from the callers (SearchBoxModule.2/3/4/5/6/7.cs).
+    /// Members of the search box module that its form, filter and lookup code calls; written from
+    /// those callers.
     /// </summary>
     public partial class SearchBoxModule
     {
-        /// <summary>Opening and closing bracket of the HTML element appended after a result caption (SearchBoxModule.6.cs).</summary>
+        /// <summary>Opening and closing bracket of the HTML element appended after a result caption (UpdateCaption).</summary>
         private const string OpeningElement = "<";
         private const string ClosingElement = ">";
 
-        /// <summary>Oracle form of the LIKE test of one filter word against ROW_TEXT (SearchBoxModule.7.cs).</summary>
+        /// <summary>Oracle form of the LIKE test of one filter word against ROW_TEXT (LookupGetMasterLinkRows).</summary>
         private const string UPPER_SPACE = "UPPER(ROW_TEXT) LIKE '%' || UPPER";
 
         /// <summary>
         /// SQL text of the master/link lookup ({0} columns, {1} master table, {2} link table). The
-        /// join between the two tables is not in the first commit and cannot be derived from the
+        /// join between the two tables is not known and cannot be derived from the
         /// caller, so reading it fails.
         /// </summary>
         private static string LOOKUPMASTERROWS_LINKROWS
@@ -49,7 +49,7 @@ namespace workplace.searchboxmodule
             return HierarchyModule.HierarchyModule.GetServices();
         }
 
-        /// <summary>Same services as GetAccessControlModule, under the name SearchBoxModule.5.cs uses.</summary>
+        /// <summary>Same services as GetAccessControlModule, under the name GetJavaScriptValidationControls uses.</summary>
         private HierarchyModule.Services GetHierarchyModuleDBAccess()
         {
             return HierarchyModule.HierarchyModule.GetServices();

@@ -3,9 +3,9 @@ using System;
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added: the strongly typed reader of the module's resource file SearchBoxResource (SQL
+    /// The strongly typed reader of the module's resource file SearchBoxResource (SQL
     /// filter fragments of the repository search and HTML pieces of the result captions, read in
-    /// SearchBoxModule.6.cs). The resource file is not part of the first commit, so its texts
+    /// GetBaseSQLFilter and UpdateCaption). The resource file is not in the project, so its texts
     /// cannot be known: every string fails with a clear exception.
     /// </summary>
     internal static class SearchBoxResource

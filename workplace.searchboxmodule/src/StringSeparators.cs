@@ -1,7 +1,7 @@
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added (missing from the first commit): separators used when SQL column lists are joined.
+    /// Separators used when SQL column lists are joined.
     /// </summary>
     internal static class StringSeparators
     {

@@ -1,7 +1,7 @@
 namespace workplace.searchboxmodule
 {
     /// <summary>
-    /// Added (missing from the first commit): error texts of the master/link lookup (format item {0}: repository id).
+    /// Error texts of the master/link lookup (format item {0}: repository id).
     /// </summary>
     internal static class WPSharedStrings
     {

@@ -1,6 +1,6 @@
 namespace workplace.searchboxmodule.NorneniaFTSearchService
 {
-    // Added for the callers in part 014 (SearchManager.FindPropertyValue*).
+    // Used by SearchManager.FindPropertyValue* (Nornenia.Unify.WCF).
     public partial class FTProperty
     {
         /// <summary>Name of the hit property that carries the highlighted text of a fulltext hit.</summary>

@@ -4,9 +4,8 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService
     using System.Collections.Generic;
     using System.Runtime.Serialization;
 
-    // Added: data contract of the fulltext search service (NorneniaFTSearch), written from the
-    // callers in this part and in part 014; the generated proxy file for it is not part of the
-    // first commit.
+    // Data contract of the fulltext search service (NorneniaFTSearch), written from its callers in
+    // this module and in Nornenia.Unify.WCF (SearchManager).
     /// <summary>
     /// One property of an indexed document or a contextor: name, value, its text form and index settings.
     /// </summary>
@@ -41,7 +40,7 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService
         [DataMember]
         public bool ExcludeGlobalSearch { get; set; }
 
-        /// <summary>The property name as part 014 reads it (same value as Name).</summary>
+        /// <summary>The property name as SearchManager (Nornenia.Unify.WCF) reads it (same value as Name).</summary>
         public string name
         {
             get { return this.Name; }

@@ -1,6 +1,6 @@
 namespace workplace.searchboxmodule.NorneniaFTSearchService
 {
-    // Added for the callers in part 014 (NorneniaFTSearchWcf attaches its Faulted handler to the proxy).
+    // NorneniaFTSearchWcf (Nornenia.Unify.WCF) attaches its Faulted handler to the proxy.
     public partial class NorneniaFTSearchClient
     {
         /// <summary>The channel's Faulted event (ClientBase implements ICommunicationObject.Faulted explicitly).</summary>

@@ -24,7 +24,7 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         NORNENIA_SYS_INFO = 100,
         
-        // Appended for the callers in part 014 (SearchManager: file-system and mail-system hits).
+        // File-system and mail-system hits, as SearchManager (Nornenia.Unify.WCF) reads them.
         [System.Runtime.Serialization.EnumMemberAttribute()]
         IDX_FILE_SYSTEM = 16,
         
@@ -45,7 +45,7 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         MustNot = 3,
         
-        // Appended for the callers in part 014 (SearchManager): upper-case names of the same values.
+        // Upper-case names of the same values, used by SearchManager (Nornenia.Unify.WCF).
         MUST = Must,
         SHOULD = Should,
     }
@@ -84,7 +84,7 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         GroupEnd = 101,
         
-        // Appended for the callers in part 014 (SearchManager): other names of the same operators.
+        // Other names of the same operators, used by SearchManager (Nornenia.Unify.WCF).
         EQUAL = Equal,
         SearchOpStart = GroupBegin,
         SearchOpEnd = GroupEnd,
@@ -117,10 +117,10 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService {
         [System.Runtime.Serialization.EnumMemberAttribute()]
         FolderAndCombined = 6,
         
-        // Appended for the callers in part 014 (SearchManager): the service knows no searcher of these
+        // Names used by SearchManager (Nornenia.Unify.WCF): the service knows no searcher of these
         // names, so they stand for the searchers that do the same work. AllWords (the plain search
         // over all words of an item) is the combined body and metadata searcher; Contextor (the
-        // facet value count of ContextorSearch) is the service's default, as 026's own
+        // facet value count of ContextorSearch) is the service's default, as this module's
         // NorneniaFormDataAdapter sends it for ContextorSearch.
         AllWords = Combined,
         Contextor = NotSet,

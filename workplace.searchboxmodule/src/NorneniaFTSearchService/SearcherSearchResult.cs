@@ -4,9 +4,8 @@ namespace workplace.searchboxmodule.NorneniaFTSearchService
     using System.Collections.Generic;
     using System.Runtime.Serialization;
 
-    // Added: data contract of the fulltext search service (NorneniaFTSearch), written from the
-    // callers in this part and in part 014; the generated proxy file for it is not part of the
-    // first commit.
+    // Data contract of the fulltext search service (NorneniaFTSearch), written from its callers in
+    // this module and in Nornenia.Unify.WCF (SearchManager).
     /// <summary>
     /// The hits of one page of a fulltext search and the total number of hits.
     /// </summary>

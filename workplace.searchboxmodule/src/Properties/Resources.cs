@@ -1,8 +1,8 @@
 namespace workplace.searchboxmodule.Properties
 {
     /// <summary>
-    /// Added: the resource strings of the search box module. The first commit reads them under
-    /// numbered names (String1 ... String78) and does not ship the resource file; the texts are
+    /// The resource strings of the search box module. The code reads them under numbered names
+    /// (String1 ... String78) and the resource file is not shipped; the texts are
     /// written from the callers in SearchBoxModule.cs: column and parameter names of the
     /// SEARCHFORM table (as DataAccess.cs names them), the three list queries, the module id
     /// that workplace.server.Manager looks up ("searchbox"), the tree node ids (form-type texts,
