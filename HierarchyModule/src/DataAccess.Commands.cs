@@ -84,16 +84,14 @@ namespace HierarchyModule
         {
             string sql = string.Format(PackedStringTable.ReadString(24369), wpcommon.ConfigurationFileManager.NorneniaDbSchema);
 
-            NorneniaDBCommand cmd = NorneniaDBCommandBuilder.SelectCommand(dbconn, tx, sql, null);
-            return cmd;
+            return NorneniaDBCommandBuilder.SelectCommand(dbconn, tx, sql, null);
         }
 
         public NorneniaDBCommand CmdGetAllResultFormatsFromBck(NorneniaDBConnection dbconn, IDbTransaction tx)
         {
             string sql = string.Format(PackedStringTable.ReadString(24547), wpcommon.ConfigurationFileManager.NorneniaDbSchema);
 
-            NorneniaDBCommand cmd = NorneniaDBCommandBuilder.SelectCommand(dbconn, tx, sql, null);
-            return cmd;
+            return NorneniaDBCommandBuilder.SelectCommand(dbconn, tx, sql, null);
         }
 
         public NorneniaDBCommand CmdExistsHierarchyWithName(NorneniaDBConnection _connection)

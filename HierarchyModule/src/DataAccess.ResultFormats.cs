@@ -200,8 +200,7 @@ namespace HierarchyModule
 																	  resultformat IS NOT NULL", wpcommon.ConfigurationFileManager.NorneniaDbSchema);
             }
 
-            NorneniaDBCommand convertResultFormat = _connection.CreateCommand(tx, cmdText);
-            return convertResultFormat;
+            return _connection.CreateCommand(tx, cmdText);
         }
         #endregion
 

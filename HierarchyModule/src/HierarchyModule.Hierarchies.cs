@@ -62,8 +62,7 @@ namespace HierarchyModule
         {
             // The indexer gives no not-found message. The TryGetValue variants below throw
             // HierarchyNotFoundException instead.
-            Hierarchy hierarchyInfo = hierarchyManager.Hierarchies[hierarchyID];
-            return hierarchyInfo;
+            return hierarchyManager.Hierarchies[hierarchyID];
         }
 
         public Hierarchy GetTenantHierarchyFull(int tenantId, int hierarchyID)

@@ -1273,8 +1273,7 @@ namespace HierarchyModule
                 new NameValue(rep.FirstPrimaryKey.ColumnName, eid.DocID)
             };
             //url contains archive info
-            var uris = GetURIsforObject(rep, pk, eid, throwWhenNotFound);
-            return uris;
+            return GetURIsforObject(rep, pk, eid, throwWhenNotFound);
         }
 
         public ItemURI GetFirstUriForEID(Nornenia.Archive.EID eid)

@@ -545,8 +545,7 @@ namespace HierarchyModule.Settings
                     {
                         if (reader.Read())
                         {
-                            Setting res = SafeAssembly(reader);
-                            return res;
+                            return SafeAssembly(reader);
                         }
                         else
                         {
@@ -576,8 +575,7 @@ namespace HierarchyModule.Settings
                     {
                         if (reader.Read())
                         {
-                            Setting res = SafeAssembly(reader);
-                            return res;
+                            return SafeAssembly(reader);
                         }
                         else
                         {
@@ -620,8 +618,7 @@ namespace HierarchyModule.Settings
                     {
                         if (reader.Read())
                         {
-                            Setting res = SafeAssembly(reader);
-                            return res;
+                            return SafeAssembly(reader);
                         }
                         else
                         {
@@ -672,8 +669,7 @@ namespace HierarchyModule.Settings
                     {
                         if (reader.Read())
                         {
-                            Setting res = SafeAssembly(reader);
-                            return res;
+                            return SafeAssembly(reader);
                         }
                         else
                         {
