@@ -135,7 +135,7 @@ namespace HierarchyModule {
                 {
                     // Any non-null, non-DBNull scalar means a master item exists for the link
                     // table.
-                    cmdCheckLinkTable.ParametersNornenia[PackedStringTable.ReadString(21217)].Value = (object) linkTableName;
+                    cmdCheckLinkTable.ParametersNornenia[PackedStringTable.ReadString(21217)].Value = linkTableName;
                     object obj = cmdCheckLinkTable.ExecuteScalar();
                     if (obj != null && obj != DBNull.Value)
                         return true;
@@ -188,7 +188,7 @@ namespace HierarchyModule {
                     repository = invalidRepositories[repositoryId];
                 }
                 else if (throwIfNotExists)
-                    throw new ArgumentOutOfRangeException(string.Format("Invalid ArchiveUnit Repository ID {0} requested.", (object) repositoryId));
+                    throw new ArgumentOutOfRangeException(string.Format("Invalid ArchiveUnit Repository ID {0} requested.", repositoryId));
             }
             // Archive table names are resolved only for H12, document and desktop repositories.
             // Other types keep whatever names they were loaded with.
@@ -316,11 +316,11 @@ namespace HierarchyModule {
         {
             Hierarchy hierarchy;
             if (!this.hierarchies.TryGetValue(hierarchyID, out hierarchy))
-                throw new HierarchyNotFoundException(string.Format("HierarchyID {0} does not exist.", (object) hierarchyID, (object) tenantId));
+                throw new HierarchyNotFoundException(string.Format("HierarchyID {0} does not exist.", hierarchyID, tenantId));
             // Tenant 0 on either side matches any hierarchy. Otherwise the tenants must be equal,
             // and a mismatch is reported the same way as an unknown hierarchy.
             if (tenantId != 0 && hierarchy.TenantId != 0 && tenantId != hierarchy.TenantId)
-                throw new HierarchyNotFoundException(string.Format("HierarchyID {0} for Tenant {1} does not exist.", (object) hierarchyID, (object) tenantId));
+                throw new HierarchyNotFoundException(string.Format("HierarchyID {0} for Tenant {1} does not exist.", hierarchyID, tenantId));
             return hierarchy.GetHierarchyInfo();
         }
 
@@ -502,7 +502,7 @@ namespace HierarchyModule {
                 return this.GetRepositoriesByType(RepositoryObjectType.Desktop, true, false)[0];
             HierarchyLevel nextDocumentLevel = this.GetNextDocumentLevel(uri);
             if (nextDocumentLevel == null)
-                throw new ArgumentException(string.Format("No document data in URI \"{0}\".", (object) uri.ShortUrl));
+                throw new ArgumentException(string.Format("No document data in URI \"{0}\".", uri.ShortUrl));
             if (eid != null)
             {
                 short archiveID = nextDocumentLevel.Repository.archiveID;
@@ -518,7 +518,7 @@ namespace HierarchyModule {
         public HierarchyLevel GetNextDocumentLevel(ItemURI itemUri)
         {
             Hierarchy hierarchy = this.Hierarchies[itemUri.HierarchyID];
-            HierarchyManager._Log.DebugFormat("Get {0} Hierarchy", (object) hierarchy.HierarchyName);
+            HierarchyManager._Log.DebugFormat("Get {0} Hierarchy", hierarchy.HierarchyName);
             HierarchyLevel hierarchyLevel;
             // Level ID 0 addresses the root level.
             if (itemUri.LevelID == 0)
