@@ -119,16 +119,14 @@ namespace workplace.searchboxmodule
             // _norneniaUser.Id must have a value. Reading Value on an empty nullable throws
             // InvalidOperationException before any service call is made.
             var suggestionResult = NorneniaFTSearchClient.SearchAsYouType(keyword, null, _norneniaUser.Id.Value, options);
-            var result = GetSearcherSearchSuggestionResultDataTable(suggestionResult);
-            return result;
+            return GetSearcherSearchSuggestionResultDataTable(suggestionResult);
         }
 
         public DataTable GetFullTextDYM(string keyword)
         {
             var options = GetSearchOptions(-1);
             var dymResult = NorneniaFTSearchClient.DidYouMeanSearch(keyword, _norneniaUser.Id.Value, options);
-            var result = GetSearcherSearchSuggestionResultDataTable(dymResult);
-            return result;
+            return GetSearcherSearchSuggestionResultDataTable(dymResult);
         }
 
         public DataTable GetFullTextContextor(string keyword, string[] propertyNames, int limit)
@@ -139,8 +137,7 @@ namespace workplace.searchboxmodule
             // filtering itself while its own values are ranked. The final flag is true for any
             // limit other than -1.
             var contextualResult = NorneniaFTSearchClient.ContextorSearch(keyword, GetSearchParams(contextorTerms), contextorTerms, _norneniaUser.Id.Value, options, limit != -1);
-            var result = GetSearcherContextorResultDataTable(contextualResult, propertyNames, limit);
-            return result;
+            return GetSearcherContextorResultDataTable(contextualResult, propertyNames, limit);
         }
 
         public DataTable GetFullTextOntology(string keyword)
@@ -150,8 +147,7 @@ namespace workplace.searchboxmodule
             // Ordering by score and then reversing puts the highest score first. Items with equal
             // scores come out in the opposite order to how they arrived.
             var ontologyResultArray = ontologyResult.OrderBy(s => s.Score).Reverse().ToArray();
-            var result = GetSearcherSearchSuggestionResultDataTable(ontologyResultArray);
-            return result;
+            return GetSearcherSearchSuggestionResultDataTable(ontologyResultArray);
         }
 
         private List<SearchParam> GetSearchParams(IEnumerable<string> excludeFieldNames = null)

@@ -16,8 +16,7 @@ namespace workplace.searchboxmodule
 		#region Private Methods
 		private string GetBaseSQLFilter()
 		{
-			string sqlFilter = SearchBoxResource.SearchFilterDBID + SearchBoxResource.SearchFilterSchemaType + SearchBoxResource.SearchFilterRepType + SearchBoxResource.SearchFilterAction;
-			return sqlFilter;
+			return SearchBoxResource.SearchFilterDBID + SearchBoxResource.SearchFilterSchemaType + SearchBoxResource.SearchFilterRepType + SearchBoxResource.SearchFilterAction;
 		}
 
 		private string GetDBIDInString(StringCollection db)
