@@ -1,14 +1,14 @@
 namespace Messages
 {
     /// <summary>
-    /// Fixed names the Unify service looks up by (part 014 UnifyWcf.29.cs GlobalSite_Create, helper unify4).
+    /// Fixed names the Unify service looks up by (UnifyWcf.GlobalSite_Create).
     /// </summary>
     public static partial class Constants
     {
         /// <summary>WebDAV name of the archive site, below which global sites are created.</summary>
         public const string ARCHIVE = "Archive";
 
-        /// <summary>Name of the group every user belongs to (as 001 SecurityManager looks it up).</summary>
+        /// <summary>Name of the group every user belongs to (as SecurityManager looks it up).</summary>
         public const string EVERYONE = "Everyone";
     }
 }

@@ -4,7 +4,7 @@ namespace Nornenia.API
     {
         /// <summary>
         /// The user the action is for (0: every user of the tenant); the WCF service logs it
-        /// (part 022, ActionCreate/ActionUpdate).
+        /// (NorneniaWCF.ActionCreate/ActionUpdate).
         /// </summary>
         public int UserId { get; set; }
     }

@@ -24,7 +24,7 @@ namespace Nornenia.DB
         PrecisionScale = Len2,
         PRECISION_SCALE = Len2,
 
-        // A precision without a scale (int = 10, bigint = 19 on SQL Server): parts 022 and 028 switch over
+        // A precision without a scale (int = 10, bigint = 19 on SQL Server): NorneniaWCF and the user module switch over
         // Precision and PrecisionScale as two kinds, so it has a value of its own. The size lies in Len1.
         Precision = 3,
         PRECISION = Precision,

@@ -2,7 +2,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// Value of the setting CleanupKeepVersions (IP_SETTINGS, parsed by name, case ignored): which versions
-    /// of a document the version clean-up job (013 VersionCleanUpJob) keeps besides the first one. The count
+    /// of a document the version clean-up job (VersionCleanUpJob) keeps besides the first one. The count
     /// comes from the setting CleanupKeepVersionsFolder.
     /// </summary>
     public enum CleanupKeepVersionType

@@ -4,7 +4,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// What a client search runs in (SearchURI.SearchContext): a site, a hierarchy, a folder or
-    /// element, a document list, a category facet or a schema search. Used by 014's SearchManager.
+    /// element, a document list, a category facet or a schema search. Used by the Unify service's SearchManager.
     /// </summary>
     [DataContract]
     public enum DefinedSearchContext

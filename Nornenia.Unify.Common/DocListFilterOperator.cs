@@ -3,8 +3,7 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// Operator of a document-list filter (DocListFilter.Operator), mapped by UnifyWcf.BuildSearchParams
-    /// (014 Nornenia.Unify.WCF.2.cs) to search operators.
+    /// Operator of a document-list filter (DocListFilter.Operator), mapped by UnifyWcf.BuildSearchParams to search operators.
     /// </summary>
     [DataContract]
     public enum DocListFilterOperator

@@ -1,6 +1,6 @@
 namespace Nornenia.Unify.Common
 {
-    /// <summary>Null-safe look-ups of a format's field settings (014 DocTemplates Service: the document name's maximum length).</summary>
+    /// <summary>Null-safe look-ups of a format's field settings (DocTemplates Service: the document name's maximum length).</summary>
     public static partial class ElementFormatExtensions
     {
         /// <summary>The format's settings of <paramref name="field"/>; null when there is no format or it does not show the field.</summary>

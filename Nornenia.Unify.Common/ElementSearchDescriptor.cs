@@ -1,7 +1,7 @@
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// Index names of the search descriptor (search form) an element was filed with (part 014's
+    /// Index names of the search descriptor (search form) an element was filed with (the Unify service's
     /// SearchManager.CategoryResolver: which forms are used by the folders of a search context).
     /// </summary>
     public static partial class ElementSearchDescriptor

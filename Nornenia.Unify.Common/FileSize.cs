@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// Size band of a FileSize search attribute. 014's SearchManager turns it into a size range:
+    /// Size band of a FileSize search attribute. The Unify service's SearchManager turns it into a size range:
     /// Empty 0, Tiny up to 10 KB, Small 10-100 KB, Medium 100 KB-1 MB, Large 1-16 MB, Huge 16-128 MB,
     /// Gigantic above 128 MB (the name says 128k; the range used is 128 MB).
     /// </summary>

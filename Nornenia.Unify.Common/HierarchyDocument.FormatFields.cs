@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for part 014 (UnifyWCF.33.cs reads a document's columns by the names of its format).
+    // UnifyWcf reads a document's columns by the names of its format.
     public partial class HierarchyDocument
     {
         /// <summary>

@@ -5,8 +5,8 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// What elements (folders) and documents of the hierarchy have in common: name, WebDAV name, item
-    /// URI, creator, last modifier, deleted flag (part 014 UnifyWcf.15.cs/svc.cs read WebDavName of a
-    /// document as HierarchyItem; 008 reads CreatorId; helper unify6). Base of <see cref="HierarchyElement"/>
+    /// URI, creator, last modifier, deleted flag (UnifyWcf reads WebDavName of a
+    /// document as HierarchyItem; the web API reads CreatorId). Base of <see cref="HierarchyElement"/>
     /// and <see cref="HierarchyDocument"/>; the members moved here from those two classes.
     /// </summary>
     [Serializable]

@@ -1,7 +1,6 @@
 namespace Nornenia.Unify.Common
 {
-    // Added for the callers in part 014 (UnifyWcf.38.cs matches tree items by link.ID; UnifyWcf.asmx.cs skips deleted
-    // links; helper unify4).
+    // UnifyWcf matches tree items by link.ID and skips deleted links.
     public partial class ItemLink
     {
         /// <summary>The link's id under its other spelling.</summary>

@@ -2,7 +2,7 @@ using Nornenia.Archive.API;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for part 022 (NorneniaWCF.8.cs ItemLink_GetSourceItemUris/GetTargetItemUris): the kind of
+    // NorneniaWCF.ItemLink_GetSourceItemUris/GetTargetItemUris: the kind of
     // item at each end of the link; a side with an EID is a document, otherwise a folder.
     public partial class ItemLink
     {

@@ -1,6 +1,6 @@
 namespace Nornenia.Unify.Common
 {
-    // Added for 022 (NorneniaWCF.15.cs GetTreeChain): which links of an owner/children chain are real children.
+    // NorneniaWCF.GetTreeChain: which links of an owner/children chain are real children.
     public partial class ItemLink
     {
         /// <summary>0 for a real child of the chain; otherwise the link (shortcut) kind that points to it.</summary>

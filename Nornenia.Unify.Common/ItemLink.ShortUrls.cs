@@ -1,6 +1,5 @@
 namespace Nornenia.Unify.Common
 {
-    // Added for part 014 (UnifyWcf.22.cs, UnifyWCF.2.asmx.cs, UnifyWCF.35.cs).
     public partial class ItemLink
     {
         /// <summary>The kind of link (same as <see cref="LinkType"/>).</summary>

@@ -2,7 +2,7 @@ namespace Nornenia.Unify.Common
 {
     public partial class ItemLink
     {
-        /// <summary>Same as SourceItemUri (the spelling of part 022's name checks).</summary>
+        /// <summary>Same as SourceItemUri (the spelling of NorneniaWCF's name checks).</summary>
         public string SourceItemURI
         {
             get { return SourceItemUri; }

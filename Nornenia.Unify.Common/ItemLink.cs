@@ -43,7 +43,7 @@ namespace Nornenia.Unify.Common
 
         /// <summary>
         /// The linked item: its item uri with the document EID (<see cref="ItemLinkEnd.ShortUrl"/>); reads as that text
-        /// (part 014 uses link.Source.ShortUrl, part 008 the text). Setting it sets <see cref="SourceItemUri"/> and
+        /// (UnifyWcf uses link.Source.ShortUrl, the web API the text). Setting it sets <see cref="SourceItemUri"/> and
         /// <see cref="SourceEid"/>.
         /// </summary>
         public ItemLinkEnd Source
@@ -58,8 +58,8 @@ namespace Nornenia.Unify.Common
 
         /// <summary>
         /// The item that shows the link: reads as the text of <see cref="TargetItemUri"/> (as before), with the kind of
-        /// the target item (a document when the link carries a <see cref="TargetEid"/>, a folder otherwise; part 014
-        /// UnifyWCF.33.cs reads link.Target.ItemType). Setting it sets <see cref="TargetItemUri"/>.
+        /// the target item (a document when the link carries a <see cref="TargetEid"/>, a folder otherwise;
+        /// UnifyWcf reads link.Target.ItemType). Setting it sets <see cref="TargetItemUri"/>.
         /// </summary>
         public ItemLinkEnd Target
         {

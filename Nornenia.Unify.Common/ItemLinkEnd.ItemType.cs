@@ -1,6 +1,6 @@
 namespace Nornenia.Unify.Common
 {
-    // Added for part 014 (UnifyWCF.33.cs: links whose target is a file or an attachment are skipped; helper s3wcf).
+    // UnifyWcf skips links whose target is a file or an attachment.
     public sealed partial class ItemLinkEnd
     {
         private Search.ItemType? itemType;

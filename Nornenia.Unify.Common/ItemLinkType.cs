@@ -29,7 +29,7 @@ namespace Nornenia.Unify.Common
         User = 18,
         DIUnify = 19,
         WobuDocument = 20,
-        // Appended for the callers in part 022 (NorneniaWCF): the first link type, CLASSIC.
+        // The first link type, CLASSIC, as NorneniaWCF names it.
         Type1 = CLASSIC
     }
 }

@@ -4,8 +4,8 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// The rights of one user or group on an item, as flags (part 014 UnifyWcf.30.cs
-    /// SecurityGetRights/SecuritySetRights; 008 ItemRightDTO, RightsController; helper unify6).
+    /// The rights of one user or group on an item, as flags (UnifyWcf
+    /// SecurityGetRights/SecuritySetRights; the web API's ItemRightDTO, RightsController).
     /// </summary>
     [Serializable]
     [DataContract]

@@ -4,9 +4,9 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// A recipient of a notification message given by user or group id (part 014 UnifyWcf.15.cs,
-    /// UnifyWcf.svc.cs; 008 FolderTemplateDTO; helper unify6). Equal when id, type and message
-    /// recipient type are equal, so a HashSet of them drops duplicate ids (UnifyWcf.svc.cs BuildNotifications).
+    /// A recipient of a notification message given by user or group id (UnifyWcf notifications
+    /// and shares; the web API's FolderTemplateDTO). Equal when id, type and message
+    /// recipient type are equal, so a HashSet of them drops duplicate ids (UnifyWcf BuildNotifications).
     /// </summary>
     [Serializable]
     [DataContract]
@@ -32,7 +32,7 @@ namespace Nornenia.Unify.Common
         [DataMember] public int Id { get; set; }
         [DataMember] public RecipientType Type { get; set; }
         [DataMember] public MessageRecipientType MessageType { get; set; }
-        /// <summary>Mail address of the recipient when known (UnifyWcf.svc.cs drops SkipNotificationSenderEmails by it).</summary>
+        /// <summary>Mail address of the recipient when known (UnifyWcf drops SkipNotificationSenderEmails by it).</summary>
         [DataMember] public string Email { get; set; }
 
         public bool Equals(MessageRecipientById other)

@@ -4,7 +4,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// How a recipient gets a notification mail: as an addressee, in copy or in blind copy
-    /// (part 014 UnifyWcf.svc.cs: new MessageRecipientById(id, MessageRecipientType.To); helper unify4).
+    /// (UnifyWcf: new MessageRecipientById(id, MessageRecipientType.To)).
     /// </summary>
     [DataContract]
     public enum MessageRecipientType

@@ -6,9 +6,9 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// A notification mail to users and groups given by id (part 014 UnifyWcf.15.cs
-    /// CreateNotificationMessageRecipientsById / reminders, UnifyWcf.svc.cs share notifications;
-    /// helper unify6). Sent through INorneniaWCF.NotificationSendEmailsByIdAsHtml with source <see cref="All"/>.
+    /// A notification mail to users and groups given by id (UnifyWcf
+    /// CreateNotificationMessageRecipientsById / reminders, UnifyWcf share notifications).
+    /// Sent through INorneniaWCF.NotificationSendEmailsByIdAsHtml with source <see cref="All"/>.
     /// </summary>
     [Serializable]
     [DataContract]

@@ -2,7 +2,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// Placeholders in the title and body of a notification message that the Unify service replaces before sending
-    /// (UnifyWcf.15.cs reminders). Written like the mail sender's own placeholders (%RECIPIENT%).
+    /// (UnifyWcf reminders). Written like the mail sender's own placeholders (%RECIPIENT%).
     /// </summary>
     public static partial class NotificationMessageTokens
     {

@@ -3,8 +3,8 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// Whether a notification recipient id is a user or a group (part 014 UnifyWcf.15.cs maps it onto
-    /// Ixvavik.Notification.RecipientType; 008 FolderTemplateDTO; helper unify6).
+    /// Whether a notification recipient id is a user or a group (UnifyWcf maps it onto
+    /// Ixvavik.Notification.RecipientType; the web API's FolderTemplateDTO).
     /// </summary>
     [DataContract]
     public enum RecipientType

@@ -4,7 +4,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// A date range relative to today, the value of a search attribute of ValueType RelativeDate
-    /// (014 SearchManager resolves it to a from/to pair with Extensions.ResolveRelativeDate). Weeks
+    /// (SearchManager resolves it to a from/to pair with Extensions.ResolveRelativeDate). Weeks
     /// start on Monday; "Last" ranges are the previous whole period, "Past" ranges end today.
     /// </summary>
     [DataContract]

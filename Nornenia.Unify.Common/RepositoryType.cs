@@ -14,7 +14,7 @@ namespace Nornenia.Unify.Common
         [EnumMember] Folder = 1,
         [EnumMember] Document = 3,
         [EnumMember] File = 10,
-        // Appended for the callers in part 022 (NorneniaWCF): lookup repositories (own number).
+        // Lookup repositories of NorneniaWCF (own number).
         [EnumMember] Lookup = 9
     }
 }

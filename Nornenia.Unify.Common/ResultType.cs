@@ -4,7 +4,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// Value of a Result search attribute (radio choice, SearchAttributeType.Result): records
-    /// (documents) or messages (elements). 014's SearchManager turns it into a document or element filter.
+    /// (documents) or messages (elements). The Unify service's SearchManager turns it into a document or element filter.
     /// </summary>
     [DataContract]
     public enum ResultType

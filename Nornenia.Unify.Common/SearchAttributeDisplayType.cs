@@ -3,8 +3,8 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// How the client shows the value of a search attribute (SearchAttribute's display type; part 014
-    /// UnifyWcf.42.cs builds a Date attribute for the modified-date filter of a feed; helper unify4).
+    /// How the client shows the value of a search attribute (SearchAttribute's display type; UnifyWcf
+    /// builds a Date attribute for the modified-date filter of a feed).
     /// </summary>
     [DataContract]
     public enum SearchAttributeDisplayType

@@ -4,7 +4,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// Operator of a client search attribute (SearchAttribute.Operator): greater than its value, or
-    /// the field is missing. Used by 014's SearchManager and UnifyWcf.42.
+    /// the field is missing. Used by SearchManager and the UnifyWcf feed.
     /// </summary>
     [DataContract]
     public enum SearchAttributeOperator

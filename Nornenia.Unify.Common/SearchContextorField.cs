@@ -4,7 +4,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// A contextor (facet) field, and as SearchURI.ContextorFilter the facet value the user clicked:
-    /// the index field name, its common (category) name and the clicked term. 014's contextor search
+    /// the index field name, its common (category) name and the clicked term. The Unify service's contextor search
     /// uses FieldName when FieldCommonName is empty.
     /// </summary>
     [DataContract]

@@ -4,7 +4,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// The control a search-form field is shown with; a search attribute that does not come from a search form has
-    /// none (part 014 UnifyWcf.42.cs passes (SearchFormFieldDisplayTypeEnum?)null; helper unify4).
+    /// none (UnifyWcf passes (SearchFormFieldDisplayTypeEnum?)null).
     /// </summary>
     [DataContract]
     public enum SearchFormFieldDisplayTypeEnum

@@ -4,7 +4,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// Comparison of a search parameter (SearchParameter.SearchOp): an exact match, or a range whose
-    /// low and high values are both given. Used by 014's SearchManager.
+    /// low and high values are both given. Used by the Unify service's SearchManager.
     /// </summary>
     [DataContract]
     public enum SearchOperatorType

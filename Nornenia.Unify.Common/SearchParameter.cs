@@ -5,7 +5,7 @@ using Nornenia.Unify.Common.Search;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// One criterion of a client fulltext search (part 014's SearchManager and IUnifyWcf). It names its
+    /// One criterion of a client fulltext search (the Unify service's SearchManager and IUnifyWcf). It names its
     /// field in one of four ways: a document field (expanded to the site columns), an element field
     /// (expanded to the folder levels), a mail field, or a plain index field name (expanded to the levels
     /// when UseLevelLookup is set). A parameter with no field and SearchOp SearchOpStart/SearchOpEnd

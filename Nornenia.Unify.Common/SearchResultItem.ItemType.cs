@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for part 014 (UnifyWcf.9.cs GetDocumentsBySearchUri filters the hits to documents).
+    // UnifyWcf.GetDocumentsBySearchUri filters the hits to documents.
     public partial class SearchResultItem
     {
         private Search.ItemType? m_itemType;

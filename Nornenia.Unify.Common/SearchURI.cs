@@ -5,7 +5,7 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// A client search as part 014 runs it: the search term (and the word at the caret for
+    /// A client search as the Unify service runs it: the search term (and the word at the caret for
     /// search-as-you-type), the context it runs in (site, element, document, category ...), the selected
     /// element and site type of that context, the criteria (attributes), a clicked contextor value and
     /// the sort.

@@ -1,6 +1,6 @@
 namespace Nornenia.Unify.Common
 {
-    // Added for part 014 (UnifyWCF.32.cs, .36.cs: saved and favourite searches are stored as JSON).
+    // Saved and favourite searches are stored as JSON.
     public static partial class SerializationHelper
     {
         /// <summary>A search query from its JSON text (as <see cref="ToJSON{T}"/> writes it); null for empty text.</summary>

@@ -2,7 +2,6 @@ using System.Runtime.Serialization;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for part 014 (UnifyWcf.10.cs; helper s3wcf).
     public partial class ServerSettings
     {
         /// <summary>

@@ -7,8 +7,8 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// The Unify server's own settings, stored inside <see cref="UnifyUserData"/> as public user data
-    /// (part 014 UnifyWcf.13/.15/.29/.svc.cs, SearchManager, NorneniaWCF.ServerSettings; 008
-    /// PampamWebServiceCallbacks; helper unify6): the language of the notification templates ("DE" picks
+    /// (UnifyWcf, SearchManager, NorneniaWCF.ServerSettings; the web API's
+    /// PampamWebServiceCallbacks): the language of the notification templates ("DE" picks
     /// the German ones), the senders and templates of reminder and share mails, the mail addresses
     /// that get no share notification, and the archive options of the global sites.
     /// </summary>

@@ -5,7 +5,7 @@ namespace Nornenia.Unify.Common
     /// <summary>
     /// Marks a <see cref="SettingsName"/> member with how a change of that setting is handled:
     /// with <see cref="TriggerFulltext"/> a saved or deleted value queues a fulltext request for the
-    /// item, site or element format the setting belongs to (014 UnifyWcf.UpdateFulltextIndex).
+    /// item, site or element format the setting belongs to (UnifyWcf.UpdateFulltextIndex).
     /// </summary>
     [AttributeUsage(AttributeTargets.Field, AllowMultiple = false)]
     public partial class SettingInfoAttribute : Attribute

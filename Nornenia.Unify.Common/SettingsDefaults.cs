@@ -6,7 +6,7 @@ using System.Linq;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// Installation defaults of settings that have no stored value at any level (014 SettingsProvider
+    /// Installation defaults of settings that have no stored value at any level (SettingsProvider
     /// falls back to them). They come from the application configuration: an appSettings key
     /// "SettingsDefaults:&lt;SettingsName&gt;" gives the default value of that setting, as a tenant level
     /// row. <see cref="Settings"/> is null when the configuration names no defaults.

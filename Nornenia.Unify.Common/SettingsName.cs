@@ -9,7 +9,7 @@ namespace Nornenia.Unify.Common
         PublishModeDocumentVisible,
         FullTextUser,
         FullTextPassword,
-        // Settings the version clean-up job (013 VersionCleanUpJob) reads: the kind of versions kept
+        // Settings the version clean-up job (VersionCleanUpJob) reads: the kind of versions kept
         // (CleanupKeepVersionType) and how many, and the fulltext index it searches.
         CleanupKeepVersions,
         CleanupKeepVersionsFolder,
@@ -17,7 +17,7 @@ namespace Nornenia.Unify.Common
         SearchLuceneVersion,
         FullTextIndexSendCredsAs,
         SearchIndexMapping,
-        // Appended for the callers in part 014 (UnifyWcf): workflow (Axonivy) endpoints and report menu,
+        // Read by UnifyWcf: workflow (Axonivy) endpoints and report menu,
         // the default search folder of the WCF search, WebDAV root, and the configured search scopes.
         AxonivyEnterpriseWorkflowEngineUrl,
         Axonivy_B2B_Engine_SOAP_Endpoint,
@@ -31,12 +31,12 @@ namespace Nornenia.Unify.Common
         installation_search_scopes_document_archive,
         user_installation_search_scopes,
         user_installation_search_scopes_document_archive,
-        // Appended for the callers in part 014 (SearchManager; helper unify2)
+        // Read by SearchManager.
         CategoriesFulltext,
         ConstFacetMax,
         CONTEXTOR_MAXIMUM_DISPLAYED_VALUES,
-        // Appended for the callers in part 014 (UnifyWcf.43.cs fulltext searcher and index settings, UnifyWcf.asmx.cs
-        // Axonivy task list; helper unify4)
+        // Read by UnifyWcf: fulltext searcher and index settings,
+        // Axonivy task list.
         FullTextEnabled,
         FullTextHost,
         FullTextIndexName,

@@ -1,6 +1,6 @@
 namespace Nornenia.Unify.Common
 {
-    // Added for the callers in part 014 (Nornenia.Unify.WCF.2.cs BuildSearchParams, helper unify2).
+    // Read by UnifyWcf.BuildSearchParams.
     public partial class SiteItem
     {
         /// <summary>

@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for part 014 (UnifyWcf.18.cs CheckMySite, GetAdministrableItemUris; helper s3wcf): the kind and
+    // UnifyWcf.CheckMySite, GetAdministrableItemUris: the kind and
     // role of a site item. Unless set, both follow the site type: personal sites (PersonalSite = the MySite
     // area, Personal = the personal upload area) are personal items, every other site is a site.
     public partial class SiteItem

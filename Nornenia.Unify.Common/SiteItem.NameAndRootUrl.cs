@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for part 022 (NorneniaWCF.14.cs AllSiteItems): a site as the client lists it, with its
+    // A site as NorneniaWCF.AllSiteItems lists it for the client, with its
     // name and the short root URL of its hierarchy.
     public partial class SiteItem
     {

@@ -3,7 +3,6 @@ using System.Runtime.Serialization;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for the callers in part 014 (UnifyWcf.28/29/39, svc.cs, archiveServices-API_.cs; helper unify4).
     public partial class SiteItem
     {
         /// <summary>Id of the site item as shares name their location (HierarchyItemShareInfo.SiteItemLocation): the hierarchy id.</summary>
@@ -36,7 +35,7 @@ namespace Nornenia.Unify.Common
 
         private bool? secure;
 
-        /// <summary>A secured site (its items are counted and listed apart, UnifyWcf.38.cs); by default the mail box site.</summary>
+        /// <summary>A secured site (its items are counted and listed apart by UnifyWcf); by default the mail box site.</summary>
         [DataMember]
         public bool Secure
         {
@@ -49,7 +48,7 @@ namespace Nornenia.Unify.Common
 
         private Dictionary<string, string> properties;
 
-        /// <summary>Named properties of the site; BasePath defaults to the site's root URL (UnifyWcf.34.cs matches items by it).</summary>
+        /// <summary>Named properties of the site; BasePath defaults to the site's root URL (UnifyWcf matches items by it).</summary>
         [DataMember]
         public Dictionary<string, string> Properties
         {

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for part 014 (UnifyWcf): a site as the Unify service lists it. A site item stands for the
+    // A site as the Unify service lists it. A site item stands for the
     // root of its hierarchy: its item uri is the short root url, its WebDAV name is the site's name.
     public partial class SiteItem
     {

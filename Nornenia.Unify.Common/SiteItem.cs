@@ -5,7 +5,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// One site the client knows of: the hierarchy that holds it and its kind. The ACL module's
-    /// ownership check (part 001, PermissionManagerDataAccess.IsUserOwnerOfSite) looks the site type
+    /// ownership check (PermissionManagerDataAccess.IsUserOwnerOfSite) looks the site type
     /// of a URI's hierarchy up in a list of these. Other members go into partial files.
     /// </summary>
     [Serializable]

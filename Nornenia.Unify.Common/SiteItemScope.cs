@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// The role of a personal site item (SiteItem.Scope; part 014 names the values as Nornenia.API.Scope.MySite /
+    /// The role of a personal site item (SiteItem.Scope; UnifyWcf names the values as Nornenia.API.Scope.MySite /
     /// .Upload): the user's MySite area or the area personal folders are created in. None (0) for plain sites.
     /// </summary>
     [DataContract]

@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// What a site item stands for: a shared site or a user's personal area (SiteItem.ItemType; part 014
+    /// What a site item stands for: a shared site or a user's personal area (SiteItem.ItemType; UnifyWcf
     /// names the values as Nornenia.API.ItemType.Site / .Personal). None (0) is unset.
     /// </summary>
     [DataContract]

@@ -3,7 +3,7 @@ namespace Nornenia.Unify.Common
     public static partial class SystemLocalization
     {
         /// <summary>
-        /// Texts of the calendar feed (008: reminders and hierarchy calendar events, area "WPUnify").
+        /// Texts of the calendar feed (the web API's reminders and hierarchy calendar events, area "WPUnify").
         /// </summary>
         public enum DefaultCalendarTemplates
         {

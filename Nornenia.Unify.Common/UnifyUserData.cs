@@ -7,8 +7,8 @@ namespace Nornenia.Unify.Common
     /// <summary>
     /// The Unify settings kept as user data of the Nornenia user module under the key
     /// typeof(UnifyUserData).FullName: the server settings (public data) and a user's client settings
-    /// (part 014 UnifyWcf.13.cs Set/GetServerSettings, UnifyWcf.29.cs, ServerContext; 008
-    /// PampamWebServiceCallbacks; helper unify6). Stored as DataContract XML bytes.
+    /// (UnifyWcf Set/GetServerSettings, ServerContext; the web API's
+    /// PampamWebServiceCallbacks). Stored as DataContract XML bytes.
     /// </summary>
     [Serializable]
     [DataContract]

@@ -2,7 +2,7 @@ using System;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for the callers in part 014 (UnifyWcf.27.cs ItemNotes_Read orders notes and replies by it; helper unify4).
+    // UnifyWcf.ItemNotes_Read orders notes and replies by it.
     public partial class UserNote
     {
         /// <summary>When the note was last touched: its modification time, or its posting time if that is later.</summary>

@@ -2,7 +2,7 @@ using System;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for the callers in part 014 (DataAccess.GetFormatIdByFolderId): a low-level failure
+    // DataAccess.GetFormatIdByFolderId: a low-level failure
     // with the exception that caused it and the name of the failing operation.
     public partial class inPointException
     {

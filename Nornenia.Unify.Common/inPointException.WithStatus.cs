@@ -2,7 +2,7 @@ using System;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for part 022 (NorneniaWCF.8.cs ParseNorneniaItemUri): the failure wraps the exception that
+    // NorneniaWCF.ParseNorneniaItemUri: the failure wraps the exception that
     // caused it; the detail is that exception's message.
     public partial class inPointException
     {

@@ -98,7 +98,7 @@ namespace Nornenia.Unify.Common
         e_Generic = 88,
         e_InvalidParameter = 89,
         e_Unauthorized = 90,
-        // Appended for the callers in part 014 (UnifyWcf.22.cs, which names this enum cyroRelStatus).
+        // Used by UnifyWcf, which names this enum cyroRelStatus.
         Unify_ItemURI_Conflicting = 91,
         Hierarchy_URLConflict = 92,
         Internal_Error = InternalError,

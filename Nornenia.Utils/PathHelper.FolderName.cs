@@ -1,6 +1,6 @@
 namespace Nornenia.Utils
 {
-    // Added for part 014 (UnifyWcf.18.cs: the name of a user's personal folder).
+    // UnifyWcf names a user's personal folder with it.
     public static partial class PathHelper
     {
         /// <summary>

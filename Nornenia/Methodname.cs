@@ -8,7 +8,7 @@ namespace Nornenia
     /// <summary>
     /// Builds the log format of a method call, "[prefix]Type.Method(p1={0}, p2={1}, ...)", for
     /// <c>log.DebugFormat(Methodname.Create(prefix, typeName), arg1, arg2, ...)</c>: the method is the caller
-    /// and its parameters give the placeholders. Written from the callers in part 003 (docdeskmodule).
+    /// and its parameters give the placeholders. Written from the callers in the doc desk module.
     /// </summary>
     public static partial class Methodname
     {

@@ -1,6 +1,6 @@
 namespace inPoint.Common
 {
-    // Added for the callers in part 014 (UnifyWcf.17.cs; helper unify3): cache-key prefixes of the user and
+    // UnifyWcf: cache-key prefixes of the user and
     // group look-ups, followed by the id.
     public static partial class Constants
     {

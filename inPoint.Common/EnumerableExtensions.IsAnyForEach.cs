@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace inPoint.Common
 {
-    /// <summary>Sequence helpers that part 008 calls (PampamWebServiceCallbacks, DocsController).</summary>
+    /// <summary>Sequence helpers that PampamWebServiceCallbacks and DocsController call.</summary>
     public static partial class EnumerableExtensions
     {
         /// <summary>True when the sequence is not null and holds at least one element.</summary>

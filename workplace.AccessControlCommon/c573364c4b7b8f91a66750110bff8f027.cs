@@ -3,7 +3,7 @@ using System;
 namespace workplace.AccessControlCommon
 {
     /// <summary>
-    /// Column names of the object/class lookup that part 001 (DataAccess.5.cs) reads under generated names.
+    /// Column names of the object/class lookup that the access control module's DataAccess reads under generated names.
     /// Their values are hidden and not part of the project: every member fails with a clear exception.
     /// </summary>
     public static partial class c573364c4b7b8f91a66750110bff8f027

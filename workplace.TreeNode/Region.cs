@@ -2,7 +2,7 @@ namespace workplace
 {
     /// <summary>
     /// Descids of the fixed regions of a user's navigation tree. URE_CASK is the user's root node
-    /// (002 Manager.usertree), under which the module root nodes hang.
+    /// (Manager.usertree), under which the module root nodes hang.
     /// </summary>
     public static partial class Region
     {

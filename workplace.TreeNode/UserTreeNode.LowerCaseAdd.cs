@@ -2,7 +2,7 @@ namespace workplace
 {
     public partial class UserTreeNode
     {
-        /// <summary>Lower-case spelling used by the workplace server (002 Manager.usertree); same as <see cref="Add"/>.</summary>
+        /// <summary>Lower-case spelling used by the workplace server (Manager.usertree); same as <see cref="Add"/>.</summary>
         public UserTreeNode add(UserTreeNode kid)
         {
             return Add(kid);

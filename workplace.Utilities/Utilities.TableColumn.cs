@@ -7,8 +7,8 @@ namespace workplace
     public static partial class Utilities
     {
         /// <summary>
-        /// Added for part 027 (Searcher.14.cs, cached per table and column): whether the table (optionally
-        /// qualified by its owner) has the column, asked of the configured Nornenia database.
+        /// Whether the table (optionally
+        /// qualified by its owner) has the column, asked of the configured Nornenia database (Searcher caches it per table and column).
         /// </summary>
         public static bool CheckTableColumn(string tableName, string columnName)
         {

@@ -12,7 +12,7 @@ namespace workplace.groupmodule.server
     /// Group module of the workplace server: decides which module leaves ("searchbox", "resultbox",
     /// "HierarchyTree", "repository", "docdesktree", "wf_registration", ...) a user gets in the
     /// tree and as tabs. The leaves are granted to groups in NORNENIA_GROUPMODULEREF (GROUP_ID,
-    /// MODULE_NAME; written by the user module's group import, 028) and a user has the leaves of the
+    /// MODULE_NAME; written by the user module's group import) and a user has the leaves of the
     /// groups he is a member of (NORNENIA_USERGROUPREF). Database, schema and connection come from
     /// the workplace manager that creates it.
     /// </summary>

@@ -2,7 +2,7 @@ namespace wpcommon
 {
     /// <summary>
     /// Groups of message type constants of the workplace server, one nested class per area.
-    /// SearchBoxModule.7.cs (026) imports every group with <c>using static</c>; no caller reads a
+    /// SearchBoxModule imports every group with <c>using static</c>; no caller reads a
     /// constant yet, so the groups hold none.
     /// </summary>
     public static partial class MessageTypeConstants

@@ -2,7 +2,7 @@ using Nornenia.DB;
 
 namespace Nornenia.Archive
 {
-    // Added for part 014 (UnifyWCF.32.cs): the archive on a caller's connection without a transaction.
+    // The archive on a caller's connection without a transaction (used by UnifyWcf).
     public static partial class NorneniaArchiveConnectionExtensions
     {
         /// <summary>Sets the connection the archive uses for <paramref name="archiveId"/>, outside any transaction.</summary>

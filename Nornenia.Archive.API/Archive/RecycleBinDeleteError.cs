@@ -2,7 +2,7 @@ namespace Nornenia.Archive
 {
     /// <summary>
     /// Outcome of the last delete/purge attempt on a recycle-bin row (column ERR of {scheme}.recycle),
-    /// written by the clean-up job (013 CleanUpJob.ProcessRecycleBin).
+    /// written by the clean-up job (CleanUpJob.ProcessRecycleBin).
     /// </summary>
     public enum RecycleBinDeleteError
     {

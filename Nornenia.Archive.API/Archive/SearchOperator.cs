@@ -14,7 +14,7 @@ namespace Nornenia.Archive
         Greater = 3,
         GreaterThan = Greater,
         GreaterOrEqual = 4,
-        /// <summary>Same as GreaterOrEqual (part 014 UnifyWCF.33.cs; helper s3wcf).</summary>
+        /// <summary>Same as GreaterOrEqual (as UnifyWcf names it).</summary>
         GreaterThanEqual = GreaterOrEqual,
         Less = 5,
         LessThan = Less,

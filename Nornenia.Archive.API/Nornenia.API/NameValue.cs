@@ -7,7 +7,7 @@ namespace Nornenia.API
     /// [Serializable] name and value pair (a field name with its value, e.g. a primary key or a
     /// description value of a document). A null Value counts as empty.
     /// Lives below Nornenia.API because the archive types (document descriptions) carry lists of it;
-    /// NameValueEx in part 015 derives from it.
+    /// NameValueEx in Nornenia.API derives from it.
     /// </summary>
     [Serializable]
     [DataContract]

@@ -6,7 +6,7 @@ namespace Nornenia.DB
     {
         /// <summary>
         /// Makes the connection that <c>new DBContext()</c> and <c>new SqlServerDBContext()</c> own: the system
-        /// database of the program. A higher layer that knows the settings sets it at start-up (022's NorneniaWCF
+        /// database of the program. A higher layer that knows the settings sets it at start-up (NorneniaWCF
         /// sets it to wpcommon's ConfigurationFileManager.NorneniaDbConnection).
         /// </summary>
         public static Func<NorneniaDBConnection> DefaultConnectionFactory { get; set; }

@@ -8,7 +8,7 @@ namespace Nornenia.DB
         public static partial class NorneniaDBCommandBuilder
         {
             /// <summary>
-            /// The named form used by part 007 (<c>sqlSelect:</c>, <c>whereConds:</c>): a select on
+            /// The named form used by the hierarchy module (<c>sqlSelect:</c>, <c>whereConds:</c>): a select on
             /// <paramref name="sqlSelect"/> with one <c>column = value</c> condition per entry of <paramref name="whereConds"/>
             /// (see <see cref="SelectCommand(NorneniaDBConnection, IDbTransaction, string, IDictionary{string, object})"/>);
             /// <paramref name="orderBy"/>, when given, is appended after the conditions.

@@ -10,7 +10,7 @@ namespace Nornenia.DB
         {
             /// <summary>
             /// The table of a builder given as a statement head, e.g. "INSERT INTO s.T", "UPDATE s.T SET" or
-            /// "DELETE FROM s.T" (callers in parts 007 and 023 pass it so): the verb and a trailing SET are
+            /// "DELETE FROM s.T" (the hierarchy module and RepositoryDB pass it so): the verb and a trailing SET are
             /// dropped; a plain table name is kept.
             /// </summary>
             internal static string TableOfStatement(string tableName)

@@ -7,7 +7,7 @@ namespace Nornenia.Security
         /// <summary>
         /// One entry with full control on folders and documents for each of the given users and groups
         /// (either list may be null). Used to build the ACL of a new security rule that only the
-        /// administrators may change (part 001, RepositoryDefineSecurityRuleParameters).
+        /// administrators may change (RepositoryDefineSecurityRuleParameters of the access control module).
         /// </summary>
         public static List<AssignedRights> GetPrincipalFullRightList(List<int> userIds, List<int> groupIds)
         {

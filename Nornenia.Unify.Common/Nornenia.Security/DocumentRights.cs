@@ -40,12 +40,12 @@ namespace Nornenia.Security
         SetReminder = Reminder,
         Share = 262144,
         DeleteContents = 524288,
-        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        // Used by the access control module; the numbers are this project's own.
         VERSION_CONTROL = 1048576,
         Undefined = -1,
         AllRights = 2097151,
         FullControl = AllRights,
-        // Appended for the callers in part 022 (NorneniaWCF.IsDocumentOperationAllowed): operation names that are
+        // NorneniaWCF.IsDocumentOperationAllowed: operation names that are
         // checked as another right - Get as Read, RetSetDocument and RetentionSet as Modify - and operations of
         // their own (bits above AllRights) that the service maps to those before the check.
         Get = Read,
@@ -58,7 +58,7 @@ namespace Nornenia.Security
         RetGetDocument = 33554432,
         RetSetProperties = 67108864,
         RetentionExtend = 134217728,
-        // Appended for the callers in part 014 (UnifyWcf.26-47/U/Attribute, helper unify4): the workplace right names.
+        // UnifyWcf: the workplace right names.
         // Those that SecurityGetRights tells apart in one switch get their own value; the rest name the right above that covers them.
         WriteToDocument = Modify,
         ReadFromDocument = Read,
@@ -79,7 +79,7 @@ namespace Nornenia.Security
         DR_READ = Read,
         DR_WRITE = Modify,
         ListRecord = Read,
-        // Appended for the callers in part 014 (Extensions.CreateNorneniaRights, ReminderManager; helper unify2):
+        // Extensions.CreateNorneniaRights, ReminderManager:
         // the client's action names, each naming the right that covers it.
         EnjoyIsAllowed = ViewContents,
         Preview = ViewContents,
@@ -92,7 +92,7 @@ namespace Nornenia.Security
         ModifyIsAllowed = Modify,
         SaveAndCloseIsAllowed = Edit,
         CreateOwnReminders = Reminder,
-        // Appended for the callers in part 014 (UnifyWcf.14/18/19/25, helper unify3): the older document-right
+        // UnifyWcf: the older document-right
         // names, each naming the right that covers it.
         USE = Read,
         ReadMetaData = Read,

@@ -24,16 +24,16 @@ namespace Nornenia.Security
         StartWorkflow = Workflow,
         Share = 512,
         CreateExternalUser = 1024,
-        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        // Used by the access control module; the numbers are this project's own.
         CREATE = Create,
         Undefined = -1,
         AllRights = 2047,
         FullControl = AllRights,
-        // Appended for the callers in part 008 (reminders): viewing a folder needs Read.
+        // Reminders of the web API: viewing a folder needs Read.
         View = Read,
-        // Appended for the callers in part 022 (NorneniaWCF.14.cs): adding users and groups to a folder's security is changing its permissions.
+        // NorneniaWCF: adding users and groups to a folder's security is changing its permissions.
         AddUserAndGroup = ChangePermission,
-        // Appended for the callers in part 014 (UnifyWcf): the older folder-right names, each the right above that covers it.
+        // UnifyWcf: the older folder-right names, each the right above that covers it.
         ViewItem = Read,
         READ_FOLDER = Read,
         ReadCheckOutInfo = Read,
@@ -46,7 +46,7 @@ namespace Nornenia.Security
         CheckInOut = Modify,
         Move = Modify,
         ManagePermissions = ChangePermission,
-        // Appended for the callers in part 014 (UnifyWcf.26-47/U/Attribute, helper unify4): the workplace right names.
+        // UnifyWcf: the workplace right names.
         // Those that SecurityGetRights tells apart in one switch get their own value; the rest name the right above that covers them.
         ReadFromDirectory = Read,
         CreateDirectory = Create,
@@ -63,7 +63,7 @@ namespace Nornenia.Security
         ListFolder = Read,
         Search = Read,
         FR_READ = Read,
-        // Appended for the callers in part 014 (Extensions.CreateNorneniaRights, ReminderManager; helper unify2).
+        // Extensions.CreateNorneniaRights, ReminderManager.
         AddSubfolder = Create,
         Write = Modify,
         CreateOwnReminders = Reminder,

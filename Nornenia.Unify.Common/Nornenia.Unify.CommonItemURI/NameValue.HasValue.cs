@@ -2,7 +2,7 @@ using System;
 
 namespace Nornenia.Unify.CommonItemURI
 {
-    // Added for the callers in part 014 (Nornenia.Unify.WCF.2.cs document position look-up, helper unify2).
+    // Read by UnifyWcf's document position look-up.
     public partial class NameValue
     {
         /// <summary>True when a value is set (not null, not DBNull).</summary>

@@ -4,7 +4,7 @@ namespace Nornenia.Unify.Common.Search
 {
     /// <summary>
     /// Which searcher of the fulltext service runs a query. The values are the same as those of the
-    /// fulltext service proxy's SearcherType (014 SearchManager.ConvertSearcherType casts between them).
+    /// fulltext service proxy's SearcherType (SearchManager.ConvertSearcherType casts between them).
     /// </summary>
     [DataContract]
     public enum SearcherType

@@ -2,7 +2,7 @@ namespace Nornenia.API
 {
     /// <summary>
     /// Names of document properties: keys of <c>Nornenia.API.Result.DocumentRow.Properties</c>, which
-    /// holds a document row's columns by column name (025 ResultBoxModule reads the storage path,
+    /// holds a document row's columns by column name (ResultBoxModule reads the storage path,
     /// the rendition and the MIME type of a basket document through them).
     /// </summary>
     public static partial class Property

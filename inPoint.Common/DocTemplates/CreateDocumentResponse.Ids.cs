@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 
 namespace inPoint.Common.DocTemplates
 {
-    // Added for the callers in part 014 (UnifyWcf.37.cs DocTemplate_CreateDocument logs them; helper unify4).
+    // UnifyWcf.DocTemplate_CreateDocument logs them.
     public partial class CreateDocumentResponse
     {
         /// <summary>Item URIs of the documents created from the template; empty or null when none was created.</summary>

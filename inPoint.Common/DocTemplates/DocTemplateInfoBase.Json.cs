@@ -2,7 +2,7 @@ using Nornenia.Unify.Common;
 
 namespace inPoint.Common.DocTemplates
 {
-    // Added for part 014 (Nornenia.Unify.WCF.2.cs logs doc.ToJSON(true); helper s3tmpl).
+    // UnifyWcf logs doc.ToJSON(true).
     public abstract partial class DocTemplateInfoBase
     {
         /// <summary>The result as JSON (the runtime type's members), as SerializationHelper.ToJSON writes it.</summary>

@@ -10,11 +10,11 @@ using Nornenia.Unify.Common;
 
 namespace inPoint.Common.DocTemplates
 {
-    // The old-style (plug-in file) template helpers that 014 DocTemplates.Service calls as
+    // The old-style (plug-in file) template helpers that DocTemplates.Service calls as
     // DocTemplates.Load / GetDocumentToUse / GetCorePluginInstance / CopyDocumentToVariables /
-    // FindPluginFolders (helper s3tmpl).
+    // FindPluginFolders.
     //
-    // Plug-in folders follow the layout of UnifyWcf.GetPluginInfos (014 UnifyWcf.16.cs): the shared
+    // Plug-in folders follow the layout of UnifyWcf.GetPluginInfos: the shared
     // folder <app>/DataRoot/DEFAULT/Plugins, then in the version folder (<app>/DataRoot_<version>,
     // most specific existing prefix, else <app>/DataRoot) its DEFAULT folder and the tenant's
     // DataRoot_<tenantId> folder. The order is from general to specific: a later folder wins.
@@ -27,7 +27,7 @@ namespace inPoint.Common.DocTemplates
 
         /// <summary>
         /// Fetches the document an old-style template names in DocumentToUse (item uri, tenant id).
-        /// Set by the service that can read documents (014 UnifyWcf); null means none is available.
+        /// Set by the service that can read documents (UnifyWcf); null means none is available.
         /// </summary>
         public static Func<string, int, Task<HierarchyDocument>> DocumentResolver { get; set; }
 

@@ -4,7 +4,7 @@ namespace inPoint.Common.DocTemplates
 {
     /// <summary>
     /// The context a placeholder replacement runs in: the source of the column values the placeholders name
-    /// (part 014 UnifyWcf.37.cs; helper unify4).
+    /// (UnifyWcf.DocTemplate_ReplacePlaceholders).
     /// </summary>
     [DataContract]
     public partial class ReplacePlaceholderContext

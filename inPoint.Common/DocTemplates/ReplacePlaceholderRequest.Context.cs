@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 
 namespace inPoint.Common.DocTemplates
 {
-    // Added for the callers in part 014 (UnifyWcf.37.cs DocTemplate_ReplacePlaceholders; helper unify4).
+    // Read by UnifyWcf.DocTemplate_ReplacePlaceholders.
     public partial class ReplacePlaceholderRequest
     {
         /// <summary>Where the placeholder values come from; optional.</summary>

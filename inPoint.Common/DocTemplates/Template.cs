@@ -5,7 +5,7 @@ namespace inPoint.Common.DocTemplates
 {
     /// <summary>
     /// An old-style (plug-in file) document template as read from the template XML
-    /// (read by DocTemplates.Load; converted by 014 DocTemplates.Service.Service.ConvertOldTemplate). Only the members the caller reads.
+    /// (read by DocTemplates.Load; converted by DocTemplates.Service.Service.ConvertOldTemplate). Only the members the caller reads.
     /// </summary>
     [Obsolete("Only used by old style templates")]
     [XmlType("Template")]

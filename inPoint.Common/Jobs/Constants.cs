@@ -1,6 +1,6 @@
 namespace inPoint.Common.Jobs
 {
-    /// <summary>Names shared by the scheduled jobs (013).</summary>
+    /// <summary>Names shared by the scheduled jobs of inPoint.Jobs.</summary>
     public static partial class Constants
     {
         public static partial class LogNames

@@ -2,7 +2,7 @@ namespace Nornenia.Archive.Config
 {
     /// <summary>
     /// The tables that the archive configuration keeps per archive unit; <see cref="Client.ConfigurationService.GetTableName"/>
-    /// gives their names. Written from the callers in part 023 (RepositoryDB).
+    /// gives their names. Written from the callers in RepositoryDB.
     /// </summary>
     public enum TableType
     {

@@ -4,7 +4,7 @@ namespace Nornenia.Archive.Config
 {
     /// <summary>
     /// Options for <see cref="Client.ConfigurationService.CreateUnit"/>. Written from the callers in
-    /// part 023 (RepositoryDB.DataAccess.CreateArchiveUnit), which combine them as flags.
+    /// RepositoryDB (DataAccess.CreateArchiveUnit), which combine them as flags.
     /// </summary>
     [Flags]
     public enum UnitCreationOptions

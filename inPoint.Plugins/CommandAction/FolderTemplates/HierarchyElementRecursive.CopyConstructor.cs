@@ -9,7 +9,7 @@ namespace inPoint.Plugins.CommandAction.FolderTemplates
     {
         /// <summary>
         /// A copy of <paramref name="element"/>'s values (its public read/write properties) with the
-        /// given security; <paramref name="copyExtraFields"/> copies its extra fields too (part 008's
+        /// given security; <paramref name="copyExtraFields"/> copies its extra fields too (the web API's
         /// template conversion, HierarchyElementRecursivUtils).
         /// </summary>
         public HierarchyElementRecursive(HierarchyElement element, bool defaultAcl, List<AssignedRights> rights, List<HierarchyElementRule> rules, bool copyExtraFields)

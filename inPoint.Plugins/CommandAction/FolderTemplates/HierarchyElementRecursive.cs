@@ -8,7 +8,7 @@ namespace inPoint.Plugins.CommandAction.FolderTemplates
     /// <summary>
     /// One folder of a folder template with its sub folders: the element's values (base class), the ACL it
     /// gets (<see cref="Rights"/>, or the format's default ACL) and the security rules set on it.
-    /// CreateFromTemplateWorker (013) creates the tree below a target element.
+    /// CreateFromTemplateWorker creates the tree below a target element.
     /// </summary>
     [DataContract]
     public partial class HierarchyElementRecursive : HierarchyElement

@@ -2,7 +2,7 @@ using System;
 
 namespace Nornenia.Archive.Config.Client
 {
-    // Added for part 022 (NorneniaWCF.13.cs GetDefaultInfo skips the units of archived archives).
+    // NorneniaWCF.GetDefaultInfo skips the units of archived archives.
     public partial class Archive
     {
         /// <summary>True for an archive that is closed (archived): it takes no new documents.</summary>

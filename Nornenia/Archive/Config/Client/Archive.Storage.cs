@@ -5,8 +5,8 @@ using Nornenia.DB;
 namespace Nornenia.Archive.Config.Client
 {
     /// <summary>
-    /// The archive's database and hybrid-store settings, and the unit's storage settings, as part 023
-    /// (RepositoryDB, loader import of archives and archive units) sets them.
+    /// The archive's database and hybrid-store settings, and the unit's storage settings, as RepositoryDB
+    /// (loader import of archives and archive units) sets them.
     /// </summary>
     public partial class Archive
     {

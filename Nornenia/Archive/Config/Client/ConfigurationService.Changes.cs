@@ -9,7 +9,7 @@ using Nornenia.DB;
 namespace Nornenia.Archive.Config.Client
 {
     /// <summary>
-    /// Changes to the archive configuration, as the loader import in part 023 (RepositoryDB) makes them:
+    /// Changes to the archive configuration, as the loader import in RepositoryDB makes them:
     /// archives and archive units are added or changed in memory and written back to the configuration
     /// file (when the service was made with one).
     /// </summary>

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Nornenia.Archive.Config.Client
 {
-    // Added for part 022 (NorneniaWCF.13.cs GetDefaultInfo).
+    // Used by NorneniaWCF.GetDefaultInfo.
     public partial class ConfigurationService
     {
         /// <summary>The units of the archive that pass the filter (null: all units).</summary>
