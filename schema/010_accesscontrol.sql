@@ -1,4 +1,4 @@
--- Part 001 (workplace.AccessControlModule): the rule permission rows that the ACL module imports
+-- workplace.AccessControlModule: the rule permission rows that the ACL module imports
 -- (DataAccess.AddRulePermission looks a rule up by TABLE_NAME, COLUMN_NAME and VALUE and then inserts
 -- or updates it). The per-table owner tables fa_<table>_permtable belong to the data model of a site.
 -- Unquoted names, so the code's upper-case SQL names reach these lower-case tables.

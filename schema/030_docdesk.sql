@@ -1,4 +1,4 @@
--- Tables of part 003 (workplace.server.docdeskmodule) that its jobs use: the check-out records that the
+-- Tables of workplace.server.docdeskmodule that its jobs use: the check-out records that the
 -- daily automatic undo-checkout (Ixvavik.AutomaticUndoCheckOutSV) clears. The archive-type object tables
 -- it checks against (tab_object_9_<type>) belong to the configured archive types and are not made here.
 -- Safe to load again.

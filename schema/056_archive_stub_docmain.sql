@@ -1,5 +1,5 @@
 -- DocMain of the archive server stand-in (stubs/ArchiveServer): the archive's table of documents with their
--- logical state, as the auto-unlock job (013 AutoUnlockJob) reads it from {scheme}DocMain: DocId, Status
+-- logical state, as the auto-unlock job (AutoUnlockJob) reads it from {scheme}DocMain: DocId, Status
 -- (Nornenia.Archive.LogicalDocMainStatus: 1 checked out, 0 checked in), CheckOutDate and the locking UserId.
 -- A view over nornenia.arcstub_document. Safe to load again.
 

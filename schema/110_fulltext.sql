@@ -1,4 +1,4 @@
--- Tables of the fulltext indexer (part 011, inPoint.Fulltext): the queue of items to index
+-- Tables of the fulltext indexer (inPoint.Fulltext): the queue of items to index
 -- (IP_FULLTEXT_QUEUE), the hierarchies with their tables (IP_HIERARCHY) and the formats with their
 -- indexed fields (IP_FORMAT_OWNER, IP_FORMAT_FIELD); NVL for the indexer's SQL on PostgreSQL; and the
 -- fulltext user "sysfulltext@ip" that the indexer connects to the archive as (archive stand-in's users).

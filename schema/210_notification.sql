@@ -1,4 +1,4 @@
--- Part 021 (Ixvavik.Notification): the tables of the notification queue.
+-- Ixvavik.Notification: the tables of the notification queue.
 -- Unquoted names, so the code's mixed- and upper-case SQL names reach these lower-case tables.
 --
 -- The stored procedures of Ixvavik.Notification.DataAccess (INSERT_MESSAGE, GET_INTERVALS, GET_DELIVERIES,

@@ -1,5 +1,5 @@
--- Stored procedures of the notifications (part 021, Ixvavik.Notification.DataAccess) that queueing
--- (Factory.Send) and the notification job (013 NotificationJob: Factory.CleanUp, GetIntervals, Deliver) call,
+-- Stored procedures of the notifications (Ixvavik.Notification.DataAccess) that queueing
+-- (Factory.Send) and the notification job (NotificationJob: Factory.CleanUp, GetIntervals, Deliver) call,
 -- as PostgreSQL functions over the tables of 210_notification.sql.
 -- DataAccess names them "nornenia...NAME", which the database layer reads as nornenia.NAME; Npgsql 4.1 calls
 --   SELECT * FROM nornenia.INSERT_MESSAGE("pGuid" := $1, ...)

@@ -1,4 +1,4 @@
--- Repository catalogue tables that part 023 (RepositoryDB.DataAccess) reads and writes on the loader's
+-- Repository catalogue tables that RepositoryDB.DataAccess reads and writes on the loader's
 -- import path: the repositories (AmsRepository) and their fields (AmsRepositoryField). The code names them
 -- unquoted, so PostgreSQL folds the names to lower case. Safe to load again.
 

@@ -1,4 +1,4 @@
--- Tables of the result box (part 025, workplace.resultbox.ResultBoxModule): the document basket of each
+-- Tables of the result box (workplace.resultbox.ResultBoxModule): the document basket of each
 -- user and the notes kept per item URI. Column names follow the SQL in workplace.resultbox/src/Resource.cs.
 -- Safe to load again.
 

@@ -1,4 +1,4 @@
--- Tables of the search box (part 026, workplace.searchboxmodule): the search forms with their HTML and
+-- Tables of the search box (workplace.searchboxmodule): the search forms with their HTML and
 -- serialized controls (also saved queries "storage" and recent queries "recentqueries", told apart by
 -- FORM_TYPE, the text of SearchBoxCommon.SearchForm.GetStringFormType), the assignment of forms to users
 -- and groups, and the recent-query log. Column names follow the SQL in

@@ -1,4 +1,4 @@
--- Stored procedures of the search box (part 026, workplace.searchboxmodule.DataAccess), as PostgreSQL
+-- Stored procedures of the search box (workplace.searchboxmodule.DataAccess), as PostgreSQL
 -- functions, worked out from the calling code and the tables of 260_searchbox.sql.
 -- The module calls them with CommandType.StoredProcedure and the schema prefix (dbScheme "nornenia."),
 -- e.g. nornenia.CREATE_CUSTOM_SEARCH; Npgsql 4.1 sends such a call as

@@ -1,4 +1,4 @@
--- Part 028 (workplace.server.usermodule): the tenant table and the user data table of the system tenant.
+-- workplace.server.usermodule: the tenant table and the user data table of the system tenant.
 -- Tenants other than 1 keep their user data in USERDATA_<tenant id> (made like USERDATA when a tenant is set up).
 -- Unquoted names, so the code's upper-case SQL names reach these lower-case tables.
 

@@ -1,4 +1,4 @@
--- Part 028's AD synchronisation (AdSyncJob, AdSynchronizer): the users, groups and memberships it writes.
+-- The user module's AD synchronisation (AdSyncJob, AdSynchronizer): the users, groups and memberships it writes.
 -- NORNENIA_USERREFERENCE (made in 110_fulltext.sql) gets the columns the sync writes and a USER_ID that the database
 -- generates (the insert leaves it out and reads it back); NORNENIA_GROUPREF and NORNENIA_GROUPGROUPREF (groups and
 -- their subgroups); NORNENIA_USERGROUPREF (a user's groups, and with SUBGROUP_ID and USER_ID 0 a group's own row;

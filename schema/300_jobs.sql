@@ -1,4 +1,4 @@
--- Part 013 (inPoint.Jobs) and the job-manager stand-in (stubs/JobManager).
+-- inPoint.Jobs and the job-manager stand-in (stubs/JobManager).
 -- nornenia.poise_inpoint_jobs: the inPoint job queue of inPoint.Jobs.JobManager (inPoint.Info.JobTable), columns in
 --   the order JobManager reads them by position; createdate repeats create_date for JobManager's "ORDER BY CreateDate".
 -- dbo.poise_inpoint_jobs: the same rows under the name CleanUpJob uses ({schema}DBO.poise_inpoint_jobs).

@@ -1,4 +1,4 @@
--- Part 013 CleanUpJob: the tables its recycle-bin, reminder and share sections read, with the columns its SQL names.
+-- CleanUpJob: the tables its recycle-bin, reminder and share sections read, with the columns its SQL names.
 -- nornenia.recycle: the inPoint recycle bin ({scheme}.recycle); a row is due when DELETION_DATE is older than
 --   DeleteAgeDays (never retried) or RETRY_DATE has passed; ERR, ERR_TEXT and RETRY_DATE record a failed purge.
 -- dbo.reminders: the reminders' mail times ({schema}DBO.Reminders).

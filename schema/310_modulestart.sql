@@ -1,8 +1,8 @@
--- The module start of the workplace server (002 workplace.server.Manager.InitializeServer, 008 ModulesManagerLoader):
+-- The module start of the workplace server (workplace.server.Manager.InitializeServer, ModulesManagerLoader):
 -- wpcommon.IPVersion.VerifyDBVersion compares the newest 'DB' row of VERSION with the version the libraries are
 -- built for (wpcommon.DBVersion.Version "2019.3.0.002" = 2019, 3, 0, 2); IPVersion.WriteVersion adds rows.
 -- The group module (workplace.groupmodule.server.Manager.modules4user) reads a user's groups from
--- NORNENIA_USERGROUPREF (028's user module writes it). Safe to load again.
+-- NORNENIA_USERGROUPREF (the user module writes it). Safe to load again.
 
 CREATE TABLE IF NOT EXISTS nornenia.version (
     major          integer      NOT NULL,
@@ -21,7 +21,7 @@ WHERE NOT EXISTS (SELECT 1 FROM nornenia.version WHERE versiontype = 'DB');
 -- NORNENIA_USERGROUPREF itself is made in 285_adsync.sql, with the AD sync's other tables.
 CREATE INDEX IF NOT EXISTS nornenia_usergroupref_user ON nornenia.nornenia_usergroupref (user_id);
 
--- The hierarchy module's start (007 DataAccess.GetRepositoryEntries) first reads the custom columns of the
+-- The hierarchy module's start (DataAccess.GetRepositoryEntries) first reads the custom columns of the
 -- repository tables: the columns of each common table (DocumentColumn) that are neither in its link table nor in
 -- its permission table (TableDef holds the columns of each table); CommonTables.ci_state 3 = deleted.
 CREATE TABLE IF NOT EXISTS nornenia.commontables (

@@ -1,4 +1,4 @@
--- Part 013 (inPoint.Jobs.Purge.PurgeJobDB): purge (deletion) requests and their items.
+-- inPoint.Jobs.Purge.PurgeJobDB: purge (deletion) requests and their items.
 -- ip_purge_request: one request per tenant and public id (PID); STATUS = inPoint.Common.Purge.PurgeStatus
 --   (4 Verify: released to the purge job, 7 Supercede: cancelled; the job ends them in 5/6 AuditReady/
 --   AuditOverload or 8 Superseded); AUDIT_LOCATION: the folder (later the document) of the audit zip.

@@ -1,6 +1,6 @@
--- Part 022 (Nornenia.WCF, NorneniaWCF.15.cs): the administration data of processes, repositories, folders,
+-- Nornenia.WCF (NorneniaWCF's business layer): the administration data of processes, repositories, folders,
 -- documents, roles and object locks, the archive-side parameters of processes/repositories/tenants, and
--- what the given SQL of that file names (versiontable, otherentity_table, repository_table, folders, processes,
+-- what the given SQL of that layer names (versiontable, otherentity_table, repository_table, folders, processes,
 -- sp_FixPublicTenantServerObjects, COLLATE Latin1_General_CS_AI). Safe to load again.
 
 CREATE TABLE IF NOT EXISTS nornenia.versiontable (

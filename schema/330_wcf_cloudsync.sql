@@ -1,4 +1,4 @@
--- Part 022 (Nornenia.WCF, cloud synchronisation): the Office 365 sync values of documents, one row per
+-- Nornenia.WCF (cloud synchronisation): the Office 365 sync values of documents, one row per
 -- document (EID) and value name (Nornenia.WCF.Cloud.DataAccess / DALCloud). Safe to load again.
 
 CREATE TABLE IF NOT EXISTS nornenia.nornenia_cloudsync (

@@ -1,4 +1,4 @@
--- Part 013 (RelocationJobWorker): the inPoint job rows in the layout the relocation worker reads and updates
+-- RelocationJobWorker: the inPoint job rows in the layout the relocation worker reads and updates
 -- (inPoint.Jobs.JobManager.JobColumns): job_desc_id is the job id that JobManager.SaveDone/SaveResume take,
 -- settings is the item uri, settings_file the settings XML, job_config_xml the resume marker.
 -- A simple view, so PostgreSQL lets the worker update status and job_config_xml through it.

@@ -1,7 +1,7 @@
--- Part 008 (inPoint.Core.API.Service): the user that the API-key login maps to.
--- The principal conversion (008 NorneniaServicesExtension.GetPrincipalInfo) maps every API-key identity to
+-- inPoint.Core.API.Service: the user that the API-key login maps to.
+-- The principal conversion (NorneniaServicesExtension.GetPrincipalInfo) maps every API-key identity to
 -- Authentication:AdminApiUserName (appsettings.json: "LOCAL\apiadmin") and reads it with
--- workplace.server.usermodule.Manager.GetUserByName (028 Manager.3.cs FindPrincipal), which selects from
+-- workplace.server.usermodule.Manager.GetUserByName (Manager.FindPrincipal), which selects from
 -- <schema>.NorneniaUser (and, for the full read, joins <schema>.NorneniaTenants on tenant_id), comparing
 -- lower(user_name). Names are stored lower-case, as the user module's CreateUser stores them.
 -- Unquoted names, so the code's mixed-case SQL names reach these lower-case tables.

@@ -1,6 +1,6 @@
 #!/bin/bash
 # Stands in for Active Directory: starts Debian's slapd (a real LDAP server) on ldap://127.0.0.1:389/
-# with a small AD-like directory (base dc=nornenia,dc=test, domain nornenia.test) for 028's AD sync
+# with a small AD-like directory (base dc=nornenia,dc=test, domain nornenia.test) for the user module's AD sync
 # (AdAccess/AdSynchronizer through stubs/AccountManagement). Users adsync1/Pass1!, adsync2/Pass2!.
 # Idempotent: installs slapd if missing, starts it if not answering, adds only missing entries.
 set -euo pipefail

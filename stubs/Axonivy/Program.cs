@@ -1,4 +1,4 @@
-// Stand-in for the Axonivy workflow engine (an outside Java server) that part 014 reaches over SOAP 1.1:
+// Stand-in for the Axonivy workflow engine (an outside Java server) that UnifyWcf reaches over SOAP 1.1:
 //   <base>/HSService, <base>/IvyHSService      HSService (http://addon.vendor.example/)
 //   <base>/TaskService                         TaskService (http://addon.ws.ivy.ch/)
 //   <base>/IvyProcessStartService              ProcessStartService (http://addon.ws.ivy.ch/)

@@ -1,5 +1,5 @@
 // Stand-in for an Elasticsearch 7 server, which is not available here. It answers the HTTP requests that
-// the fulltext indexer and searcher of part 011 send through NEST 7.17.5: the product check (GET /), node
+// the fulltext indexer and searcher of inPoint.Fulltext send through NEST 7.17.5: the product check (GET /), node
 // sniffing (GET /_nodes/...), index exists/create/mapping/settings/flush/refresh, bulk indexing, get and
 // delete of documents, delete-by-query, search (bool, term(s), match, query_string, wildcard, prefix,
 // exists, range, ids queries; from/size; sort; _source includes/excludes; terms aggregations) and

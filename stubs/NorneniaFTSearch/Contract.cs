@@ -1,5 +1,5 @@
 // Stand-in for the outside fulltext search service NorneniaFTSearch: its service contract and data
-// contracts, with the names, namespaces and SOAP actions that the client of part 026
+// contracts, with the names, namespaces and SOAP actions that the client of the search box module
 // (workplace.searchboxmodule/src/NorneniaFTSearchService) uses, so that client and stand-in exchange
 // the same messages. Only the operations that the search-box jobs call are offered (GetFullTextSuggestion,
 // GetFullTextDYM, GetFullTextContextor, GetFullTextOntology of NorneniaFormDataAdapter) plus Test and

@@ -1,5 +1,5 @@
 // Stand-in for the outside fulltext search service NorneniaFTSearch: the documents it answers from. They
-// are read from the Elasticsearch stand-in (stubs/Elasticsearch), where the fulltext indexer of part 011
+// are read from the Elasticsearch stand-in (stubs/Elasticsearch), where the fulltext indexer of inPoint.Fulltext
 // puts them: every document of every index (POST /_all/_search, match_all). Each answer reads them afresh.
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 // Stand-in for the outside fulltext search service NorneniaFTSearch (see Contract.cs): a WCF service over
-// HTTP (BasicHttpBinding) at http://HOST:PORT/NorneniaFTSearch.asmx, the address that part 026 builds from
+// HTTP (BasicHttpBinding) at http://HOST:PORT/NorneniaFTSearch.asmx, the address that the search box module builds from
 // the configured server base (ConfigurationFileManager.NorneniaFTSearch + "/NorneniaFTSearch.asmx").
 // The client needs an endpoint named for the contract "NorneniaFTSearchService.NorneniaFTSearch" in the
 // host's configuration, e.g.

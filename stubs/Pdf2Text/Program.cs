@@ -1,4 +1,4 @@
-// Stand-in for the PDF text helper that part 011's PdfBox converter starts (originally a Java program,
+// Stand-in for the PDF text helper that the PdfBox converter of inPoint.Fulltext starts (originally a Java program,
 // Pdf2Text.jar, over PDFBox). Same contract: command line "<workdir> <port> [/resolution n]"; it prints
 // "Server running OK" once it listens on http://localhost:<port>/; "GET /Pdf2Text?<url-encoded file path>"
 // answers the file's text as UTF-16 (little endian), page by page. A PDF that needs a password answers 500
