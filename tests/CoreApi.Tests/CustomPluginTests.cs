@@ -23,7 +23,7 @@ using Xunit;
 namespace CoreApi.Tests
 {
     /// <summary>
-    /// The custom plug-ins (part 009) as the program runs them: PluginManager (registered by
+    /// The custom plug-ins (inPoint.Core.Plugins) as the program runs them: PluginManager (registered by
     /// RegisterLocalServices from "PluginsConfig") loads them from a folder, CustomController reads the
     /// settings file beside the plug-in assembly ("&lt;dll&gt;.json") and executes them.
     /// </summary>
@@ -41,7 +41,7 @@ namespace CoreApi.Tests
         public async Task PluginsLoadFromTheFolderAndRunThroughTheCustomController()
         {
             Directory.CreateDirectory(_dir);
-            foreach (string dll in Directory.GetFiles(Path.Combine(Program008.Folder, "plugins"), "*.dll"))
+            foreach (string dll in Directory.GetFiles(Path.Combine(ServiceProgram.Folder, "plugins"), "*.dll"))
                 File.Copy(dll, Path.Combine(_dir, Path.GetFileName(dll)));
             File.WriteAllText(Path.Combine(_dir, "inPoint.Core.Plugins.dll.json"), Settings);
             IConfiguration config = new ConfigurationBuilder().AddInMemoryCollection(new Dictionary<string, string> { { "PluginsConfig:Path", _dir } }).Build();
@@ -64,7 +64,7 @@ namespace CoreApi.Tests
             Assert.Equal(404, (await Assert.ThrowsAsync<ApiException>(() => Execute(manager, config, "nothing", "?id=1", null))).StatusCode);
 
             // query: the configured query on the archive that the program's settings file names (local PostgreSQL).
-            ConfigurationFileManagerOptions.ConfigFile = Path.Combine(Program008.Folder, "inPoint.Core.config");
+            ConfigurationFileManagerOptions.ConfigFile = Path.Combine(ServiceProgram.Folder, "inPoint.Core.config");
             var row = (ObjectResult)await Execute(manager, config, "query", "?id=fullName", "{\"name\":\"LOCAL\\\\apiadmin\"}");
             Assert.Equal("API administrator", row.Value);
             Assert.Equal(500, (await Assert.ThrowsAsync<ApiException>(() => Execute(manager, config, "query", "?id=fullName", null))).StatusCode);

@@ -10,7 +10,7 @@ namespace CoreApi.Tests
     public class HostTests
     {
         /// <summary>
-        /// The web host as Program builds it (Kestrel, since IISPATH is set) in 008's folder. Its start
+        /// The web host as Program builds it (Kestrel, since IISPATH is set) in the program's folder. Its start
         /// of the modules stops at the hidden string table (LocalizationUtility), so ConfigureServices
         /// fails and, startup errors being captured, every request answers 500.
         /// </summary>
@@ -18,11 +18,11 @@ namespace CoreApi.Tests
         public void HostListensOnLoopbackAndAnswers()
         {
             string cwd = Environment.CurrentDirectory;
-            Environment.CurrentDirectory = Program008.Folder;
-            int port = Program008.FreePort();
+            Environment.CurrentDirectory = ServiceProgram.Folder;
+            int port = ServiceProgram.FreePort();
             try
             {
-                using (IWebHost host = Program.CreateWebHostBuilder(new[] { "--urls=http://127.0.0.1:" + port, "--IISPATH=." }).UseContentRoot(Program008.Folder).Build())
+                using (IWebHost host = Program.CreateWebHostBuilder(new[] { "--urls=http://127.0.0.1:" + port, "--IISPATH=." }).UseContentRoot(ServiceProgram.Folder).Build())
                 using (var client = new HttpClient())
                 {
                     host.Start();

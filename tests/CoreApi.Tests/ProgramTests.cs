@@ -9,7 +9,7 @@ namespace CoreApi.Tests
         [Fact]
         public void ErrorOptionListsTheOptionsAndExitsWithOne()
         {
-            Assert.Equal(1, Program008.Run("--console -error", out string output));
+            Assert.Equal(1, ServiceProgram.Run("--console -error", out string output));
             foreach (string option in new[] { " -i ", " -u ", " --console ", " --s-file=<name> <path> " })
                 Assert.Contains("inPoint.Core.API.Service.exe" + option, output);
         }
@@ -20,7 +20,7 @@ namespace CoreApi.Tests
             string file = Path.GetTempFileName();
             try
             {
-                Assert.Equal(0, Program008.Run("--console --s-file=All \"" + file + "\"", out string output));
+                Assert.Equal(0, ServiceProgram.Run("--console --s-file=All \"" + file + "\"", out string output));
                 string doc = File.ReadAllText(file);
                 foreach (string path in new[] { "/v{version}/folders", "/v{version}/search", "/admin/v{version}/users", "/v{version}/custom/{pluginName}" })
                     Assert.Contains("\"" + path + "\"", doc);
@@ -32,7 +32,7 @@ namespace CoreApi.Tests
             }
 
             // Without the path after --s-file the document is made but not saved.
-            Assert.Equal(1, Program008.Run("--console --s-file=All", out string error));
+            Assert.Equal(1, ServiceProgram.Run("--console --s-file=All", out string error));
             Assert.Contains("Error on save configuration file", error);
         }
     }

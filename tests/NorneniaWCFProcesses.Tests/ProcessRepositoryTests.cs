@@ -6,10 +6,10 @@ using SameBusinessLogicLayer;
 using Xunit;
 using static Nornenia.DB.DBAccess;
 
-namespace NorneniaWCF15.Tests
+namespace NorneniaWCFProcesses.Tests
 {
     /// <summary>
-    /// The process and repository rules of NorneniaWCF.15.cs's business layer on PostgreSQL
+    /// The process and repository rules of NorneniaWCF's business layer on PostgreSQL
     /// (schema/320_wcf_processes.sql). NorneniaWCF itself is not created: its static constructor starts the
     /// hierarchy module, whose start stops at hidden SQL here.
     /// </summary>

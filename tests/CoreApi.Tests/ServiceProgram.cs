@@ -11,11 +11,11 @@ using Xunit;
 namespace CoreApi.Tests
 {
     /// <summary>
-    /// 008's output folder (the program with its exe.config, appsettings.json, log4net.config,
+    /// The output folder of inPoint.Core.API (the program with its exe.config, appsettings.json, log4net.config,
     /// inPoint.Core.config and plugins/): the same bin.&lt;slot&gt; as this test assembly's, else
     /// bin.$BUILD_SLOT, else bin.
     /// </summary>
-    internal static class Program008
+    internal static class ServiceProgram
     {
         public const string ExeName = "inPoint.Core.API.Service.exe";
 
@@ -24,7 +24,7 @@ namespace CoreApi.Tests
         private static string FindFolder()
         {
             // CodeBase, not Location: the runner may shadow-copy the test assembly.
-            string own = Path.GetDirectoryName(new Uri(typeof(Program008).Assembly.CodeBase).LocalPath);
+            string own = Path.GetDirectoryName(new Uri(typeof(ServiceProgram).Assembly.CodeBase).LocalPath);
             string root = Path.GetFullPath(Path.Combine(own, "..", "..", "..", ".."));
             string slot = Environment.GetEnvironmentVariable("BUILD_SLOT");
             foreach (string bin in new[] { Path.GetFileName(Path.GetDirectoryName(own)), "bin." + slot, "bin" })
@@ -33,7 +33,7 @@ namespace CoreApi.Tests
                 if (File.Exists(Path.Combine(folder, ExeName)))
                     return folder;
             }
-            throw new DirectoryNotFoundException("008 output folder not found under " + root);
+            throw new DirectoryNotFoundException("inPoint.Core.API output folder not found under " + root);
         }
 
         /// <summary>Runs the exe under mono in its folder; returns the exit code and the console output.</summary>

@@ -6,15 +6,15 @@ using Nornenia.DB;
 using Xunit;
 using static Nornenia.DB.DBAccess;
 
-namespace Wcf15Data.Tests
+namespace NorneniaWCFData.Tests
 {
     /// <summary>
-    /// The data API of NorneniaWCF.15.cs (SqlServerDBContext, ParameterCol, NorneniaDB, the archive configuration
-    /// objects) on PostgreSQL, with the statements that file runs.
+    /// The data API of NorneniaWCF's business layer (SqlServerDBContext, ParameterCol, NorneniaDB, the archive configuration
+    /// objects) on PostgreSQL, with the statements that layer runs.
     /// </summary>
-    public class Wcf15DataTests
+    public class NorneniaWCFDataTests
     {
-        static Wcf15DataTests()
+        static NorneniaWCFDataTests()
         {
             string cs = Environment.GetEnvironmentVariable("NORNENIA_TEST_DB")
                 ?? "Host=127.0.0.1;Port=5432;Database=nornenia;Username=nornenia;Password=nornenia";
