@@ -13,7 +13,7 @@ namespace ArchiveServer.Tests
     {
         private static string Text(INorneniaArchive archive, IContent content)
         {
-            // Conversion.GetFileContent is 016's own reader of a stored file.
+            // Conversion.GetFileContent is Nornenia.Archive.Common's own reader of a stored file.
             return Encoding.UTF8.GetString(Conversion.GetFileContent(archive.GetFile(content.File.Id)));
         }
 

@@ -4,8 +4,8 @@ using Xunit;
 
 namespace Framework.Tests
 {
-    // Rules of the Unify server settings written for part 014 (UnifyWcf.29 site archive options,
-    // UnifyWcf.13 stored settings, UnifyWcf.svc share recipients).
+    // Rules of the Unify server settings (UnifyWcf site archive options,
+    // stored settings, share recipients).
     public class UnifyServerSettingsTests
     {
         [Fact]

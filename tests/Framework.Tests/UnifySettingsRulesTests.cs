@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Framework.Tests
 {
-    // Rules added for part 014 (UnifyWcf Setting_Set, CheckMySite).
+    // Setting rules of UnifyWcf (Setting_Set, CheckMySite).
     public class UnifySettingsRulesTests
     {
         [Theory]

@@ -13,7 +13,7 @@ using Xunit;
 namespace JobManager.Tests
 {
     /// <summary>
-    /// 028's AdSyncJob created, started and listed through the job manager's WCF contract over HTTP, and run by the
+    /// The user module's AdSyncJob created, started and listed through the job manager's WCF contract over HTTP, and run by the
     /// stand-in against slapd (stubs/AccountManagement/setup-slapd.sh, settings in App.config) into the user-module
     /// tables (schema/285_adsync.sql).
     /// </summary>

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace JobManager.Tests
 {
-    /// <summary>013's PurgeJob run by the job-manager stand-in on a purge request of its own tenant.</summary>
+    /// <summary>PurgeJob of inPoint.Jobs run by the job-manager stand-in on a purge request of its own tenant.</summary>
     public class PurgeJobRunTests
     {
         /// <summary>

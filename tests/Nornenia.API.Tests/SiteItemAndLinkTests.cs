@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Nornenia.API.Tests
 {
-    // Rules added for part 014 (helper s3wcf): site kinds, link target kinds, same-document comparison.
+    // Site kinds, link target kinds, same-document comparison.
     public class SiteItemAndLinkTests
     {
         [Theory]

@@ -172,11 +172,11 @@ namespace Nornenia.DB.Tests
             string name = _table.Substring("nornenia.".Length);
             using (var con = Db.Connect())
             {
-                // 028's user lookup: "[" + schema + "].[NorneniaTenants]" and AdSynchronizer's schema + "[NAME]" (schema "nornenia.").
+                // The user module's lookup: "[" + schema + "].[NorneniaTenants]" and AdSynchronizer's schema + "[NAME]" (schema "nornenia.").
                 con.ExecuteNonQuery(null, $"INSERT INTO nornenia.[{name}] (NAME) VALUES ('[kept]')");
                 Assert.Equal("[kept]", con.ExecuteScalar(null, $"SELECT t.NAME FROM [nornenia.].[{name}] t WHERE t.NAME LIKE '[%'"));
 
-                // 021's procedure names: NorneniaDbSchemaDot + "" (no Oracle package) + ".NAME".
+                // Ixvavik.Notification's procedure names: NorneniaDbSchemaDot + "" (no Oracle package) + ".NAME".
                 con.ExecuteNonQuery(null, $"CREATE FUNCTION {_table}_fn(total int) RETURNS int AS 'SELECT total * 2' LANGUAGE sql");
                 try
                 {

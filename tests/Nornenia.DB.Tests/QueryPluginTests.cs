@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Nornenia.DB.Tests
 {
-    /// <summary>The configured SQL of 009's query plug-in, run through the layer on PostgreSQL.</summary>
+    /// <summary>The configured SQL of the query plug-in (inPoint.Core.Plugins), run through the layer on PostgreSQL.</summary>
     public class QueryPluginTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using static Nornenia.DB.DBAccess;
 namespace RepositoryModules.Tests
 {
     /// <summary>
-    /// The daily automatic undo-checkout of part 003 (Ixvavik.AutomaticUndoCheckOutSV) on the test
+    /// The daily automatic undo-checkout of the doc desk module (Ixvavik.AutomaticUndoCheckOutSV) on the test
     /// database; the job's settings are set as Start() would read them, and one run is made.
     /// </summary>
     public class AutomaticUndoCheckOutTests

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace SearchModules.Tests
 {
-    /// <summary>Search box (026): the fulltext helpers of a form through the NorneniaFTSearch client, answered by the stand-in.</summary>
+    /// <summary>Search box: the fulltext helpers of a form through the NorneniaFTSearch client, answered by the stand-in.</summary>
     public class FtSearchTests
     {
         [Fact]

@@ -8,7 +8,7 @@ using static Nornenia.DB.DBAccess;
 namespace SearchModules.Tests
 {
     /// <summary>
-    /// The search box module (026) started once per test run on the test database, as the module manager starts it
+    /// The search box module started once per test run on the test database, as the module manager starts it
     /// (system archive and schema from NorneniaConfigSection in App.config).
     /// </summary>
     internal static class SearchBox

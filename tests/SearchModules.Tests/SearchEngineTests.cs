@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SearchModules.Tests
 {
-    /// <summary>Search engine (027): start and stop, tree root, caches and the search criteria of a session.</summary>
+    /// <summary>Search engine: start and stop, tree root, caches and the search criteria of a session.</summary>
     public class SearchEngineTests
     {
         private class Manager : IWorkplaceManager

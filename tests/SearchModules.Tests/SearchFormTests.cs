@@ -8,7 +8,7 @@ using Xunit;
 
 namespace SearchModules.Tests
 {
-    /// <summary>Search box (026): search forms, publishing and assignment, saved and recent queries, HTML.</summary>
+    /// <summary>Search box: search forms, publishing and assignment, saved and recent queries, HTML.</summary>
     public class SearchFormTests
     {
         private static int Create(int userId, string name, FormType2 type, string xml = null)

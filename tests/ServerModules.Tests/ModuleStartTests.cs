@@ -13,7 +13,7 @@ using static Nornenia.DB.DBAccess;
 namespace ServerModules.Tests
 {
     /// <summary>
-    /// Workplace server (002): the module start that 008's ModulesManagerLoader runs, with the settings
+    /// Workplace server: the module start that ModulesManagerLoader runs, with the settings
     /// file shipped beside the main code (workplace.server/ModuleStart.config).
     /// </summary>
     public class ModuleStartTests

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace ServerModules.Tests
 {
-    /// <summary>Repository module (024): the first initialized instance stays the current one until shutdown.</summary>
+    /// <summary>Repository module: the first initialized instance stays the current one until shutdown.</summary>
     public class RepositoryModuleTests
     {
         private class OtherManager : IWorkplaceManager

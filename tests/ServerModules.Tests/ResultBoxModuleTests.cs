@@ -9,7 +9,7 @@ using Xunit;
 
 namespace ServerModules.Tests
 {
-    /// <summary>Result box (025): the searches it sends up the module chain and what it keeps per session.</summary>
+    /// <summary>Result box: the searches it sends up the module chain and what it keeps per session.</summary>
     public class ResultBoxModuleTests
     {
         /// <summary>Stands for the search engine above the result box: keeps the message and answers with a result.</summary>

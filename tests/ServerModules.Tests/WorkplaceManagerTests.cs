@@ -4,7 +4,7 @@ using Xunit;
 
 namespace ServerModules.Tests
 {
-    /// <summary>Workplace server (002): tabs of a user.</summary>
+    /// <summary>Workplace server: tabs of a user.</summary>
     public class WorkplaceManagerTests
     {
         [Fact]

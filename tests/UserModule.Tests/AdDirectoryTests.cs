@@ -6,7 +6,7 @@ using Xunit;
 namespace UserModule.Tests
 {
     /// <summary>
-    /// 028's directory side of the AD sync (AdAccess, as AdSyncJob/AdSynchronizer use it) against slapd
+    /// The user module's directory side of the AD sync (AdAccess, as AdSyncJob/AdSynchronizer use it) against slapd
     /// (stubs/AccountManagement/setup-slapd.sh: domain nornenia.test) through the AccountManagement stand-in.
     /// </summary>
     public class AdDirectoryTests

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Jobs.Tests.Inpoint
 {
-    /// <summary>013's inPoint job table (inPoint.Jobs.JobManager over nornenia.poise_inpoint_jobs).</summary>
+    /// <summary>The inPoint job table (inPoint.Jobs.JobManager over nornenia.poise_inpoint_jobs).</summary>
     public class JobTableTests
     {
         [Fact]

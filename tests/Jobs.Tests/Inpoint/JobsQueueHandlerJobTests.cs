@@ -11,7 +11,7 @@ namespace Jobs.Tests.Inpoint
         /// <summary>
         /// A queue entry of a type the handler does not know, run by the job-manager stand-in: the job logs it and
         /// has the manager finish and delete it; the queue row is left as it was. (Relocation, create-from-template and update-after-move
-        /// entries stop before any change: see README "Jobs (013)".)
+        /// entries stop before any change: see README "Jobs".)
         /// </summary>
         [Fact]
         public void AnUnsupportedQueueEntryIsLoggedAndTheManagerDeletesTheJob()

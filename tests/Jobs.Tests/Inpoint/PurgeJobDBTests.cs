@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Jobs.Tests.Inpoint
 {
-    /// <summary>The purge tables of 013 (PurgeJobDB, schema/315_purge.sql).</summary>
+    /// <summary>The purge tables of inPoint.Jobs (PurgeJobDB, schema/315_purge.sql).</summary>
     public class PurgeJobDBTests
     {
         private static int Request(int tenant, string name, int status, int priority)
