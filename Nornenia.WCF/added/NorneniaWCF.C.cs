@@ -45,8 +45,7 @@ namespace Nornenia.WCF
         /// <summary>The administrative table access (lookup tables, columns, group references), created on first use.</summary>
         private readonly Lazy<IAdminDbAccess> norneniaDbAccess = new Lazy<IAdminDbAccess>(() => new AdminDbAccess());
 
-        /// <summary>The same administrative access under the names of NorneniaWCF.12.cs and _AdminInternal.cs.</summary>
-        private Lazy<IAdminDbAccess> c20303c3c9508f41769fdc17787744110 => norneniaDbAccess;
+        /// <summary>The same administrative access (AdminDeleteLookup reads the repositories of a table through it).</summary>
         private Lazy<IAdminDbAccess> LookupsDbAccessFacade => norneniaDbAccess;
 
         #endregion
@@ -240,17 +239,17 @@ namespace Nornenia.WCF
             return user;
         }
 
-        // Caches of AllSiteItems and AllFolderTableNames (NorneniaWCF.14.cs): built on first use.
-        private static bool c369b3b480ac1ca71799e640228fd50ae = true;
-        private static Dictionary<int, List<Nornenia.Unify.Common.SiteItem>> c7952f2c85e044c76b2da9d8351c9a5a5;
-        private static bool c50579c8dfb10a82a3896a3e4b55998b7 = true;
-        private static Dictionary<int, Dictionary<int, string>> cc7cacebbec4f46c89c0c1ccac618e57f;
+        // Caches of AllSiteItems and AllFolderTableNames: built on first use, and again after a reload flag is set.
+        private static bool _reloadSiteItems = true;
+        private static Dictionary<int, List<Nornenia.Unify.Common.SiteItem>> _allSiteItems;
+        private static bool _reloadFolderTableNames = true;
+        private static Dictionary<int, Dictionary<int, string>> _allFolderTableNames;
 
         /// <summary>
         /// Per tenant, the first (lowest) hierarchy id of each site type among the tenant's sites
         /// (AllStandardHierarchyIds), taken from AllSiteItems.
         /// </summary>
-        private static Dictionary<int, Dictionary<Nornenia.Unify.Common.HierarchySiteType, int>> c04ddbd0799a13cd6414270d4d0fb0646
+        private static Dictionary<int, Dictionary<Nornenia.Unify.Common.HierarchySiteType, int>> StandardHierarchyIdsOfAllTenants
         {
             get
             {
@@ -325,8 +324,8 @@ namespace Nornenia.WCF
         private static void UpdateHierarchyAndExtendedHierarchyTenants(int hierarchyId)
         {
             HierarchyModule.HierarchyModule.GetServices().ReloadHierarchy(hierarchyId);
-            c369b3b480ac1ca71799e640228fd50ae = true;
-            c50579c8dfb10a82a3896a3e4b55998b7 = true;
+            _reloadSiteItems = true;
+            _reloadFolderTableNames = true;
         }
 
         /// <summary>The archive of the repository (its ArchiveId) among the archives the user reaches; ArgumentException when there is none.</summary>

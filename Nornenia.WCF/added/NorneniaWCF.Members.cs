@@ -29,7 +29,6 @@ namespace Nornenia.WCF
         private static ILog log => _log;
         private static ILog LOG => _log;
         private static ILog mLog => _log;
-        private static ILog ccc75a3319eeb78da87447121b852f2ad => _log;
 
         // One stop-watch log for the class (see NorneniaStopWatch), again under each file's name.
         private static SwLog sw => _sw;
@@ -38,7 +37,6 @@ namespace Nornenia.WCF
         private static SwLog mSwLog => _sw;
         private static SwLog stopWatchLog => _sw;
         private static SwLog StopWatch => _sw;
-        private static SwLog c03a3cfeb28e55447a41cab0862ac0a85 => _sw;
 
         #endregion
 
@@ -50,10 +48,10 @@ namespace Nornenia.WCF
         /// </summary>
         public static int nextID;
         public static int idIncrementer;
-        private static int cb80420761a3fe8f00a448dc1e530912b;
+        private static int nextFolderID;
 
         /// <summary>The job manager channel of GetJobManager, created on first use.</summary>
-        private static Nornenia.Archive.Jobs.IJobManager cd222326412f778e0df95508d7157e903;
+        private static Nornenia.Archive.Jobs.IJobManager _jobManager;
 
         /// <summary>Ids of the groups "Administratoren" and "Jedermann", looked up on first use (-1 = not yet).</summary>
         private static int _rootGroupId = -1;

@@ -260,7 +260,7 @@ namespace Nornenia.WCF
             HierarchyFolderDTO dto = new HierarchyFolderDTO(
                     result,
                     resultFormat3,
-                    cb80420761a3fe8f00a448dc1e530912b++)
+                    nextFolderID++)
             {
                 NorneniaUriText = norneniaUri,
                 GroupColumns = hierarchyLevel != null ?
@@ -432,7 +432,7 @@ namespace Nornenia.WCF
             }
             catch (Exception e)
             {
-                ccc75a3319eeb78da87447121b852f2ad.Error($"An error occurred ModifyItem itemUri: {itemUri}", e);
+                _log.Error($"An error occurred ModifyItem itemUri: {itemUri}", e);
 
                 throw;
             }

@@ -257,7 +257,7 @@ namespace Nornenia.WCF {
             }
             var users = Manager.SearchUsers(searchCriteria, tenantId);
 
-            var refs = this.c20303c3c9508f41769fdc17787744110.Value.GetUserGroupRef(tenantId, null, true);
+            var refs = this.norneniaDbAccess.Value.GetUserGroupRef(tenantId, null, true);
 
             var result = new TenantUserDetails {
                 Users = (users == null) ? null : users.Select(u => new PrincipalInfo(u)).ToList(),
@@ -301,7 +301,7 @@ namespace Nornenia.WCF {
 
             var groups = Manager.SearchGroups(searchCriteria, tenantId);
 
-            var refs = this.c20303c3c9508f41769fdc17787744110.Value.GetGroupGroupRef(tenantId, null, true);
+            var refs = this.norneniaDbAccess.Value.GetGroupGroupRef(tenantId, null, true);
 
             var result = new TenantGroupDetails {
                 Groups = groups.Select(group => new PrincipalInfo(group)).ToList(),
@@ -345,7 +345,7 @@ namespace Nornenia.WCF {
             var result = new PrincipalSearchResult();
 
             if (searchOptions.IncludeUsers) {
-                using (new NorneniaStopWatch(ccc75a3319eeb78da87447121b852f2ad, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeUsers)} = {searchOptions.IncludeUsers}")) {
+                using (new NorneniaStopWatch(_log, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeUsers)} = {searchOptions.IncludeUsers}")) {
                     result.Users = Manager.SearchUsersDetails(
                         searchOptions.SearchCriteria,
                         searchOptions.IncludeCustomFields,
@@ -362,21 +362,21 @@ namespace Nornenia.WCF {
                 }
 
                 if (searchOptions.IncludeExternalInfo) {
-                    using (new NorneniaStopWatch(ccc75a3319eeb78da87447121b852f2ad, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeExternalInfo)} = {searchOptions.IncludeExternalInfo}")) {
+                    using (new NorneniaStopWatch(_log, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeExternalInfo)} = {searchOptions.IncludeExternalInfo}")) {
                         this.FillExternalInfo(result.Users);
                     }
                 }
 
                 if (searchOptions.IncludeReferences) {
-                    using (new NorneniaStopWatch(ccc75a3319eeb78da87447121b852f2ad, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeReferences)} = {searchOptions.IncludeReferences}")) {
-                        result.UserReferences = this.c20303c3c9508f41769fdc17787744110.Value.GetUserGroupRef(tenantId, result.Users.Select(u => u.Id).ToArray());
+                    using (new NorneniaStopWatch(_log, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeReferences)} = {searchOptions.IncludeReferences}")) {
+                        result.UserReferences = this.norneniaDbAccess.Value.GetUserGroupRef(tenantId, result.Users.Select(u => u.Id).ToArray());
                     }
                 }
 
             }
 
             if (searchOptions.IncludeGroups) {
-                using (new NorneniaStopWatch(ccc75a3319eeb78da87447121b852f2ad, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeGroups)} = {searchOptions.IncludeGroups}")) {
+                using (new NorneniaStopWatch(_log, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeGroups)} = {searchOptions.IncludeGroups}")) {
                     result.Groups = Manager.SearchGroupsDetails(
                         searchOptions.SearchCriteria,
                         searchOptions.IncludeCustomFields,
@@ -391,8 +391,8 @@ namespace Nornenia.WCF {
                     }
 
                     if (searchOptions.IncludeReferences) {
-                        using (new NorneniaStopWatch(ccc75a3319eeb78da87447121b852f2ad, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeReferences)} = {searchOptions.IncludeReferences}")) {
-                            result.GroupReferences = this.c20303c3c9508f41769fdc17787744110.Value.GetGroupGroupRef(tenantId, result.Groups.Select(g => g.Id).ToArray());
+                        using (new NorneniaStopWatch(_log, $"GetUsersGroups# {nameof(searchOptions)}.{nameof(searchOptions.IncludeReferences)} = {searchOptions.IncludeReferences}")) {
+                            result.GroupReferences = this.norneniaDbAccess.Value.GetGroupGroupRef(tenantId, result.Groups.Select(g => g.Id).ToArray());
                         }
                     }
                 }

@@ -357,7 +357,7 @@ namespace Nornenia.WCF
         {
             get
             {
-                if (c369b3b480ac1ca71799e640228fd50ae)
+                if (_reloadSiteItems)
                 {
                     List<SiteItem> common = new List<SiteItem>();
                     Dictionary<int, List<SiteItem>> allSites = new Dictionary<int, List<SiteItem>>();
@@ -382,10 +382,10 @@ namespace Nornenia.WCF
                     foreach (var v in allSites.Values) //common include to site items per tenant
                         v.AddRange(common);
 
-                    c7952f2c85e044c76b2da9d8351c9a5a5 = allSites;
-                    c369b3b480ac1ca71799e640228fd50ae = false;
+                    _allSiteItems = allSites;
+                    _reloadSiteItems = false;
                 }
-                return c7952f2c85e044c76b2da9d8351c9a5a5;
+                return _allSiteItems;
             }
         }
 
@@ -402,7 +402,7 @@ namespace Nornenia.WCF
             return AllFolderTableNames.Get(tenantId);
         }
 
-        public Dictionary<int, Dictionary<HierarchySiteType, int>> AllStandardHierarchyIds { get { return c04ddbd0799a13cd6414270d4d0fb0646; } }
+        public Dictionary<int, Dictionary<HierarchySiteType, int>> AllStandardHierarchyIds { get { return StandardHierarchyIdsOfAllTenants; } }
 
         public Dictionary<HierarchySiteType, int> StandardHierarchyIds { get { return AllStandardHierarchyIds.Get(CurrentNorneniaUser.TenantId); } }
 
@@ -410,7 +410,7 @@ namespace Nornenia.WCF
         {
             get
             {
-                if (c50579c8dfb10a82a3896a3e4b55998b7)
+                if (_reloadFolderTableNames)
                 {
                     var newNamesForAllTenants = new Dictionary<int, Dictionary<int, string>>();
                     foreach (var tenantSites in AllSiteItems)
@@ -422,7 +422,7 @@ namespace Nornenia.WCF
                             var cats = datas.FolderLevel;
                             if (cats == null)
                             {
-                                ccc75a3319eeb78da87447121b852f2ad.WarnFormat("No root node at {0} for site", siteId);
+                                _log.WarnFormat("No root node at {0} for site", siteId);
                                 continue;
                             }
 
@@ -430,10 +430,10 @@ namespace Nornenia.WCF
                         }
                         newNamesForAllTenants[tenantSites.Key] = tenantNames;
                     }
-                    cc7cacebbec4f46c89c0c1ccac618e57f = newNamesForAllTenants;
-                    c50579c8dfb10a82a3896a3e4b55998b7 = false;
+                    _allFolderTableNames = newNamesForAllTenants;
+                    _reloadFolderTableNames = false;
                 }
-                return cc7cacebbec4f46c89c0c1ccac618e57f;
+                return _allFolderTableNames;
             }
         }
     }

@@ -69,7 +69,7 @@ namespace Nornenia.WCF
       }
       catch(Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in AdSyncImportOrUpdateGroup()!");
       }
     }
@@ -90,7 +90,7 @@ namespace Nornenia.WCF
       }
       catch(Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in AdSyncGetJob()!");
       }
     }
@@ -118,7 +118,7 @@ namespace Nornenia.WCF
       }
       catch(Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in AdSyncCreateJob()!");
       }
     }
@@ -141,7 +141,7 @@ namespace Nornenia.WCF
       }
       catch(Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in AdSyncUpdateJob()!");
       }
     }
@@ -184,7 +184,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsClearLog()!");
       }
     }
@@ -200,7 +200,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsCreate()!");
       }
     }
@@ -215,7 +215,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsDelete()!");
       }
     }
@@ -239,7 +239,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsGetJob()!");
       }
     }
@@ -254,7 +254,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsGetLog()!");
       }
     }
@@ -278,7 +278,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsListAllJobs()!");
       }
     }
@@ -302,7 +302,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsListRunningJobs()!");
       }
     }
@@ -317,7 +317,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsSetStatus()!");
       }
     }
@@ -332,7 +332,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsStart()!");
       }
     }
@@ -347,7 +347,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsStop()!");
       }
     }
@@ -370,7 +370,7 @@ namespace Nornenia.WCF
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Exception(ex);
+        _log.Exception(ex);
         throw CreateFault(ex, "Exception in JobsUpdate()!");
       }
     }
@@ -380,7 +380,7 @@ namespace Nornenia.WCF
       // The channel is created once, on first use, and kept in a static field shared by all
       // requests. This check has no lock, so two first calls at the same time can each build a
       // channel.
-      if(cd222326412f778e0df95508d7157e903 == null)
+      if(_jobManager == null)
       {
         // The app setting comes first. The NORNENIA archive config is used only when the setting is
         // missing or empty. If both are missing, url stays null or empty when the factory is
@@ -396,9 +396,9 @@ namespace Nornenia.WCF
             url = norneniaConfig.JobManagerUrl;
           }
         }
-        cd222326412f778e0df95508d7157e903 = JobManager.CreateChannelFactory(url).CreateChannel();
+        _jobManager = JobManager.CreateChannelFactory(url).CreateChannel();
       }
-      return cd222326412f778e0df95508d7157e903;
+      return _jobManager;
     }
 
     #endregion
@@ -480,12 +480,12 @@ namespace Nornenia.WCF
           return result.Data;
         }
 
-        ccc75a3319eeb78da87447121b852f2ad.Error("Thumbnail conversion failed: " + result.StatusDetail);
+        _log.Error("Thumbnail conversion failed: " + result.StatusDetail);
         return null;
       }
       catch (Exception ex)
       {
-        ccc75a3319eeb78da87447121b852f2ad.Error("Exception in GetDocumentThumbnail()!", ex);
+        _log.Error("Exception in GetDocumentThumbnail()!", ex);
         return null;
       }
     }
@@ -527,7 +527,7 @@ namespace Nornenia.WCF
 
       // The shared counter gives each DTO a new number. The ++ is not atomic, so calls running at
       // the same time can get the same number.
-      return new DocumentFolderDTO(documents, resultFormat, cb80420761a3fe8f00a448dc1e530912b++)
+      return new DocumentFolderDTO(documents, resultFormat, nextFolderID++)
       {
         NorneniaUriText = norneniaUriText,
         GroupColumns = level != null ? level.FieldIDs4Groupping.Cast<int>().ToArray() : new int[0]
@@ -537,7 +537,7 @@ namespace Nornenia.WCF
     [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
     public DocumentContentFolderDTO GetDocumentContents(string eid)
     {
-      using (new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, "GetDocumentContents", eid))
+      using (new NorneniaStopWatch(_sw, "GetDocumentContents", eid))
       {
         NorneniaUser user = CurrentNorneniaUser;
         EID documentEid = new EID(eid);
@@ -550,7 +550,7 @@ namespace Nornenia.WCF
         {
           return null;
         }
-        return new DocumentContentFolderDTO(document, cb80420761a3fe8f00a448dc1e530912b++);
+        return new DocumentContentFolderDTO(document, nextFolderID++);
       }
     }
 
@@ -599,7 +599,7 @@ namespace Nornenia.WCF
     [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
     public IList<IDocument> DocumentVersions(string textUri, bool excludeContentInfo = false)
     {
-      using (new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, "DocumentVersions", textUri, excludeContentInfo))
+      using (new NorneniaStopWatch(_sw, "DocumentVersions", textUri, excludeContentInfo))
       {
         NorneniaUser user = CurrentNorneniaUser;
         // Read access on the document's URI is checked before any versions are loaded.

@@ -24,7 +24,7 @@ namespace Nornenia.WCF
         public DocumentDeleteResult.FailedPurgedItem DocumentCleanupVersion(string documentItemUri, List<int> keepVersions)
         {
             documentItemUri = new ItemUriUtil(documentItemUri).OriginalItemURI();
-            using var stopwatch = new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, nameof(DocumentCleanupVersion),documentItemUri);
+            using var stopwatch = new NorneniaStopWatch(_sw, nameof(DocumentCleanupVersion),documentItemUri);
             try
             {
                 var norneniaUser = CurrentNorneniaUser;
@@ -39,7 +39,7 @@ namespace Nornenia.WCF
             catch (Archive.DocumentIsProtectedException docProtEx)
             {
                 string docError = $"{nameof(DocumentCleanupVersion)}(): {documentItemUri}, keepVersions: {string.Join(",", keepVersions ?? new List<int>())}";
-                ccc75a3319eeb78da87447121b852f2ad.Error(docError, docProtEx);
+                _log.Error(docError, docProtEx);
                 return new DocumentDeleteResult.FailedPurgedItem
                 {
                     ProtectedUntil = docProtEx.RetentionDate,
@@ -149,7 +149,7 @@ namespace Nornenia.WCF
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public void DocumentDeleteLogical(List<string> docTextUris)
         {
-            using var sw = new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, nameof(DocumentDeleteLogical));
+            using var sw = new NorneniaStopWatch(_sw, nameof(DocumentDeleteLogical));
             var norneniaUser = CurrentNorneniaUser;
             docTextUris = docTextUris?.Select(x => (string)new ItemUriUtil(x).OriginalItemURI()).ToList();
             var itemUris = CheckRightsForDocuments(docTextUris, DocumentAcl.Delete);
@@ -224,7 +224,7 @@ namespace Nornenia.WCF
             }
             catch (Exception ex)
             {
-                ccc75a3319eeb78da87447121b852f2ad.Error($"Cannot retrieve document name for document {itemUri} from Archive", ex);
+                _log.Error($"Cannot retrieve document name for document {itemUri} from Archive", ex);
                 return null;
             }
         }
@@ -340,7 +340,7 @@ namespace Nornenia.WCF
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public byte[] FileDownloadPartAndCheckSum(NorneniaFileHandle id, long offset, int length, out string checkSum)
         {
-            ccc75a3319eeb78da87447121b852f2ad.Debug(()=> $"{nameof(FileDownloadPartAndCheckSum)} {length} - start");
+            _log.Debug(()=> $"{nameof(FileDownloadPartAndCheckSum)} {length} - start");
             try
             {
                 var norneniaFileHandle = NorneniaFileHandleServer.Convert(id);
@@ -348,12 +348,12 @@ namespace Nornenia.WCF
                 checkSum = FileDownloadGetCheckSum(id);
 
                 var bytes = _fileCache.DownloadChunk(norneniaFileHandle.CacheFile, offset, length);
-                ccc75a3319eeb78da87447121b852f2ad.Debug(()=> $"{nameof(FileDownloadPartAndCheckSum)} {length} - end");
+                _log.Debug(()=> $"{nameof(FileDownloadPartAndCheckSum)} {length} - end");
                 return bytes;
             }
             catch (Exception e)
             {
-                ccc75a3319eeb78da87447121b852f2ad.Error("FileDownloadPartAndCheckSum", e);
+                _log.Error("FileDownloadPartAndCheckSum", e);
                 throw;
             }
         }

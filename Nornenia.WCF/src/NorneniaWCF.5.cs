@@ -70,7 +70,7 @@ namespace Nornenia.WCF
         {
             // Any argument that is null here throws before the stopwatch starts; uri and webDoc
             // are dereferenced without checks further down.
-            using (var sw = new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85,
+            using (var sw = new NorneniaStopWatch(_sw,
                 "uri: {uri}, batchMode {batchMode}, skipSecurity {skipSecurity}, fetchIds {fetchIds}", new object[] { uri, batchMode, skipSecurity, fetchConIds }))
             {
                 // An uri that carries an EID means the document is updated; without an EID a new
@@ -265,7 +265,7 @@ namespace Nornenia.WCF
         {
             // Standalone modify: it opens and commits its own transaction, unlike
             // DocumentCreateOrModify, which uses the caller's.
-            using (var sw = new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, "uri {uri}", itemTextUri))
+            using (var sw = new NorneniaStopWatch(_sw, "uri {uri}", itemTextUri))
             {
                 var modifyUser = CurrentNorneniaUser;
                 var modifyNorneniaUriWithEid = CreateItemUri(itemTextUri, false, true, "DocumentModify");
@@ -403,7 +403,7 @@ namespace Nornenia.WCF
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public List<StorageSchemeInfo> DocumentListStorageSchemes(string itemTextUri)
         {
-            using (var sw = new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, "uri {uri}", itemTextUri))
+            using (var sw = new NorneniaStopWatch(_sw, "uri {uri}", itemTextUri))
             {
                 var user = CurrentNorneniaUser;
                 // OriginalItemURI resolves the given text, which may be a link, to the item it
@@ -421,7 +421,7 @@ namespace Nornenia.WCF
                 {
                     // A failed location lookup is logged and not rethrown; the method falls back
                     // to the first document level of the folder hierarchy.
-                    ccc75a3319eeb78da87447121b852f2ad.InfoFormat("Schemes for {0} cant be found {1}", itemTextUri, ex.Message);
+                    _log.InfoFormat("Schemes for {0} cant be found {1}", itemTextUri, ex.Message);
                     // report can't be locate
                     if (iuri.HierarchyID != 0)
                     {
@@ -458,7 +458,7 @@ namespace Nornenia.WCF
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public List<NameValueEx> DocumentListProperties(string itemTextUri)
         {
-            using (var sw = new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, "uri {uri}", itemTextUri))
+            using (var sw = new NorneniaStopWatch(_sw, "uri {uri}", itemTextUri))
             {
                 var user = CurrentNorneniaUser;
                 ItemURI iuri = new ItemURI(itemTextUri);

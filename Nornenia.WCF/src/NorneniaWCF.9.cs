@@ -45,7 +45,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationGetErrors", ex);
+				_log.Error("NotificationGetErrors", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -63,7 +63,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationGetUnDeliverable", ex);
+				_log.Error("NotificationGetUnDeliverable", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -82,7 +82,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationGetDeliveryByUserId", ex);
+				_log.Error("NotificationGetDeliveryByUserId", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -101,7 +101,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationGetDeliveriesByObjectId", ex);
+				_log.Error("NotificationGetDeliveriesByObjectId", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -132,7 +132,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationGetDeliveriesReoccurring", ex);
+				_log.Error("NotificationGetDeliveriesReoccurring", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -155,7 +155,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationGetUser", ex);
+				_log.Error("NotificationGetUser", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -176,7 +176,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationSetUserIntervalConfig", ex);
+				_log.Error("NotificationSetUserIntervalConfig", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -194,7 +194,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationGetUsers", ex);
+				_log.Error("NotificationGetUsers", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -211,7 +211,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationCleanUp", ex);
+				_log.Error("NotificationCleanUp", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -228,7 +228,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationDeleteUndeliverable", ex);
+				_log.Error("NotificationDeleteUndeliverable", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -245,7 +245,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationResetRetry", ex);
+				_log.Error("NotificationResetRetry", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -262,7 +262,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationDeliverAll", ex);
+				_log.Error("NotificationDeliverAll", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -285,7 +285,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationDeliverInterval", ex);
+				_log.Error("NotificationDeliverInterval", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -305,7 +305,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationDeliverInterval", ex);
+				_log.Error("NotificationDeliverInterval", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -323,7 +323,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationGetIntervals", ex);
+				_log.Error("NotificationGetIntervals", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -365,9 +365,9 @@ namespace Nornenia.WCF
 						{
 							int delay = 0;
 							bool b = Int32.TryParse(split[1], out delay);
-							ccc75a3319eeb78da87447121b852f2ad.DebugFormat($"Sleep({delay})");
+							_log.DebugFormat($"Sleep({delay})");
 							System.Threading.Thread.Sleep(delay);
-							ccc75a3319eeb78da87447121b852f2ad.DebugFormat($"Work Finished ({delay})");
+							_log.DebugFormat($"Work Finished ({delay})");
 
 						}
 					}
@@ -379,9 +379,9 @@ namespace Nornenia.WCF
 							var txt = string.Format("Test od {0} w wątku {1}", u.Name, message);
 							int delay = 0;
 							bool b = Int32.TryParse(split[1], out delay);
-							ccc75a3319eeb78da87447121b852f2ad.DebugFormat($"Sleep({delay})");
+							_log.DebugFormat($"Sleep({delay})");
 							System.Threading.Thread.Sleep(delay);
-							ccc75a3319eeb78da87447121b852f2ad.DebugFormat($"TimeOut Exception({delay})");
+							_log.DebugFormat($"TimeOut Exception({delay})");
 							throw FaultWrap(new Exception(txt));
 						}
 
@@ -441,7 +441,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationTestSend", ex);
+				_log.Error("NotificationTestSend", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -473,7 +473,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationTest", ex);
+				_log.Error("NotificationTest", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -509,7 +509,7 @@ namespace Nornenia.WCF
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationDeleteErrors", ex);
+				_log.Error("NotificationDeleteErrors", ex);
 				throw FaultWrap(ex);
 			}
 		}
@@ -534,11 +534,11 @@ namespace Nornenia.WCF
 			try
 			{
 				Ixvavik.Notification.Message.Delete(new Guid(messageId));
-				ccc75a3319eeb78da87447121b852f2ad.InfoFormat("Usunięto powiadomienie o identyfikatorze '{0}'", messageId.ToString());
+				_log.InfoFormat("Usunięto powiadomienie o identyfikatorze '{0}'", messageId.ToString());
 			}
 			catch (Exception ex)
 			{
-				ccc75a3319eeb78da87447121b852f2ad.Error("NotificationDeleteByMessageId", ex);
+				_log.Error("NotificationDeleteByMessageId", ex);
 				throw FaultWrap(ex);
 			}
 		}

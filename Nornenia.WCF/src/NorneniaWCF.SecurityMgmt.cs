@@ -294,7 +294,7 @@ namespace Nornenia.WCF
         {
             // Wraps the whole operation so its duration is recorded under the item URI; the timer
             // stops when the block ends, including on exceptions.
-            using (new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, "RepositorySetSecurity", itemUri))
+            using (new NorneniaStopWatch(_sw, "RepositorySetSecurity", itemUri))
             {
                 NorneniaUser user = CurrentNorneniaUser;
 
@@ -421,7 +421,7 @@ namespace Nornenia.WCF
 
         public void RepositoryReevaluateSecurityEx(string itemUri)
         {
-            using (new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, "RepositoryReevaluateSecurity", itemUri))
+            using (new NorneniaStopWatch(_sw, "RepositoryReevaluateSecurity", itemUri))
             {
                 NorneniaUser user = CurrentNorneniaUser;
 

@@ -17,26 +17,26 @@ namespace Nornenia.WCF
             List<UserLocalLoginInfo> userLoginInfos = null;
             try
             {
-                if (ccc75a3319eeb78da87447121b852f2ad.IsDebugEnabled) ccc75a3319eeb78da87447121b852f2ad.Debug($"START UsersModule.manager().GetUserLocalLoginInfos(['users': {users?.Count}])");
+                if (_log.IsDebugEnabled) _log.Debug($"START UsersModule.manager().GetUserLocalLoginInfos(['users': {users?.Count}])");
                 userLoginInfos = workplace.server.usermodule.UserModule.instance().manager().GetUserLocalLoginInfos(userIds);
             }
             catch (Exception ex)
             {
-                ccc75a3319eeb78da87447121b852f2ad.Debug($"ERROR: timing of UsersModule.manager().GetUserLocalLoginInfos(['users': {users?.Count}]) - error: '{ex}'");
+                _log.Debug($"ERROR: timing of UsersModule.manager().GetUserLocalLoginInfos(['users': {users?.Count}]) - error: '{ex}'");
                 throw;
             }
             foreach (var userAccount in userLoginInfos ?? new List<UserLocalLoginInfo>())
             {
                 var userDetail = users.Single(ud => ud.Id == userAccount.UserId);
-                if (ccc75a3319eeb78da87447121b852f2ad.IsDebugEnabled)
+                if (_log.IsDebugEnabled)
                 {
                     if (null == userAccount)
                     {
-                        ccc75a3319eeb78da87447121b852f2ad.Debug($"EnrichUserDetailsWithLocalLoginInfoToFullName userDetail: '{userDetail.FullName}', Id: {userDetail.Id}");
+                        _log.Debug($"EnrichUserDetailsWithLocalLoginInfoToFullName userDetail: '{userDetail.FullName}', Id: {userDetail.Id}");
                     }
                     else
                     {
-                        ccc75a3319eeb78da87447121b852f2ad.Debug($"EnrichUserDetailsWithLocalLoginInfo userDetail: '{userDetail.FullName}', Id: {userDetail.Id}"
+                        _log.Debug($"EnrichUserDetailsWithLocalLoginInfo userDetail: '{userDetail.FullName}', Id: {userDetail.Id}"
                             + $" EmailConfirmed: {userAccount.EmailConfirmed}"
                             + $" LockoutEnabled: {userAccount.LockoutEnabled}"
                             + $" LockoutEnd: {userAccount.LockoutEnd}"
@@ -52,17 +52,17 @@ namespace Nornenia.WCF
         {
             try
             {
-                if (ccc75a3319eeb78da87447121b852f2ad.IsDebugEnabled) ccc75a3319eeb78da87447121b852f2ad.Debug($"START UserModule.manager().GetUserLocalLoginInfo(['user': '{userDetails.FullName}', Id: {userDetails.Id}])");
+                if (_log.IsDebugEnabled) _log.Debug($"START UserModule.manager().GetUserLocalLoginInfo(['user': '{userDetails.FullName}', Id: {userDetails.Id}])");
                 var userAccount = workplace.server.usermodule.UserModule.instance().manager().GetUserLocalLoginInfo(userDetails.Id);
-                if (ccc75a3319eeb78da87447121b852f2ad.IsDebugEnabled)
+                if (_log.IsDebugEnabled)
                 {
                     if (null == userAccount)
                     {
-                        ccc75a3319eeb78da87447121b852f2ad.Debug($"EnrichUserDetailsWithLocalLoginInfoToFullName userDetail: '{userDetails.FullName}', Id: {userDetails.Id}");
+                        _log.Debug($"EnrichUserDetailsWithLocalLoginInfoToFullName userDetail: '{userDetails.FullName}', Id: {userDetails.Id}");
                     }
                     else
                     {
-                        ccc75a3319eeb78da87447121b852f2ad.Debug($"EnrichUserDetailsWithLocalLoginInfo userDetail: '{userDetails.FullName}', Id: {userDetails.Id}"
+                        _log.Debug($"EnrichUserDetailsWithLocalLoginInfo userDetail: '{userDetails.FullName}', Id: {userDetails.Id}"
                             + $" EmailConfirmed: {userAccount.EmailConfirmed}"
                             + $" LockoutEnabled: {userAccount.LockoutEnabled}"
                             + $" LockoutEnd: {userAccount.LockoutEnd}"
@@ -74,7 +74,7 @@ namespace Nornenia.WCF
             }
             catch (Exception ex)
             {
-                ccc75a3319eeb78da87447121b852f2ad.Debug($"ERROR: timing of UserModule.manager().GetUserLocalLoginInfo(['user': '{userDetails.FullName}', Id: {userDetails.Id}]) - error: '{ex}'");
+                _log.Debug($"ERROR: timing of UserModule.manager().GetUserLocalLoginInfo(['user': '{userDetails.FullName}', Id: {userDetails.Id}]) - error: '{ex}'");
                 throw;
             }
         }
