@@ -9,7 +9,7 @@ using Nornenia.Unify.Common;
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// The repository queries of the admin API (NorneniaWCF.svc.cs), answered from the hierarchy
+    /// The repository queries of the admin API (NorneniaWCF), answered from the hierarchy
     /// module's repository and hierarchy caches; table columns come from the database
     /// (GetTableColumns).
     /// </summary>

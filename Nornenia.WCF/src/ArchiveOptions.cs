@@ -6,7 +6,7 @@ namespace Nornenia.WCF
     /// Options a client passes with DocumentCreate/Modify/Copy/Move/RestoreVersion.
     /// RawMode switches the archive to raw mode for the call (SetArchiveRawMode); the explicit
     /// storage scheme and retention go into DocumentArchiveOptions / the archived document.
-    /// 014 (ArchiveOptionsFindForUrl) and 008 fill the explicit values from the server settings'
+    /// UnifyWcf (ArchiveOptionsFindForUrl) and inPoint fill the explicit values from the server settings'
     /// archive option that matches the target uri.
     /// </summary>
     [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/Nornenia.WCF")]

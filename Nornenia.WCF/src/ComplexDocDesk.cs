@@ -1,7 +1,7 @@
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// The parent docdesk item under which NorneniaWCF.svc.cs CreateItem puts a new item.
+    /// The parent docdesk item under which NorneniaWCF.CreateItem puts a new item.
     /// </summary>
     public partial class ComplexDocDesk
     {

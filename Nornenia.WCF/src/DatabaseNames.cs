@@ -11,7 +11,7 @@ using static Nornenia.DB.DBAccess;
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// Database access of the O365 cloud-sync documents (NorneniaWCF.DocumentOperations.cs): the
+    /// Database access of the O365 cloud-sync documents (NorneniaWCF.DocumentCreateEx and others): the
     /// group of a document (its O365_ attributes), kept in the same store as the cloud-sync values
     /// that DocumentModify adds and the cloud-item lookup reads (Cloud.DataAccess, table
     /// NORNENIA_CLOUDSYNC, schema/330_wcf_cloudsync.sql), and the flag that keeps the fulltext

@@ -9,7 +9,7 @@ namespace Nornenia.WCF
     /// Reads the OpenID discovery document of the identity server (AuthHelper checks bearer tokens
     /// against its issuer and signing keys). IdentityModel 4 replaced its DiscoveryClient class by
     /// HttpClient.GetDiscoveryDocumentAsync and DiscoveryResponse by DiscoveryDocumentResponse
-    /// (see GlobalUsings.cs); this keeps the call the code makes.
+    /// (see the global using of DiscoveryResponse); this keeps the call the code makes.
     /// </summary>
     public partial class DiscoveryClient
     {

@@ -6,7 +6,7 @@ namespace Nornenia.WCF
     /// <summary>
     /// Request of <see cref="NorneniaWCF.DocTemplate_CreateOrGet"/>: the template of a document (by the
     /// document's item uri) for a tenant, created when missing if <see cref="ProcessType"/> is Create
-    /// (part 014 Nornenia.Unify.WCF.2.cs builds it; helper s3tmpl).
+    /// (UnifyWcf.DocTemplate_CreateOrGet builds it).
     /// </summary>
     [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/Nornenia.WCF")]
     public partial class DocTemplateCreateOrGetRequestFull

@@ -4,7 +4,7 @@ namespace Nornenia.WCF
 {
     /// <summary>
     /// An entity type (document class) that can be assigned to the items of a hierarchy
-    /// (NorneniaWCF.svc.cs: GetEntityTypes, SetEntityType, GetRepositoryEntities).
+    /// (NorneniaWCF: GetEntityTypes, SetEntityType, GetRepositoryEntities).
     /// </summary>
     [DataContract]
     public partial class EntityType

@@ -1,4 +1,4 @@
-// Names that the 022 files use for types of the framework projects (one line each, for every file
+// Names that the service's files use for types of the framework projects (one line each, for every file
 // of the project):
 // - NotAuthorizedException: the access-denied exception of the archive API (Nornenia.Archive.Exceptions);
 //   most files use it without importing that namespace.

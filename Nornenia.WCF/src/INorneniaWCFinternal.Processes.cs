@@ -6,7 +6,7 @@ using static Nornenia.DB.DBAccess;
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// The in-process operations that NorneniaWCF.15.cs implements explicitly
+    /// The in-process operations that NorneniaWCF implements explicitly
     /// (INorneniaWCFinternal.X): process/user look-ups, restores, document listings, settings,
     /// versions and the conversion write-back.
     /// </summary>

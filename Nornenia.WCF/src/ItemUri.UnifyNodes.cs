@@ -1,9 +1,8 @@
 namespace Nornenia.WCF
 {
-    // Added for part 014 (UnifyWcf element lists, UnifyWCF.2.asmx.cs): the item uris of the virtual
-    // nodes of the Unify tree ("ut://" uris). The list operations answer them without a folder query:
-    // the root base and the numeric tenant forms (ut://0, ut://-1) give empty lists; the other nodes
-    // have no element list.
+    // The item uris of the virtual nodes of the Unify tree ("ut://" uris). The list operations
+    // answer them without a folder query: the root base and the numeric tenant forms (ut://0,
+    // ut://-1) give empty lists; the other nodes have no element list.
     public partial class ItemUri
     {
         public const string UnifyRootBase = "ut://root";

@@ -6,7 +6,7 @@ namespace Nornenia.WCF
 {
     /// <summary>
     /// Address of an item that lives in the archive only: a link end given by its archive EID
-    /// (no nornenia-item:// address). The item link walk (NorneniaWCF.8.cs) skips such items.
+    /// (no nornenia-item:// address). The item link walk (ItemLink_GetSourceItemUris) skips such items.
     /// </summary>
     public class NorneniaArchiveItemUri : ItemURI
     {

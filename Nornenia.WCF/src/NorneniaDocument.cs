@@ -9,7 +9,7 @@ namespace Nornenia.WCF
     /// <summary>
     /// A document as the service sends and receives it (DocumentCreate/Modify/Copy/Move/Retrieve):
     /// Desc holds the index values, Contents the files; the remaining members are the archive's
-    /// read-only document data that DocumentRetrieve fills in (014 maps them to HierarchyDocument).
+    /// read-only document data that DocumentRetrieve fills in (UnifyWcf maps them to HierarchyDocument).
     /// </summary>
     [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/Nornenia.WCF")]
     public partial class NorneniaDocument

@@ -3,8 +3,8 @@ using System.Runtime.Serialization;
 
 namespace Nornenia.WCF
 {
-    // Added for part 014 (DocTemplates.Service.Service hands a created document to the client as
-    // CreateDocumentResponse.NorneniaFileHandleData; helper s3tmpl).
+    // The doc-template service hands a created document to the client as
+    // CreateDocumentResponse.NorneniaFileHandleData.
     public partial class NorneniaFileHandleServer
     {
         /// <summary>

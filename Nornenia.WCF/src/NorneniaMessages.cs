@@ -9,7 +9,7 @@ namespace Nornenia.WCF
     }
 
     /// <summary>
-    /// Texts of the service's numbered messages (NorneniaWCF.SecurityMgmt.cs, NorneniaWCF.13.cs): the
+    /// Texts of the service's numbered messages (security and user operations of NorneniaWCF): the
     /// numbered texts by number, and the named texts as constants. An unknown number gives "Message n".
     /// </summary>
     public static class NorneniaMessages

@@ -14,14 +14,13 @@ using workplace.AccessControlCommon;
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// Members of NorneniaWCF that only the files .8 to .14, DocumentOperations, +Admin, _AdminInternal,
-    /// _UserAdmin and SecurityMgmt use (helper wcf-c).
+    /// Members of NorneniaWCF that the admin, user, lookup, WebDAV and security operations use.
     /// </summary>
     public partial class NorneniaWCF
     {
         #region Logging
 
-        /// <summary>The class's logger under the name NorneniaWCF.8.cs uses.</summary>
+        /// <summary>The class's logger under the name ParseNorneniaItemUri uses.</summary>
         private static ILog Logger => _log;
 
         /// <summary>Logs the names of a column list at debug level (admin lookup column calls).</summary>
@@ -162,7 +161,7 @@ namespace Nornenia.WCF
 
         #endregion
 
-        #region Lookup repositories (NorneniaWCF+Admin.cs)
+        #region Lookup repositories
 
         /// <summary>
         /// Gives the Nornenia database user the rights on the table of a new lookup repository that
@@ -228,7 +227,7 @@ namespace Nornenia.WCF
 
         #endregion
 
-        #region Users and sites (NorneniaWCF.11.cs, .14.cs)
+        #region Users and sites
 
         /// <summary>The user of the given login name (IsItemOperationAllowed for another user).</summary>
         private static NorneniaUser GetNorneniaUserFor(string userName)
@@ -315,7 +314,7 @@ namespace Nornenia.WCF
 
         #endregion
 
-        #region Hierarchies (NorneniaWCF_AdminInternal.cs)
+        #region Hierarchies
 
         /// <summary>
         /// After a hierarchy was created or changed: reloads it in the hierarchy module and drops the
@@ -341,7 +340,7 @@ namespace Nornenia.WCF
 
         #endregion
 
-        #region WebDAV (NorneniaWCF.10.cs)
+        #region WebDAV
 
         /// <summary>Name of the document property that holds a document's WebDAV name.</summary>
         private static class Grid
@@ -397,7 +396,7 @@ namespace Nornenia.WCF
 
         #endregion
 
-        /// <summary>Names of the archive events a test notification refers to (NorneniaWCF.9.cs).</summary>
+        /// <summary>Names of the archive events a test notification refers to (NotificationTestSend).</summary>
         private static class NORNENIA_SERVER_ARCHIVE_EVENT
         {
             public const string DBM_DOC_DISPLAY = "DBM_DOC_DISPLAY";
@@ -427,7 +426,7 @@ namespace Nornenia.WCF
         }
     }
 
-    /// <summary>String comparisons of the admin column calls (NorneniaWCF+Admin.cs).</summary>
+    /// <summary>String comparisons of the admin column calls.</summary>
     internal static class StringIsEqualExtensions
     {
         /// <summary>Equal names, ignoring case (database column names).</summary>
@@ -437,7 +436,7 @@ namespace Nornenia.WCF
         }
     }
 
-    /// <summary>Overloads of the administrative data access that the 022 files call with fewer arguments.</summary>
+    /// <summary>Overloads of the administrative data access with fewer arguments.</summary>
     internal static class AdminDbAccessExtensions
     {
         /// <summary>Group references (memberships) of the given users, private groups included.</summary>

@@ -8,7 +8,7 @@ using Nornenia.API;
 
 namespace Nornenia.WCF
 {
-    // Added for part 014 (Nornenia.Unify.WCF.2.cs UnifyWcf.DocTemplate_CreateOrGet; helper s3tmpl).
+    // Called by UnifyWcf.DocTemplate_CreateOrGet.
     public partial class NorneniaWCF
     {
         private const string DocTemplateOp = "DocTemplate_CreateOrGet";

@@ -8,7 +8,7 @@ using workplace.AccessControlCommon;
 
 namespace Nornenia.WCF
 {
-    /// <summary>Members of NorneniaWCF that NorneniaWCF.DocumentOperations.cs uses (helper wcf-c).</summary>
+    /// <summary>Members of NorneniaWCF that the document retrieve and create operations use.</summary>
     public partial class NorneniaWCF
     {
         /// <summary>Archive settings of a retrieve: the raw mode of the options.</summary>

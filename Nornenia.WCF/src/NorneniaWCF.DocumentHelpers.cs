@@ -13,8 +13,7 @@ using static Nornenia.NorneniaStopWatch;
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// Helpers of the document operations (DocumentCreate/Modify/Copy/Move in NorneniaWCF.5-.7.cs)
-    /// that no first-commit file declares: archive options, the security and owner values of a
+    /// Helpers of the document operations (DocumentCreate/Modify/Copy/Move): archive options, the security and owner values of a
     /// description, name length and parent items for the name checks.
     /// </summary>
     public partial class NorneniaWCF

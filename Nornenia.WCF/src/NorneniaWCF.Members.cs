@@ -12,8 +12,7 @@ using static Nornenia.NorneniaStopWatch;
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// Members of NorneniaWCF that the partial files use under several names and that no
-    /// first-commit file declares: the loggers and stop-watch logs (each file names its own),
+    /// Members of NorneniaWCF that the partial files use under several names: the loggers and stop-watch logs (each file names its own),
     /// the id counters of the DTOs, the cached group ids and archive access, and the common
     /// fault and root checks.
     /// </summary>

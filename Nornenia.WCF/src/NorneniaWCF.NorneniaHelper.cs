@@ -1,7 +1,6 @@
 namespace Nornenia.WCF
 {
-    // Added for part 014 (UnifyWcf.10.cs: NorneniaWcfService.NorneniaHelper.WPManager.ServerSettings.ImageDocumentName;
-    // helper s3wcf).
+    // UnifyWcf reads NorneniaWcfService.NorneniaHelper.WPManager.ServerSettings.ImageDocumentName.
     public partial class NorneniaWCF
     {
         /// <summary>Helper view of this service instance (its workplace manager side).</summary>

@@ -21,7 +21,7 @@ using static Nornenia.DB.DBAccess;
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// Members that only NorneniaWCF.15.cs (process, repository, user/role and content administration) uses:
+    /// Members that only the process, repository, user/role and content administration uses:
     /// its business layer (<see cref="bl"/>), database context, log calls, checksum runs, the small helper
     /// classes it names (Util, Re, If, Job, Process ...) and the archive-side lock and folder calls.
     /// </summary>
@@ -72,7 +72,7 @@ namespace Nornenia.WCF
 
         #region Log
 
-        private static readonly ILog _log15 = LogManager.GetLogger("Nornenia.WCF.NorneniaWCF.Administration");
+        private static readonly ILog _adminLog = LogManager.GetLogger("Nornenia.WCF.NorneniaWCF.Administration");
 
         private static string Format(string format, object[] args)
         {
@@ -90,23 +90,23 @@ namespace Nornenia.WCF
 
         public void Log(string message)
         {
-            _log15.Info(message);
+            _adminLog.Info(message);
         }
 
         public void Log(Exception ex)
         {
-            _log15.Error(ex == null ? "(no exception)" : ex.Message, ex);
+            _adminLog.Error(ex == null ? "(no exception)" : ex.Message, ex);
         }
 
         public void Debug(string format, params object[] args)
         {
-            if (_log15.IsDebugEnabled)
-                _log15.Debug(Format(format, args));
+            if (_adminLog.IsDebugEnabled)
+                _adminLog.Debug(Format(format, args));
         }
 
         public void Debug(Exception ex)
         {
-            _log15.Debug(ex == null ? "(no exception)" : ex.Message, ex);
+            _adminLog.Debug(ex == null ? "(no exception)" : ex.Message, ex);
         }
 
         /// <summary>A trace line at the given level, with the parameters it concerns.</summary>
@@ -116,14 +116,14 @@ namespace Nornenia.WCF
             switch (level)
             {
                 case LogLevels.WCF_Error:
-                    _log15.Error(text);
+                    _adminLog.Error(text);
                     break;
                 case LogLevels.WCF_Main:
-                    _log15.Info(text);
+                    _adminLog.Info(text);
                     break;
                 default:
-                    if (_log15.IsDebugEnabled)
-                        _log15.Debug(text);
+                    if (_adminLog.IsDebugEnabled)
+                        _adminLog.Debug(text);
                     break;
             }
         }
@@ -143,7 +143,7 @@ namespace Nornenia.WCF
         /// <summary>A warning line (the archive-folder creation reports that a folder could not be made).</summary>
         public void trace(string format, params object[] args)
         {
-            _log15.Warn(Format(format, args));
+            _adminLog.Warn(Format(format, args));
         }
 
         /// <summary>The levels of <see cref="Trace"/>.</summary>
@@ -262,7 +262,7 @@ namespace Nornenia.WCF
 
         #endregion
 
-        #region Helper classes named by NorneniaWCF.15.cs
+        #region Helper classes of the administration calls
 
         /// <summary>Settings, strings and the small database reads of the administration calls.</summary>
         public static class Util
@@ -623,8 +623,8 @@ namespace Nornenia.WCF
         public string HttpStatus { get; }
     }
 
-    /// <summary>Helpers of NorneniaWCF.15.cs on strings.</summary>
-    public static partial class Wcf15StringExtensions
+    /// <summary>Helpers of the administration calls on strings.</summary>
+    public static partial class AdminStringExtensions
     {
         /// <summary>True for null or empty text.</summary>
         public static bool IsEmpty(this string s)

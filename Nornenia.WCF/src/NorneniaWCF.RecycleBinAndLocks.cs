@@ -10,8 +10,7 @@ using workplace.AccessControlModule;
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// INorneniaWCF operations that no first-commit file implements, written from their contract,
-    /// their neighbours (DocumentIsNameUnique*, DoCheckout, WebDavGetSharedDocuments) and the
+    /// INorneniaWCF operations written from their contract, their neighbours (DocumentIsNameUnique*, DoCheckout, WebDavGetSharedDocuments) and the
     /// module calls that exist (HierarchyModule, wpcommon.NorneniaArchiveHelper).
     /// </summary>
     public partial class NorneniaWCF

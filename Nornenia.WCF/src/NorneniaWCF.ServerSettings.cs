@@ -1,9 +1,9 @@
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// NorneniaWCF.ServerSettings (part 014 UnifyWcf.svc.cs, SearchManager.4.cs; helper unify6): the Unify
-    /// server settings stored as public user data of the tenant under typeof(UnifyUserData).FullName
-    /// (UnifyWcf.29.cs writes them there); empty settings when none were stored.
+    /// The Unify server settings (read by UnifyWcf and SearchManager), stored as public user data of the
+    /// tenant under typeof(UnifyUserData).FullName (UnifyWcf writes them there); empty settings when none
+    /// were stored.
     /// </summary>
     public partial class NorneniaWCF
     {

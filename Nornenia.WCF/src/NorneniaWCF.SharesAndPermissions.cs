@@ -17,8 +17,7 @@ using wpcommon;
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// The second group of INorneniaWCF operations that no first-commit file implements, written
-    /// from their contract, their neighbours and the module calls that exist: admin repositories
+    /// INorneniaWCF operations written from their contract, their neighbours and the module calls that exist: admin repositories
     /// (AdminCreateDocumentRepository, AdminImportLookupRepository), shares (HierarchyModule
     /// HierarchyShareItem/Document, SearchEngineModule.ShareListHierarchyItems), the full-text
     /// permission lists of AccessControlModule, repository items (HierarchyManager) and the

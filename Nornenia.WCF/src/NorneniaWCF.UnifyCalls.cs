@@ -1,6 +1,6 @@
 namespace Nornenia.WCF
 {
-    // Added for part 014 (UnifyWcf.13.cs WebDAV paths of shared items; helper unify3).
+    // Calls of UnifyWcf: the archive name, shares, folder rights and documents by item uri.
     public partial class NorneniaWCF
     {
         /// <summary>Name of the archive entry (NorneniaConfigSection archives) the Unify service works on; the configs name it SYSTEM.</summary>

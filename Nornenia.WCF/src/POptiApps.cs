@@ -2,7 +2,7 @@ using System;
 
 namespace Nornenia.WCF
 {
-    /// <summary>Error codes of the repository admin API (NorneniaWCF.svc.cs); the numbers are the HTTP status codes.</summary>
+    /// <summary>Error codes of the repository admin API of NorneniaWCF; the numbers are the HTTP status codes.</summary>
     public enum POptiAppsErrorCodes
     {
         INVALID_ARGUMENT = 400,

@@ -2,7 +2,7 @@ using System.Runtime.Serialization;
 
 namespace Nornenia.WCF
 {
-    /// <summary>What <see cref="NorneniaWCF.DocTemplate_CreateOrGet"/> may do when the document has no template yet (helper s3tmpl).</summary>
+    /// <summary>What <see cref="NorneniaWCF.DocTemplate_CreateOrGet"/> may do when the document has no template yet.</summary>
     [DataContract(Namespace = "http://schemas.datacontract.org/2004/07/Nornenia.WCF")]
     public enum ProcessType
     {

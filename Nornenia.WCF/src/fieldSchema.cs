@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace Nornenia.WCF
 {
     /// <summary>
-    /// One field of a relation between two lookup repositories (NorneniaWCF.svc.cs:
+    /// One field of a relation between two lookup repositories (NorneniaWCF:
     /// GetLookupRepositoryRelations).
     /// </summary>
     [DataContract]

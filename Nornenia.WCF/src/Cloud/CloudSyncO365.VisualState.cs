@@ -4,7 +4,7 @@ using Nornenia.API;
 
 namespace Nornenia.WCF.Cloud
 {
-    // Added by wcf-c (NorneniaWCF.DocumentOperations.cs DocumentRetrieveEx).
+    // Used by NorneniaWCF.DocumentRetrieveEx.
     public partial class CloudSyncO365
     {
         /// <summary>

@@ -106,7 +106,7 @@ namespace Nornenia.WCF.Cloud
         }
     }
 
-    /// <summary>Reads the cloud sync values of a document (NorneniaWCF.7.cs).</summary>
+    /// <summary>Reads the cloud sync values of a document (NorneniaWCF.CloudItemFind).</summary>
     public partial class DALCloud : DataAccess
     {
         public DALCloud(string schema) : base(schema)

@@ -2,7 +2,7 @@ namespace HierarchyModule
 {
     /// <summary>
     /// Parameter names of the full-text trigger switch (DataAccess.CmdGetSetFtTriggerState) as the
-    /// WCF service sets them (the same names NorneniaWCF.5.cs writes literally).
+    /// WCF service sets them (the same names DisableFulltextTrigger writes literally).
     /// </summary>
     public static partial class SqlFieldNames
     {

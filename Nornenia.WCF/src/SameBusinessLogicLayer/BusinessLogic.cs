@@ -15,7 +15,7 @@ using static Nornenia.DB.DBAccess;
 namespace SameBusinessLogicLayer
 {
     /// <summary>
-    /// The business layer of NorneniaWCF.15.cs (the <c>bl</c> of the service): processes, repositories, roles
+    /// The business layer of NorneniaWCF's administration calls (the <c>bl</c> of the service): processes, repositories, roles
     /// and ownership on the system database (tables PROCESSES, REPOSITORY_TABLE, FOLDERS, DOCUMENTS,
     /// WCF_ROLES, WCF_USERROLES, schema/320_wcf_processes.sql), and the document calls, which go through the
     /// service's own document operations.

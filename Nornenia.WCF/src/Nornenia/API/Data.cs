@@ -8,7 +8,7 @@ using static Nornenia.DB.DBAccess;
 namespace Nornenia.API
 {
     /// <summary>
-    /// The data objects of the administration side that NorneniaWCF.15.cs names as <c>Data.X</c> (and
+    /// The data objects of the administration side that NorneniaWCF names as <c>Data.X</c> (and
     /// <c>Nornenia.API.Data.RepositoryModule.Repository</c>): users, the archive's trace parameters, the
     /// scheduler's job locks and the repository look-up by name.
     /// </summary>

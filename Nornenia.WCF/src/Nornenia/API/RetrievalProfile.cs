@@ -2,7 +2,7 @@ namespace Nornenia.API
 {
     /// <summary>
     /// Where and how an item is created: the parent item it goes under
-    /// (NorneniaWCF.svc.cs: <c>new RetrievalProfile(parentItem)</c>).
+    /// (NorneniaWCF's admin API: <c>new RetrievalProfile(parentItem)</c>).
     /// </summary>
     public partial class RetrievalProfile
     {

@@ -1,7 +1,7 @@
 namespace Nornenia.Archive
 {
     /// <summary>
-    /// An archive item to create (NorneniaWCF.svc.cs CreateItem).
+    /// An archive item to create (NorneniaWCF.CreateItem).
     /// </summary>
     public partial class Item
     {
