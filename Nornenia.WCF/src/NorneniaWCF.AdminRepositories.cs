@@ -254,8 +254,7 @@ namespace Nornenia.WCF
 
 				bool success = EnsureUserIsTenantAdminOrRoot(norneniaUser, repo.tenantId, string.Format("Access denied while retrieving AURepository {0}.", repositoryId));
 
-				var returnRepo = new AURepository(repo);
-				return returnRepo;
+				return new AURepository(repo);
 			}
 		}
 
@@ -270,8 +269,7 @@ namespace Nornenia.WCF
 
 				bool success = EnsureUserIsTenantAdminOrRoot(norneniaUser, repo.tenantId, string.Format("Access denied while retrieving DocumentRepository {0}.", repositoryId));
 
-				var returnRepo = new DocumentRepository(repo);
-				return returnRepo;
+				return new DocumentRepository(repo);
 			}
 		}
 
@@ -286,8 +284,7 @@ namespace Nornenia.WCF
 
 				bool success = EnsureUserIsTenantAdminOrRoot(norneniaUser, repo.tenantId, string.Format("Access denied while retrieving FolderRepository {0}.", repositoryId));
 
-				var returnRepo = new FolderRepository(repo);
-				return returnRepo;
+				return new FolderRepository(repo);
 			}
 		}
 

@@ -372,15 +372,13 @@ namespace Nornenia.WCF
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]
         public Guid NotificationSendEmail(string senderName, string senderAddress, string source, string[] objectIds, string recipientId, string recipientName, string recipientAddress, AddressType recipientType, string title, string body, MessageFormat format, Priority priority, DateTime delivery, Reoccurrence reoccurrence, DateTime expiration)
         {
-            Guid id = Services.Send(senderName, senderAddress, source, objectIds, recipientId, recipientName, recipientAddress, recipientType, title, body, format, priority, delivery, reoccurrence, expiration);
-            return id;
+            return Services.Send(senderName, senderAddress, source, objectIds, recipientId, recipientName, recipientAddress, recipientType, title, body, format, priority, delivery, reoccurrence, expiration);
         }
 
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]
         public Guid NotificationSendEmailWithAttachment(string senderName, string senderAddress, string source, string recipients, string title, string body, string[] attachments)
         {
-            Guid id = Services.SendWithAttachment(senderName, senderAddress, source, recipients, title, body, attachments);
-            return id;
+            return Services.SendWithAttachment(senderName, senderAddress, source, recipients, title, body, attachments);
         }
 
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]
@@ -459,50 +457,43 @@ namespace Nornenia.WCF
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]
         public Guid NotificationSendEmailAsHtml(string senderName, string senderAddress, string source, string recipientId, string recipientName, string recipientAddress, string title, string body, Priority priority, DateTime delivery)
         {
-            Guid id = Services.SendEmailAsHtml(senderName, senderAddress, source, recipientId, recipientName, recipientAddress, title, body, priority, delivery);
-            return id;
+            return Services.SendEmailAsHtml(senderName, senderAddress, source, recipientId, recipientName, recipientAddress, title, body, priority, delivery);
         }
 
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]
         public Guid NotificationSendEmailAsText(string senderName, string senderAddress, string source, string recipientId, string recipientName, string recipientAddress, string title, string body, Priority priority, DateTime delivery)
         {
-            Guid id = Services.SendEmailAsText(senderName, senderAddress, source, recipientId, recipientName, recipientAddress, title, body, priority, delivery);
-            return id;
+            return Services.SendEmailAsText(senderName, senderAddress, source, recipientId, recipientName, recipientAddress, title, body, priority, delivery);
         }
 
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]
         public Guid NotificationSendEmailsAsHtml(string senderName, string senderAddress, string source, Recipient[] recipients, string title, string body, Priority priority, DateTime delivery)
         {
-            Guid id = Services.SendEmailsAsHtml(senderName, senderAddress, source, recipients, title, body, priority, delivery);
-            return id;
+            return Services.SendEmailsAsHtml(senderName, senderAddress, source, recipients, title, body, priority, delivery);
         }
 
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]
         public Guid NotificationSendEmailsAsHtmlReoccurring(string senderName, string senderAddress, string source, Recipient[] recipients, string title, string body, Priority priority, DateTime delivery, Reoccurrence reoccurrence)
         {
-            Guid id = Services.SendEmailsAsHtmlReoccurring(senderName, senderAddress, source, recipients, title, body, priority, delivery, reoccurrence);
-            return id;
+            return Services.SendEmailsAsHtmlReoccurring(senderName, senderAddress, source, recipients, title, body, priority, delivery, reoccurrence);
         }
 
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]
         public Guid NotificationSendEmailsAsText(string senderName, string senderAddress, string source, EmailRecipient[] recipients, string title, string body, Priority priority, DateTime delivery)
         {
-            Guid id = Services.SendEmailsAsText(senderName, senderAddress, source, recipients, title, body, priority, delivery);
-            return id;
+            return Services.SendEmailsAsText(senderName, senderAddress, source, recipients, title, body, priority, delivery);
         }
 
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]
         public Guid NotificationSendEmailsAsTextReoccurring(string senderName, string senderAddress, string source, EmailRecipient[] recipients, string title, string body, Priority priority, DateTime delivery, Reoccurrence reoccurrence)
         {
-            Guid id = Services.SendEmailsAsTextReoccurring(senderName, senderAddress, source, recipients, title, body, priority, delivery, reoccurrence);
-            return id;
+            return Services.SendEmailsAsTextReoccurring(senderName, senderAddress, source, recipients, title, body, priority, delivery, reoccurrence);
         }
 
         [System.ServiceModel.OperationBehavior(Impersonation = System.ServiceModel.ImpersonationOption.Allowed)]
         public Guid NotificationSendEmailsByIdAsHtml(string senderName, string senderAddress, string source, RecipientById[] recipients, string title, string body, Priority priority, DateTime delivery)
         {
-            Guid id = Services.SendEmailsByIdAsHtml(senderName, senderAddress, source, recipients, title, body, priority, delivery);
-            return id;
+            return Services.SendEmailsByIdAsHtml(senderName, senderAddress, source, recipients, title, body, priority, delivery);
         }
 
         #endregion

@@ -105,7 +105,7 @@ namespace Nornenia.WCF
         public NorneniaProcessResponse CopyProcessFromTo(int processId, int fromUserId, int toUserId) {
             using (var db = new DBContext()) {
                 var process = bl.CopyProcessFromTo(processId, fromUserId, toUserId);
-                return new NorneniaProcessResponse(bl.Get_Process_V27(db, (int)toUserId, (int)process.ProcessID));
+                return new NorneniaProcessResponse(bl.Get_Process_V27(db, toUserId, process.ProcessID));
             }
         }
 

@@ -349,7 +349,7 @@ namespace Nornenia.WCF
                     // transaction.
                     using(var ftCmd = HierarchyModule.DataAccess.CmdGetSetFtTriggerState(context.Transaction, context.Connection)) {
                         ftCmd.SetParamValue(ParamNames.UserId, user.Id.Value);
-                        ftCmd.SetParamValue(ParamNames.DisableFtTrigger, (bool)true);
+                        ftCmd.SetParamValue(ParamNames.DisableFtTrigger, true);
                         ftCmd.ExecuteNonQuery();
 
                         bool changeFtStateRequired = false;
@@ -410,7 +410,7 @@ namespace Nornenia.WCF
                         // Re-enables the trigger on the same command and transaction; this must
                         // run before Commit so the committed state leaves the trigger enabled.
                         ftCmd.SetParamValue(ParamNames.UserId, user.Id.Value);
-                        ftCmd.SetParamValue(ParamNames.DisableFtTrigger, (bool)false);
+                        ftCmd.SetParamValue(ParamNames.DisableFtTrigger, false);
                         ftCmd.ExecuteNonQuery();
                     }
 

@@ -428,22 +428,19 @@ namespace Nornenia.WCF
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public List<ElementLink> UserGetElementLinks()
         {
-            var result = workplace.server.docdeskmodule.DocDeskModule.Instance.GetElementLinks(CurrentNorneniaUser.Id, LinkItemType.Unknown, ShareDirection.None);
-            return result;
+            return workplace.server.docdeskmodule.DocDeskModule.Instance.GetElementLinks(CurrentNorneniaUser.Id, LinkItemType.Unknown, ShareDirection.None);
         }
 
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public List<ElementLink> GlobalGetAllLinks()
         {
-            var result = workplace.server.docdeskmodule.DocDeskModule.Instance.GetElementLinks(new NorneniaUserId() { Value = -1 }, LinkItemType.Unknown, ShareDirection.None, LinkType.Link);
-            return result;
+            return workplace.server.docdeskmodule.DocDeskModule.Instance.GetElementLinks(new NorneniaUserId() { Value = -1 }, LinkItemType.Unknown, ShareDirection.None, LinkType.Link);
         }
 
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
         public List<ElementLink> GlobalGetDocumentLinks()
         {
-            var result = workplace.server.docdeskmodule.DocDeskModule.Instance.GetElementLinks(new NorneniaUserId() { Value = -1 }, LinkItemType.RepositoryItemType, ShareDirection.None, LinkType.Link);
-            return result;
+            return workplace.server.docdeskmodule.DocDeskModule.Instance.GetElementLinks(new NorneniaUserId() { Value = -1 }, LinkItemType.RepositoryItemType, ShareDirection.None, LinkType.Link);
         }
 
         [OperationBehavior(Impersonation = ImpersonationOption.Allowed)]
