@@ -294,7 +294,7 @@ namespace Nornenia.WCF
         {
             // Wraps the whole operation so its duration is recorded under the item URI; the timer
             // stops when the block ends, including on exceptions.
-            using (new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, "RepositorySetSecurity", itemUri))
+            using (new NorneniaStopWatch(_sw, "RepositorySetSecurity", itemUri))
             {
                 NorneniaUser user = CurrentNorneniaUser;
 
@@ -349,7 +349,7 @@ namespace Nornenia.WCF
                     // transaction.
                     using(var ftCmd = HierarchyModule.DataAccess.CmdGetSetFtTriggerState(context.Transaction, context.Connection)) {
                         ftCmd.SetParamValue(ParamNames.UserId, user.Id.Value);
-                        ftCmd.SetParamValue(ParamNames.DisableFtTrigger, (bool)true);
+                        ftCmd.SetParamValue(ParamNames.DisableFtTrigger, true);
                         ftCmd.ExecuteNonQuery();
 
                         bool changeFtStateRequired = false;
@@ -410,7 +410,7 @@ namespace Nornenia.WCF
                         // Re-enables the trigger on the same command and transaction; this must
                         // run before Commit so the committed state leaves the trigger enabled.
                         ftCmd.SetParamValue(ParamNames.UserId, user.Id.Value);
-                        ftCmd.SetParamValue(ParamNames.DisableFtTrigger, (bool)false);
+                        ftCmd.SetParamValue(ParamNames.DisableFtTrigger, false);
                         ftCmd.ExecuteNonQuery();
                     }
 
@@ -421,7 +421,7 @@ namespace Nornenia.WCF
 
         public void RepositoryReevaluateSecurityEx(string itemUri)
         {
-            using (new NorneniaStopWatch(c03a3cfeb28e55447a41cab0862ac0a85, "RepositoryReevaluateSecurity", itemUri))
+            using (new NorneniaStopWatch(_sw, "RepositoryReevaluateSecurity", itemUri))
             {
                 NorneniaUser user = CurrentNorneniaUser;
 

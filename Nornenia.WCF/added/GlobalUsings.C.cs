@@ -1,3 +1,0 @@
-// ChunkingHelper (the file cache of inPoint.Common) for the files that name it without importing
-// inPoint.Common (NorneniaWCF.DocumentOperations.cs: ChunkingHelper.GenerateID()).
-global using ChunkingHelper = inPoint.Common.ChunkingHelper;
