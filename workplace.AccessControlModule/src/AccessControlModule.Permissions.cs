@@ -194,7 +194,7 @@ namespace workplace.AccessControlModule
 			}
 			catch (Exception ex)
 			{
-				c8cf520886b9d38b499f15b13a4aa5b48.Error(A.c8db280583fd7d850a757dd1fd6227327.c228c8763204645ab222869cbc4cd9275(2070), ex);
+				Log.Error(A.c8db280583fd7d850a757dd1fd6227327.c228c8763204645ab222869cbc4cd9275(2070), ex);
 			}
 
 		}
@@ -202,7 +202,7 @@ namespace workplace.AccessControlModule
 		public workplace.AccessControlCommon.ACL GetAcl(int aclID)
 		{
 			workplace.AccessControlCommon.ACL acl = null;
-			using (DBConnection connection = _dataaccess.c9d31266ed37145d96bfa8d9aee82d806)
+			using (DBConnection connection = _dataaccess.NewConnection)
 			{
 				using (DBCommand command = _dataaccess.CmdGetAcl(connection))
 				{
@@ -241,7 +241,7 @@ namespace workplace.AccessControlModule
 		{
 			DataSet dataSet = new DataSet();
 			string sql = "";
-			using (DBConnection connection = _dataaccess.c9d31266ed37145d96bfa8d9aee82d806)
+			using (DBConnection connection = _dataaccess.NewConnection)
 			{
 				if (Nornenia.DB.DatabaseTypeExtension.IsMSSQL(_dataaccess.TypeOfDB))
 				{
@@ -260,7 +260,7 @@ namespace workplace.AccessControlModule
 
 		public void DeleteTmpSessionTable(string sessionId)
 		{
-			using (DBConnection connection = _dataaccess.c9d31266ed37145d96bfa8d9aee82d806)
+			using (DBConnection connection = _dataaccess.NewConnection)
 			{
 				using (DBCommand command = _dataaccess.CmdDeleteTmpSessionTbl(connection))
 				{
@@ -285,7 +285,7 @@ namespace workplace.AccessControlModule
 		public void SaveRulePermissionsValues(string sessionId, workplace.AccessControlCommon.RulePermissionsValuesList rulePermissionsValuesList, bool detach)
 		{
 			int valueSetId = 0;
-			using (DBConnection connection = _dataaccess.c9d31266ed37145d96bfa8d9aee82d806)
+			using (DBConnection connection = _dataaccess.NewConnection)
 			{
 				using (IDbTransaction transaction = connection.BeginTransaction())
 				{

@@ -18,7 +18,7 @@ namespace workplace.AccessControlModule
             NorneniaDBCommand cmdport = _connection.CreateCommand();
 
             cmdport.CommandType = CommandType.StoredProcedure;
-	        cmdport.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 +  "nornenia_SP_CreateAcl";
+	        cmdport.CommandText = this.SchemaPrefix +  "nornenia_SP_CreateAcl";
 			string parName = cmdport.AddParameterIn("@name", norneniaAclref.ACL_NAME);
 			string parDescr = cmdport.AddParameterIn("@description", norneniaAclref.ACL_DESCRIPTION);
 			string parObjType = cmdport.AddParameterIn("@objecttype_id", norneniaAclref.OBJECTTYPE_ID);
@@ -46,7 +46,7 @@ namespace workplace.AccessControlModule
 
 		public Nornenia.DB.DBAccess.NorneniaDBCommand CmdGetObjectTypes1( Nornenia.DB.DBAccess.NorneniaDBConnection _connection)
 		{
-			string sSchemaName = c718eb9fdcfa0fc1825274648ef7bc853 + Archive.DATAVIEW_SCHEMA();
+			string sSchemaName = SchemaPrefix + Archive.DATAVIEW_SCHEMA();
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArchive = _connection.CreateCommand();
 			cmdArchive.CommandType=CommandType.Text;
 			// Repository object types are included, along with the process and task modules
@@ -61,7 +61,7 @@ namespace workplace.AccessControlModule
 		}
 		public Nornenia.DB.DBAccess.NorneniaDBCommand CmdGetObjectTypes2( Nornenia.DB.DBAccess.NorneniaDBConnection _connection)
 		{
-			string sSchemaName = c718eb9fdcfa0fc1825274648ef7bc853 + Archive.DATAVIEW_SCHEMA();
+			string sSchemaName = SchemaPrefix + Archive.DATAVIEW_SCHEMA();
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArchive = _connection.CreateCommand();
 			cmdArchive.CommandType=CommandType.Text;
 			cmdArchive.CommandText="SELECT * FROM "+
@@ -83,13 +83,13 @@ namespace workplace.AccessControlModule
 			// SQL Server returns the result set directly. Oracle needs a ref cursor, added before
 			// the input parameters, so its procedure has a different name. For any other database
 			// type no CommandText is set.
-			if (c1ec0f001fc6503fb93237e0ced80bd3a==DatabaseType.MsSqlServer)
+			if (DatabaseEngine==DatabaseType.MsSqlServer)
 			{
-				cmdArch.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_SP_GetAclList";
+				cmdArch.CommandText = this.SchemaPrefix + "nornenia_SP_GetAclList";
 			}
-			else if(c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+			else if(DatabaseEngine.IsOracle())
 			{
-				cmdArch.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_ORA_SP_GetAclList";
+				cmdArch.CommandText = this.SchemaPrefix + "nornenia_ORA_SP_GetAclList";
 				string parRefCursor = cmdArch.AddParameterCursor("aResultSet");
 			}
 			
@@ -186,7 +186,7 @@ namespace workplace.AccessControlModule
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArch = _connection.CreateCommand();
 			
 			cmdArch.CommandType = CommandType.StoredProcedure;
-			cmdArch.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_SP_CreateDefault4NewObjectTypes";
+			cmdArch.CommandText = this.SchemaPrefix + "nornenia_SP_CreateDefault4NewObjectTypes";
 			
 			return cmdArch;
 		}
@@ -199,13 +199,13 @@ namespace workplace.AccessControlModule
 			
 			// Every database type other than SQL Server gets the Oracle procedure and its cursor
 			// parameter.
-			if (this.c1ec0f001fc6503fb93237e0ced80bd3a==DatabaseType.MsSqlServer)
+			if (this.DatabaseEngine==DatabaseType.MsSqlServer)
 			{
-				cmdArch.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_SP_GetAclInfoByName";
+				cmdArch.CommandText = this.SchemaPrefix + "nornenia_SP_GetAclInfoByName";
 			}
 			else
 			{
-				cmdArch.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_ORA_SP_GetACLInfoByName";
+				cmdArch.CommandText = this.SchemaPrefix + "nornenia_ORA_SP_GetACLInfoByName";
 				string parRefCursor = cmdArch.AddParameterCursor("aResultSet");
 			}
 			
@@ -219,13 +219,13 @@ namespace workplace.AccessControlModule
 
 		public Nornenia.DB.DBAccess.NorneniaDBCommand CmdDeleteTmpSessionTbl( Nornenia.DB.DBAccess.NorneniaDBConnection _connection)
 		{
-            string sTmpSessTableName = c718eb9fdcfa0fc1825274648ef7bc853+c245e95c0ea47edd232e1deed11b3898c.GetTABLE_NAME();
+            string sTmpSessTableName = SchemaPrefix+TmpSessionTable.GetTABLE_NAME();
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArchive = _connection.CreateCommand();
 			cmdArchive.CommandType=CommandType.Text;
 			// Clears only the current session's rows, so other sessions sharing the table are left
 			// untouched.
 			cmdArchive.CommandText="DELETE FROM "+sTmpSessTableName+" WHERE session_id=@session_id";
-			string parDet = cmdArchive.AddParameterIn("@session_id", this.c245e95c0ea47edd232e1deed11b3898c.SESSION_ID);
+			string parDet = cmdArchive.AddParameterIn("@session_id", this.TmpSessionTable.SESSION_ID);
 			
 			return cmdArchive;
 		}
@@ -238,10 +238,10 @@ namespace workplace.AccessControlModule
         {
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdport = _connection.CreateCommand();
             cmdport.CommandType=CommandType.StoredProcedure;
-	        cmdport.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_SP_IsModuleRightAllowed";
-	        string parUserId = cmdport.AddParameterIn("@user_id", c6322a0e8ea34a2cc6d527f0f4f6d574d.USER_ID);
-	        string parModuleName = cmdport.AddParameterIn("@module_name", c0ece5e330573a45c7ca1ce7fa44b4493.MODULE_NAME);
-	        string parRightSynonym = cmdport.AddParameterIn("@right_synonym", c2f048a7da56d669ff211f2e64d749105.RIGHT_SYNONYM);
+	        cmdport.CommandText = this.SchemaPrefix + "nornenia_SP_IsModuleRightAllowed";
+	        string parUserId = cmdport.AddParameterIn("@user_id", ObjectModuleRightsTable.USER_ID);
+	        string parModuleName = cmdport.AddParameterIn("@module_name", ModuleRefTable.MODULE_NAME);
+	        string parRightSynonym = cmdport.AddParameterIn("@right_synonym", RightRefTable.RIGHT_SYNONYM);
 	        string parReturnValue = cmdport.AddParameterOut("@return_value", DbType.Int32);			
 			
             return cmdport;
@@ -253,7 +253,7 @@ namespace workplace.AccessControlModule
         {
             Nornenia.DB.DBAccess.NorneniaDBCommand cmdport = _connection.CreateCommand();
             cmdport.CommandType=CommandType.StoredProcedure;
-	        cmdport.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_SP_DeleteAcl";
+	        cmdport.CommandText = this.SchemaPrefix + "nornenia_SP_DeleteAcl";
 	        string parAclId = cmdport.AddParameterIn("@acl_id",this.norneniaAclref.ACL_ID);			
 			
             return cmdport;
@@ -262,7 +262,7 @@ namespace workplace.AccessControlModule
 
 		public Nornenia.DB.DBAccess.NorneniaDBCommand CmdGetReadOnlyAcls( Nornenia.DB.DBAccess.NorneniaDBConnection _connection )
 		{
-            string sAclTable = c718eb9fdcfa0fc1825274648ef7bc853 + NORNENIA_ACLREF.TABLE_NAME;
+            string sAclTable = SchemaPrefix + NORNENIA_ACLREF.TABLE_NAME;
             Nornenia.DB.DBAccess.NorneniaDBCommand cmdport = _connection.CreateCommand();
             cmdport.CommandType=CommandType.Text;
             cmdport.CommandText =
@@ -281,7 +281,7 @@ namespace workplace.AccessControlModule
         {
             Nornenia.DB.DBAccess.NorneniaDBCommand cmdport = _connection.CreateCommand();
             cmdport.CommandType=CommandType.StoredProcedure;
-	        cmdport.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_SP_CreateLikeAcl";
+	        cmdport.CommandText = this.SchemaPrefix + "nornenia_SP_CreateLikeAcl";
 	        string parAcl = cmdport.AddParameterIn("@acl_id",norneniaAclref.ACL_ID);
 	        // The source id and the new id are both seeded from the same ACL_ID value, so the
 	        // caller has to overwrite one of them before executing.
@@ -297,7 +297,7 @@ namespace workplace.AccessControlModule
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArch = _connection.CreateCommand();
 			
 			cmdArch.CommandType = CommandType.StoredProcedure;           
-			cmdArch.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_SP_GetRulePermissionValue";
+			cmdArch.CommandText = this.SchemaPrefix + "nornenia_SP_GetRulePermissionValue";
 	        string parOutId = cmdArch.AddParameterIn("@table_id", norneniaRulePermissionsValues.TABLE_ID);
 	        string parOutCol = cmdArch.AddParameterIn("@column_name", norneniaRulePermissionsValues.COLUMN_NAME);
 	        string parOutVal = cmdArch.AddParameterIn("@value", norneniaRulePermissionsValues.VALUE);
@@ -316,7 +316,7 @@ namespace workplace.AccessControlModule
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArch = _connection.CreateCommand();
 			
 			cmdArch.CommandType = CommandType.StoredProcedure;   
-			cmdArch.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_SP_saveAclRights";
+			cmdArch.CommandText = this.SchemaPrefix + "nornenia_SP_saveAclRights";
 	        string parOutId = cmdArch.AddParameterIn("@table_id", norneniaRulePermissionsValues.TABLE_ID);
 	        string parOutCol = cmdArch.AddParameterIn("@column_name", norneniaRulePermissionsValues.COLUMN_NAME);
 			string parOutVal = cmdArch.AddParameterIn("@value", norneniaRulePermissionsValues.VALUE);
@@ -333,15 +333,15 @@ namespace workplace.AccessControlModule
 		
 		public Nornenia.DB.DBAccess.NorneniaDBCommand CmdAcl2RepField( Nornenia.DB.DBAccess.NorneniaDBConnection _connection)
 		{
-			string sAcl2RepField = this.c718eb9fdcfa0fc1825274648ef7bc853+ NORNENIA_REPOSITORY_FIELDS.TABLE_NAME;
+			string sAcl2RepField = this.SchemaPrefix+ NORNENIA_REPOSITORY_FIELDS.TABLE_NAME;
 			
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArchive = _connection.CreateCommand();
 	        cmdArchive.CommandType=CommandType.Text;
 	        // Returns a row only when this ACL is linked to the given repository field. No row
 	        // means no link.
 	        cmdArchive.CommandText = "SELECT acl_id FROM "+sAcl2RepField+" WHERE acl_id=@id AND repository_field_id = @repository_field_id";
-	        string parId = cmdArchive.AddParameterIn("@id", c42fb503ad1858be22481fc8166292218.ACL_ID);
-	        string parSynonym = cmdArchive.AddParameterIn("@repository_field_id", c42fb503ad1858be22481fc8166292218.REPOSITORY_FIELD_ID);			
+	        string parId = cmdArchive.AddParameterIn("@id", RepositoryFieldsTable.ACL_ID);
+	        string parSynonym = cmdArchive.AddParameterIn("@repository_field_id", RepositoryFieldsTable.REPOSITORY_FIELD_ID);			
 			return cmdArchive;			
 		}
 		#endregion
@@ -350,8 +350,8 @@ namespace workplace.AccessControlModule
         #region Get ACL
         public Nornenia.DB.DBAccess.NorneniaDBCommand CmdGetAcl( Nornenia.DB.DBAccess.NorneniaDBConnection _connection )
         {
-			string sAclRights = this.c718eb9fdcfa0fc1825274648ef7bc853 + NORNENIA_ACLREF.TABLE_NAME;
-			string sArcModulesView = this.c718eb9fdcfa0fc1825274648ef7bc853 + Archive.MODULES_VIEW_NAME();
+			string sAclRights = this.SchemaPrefix + NORNENIA_ACLREF.TABLE_NAME;
+			string sArcModulesView = this.SchemaPrefix + Archive.MODULES_VIEW_NAME();
 				
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArch = _connection.CreateCommand();
 			
@@ -359,12 +359,12 @@ namespace workplace.AccessControlModule
                         
             // Both branches build the same query. Any other database type leaves the CommandText
             // unset.
-            if( c1ec0f001fc6503fb93237e0ced80bd3a==DatabaseType.MsSqlServer )
+            if( DatabaseEngine==DatabaseType.MsSqlServer )
 			{
 				cmdArch.CommandText = @" SELECT * FROM "+
 					sAclRights + " WHERE acl_id=@id";
 			}
-			else if(c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+			else if(DatabaseEngine.IsOracle())
 			{
                 cmdArch.CommandText = @" SELECT * FROM "+
                     sAclRights + " WHERE acl_id=@id";
@@ -415,7 +415,7 @@ namespace workplace.AccessControlModule
         {
             Nornenia.DB.DBAccess.NorneniaDBCommand cmdport = _connection.CreateCommand();
             cmdport.CommandType = CommandType.StoredProcedure;
-            cmdport.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_SP_DelUnusedAnonym_ACL";
+            cmdport.CommandText = this.SchemaPrefix + "nornenia_SP_DelUnusedAnonym_ACL";
             // The output parameter's name comes from IntStr0.UsedReturnValParam, not a literal, so
             // it has to match what the procedure declares.
             string parReturnValue = cmdport.AddParameterOut(@IntStr0.UsedReturnValParam, DbType.Int32);
@@ -431,7 +431,7 @@ namespace workplace.AccessControlModule
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArch = _connection.CreateCommand();
 			
 			cmdArch.CommandType=CommandType.StoredProcedure;			
-			cmdArch.CommandText = this.c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_SP_GetAclForRule";
+			cmdArch.CommandText = this.SchemaPrefix + "nornenia_SP_GetAclForRule";
 
 					string parReferenceType = cmdArch.AddParameterIn("@atable_id",norneniaRulePermissionsValues.TABLE_ID);
 					// All inputs after @atable_id are typed with no value, so they must be
@@ -461,16 +461,16 @@ namespace workplace.AccessControlModule
 		#region GET ACL FOR RULE
 		public Nornenia.DB.DBAccess.NorneniaDBCommand CmdSave2TmpSessionTbl( Nornenia.DB.DBAccess.NorneniaDBConnection _connection )
         {
-			string sTmpSessTableName = c718eb9fdcfa0fc1825274648ef7bc853+c245e95c0ea47edd232e1deed11b3898c.GetTABLE_NAME();
+			string sTmpSessTableName = SchemaPrefix+TmpSessionTable.GetTABLE_NAME();
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArchive = _connection.CreateCommand();
 			cmdArchive.CommandType=CommandType.Text;
 			// Each execution inserts one row for the session. CmdDeleteTmpSessionTbl removes those
 			// rows again by session_id.
 			cmdArchive.CommandText="INSERT INTO "+sTmpSessTableName+"(session_id,numval,textval,itemp) VALUES(@session_id, @numval, @textval, @itemp)";
-			string parDet = cmdArchive.AddParameterIn("@session_id", this.c245e95c0ea47edd232e1deed11b3898c.SESSION_ID);
-			string parText = cmdArchive.AddParameterIn("@numval", c245e95c0ea47edd232e1deed11b3898c.NUM_VAL);
-			string parBlob = cmdArchive.AddParameterIn("@textval", c245e95c0ea47edd232e1deed11b3898c.TEXT_VAL);
-			string parTemp = cmdArchive.AddParameterIn("@itemp", c245e95c0ea47edd232e1deed11b3898c.ITEMP);
+			string parDet = cmdArchive.AddParameterIn("@session_id", this.TmpSessionTable.SESSION_ID);
+			string parText = cmdArchive.AddParameterIn("@numval", TmpSessionTable.NUM_VAL);
+			string parBlob = cmdArchive.AddParameterIn("@textval", TmpSessionTable.TEXT_VAL);
+			string parTemp = cmdArchive.AddParameterIn("@itemp", TmpSessionTable.ITEMP);
 			return cmdArchive;
         }
 		#endregion
@@ -479,9 +479,9 @@ namespace workplace.AccessControlModule
 		#region GET RULE ACL
 		public Nornenia.DB.DBAccess.NorneniaDBCommand CmdGetRuleAcl( Nornenia.DB.DBAccess.NorneniaDBConnection _connection )
         {
-			string sRule = this.c718eb9fdcfa0fc1825274648ef7bc853+NORNENIA_ACLREF_2.TABLE_NAME;
-			string sAcl = this.c718eb9fdcfa0fc1825274648ef7bc853+NORNENIA_ACLREF.TABLE_NAME;
-			string sModules = this.c718eb9fdcfa0fc1825274648ef7bc853+Archive.MODULES_VIEW_NAME();
+			string sRule = this.SchemaPrefix+NORNENIA_ACLREF_2.TABLE_NAME;
+			string sAcl = this.SchemaPrefix+NORNENIA_ACLREF.TABLE_NAME;
+			string sModules = this.SchemaPrefix+Archive.MODULES_VIEW_NAME();
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArch = _connection.CreateCommand();
 				
 			// The selected column list names acl_id twice, once qualified and once bare. The bare

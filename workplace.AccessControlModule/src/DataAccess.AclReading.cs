@@ -153,7 +153,7 @@ namespace workplace.AccessControlModule
             using (NorneniaDBConnection con = ConfigurationFileManager.NorneniaDbConnection)
                 using(NorneniaDBCommandBuilder.Delete deleteCommand = con.CreateDelete(
                     null,
-                    c718eb9fdcfa0fc1825274648ef7bc853 + Resources.c7bafcaff0c95d275b1066380b2e63332))
+                    SchemaPrefix + Resources.c7bafcaff0c95d275b1066380b2e63332))
                 {
                     deleteCommand.AddConditionEqual(workplace.AccessControlCommon.c573364c4b7b8f91a66750110bff8f027.cf76504155aba53617cf247b1f104c06d, DbType.AnsiString, key);
                     deleteCommand.AddConditionEqual(workplace.AccessControlCommon.c573364c4b7b8f91a66750110bff8f027.c95c28ed867fa45c544b4875637f2a063, DbType.AnsiString, objectId);
@@ -173,7 +173,7 @@ namespace workplace.AccessControlModule
             using (NorneniaDBConnection con = ConfigurationFileManager.NorneniaDbConnection)
             using (NorneniaDBCommandBuilder.Delete deleteCommand = con.CreateDelete(
                 null,
-                c718eb9fdcfa0fc1825274648ef7bc853 + Resources.c7bafcaff0c95d275b1066380b2e63332))
+                SchemaPrefix + Resources.c7bafcaff0c95d275b1066380b2e63332))
             {
                 deleteCommand.AddConditionEqual(workplace.AccessControlCommon.c573364c4b7b8f91a66750110bff8f027.cf76504155aba53617cf247b1f104c06d, DbType.AnsiString, key);
                 deleteCommand.AddConditionEqual("TENANTID", DbType.Int32, tenantId);
@@ -398,7 +398,7 @@ namespace workplace.AccessControlModule
         public int GetObjectTypeIDByDesc(NorneniaDBConnection con, IDbTransaction trans, string desc)
         {
             object groupObj = con.ExecuteScalar(trans,
-                string.Format("select * from {0}", cb4284b02af907e8d2437fb2cce82cc45.TableName), c06d203d4fe47c029e09a55f7189167f6.c16377c3b0fba74a7098fc11696315112, desc);
+                string.Format("select * from {0}", ObjectTypeRefTable.TableName), c06d203d4fe47c029e09a55f7189167f6.c16377c3b0fba74a7098fc11696315112, desc);
             if (groupObj != null)
             {
                 return Convert.ToInt32(groupObj);

@@ -26,7 +26,7 @@ namespace workplace.AccessControlModule
         {
             int res = 0;
 
-            using (NorneniaDBConnection norneniaConn = c9d31266ed37145d96bfa8d9aee82d806)
+            using (NorneniaDBConnection norneniaConn = NewConnection)
             {
                 // The delete runs inside a transaction that is committed only after
                 // ExecuteNonQuery succeeds. On an exception the transaction is disposed without a
@@ -64,7 +64,7 @@ namespace workplace.AccessControlModule
         {
             int res = 0;
 
-            using (NorneniaDBConnection norneniaConn = c9d31266ed37145d96bfa8d9aee82d806)
+            using (NorneniaDBConnection norneniaConn = NewConnection)
             using (IDbTransaction tran = norneniaConn.BeginTransaction())
             {
                 using (NorneniaDBCommand cmd = CmdResetCustomActions(norneniaConn))

@@ -5,10 +5,9 @@ namespace workplace.AccessControlModule
     public partial class DataAccess
     {
         /// <summary>
-        /// Column and parameter names that DataAccess.5.cs reads under generated names (ACL id, name,
-        /// description, type ...). Their values are hidden and not part of the project: every member
-        /// fails with a clear exception, so the ACL reads of DataAccess.5.cs (GetAclInfo by id, object
-        /// type by description) stop there.
+        /// Column and parameter names that the ACL reads (GetAllAcls, GetAcl, ReadAcls, GetObjectTypeIDByDesc)
+        /// use (ACL id, name, description, type ...). Their values are hidden and not part of the project:
+        /// every member fails with a clear exception, so those reads stop there.
         /// </summary>
         internal static class c06d203d4fe47c029e09a55f7189167f6
         {

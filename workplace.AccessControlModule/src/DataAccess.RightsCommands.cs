@@ -16,13 +16,13 @@ namespace workplace.AccessControlModule
             // On Oracle the procedure sits in a package and returns its rows through a ref cursor
             // output, which is added first. SQL Server returns a result set directly. Other
             // database types get no command text.
-            if (c1ec0f001fc6503fb93237e0ced80bd3a == DatabaseType.SQLServer)
+            if (DatabaseEngine == DatabaseType.SQLServer)
             {
-                cmd.CommandText = c718eb9fdcfa0fc1825274648ef7bc853 + "get_taskboxes";
+                cmd.CommandText = SchemaPrefix + "get_taskboxes";
             }
-            else if (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+            else if (DatabaseEngine.IsOracle())
             {
-                cmd.CommandText = c718eb9fdcfa0fc1825274648ef7bc853 + "PG_AC_TASKBOXES.get_taskboxes";
+                cmd.CommandText = SchemaPrefix + "PG_AC_TASKBOXES.get_taskboxes";
                 cmd.AddParameterCursor("tbxs");
             }
 
@@ -39,13 +39,13 @@ namespace workplace.AccessControlModule
 
             cmd.CommandType = CommandType.StoredProcedure;
 
-            if (c1ec0f001fc6503fb93237e0ced80bd3a == DatabaseType.SQLServer)
+            if (DatabaseEngine == DatabaseType.SQLServer)
             {
-                cmd.CommandText = c718eb9fdcfa0fc1825274648ef7bc853 + "get_assigned_usergroups";
+                cmd.CommandText = SchemaPrefix + "get_assigned_usergroups";
             }
-            else if (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+            else if (DatabaseEngine.IsOracle())
             {
-                cmd.CommandText = c718eb9fdcfa0fc1825274648ef7bc853 + "PG_AC_TASKBOXES.get_assigned_usergroups";
+                cmd.CommandText = SchemaPrefix + "PG_AC_TASKBOXES.get_assigned_usergroups";
                 // The cursor name matches the one used for get_taskboxes.
                 cmd.AddParameterCursor("tbxs");
             }
@@ -57,13 +57,13 @@ namespace workplace.AccessControlModule
 
         public NorneniaDBCommand CmdObjectAclRights1(NorneniaDBConnection _connection)
         {
-            string sAclEntityTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entity";
-            string sAclEntryTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entry";
+            string sAclEntityTable = SchemaPrefix + "nornenia_acl_entity";
+            string sAclEntryTable = SchemaPrefix + "nornenia_acl_entry";
 
             string szSQL = "";
             // Any database type other than SQL Server or Oracle leaves szSQL empty, and the
             // command is returned with no text.
-            if (c1ec0f001fc6503fb93237e0ced80bd3a == DatabaseType.SQLServer)
+            if (DatabaseEngine == DatabaseType.SQLServer)
             {
                 // The derived table lets callers read the rights row by column name. On SQL Server
                 // the alias takes AS; Oracle rejects AS on a table alias, which is why its branch
@@ -84,7 +84,7 @@ namespace workplace.AccessControlModule
                     " AND b.GROUP_ID = @GROUP_ID" +
                     ") AS OBJECTS";
             }
-            else if (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+            else if (DatabaseEngine.IsOracle())
             {
                 szSQL = "SELECT OBJECTS.*" +
                     " FROM (SELECT" +
@@ -110,19 +110,19 @@ namespace workplace.AccessControlModule
             // Parameters are added as ObjectId, AclId, GroupId, while the text uses ACL_ID,
             // OBJECT_ID, GROUP_ID in another order. Oracle binds by position unless it is told to
             // bind by name, so the order matters there.
-            string szParamName = command.AddParameterIn("ObjectId", c2f048a7da56d669ff211f2e64d749105.OBJECTTYPE_ID);
-            szParamName = command.AddParameterIn("AclId", c6322a0e8ea34a2cc6d527f0f4f6d574d.ACL_ID);
-            szParamName = command.AddParameterIn("GroupId", c6322a0e8ea34a2cc6d527f0f4f6d574d.GROUP_ID);
+            string szParamName = command.AddParameterIn("ObjectId", RightRefTable.OBJECTTYPE_ID);
+            szParamName = command.AddParameterIn("AclId", ObjectModuleRightsTable.ACL_ID);
+            szParamName = command.AddParameterIn("GroupId", ObjectModuleRightsTable.GROUP_ID);
             return command;
         }
 
         public NorneniaDBCommand CmdObjectAclRights2(NorneniaDBConnection _connection)
         {
-            string sAclEntityTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entity";
-            string sAclEntryTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entry";
+            string sAclEntityTable = SchemaPrefix + "nornenia_acl_entity";
+            string sAclEntryTable = SchemaPrefix + "nornenia_acl_entry";
 
             string szSQL = "";
-            if (c1ec0f001fc6503fb93237e0ced80bd3a == DatabaseType.SQLServer)
+            if (DatabaseEngine == DatabaseType.SQLServer)
             {
                 szSQL = "SELECT OBJECTS.*" +
                     " FROM (SELECT" +
@@ -140,7 +140,7 @@ namespace workplace.AccessControlModule
                     " AND b.USER_ID = @USER_ID" +
                     ") AS OBJECTS";
             }
-            else if (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+            else if (DatabaseEngine.IsOracle())
             {
                 szSQL = "SELECT OBJECTS.*" +
                     " FROM (SELECT" +
@@ -163,15 +163,15 @@ namespace workplace.AccessControlModule
             command.CommandType = CommandType.Text;
             command.CommandText = szSQL;
 
-            string szParamName = command.AddParameterIn("ObjectId", c2f048a7da56d669ff211f2e64d749105.OBJECTTYPE_ID);
-            szParamName = command.AddParameterIn("AclId", c6322a0e8ea34a2cc6d527f0f4f6d574d.ACL_ID);
-            szParamName = command.AddParameterIn("UserId", c6322a0e8ea34a2cc6d527f0f4f6d574d.USER_ID);
+            string szParamName = command.AddParameterIn("ObjectId", RightRefTable.OBJECTTYPE_ID);
+            szParamName = command.AddParameterIn("AclId", ObjectModuleRightsTable.ACL_ID);
+            szParamName = command.AddParameterIn("UserId", ObjectModuleRightsTable.USER_ID);
             return command;
         }
 
         public NorneniaDBCommand CmdObjectAclRights3(NorneniaDBConnection _connection)
         {
-            string sAclEntityTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entity";
+            string sAclEntityTable = SchemaPrefix + "nornenia_acl_entity";
 
             // ACL_ID -1 selects the object's default row, with no user or group join. Oracle
             // gets a : placeholder, every other database type an @ placeholder.
@@ -183,7 +183,7 @@ namespace workplace.AccessControlModule
                 " a.DELETE_RIGHT" +
                 " FROM " + sAclEntityTable + " a WHERE" +
                 " a.ACL_ID = -1" +
-                " AND a.OBJECT_ID = " + (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle() ? ":OBJECT_ID" : "@OBJECT_ID");
+                " AND a.OBJECT_ID = " + (DatabaseEngine.IsOracle() ? ":OBJECT_ID" : "@OBJECT_ID");
 
             NorneniaDBCommand command = _connection.CreateCommand();
             command.CommandType = CommandType.Text;
@@ -191,7 +191,7 @@ namespace workplace.AccessControlModule
 
             // The command text binds OBJECT_ID while this is named ObjectId; binding depends on
             // how AddParameterIn maps names to placeholders.
-            string szParamName = command.AddParameterIn("ObjectId", c2f048a7da56d669ff211f2e64d749105.OBJECTTYPE_ID);
+            string szParamName = command.AddParameterIn("ObjectId", RightRefTable.OBJECTTYPE_ID);
 
             return command;
         }
@@ -202,12 +202,12 @@ namespace workplace.AccessControlModule
         /// </summary>
         public NorneniaDBCommand CmdModuleAclRights1(NorneniaDBConnection _connection)
         {
-            string sAclEntityTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entity";
-            string sAclEntryTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entry";
-            string sAclModuleTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_module";
+            string sAclEntityTable = SchemaPrefix + "nornenia_acl_entity";
+            string sAclEntryTable = SchemaPrefix + "nornenia_acl_entry";
+            string sAclModuleTable = SchemaPrefix + "nornenia_acl_module";
 
             string szSQL = "";
-            if (c1ec0f001fc6503fb93237e0ced80bd3a == DatabaseType.SQLServer)
+            if (DatabaseEngine == DatabaseType.SQLServer)
             {
                 // REF_ID is selected in the inner query but not returned; the outer list fixes the
                 // five right columns the caller reads.
@@ -219,7 +219,7 @@ namespace workplace.AccessControlModule
                     " WHERE e.ACL_ID = @ACL_ID" +
                     " AND b.GROUP_ID = @GROUP_ID) e";
             }
-            else if (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+            else if (DatabaseEngine.IsOracle())
             {
                 szSQL = "SELECT READ_RIGHT, WRITE_RIGHT, EXECUTE_RIGHT, INSERT_RIGHT, DELETE_RIGHT" +
                     " FROM (SELECT e.REF_ID, e.READ_RIGHT, e.WRITE_RIGHT, e.EXECUTE_RIGHT, e.INSERT_RIGHT, e.DELETE_RIGHT" +
@@ -234,20 +234,20 @@ namespace workplace.AccessControlModule
             command.CommandType = CommandType.Text;
             command.CommandText = szSQL;
 
-            string szParamName = command.AddParameterIn("AclId", c6322a0e8ea34a2cc6d527f0f4f6d574d.ACL_ID);
-            szParamName = command.AddParameterIn("GroupId", c6322a0e8ea34a2cc6d527f0f4f6d574d.GROUP_ID);
+            string szParamName = command.AddParameterIn("AclId", ObjectModuleRightsTable.ACL_ID);
+            szParamName = command.AddParameterIn("GroupId", ObjectModuleRightsTable.GROUP_ID);
 
             return command;
         }
 
         public NorneniaDBCommand CmdModuleAclRights2(NorneniaDBConnection _connection)
         {
-            string sAclModuleTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_module";
-            string sAclEntityTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entity";
-            string sAclEntryTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entry";
+            string sAclModuleTable = SchemaPrefix + "nornenia_acl_module";
+            string sAclEntityTable = SchemaPrefix + "nornenia_acl_entity";
+            string sAclEntryTable = SchemaPrefix + "nornenia_acl_entry";
 
             string szSQL = "";
-            if (c1ec0f001fc6503fb93237e0ced80bd3a == DatabaseType.SQLServer)
+            if (DatabaseEngine == DatabaseType.SQLServer)
             {
                 szSQL = "SELECT READ_RIGHT, WRITE_RIGHT, EXECUTE_RIGHT, INSERT_RIGHT, DELETE_RIGHT" +
                     " FROM (SELECT e.REF_ID, e.READ_RIGHT, e.WRITE_RIGHT, e.EXECUTE_RIGHT, e.INSERT_RIGHT, e.DELETE_RIGHT" +
@@ -257,7 +257,7 @@ namespace workplace.AccessControlModule
                     " WHERE e.ACL_ID = @ACL_ID" +
                     " AND b.USER_ID = @USER_ID) e";
             }
-            else if (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+            else if (DatabaseEngine.IsOracle())
             {
                 szSQL = "SELECT READ_RIGHT, WRITE_RIGHT, EXECUTE_RIGHT, INSERT_RIGHT, DELETE_RIGHT" +
                     " FROM (SELECT e.REF_ID, e.READ_RIGHT, e.WRITE_RIGHT, e.EXECUTE_RIGHT, e.INSERT_RIGHT, e.DELETE_RIGHT" +
@@ -272,8 +272,8 @@ namespace workplace.AccessControlModule
             command.CommandType = CommandType.Text;
             command.CommandText = szSQL;
 
-            string szParamName = command.AddParameterIn("AclId", c6322a0e8ea34a2cc6d527f0f4f6d574d.ACL_ID);
-            szParamName = command.AddParameterIn("UserId", c6322a0e8ea34a2cc6d527f0f4f6d574d.USER_ID);
+            string szParamName = command.AddParameterIn("AclId", ObjectModuleRightsTable.ACL_ID);
+            szParamName = command.AddParameterIn("UserId", ObjectModuleRightsTable.USER_ID);
 
             return command;
         }
@@ -284,8 +284,8 @@ namespace workplace.AccessControlModule
         /// </summary>
         public NorneniaDBCommand CmdModuleAclRights3(NorneniaDBConnection _connection)
         {
-            string sAclModuleTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_module";
-            string sAclEntityTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entity";
+            string sAclModuleTable = SchemaPrefix + "nornenia_acl_module";
+            string sAclEntityTable = SchemaPrefix + "nornenia_acl_entity";
 
             string szSQL = "SELECT e.READ_RIGHT, e.WRITE_RIGHT, e.EXECUTE_RIGHT, e.INSERT_RIGHT, e.DELETE_RIGHT" +
                 " FROM " + sAclEntityTable + " e JOIN " + sAclModuleTable + " m" +
@@ -307,10 +307,10 @@ namespace workplace.AccessControlModule
             // ACL_ID -1 is always listed, as are all public lists and the caller's own private
             // ones.
             command.CommandText = "SELECT ACL_ID, NAME, ACLTYPE, PRIVATE" +
-                " FROM " + c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_ref" +
-                " WHERE ACL_ID IN (SELECT distinct ACL_ID FROM " + c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_index WHERE USER_ID = " + userId.ToString() + ")" +
+                " FROM " + SchemaPrefix + "nornenia_acl_ref" +
+                " WHERE ACL_ID IN (SELECT distinct ACL_ID FROM " + SchemaPrefix + "nornenia_acl_index WHERE USER_ID = " + userId.ToString() + ")" +
                 " OR ACL_ID = -1" +
-                " OR PRIVATE = 'N' OR (PRIVATE = 'Y' AND CREATED_BY = " + c718eb9fdcfa0fc1825274648ef7bc853 + "pamsa.context$getLogin())" +
+                " OR PRIVATE = 'N' OR (PRIVATE = 'Y' AND CREATED_BY = " + SchemaPrefix + "pamsa.context$getLogin())" +
                 " ORDER BY NAME ASC";
 
             // The query text has no placeholder for this parameter; the user id is already inline.
@@ -332,9 +332,9 @@ namespace workplace.AccessControlModule
             // wildcards, so % or _ in it act as wildcards.
             if (namePrefix != "")
             {
-                if (c1ec0f001fc6503fb93237e0ced80bd3a == DatabaseType.SQLServer)
+                if (DatabaseEngine == DatabaseType.SQLServer)
                     szNamePrefix = " AND NAME LIKE '" + EscapeSqlLiteral(namePrefix) + "%'";
-                else if (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+                else if (DatabaseEngine.IsOracle())
                     szNamePrefix = " AND upper(NAME) LIKE '" + EscapeSqlLiteral(namePrefix.ToUpper()) + "%'";
             }
 
@@ -399,12 +399,12 @@ namespace workplace.AccessControlModule
             // last group joins the CREATED_BY branch. Changing the order of these pieces changes
             // which rows match.
             command.CommandText = "SELECT ACL_ID, NAME, ACLTYPE, PRIVATE" +
-                " FROM " + c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_ref" +
-                " WHERE (ACL_ID IN (SELECT distinct ACL_ID FROM " + c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_index)" +
+                " FROM " + SchemaPrefix + "nornenia_acl_ref" +
+                " WHERE (ACL_ID IN (SELECT distinct ACL_ID FROM " + SchemaPrefix + "nornenia_acl_index)" +
                 szNamePrefix + privateClause + aclTypeClause + sharedClause +
                 " OR ACL_ID = -1" +
                 privateClause + aclTypeClause + sharedClause +
-                " OR CREATED_BY = " + c718eb9fdcfa0fc1825274648ef7bc853 + "pamsa.context$getLogin()" +
+                " OR CREATED_BY = " + SchemaPrefix + "pamsa.context$getLogin()" +
                 szNamePrefix + privateClause + sharedClause + textAclType +
                 ")" +
                 " ORDER BY NAME ASC";
@@ -426,9 +426,9 @@ namespace workplace.AccessControlModule
 
             if (namePrefix != "")
             {
-                if (c1ec0f001fc6503fb93237e0ced80bd3a == DatabaseType.SQLServer)
+                if (DatabaseEngine == DatabaseType.SQLServer)
                     szNamePrefix = " AND NAME LIKE '" + EscapeSqlLiteral(namePrefix) + "%'";
-                else if (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+                else if (DatabaseEngine.IsOracle())
                     szNamePrefix = " AND upper(NAME) LIKE '" + EscapeSqlLiteral(namePrefix.ToUpper()) + "%'";
             }
 
@@ -484,12 +484,12 @@ namespace workplace.AccessControlModule
             // Must build the same WHERE text as CmdAclListByName so the count matches the listed
             // rows; any change to one filter needs the same change here.
             command.CommandText = "SELECT count(ACL_ID)" +
-                " FROM " + c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_ref" +
-                " WHERE (ACL_ID IN (SELECT distinct ACL_ID FROM " + c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_index)" +
+                " FROM " + SchemaPrefix + "nornenia_acl_ref" +
+                " WHERE (ACL_ID IN (SELECT distinct ACL_ID FROM " + SchemaPrefix + "nornenia_acl_index)" +
                 szNamePrefix + privateClause + aclTypeClause + sharedClause +
                 " OR ACL_ID = -1" +
                 privateClause + aclTypeClause + sharedClause +
-                " OR CREATED_BY = " + c718eb9fdcfa0fc1825274648ef7bc853 + "pamsa.context$getLogin()" +
+                " OR CREATED_BY = " + SchemaPrefix + "pamsa.context$getLogin()" +
                 szNamePrefix + privateClause + sharedClause + textAclType +
                 ")";
 
@@ -499,12 +499,12 @@ namespace workplace.AccessControlModule
 
         public NorneniaDBCommand CmdAclUsersAndGroups(NorneniaDBConnection _connection)
         {
-            string sAclObjectEntityTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_object_entity";
-            string sAclModuleEntityTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_module_entity";
-            string sAclEntryTable = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_acl_entry";
+            string sAclObjectEntityTable = SchemaPrefix + "nornenia_acl_object_entity";
+            string sAclModuleEntityTable = SchemaPrefix + "nornenia_acl_module_entity";
+            string sAclEntryTable = SchemaPrefix + "nornenia_acl_entry";
 
             string szSQL = "";
-            if (c1ec0f001fc6503fb93237e0ced80bd3a == DatabaseType.SQLServer)
+            if (DatabaseEngine == DatabaseType.SQLServer)
             {
                 // UNION merges object and module entries and removes duplicate (GROUP_ID, USER_ID)
                 // pairs, so a principal listed in both shows up once. Both halves use the same
@@ -518,7 +518,7 @@ namespace workplace.AccessControlModule
                 " WHERE a.ENTITY_ID = b.ACL_ENTITY_ID" +
                 " AND a.ACL_ID = @ACL_ID";
             }
-            else if (c1ec0f001fc6503fb93237e0ced80bd3a.IsOracle())
+            else if (DatabaseEngine.IsOracle())
             {
                 szSQL = "SELECT GROUP_ID, USER_ID" +
                 " FROM " + sAclEntryTable + " b, " + sAclObjectEntityTable + " a" +
@@ -547,14 +547,14 @@ namespace workplace.AccessControlModule
 
 
             command.CommandType = CommandType.StoredProcedure;
-            command.CommandText = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_spi_set_taskbox_access";
+            command.CommandText = SchemaPrefix + "nornenia_spi_set_taskbox_access";
 
             // The parameter order must match the stored procedure signature when binding is
             // positional. p_right_has_changed is output only and is read after execution.
             string id = command.AddParameterInType("p_user_id", DbType.Int32);
             string execute_on = command.AddParameterInType("p_execute_on", DbType.Boolean);
             string save_as_default = command.AddParameterInType("p_save_as_default", DbType.Int32);
-            string module_right_integer = command.AddParameterIn("p_right_synonym", c2f048a7da56d669ff211f2e64d749105.RIGHT_SYNONYM);
+            string module_right_integer = command.AddParameterIn("p_right_synonym", RightRefTable.RIGHT_SYNONYM);
             string group_id = command.AddParameterInType("p_group_id", DbType.Int32);
             string right_has_changed = command.AddParameterOut("p_right_has_changed", DbType.Int32);
 
@@ -566,7 +566,7 @@ namespace workplace.AccessControlModule
             NorneniaDBCommand command = _connection.CreateCommand();
 
             command.CommandType = CommandType.StoredProcedure;
-            command.CommandText = c718eb9fdcfa0fc1825274648ef7bc853 + "nornenia_spi_remove_ug_from_taskbox";
+            command.CommandText = SchemaPrefix + "nornenia_spi_remove_ug_from_taskbox";
 
             string user_id = command.AddParameterInType("p_user_id", DbType.Int32);
             string execute_on = command.AddParameterInType("p_execute_on", DbType.Boolean);
@@ -581,7 +581,7 @@ namespace workplace.AccessControlModule
             NorneniaDBCommand command = _connection.CreateCommand();
 
             command.CommandType = CommandType.StoredProcedure;
-            command.CommandText = c718eb9fdcfa0fc1825274648ef7bc853 + "NORNENIA_AC_RESET_CUSTOM_ACTIVITIES";
+            command.CommandText = SchemaPrefix + "NORNENIA_AC_RESET_CUSTOM_ACTIVITIES";
 
             // P_TYPE_ is Int16, narrower than the other ids; values outside the Int16 range cannot
             // be passed.

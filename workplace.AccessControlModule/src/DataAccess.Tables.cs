@@ -472,8 +472,8 @@ namespace workplace.AccessControlModule
             
             // The @ACL_ID parameter is created with value 0. The caller must set the real ACL id
             // before it executes the command, and the command can be reused that way.
-            var qry = string.Format(qryTemplate, c6322a0e8ea34a2cc6d527f0f4f6d574d.TableName, c2f048a7da56d669ff211f2e64d749105.TableName, cd4b68a870e23738b74eb02ab49121599.TableName,
-                cmdGetUserObjectRights.AddParameterIn("@ACL_ID", c6322a0e8ea34a2cc6d527f0f4f6d574d.ACL_ID, 0));
+            var qry = string.Format(qryTemplate, ObjectModuleRightsTable.TableName, RightRefTable.TableName, UserReferenceTable.TableName,
+                cmdGetUserObjectRights.AddParameterIn("@ACL_ID", ObjectModuleRightsTable.ACL_ID, 0));
             cmdGetUserObjectRights.CommandText = qry;
             return cmdGetUserObjectRights;
         }
@@ -488,11 +488,11 @@ namespace workplace.AccessControlModule
             // each matching rights row is returned once, with the ACL's tenant.
             cmd.FormatCommandText("SELECT a.USER_ID,a.GROUP_ID,a.RIGHT_ID,ACL.TENANT_ID FROM {0} ACL, {1} a, {2} b WHERE {3} = a.acl_id AND ACL.ACL_ID = a.ACL_ID AND b.RIGHT_ID = a.RIGHT_ID AND  (a.RIGHT_ID = {4}  or  a.RIGHT_ID = {5})",
                 norneniaAclref.TableName,
-                c6322a0e8ea34a2cc6d527f0f4f6d574d.TableName,
-                c2f048a7da56d669ff211f2e64d749105.TableName,
-                cmd.AddParameterIn("@ACL_ID",c6322a0e8ea34a2cc6d527f0f4f6d574d.ACL_ID, aclId),
-                cmd.AddParameterIn("@PAMRIGHT_ID",c6322a0e8ea34a2cc6d527f0f4f6d574d.RIGHT_ID,((ObjectACL)DocumentAcl.Read).RightId),
-                cmd.AddParameterIn("@PAMRIGHT_ID2",c6322a0e8ea34a2cc6d527f0f4f6d574d.RIGHT_ID,((ObjectACL)FolderAcl.Read).RightId)
+                ObjectModuleRightsTable.TableName,
+                RightRefTable.TableName,
+                cmd.AddParameterIn("@ACL_ID",ObjectModuleRightsTable.ACL_ID, aclId),
+                cmd.AddParameterIn("@PAMRIGHT_ID",ObjectModuleRightsTable.RIGHT_ID,((ObjectACL)DocumentAcl.Read).RightId),
+                cmd.AddParameterIn("@PAMRIGHT_ID2",ObjectModuleRightsTable.RIGHT_ID,((ObjectACL)FolderAcl.Read).RightId)
                 );
             return cmd;
         }
@@ -513,10 +513,10 @@ namespace workplace.AccessControlModule
 
             commandText = string.Format(commandText,
                  norneniaAclref.TableName,
-                 c6322a0e8ea34a2cc6d527f0f4f6d574d.TableName,
-                 c2f048a7da56d669ff211f2e64d749105.TableName,
-                 cced69cb66f6fc97370dd7e0ea99a3948.TableName,
-                 c8b221998002866f8b3a1016c3f3f868a.TableName,
+                 ObjectModuleRightsTable.TableName,
+                 RightRefTable.TableName,
+                 UserReferenceViewTable.TableName,
+                 GroupRefViewTable.TableName,
                  aclId.HasValue ? String.Format("AND ACL.ACL_ID = {0}", cmdGetUserObjectRights.AddParameterIn("@ACL_ID", norneniaAclref.ACL_ID, 0)) : "",
                  tenantId.HasValue ? String.Format("AND (ACL.TENANT_ID = {0} OR ACL.TENANT_ID = {1})", cmdGetUserObjectRights.AddParameterIn("@TenantId", norneniaAclref.TENANT_ID, 0), cmdGetUserObjectRights.AddParameterIn("@TENANT_ID", norneniaAclref.TENANT_ID, tenantId.Value)) : "",
                  aclType.HasValue ? String.Format("AND ACL.OBJECTTYPE_ID = {0}", cmdGetUserObjectRights.AddParameterIn("@OBJECTTYPE_ID", norneniaAclref.OBJECTTYPE_ID, 0)) : "",
@@ -574,20 +574,20 @@ namespace workplace.AccessControlModule
                             INNER JOIN {2} G ON ORIGHT.GROUP_ID = G.GROUP_ID
                             WHERE ORIGHT.ACL_ID = {3}";
             // As in the user variant, @ACL_ID starts at 0 and must be set before execution.
-            var qry = string.Format(qryTemplate, c6322a0e8ea34a2cc6d527f0f4f6d574d.TableName,c2f048a7da56d669ff211f2e64d749105.TableName, cdda2ecc28e2f47c1392511555bbd0b3b.TableName,
-                 cmdGetGroupObjectRights.AddParameterIn("@ACL_ID", c6322a0e8ea34a2cc6d527f0f4f6d574d.ACL_ID, 0));
+            var qry = string.Format(qryTemplate, ObjectModuleRightsTable.TableName,RightRefTable.TableName, GroupRefTable.TableName,
+                 cmdGetGroupObjectRights.AddParameterIn("@ACL_ID", ObjectModuleRightsTable.ACL_ID, 0));
             cmdGetGroupObjectRights.CommandText = qry;
             return cmdGetGroupObjectRights;
         }
 
-        public DatabaseType TypeOfDB { get { return c1ec0f001fc6503fb93237e0ced80bd3a; } }
-        public string DefaultSchema { get { return c718eb9fdcfa0fc1825274648ef7bc853; } }
+        public DatabaseType TypeOfDB { get { return DatabaseEngine; } }
+        public string DefaultSchema { get { return SchemaPrefix; } }
 
         internal NorneniaDBConnection Connection
         {
             // Each read opens a new connection through ConnectNorneniaDB, and the caller is responsible
             // for disposing it.
-            get { return ConnectNorneniaDB(cdbf535d0b8e5ec6e242d42e0d627e837, c1ec0f001fc6503fb93237e0ced80bd3a); }
+            get { return ConnectNorneniaDB(ConnectionString, DatabaseEngine); }
         }
 
         /// <summary>
