@@ -26,7 +26,7 @@ namespace workplace.AccessControlModule
 
     public partial class AccessControlModule
     {
-        /// <summary>The module's logger under the name AccessControlModule.8.cs uses.</summary>
+        /// <summary>The module's logger under the name ConvertDocumentsToInheritAclInTheSameContainer uses.</summary>
         private static ILog _log
         {
             get { return logger; }

@@ -1,12 +1,12 @@
 namespace workplace.AccessControlModule
 {
     /// <summary>
-    /// Column names of the CustomAction table that the custom action code of DataAccess.4.cs and
-    /// workplace/DataAccess.cs uses by name. Where the part's own SQL spells a column out, that spelling
+    /// Column names of the CustomAction table that the custom action code of DataAccess
+    /// (GetCustomActions, InsertCustomAction, UpdateCustomAction) uses by name. Where the existing SQL spells a column out, that spelling
     /// is taken (pagetype, order1, tbbuttonorder, ciboTenant, mode, predefined, condition,
     /// object_behaviour_id, entered_guid, tenant_id); the other names follow the property they hold.
     /// Note: the insert/update path writes the tenant to ciboTenant while the reads use tenant_id,
-    /// as the part's own SQL does.
+    /// as the existing SQL does.
     /// </summary>
     public partial class DataAccess
     {

@@ -7,9 +7,9 @@ namespace workplace.AccessControlModule
     using static Nornenia.DB.DBAccess;
 
     /// <summary>
-    /// The custom action members of DataAccess that AccessControlModule calls and that the part's
-    /// other DataAccess files do not hold. They work on the CustomAction table through the helpers of
-    /// workplace/DataAccess.cs and DataAccess.4.cs: the "mode" flag of a predefined action marks it
+    /// The custom action members of DataAccess that AccessControlModule calls and that the
+    /// other DataAccess files do not hold. They work on the CustomAction table through the other custom
+    /// action helpers of DataAccess: the "mode" flag of a predefined action marks it
     /// obsolete (SetPredefinedCustomActionsMode / DeleteModeCustomActions).
     /// </summary>
     public partial class DataAccess

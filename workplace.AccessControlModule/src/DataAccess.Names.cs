@@ -3,9 +3,9 @@ namespace workplace.AccessControlModule
     using System;
 
     /// <summary>
-    /// Column, parameter and SQL-fragment names of DataAccess that AccessControlModule.8.cs uses
+    /// Column, parameter and SQL-fragment names of DataAccess that AccessControlModule uses
     /// (ACL assignment down a folder tree, document re-evaluation, rights by principal) and that the
-    /// part's DataAccess files do not declare. Where the part's own SQL spells a name out, that name
+    /// other DataAccess files do not declare. Where the existing SQL spells a name out, that name
     /// is used (ChiFolder.ACLId, A.ID, the AclAssignmentType document field of SecurityManager).
     /// The others (the NOT EXISTS clauses of the folder tables and the remaining column names) are not
     /// part of the project: reading them fails with a clear exception, and the jobs that need them

@@ -15,7 +15,7 @@ namespace workplace.AccessControlModule
 
         // The rights rows of an ACL (table NORNENIA_OBJECT_MODULE_RIGHTS: OBJECTRIGHT_ID, ACL_ID, GROUP_ID,
         // USER_ID, PERMISSION, RIGHT_ID). CmdInsertObjectModuleRights declares its parameters under these
-        // names and ChangeAclRights_Internal (AccessControlModule.6.cs) fills them through Scripts.Constants:
+        // names and ChangeAclRights_Internal fills them through Scripts.Constants:
         // the ACL id, the user id, the group id, the permission (1 = allowed) and the right id.
         private static readonly NamedColumn NORNENIA_OBJECTID = new NamedColumn(Scripts.Constants.AclIdParameter);
         private static readonly NamedColumn PAMMODULEID = new NamedColumn(Scripts.Constants.AclUserIdParameter);

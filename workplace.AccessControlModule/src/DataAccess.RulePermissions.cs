@@ -6,7 +6,7 @@ namespace workplace.AccessControlModule
     using static Nornenia.DB.DBAccess;
 
     /// <summary>
-    /// Rule permission rows (table fa_permount, looked up by AddRulePermission in DataAccess.7.cs on
+    /// Rule permission rows (table fa_permount, looked up by AddRulePermission on
     /// TABLE_NAME, COLUMN_NAME and VALUE): the import entry points under the names AccessControlModule
     /// and Services call, and the insert/update that AddRulePermission runs.
     /// </summary>

@@ -2,8 +2,8 @@ namespace workplace.AccessControlModule
 {
     public partial class DataAccess
     {
-        // Bare table names of the wrappers, for the code that builds "schema." + name itself
-        // (DataAccess.2.cs). They are the names initialized() binds the wrappers to.
+        // Bare table names of the wrappers, for the command builders that put "schema." before
+        // the name themselves. They are the names initialized() binds the wrappers to.
 
         public partial class NORNENIA_ACLREF
         {

@@ -15,8 +15,8 @@ namespace workplace.AccessControlModule
             /// <summary>The PERMISSION column: 1 = the right is allowed.</summary>
             public const string AclLevelParameter = "PERMISSION";
 
-            // Security rule table of a site (Repository.FullSecurityRuleTableName); the rule creation in
-            // AccessControlModule.7.cs writes the site id to siteid and the rule number to ruleid.
+            // Security rule table of a site (Repository.FullSecurityRuleTableName); RepositoryCreateSecurityRule
+            // writes the site id to siteid and the rule number to ruleid.
             public const string RepositoryIdParameter = "siteid";
             public const string RuleIdParameter = "ruleid";
             public const string RuleOrderParameter = "RuleOrder";
