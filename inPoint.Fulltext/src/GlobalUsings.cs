@@ -1,12 +1,12 @@
-// Name bindings for part 011 (C# global using aliases; no first-commit line changes):
-// - ItemURI lives in Nornenia.API (part 015); some files of this part name it with only the
+// Name bindings of this project (C# global using aliases):
+// - ItemURI lives in Nornenia.API; some files of this project name it with only the
 //   Nornenia.Unify.CommonItemURI using.
-// - NameValue: the part's index items hold Nornenia.API.NameValue (see IndexItem); the files that import
+// - NameValue: the index items hold Nornenia.API.NameValue (see IndexItem); the files that import
 //   both Nornenia.API and Nornenia.Unify.CommonItemURI (IndexerWorker*.cs) say so with a file alias.
 //   Searcher.cs imports only Nornenia.Unify.CommonItemURI, so its free-text rows are that NameValue, as
-//   part 014 reads them (UnifyWcf.4.cs SearchFreeText, UnifyWCF.cs GetNameValue).
-// - FieldType: the only use in this part is NEST's sort type (FieldSort.UnmappedType).
-// - DbAccess: the part's spelling of the static database helper class Nornenia.DB.DBAccess.
+//   UnifyWcf reads them (SearchFreeText, GetNameValue).
+// - FieldType: the only use in this project is NEST's sort type (FieldSort.UnmappedType).
+// - DbAccess: the code's spelling of the static database helper class Nornenia.DB.DBAccess.
 global using ItemURI = Nornenia.API.ItemURI;
 global using FieldType = Nest.FieldType;
 global using DbAccess = Nornenia.DB.DBAccess;

@@ -1,4 +1,4 @@
-// Texts of part 013 (VersionCleanUpJob), embedded from Properties/Resources.resx as
+// Texts of VersionCleanUpJob, embedded from Properties/Resources.resx as
 // "inPoint.Jobs.Properties.Resources.resources" (generated-style accessor class, written by hand).
 using System.Globalization;
 using System.Resources;

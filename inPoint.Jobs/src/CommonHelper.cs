@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace inPoint.Jobs
 {
-    /// <summary>Collection helpers of part 013 (VersionCleanUpJob compares the setting ids it saw last time).</summary>
+    /// <summary>Collection helpers of the jobs (VersionCleanUpJob compares the setting ids it saw last time).</summary>
     internal static class CommonHelper
     {
         /// <summary>

@@ -5,7 +5,6 @@ using wpcommon;
 
 namespace inPoint.Jobs
 {
-    // Added for RelocationJobWorker (part 013).
     public partial class JobManager
     {
         /// <summary>

@@ -14,7 +14,7 @@ using ArchiveSearchParam = Nornenia.Archive.SearchParam;
 namespace inPoint.Jobs.Purge
 {
     /// <summary>
-    /// The purge requests as the admin service (014 UnifyWcf.PurgeJob_*) manages them: create, list,
+    /// The purge requests as the admin service (UnifyWcf.PurgeJob_*) manages them: create, list,
     /// add items, change status, delete, and page through a request's items.
     /// </summary>
     public partial class PurgeJobDB

@@ -1,6 +1,6 @@
 namespace inPoint.Jobs.Purge
 {
-    // Added for part 014 (UnifyWcf.43.cs PurgeJobContext.CreateSortExpression; helper unify4).
+    // Used by UnifyWcf's PurgeJobContext.CreateSortExpression.
     public partial class PurgeJobDB
     {
         /// <summary>

@@ -5,7 +5,7 @@ using static Nornenia.DB.DBAccess;
 
 namespace Ixvavik.Notification
 {
-    // Added for part 022 (NorneniaWCF.9.cs NotificationGetDeliveriesByObjectId): the deliveries of the
+    // For NorneniaWCF.NotificationGetDeliveriesByObjectId: the deliveries of the
     // messages that refer to an object id (Factory.Send's objectIds), read like GetByUserId through the
     // notification procedures.
     public partial class Delivery

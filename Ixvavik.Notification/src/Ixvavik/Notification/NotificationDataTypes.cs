@@ -104,10 +104,10 @@ namespace Ixvavik.Notification
         /// </summary>
         [EnumMember]
         DoNotNotify = 0,
-        // Appended for the callers in part 022 (NorneniaWCF): the lowest priority is Low.
+        // The lowest priority, as NorneniaWCF names it, is Low.
         [EnumMember]
         Lowest = Low,
-        // Appended for the callers in part 008 (admin notifications default): normal is Medium.
+        // Normal (the default of the admin API notifications) is Medium.
         Normal = Medium
     }
 
@@ -128,7 +128,7 @@ namespace Ixvavik.Notification
         /// </summary>
         [EnumMember]
         HTML = 1,
-        // Appended for the callers in part 022 (NorneniaWCF): plain text is Text.
+        // Plain, as NorneniaWCF names it, is Text.
         [EnumMember]
         Plain = Text
     }

@@ -1,6 +1,6 @@
 namespace Ixvavik.Notification
 {
-    // Added for part 022 (NorneniaWCF.9.cs): a recipient reached by e-mail, the only address type.
+    // A recipient reached by e-mail, the only address type (NorneniaWCF builds these).
     public partial class Recipient
     {
         public Recipient(string id, string name, string address)

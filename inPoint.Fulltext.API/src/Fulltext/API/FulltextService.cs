@@ -27,7 +27,7 @@ namespace inPoint.Fulltext.API
         CreateOrUpdate = Index,
         Restore = LogicalRestore,
         LinkDelete = DeleteLink,
-        // Appended for the callers in part 007 (HierarchyModule): spellings of the actions above.
+        // Spellings of the actions above that HierarchyModule uses.
         Create = Index,
         CREATE = Index,
         Insert = Index,
@@ -35,15 +35,15 @@ namespace inPoint.Fulltext.API
         Recycle = LogicalDelete,
         MARK_AS_DELETED = LogicalDelete,
         MARK_AS_UNDELETED = LogicalRestore,
-        // Appended for the callers in part 022 (NorneniaWCF): spellings of Index (write or update the entry).
+        // Spellings of Index that NorneniaWCF uses (write or update the entry).
         Write = Index,
         Update = Index,
-        // Appended for the callers in part 014 (UnifyWcf settings and item links): a changed item is re-indexed,
+        // As UnifyWcf names them (settings and item links): a changed item is re-indexed,
         // a deleted item link is the DeleteLink action, and re-indexing an element format is FormatChange.
         ModifiedItem = Index,
         DeletedItemLink = DeleteLink,
         IndexElementFormat = FormatChange,
-        // Appended for part 014 (ElementFormatManager.ModifyElementFormat: a changed format re-indexes its site).
+        // As ElementFormatManager.ModifyElementFormat names it: a changed format re-indexes its site.
         UpdateFormatId = FormatChange
     }
 

@@ -4,8 +4,7 @@ namespace inPoint.Fulltext
 {
     /// <summary>
     /// The fulltext index mapping setting (FullTextIndexMapping / SearchIndexMapping, stored as JSON): which index
-    /// holds which hierarchies. Its Mappings go to the Searcher (part 014 UnifyWcf.43.cs, part 013 VersionCleanUpJob;
-    /// helper unify4).
+    /// holds which hierarchies. Its Mappings go to the Searcher (UnifyWcf, VersionCleanUpJob).
     /// </summary>
     public class IndexMapping
     {

@@ -2,7 +2,7 @@ namespace inPoint.Fulltext
 {
     /// <summary>
     /// Decrypts the stored fulltext credentials (FullTextPassword, FullTextIndexSendCredsAs) before a Searcher is
-    /// built (part 014 UnifyWcf.43.cs, part 013 VersionCleanUpJob; helper unify4). The secrets are written by
+    /// built (UnifyWcf, VersionCleanUpJob). The secrets are written by
     /// Cryptography.Crypter.encrypt.
     /// </summary>
     public class iPCrypter

@@ -3,7 +3,7 @@ using System.Linq;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for the callers in part 014 (SearchManager.CategoryResolver: the categories setting).
+    // Called by SearchManager.CategoryResolver for the categories setting.
     public static partial class Extensions
     {
         /// <summary>

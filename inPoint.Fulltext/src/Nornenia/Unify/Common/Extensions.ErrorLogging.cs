@@ -5,7 +5,7 @@ using Newtonsoft.Json;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for the callers in part 014 (UnifyWcf.9.cs MyError, UnifyWcf.18.cs ToPrettyStringEx; helper s3wcf).
+    // MyError and ToPrettyStringEx as UnifyWcf calls them.
     public static partial class Extensions
     {
         /// <summary>

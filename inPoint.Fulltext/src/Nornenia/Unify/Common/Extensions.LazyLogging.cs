@@ -3,9 +3,8 @@ using log4net;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for the callers in part 014 (DocTemplates/Service/Service.cs, UnifyWcf.8.cs via 'Ex.',
-    // UnifyWcf.23.cs via 'using static'; helper s3tmpl). Plain static methods like Debug in
-    // Extensions.unify4.cs: the message is built only when the level is on.
+    // Called by the document template service and UnifyWcf (as 'Ex.' or through 'using static').
+    // Plain static methods like Debug: the message is built only when the level is on.
     public static partial class Extensions
     {
         /// <summary>Info line built only when info is on.</summary>

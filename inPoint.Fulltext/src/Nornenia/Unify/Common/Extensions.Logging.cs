@@ -4,8 +4,7 @@ using log4net;
 
 namespace Nornenia.Unify.Common
 {
-    // Added for the callers in part 014 (UnifyWcf.svc.cs, .28.cs, .43.cs, .25.cs call these as
-    // Nornenia.Unify.Common.Extensions.X(log, ...); helper unify4). Plain static methods, not extensions, so
+    // UnifyWcf calls these as Nornenia.Unify.Common.Extensions.X(log, ...). Plain static methods, not extensions, so
     // they add no candidates to log.X(...) calls elsewhere.
     public static partial class Extensions
     {
@@ -36,7 +35,7 @@ namespace Nornenia.Unify.Common
             }
         }
 
-        /// <summary>The items' texts joined with ", " (the one-argument form of ToStringJoin; UnifyWcf.5.cs, .20.cs).</summary>
+        /// <summary>The items' texts joined with ", " (the one-argument form of ToStringJoin, as UnifyWcf calls it).</summary>
         public static string ToStringJoin<T>(this System.Collections.Generic.IEnumerable<T> items)
         {
             return ToStringJoin(items, ", ");

@@ -11,7 +11,7 @@ using Nornenia.Unify.Common.Search.Geo;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// Helpers of the fulltext searcher and indexer (part 011), under the name the code calls them
+    /// Helpers of the fulltext searcher and indexer, under the name the code calls them
     /// by (Nornenia.Unify.Common.Extensions). The query helpers work on NEST types, which is why
     /// this class is part of the fulltext assembly and not of Nornenia.Unify.Common.
     /// </summary>
