@@ -11,7 +11,7 @@ global using ItemURI = Nornenia.API.ItemURI;
 global using FieldType = Nest.FieldType;
 global using DbAccess = Nornenia.DB.DBAccess;
 // - IndexAction, SearchParam, SearchOperator, SourceFilter: NEST, Nornenia.Archive and
-//   System.Diagnostics hold types of the same names; the part means its own fulltext action, the
+//   System.Diagnostics hold types of the same names; this project means its own fulltext action, the
 //   Unify search parameters and NEST's source filter.
 // - NorneniaStopWatch: the timing class Nornenia.NorneniaStopWatch, whose nested SwLog the files
 //   reach through "using static Nornenia.NorneniaStopWatch;".

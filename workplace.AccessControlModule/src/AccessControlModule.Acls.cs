@@ -11,8 +11,7 @@ namespace workplace.AccessControlModule
     using DocumentRights = Nornenia.Security.DocumentRights;
 
     /// <summary>
-    /// The ACL reading and re-evaluation members of AccessControlModule that Services and the part's
-    /// other files call and that the part's files of this class do not hold.
+    /// The ACL reading and re-evaluation members of AccessControlModule that Services and other members call.
     /// </summary>
     public partial class AccessControlModule
     {

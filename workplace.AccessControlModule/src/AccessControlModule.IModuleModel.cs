@@ -3,7 +3,7 @@ namespace workplace.AccessControlModule
     using System.Collections.Specialized;
 
     /// <summary>
-    /// The IModuleModel members that the part's other files of this class do not hold.
+    /// The IModuleModel members getkids (by description id), dependentmodules and logoff.
     /// The ACL module shows no tree below its root node and keeps no state per session.
     /// </summary>
     public partial class AccessControlModule

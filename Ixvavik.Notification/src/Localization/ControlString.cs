@@ -3,7 +3,7 @@ using System.IO;
 namespace Localization
 {
     /// <summary>
-    /// Names and messages of the notification part: configuration keys (they must equal the
+    /// Names and messages of the notification module: configuration keys (they must equal the
     /// ConfigurationProperty names of NotificationConfiguration and SMTPSettings), the section name,
     /// the temp folder names and the texts of logged or thrown errors.
     /// </summary>
