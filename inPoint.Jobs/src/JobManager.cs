@@ -265,8 +265,7 @@ namespace inPoint.Jobs
                     {
                         if (dr.Read())
                         {
-                            var job = ConvertDataToJob(dr);
-                            return job;
+                            return ConvertDataToJob(dr);
                         }
                     }
                 }
@@ -311,8 +310,7 @@ namespace inPoint.Jobs
                     {
                         if (dr.Read())
                         {
-                            var j = ConvertDataToJob(dr);
-                            return j;
+                            return ConvertDataToJob(dr);
                         }
                     }
                 }

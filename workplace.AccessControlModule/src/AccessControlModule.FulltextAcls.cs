@@ -500,8 +500,7 @@ namespace workplace.AccessControlModule
 
                     }
                 }
-            string userRepresentativeIds = userRepresentativeIdsBuilder.ToString();
-            return userRepresentativeIds;
+            return userRepresentativeIdsBuilder.ToString();
 
         }
 
@@ -569,7 +568,7 @@ namespace workplace.AccessControlModule
 
                     // Only the row with this ACL id is updated. If no row matches, nothing
                     // changes.
-                    updQuery.AddCondition(_dataaccess.norneniaAclref.ACL_ID, "=", (object)aclId);
+                    updQuery.AddCondition(_dataaccess.norneniaAclref.ACL_ID, "=", aclId);
 
                     int execResult = updQuery.Execute();
                     dbContext.Commit();

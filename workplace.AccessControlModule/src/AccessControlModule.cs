@@ -133,8 +133,7 @@ namespace workplace.AccessControlModule
 
         public TreeNode.TreeNodeCollection getkids(Nornenia.API.NorneniaUserId norneniaUserId, string sessionId, NodePath nodepath)
         {
-            TreeNode.TreeNodeCollection kids = new TreeNode.TreeNodeCollection();
-            return kids;
+            return new TreeNode.TreeNodeCollection();
         }
 
         public string id

@@ -36,8 +36,7 @@ namespace workplace.AccessControlModule
                 HierarchySiteType hierarchySiteType;
                 // The site type comes back as an out value but is discarded here; only the
                 // ownership result is returned.
-                bool result = PermissionManagerDataAccess.IsUserOwnerOfSite(actualContext.Connection, actualContext.Transaction, user, hierarchyId, siteId, siteItems, out hierarchySiteType);
-                return result;
+                return PermissionManagerDataAccess.IsUserOwnerOfSite(actualContext.Connection, actualContext.Transaction, user, hierarchyId, siteId, siteItems, out hierarchySiteType);
             }
         }
 
@@ -46,8 +45,7 @@ namespace workplace.AccessControlModule
             using (DBContext actualContext = ConfigurationFileManager.CreateOrShareConnection(dbConnArg, dbTranArg, false))
             {
                 HierarchySiteType hierarchySiteType;
-                bool result = PermissionManagerDataAccess.IsUserOwnerOfSite(actualContext.Connection, actualContext.Transaction, user, uri, siteItems, out hierarchySiteType);
-                return result;
+                return PermissionManagerDataAccess.IsUserOwnerOfSite(actualContext.Connection, actualContext.Transaction, user, uri, siteItems, out hierarchySiteType);
             }
         }
     }

@@ -405,8 +405,7 @@ namespace workplace.AccessControlModule
 		public NorneniaDBCommand CmdDynamicSelect(NorneniaDBConnection _connection)
 		{
 			// Returns an empty command, so the caller must set the type, text and parameters.
-			NorneniaDBCommand cmdport = _connection.CreateCommand();			
-			return cmdport;
+			return _connection.CreateCommand();			
 		}
 		#endregion
 

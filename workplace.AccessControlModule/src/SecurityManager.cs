@@ -377,8 +377,7 @@ namespace workplace.AccessControlModule
             preprocessRights();
 
             DocumentLink documentLink2 = null;
-            bool retVal = retrieveRights(uriOrLink, out documentLink2, out folderLink, properties);
-            return retVal;
+            return retrieveRights(uriOrLink, out documentLink2, out folderLink, properties);
         }
 
         /// <summary>

@@ -510,8 +510,7 @@ namespace inPoint.Fulltext
             private static PolygonGeoShape PolyShapeFromString(string latLongList)
             {
                 var l = PolyCoordFromString(latLongList);
-                var s = new PolygonGeoShape(new List<IEnumerable<GeoCoordinate>> { l});
-                return s;
+                return new PolygonGeoShape(new List<IEnumerable<GeoCoordinate>> { l});
             }
 
             /// <summary>
