@@ -2,8 +2,8 @@
 // - ItemURI lives in Nornenia.API; some files of this project name it with only the
 //   Nornenia.Unify.CommonItemURI using.
 // - NameValue: the index items hold Nornenia.API.NameValue (see IndexItem); the files that import
-//   both Nornenia.API and Nornenia.Unify.CommonItemURI (IndexerWorker*.cs) say so with a file alias.
-//   Searcher.cs imports only Nornenia.Unify.CommonItemURI, so its free-text rows are that NameValue, as
+//   both Nornenia.API and Nornenia.Unify.CommonItemURI (the IndexerWorker files) say so with a file alias.
+//   Searcher imports only Nornenia.Unify.CommonItemURI, so its free-text rows are that NameValue, as
 //   UnifyWcf reads them (SearchFreeText, GetNameValue).
 // - FieldType: the only use in this project is NEST's sort type (FieldSort.UnmappedType).
 // - DbAccess: the code's spelling of the static database helper class Nornenia.DB.DBAccess.

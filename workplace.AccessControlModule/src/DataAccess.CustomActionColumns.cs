@@ -24,7 +24,7 @@ namespace workplace.AccessControlModule
         private const string MENU_ORDER = "order1";
         private const string TB_ORDER = "tbbuttonorder";
 
-        /// <summary>Table and column names for the custom action insert and update (workplace/DataAccess.cs).</summary>
+        /// <summary>Table and column names for the custom action insert and update (InsertCustomAction, UpdateCustomAction).</summary>
         internal static class Constants
         {
             /// <summary>Put after the schema name: "schema" + CustomActions gives "schema.CustomAction".</summary>

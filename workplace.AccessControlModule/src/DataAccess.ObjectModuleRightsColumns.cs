@@ -2,7 +2,7 @@ namespace workplace.AccessControlModule
 {
     public partial class DataAccess
     {
-        /// <summary>A column of NORNENIA_OBJECT_MODULE_RIGHTS as DataAccess.cs names it (only its name is used).</summary>
+        /// <summary>A column of NORNENIA_OBJECT_MODULE_RIGHTS as DataAccess names it (only its name is used).</summary>
         internal sealed class NamedColumn
         {
             public NamedColumn(string columnName)
