@@ -1,8 +1,8 @@
 namespace workplace.Properties
 {
     /// <summary>
-    /// Added (no first-commit file holds it; the part ships no .resx): the message texts that
-    /// Searcher.15.cs reads as workplace.Properties.Resources / Properties.Resources.
+    /// The message texts that the Searcher's indexer methods (MarkAsNotIndexed and the like) read
+    /// as workplace.Properties.Resources / Properties.Resources; the project ships no .resx.
     /// </summary>
     internal static partial class Resources
     {

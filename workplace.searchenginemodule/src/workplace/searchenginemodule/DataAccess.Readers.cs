@@ -14,11 +14,11 @@ using static Nornenia.DB.DBAccess;
 namespace workplace.searchenginemodule
 {
     /// <summary>
-    /// Added (no first-commit file holds them): the members of the search engine's data access that the
-    /// Searcher files call, with the signatures of their callers. Statement runners that only execute what
+    /// The members of the search engine's data access that the Searcher calls, with the signatures
+    /// of their callers. Statement runners that only execute what
     /// the caller composed are written out; the readers that turn rows into folder, document, WebDav and
-    /// full-text results (and the desktop and ACL-rule lookups) depend on table layouts and column names no
-    /// first-commit file shows, so they fail with a clear NotSupportedException.
+    /// full-text results (and the desktop and ACL-rule lookups) depend on table layouts and column names
+    /// that are not known, so they fail with a clear NotSupportedException.
     /// </summary>
     public static partial class DataAccess
     {

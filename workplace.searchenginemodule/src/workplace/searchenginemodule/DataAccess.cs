@@ -8,13 +8,12 @@ using wpcommon;
 namespace workplace.searchenginemodule
 {
     /// <summary>
-    /// Added (no first-commit file holds it): the search engine's own data access, called as
-    /// <c>DataAccess.X</c> from the Searcher files. Standing in the module's namespace it is found before
+    /// The search engine's own data access, called as <c>DataAccess.X</c> from the Searcher. Standing in the module's namespace it is found before
     /// the DataAccess classes of the hierarchy, ACL and search box modules that the files' usings bring in.
     /// Only the members that follow from their callers are written here; the readers of folder,
     /// document, WebDav and full-text rows (ReadFDRows, ReadWebDavRows, ReadPosition, FillResultDataSet,
     /// GetItemForHierarchyScope, IsUrlOnDesktop, GetTokenizedProperties, GetAclRuleRestriction,
-    /// GetFulltext*Result*) are not in the first commit and are missing (see README).
+    /// GetFulltext*Result*) are missing (see README).
     /// </summary>
     public static partial class DataAccess
     {

@@ -11,9 +11,9 @@ namespace workplace.searchenginemodule
   public enum DocumentSearchAction
   {
     GetDocuments, GetDocumentPosition, GetDocumentCount,
-    // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+    // The content of the documents; the number is this project's own.
     GetDocumentContent = 3,
-    // Appended for the callers in part 022 (NorneniaWCF): its names for the same actions.
+    // Other names for the same actions, as the NorneniaWCF service uses them.
     DocumentList = GetDocuments, SEARCH = GetDocuments, PagePosition = GetDocumentPosition, GET_POSITION = GetDocumentPosition, DocumentCount = GetDocumentCount
   }
   /// <summary>
@@ -22,9 +22,9 @@ namespace workplace.searchenginemodule
   public enum FolderSearchAction
   {
     GetElements, GetElementPosition, GetElementCount,
-    // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+    // The content of the elements; the number is this project's own.
     GetElementContent = 3,
-    // Appended for the callers in part 022 (NorneniaWCF): its names for the same actions.
+    // Other names for the same actions, as the NorneniaWCF service uses them.
     FolderList = GetElements, SEARCH = GetElements, PagePosition = GetElementPosition, GET_POSITION = GetElementPosition, FolderCount = GetElementCount
   }
 }

@@ -1,8 +1,8 @@
 namespace workplace.searchenginemodule
 {
     /// <summary>
-    /// Added (no first-commit file holds it): names of miscellaneous repository columns that the
-    /// Searcher treats specially (Searcher.10.cs compares a column name with the member's name).
+    /// Names of miscellaneous repository columns that the Searcher treats specially (its level
+    /// column builder compares a column name with the member's name).
     /// </summary>
     public enum MISCEREFIELDS
     {

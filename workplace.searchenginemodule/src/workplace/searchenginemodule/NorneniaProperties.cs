@@ -1,8 +1,8 @@
 namespace workplace.searchenginemodule
 {
     /// <summary>
-    /// Added (no first-commit file holds it): keys of the ExtendedProperties that the Searcher puts on
-    /// the result tables and columns (Searcher.2.cs): where the rows come from (hierarchy URI, document
+    /// Keys of the ExtendedProperties that the Searcher puts on the result tables and columns
+    /// (Searcher.GetItem): where the rows come from (hierarchy URI, document
     /// URI, foreign key, archive, repository, permission table) and which key column is numeric.
     /// </summary>
     public static partial class NorneniaProperties

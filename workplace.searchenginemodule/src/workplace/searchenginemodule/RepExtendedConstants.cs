@@ -1,8 +1,8 @@
 namespace workplace.searchenginemodule
 {
     /// <summary>
-    /// Added (no first-commit file holds it): repository extended-property keys that the Searcher
-    /// uses beyond HierarchyCommon.RepExtendedPropertyKeys; Searcher.13.cs casts them to that enum,
+    /// Repository extended-property keys that the Searcher uses beyond
+    /// HierarchyCommon.RepExtendedPropertyKeys; Searcher.ShouldApplyAclFilter casts them to that enum,
     /// so the numbers continue after its last member.
     /// </summary>
     public static partial class RepExtendedConstants

@@ -3,14 +3,14 @@ using System.Collections;
 namespace workplace.searchenginemodule
 {
     /// <summary>
-    /// Added (no first-commit file holds it): the caches that every Searcher shares through
-    /// SearchEngineModule.searchCache, with the member names and collection types the Searcher files use
+    /// The caches that every Searcher shares through SearchEngineModule.searchCache, with the
+    /// member names and collection types the Searcher uses
     /// (Contains, indexer, Remove, Count on the tables; Add/RemoveAt on the LRU list of ACL keys).
     /// The tables are synchronized for writers; readers check and read without a lock, as the callers do.
     /// </summary>
     public partial class SearchCache
     {
-        /// <summary>ACL read-rule restriction per user/repository/search-term key (Searcher.13.cs).</summary>
+        /// <summary>ACL read-rule restriction per user/repository/search-term key (Searcher.GetAclRuleRestrictionCached).</summary>
         public readonly Hashtable aclReadRuleRestr = Hashtable.Synchronized(new Hashtable());
         /// <summary>ACL name assigned with the restriction, same keys as aclReadRuleRestr.</summary>
         public readonly Hashtable assignedacl = Hashtable.Synchronized(new Hashtable());

@@ -14,9 +14,9 @@ using SearchBoxCommon;
 namespace workplace.searchenginemodule
 {
     /// <summary>
-    /// Added (no first-commit file holds it): the search engine module, written from its callers
-    /// (Services.cs, the Searcher files, workplace.server.Manager.loadModules, inPoint.Jobs.WorkplaceModules,
-    /// 014/022) and in the shape of the sibling modules (SearchBoxModule, UserModule, AccessControlModule).
+    /// The search engine module, written from its callers (Services, the Searcher,
+    /// workplace.server.Manager.loadModules, inPoint.Jobs.WorkplaceModules, the Unify and NorneniaWCF
+    /// services) and in the shape of the sibling modules (SearchBoxModule, UserModule, AccessControlModule).
     /// It holds the module's static state: the logger, the stop-watch log, the caches the Searcher
     /// reads and writes (<see cref="searchCache"/>) and the per-session search criteria; the searching
     /// itself is done by <see cref="Searcher"/>.

@@ -9,9 +9,9 @@ namespace workplace.searchenginemodule
     public partial class Searcher
     {
         /// <summary>
-        /// Added (no first-commit file holds them): the state and constructor of the folder-tree query whose
-        /// SQL builders stand in Searcher.18/19/20.cs. They read the same levels and field lists as
-        /// <see cref="CTE"/> (Searcher.17.cs), so the constructor lets a CTE collect them: Folder and Mailbox
+        /// The state and constructor of the folder-tree query whose SQL builders are its other
+        /// members. They read the same levels and field lists as <see cref="CTE"/>, so the
+        /// constructor lets a CTE collect them: Folder and Mailbox
         /// queries walk the folder levels (a mailbox's root folder level becomes MailboxLevel), Document
         /// queries the documents below the recursive folder level.
         /// </summary>

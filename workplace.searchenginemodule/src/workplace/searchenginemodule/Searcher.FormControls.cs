@@ -11,8 +11,8 @@ namespace workplace.searchenginemodule
     public partial class Searcher
     {
         /// <summary>
-        /// Added (no first-commit file holds it): a search field on one repository column of a level,
-        /// as GetFormControlsForSearchParams (Searcher.17.cs) and the share clean-up search (Services.cs)
+        /// A search field on one repository column of a level, as GetFormControlsForSearchParams and
+        /// the share clean-up search of Services
         /// build them: column, field id and level taken over, value set when given (null leaves the
         /// field empty), operator set when given (the callers set ">" / "&lt;" afterwards). The value is
         /// kept as search text; the column's database type is applied when the condition is built.
@@ -37,8 +37,7 @@ namespace workplace.searchenginemodule
         }
 
         /// <summary>
-        /// Added (no first-commit file holds it): the search fields that restrict a search to the item a
-        /// URI names: one field per primary key value of the URI on its level's repository columns. The
+        /// The search fields that restrict a search to the item a URI names: one field per primary key value of the URI on its level's repository columns. The
         /// root and a URI without key values need no restriction (empty list). The user is not needed to
         /// build the fields (ACLs apply when the search runs).
         /// </summary>

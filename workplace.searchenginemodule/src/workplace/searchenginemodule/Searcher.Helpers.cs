@@ -12,10 +12,9 @@ using static Nornenia.DB.DBAccess;
 namespace workplace.searchenginemodule
 {
     /// <summary>
-    /// Added (no first-commit file holds them): the private helpers of the Searcher that its files call,
-    /// with their callers' signatures. Conditions are composed only from what the callers pass, with the
+    /// Private helpers of the Searcher, with their callers' signatures. Conditions are composed only from what the callers pass, with the
     /// Searcher's own <c>BuildSearchCondition</c> for a field on a level (its parameters go into the
-    /// caller's parameter list). The specification search of a folder level has no first-commit source:
+    /// caller's parameter list). The specification search of a folder level is not known:
     /// it contributes no criteria (see createSpecificationSearchStmt).
     /// </summary>
     public partial class Searcher
@@ -85,7 +84,7 @@ namespace workplace.searchenginemodule
         }
 
         /// <summary>
-        /// The specification search of a folder level. No first-commit file shows which fields form a
+        /// The specification search of a folder level. It is not known which fields form a
         /// specification or how its statement reads, so it yields no statement and no criteria
         /// (noFieldSpecified); the caller then applies the form criteria alone.
         /// </summary>
@@ -167,8 +166,8 @@ namespace workplace.searchenginemodule
     }
 
     /// <summary>
-    /// Added (no first-commit file holds it): the WebDAV sub-queries of the root group (SQL Server and
-    /// Oracle forms) that Searcher.10.cs selects as OBJECTID. Their text is not in the first commit.
+    /// The WebDAV sub-queries of the root group (SQL Server and Oracle forms) that the level column
+    /// list of the Searcher selects as OBJECTID. Their text is not known.
     /// </summary>
     public static class WebDavSqlGenerator
     {

@@ -1,7 +1,7 @@
 namespace workplace.searchenginemodule
 {
     /// <summary>
-    /// Added (no first-commit file holds it): message texts of the search services (Services.cs).
+    /// Message texts of the search services (Services).
     /// </summary>
     public static partial class WPResourceManager
     {

@@ -1,8 +1,7 @@
 namespace workplace.searchenginemodule
 {
     /// <summary>
-    /// Added (no first-commit file holds it): table-alias prefixes of the generated search SQL
-    /// (Searcher.10.cs): a level table is aliased prefix + level id, its deleted-rows table
+    /// Table-alias prefixes of the generated search SQL (the Searcher's level column list): a level table is aliased prefix + level id, its deleted-rows table
     /// DeleteTableAlias + level id, so both can appear in one statement.
     /// </summary>
     public static partial class WpcommonStrings
