@@ -3,7 +3,7 @@ using inPoint.Common;
 
 namespace workplace.server.docdeskmodule
 {
-    // Added for part 014 (UnifyWCF.32.cs DocumentIsNameUnique, itself obsolete).
+    // The obsolete overload that the Unify service's DocumentIsNameUnique still calls.
     public partial class DocDeskModule
     {
         /// <summary>The name check on an own connection (see the 5-argument overload).</summary>

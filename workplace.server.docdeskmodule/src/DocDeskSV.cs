@@ -19,12 +19,12 @@ namespace workplace.server.docdeskmodule
 		/// </summary>
 		[EnumMember]
 		SharedTo =1,
-		// Appended for the callers in part 022 (NorneniaWCF): no direction (all links) and both directions (own numbers).
+		// No direction (all links) and both directions, as the NorneniaWCF service asks for them (own numbers).
 		[EnumMember]
 		None = -1,
 		[EnumMember]
 		Star = 2,
-		// Appended for the callers in part 014 (UnifyWcf.31.cs, helper unify4): links of every direction, i.e. no direction filter.
+		// Links of every direction, i.e. no direction filter (the Unify service's name).
 		[EnumMember]
 		All = None
 	}

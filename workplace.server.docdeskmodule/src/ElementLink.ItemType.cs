@@ -2,7 +2,7 @@ using Nornenia.Archive.API;
 
 namespace workplace.server.docdeskmodule
 {
-    // Added for part 014 (UnifyWcf.31.cs, helper unify4): the kind of item a link points at under its other name.
+    // The kind of item a link points at, under the name the Unify service uses.
     public partial class ElementLink
     {
         public LinkItemType ItemType

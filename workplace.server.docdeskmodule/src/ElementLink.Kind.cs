@@ -3,7 +3,7 @@ using Nornenia.Archive.API;
 
 namespace workplace.server.docdeskmodule
 {
-    // Added for part 014 (UnifyWcf.11.cs, UnifyWcf.12.cs): the kind of a user's element link, compared
+    // The kind of a user's element link, as the Unify service compares it:
     // either with the linked item's type number (c.Type == (int)eLinkType.Element) or with a kind name
     // (c.Type == "Path": a link to a folder path).
     public partial class ElementLink

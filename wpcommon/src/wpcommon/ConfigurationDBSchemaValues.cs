@@ -1,6 +1,5 @@
 namespace wpcommon
 {
-    // Added: missing from the first commit.
     /// <summary>
     /// Names of database objects that the configuration scripts create themselves.
     /// </summary>

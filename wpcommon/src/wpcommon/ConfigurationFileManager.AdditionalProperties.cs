@@ -10,7 +10,7 @@ namespace wpcommon
         /// <summary>
         /// Names of the additional document properties of the installation (app setting
         /// "AdditionalProperties", names separated by ',' or ';'); null when not configured.
-        /// The WCF service (part 022, DocumentMove) lets a new description replace them.
+        /// The WCF service (DocumentMove) lets a new description replace them.
         /// </summary>
         public static List<string> AdditionalProperties
         {

@@ -3,7 +3,7 @@ using static Nornenia.DB.DBAccess;
 
 namespace wpcommon
 {
-    // Added for 028 (usermodule DataAccess.LoadUserTabInfos): the one-argument overload.
+    // The one-argument overload that the user module's DataAccess.LoadUserTabInfos calls.
     public partial class ConfigurationFileManager
     {
         /// <summary>

@@ -3,7 +3,6 @@ using Nornenia.DB; using static Nornenia.DB.DBAccess;
 
 namespace wpcommon
 {
-    // Added: members of ConfigurationFileManager that its callers use and the first commit lacks.
     public partial class ConfigurationFileManager
     {
         /// <summary>

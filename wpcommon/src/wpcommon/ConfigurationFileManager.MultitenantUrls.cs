@@ -1,6 +1,6 @@
 namespace wpcommon
 {
-    // Added for part 014 (UnifyWcf.4.cs: hierarchy ids in multi-tenant URLs).
+    // Hierarchy ids in multi-tenant URLs (read by the Unify service).
     public partial class ConfigurationFileManager
     {
         private static IntConfigItem _multitenantHierarchyURLsUseType = new IntConfigItem("MultitenantHierarchyURLsUseType", 0);

@@ -3,7 +3,6 @@ using System.IO;
 
 namespace wpcommon
 {
-    // Added: members of ConfigurationFileManager that part 017 uses and the first commit lacks.
     public partial class ConfigurationFileManager
     {
         private static StringConfigItem _pluginPath = new StringConfigItem("PluginPath", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "plugins"));

@@ -1,6 +1,6 @@
 namespace wpcommon
 {
-    // Added for 028 (usermodule Manager.3 user lookup): captions of the keys a user is looked up by,
+    // Captions of the keys a user is looked up by (user module, Manager.FindPrincipal),
     // used in the "User with <caption> "<value>" not found." message.
     public static partial class ConfigurationFileManagerOptions
     {

@@ -4,7 +4,6 @@ using Nornenia;
 
 namespace wpcommon
 {
-    // Added: missing from the first commit.
     /// <summary>
     /// A statement of a configuration DB script failed and was not marked to ignore errors; the
     /// message carries the original error (see ConfigurationDBScript.Execute).

@@ -1,6 +1,5 @@
 namespace wpcommon
 {
-    // Added: the half of the partial class IPVersion that the first commit lacks.
     public partial class IPVersion
     {
         /// <summary>

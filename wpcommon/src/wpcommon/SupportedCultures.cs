@@ -4,7 +4,6 @@ using System.Linq;
 
 namespace wpcommon
 {
-    // Added: missing from the first commit.
     /// <summary>
     /// The languages texts can be stored in.
     /// </summary>

@@ -1,6 +1,6 @@
 namespace wpcommon
 {
-    // Added: the special names of the remoting access lists that RemotingManager compares with.
+    // The special names of the remoting access lists that RemotingManager compares with.
     // Nested, so that no second top-level "Constants" type competes with the other parts' ones.
     public partial class RemotingManager
     {

@@ -33,7 +33,7 @@ namespace Ixvavik.Auditing
         SaveLocaly      = 23,
         LogicalDelete   = 24,
         LogicalRestore  = 25,
-        // Members below appended for the callers in 028 (usermodule); the numbers are this project's own.
+        // User and group administration; the numbers are this project's own.
         Deleted                 = 26,
         UnDeleted               = 27,
         ChangeProperties        = 28,
@@ -43,18 +43,18 @@ namespace Ixvavik.Auditing
         UserDelete              = 32,
         UserSetDeleted          = 33,
         UserWriteback           = 34,
-        // Appended for 002 (workplace server logoff audit).
+        // Logoff audit of the workplace server.
         UserLogout              = 35,
-        // Appended for 007 (HierarchyModule): recycle bin moves and item changes.
+        // Recycle bin moves and item changes of the hierarchy module.
         DELETED_RECYCLED        = 36,
         RECYCLED_RESTORE        = 37,
         Insert                  = 38,
         Update                  = 39,
         auac_Delete             = 40,
         auac_Modify             = 41,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // The search engine; the numbers are this project's own.
         Run = 42,
-        // Appended for the callers in part 014 (ReminderManager); the number is this project's own.
+        // The Unify reminders (ReminderManager); the number is this project's own.
         Create = 43
     }
 
@@ -80,22 +80,22 @@ namespace Ixvavik.Auditing
         NorneniaNotes        = 50,
         ArchiveWeb      = 100,
         Reminder        = 13,
-        // Members below appended for the callers in 028 (usermodule); the numbers are this project's own.
+        // User and group administration; the numbers are this project's own.
         Admin            = 14,
         UserModule       = 15,
         UserSource       = 16,
         GroupManagment   = 17,
         AccessControlWeb = 18,
         NORNENIAServer   = 19,
-        // Appended for 002 (workplace server logoff audit).
+        // Logoff audit of the workplace server.
         Security         = 20,
-        // Appended for 007 (HierarchyModule).
+        // The hierarchy module.
         Archive              = 21,
         PAMDESKTOP           = 22,
         asrc_HierarchyModule = 23,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // The search engine; the numbers are this project's own.
         SearchModule = 101,
-        // Appended for the callers in part 014 (ReminderManager); the number is this project's own.
+        // The Unify reminders (ReminderManager); the number is this project's own.
         UnifyReminder = 24
     }
 }

@@ -5,8 +5,7 @@ using static Nornenia.DB.DBAccess;
 namespace workplace.server.usermodule
 {
     /// <summary>
-    /// Members of the data access class that the manager and the AD synchronisation use and that
-    /// the first commit lacks: the user tables of the core schema, the names of parameters and
+    /// Members of the data access class that the manager and the AD synchronisation use: the user tables of the core schema, the names of parameters and
     /// columns in the user and group commands, and SQL texts.
     /// </summary>
     public partial class DataAccess

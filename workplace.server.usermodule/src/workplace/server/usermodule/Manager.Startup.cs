@@ -10,7 +10,7 @@ using wpcommon;
 namespace workplace.server.usermodule
 {
     /// <summary>
-    /// Members of the manager that its other files use and that the first commit lacks: start-up,
+    /// Members of the manager that its other files use: start-up,
     /// the AD synchroniser factory, the tenant configuration cache, the IP_TENANTS table description,
     /// the group details reader and the parameter and column names of its SQL.
     /// </summary>

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace workplace.server.usermodule
 {
-    // Added for part 013 (VersionCleanUpJob runs over every tenant).
+    // The tenant list that VersionCleanUpJob runs over.
     public partial class Manager
     {
         /// <summary>

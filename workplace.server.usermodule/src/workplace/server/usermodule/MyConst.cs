@@ -22,7 +22,7 @@ namespace workplace.server.usermodule
         /// <summary>Resource key of the root node caption.</summary>
         public const string UserModuleid_config_name_user_groups = "id_config_name_user_groups";
 
-        /// <summary>Runtime type name of the workplace manager (part 002) allowed to replace an initialised module.</summary>
+        /// <summary>Runtime type name of the workplace manager (workplace.server.Manager) allowed to replace an initialised module.</summary>
         public const string Nornenia75Manager_M = "workplace.server.Manager";
 
         public const string Module_trying_to_init_withmanager_other_then_nornenia75Manager =

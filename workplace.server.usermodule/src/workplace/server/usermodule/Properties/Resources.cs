@@ -1,8 +1,8 @@
 namespace workplace.server.usermodule.Properties
 {
     /// <summary>
-    /// SQL texts of the user module (the resource file of the first commit is not part of the
-    /// project; these are written from the callers' placeholders). Placeholders are filled with
+    /// SQL texts of the user module (the module's resource file is not part of the project;
+    /// these are written from the callers' placeholders). Placeholders are filled with
     /// string.Format; values always arrive as parameters.
     /// </summary>
     internal static class Resources
