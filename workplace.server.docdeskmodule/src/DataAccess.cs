@@ -498,8 +498,7 @@ ACL_INSTANCE_ID=" + v_aclId;
 
                 EID deskEid = new EID(norneniaArchive.Location, repository.archiveID, (Int16)repository.archiveUnitID, recordId);
 
-                ItemURI item = new ItemURI((string)itemUri, deskEid);
-                return item;
+                return new ItemURI((string)itemUri, deskEid);
             }
         }
         

@@ -403,8 +403,7 @@ namespace workplace.server
 
         public IModuleModel modulebydescid(string descid)
         {
-            IModuleModel retval = (IModuleModel)descids[descid];
-            return retval;
+            return (IModuleModel)descids[descid];
         }
         private bool GetTestMode()
         {

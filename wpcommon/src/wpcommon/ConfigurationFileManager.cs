@@ -3682,8 +3682,7 @@ namespace wpcommon
                 // Parses the nornenia config file on every read and does not update the cached archive
                 // map.
                 string configFile = LoaderNorneniaConfig.FilePath;
-                var config = LoaderNorneniaConfig.Load(configFile, replacePasswordWithCrypted: true);
-                return config;
+                return LoaderNorneniaConfig.Load(configFile, replacePasswordWithCrypted: true);
             }
         }
 

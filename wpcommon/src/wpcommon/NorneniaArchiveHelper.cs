@@ -18,27 +18,23 @@ namespace wpcommon
 		public static INorneniaArchive ConnectForUser(IPrincipalInfo user, string userMachineName = null)
 		{
 			PAUser puser = new PAUser(user.Id, user.Name, user.TenantId ?? 0);
-			INorneniaArchive PAA = NorneniaArchiveConnect.GetNorneniaArchive(puser, userMachineName);
-			return PAA;			
+			return NorneniaArchiveConnect.GetNorneniaArchive(puser, userMachineName);
 		}
 
 		public static INorneniaArchive ConnectForUser(NorneniaUser norneniaUser, string userMachineName = null)
 		{
 			PAUser puser = new PAUser(norneniaUser.Id.Value, norneniaUser.Name, norneniaUser.TenantId);
-			INorneniaArchive PAA = NorneniaArchiveConnect.GetNorneniaArchive(puser, userMachineName);
-			return PAA;
+			return NorneniaArchiveConnect.GetNorneniaArchive(puser, userMachineName);
 		}
 
 		public static PAUser GetArchivePAUser(NorneniaUser norneniaUser)
 		{
-			PAUser puser = new PAUser(norneniaUser.Id.Value, norneniaUser.Name, norneniaUser.TenantId);
-			return puser;
+			return new PAUser(norneniaUser.Id.Value, norneniaUser.Name, norneniaUser.TenantId);
 		}
 
 		public static INorneniaArchive ConnectForServerAnonymous()
 		{
-			INorneniaArchive ret = NorneniaArchiveConnect.GetNorneniaArchiveAnonymous();
-			return ret;
+			return NorneniaArchiveConnect.GetNorneniaArchiveAnonymous();
 		}
 
 		/// <summary>
@@ -93,8 +89,7 @@ namespace wpcommon
 					xslArg.AddParam("BackLinkText", "", "");
 
 					myXslTransform.Transform(xmldoc.DocumentElement, xslArg, writer);
-					var ret = results.ToString();
-					return ret;
+					return results.ToString();
 				}
 				#endregion
 			}

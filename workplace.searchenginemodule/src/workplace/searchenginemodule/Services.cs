@@ -740,8 +740,7 @@ namespace workplace.searchenginemodule
         {
             if (itemUri == null) return (null, false);
             var search = Searcher.GetWebDavSearcher(currentUser, null, null, new SearchOptions { Page = 1 }, false);
-            var ret = search.ResolveUriToPath(itemUri, includeDocName);
-            return ret;
+            return search.ResolveUriToPath(itemUri, includeDocName);
         }
 
         public List<ItemURI> ListAdministrableSites(NorneniaUser currentUser, List<SiteItem> siteItems)

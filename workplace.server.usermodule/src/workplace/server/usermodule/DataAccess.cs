@@ -1250,8 +1250,7 @@ namespace workplace.server.usermodule
                 norneniaDbCommandLogger.AddValue("DELETED", DbType.Int32, 1);
                 norneniaDbCommandLogger.SetAutoKeyParameter("USER_ID", DbType.Int32, 0);
                 norneniaDbCommandLogger.Execute();
-                var newUserId = Convert.ToInt32(norneniaDbCommandLogger.AutoKeyValue);
-                return newUserId;
+                return Convert.ToInt32(norneniaDbCommandLogger.AutoKeyValue);
             }
         }
 

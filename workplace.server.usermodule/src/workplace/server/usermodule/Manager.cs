@@ -623,8 +623,7 @@ namespace workplace.server.usermodule
                         // Tenant 0 is not treated as a foreign tenant.
                         if (norneniaUser.TenantId != tenantId && tenantId != 0)
                         {
-                            string msg = DBAccess.GetValue<string>(dbReader, 1, "");
-                            return msg;
+                            return DBAccess.GetValue<string>(dbReader, 1, "");
                         }
                     }
                     else if (notExistingMembers)

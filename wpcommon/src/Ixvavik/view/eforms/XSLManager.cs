@@ -328,8 +328,7 @@ namespace Ixvavik.view.eforms
 			{
 				throw new ApplicationException("Missing stylesheet assignment");
 			}
-			string xslview = xslviewelements[xslviewelements.Count-1].InnerText;
-			return xslview;
+			return xslviewelements[xslviewelements.Count-1].InnerText;
 		}
 
 		public static bool hasxslview(XmlDocument doc)
