@@ -22,7 +22,7 @@ namespace workplace.searchenginemodule
     /// </summary>
     public static partial class DataAccess
     {
-        private const string MissingReader = "the search engine row reader '{0}' is not in the first commit (its table layout is unknown)";
+        private const string MissingReader = "the search engine row reader '{0}' is not available (its table layout is unknown)";
 
         /// <summary>
         /// Runs the statement with its parameters and loads the rows into the table of the data set named

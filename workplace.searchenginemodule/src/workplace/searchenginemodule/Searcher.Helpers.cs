@@ -173,12 +173,12 @@ namespace workplace.searchenginemodule
     {
         public static string RootGroupQuery
         {
-            get { throw new NotSupportedException("the WebDAV root group query is not in the first commit"); }
+            get { throw new NotSupportedException("the WebDAV root group query is not available"); }
         }
 
         public static string RootGroupQueryOracle
         {
-            get { throw new NotSupportedException("the WebDAV root group query (Oracle) is not in the first commit"); }
+            get { throw new NotSupportedException("the WebDAV root group query (Oracle) is not available"); }
         }
     }
 }
