@@ -354,7 +354,7 @@ WHERE ExpirationDate >= {1}", _dataAccess.Schema, command.AddParameterIn("p_Expi
                     {
                         StringBuilder strDeskdUSers = whereBuilder.AppendFormat(@" AND (DeskUserID = {0} OR DeskUserID IN (SELECT GROUP_ID FROM {1}.PAMGROUPMEMBERS WHERE USER_ID = {2}) OR DeskUserID = (SELECT ROLE_ID FROM {1}.PAMUSERS WHERE USER_ID = {2})) ", command.AddParameterIn("p_DeskUserID", DbType.Int32, norneniaUserId.Value), _dataAccess.Schema, command.AddParameterIn("p_OwnerUserID", DbType.Int32, norneniaUserId.Value));
                     }
-                    if ((int)type != (int)LinkItemType.None)
+                    if (type != LinkItemType.None)
                     {
                         StringBuilder strLinkItemType = whereBuilder.AppendFormat(" AND LinkItemType = {0}", command.AddParameterIn("p_LinkItemType", DbType.Int32, (int)type));
                     }

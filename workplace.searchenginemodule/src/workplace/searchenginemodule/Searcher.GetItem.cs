@@ -348,7 +348,7 @@ namespace workplace.searchenginemodule
             // so a run of 1 hour 2 minutes is logged with minutes as 2.
             timespan = DateTime.Now - dt;
 
-            Logger.Log.Debug("SearchEngine.GetItem.End:" + ((int)timespan.Minutes).ToString() + ":" + ((int)timespan.Seconds).ToString() + ":" + ((int)timespan.Milliseconds).ToString() + ":" + itemUri.Url);
+            Logger.Log.Debug("SearchEngine.GetItem.End:" + timespan.Minutes.ToString() + ":" + timespan.Seconds.ToString() + ":" + timespan.Milliseconds.ToString() + ":" + itemUri.Url);
 
             return ds;
         }
