@@ -6,7 +6,7 @@ using System.Threading;
 namespace workplace.server
 {
     /// <summary>
-    /// String resources of the workplace server (missing from the part): the constants are the
+    /// String resources of the workplace server: the constants are the
     /// resource names, <see cref="GetString(string)"/> reads the text from the resource table
     /// "workplace.server.SR" of this assembly (src/SR.resx); an unknown name fails with a clear
     /// exception.
