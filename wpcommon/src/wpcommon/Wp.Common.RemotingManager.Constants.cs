@@ -1,7 +1,7 @@
 namespace wpcommon
 {
     // The special names of the remoting access lists that RemotingManager compares with.
-    // Nested, so that no second top-level "Constants" type competes with the other parts' ones.
+    // Nested, so that no second top-level "Constants" type competes with those of other projects.
     public partial class RemotingManager
     {
         private static class Constants
