@@ -2,7 +2,7 @@ namespace Nornenia.Unify.WCF
 {
     /// <summary>
     /// Item ids of the Access-Unify root items that site item uris contain ("&lt;id&gt;."): the folders root (10000, one
-    /// of the fixed session ids of the folders tree in UnifyWCF.36.cs), and the favourite-searches and mail roots
+    /// of the fixed session ids of the folders tree in UnifyWcf), and the favourite-searches and mail roots
     /// (this project's own numbers).
     /// </summary>
     internal static class AUItemID

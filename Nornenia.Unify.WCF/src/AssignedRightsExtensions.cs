@@ -2,7 +2,7 @@ using Nornenia.Security;
 
 namespace Nornenia.Unify.WCF
 {
-    /// <summary>Membership test of a group entry of an ACL (UnifyWcf.29.cs EnumerateAssignedRights; helper unify4).</summary>
+    /// <summary>Membership test of a group entry of an ACL (UnifyWcf.EnumerateAssignedRights).</summary>
     internal static class AssignedRightsExtensions
     {
         /// <summary>True when the user belongs to the group of this entry (IP_GROUPUSER; everybody is in the world group).</summary>

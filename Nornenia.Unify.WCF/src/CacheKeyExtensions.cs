@@ -3,7 +3,7 @@ using workplace;
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
-    /// The server cache addressed by a key string (UnifyWCF.32.cs: key.Get&lt;T&gt;(), key.SetAbsolute(value, minutes)).
+    /// The server cache addressed by a key string (UnifyWcf.GetNameLengthLimit: key.Get&lt;T&gt;(), key.SetAbsolute(value, minutes)).
     /// </summary>
     internal static class CacheKeyExtensions
     {

@@ -2,7 +2,7 @@ using Nornenia.API;
 
 namespace Nornenia.Unify.WCF
 {
-    /// <summary>Item URI helpers of the Unify service (UnifyWcf.8.cs, UnifyWcf.40.cs; helper unify4).</summary>
+    /// <summary>Item URI helpers of the Unify service.</summary>
     internal static class CommonHelper
     {
         /// <summary>The URI of the shared item itself: the share part of a share URI dropped. Null or empty stays as it is.</summary>

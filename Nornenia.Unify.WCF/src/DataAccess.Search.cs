@@ -11,7 +11,7 @@ namespace Nornenia.Unify.WCF
     {
         /// <summary>
         /// Deletes the tenant's queued fulltext requests (IP_FULLTEXT) for items of one hierarchy: those whose item uri
-        /// starts with the hierarchy's short root url (LIKE root + '%') (UnifyWcf.5.cs SearchReIndex with clearFulltextTables).
+        /// starts with the hierarchy's short root url (LIKE root + '%') (UnifyWcf.SearchRequestReIndex with clearFulltextTables).
         /// </summary>
         public int SearchDeleteQueueByHierarchyId(NorneniaDBConnection dbConn, IDbTransaction dbTran, int hierarchyId, int tenantId)
         {
@@ -31,7 +31,7 @@ namespace Nornenia.Unify.WCF
             }
         }
     
-        /// <summary>The tenant's search forms, read outside any transaction (UnifyWcf.16.cs).</summary>
+        /// <summary>The tenant's search forms, read outside any transaction (UnifyWcf.ListSearchFormInfos).</summary>
         public List<SearchFormInfo> GetSearchFormInfos(NorneniaDBConnection con, int tenantId)
         {
             return GetSearchFormInfos(con, null, tenantId);

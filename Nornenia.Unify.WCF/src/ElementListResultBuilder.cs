@@ -8,8 +8,8 @@ using ItemURI = Nornenia.API.ItemURI;
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
-    /// Builds the rows of an element list page (UnifyWCF.2.asmx.cs ElementListGetPage) in the result columns
-    /// of the first-level element's format, like the document list rows of UnifyWcf.34.cs: the element's
+    /// Builds the rows of an element list page (UnifyWcf.ElementListGetPage) in the result columns
+    /// of the first-level element's format, like the document list rows of UnifyWcf.DocListGetPageWithLinks: the element's
     /// own columns (mapped by common name when its format differs), then the special columns item uri and
     /// item status.
     /// </summary>

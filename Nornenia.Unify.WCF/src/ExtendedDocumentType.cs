@@ -1,7 +1,7 @@
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
-    /// What kind of documents a site's folders hold (UnifyWCF.6.cs lists only the Base sites' folders):
+    /// What kind of documents a site's folders hold (GetFolderItemsBySiteType lists only the Base sites' folders):
     /// plain documents (Base), or mails of the mailbox hierarchy.
     /// </summary>
     internal enum ExtendedDocumentType

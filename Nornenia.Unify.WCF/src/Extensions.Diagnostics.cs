@@ -3,12 +3,12 @@ using System.Runtime.CompilerServices;
 
 namespace Nornenia.Unify.WCF
 {
-    // Added for the callers in part 014 (helper s3wcf). Inside namespace Nornenia.Unify.WCF the name
+    // Log helpers of the Unify service. Inside namespace Nornenia.Unify.WCF the name
     // 'Extensions' is this class (a file's alias to Nornenia.Unify.Common.Extensions is not reached).
     public static partial class Extensions
     {
         /// <summary>
-        /// Multi-line form of a value for debug logs (UnifyWcf.18.cs; see Nornenia.Unify.Common.Extensions.ToPrettyStringEx).
+        /// Multi-line form of a value for debug logs (UnifyWcf.GetDocumentLocks; see Nornenia.Unify.Common.Extensions.ToPrettyStringEx).
         /// Plain static, not an extension: x.ToPrettyStringEx() stays Nornenia.Unify.Common.Extensions' one.
         /// </summary>
         public static string ToPrettyStringEx(object value)
@@ -17,7 +17,7 @@ namespace Nornenia.Unify.WCF
         }
 
         /// <summary>
-        /// The class whose code asks (SearchManager.5.cs logs Extensions.Type.FullName on entry): the first type on
+        /// The class whose code asks (SearchManager.CategoryResolver logs Extensions.Type.FullName on entry): the first type on
         /// the call stack that is neither this class nor compiler-generated (lambdas' closure classes give their
         /// enclosing class).
         /// </summary>

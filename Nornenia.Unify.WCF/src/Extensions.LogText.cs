@@ -2,8 +2,8 @@ using System.Collections.Generic;
 
 namespace Nornenia.Unify.WCF
 {
-    // Static forms the first-commit code calls as Extensions.ToStringEx(x) / Extensions.ToStringJoin(items, sep)
-    // (UnifyWcf.34/43/44 and 13/18/25; helper unify4). Not extension methods, so x.ToStringEx() keeps binding to
+    // Static forms that UnifyWcf's log lines call as Extensions.ToStringEx(x) / Extensions.ToStringJoin(items, sep).
+    // Not extension methods, so x.ToStringEx() keeps binding to
     // Nornenia.Unify.Common.ObjectExtensions.
     public static partial class Extensions
     {

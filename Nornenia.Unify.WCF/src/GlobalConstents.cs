@@ -1,6 +1,6 @@
 namespace Nornenia.Unify.WCF
 {
-    /// <summary>Cache lifetimes of UnifyWcf (UnifyWcf.17.cs).</summary>
+    /// <summary>Cache lifetimes of UnifyWcf (GetUserDetailsByIdFromCacheOrDB).</summary>
     internal static class GlobalConstents
     {
         /// <summary>Minutes a user's or group's details stay in the memory cache.</summary>

@@ -1,3 +1,3 @@
-// NotAuthorizedException: the archive's access-denied exception (UnifyWcf.20.cs, .29.cs, UnifyWcf_archiveServices-API_.cs),
-// named without its namespace as in part 022 (helper s3wcf).
+// NotAuthorizedException: the archive's access-denied exception, named without its namespace
+// (UnifyWcf's settings, global-site and jobs-queue operations), as NorneniaWCF names it.
 global using NotAuthorizedException = Nornenia.Archive.Exceptions.NotAuthorizedException;

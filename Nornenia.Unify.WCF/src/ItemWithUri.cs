@@ -2,7 +2,7 @@ namespace Nornenia.Unify.WCF
 {
     /// <summary>
     /// An item together with its parsed URI, so filters over a list of items parse each URI once
-    /// (UnifyWcf.41.cs DelegateCache.WrapTreeItemWithUri/IsLinkItself; helper unify4).
+    /// (UnifyWcf.DelegateCache.WrapTreeItemWithUri/IsLinkItself).
     /// </summary>
     internal sealed class ItemWithUri<TItem, TUri>
     {

@@ -5,8 +5,8 @@ using log4net;
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
-    /// Writes the ILogger-style calls of the code taken over from inPoint.Core.API (UnifyWcf.37.cs BuildToken:
-    /// LogInformation(eventId, format, args)) to the service's log4net logger (helper unify4).
+    /// Writes the ILogger-style calls of the code taken over from inPoint.Core.API (UnifyWcf.BuildToken:
+    /// LogInformation(eventId, format, args)) to the service's log4net logger.
     /// </summary>
     internal sealed class LogWrapper
     {

@@ -1,6 +1,6 @@
 namespace Nornenia.Unify.WCF
 {
-    /// <summary>Cache settings of the modifier look-up in the document notifications (UnifyWcf.9.cs).</summary>
+    /// <summary>Cache settings of the modifier look-up in the document notifications (UnifyWcf.EnrichUserNames).</summary>
     internal static class NotifyConstants
     {
         /// <summary>Prefix of the cache key of a user looked up by the modifier name of a mail document.</summary>

@@ -8,7 +8,7 @@ namespace Nornenia.Unify.WCF
     {
         /// <summary>
         /// True when the user owns the site that the uri's first level addresses, checked against the sites of
-        /// the user's tenant (UnifyWcf.18.cs).
+        /// the user's tenant (UnifyWcf.IsSiteAdmin).
         /// </summary>
         public bool IsSiteOwner(NorneniaUser user, ItemURI uri)
         {

@@ -2,7 +2,7 @@ using System;
 
 namespace Nornenia.Unify.WCF
 {
-    // Column tests by plain column name (UnifyWcf.28.cs, UnifyWcf.34.cs pass the column names of result rows; helper unify4).
+    // Column tests by plain column name (UnifyWcf's search and document list operations pass the column names of result rows).
     public partial class SchemaMap
     {
         /// <summary>True when the map has the column (case-insensitive, as the other lookups).</summary>

@@ -6,7 +6,7 @@ using Nornenia.Unify.Common;
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
-    /// Constants of the fulltext index that the category filters use (helper unify2, part 014).
+    /// Constants of the fulltext index that the category filters use.
     /// </summary>
     public static class ARConst
     {

@@ -11,7 +11,7 @@ namespace Nornenia.Unify.WCF {
 		public enum FieldType {
 			Document,
 			Element,
-			// Appended for the callers in part 014 (HitConverter)
+			// Used by HitConverter
 			DocumentField = Document
 		}
 

@@ -2,7 +2,7 @@ using Nornenia.API;
 
 namespace Nornenia.Unify.WCF
 {
-    /// <summary>A site as ListAdministrableSites returns it (UnifyWcf.18.cs): the short item url of its root item.</summary>
+    /// <summary>A site as ListAdministrableSites returns it (UnifyWcf): the short item url of its root item.</summary>
     internal sealed class Site
     {
         public Site(ItemURI uri)

@@ -3,7 +3,7 @@ using System;
 namespace Nornenia.Unify.WCF
 {
     // value.Tee(action): runs the action on the value (e.g. a log line) and passes the value on
-    // (Nornenia.Unify.WCF.2.cs DocTemplate_CreateOrGet; helper s3tmpl).
+    // (UnifyWcf.DocTemplate_CreateOrGet).
     internal static class TeeExtensions
     {
         public static T Tee<T>(this T value, Action<T> action)

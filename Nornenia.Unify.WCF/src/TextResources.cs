@@ -1,7 +1,7 @@
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
-    /// Texts of the favourites and share-link operations (UnifyWcf.12.cs): log messages, and the
+    /// Texts of the favourites and share-link operations (UnifyWcf.GetFavoriteItems, GetSharedTreeItems): log messages, and the
     /// name of the status column of a share-link row. Messages built as "prefix + item + suffix".
     /// </summary>
     internal static class TextResources
@@ -34,7 +34,7 @@ namespace Nornenia.Unify.WCF
 
 namespace Nornenia.Unify.WCF
 {
-    /// <summary>Messages of the item-link and hierarchy checks (UnifyWcf.22.cs).</summary>
+    /// <summary>Messages of the item-link and hierarchy checks (UnifyWcf.ValidateLinkTarget).</summary>
     internal static class TextResource
     {
         /// <summary>{0}: the target item.</summary>
@@ -52,7 +52,7 @@ namespace Nornenia.Unify.WCF
 
 namespace Nornenia.Unify.WCF
 {
-    /// <summary>Messages of the workflow operations (UnifyWcf.23.cs).</summary>
+    /// <summary>Messages of the workflow operations.</summary>
     internal static class Texts
     {
         public const string Workflows_NoAvailable = "No workflows are available.";
@@ -62,7 +62,7 @@ namespace Nornenia.Unify.WCF
 
 namespace Nornenia.Unify.WCF
 {
-    /// <summary>Messages of the case-id operations (UnifyWcf.25.cs).</summary>
+    /// <summary>Messages of the case-id operations.</summary>
     internal static class inPointResources
     {
         public const string NoUserContext = "The modifying user could not be determined (no user context).";

@@ -5,12 +5,12 @@ using System.Linq;
 
 namespace Nornenia.Unify.WCF
 {
-    /// <summary>Small list and enum helpers of part 014 (helper unify2).</summary>
+    /// <summary>Small list helpers of the Unify service.</summary>
     public static class UnifyCollectionExtensions
     {
         /// <summary>
         /// True when both lists hold the same items in the same order (two null lists are equal,
-        /// a null and a non-null list are not). UnifyWcf.29 / ElementFormatManager compare user,
+        /// a null and a non-null list are not). UnifyWcf.GlobalSite_Modify / ElementFormatManager compare user,
         /// group and plug-in lists with it.
         /// </summary>
         public static bool OrderedEquals<T>(this IEnumerable<T> first, IEnumerable<T> second)
@@ -34,7 +34,7 @@ namespace Nornenia.Unify.WCF
         }
     }
 
-    /// <summary>Enum helpers of part 014.</summary>
+    /// <summary>Enum helpers of the Unify service.</summary>
     public static class EnumExtensions
     {
         /// <summary>The members of an enum as value -> name (ElementFormatManager: labels of the default formats and mail fields).</summary>

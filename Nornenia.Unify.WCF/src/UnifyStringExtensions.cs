@@ -48,7 +48,7 @@ namespace Nornenia.Unify.WCF
             }
         }
     
-        /// <summary>The entries of a comma-separated list, trimmed, without empty ones (UnifyWcf.23.cs: the Ivy applications).</summary>
+        /// <summary>The entries of a comma-separated list, trimmed, without empty ones (UnifyWcf's workflow operations: the Ivy applications).</summary>
         public static List<string> ExtractFromCommaSeperated(this string value)
         {
             if (string.IsNullOrWhiteSpace(value))

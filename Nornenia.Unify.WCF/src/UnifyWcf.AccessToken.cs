@@ -7,8 +7,8 @@ using System.Web;
 
 namespace Nornenia.Unify.WCF
 {
-    // Added for Nornenia.Unify.WCF.2.cs (DocTemplate_CreateOrGet) and DocTemplates.Service.TemplateFetcher
-    // (helper s3tmpl).
+    // The doc-template document resolver and the caller's access token (used by DocTemplate_CreateOrGet
+    // and DocTemplates.Service.TemplateFetcher).
     public partial class UnifyWcf
     {
         // Runs with the other static initializers before the static constructor: old-style templates

@@ -8,7 +8,7 @@ namespace Nornenia.Unify.WCF
     {
         /// <summary>
         /// State and disposal of the site-admin rights iterator (its MoveNext, Current and
-        /// GetEnumerator stand in UnifyWcf_.cs). A new instance starts in state -2 (created, not yet
+        /// GetEnumerator stand in the other part of the class). A new instance starts in state -2 (created, not yet
         /// enumerated) when made for a caller, or 0 when GetEnumerator hands out a fresh copy.
         /// </summary>
         private sealed partial class AssignedRightsEnumerator

@@ -4,7 +4,7 @@ namespace Nornenia.Unify.WCF
     {
         /// <summary>
         /// The channel filter of the EMM module for element lists (ElementListResultBuilder's provider,
-        /// Nornenia.Unify.WCF.2.cs). No EMM channel module is part of this build: there is no filter (null)
+        /// DocListGetPostionForJumpTo). No EMM channel module is part of this build: there is no filter (null)
         /// for any request.
         /// </summary>
         private object FetchChannelDetail_EMMChannelsFilter(object request)

@@ -4,17 +4,16 @@ using Nornenia.Unify.Common;
 
 namespace Nornenia.Unify.WCF
 {
-    // Members of UnifyWcf that only UnifyWcf.26-47, svc, asmx, U, Attribute, UnifyWcf_ and archiveServices-API_ use
-    // (helper unify4). Values are worked out from the callers.
+    // Constants and log names of UnifyWcf's operations. Values are worked out from the callers.
     public partial class UnifyWcf
     {
-        /// <summary>Log texts of the workflow operations (UnifyWcf.26.cs: log.MyInfo(ServerConfig.LogInfo, "")).</summary>
+        /// <summary>Log texts of the workflow operations (log.MyInfo(ServerConfig.LogInfo, "")).</summary>
         private static class ServerConfig
         {
             internal const string LogInfo = "UnifyWcf workflow call";
         }
 
-        /// <summary>Names the calling operation for log lines, URI checks and faults (UnifyWcf.27.cs: MyLogger.All()).</summary>
+        /// <summary>Names the calling operation for log lines, URI checks and faults (MyLogger.All()).</summary>
         private static class MyLogger
         {
             internal static string All([CallerMemberName] string memberName = null)
@@ -23,14 +22,14 @@ namespace Nornenia.Unify.WCF
             }
         }
 
-        /// <summary>Begin/end markers of an operation's log lines (UnifyWcf.38.cs).</summary>
+        /// <summary>Begin/end markers of an operation's log lines.</summary>
         private static class LogMessageCategory
         {
             internal const string BEGIN = "BEGIN";
             internal const string END = "END";
         }
 
-        /// <summary>WCF labels of special sites (UnifyWcf.28.cs: a site labelled as mail archive switches the search schema to -1).</summary>
+        /// <summary>WCF labels of special sites (SearchGetSchema: a site labelled as mail archive switches the search schema to -1).</summary>
         private static class WcfUtil
         {
             internal const string WCFMAILARCHIVE = "WCFMAILARCHIVE";
@@ -38,8 +37,8 @@ namespace Nornenia.Unify.WCF
 
         /// <summary>
         /// URI of the pseudo item that carries the document-list schema of the distinct-values metadata of a hierarchy
-        /// ({0}: 0 = documents, -1 = mail archive). DocListGetCount counts nothing for it (UnifyWcf.34.cs); SearchGetSchema
-        /// asks DocListGetSchema for it (UnifyWcf.28.cs).
+        /// ({0}: 0 = documents, -1 = mail archive). DocListGetCount counts nothing for it; SearchGetSchema
+        /// asks DocListGetSchema for it.
         /// </summary>
         private static class HierarchyJob
         {
@@ -48,22 +47,22 @@ namespace Nornenia.Unify.WCF
 
         private const string DOC_LIST_SCHEMA_NAME = HierarchyJob.DistinctValuesMetadataUri;
 
-        /// <summary>Root of WebDAV paths: the client's paths are relative to it (UnifyWcf.40.cs, WebDavResolveFullPathToUri).</summary>
+        /// <summary>Root of WebDAV paths: the client's paths are relative to it (WebDavResolveFullPathToUri).</summary>
         private const string PathStringToFolderRootUri = "/";
 
-        /// <summary>The shares site and the share record's deleted flag (UnifyWcf.39.cs GetSharedTreeItemsWithLinks).</summary>
+        /// <summary>The shares site and the share record's deleted flag (GetSharedTreeItemsWithLinks).</summary>
         private static class SharedHierarchyElementItem
         {
             internal const int SharedHierarchyElementId = (int)HierarchySiteType.Shares;
             internal const ElementField IsDeletedPropertyNameId = ElementField.Deleted;
         }
 
-        /// <summary>Marker type: sites whose SpsColName is its name hold the special folders (UnifyWcf.39.cs).</summary>
+        /// <summary>Marker type: sites whose SpsColName is its name hold the special folders.</summary>
         private sealed class SpecialFolder
         {
         }
 
-        /// <summary>Kind of resource a link is made for (UnifyWcf.39.cs passes Unknown as LinkUtil.CreateIfNeeded's link id: no link id).</summary>
+        /// <summary>Kind of resource a link is made for (GetTreeItemsDownToItem passes Unknown as LinkUtil.CreateIfNeeded's link id: no link id).</summary>
         private enum ResourceType : ushort
         {
             Unknown = 0

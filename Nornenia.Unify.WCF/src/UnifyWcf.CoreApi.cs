@@ -2,12 +2,12 @@ using Nornenia.Unify.Common;
 
 namespace Nornenia.Unify.WCF
 {
-    // Members that part 008 (inPoint.Core.API) calls on the concrete UnifyWcf.
+    // Members that inPoint.Core.API calls on the concrete UnifyWcf.
     public partial class UnifyWcf
     {
         /// <summary>
         /// A document for a caller that must also see it after a logical delete: with <paramref name="rewind"/>
-        /// a deleted document is returned as well (008's notification/calendar builders resolve the item a
+        /// a deleted document is returned as well (inPoint.Core.API's notification/calendar builders resolve the item a
         /// reminder or event points at, which may have been deleted since). Otherwise like
         /// <see cref="GetDocument(string, bool)"/>. The required <paramref name="rewind"/> comes second so that
         /// GetDocument(uri) and GetDocument(uri, flag) keep choosing the two-parameter form.
@@ -18,7 +18,7 @@ namespace Nornenia.Unify.WCF
         }
 
         /// <summary>
-        /// The search operator that a search-form field's default display type stands for (008's search-form
+        /// The search operator that a search-form field's default display type stands for (inPoint.Core.API's search-form
         /// DTOs): a text box searches with a wildcard, a date range between two values, a pick (date, list,
         /// check box, number) for the value itself.
         /// </summary>

@@ -5,8 +5,8 @@ namespace Nornenia.Unify.WCF
 {
     public partial class UnifyWcf
     {
-        // The cached delegates of UnifyWcf (the class stands in UnifyWcf.41.cs): one shared instance whose methods
-        // are handed out as delegates, and the lazily created note-date selectors (helper unify4).
+        // The cached delegates of UnifyWcf: one shared instance whose methods are handed out as delegates,
+        // and the lazily created note-date selectors.
         private sealed partial class DelegateCache
         {
             internal static readonly DelegateCache Instance = new DelegateCache();

@@ -4,7 +4,7 @@ namespace Nornenia.Unify.WCF
 {
     public partial class UnifyWcf
     {
-        // The delegates UnifyWcf.13.cs takes from the shared DelegateCache instance (helper unify3).
+        // The delegates that SetServerSettings, GetServerSettings and the share-link look-ups take from the shared DelegateCache instance.
         private sealed partial class DelegateCache
         {
             /// <summary>Log line at the end of SetServerSettings.</summary>

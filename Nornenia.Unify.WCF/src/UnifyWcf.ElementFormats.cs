@@ -15,7 +15,7 @@ using HierarchyElement = Nornenia.Unify.Common.HierarchyElement;
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
-    /// IUnifyWcf operations of element formats and search that had no method (helper unify2). Each
+    /// IUnifyWcf operations of element formats and search that had no method. Each
     /// forwards to the ElementFormatManager / SearchManager / DataAccess of this instance, for the
     /// tenant of the current user.
     /// </summary>
@@ -272,7 +272,7 @@ namespace Nornenia.Unify.WCF
             }
         }
 
-        /// <summary>The client settings of the user, read the same way UnifyWcf.19 (GetUserData) reads them.</summary>
+        /// <summary>The client settings of the user, read the same way Bundle_InitProvider (GetUserData) reads them.</summary>
         public ClientSettings GetClientSettings(NorneniaUser norneniaUser)
         {
             return Messages.ServerContext.GetClientSettings(norneniaUser);

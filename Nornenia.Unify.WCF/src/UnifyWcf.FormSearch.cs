@@ -6,7 +6,7 @@ using Nornenia.Unify.Common;
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
-    /// IUnifyWcf search operations that had no method (helper unify5): contextor field list, the
+    /// IUnifyWcf search operations that had no method: contextor field list, the
     /// ontology-refined search and the in-process search over a stored search form.
     /// </summary>
     public partial class UnifyWcf

@@ -11,19 +11,18 @@ using inPoint.Common;
 
 namespace Nornenia.Unify.WCF
 {
-    // Members of UnifyWcf that only the files UnifyWCF*.cs and UnifyWcf.2-25.cs use (helper unify3).
     public partial class UnifyWcf
     {
-        /// <summary>Logger of the doc-template operations (UnifyWCF.46.cs).</summary>
+        /// <summary>Logger of the doc-template operations (CreateDocumentFromTemplate, GetTemplates).</summary>
         private static readonly ILog logger = LogManager.GetLogger(typeof(UnifyWcf).FullName + ".DocTemplates");
 
-        /// <summary>Name under which the Unify service logs its calls (UnifyWcf.25.cs).</summary>
+        /// <summary>Name under which the Unify service logs its calls.</summary>
         private const string NorneniaUnifyName = "NorneniaUnify";
 
         /// <summary>Description value that holds a new document's size (the archive's FILESIZE value).</summary>
         private const string MY_SIZE = "FILESIZE";
 
-        /// <summary>Path of the Axonivy HS service below the workflow engine url (see UnifyWcf.asmx.cs: "/HSService").</summary>
+        /// <summary>Path of the Axonivy HS service below the workflow engine url ("/HSService", see CreateServiceClient).</summary>
         private const string InPointHsUrl = "HSService";
 
         /// <summary>The user the service runs for (the NorneniaWCF's current user).</summary>
@@ -72,7 +71,7 @@ namespace Nornenia.Unify.WCF
         }
     
         /// <summary>
-        /// The user kinds of UnifyWcf.6.cs and .17.cs: the source of a UnifyUser, and Any (-1) as the
+        /// The user kinds of GetSettingsPair and UserGetById_Internal: the source of a UnifyUser, and Any (-1) as the
         /// user/group selector of a settings look-up.
         /// </summary>
         internal static class UserType
@@ -129,7 +128,7 @@ namespace Nornenia.Unify.WCF
             }
         }
     
-        /// <summary>State of SetServerSettings for its log line (UnifyWcf.13.cs).</summary>
+        /// <summary>State of SetServerSettings for its log line </summary>
         private sealed class SetSettingsContext
         {
             internal UnifyUserData Settings;
@@ -140,7 +139,7 @@ namespace Nornenia.Unify.WCF
             }
         }
 
-        /// <summary>State of GetServerSettings: the settings read (UnifyWcf.13.cs; DescribeUser is in UnifyWcf.44.cs).</summary>
+        /// <summary>State of GetServerSettings: the settings read.</summary>
         private sealed partial class GetSettingsContext
         {
             internal UnifyUserData User;
@@ -168,7 +167,7 @@ namespace Nornenia.Unify.WCF
         }
     
         /// <summary>
-        /// The item uris of a locked document to check one by one (UnifyWcf.18.cs GetDocumentLocks): each distinct
+        /// The item uris of a locked document to check one by one (GetDocumentLocks): each distinct
         /// uri once, in order, without nulls.
         /// </summary>
         private static IEnumerable<Nornenia.API.ItemURI> EnumerateUris(IEnumerable<Nornenia.API.ItemURI> uris)
@@ -181,8 +180,8 @@ namespace Nornenia.Unify.WCF
             }
         }
     
-        // The feed (IUnifyFeed, UnifyWCF.cs GetFeed): its item sequences run lazily through the iterator classes of
-        // UnifyWcf.42.cs/.43.cs, created as the compiler creates an iterator (state -2, parameters in the public fields).
+        // The feed (IUnifyFeed.GetFeed): its item sequences run lazily through the feed iterator classes,
+        // created as the compiler creates an iterator (state -2, parameters in the public fields).
 
         /// <summary>Feed items of the shares of the current user since <paramref name="fromDate"/>.</summary>
         private IEnumerable<SyndicationItem> getShares(Dictionary<Nornenia.Unify.Common.SystemLocalization.DefaultFeedTemplates, string> templates, DateTime fromDate)
@@ -205,7 +204,7 @@ namespace Nornenia.Unify.WCF
             return GetIntraFindItems(templates, elementUri, fromDate);
         }
 
-        /// <summary>The current user's reminders due since <paramref name="from"/> (feed, UnifyWcf.3.cs getReminders).</summary>
+        /// <summary>The current user's reminders due since <paramref name="from"/> (feed, getReminders).</summary>
         private List<Reminder> GetFeedRemindersFromDB(DateTime from)
         {
             NorneniaUser user = norneniaWcf.CurrentNorneniaUser;
@@ -213,7 +212,7 @@ namespace Nornenia.Unify.WCF
         }
     
         /// <summary>
-        /// One sort key of a purge item list as the purge data access reads it (UnifyWcf.4.cs): "Property asc" or
+        /// One sort key of a purge item list as the purge data access reads it (PurgeJob_ListItems): "Property asc" or
         /// "Property desc"; the property names are those of PurgeRequestItems.
         /// </summary>
         private static string GetSortString(DocListSort sort)

@@ -3,7 +3,7 @@ using Nornenia.Unify.Common;
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
-    /// Members of UnifyWcf that only helper unify2's files (Nornenia.Unify.WCF*.cs) use.
+    /// Constants and column names of UnifyWcf's document and element list filters.
     /// </summary>
     public partial class UnifyWcf
     {
@@ -11,8 +11,8 @@ namespace Nornenia.Unify.WCF
         private const string class_name = nameof(UnifyWcf);
 
         /// <summary>
-        /// Prefix of the item URIs under which search results are cached (UnifyWCF.36 stores them
-        /// under "searchresult..." session ids, UnifyWcf.34 reads them back the same way).
+        /// Prefix of the item URIs under which search results are cached (DocListGetPositionForSelect stores them
+        /// under "searchresult..." session ids, DocListGetPageWithLinks reads them back the same way).
         /// </summary>
         private const string cacheRoot = "searchresult";
 

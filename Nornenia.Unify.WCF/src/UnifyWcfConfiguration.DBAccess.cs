@@ -8,7 +8,7 @@ namespace Nornenia.Unify.WCF
     {
         /// <summary>
         /// Runs <paramref name="access"/> on the given connection (no transaction), or, when it is null, on a new
-        /// connection of this configuration that is closed afterwards (UnifyWcf.5.cs FieldLabels).
+        /// connection of this configuration that is closed afterwards (UnifyWcf's field labels).
         /// </summary>
         public T DBAccess<T>(NorneniaDBConnection connection, Func<NorneniaDBConnection, IDbTransaction, T> access)
         {

@@ -7,8 +7,7 @@ using Newtonsoft.Json;
 namespace Nornenia.Unify.WCF
 {
     /// <summary>
-    /// Text forms of values for the log lines of UnifyWcf (helper unify4: UnifyWcf.26/31/38/40, asmx, Attribute;
-    /// ToJsonString also serves UnifyWcf.5.cs).
+    /// Text forms of values for the log lines of UnifyWcf.
     /// </summary>
     internal static class UnifyWcfLogExtensions
     {

@@ -10,9 +10,8 @@ using static Nornenia.DB.DBAccess;
 namespace Messages
 {
     /// <summary>
-    /// Server-wide context of the Unify service (part 014 UnifyWcf.19/.29/.42.cs, PermissionManager.cs,
-    /// MissingOps; helper unify6): the Unify settings stored as public user data of the tenant under the
-    /// key typeof(UnifyUserData).FullName (as UnifyWcf.29.cs writes them), the user's client settings,
+    /// Server-wide context of the Unify service (UnifyWcf, PermissionManager): the Unify settings stored as
+    /// public user data of the tenant under the key typeof(UnifyUserData).FullName, the user's client settings,
     /// and a cache of values loaded from the database that ManagementRefreshConfiguration empties.
     /// </summary>
     public static partial class ServerContext

@@ -7,8 +7,8 @@ using Nornenia.WCF;
 namespace ResourceStrings
 {
     /// <summary>
-    /// Cached access to the Unify settings of a tenant (part 014 UnifyWcf.13/.15.cs, UnifyWCF.cs,
-    /// SearchManager.5.cs, Nornenia.Unify.WCF.3.cs; helper unify6). The settings are read once per tenant
+    /// Cached access to the Unify settings of a tenant (used by UnifyWcf and SearchManager.CategoryResolver).
+    /// The settings are read once per tenant
     /// through <see cref="Messages.ServerContext.SettingsGet"/>; <see cref="ClearCache"/> (called after
     /// SetServerSettings stored new ones) drops them. GetUser gives a user's client settings.
     /// </summary>

@@ -2,7 +2,7 @@ using System.Configuration;
 
 namespace ds
 {
-    /// <summary>Settings of the item provider (014 Extensions.GetCachedOrCreate).</summary>
+    /// <summary>Settings of the item provider (Extensions.GetCachedOrCreate).</summary>
     public static class ItemProvider
     {
         private const int DefaultNorneniaWCFCacheDurationMinutes = 5;

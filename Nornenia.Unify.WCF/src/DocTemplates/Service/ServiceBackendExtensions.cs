@@ -3,7 +3,7 @@ using log4net;
 namespace Nornenia.Unify.WCF.DocTemplates.Service
 {
     // backend.LogError(message) as TemplateFetcher calls it: the error goes to the doc-template log
-    // (the logger Service uses), the caller goes on (helper s3tmpl).
+    // (the logger Service uses), the caller goes on.
     public static class ServiceBackendExtensions
     {
         private static readonly ILog log = LogManager.GetLogger("Nornenia.Unify.WCF.DocTemplates");

@@ -5,8 +5,8 @@ using Nornenia.API;
 namespace Nornenia.Unify.WCF.DocTemplates.Service
 {
     /// <summary>
-    /// The doc-template operations under the names UnifyWcf.37.cs calls them by (the client names of the
-    /// doc-template service), each forwarding to the IService operation that does the same (helper unify4).
+    /// The doc-template operations under the names UnifyWcf's DocTemplate_* operations call them by (the client
+    /// names of the doc-template service), each forwarding to the IService operation that does the same.
     /// </summary>
     public static class ServiceClientExtensions
     {

@@ -6,9 +6,9 @@ using System.Web.Hosting;
 
 namespace Nornenia.API
 {
-    // Nornenia.API.Extensions as Nornenia.Unify.WCF.2.cs calls it (MethodName() for the log lines,
-    // Name() compared with SiteItem.ApplicationName; helper s3tmpl). Internal to part 014 so that
-    // 'Extensions.' stays unambiguous in parts that import Nornenia.API next to another Extensions.
+    // Nornenia.API.Extensions as UnifyWcf.DocTemplate_CreateOrGet calls it (MethodName() for the log lines,
+    // Name() compared with SiteItem.ApplicationName). Internal to this project so that
+    // 'Extensions.' stays unambiguous in projects that import Nornenia.API next to another Extensions.
     internal static partial class Extensions
     {
         /// <summary>Name of the calling member (for "method | class" log lines).</summary>

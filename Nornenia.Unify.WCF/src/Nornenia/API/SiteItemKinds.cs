@@ -2,9 +2,9 @@ using Nornenia.Unify.Common;
 
 namespace Nornenia.API
 {
-    // The values of SiteItem.ItemType under the name UnifyWcf.18.cs uses (Nornenia.API.ItemType.Personal / .Site).
-    // Static classes of constants, as 022's NorneniaWCF.ItemType, so that the enum lives once, below part 015,
-    // and is not a second enum 'ItemType' next to Nornenia.Unify.Common.Search.ItemType (helper s3wcf).
+    // The values of SiteItem.ItemType under the name UnifyWcf's MySite operations use (Nornenia.API.ItemType.Personal / .Site).
+    // Static classes of constants, as NorneniaWCF.ItemType, so that the enum lives once, in Nornenia.API,
+    // and is not a second enum 'ItemType' next to Nornenia.Unify.Common.Search.ItemType.
     public static class ItemType
     {
         public const SiteItemType None = SiteItemType.None;
@@ -12,7 +12,7 @@ namespace Nornenia.API
         public const SiteItemType Personal = SiteItemType.Personal;
     }
 
-    // The values of SiteItem.Scope under the name UnifyWcf.18.cs uses (Nornenia.API.Scope.MySite / .Upload).
+    // The values of SiteItem.Scope under the name UnifyWcf's MySite operations use (Nornenia.API.Scope.MySite / .Upload).
     public static class Scope
     {
         public const SiteItemScope None = SiteItemScope.None;

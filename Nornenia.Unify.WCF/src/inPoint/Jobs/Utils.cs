@@ -1,6 +1,6 @@
 namespace inPoint.Jobs
 {
-    /// <summary>Helpers of the jobs queue (UnifyWcf_archiveServices-API_.cs JobQueue_Add).</summary>
+    /// <summary>Helpers of the jobs queue (UnifyWcf.JobQueue_Add).</summary>
     public static class Utils
     {
         /// <summary>Date format that makes a job name unique: the UTC dispatch time down to milliseconds.</summary>

@@ -1,8 +1,8 @@
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// Index names of part 014's category search (SearchManager.CategoryResolver). Internal to this part:
-    /// 008 and 013 import Nornenia.Unify.Common together with inPoint.Common / Messages, whose
+    /// Index names of the category search (SearchManager.CategoryResolver). Internal to this project:
+    /// inPoint.Core.API and inPoint.Jobs import Nornenia.Unify.Common together with inPoint.Common / Messages, whose
     /// Constants classes they name unqualified.
     /// </summary>
     internal static partial class Constants
@@ -14,7 +14,7 @@ namespace Nornenia.Unify.Common
         public const string FormIdentityPropertyName = "FormIdentity";
 
         /// <summary>
-        /// End of the names of the Axon.ivy workflow engine's technical users (UnifyWcf.24.cs: such a
+        /// End of the names of the Axon.ivy workflow engine's technical users (UnifyWcf's workflow operations: such a
         /// caller name stands for the current user). The shipped value is not known; "@axonivy" marks them.
         /// </summary>
         public const string AXON_USER_POSTFIX = "@axonivy";

@@ -4,8 +4,8 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// A global site with its name, repository, members and archive options (part 014 UnifyWcf.29.cs
-    /// GlobalSite_Create/_Modify/_Get; helper unify6).
+    /// A global site with its name, repository, members and archive options (UnifyWcf.GlobalSite_Create,
+    /// GlobalSite_Modify, GlobalSite_Get).
     /// </summary>
     [DataContract]
     public partial class GlobalSite

@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// What a client gets when it starts (part 014 UnifyWcf.19.cs Bundle_InitProvider; helper unify6):
+    /// What a client gets when it starts (UnifyWcf.Bundle_InitProvider):
     /// sites, user, root/tenant-admin flags, server and client settings, and unless slim the favourite
     /// item URIs, the mail field settings and the search forms.
     /// </summary>

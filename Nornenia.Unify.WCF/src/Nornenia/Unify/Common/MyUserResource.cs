@@ -5,8 +5,8 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// One entry of the user's own resources (favourites, subscriptions, tasks, locks, reminders, shares,
-    /// recent items), as IUnifyWcf.GetMyUserResources returns them (part 014 UnifyWcf.31.cs, UnifyWCF.32.cs;
-    /// helper unify6). Key is "Element{id}", "Document{id}" or "Job{id}"; Search holds the search of a
+    /// recent items), as IUnifyWcf.GetMyUserResources returns them.
+    /// Key is "Element{id}", "Document{id}" or "Job{id}"; Search holds the search of a
     /// saved-search entry and Count its hit count (for tasks: the days since the task started).
     /// </summary>
     [Serializable]

@@ -4,7 +4,7 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// Which list of the user's own resources an entry of IUnifyWcf.GetMyUserResources comes from
-    /// (part 014 UnifyWcf.31.cs; helper unify6).
+    /// (UnifyWcf.GetMyUserResources).
     /// </summary>
     [DataContract]
     public enum MyUserResourceItem

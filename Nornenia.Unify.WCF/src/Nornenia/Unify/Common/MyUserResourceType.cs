@@ -3,9 +3,9 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// Which kind of item an entry of IUnifyWcf.GetMyUserResources is (part 014 UnifyWcf.31.cs and
-    /// UnifyWCF.32.cs BuildUserResource: Search entries carry a search, Document/MyDocuments a document
-    /// URI, Elements/MyElements an element URI, MyAll either; helper unify6).
+    /// Which kind of item an entry of IUnifyWcf.GetMyUserResources is (UnifyWcf.GetMyUserResources and
+    /// BuildUserResource: Search entries carry a search, Document/MyDocuments a document
+    /// URI, Elements/MyElements an element URI, MyAll either).
     /// </summary>
     [DataContract]
     public enum MyUserResourceType

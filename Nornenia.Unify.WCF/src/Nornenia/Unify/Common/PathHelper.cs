@@ -5,8 +5,8 @@ namespace Nornenia.Unify.Common
 {
     /// <summary>
     /// File name helper of the document templates (DocTemplates Service: the name of a created document).
-    /// Internal to part 014: other parts import Nornenia.Unify.Common together with Nornenia.Utils and name
-    /// Nornenia.Utils.PathHelper unqualified (in 014 the global alias PathHelper = Nornenia.Utils.PathHelper
+    /// Internal to this project: other projects import Nornenia.Unify.Common together with Nornenia.Utils and name
+    /// Nornenia.Utils.PathHelper unqualified (here the global alias PathHelper = Nornenia.Utils.PathHelper
     /// keeps that name for the Utils helper).
     /// </summary>
     internal static class PathHelper

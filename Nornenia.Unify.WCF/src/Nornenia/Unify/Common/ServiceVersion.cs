@@ -3,7 +3,7 @@ using System.Runtime.Serialization;
 namespace Nornenia.Unify.Common
 {
     /// <summary>
-    /// Version of the Unify service interface (part 014 UnifyWcf.18.cs ServiceVersionCheck; helper unify6).
+    /// Version of the Unify service interface (UnifyWcf.ServiceVersionCheck).
     /// The current version is the major.minor of this service's assembly; a client is compatible when it
     /// has the same major version and a minor version not above the server's.
     /// </summary>
