@@ -666,8 +666,7 @@ namespace Nornenia.Unify.WCF
                 }
             }
 
-            var ret = new PermissionDescriptionDictionary(descriptions);
-            return ret;
+            return new PermissionDescriptionDictionary(descriptions);
         }
 
 
@@ -1311,8 +1310,7 @@ namespace Nornenia.Unify.WCF
                 cmd.AddSet(ipLayout.MODIFIED_BY, layout.ModifiedBy);
                 cmd.AddSet(ipLayout.DATA, layout.Data);
 
-                int count = cmd.Execute();
-                return count;
+                return cmd.Execute();
             }
         }
 
@@ -1335,8 +1333,7 @@ namespace Nornenia.Unify.WCF
                 cmd.AddSet(ipLayout.MODIFIED_BY, layout.ModifiedBy);
                 cmd.AddSet(ipLayout.DATA, layout.Data);
 
-                int count = cmd.Execute();
-                return count;
+                return cmd.Execute();
             }
         }
 

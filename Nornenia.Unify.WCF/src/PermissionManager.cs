@@ -20,8 +20,7 @@ namespace Nornenia.Unify.WCF
         {
             get
             {
-                var permissionDescriptionDictionary = ServerContext.GetOrAdd(PermissionDescriptionsCacheKey, DataAccess.GetPermissionDescriptions, DatabaseContext);
-                return permissionDescriptionDictionary;
+                return ServerContext.GetOrAdd(PermissionDescriptionsCacheKey, DataAccess.GetPermissionDescriptions, DatabaseContext);
             }
         }
     }

@@ -324,8 +324,7 @@ namespace Nornenia.Unify.WCF
 
         private SearchSuggestion ToSearchSuggestion(SearcherSearchSuggestion http)
         {
-            var _SearchSuggestion = new SearchSuggestion() { Count = http.Count, Score = http.Score, Text = http.Text };
-            return _SearchSuggestion;
+            return new SearchSuggestion() { Count = http.Count, Score = http.Score, Text = http.Text };
         }
 
         /// <summary>

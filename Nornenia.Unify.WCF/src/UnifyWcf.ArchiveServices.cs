@@ -243,8 +243,7 @@ namespace Nornenia.Unify.WCF
 		[Obsolete("Replaced with ItemNotes_Read. Will be removed after 2021.3!", error: true)]
 		public ItemNotes ItemNotes_Get(string itemUri)
 		{
-			ItemNotes itemNotes = norneniaWcf.ItemGetNotes(new ItemUriUtil(itemUri).OriginalItemURI(Constants.CN_UNIFY_PRODUCT));
-			return itemNotes;
+			return norneniaWcf.ItemGetNotes(new ItemUriUtil(itemUri).OriginalItemURI(Constants.CN_UNIFY_PRODUCT));
 		}
 
 		[Obsolete("Replaced with ItemNotes_Save. Will be removed after 2021.3!", error: true)]

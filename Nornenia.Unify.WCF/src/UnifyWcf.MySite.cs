@@ -236,8 +236,7 @@ namespace Nornenia.Unify.WCF
                 // Only items of type Site are offered to the search engine, which narrows them to
                 // those the user may administer.
                 var allSites = SiteItems.Where(p => p.ItemType == Nornenia.API.ItemType.Site).ToList();
-                var admSites = workplace.searchenginemodule.SearchEngineModule.GetServices().ListAdministrableSites(user, allSites);
-                return admSites;
+                return workplace.searchenginemodule.SearchEngineModule.GetServices().ListAdministrableSites(user, allSites);
             }
         }
 
