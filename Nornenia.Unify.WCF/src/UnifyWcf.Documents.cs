@@ -174,7 +174,7 @@ namespace Nornenia.Unify.WCF
 
         private HierarchyElement GetElementInternal(string elementItemUri, bool returnDeleted = false, Dictionary<int, Tuple<string, string, string>> userDict = null)
         {
-            Nornenia.Unify.Common.Extensions.MyInfo(log, AMRuRXbZIoYLEduM4Co5zDI1Ov7Pz1EbSSBYQre4IYLfpwl0TIW1yOmJ93uv0GFsf1uy6sAQvJ5, JygeCPdA6coGMimL1UCkBAQDAZ4QO8QGMQ0esSvTj5D46jpDFeoqovf1mhqXtWsO53JjHTHsnRVG4PPtoKg4qQ8dAMJMlvRdFnMIS4mvMQePCMz2ZQ1osjauK9CC0X3dQxi8i0A);
+            Nornenia.Unify.Common.Extensions.MyInfo(log, LogEntryMarker, GetElementInternalName);
             Nornenia.Unify.Common.Extensions.Debug(log, () => $"Called with ElementItemUri '{elementItemUri}'");
             var elem = GetHierarchyElement(elementItemUri);
             if (elem != null)
@@ -212,16 +212,16 @@ namespace Nornenia.Unify.WCF
                     }
                 }
             }
-            Nornenia.Unify.Common.Extensions.MyInfo(log, E7nPGlOfNlOZJfIpW68VwIuZHgcC5tXwopV1FfuoTcuKcvxlVmwGNxB8lW4PzIVoWsq8ooAX11j, JygeCPdA6coGMimL1UCkBAQDAZ4QO8QGMQ0esSvTj5D46jpDFeoqovf1mhqXtWsO53JjHTHsnRVG4PPtoKg4qQ8dAMJMlvRdFnMIS4mvMQePCMz2ZQ1osjauK9CC0X3dQxi8i0A);
+            Nornenia.Unify.Common.Extensions.MyInfo(log, LogExitMarker, GetElementInternalName);
             Nornenia.Unify.Common.Extensions.Debug(log, () => $"Finished with: '{(elem == null ? " <null> " : JsonConvert.SerializeObject(elem))}'");
             return elem;
         }
 
         private HierarchyDocument GetDocumentInternal(string documentItemUri, bool returnDeleted = false, Dictionary<int, Tuple<string, string, string>> userDict = null, Dictionary<string, object> elementProps = null)
         {
-            Nornenia.Unify.Common.Extensions.MyInfo(log, AMRuRXbZIoYLEduM4Co5zDI1Ov7Pz1EbSSBYQre4IYLfpwl0TIW1yOmJ93uv0GFsf1uy6sAQvJ5, AqrVhf9zM9tK1ZlYdROCokCQtOUn);
+            Nornenia.Unify.Common.Extensions.MyInfo(log, LogEntryMarker, GetDocumentInternalName);
             Nornenia.Unify.Common.Extensions.Debug(log, () => $"Called with ElementItemUri '{documentItemUri}'");
-            var itemUri = norneniaWcf.CreateItemUri(documentItemUri, false, false, AqrVhf9zM9tK1ZlYdROCokCQtOUn);
+            var itemUri = norneniaWcf.CreateItemUri(documentItemUri, false, false, GetDocumentInternalName);
             // If the expanded form of the URI is available, it replaces the caller's string. That
             // expanded string is then used for retrieval and stored as the document's ItemUri.
             if (norneniaWcf.ExpandEidUri(ref itemUri))
@@ -267,7 +267,7 @@ namespace Nornenia.Unify.WCF
                 }
             }
 
-            Nornenia.Unify.Common.Extensions.MyInfo(log, E7nPGlOfNlOZJfIpW68VwIuZHgcC5tXwopV1FfuoTcuKcvxlVmwGNxB8lW4PzIVoWsq8ooAX11j, AqrVhf9zM9tK1ZlYdROCokCQtOUn);
+            Nornenia.Unify.Common.Extensions.MyInfo(log, LogExitMarker, GetDocumentInternalName);
             Nornenia.Unify.Common.Extensions.Debug(log, () => $"Finished with: '{(doc == null ? " <null> " : JsonConvert.SerializeObject(doc))}'");
             return doc;
         }
@@ -289,7 +289,7 @@ namespace Nornenia.Unify.WCF
 
         public List<HierarchyDocument> GetMultipleDocuments(List<string> itemUris, bool returnDeleted = false)
         {
-            Nornenia.Unify.Common.Extensions.MyInfo(log, AMRuRXbZIoYLEduM4Co5zDI1Ov7Pz1EbSSBYQre4IYLfpwl0TIW1yOmJ93uv0GFsf1uy6sAQvJ5, EabgUG8SaH7JM4c8SD0PwtaxqL4PR80VeT34y3G6BHewU32MxVlYHsOUd6voJTx8zDx);
+            Nornenia.Unify.Common.Extensions.MyInfo(log, LogEntryMarker, GetMultipleDocumentsName);
             Nornenia.Unify.Common.Extensions.Debug(log, () => $"called with itemUris='{(itemUris == null ? " <null> " : string.Join(", ", itemUris))}'");
 
             var returnList = new List<HierarchyDocument>();
@@ -306,7 +306,7 @@ namespace Nornenia.Unify.WCF
                     returnList.Add(doc);
                 }
             }
-            Nornenia.Unify.Common.Extensions.MyInfo(log, E7nPGlOfNlOZJfIpW68VwIuZHgcC5tXwopV1FfuoTcuKcvxlVmwGNxB8lW4PzIVoWsq8ooAX11j, EabgUG8SaH7JM4c8SD0PwtaxqL4PR80VeT34y3G6BHewU32MxVlYHsOUd6voJTx8zDx);
+            Nornenia.Unify.Common.Extensions.MyInfo(log, LogExitMarker, GetMultipleDocumentsName);
             Nornenia.Unify.Common.Extensions.Debug(log, () => $"Finished with: '{(returnList == null ? " <null> " : JsonConvert.SerializeObject(returnList))}'");
             return returnList;
         }
@@ -334,7 +334,7 @@ namespace Nornenia.Unify.WCF
                 }
                 catch (Exception ex)
                 {
-                    Nornenia.Unify.Common.Extensions.MyError(log, EK8Jg1vUpuWXbY2z8w0gBRUxhLhHafa8LZ8IMbZmO2jhGNbpyc1ZKuHsDj0WbaFz8EC, ex, AMRuRXbZIoYLEduM4Co5zDI1Ov7Pz1EbSSBYQre4IYLfpwl0TIW1yOmJ93uv0GFsf1uy6sAQvJ5);
+                    Nornenia.Unify.Common.Extensions.MyError(log, DocumentLoadErrorText, ex, LogEntryMarker);
                 }
             }
             return results;
@@ -360,7 +360,7 @@ namespace Nornenia.Unify.WCF
                 }
                 catch (Exception ex)
                 {
-                    Nornenia.Unify.Common.Extensions.MyError(log, EK8Jg1vUpuWXbY2z8w0gBRUxhLhHafa8LZ8IMbZmO2jhGNbpyc1ZKuHsDj0WbaFz8EC, ex, []);
+                    Nornenia.Unify.Common.Extensions.MyError(log, DocumentLoadErrorText, ex, []);
                 }
             }
             return results;
