@@ -57,7 +57,7 @@ namespace Nornenia.Unify.WCF
     /// <summary>
     /// Item URIs of the lists the client builds itself (with the client-side default element
     /// format 0; ElementFormatManager.GetElementFormatIdByItemUri). Written in the "unify://"
-    /// form of the other client lists (see Nornenia.Unify.WCF.cs).
+    /// form of the other client lists (see UnifyWcf.DocListPage).
     /// </summary>
     public static class ItemURIExtensions
     {
