@@ -11,7 +11,7 @@ namespace Nornenia.Unify.WCF
     public static class ARConst
     {
         /// <summary>
-        /// Prefix of element columns in the fulltext index. The indexer of this tree writes element
+        /// Prefix of element columns in the fulltext index. This server's indexer writes element
         /// properties under their plain column names, so the prefix is empty.
         /// </summary>
         public const string FieldPrefix = "";
