@@ -20,7 +20,7 @@ namespace Nornenia.API
         /// here.
         /// </summary>
         All = 134217727,                          //összes bekapcsolása
-        // Members below appended for the callers in 028 (usermodule AD synchronisation): the names that part uses,
+        // Members below: the names the user module's AD synchronisation uses,
         // each the same bit as the member above with the meaning its comment gives; ImportGroup is a bit of its own.
         None = Default,
         SynchronizeObject = Principal,
@@ -30,7 +30,7 @@ namespace Nornenia.API
         CheckUserLogonStatus = DeleteDisabled,
         UpdateDeletedPrincipals = UpdateDeletedADUsers,
         ImportGroup = 32,
-        // Appended for the callers in part 022 (NorneniaWCF): ASS_Nothing = no option (Default);
+        // Used by NorneniaWCF: ASS_Nothing = no option (Default);
         // ONLY_GROUPS imports a group without its members (the group bit alone).
         ASS_Nothing = Default,
         ONLY_GROUPS = ImportGroup

@@ -20,7 +20,7 @@ namespace Nornenia.API
         DOCCREATIONDATE = 14,
         DOCLASTMODIFIEDMACHINE = 15,
         DOCVER = 16,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // Used by the search engine; the numbers are this project's own.
         ACLs = 17,
         Breadcrumb = 18,
         CreatedBy = 19,
@@ -50,7 +50,7 @@ namespace Nornenia.API
         Title = 43,
         Uri = 44,
         Version = 45,
-        // Appended for the callers in part 022 (NorneniaWCF): the document name under its descriptor name "Name"
+        // Used by NorneniaWCF: the document name under its descriptor name "Name"
         // (own number, so that ToString() gives "Name").
         Name = 100
     }

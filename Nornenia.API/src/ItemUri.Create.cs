@@ -1,7 +1,6 @@
 namespace Nornenia.API
 {
-    // Added for part 014 (Nornenia.Unify.WCF.2.cs DocTemplate_CreateOrGet calls CommonItemURI.Create(text)
-    // for the user and the document of the request; helper s3tmpl).
+    // UnifyWcf.DocTemplate_CreateOrGet calls CommonItemURI.Create(text) for the user and the document of the request.
     public partial class ItemURI
     {
         /// <summary>

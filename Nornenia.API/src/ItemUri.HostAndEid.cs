@@ -1,6 +1,5 @@
 namespace Nornenia.API
 {
-    // Added for part 014 (UnifyWcf.10.cs, .11.cs, UnifyWCF.36.cs; helper unify3).
     public partial class ItemURI
     {
         /// <summary>

@@ -2,8 +2,8 @@ using Nornenia.Unify.Common;
 
 namespace Nornenia.API
 {
-    // Added with ItemLink.Target becoming an ItemLinkEnd (helper s3wcf): an item URI stands for a link end by its text,
-    // as it stood for the former string Target (008 PampamWebServiceCallbacks 'x.Target = itemUri'; 015 LinkUtil
+    // An item URI stands for a link end (ItemLink.Target) by its text, as it stood for a string Target
+    // (PampamWebServiceCallbacks 'x.Target = itemUri'; LinkUtil
     // 'parent.OriginalItemURI() != shortcut.Target' compares the texts as before).
     public partial class ItemURI
     {

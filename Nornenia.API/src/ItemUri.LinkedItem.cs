@@ -1,7 +1,5 @@
 namespace Nornenia.API
 {
-    // Added for the callers in parts 013 (CreateFromTemplateWorker), 014 (ElementFormatManager, Extensions,
-    // ShareManager, UnifyWcf.28/.Attribute) and 008 (FoldersController, ItemURIRequired).
     public partial class ItemURI
     {
         /// <summary>

@@ -1,6 +1,5 @@
 namespace Nornenia.API
 {
-    // Added for the callers in part 014 (UnifyWcf_archiveServices-API_.cs, UnifyWcf.38.cs; helper unify4).
     public partial class ItemURI
     {
         /// <summary>Id of the hierarchy module the URI addresses (matches SiteItem.SiteRootUri.ModuleId).</summary>

@@ -3,7 +3,7 @@ using System.Globalization;
 
 namespace Nornenia.API
 {
-    // Added for 022 (NorneniaWCF.15.cs): the archive-object form of an item URI, which names a folder path
+    // The archive-object form of an item URI (used by NorneniaWCF), which names a folder path
     // and the user, tenant, process, repository, document and version it belongs to
     // (new ItemURI(folder, user, tenant, process, repository, document, name, version, dataVersion)).
     public partial class ItemURI

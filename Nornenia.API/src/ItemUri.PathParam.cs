@@ -4,7 +4,7 @@ namespace Nornenia.API
     {
         /// <summary>
         /// The text that closes a root uri: the separator, the path key and "=" ("@path="), six
-        /// characters that the share-link count of part 007 takes off before inserting desktop separators.
+        /// characters that HierarchyModule's share-link count takes off before inserting desktop separators.
         /// </summary>
         public const string URL_WIN_PARAM_BEG = "@" + PARAM_PATH + "=";
     }

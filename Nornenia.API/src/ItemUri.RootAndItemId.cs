@@ -3,7 +3,7 @@ namespace Nornenia.API
     public partial class ItemURI
     {
         /// <summary>
-        /// Site-owner check that the WCF service (part 022, IsSiteAdmin) hands to
+        /// Site-owner check that the WCF service (NorneniaWCF.IsSiteAdmin) hands to
         /// Manager.IsSiteAdmin: true only for the root item of a hierarchy. IsSiteAdmin passes the
         /// site (first level) of the uri, so the check grants no site rights by itself; root and
         /// tenant admins are checked separately by the service.
@@ -15,7 +15,7 @@ namespace Nornenia.API
 
         /// <summary>
         /// The numeric id of the addressed item: its first primary key (0 for a root uri or a
-        /// key that is not a number). Part 022 compares parent folders by it.
+        /// key that is not a number). NorneniaWCF compares parent folders by it.
         /// </summary>
         public int ItemID
         {

@@ -2,7 +2,7 @@ using System;
 
 namespace Nornenia.API
 {
-    // Added for part 014 (UnifyWcf.22.cs ValidateLinkTarget; helper s3wcf): reading a link end's short url back
+    // Used by UnifyWcf.ValidateLinkTarget: reading a link end's short url back
     // as an item URI, and comparing two URIs as documents.
     public static class ItemUriLinkExtensions
     {

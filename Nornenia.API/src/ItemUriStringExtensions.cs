@@ -2,8 +2,6 @@ using System;
 
 namespace Nornenia.API
 {
-    // Added for the callers in parts 014 (ElementFormatManager, Extensions, ShareManager, UnifyWcf.28/.Attribute)
-    // and 008 (FoldersController, ItemURIRequired).
     public static class ItemUriStringExtensions
     {
         /// <summary>The item URI of the text, or null when the text is empty or not an item URI.</summary>

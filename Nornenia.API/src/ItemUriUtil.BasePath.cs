@@ -4,7 +4,7 @@ using Nornenia.Unify.Common;
 
 namespace Nornenia.API
 {
-    // Added for the callers in part 014 (UnifyWcf.34.cs DocListGetPageWithLinks finds the site of an item; helper unify4).
+    // UnifyWcf.DocListGetPageWithLinks finds the site of an item with it.
     public partial class ItemUriUtil
     {
         /// <summary>

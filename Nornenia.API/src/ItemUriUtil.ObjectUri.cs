@@ -2,7 +2,7 @@ using Nornenia.Unify.Common.Search;
 
 namespace Nornenia.API
 {
-    // Added for 022 (NorneniaWCF.15.cs): what the WebDAV naming and the checksum calls read from an item
+    // What NorneniaWCF's WebDAV naming and checksum calls read from an item
     // address; archive-object URIs (ItemURI.ItemUri() of the object form) are read with ItemURI.ParseObjectUri.
     public partial class ItemUriUtil
     {

@@ -4,7 +4,7 @@ using System.Linq;
 
 namespace Nornenia.API
 {
-    // Added for part 014 (UnifyWCF.2.asmx.cs: folders below a site's pack keys get no linked elements).
+    // UnifyWcf gives folders below a site's pack keys no linked elements.
     public partial class ItemUriUtil
     {
         /// <summary>True when the item's uri starts with one of the given pack keys (item uris of pack roots).</summary>

@@ -6,7 +6,7 @@ using static Nornenia.DB.DBAccess;
 
 namespace Nornenia.API
 {
-    // Added for 022 (NorneniaWCF.15.cs GetAllUsers / GetUsersForRole): the users of the system database's
+    // For NorneniaWCF's GetAllUsers / GetUsersForRole: the users of the system database's
     // "Users" table (the table workplace.server.usermodule reads), all of them or the members of a role
     // (WCF_USERROLES, schema/320_wcf_processes.sql).
     public partial class NorneniaUser

@@ -1,5 +1,5 @@
 namespace Nornenia.API {
-    // Added for part 022 (NorneniaWCF.12.cs: UserAdminListUsers/UserAdminListGroups return the
+    // NorneniaWCF's UserAdminListUsers/UserAdminListGroups return the
     // search results of the user module, which are IPrincipalInfo, as plain PrincipalInfo).
     public partial class PrincipalInfo {
         public PrincipalInfo() {

@@ -19,7 +19,7 @@ namespace Nornenia.API
 
 		[EnumMember]
 		External = 3,
-		// Members below appended for the callers in 028 (usermodule): principals made in the product itself are
+		// Members below, used by the user module: principals made in the product itself are
 		// inPoint, synchronised ones AD; a principal found through its SID history has a number of its own.
 		[EnumMember]
 		NORNENIA = inPoint,
@@ -29,10 +29,10 @@ namespace Nornenia.API
 		ADSync = AD,
 		[EnumMember]
 		ADSyncSidHistory = 4,
-		// Appended for the callers in part 022 (NorneniaWCF): another spelling of NORNENIA.
+		// Used by NorneniaWCF: another spelling of NORNENIA.
 		[EnumMember]
 		NorneNia = inPoint,
-		// Appended for the callers in part 014 (UnifyWcf): principals of the product itself, from a directory (LDAP/AD),
+		// Used by UnifyWcf: principals of the product itself, from a directory (LDAP/AD),
 		// and from a cloud user store (number of its own).
 		[EnumMember]
 		Internal = inPoint,

@@ -17,7 +17,7 @@ namespace Nornenia.API
 		[EnumMember]
 		Group,
 
-		// Appended for the callers in 028 (usermodule group members): an account is a user.
+		// For the user module's group members: an account is a user.
 		[EnumMember]
 		Account = User,
 	}

@@ -10,11 +10,11 @@ namespace Nornenia.API
         KidsOnly = 2,
         DocumentsOnly = 3,
         NotSet = 4,
-        // Members below appended for the callers in 025 (result box: XML result, flat result, no extra content); the numbers are this project's own.
+        // Members below: the result box's XML result, flat result and no extra content; the numbers are this project's own.
         Result = 5,
         Flat = 6,
         none = 7,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // Used by the search engine; the numbers are this project's own.
         All = Full,
         Properties = ItemOnly,
         Kids = KidsOnly,

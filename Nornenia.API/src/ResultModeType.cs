@@ -9,7 +9,7 @@ namespace Nornenia.API
         List = 1,
         ListDocsOnly = 2,
 
-        // Added for part 017: display modes that stored search forms carry.
+        // Display modes that stored search forms carry.
         detailed_long_list = 3,
         icon_long_list = 4
     }

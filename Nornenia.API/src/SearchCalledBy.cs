@@ -9,7 +9,7 @@ namespace Nornenia.API
         result,
         webservice,
         fulltext,
-        // Appended for the callers in 027 (Services.GetResult by item path lists an item like a list view); the number is this project's own.
+        // Services.GetResult by item path lists an item like a list view; the number is this project's own.
         ListViewContent
 
     }

@@ -1,6 +1,6 @@
 namespace Nornenia.API
 {
-    // Added for part 022 (NorneniaWCF.11.cs lists the folder items of a level with a simple search).
+    // NorneniaWCF lists the folder items of a level with a simple search.
     public partial class SearchOptions
     {
         /// <summary>Kind of a search: SIMPLE = first page, default page size, no sorting.</summary>

@@ -1,6 +1,6 @@
 namespace Nornenia.API
 {
-    // Added for part 014 (UnifyWcf.12.cs lists the share links of a folder, page 1, default order).
+    // UnifyWcf lists the share links of a folder with it (page 1, default order).
     public partial class SearchOptions
     {
         /// <summary>A simple search for the given page in the default order.</summary>

@@ -27,11 +27,11 @@ namespace Nornenia.API
 		DeletedByAdmin = 2,
 
 		/// <summary>
-		/// The user is marked for deletion (appended for the callers in 028; the number is this project's own).<br/>
+		/// The user is marked for deletion (used by the user module; the number is this project's own).<br/>
 		/// </summary>
 		[EnumMember]
 		Prepared = 3,
-		// Appended for the callers in part 022 (NorneniaWCF): NotDeleted is Active; Locked (disabled by root) has its own number.
+		// Used by NorneniaWCF: NotDeleted is Active; Locked (disabled by root) has its own number.
 		[EnumMember]
 		NotDeleted = Active,
 		[EnumMember]

@@ -22,7 +22,7 @@ namespace Nornenia.API.Fulltext
         RemoveFolderShare,
         ShareDocument,
         RemoveDocumentShare,
-        // Appended for the callers in parts 007 (HierarchyModule) and 022 (NorneniaWCF). The number is
+        // Used by HierarchyModule and NorneniaWCF. The number is
         // passed to the writeFtRequest procedure as @action; spellings of an existing action share its value.
         DELETE = Delete,
         create = Insert,

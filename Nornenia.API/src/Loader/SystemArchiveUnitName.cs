@@ -26,7 +26,7 @@ namespace Nornenia.API.Loader
 		[EnumMember]
 		SYSAU,
 
-		// Added for part 017: the system archive units of the hierarchy components (table name prefixes).
+		// The system archive units of the hierarchy components (table name prefixes).
 		[EnumMember]
 		ArchiveSite,
 		[EnumMember]

@@ -18,7 +18,7 @@ namespace Nornenia.API.Loader
 		INPOINT_P		= 3,
 		INPOINT_E		= 4,
 
-		// Added for parts 017, 022, 023: the system components that loader component ids name.
+		// The system components that loader component ids name.
 		Unknown = -1,
 		Hierarchy = 5,
 		HierarchyArchive = 6,

@@ -23,7 +23,7 @@ namespace Nornenia.API.Loader
 		[EnumMember]
 		MAILBOX,
 
-		// Added for part 017: the system sites of the hierarchy components (table name prefixes).
+		// The system sites of the hierarchy components (table name prefixes).
 		[EnumMember]
 		ArchiveSite,
 		[EnumMember]

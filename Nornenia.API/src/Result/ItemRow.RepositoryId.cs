@@ -1,6 +1,6 @@
 namespace Nornenia.API.Result
 {
-    // Added for the callers in part 014 (UnifyWcf.29.cs GlobalSite_Get; helper unify4).
+    // Used by UnifyWcf.GlobalSite_Get.
     public partial class ItemRow
     {
         /// <summary>Repository (hierarchy) of the item, read from its URI; 0 without a URI. Matches SiteItem.RepositoryId.</summary>

@@ -1,6 +1,6 @@
 namespace Nornenia.Unify.Common
 {
-    // Added for part 014 (UnifyWcf.3.cs feed item id).
+    // The feed item id UnifyWcf reads.
     public partial class Reminder
     {
         /// <summary>Same as <see cref="ReminderID"/>.</summary>
