@@ -1,6 +1,6 @@
 namespace HierarchyCommon
 {
-    /// <summary>Kind of a repository field for the admin API of part 022: a data column or a file (attachment) column.</summary>
+    /// <summary>Kind of a repository field for NorneniaWCF's admin API: a data column or a file (attachment) column.</summary>
     public enum FieldTypes
     {
         Data = 0,

@@ -1,7 +1,7 @@
 namespace HierarchyCommon
 {
     /// <summary>
-    /// Added for the callers in part 026 (searchboxmodule): the role a column plays in a lookup
+    /// Used by the search box module: the role a column plays in a lookup
     /// table. Filter columns are searched when the user types a filter text into a lookup.
     /// </summary>
     public enum ColumnFunctionPurpose

@@ -26,13 +26,13 @@ namespace HierarchyCommon
         [EnumMember] XML = 3,
         [EnumMember] AUView=4,
         [EnumMember] Share = 5,
-        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        // Used by AccessControlModule; the numbers are this project's own.
         [EnumMember] Structure = 6,
         [EnumMember] DocumentStructure = 7,
         [EnumMember] ArchiveTreeStructure = 8,
-        // Appended for the callers in part 003 (docdeskmodule): hierarchies over file-system folders.
+        // Used by the docdesk module: hierarchies over file-system folders.
         [EnumMember] FileSystem = 9,
-        // Appended for the callers in part 007 (HierarchyModule). Stored by name (HIERARCHYTYPE column);
+        // Used by HierarchyModule. Stored by name (HIERARCHYTYPE column);
         // NONE is the "not set" spelling and ARCHIVE/Archive name one type.
         [EnumMember] NONE = NotSet,
         [EnumMember] Folder = 10,
@@ -53,7 +53,7 @@ namespace HierarchyCommon
         [EnumMember] RepStructConfigurableDoc = 24,
         [EnumMember] RepStructConfigurableFld = 25,
         [EnumMember] RepStructUnconfigurableDoc = 26,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // Used by the search engine; the numbers are this project's own.
         [EnumMember] AU = 27,
         [EnumMember] Compound = 28,
         [EnumMember] Hierarchy = 29,
@@ -65,7 +65,7 @@ namespace HierarchyCommon
         [EnumMember] htFTS = 35,
         [EnumMember] multiLevelFolderStructure = 36,
         [EnumMember] store = 37,
-        // Appended for the callers in part 022 (NorneniaWCF); the numbers are this project's own.
+        // Used by NorneniaWCF; the numbers are this project's own.
         // shared names the share hierarchy (Share).
         [EnumMember] shared = Share,
         [EnumMember] Global = 38,
@@ -74,11 +74,11 @@ namespace HierarchyCommon
         [EnumMember] COMMON_REPOSITORY = 41,
         [EnumMember] DOCUMENTFLOW_ACTIVE_OBJECTS = 42,
         [EnumMember] OUTGOING_MAILS = 43,
-        // Appended for the callers in part 014 (UnifyWcf): DMS names the standard document hierarchy; the tenant
+        // Used by UnifyWcf: DMS names the standard document hierarchy; the tenant
         // administration hierarchy has a number of its own.
         [EnumMember] DMS = Standard,
         [EnumMember] TenantAdministration = 44,
-        // Appended for the callers in part 013 (VersionCleanUpJob): the test/live hierarchies and the area hierarchies
+        // Used by VersionCleanUpJob: the test/live hierarchies and the area hierarchies
         // of a tenant; the numbers are this project's own.
         [EnumMember] TestLive = 45,
         [EnumMember] Area = 46
@@ -104,9 +104,9 @@ namespace HierarchyCommon
         Folder = 2,
         Document = 3,
         ArchiveUnit = 4,
-        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        // Used by AccessControlModule; the numbers are this project's own.
         DocumentLevel = 5,
-        // Appended for the callers in part 007 (HierarchyModule). The level spellings name the types the
+        // Used by HierarchyModule. The level spellings name the types the
         // repository setter assigns (Folder, Document, ArchiveUnit); object levels are Item levels and
         // inner levels are document levels that hold further levels.
         FOLDER_LEVEL = Folder,
@@ -116,7 +116,7 @@ namespace HierarchyCommon
         ArchiveLevel = ArchiveUnit,
         OBJECT_LEVEL = Item,
         MasterData = 6,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // Used by the search engine; the numbers are this project's own.
         None = NotSet,
         Object = Item,
         ltTreeElement = Folder,
@@ -151,12 +151,12 @@ namespace HierarchyCommon
 
         E = 3,
 
-        // Appended for the callers in parts 022 and 023 (RepositoryDB): area codes of the process server
+        // Used by NorneniaWCF and RepositoryDB: area codes of the process server
         // and of the two customer installations that pick a template archive unit on import.
         PROCESS_SERVER = 4,
         Municipi = 5,
         Privodor = 6,
-        // Appended for the callers in part 022 (NorneniaWCF): hierarchies of the service area.
+        // Used by NorneniaWCF: hierarchies of the service area.
         SERVICE = 7
     }
 
@@ -184,7 +184,7 @@ namespace HierarchyCommon
         [EnumMember] XMLSchemaMapping = 8,
         [EnumMember] LookupTable = 9,
         [EnumMember] ArchiveUnit = 10,
-        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        // Used by AccessControlModule; the numbers are this project's own.
         [EnumMember] DocumentType = 11,
         [EnumMember] FolderType = 12,
         [EnumMember] WorkFlowDocumentType = 13,
@@ -198,7 +198,7 @@ namespace HierarchyCommon
         [EnumMember] NORNENIA_Anchors = 21,
         [EnumMember] ARCHIVE = 22,
         [EnumMember] FOLDER = 23,
-        // Appended for the callers in part 023 (RepositoryDB); the numbers are this project's own.
+        // Used by RepositoryDB; the numbers are this project's own.
         // None and Unknown are the "not set" spellings and have the value of NotSet.
         [EnumMember] None = NotSet,
         [EnumMember] Unknown = NotSet,
@@ -220,15 +220,15 @@ namespace HierarchyCommon
         [EnumMember] Unmanaged = 39,
         [EnumMember] LocatorDefinition = 40,
         [EnumMember] RegistryDefinition = 41,
-        // Appended for the callers in part 026 (searchboxmodule); the numbers are this project's own.
+        // Used by the search box module; the numbers are this project's own.
         [EnumMember] LookupItem = 42,
         [EnumMember] File = 43,
         [EnumMember] FileInfo = 44,
         [EnumMember] Dokument = 45,
         [EnumMember] Smail = 46,
-        // Appended for the callers in part 003 (docdeskmodule): document repositories.
+        // Used by the docdesk module: document repositories.
         [EnumMember] Docs = 47,
-        // Appended for the callers in part 007 (HierarchyModule); the numbers are this project's own.
+        // Used by HierarchyModule; the numbers are this project's own.
         [EnumMember] ArchiveObjectProcessDoc = 48,
         [EnumMember] ArchiveObjectTableDoc = 49,
         [EnumMember] ArchiveView = 50,
@@ -255,7 +255,7 @@ namespace HierarchyCommon
         [EnumMember] ReportSelection = 71,
         [EnumMember] RepositoryTable = 72,
         [EnumMember] RepositoryView = 73,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // Used by the search engine; the numbers are this project's own.
         [EnumMember] ApplicationMenu = 74,
         [EnumMember] DocRepository = 75,
         [EnumMember] DocumentShortcut = 76,
@@ -266,7 +266,7 @@ namespace HierarchyCommon
         [EnumMember] Report = 81,
         [EnumMember] Search = 82,
         [EnumMember] Structure = 83,
-        // Appended for the callers in part 022 (NorneniaWCF): the "Ix" names of the archive unit, document
+        // Used by NorneniaWCF: the "Ix" names of the archive unit, document
         // and folder repositories, LookupRepository for LookupTable and Archive for ARCHIVE; the others are own numbers.
         [EnumMember] IxArchiveUnit = ArchiveUnit,
         [EnumMember] IxDocument = Document,
@@ -289,7 +289,7 @@ namespace HierarchyCommon
         Identical,
         Changed,
         Missing,
-        // Appended for the callers in part 023 (RepositoryDB): a column present only in the new table.
+        // Used by RepositoryDB: a column present only in the new table.
         Added
     }
 
@@ -392,7 +392,7 @@ namespace HierarchyCommon
         [EnumMember] Static = 4,
         [EnumMember] FullPermission = 5,
         [EnumMember] InheritedFromAncestor = 6,
-        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        // Used by AccessControlModule; the numbers are this project's own.
         [EnumMember] PreProcessedPermissionTableMFR = 7,
         [EnumMember] SecurityModePreprocessed = 8,
         [EnumMember] DocumentManagerSecurity = 9,
@@ -406,10 +406,10 @@ namespace HierarchyCommon
         [EnumMember] SecurityModeInherit = 17,
         [EnumMember] NotSecure = 18,
         [EnumMember] DocumentManagerSecurityWithOptimization = 19,
-        // Appended for the callers in part 023 (RepositoryDB); the numbers are this project's own.
+        // Used by RepositoryDB; the numbers are this project's own.
         [EnumMember] CustomPerms1 = 20,
         [EnumMember] NoSecurity = 21,
-        // Appended for the callers in part 007 (HierarchyModule); the numbers are this project's own.
+        // Used by HierarchyModule; the numbers are this project's own.
         [EnumMember] ArchiveUnit = 22,
         [EnumMember] LowerModule = 23,
         [EnumMember] ProcessedPermTable = 24,
@@ -417,7 +417,7 @@ namespace HierarchyCommon
         [EnumMember] RepositorySecurityModeTable = 26,
         [EnumMember] RootFieldOnly = 27,
         [EnumMember] SecuredByPermTable = 28,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // Used by the search engine; the numbers are this project's own.
         [EnumMember] ACLColumn = 29,
         [EnumMember] Acl = 30,
         [EnumMember] AclRule = 31,
@@ -462,7 +462,7 @@ namespace HierarchyCommon
         [EnumMember] granularity = 70,
         [EnumMember] hide = 71,
         [EnumMember] readonly_ = 72,
-        // Appended for the callers in part 022 (NorneniaWCF); the number is this project's own.
+        // Used by NorneniaWCF; the number is this project's own.
         [EnumMember] EnforceStrictRepositorySecurity = 73
     }
 

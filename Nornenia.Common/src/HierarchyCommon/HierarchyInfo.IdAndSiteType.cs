@@ -1,6 +1,6 @@
 namespace HierarchyCommon
 {
-    // Added for part 014 (UnifyWcf.4.cs filters hierarchies by ID and SiteType).
+    // UnifyWcf filters hierarchies by ID and SiteType.
     public partial class HierarchyInfo
     {
         /// <summary>The hierarchy id (same as hierarchyID).</summary>

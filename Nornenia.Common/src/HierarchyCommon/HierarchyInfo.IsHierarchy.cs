@@ -1,6 +1,6 @@
 namespace HierarchyCommon
 {
-    // Added for part 022 (NorneniaWCF_AdminInternal.cs AdminGetAllHierarchies lists real hierarchies only).
+    // NorneniaWCF.AdminGetAllHierarchies lists real hierarchies only.
     public partial class HierarchyInfo
     {
         /// <summary>

@@ -2,7 +2,7 @@ namespace HierarchyCommon
 {
     public partial class HierarchyInfo
     {
-        // Members the WCF service (part 022) reads; not data members, so the contract stays as it is.
+        // Members the WCF service (NorneniaWCF) reads; not data members, so the contract stays as it is.
 
         /// <summary>Same as hierarchyID.</summary>
         public int id

@@ -79,7 +79,7 @@ namespace HierarchyCommon
 			Yes,
 			[EnumMember]
 			Prohibited,
-			// Appended for the callers in part 027 (search engine); the numbers are this project's own.
+			// Used by the search engine; the numbers are this project's own.
 			[EnumMember] Gen = 3,
 			[EnumMember] Indexed = 4,
 			[EnumMember] Not = 5,

@@ -79,15 +79,15 @@ namespace HierarchyCommon
         OpenPopupOnEnter = 18,
         VisibleDropDownRows = 19,
 
-        // Appended for the callers in part 023 (RepositoryDB): the phase in which a repository's
+        // Used by RepositoryDB: the phase in which a repository's
         // query is built (e.g. "Preprocessed1").
         QueryCreationPhase = 20,
-        // Appended for the callers in part 026 (searchboxmodule): sort column, sort direction and
+        // Used by the search box module: sort column, sort direction and
         // contains-search setting of a lookup table.
         SortColumn = 21,
         SortDirection = 22,
         ContainsSearch = 23,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // Used by the search engine; the numbers are this project's own.
         DocMgmtUseObjAcl = 24,
         SearchBehaviour = 25,
         UseAltDocumentTablePermission = 26,

@@ -1,7 +1,7 @@
 namespace HierarchyCommon
 {
     /// <summary>
-    /// Members of the repository that the hierarchy module (part 007) reads: the recycle-bin flag column and
+    /// Members of the repository that the hierarchy module (HierarchyModule) reads: the recycle-bin flag column and
     /// the template origin of the repository.
     /// </summary>
     public partial class Repository

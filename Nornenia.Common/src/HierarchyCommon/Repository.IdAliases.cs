@@ -2,10 +2,10 @@ namespace HierarchyCommon
 {
     public partial class Repository
     {
-        /// <summary>Same as archiveID (the spelling of part 022).</summary>
+        /// <summary>Same as archiveID (the spelling NorneniaWCF uses).</summary>
         public short archiveId => archiveID;
 
-        /// <summary>Same as archiveUnitID (the spelling of part 022).</summary>
+        /// <summary>Same as archiveUnitID (the spelling NorneniaWCF uses).</summary>
         public int archiveUnitId => archiveUnitID;
     }
 }

@@ -3,7 +3,7 @@ using System.Data;
 namespace HierarchyCommon
 {
     /// <summary>
-    /// Added for the callers in part 026 (searchboxmodule): the lower-case names under which the
+    /// The lower-case names under which the
     /// search box reads a repository field, and the lookup roles of a field.
     /// </summary>
     public partial class RepositoryField

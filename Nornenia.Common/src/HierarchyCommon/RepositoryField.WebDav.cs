@@ -2,7 +2,7 @@ using Nornenia.API;
 
 namespace HierarchyCommon
 {
-    // Added for part 022 (NorneniaWCF.10.cs WebDAV document lookup, NorneniaWCF.11.cs folder field list).
+    // Used by NorneniaWCF's WebDAV document lookup and folder field list.
     public partial class RepositoryField
     {
         /// <summary>The name of the field in WebDAV paths: its web link name, else its name.</summary>

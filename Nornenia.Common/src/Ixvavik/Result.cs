@@ -225,7 +225,7 @@ namespace Ixvavik {
 			Ok = 1,
 			Error = 2,
 			Warning = 3,
-			// Appended for the callers in part 027 (search engine); the numbers are this project's own.
+			// Used by the search engine; the numbers are this project's own.
 			Success = Ok
 		}
 		#region ToString

@@ -1,7 +1,7 @@
 namespace SearchBoxCommon
 {
     /// <summary>
-    /// Added for part 027 (Searcher.10.cs: <c>p.FieldType == GridColumn.FieldTypes.DBColumn</c>): the kinds of
+    /// Compared by Searcher (<c>p.FieldType == GridColumn.FieldTypes.DBColumn</c>): the kinds of
     /// grid columns. A grid column of a result format is bound to a database column (its DataField).
     /// </summary>
     public static partial class GridColumn

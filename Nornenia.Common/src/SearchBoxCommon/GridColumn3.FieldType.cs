@@ -2,13 +2,13 @@ namespace SearchBoxCommon
 {
     public partial class GridColumn3
     {
-        /// <summary>Added for part 027: every grid column of a result format is bound to a database column.</summary>
+        /// <summary>Every grid column of a result format is bound to a database column.</summary>
         public GridColumn.FieldTypes FieldType
         {
             get { return GridColumn.FieldTypes.DBColumn; }
         }
 
-        /// <summary>Added for part 027: the database column of the grid column, named by its DataField.</summary>
+        /// <summary>The database column of the grid column, named by its DataField.</summary>
         public GridColumn.DBColumnPropertiesInfo DBColumnProperties
         {
             get { return new GridColumn.DBColumnPropertiesInfo { DBColumnName = DataField }; }

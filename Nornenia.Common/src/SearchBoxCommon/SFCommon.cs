@@ -102,7 +102,7 @@ namespace SearchBoxCommon
 			DropDown = 6,
 			DropDownList = 7,
 			Hidden = 8,
-			// Appended for the callers in part 026 (searchboxmodule); the numbers are this project's own.
+			// Used by the search box module; the numbers are this project's own.
 			Textbox = TextBox,
 			Combobox = 9,
 			Lookup = 10,
@@ -112,7 +112,7 @@ namespace SearchBoxCommon
 			HierarchyLookUpList = 14,
 			SEARCH_TEXT_LOOKUPDATE_FIELDCONTROL = 15,
 			SEARCH_TEXT_LOOKUPDATERANGE_FIELDCONTROL = 16,
-			// Appended for the callers in part 027 (search engine); the numbers are this project's own.
+			// Used by the search engine; the numbers are this project's own.
 			Datepicker = 17,
 			InlineRadio = 18,
 			Listbox = 19
@@ -138,10 +138,10 @@ namespace SearchBoxCommon
 			RecentQueryForm = 8,
 			HiddenSearchForm = 9,
 			IP_SearchForm = 10,
-			// Appended for the callers in part 003 (docdeskmodule): the document form (own number, kept apart from
+			// Used by the docdesk module: the document form (own number, kept apart from
 			// the names above because form types are stored by name).
 			Document = 100,
-			// Appended for the callers in part 026 (searchboxmodule); the numbers are this project's own.
+			// Used by the search box module; the numbers are this project's own.
 			Repository = 11,
 			SearchForm = 12,
 			Lookup = 13,
@@ -168,7 +168,7 @@ namespace SearchBoxCommon
 			PALMSAVEENVISION = 34,
 			PALMOVERVIEW = 35,
 			SECURITY = 36,
-			// Appended for the callers in part 022 (NorneniaWCF): forms of the archive (own number).
+			// Used by NorneniaWCF: forms of the archive (own number).
 			Archive = 37
 		}
 

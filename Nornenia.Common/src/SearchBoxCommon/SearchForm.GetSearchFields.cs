@@ -7,7 +7,7 @@ namespace SearchBoxCommon
 	public partial class SearchForm
 	{
 		/// <summary>
-		/// Added for part 027 (Searcher.cs turns a stored search content into search fields): the search
+		/// For Searcher, which turns a stored search content into search fields: the search
 		/// fields of the controls, converted as <see cref="GetNorneniaForm"/> converts a whole form's controls.
 		/// </summary>
 		public static List<IFormSearchField> GetSearchFields(List<SearchFormControl3> controls)

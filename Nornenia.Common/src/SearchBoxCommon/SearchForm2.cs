@@ -192,7 +192,7 @@ namespace SearchBoxCommon
             return FormType2.HiddenSearchForm;
           case "ip_search_form":
             return FormType2.IP_SearchForm;
-          // Appended for the form types of part 026 (searchboxmodule): the stored text is the lower-case name (Classification: "classificationsearch").
+          // For the form types of the search box module: the stored text is the lower-case name (Classification: "classificationsearch").
           case "repository":
             return FormType2.Repository;
           case "searchform":
@@ -277,7 +277,7 @@ namespace SearchBoxCommon
           return "hiddensearchform";
         case FormType2.IP_SearchForm:
           return "ip_search_form";
-        // Appended for the form types of part 026 (searchboxmodule): the stored text is the lower-case name (Classification: "classificationsearch").
+        // For the form types of the search box module: the stored text is the lower-case name (Classification: "classificationsearch").
         case FormType2.Repository:
           return "repository";
         case FormType2.SearchForm:

@@ -4,7 +4,7 @@ namespace Nornenia.Loader
 {
     public abstract partial class ComponentDictionary<T>
     {
-        /// <summary>Deserialization constructor of the dictionary, for serializable subclasses (part 007's Hierarchies).</summary>
+        /// <summary>Deserialization constructor of the dictionary, for serializable subclasses (HierarchyModule's Hierarchies).</summary>
         protected ComponentDictionary(SerializationInfo info, StreamingContext context)
             : base(info, context)
         {

@@ -1,6 +1,6 @@
 namespace workplace.AccessControlCommon
 {
-    // Added for 028 (usermodule root and tenant administrator checks).
+    // Used by the user module's root and tenant administrator checks.
     public partial class UserGroup
     {
         /// <summary>The name of the user or group (<see cref="userGroupName"/>).</summary>

@@ -17,10 +17,10 @@ namespace workplace.AccessControlCommon
 	/// The different type of user entities.
 	/// </summary>
 	[Serializable]
-	public enum UserType { User = 0, Group = 1, Department = 2, PredefinedGroup = 4, PrivateGroup = 7, UserGroup = Group /* appended for part 001: the group kind under its other name */,
-		// Members below appended for part 028 (usermodule); the numbers are this project's own.
+	public enum UserType { User = 0, Group = 1, Department = 2, PredefinedGroup = 4, PrivateGroup = 7, UserGroup = Group /* used by AccessControlModule: the group kind under its other name */,
+		// Members below, used by the user module; the numbers are this project's own.
 		Predefined = PredefinedGroup, Tenant = 8, norneniaInternalUser = 9, ldapUser = 10,
-		// Members below appended for part 022 (NorneniaWCF): lower-case spellings of User and Group.
+		// Members below, used by NorneniaWCF: lower-case spellings of User and Group.
 		user = User, group = Group }
 
 	#endregion

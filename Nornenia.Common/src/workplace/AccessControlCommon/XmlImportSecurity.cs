@@ -58,7 +58,7 @@ namespace workplace.AccessControlCommon
         AnyGroup = PublicGroup | PrivateGroup | PredefinedGroup,
         [EnumMember]
         Any = 255,
-        // Members below appended for the callers in 028 (usermodule user and group search); they use the free bits 2 to 8.
+        // Members below, used by the user module's user and group search; they use the free bits 2 to 8.
         [EnumMember]
         TenantGroup = 2,
         [EnumMember]
@@ -85,7 +85,7 @@ namespace workplace.AccessControlCommon
         Module = 1,
         RepositoryField = 2,
         Pool = 3,
-        // Appended for the callers in part 001 (AccessControlModule); the numbers are this project's own.
+        // Used by AccessControlModule; the numbers are this project's own.
         ACL_TYPE_NORMAL = 4,
         FOLDER_ACL = 5,
         DOCUMENT_ACL = 6,
@@ -120,7 +120,7 @@ namespace workplace.AccessControlCommon
         RepositoryField = 6,
         [EnumMember]
         ActionMenu = 7,
-        // Members below appended for the callers in 001 (AccessControlModule) and 022; the numbers are this project's own.
+        // Members below, used by AccessControlModule and NorneniaWCF; the numbers are this project's own.
         [EnumMember]
         aclObjInboxItem = 8,
         [EnumMember]
@@ -159,7 +159,7 @@ namespace workplace.AccessControlCommon
         FormatRule = 2,
         [EnumMember]
         Explicit = 3,
-        // Members below appended for the callers in 001 (AccessControlModule) and 022; the numbers are this project's own.
+        // Members below, used by AccessControlModule and NorneniaWCF; the numbers are this project's own.
         [EnumMember]
         None = -1,
         [EnumMember]

@@ -6,11 +6,11 @@ namespace Nornenia.Common.Admin
 {
     public partial class GsrRepository
     {
-        /// <summary>Database owner (schema) of a group site record (part 022, AdminListGSRs); not a data member.</summary>
+        /// <summary>Database owner (schema) of a group site record (NorneniaWCF.AdminListGSRs); not a data member.</summary>
         public string OwnerName { get; set; }
 
         /// <summary>
-        /// The health report of the site of a hierarchy (part 022, admin API GetGsrRepositories):
+        /// The health report of the site of a hierarchy (NorneniaWCF admin API GetGsrRepositories):
         /// the site named like the hierarchy, checked against the tenant's repositories.
         /// </summary>
         public static GsrRepository ToGsrRepository(int tenantId, HierarchyInfo siteHierarchy, List<Repository> allTenantRepositories, List<HierarchyInfo> allTenantHierarchyInfos)

@@ -2,7 +2,7 @@ namespace Nornenia.Common.Admin
 {
     public partial class RepositoryDTO
     {
-        // Members the WCF service (part 022, AdminListGSRs) reads; not data members.
+        // Members the WCF service (NorneniaWCF.AdminListGSRs) reads; not data members.
 
         /// <summary>Same as ComponentId.</summary>
         public string CompId => ComponentId;
