@@ -33,7 +33,7 @@ namespace Nornenia.Forms.Search
         GroupBegin = 100,
         [EnumMember]
         GroupEnd = 101,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // Used by the search engine; the numbers are this project's own.
         [EnumMember] DTGT = 102,
         [EnumMember] DTLT = 103,
         [EnumMember] Parantheses_Close = 104,

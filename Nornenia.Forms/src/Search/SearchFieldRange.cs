@@ -15,7 +15,7 @@ namespace Nornenia.Forms.Search
         Hierarchy = 2,
         [EnumMember]
         LevelLimitation = 3,
-        // Appended for the callers in part 027 (search engine); the numbers are this project's own.
+        // Used by the search engine; the numbers are this project's own.
         [EnumMember] Area = 4,
         [EnumMember] AreaWithLevel = 5,
         [EnumMember] Document = 6,
