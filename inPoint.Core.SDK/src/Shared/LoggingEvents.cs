@@ -26,7 +26,7 @@ namespace inPoint.Core.SDK.Shared
         LICENSE_INVALIDCOMPUTER = 5201,
         LICENSE_EXPIRED = 5202,
 
-        // Names the core API (part 008) logs with; appended, existing values unchanged.
+        // Names the core API (inPoint.Core.API) logs with; appended, existing values unchanged.
         DataException = 6000,
         API_EXCEPTION = 6001,
         AUTHENTICATION = 6002,
