@@ -13,10 +13,10 @@ namespace Nornenia.Conversion.Service.Contract
         // Other spellings the callers use for the same states.
         Success = OK,
         InProgress = Processing,
-        // Spellings used by 022 (NorneniaWCF.DocumentOperations RetrieveAsPdfEx / DocumentEnsurePdf).
+        // Spellings used by NorneniaWCF.DocumentOperations (RetrieveAsPdfEx / DocumentEnsurePdf).
         Done = OK,
         Pending = Processing,
-        // The converter has no conversion for this kind of file (e.g. unoconv not installed); 022 answers null instead of failing.
+        // The converter has no conversion for this kind of file (e.g. unoconv not installed); NorneniaWCF answers null instead of failing.
         NotAvailable = 5
     }
 }

@@ -17,7 +17,7 @@ namespace inPoint.Web.Common.Config
             inPointWF = 2,
             inPointIdentity = 3,
             inPointCloudSync = 4,
-            // Appended for the callers in part 008 (settings controller): the same services under their short names.
+            // Used by SettingsController: the same services under their short names.
             Web = inPointWeb,
             IdentityServer = inPointIdentity
         }

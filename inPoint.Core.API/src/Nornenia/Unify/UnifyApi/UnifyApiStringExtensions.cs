@@ -4,7 +4,7 @@ namespace Nornenia.Unify.UnifyApi
 {
     /// <summary>
     /// Item-URI helpers of namespace Nornenia.Unify.UnifyApi (FoldersController imports it and not Nornenia.API).
-    /// The work is done once, by Nornenia.API.ItemUriStringExtensions, which parts 014 and 015 use.
+    /// The work is done once, by Nornenia.API.ItemUriStringExtensions, which Nornenia.Unify.WCF and Nornenia.API use.
     /// </summary>
     public static partial class UnifyApiStringExtensions
     {

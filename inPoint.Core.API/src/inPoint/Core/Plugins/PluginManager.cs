@@ -8,7 +8,7 @@ using Microsoft.Extensions.Logging;
 namespace inPoint.Core.Plugins
 {
     /// <summary>
-    /// Loads the custom API plug-ins (MEF exports of IApiCustomPlugin, e.g. 009's "query" and
+    /// Loads the custom API plug-ins (MEF exports of IApiCustomPlugin, e.g. inPoint.Core.Plugins' "query" and
     /// "secureParams") from the assemblies in the folder that <see cref="PluginsConfig"/> names and
     /// applies its disabled list. A missing folder gives an empty catalogue.
     /// </summary>
