@@ -46,14 +46,14 @@ using workplace.server.usermodule;
 using System.Data;
 namespace A
 {
-    class ShareCalendarItem : cc131ae9347db65bcc6d8a957cb758a9f
+    class ShareCalendarItem : ShareCalendarItemBase
     {
         private readonly DocumentWithShareInfo _documentShare;
         private readonly ElementWithShareInfo _elementShare;
         private readonly bool _my;
         private readonly CalendarConfig _config;
 
-        public ShareCalendarItem(DocumentWithShareInfo documentShare, bool my, CalendarConfig config, c4f7758c02188ebfe6d0e9522d376b413 provider, Func<string, Uri> getUriFromItemUri, Func<string, Uri> getAlternateUri, ILogger logger) : this(my, config, provider, getUriFromItemUri, getAlternateUri, logger)
+        public ShareCalendarItem(DocumentWithShareInfo documentShare, bool my, CalendarConfig config, ShareCalendarItemProvider provider, Func<string, Uri> getUriFromItemUri, Func<string, Uri> getAlternateUri, ILogger logger) : this(my, config, provider, getUriFromItemUri, getAlternateUri, logger)
         {
             // The argument is checked for null before it is stored, so an instance always holds
             // one share object.
@@ -66,7 +66,7 @@ namespace A
             _documentShare = share;
         }
 
-        public ShareCalendarItem(ElementWithShareInfo elementShare, bool my, CalendarConfig config, c4f7758c02188ebfe6d0e9522d376b413 provider, Func<string, Uri> getUriFromItemUri, Func<string, Uri> getAlternateUri, ILogger logger) : this(my, config, provider, getUriFromItemUri, getAlternateUri, logger)
+        public ShareCalendarItem(ElementWithShareInfo elementShare, bool my, CalendarConfig config, ShareCalendarItemProvider provider, Func<string, Uri> getUriFromItemUri, Func<string, Uri> getAlternateUri, ILogger logger) : this(my, config, provider, getUriFromItemUri, getAlternateUri, logger)
         {
             ElementWithShareInfo share = elementShare;
             if (elementShare == null)
@@ -81,13 +81,13 @@ namespace A
         /// Shared setup for both public constructors; the share field is assigned afterwards by
         /// whichever public constructor ran.
         /// </summary>
-        private ShareCalendarItem(bool my, CalendarConfig config, c4f7758c02188ebfe6d0e9522d376b413 provider, Func<string, Uri> getUriFromItemUri, Func<string, Uri> getAlternateUri, ILogger logger) : base(provider, getUriFromItemUri, getAlternateUri, logger)
+        private ShareCalendarItem(bool my, CalendarConfig config, ShareCalendarItemProvider provider, Func<string, Uri> getUriFromItemUri, Func<string, Uri> getAlternateUri, ILogger logger) : base(provider, getUriFromItemUri, getAlternateUri, logger)
         {
             _my = my;
             _config = config;
         }
 
-        public override CalendarEvent cc6d9860e9625b51fe9291e4b050e02ce(CancellationToken cancellationToken)
+        public override CalendarEvent TryCreateEvent(CancellationToken cancellationToken)
         {
             cancellationToken.ThrowIfCancellationRequested();
             CalendarEvent calendarEvent = new CalendarEvent();
@@ -97,11 +97,11 @@ namespace A
             calendarEvent.Url = _getUriFromItemUri.Invoke(ItemUri);
             calendarEvent.Organizer = new Organizer()
             {
-                CommonName = ce35a8d3fb5be7ac7a56b891c5bb2aa7f(CreatorId).FullName,
-                Value = c9d91b015688da81a6310085799d31c72(CreatorId)
+                CommonName = GetUserDetailsById(CreatorId).FullName,
+                Value = GetUserMailtoUri(CreatorId)
             };
             calendarEvent.Transparency = c8db280583fd7d850a757dd1fd6227327.c228c8763204645ab222869cbc4cd9275(29062);
-            calendarEvent.Priority = c0fb4ef1d50460a62f1d1c3e82355e7ae(ReminderPriority.None);
+            calendarEvent.Priority = GetPriority(ReminderPriority.None);
             calendarEvent.Location = ApplyPlaceholders(GetShareTemplates()?.Location);
             calendarEvent.Summary = ApplyPlaceholders(GetShareTemplates()?.Summary);
             calendarEvent.Description = ApplyPlaceholders(GetShareTemplates()?.Description);
@@ -260,7 +260,7 @@ namespace A
             // replacement step is null-conditional.
             string result = template;
             result = result?.Replace(c8db280583fd7d850a757dd1fd6227327.c228c8763204645ab222869cbc4cd9275(26455), SharedName);
-            result = result?.Replace(c8db280583fd7d850a757dd1fd6227327.c228c8763204645ab222869cbc4cd9275(29034), c3b2334c874dc433fd60c03bee7282894(ItemUri));
+            result = result?.Replace(c8db280583fd7d850a757dd1fd6227327.c228c8763204645ab222869cbc4cd9275(29034), GetBreadcrumb(ItemUri));
             return result;
         }
 

@@ -17,18 +17,18 @@ namespace inPoint.Core.API.Calendar
 
         public CalendarEventSharedBuilder(DocumentWithShareInfo documentShare, bool my, CalendarConfig config, CalendarTokenContext context, Func<string, Uri> getUriFromItemUri, Func<string, Uri> getAlternateUri, ILogger logger)
         {
-            _item = new ShareCalendarItem(documentShare, my, config, new c4f7758c02188ebfe6d0e9522d376b413(context), getUriFromItemUri, getAlternateUri, logger);
+            _item = new ShareCalendarItem(documentShare, my, config, new ShareCalendarItemProvider(context), getUriFromItemUri, getAlternateUri, logger);
             ShowDate = documentShare?.ShareInfo?.CreatedOn;
         }
 
         public CalendarEventSharedBuilder(ElementWithShareInfo elementShare, bool my, CalendarConfig config, CalendarTokenContext context, Func<string, Uri> getUriFromItemUri, Func<string, Uri> getAlternateUri, ILogger logger)
         {
-            _item = new ShareCalendarItem(elementShare, my, config, new c4f7758c02188ebfe6d0e9522d376b413(context), getUriFromItemUri, getAlternateUri, logger);
+            _item = new ShareCalendarItem(elementShare, my, config, new ShareCalendarItemProvider(context), getUriFromItemUri, getAlternateUri, logger);
             ShowDate = elementShare?.ShareInfo?.CreatedOn;
         }
 
         public DateTime? ShowDate { get; }
 
-        public CalendarEvent Build(CancellationToken cancellationToken) => _item.cc6d9860e9625b51fe9291e4b050e02ce(cancellationToken);
+        public CalendarEvent Build(CancellationToken cancellationToken) => _item.TryCreateEvent(cancellationToken);
     }
 }

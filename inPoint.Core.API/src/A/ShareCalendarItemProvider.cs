@@ -7,9 +7,9 @@ namespace A
     /// Provider of the shared-item calendar entries (A.ShareCalendarItem): hands them the calendar
     /// request's environment.
     /// </summary>
-    internal partial class c4f7758c02188ebfe6d0e9522d376b413
+    internal partial class ShareCalendarItemProvider
     {
-        public c4f7758c02188ebfe6d0e9522d376b413(Env env)
+        public ShareCalendarItemProvider(Env env)
         {
             Env = env ?? throw new ArgumentNullException(nameof(env));
         }
