@@ -1223,8 +1223,7 @@ namespace Nornenia.API
         {
             // The clone goes through the short text, so level pages, an unknown module state and
             // anything else not written to the text are lost.
-            var clone = new ItemURI(this.ToString());
-            return clone;
+            return new ItemURI(this.ToString());
         }
 
         public bool IsRoot

@@ -44,8 +44,7 @@ namespace Nornenia.Archive.Common
             // endpoint, so a change to that address applies to the next call.
             EndpointAddress remoteAddress = new EndpointAddress(new Uri(ConfigurationFileManagerBase.NorneniaConversionServiceWS));
             ChannelFactory<IServiceContract> channel = new ChannelFactory<IServiceContract>(netTcpBinding, remoteAddress);
-            var instance = channel.CreateChannel();
-            return instance;
+            return channel.CreateChannel();
         }
 
         public static byte[] GetFileContent(FileOut fo)
@@ -80,8 +79,7 @@ namespace Nornenia.Archive.Common
                 var fileContent = GetFileContent(file);
                 // The MemoryStream is created read-only over the converted bytes. The caller owns
                 // it and must close it.
-                MemoryStream retval = new MemoryStream(ConvertToPDF(contName, fileContent, annotation), false);
-                return retval;
+                return new MemoryStream(ConvertToPDF(contName, fileContent, annotation), false);
             }
         }
 

@@ -387,8 +387,7 @@ namespace HierarchyCommon
 
         public string GetOraDropColumnDDLCommand(ColumnStructure column)
         {
-            string retVal = "ALTER TABLE " + Name + " DROP (" + column.Name + ")" + Environment.NewLine;
-            return retVal;
+            return "ALTER TABLE " + Name + " DROP (" + column.Name + ")" + Environment.NewLine;
         }
 
         /// <summary>
@@ -636,8 +635,7 @@ namespace HierarchyCommon
 
         public string GetSqlDropColumnDDLCommand(ColumnStructure column)
         {
-            string retVal = "ALTER TABLE " + Name + " DROP COLUMN " + column.Name;
-            return retVal;
+            return "ALTER TABLE " + Name + " DROP COLUMN " + column.Name;
         }
 
         /// <summary>

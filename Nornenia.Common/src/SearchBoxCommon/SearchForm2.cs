@@ -68,8 +68,7 @@ namespace SearchBoxCommon
       StringReader r = new StringReader(xml);
       XmlSerializer s = new XmlSerializer(typeof(SearchForm));
       // Throws InvalidOperationException when the XML does not describe a SearchForm.
-      SearchForm res = (SearchForm)s.Deserialize(r);
-      return res;
+      return (SearchForm)s.Deserialize(r);
     }
 		#endregion
 

@@ -34,8 +34,7 @@ namespace Nornenia.Loader
                     throw new ArgumentException(string.Format("Illegal LoaderAction-integer in status. ({0})", ActionInt));
                 }
 
-                var a = (LoaderAction)ActionInt;
-                return a;
+                return (LoaderAction)ActionInt;
             }
         }
 

@@ -113,8 +113,7 @@ namespace inPoint.Core.Shared
                 throw new ArgumentException("Invalid User Name!");
             }
 
-            var result = Manager.GetUserByName(userName);
-            return result;
+            return Manager.GetUserByName(userName);
         }
 
         /// <summary>

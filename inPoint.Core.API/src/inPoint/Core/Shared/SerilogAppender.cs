@@ -78,8 +78,7 @@ namespace inPoint.Core.Shared
             var paramExpr = Expression.Parameter(typeof(T), "arg");
             var fieldExpr = Expression.Field(paramExpr, fieldName);
             var lamdaExpr = Expression.Lambda(typeof(Func<T, TField>), fieldExpr, paramExpr);
-            var accessor = (Func<T, TField>)lamdaExpr.Compile();
-            return accessor;
+            return (Func<T, TField>)lamdaExpr.Compile();
         }
     }
 }

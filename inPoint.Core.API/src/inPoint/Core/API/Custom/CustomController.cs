@@ -65,8 +65,7 @@ namespace inPoint.Core.API.Custom {
 			if (!pluginStatus.Enabled) {
 				return null;
 			}
-			var href = Url.Link("ExecutePlugin", new { pluginName = ((IPluginMetadata)pluginStatus.Metadata).Name });
-			return href;
+			return Url.Link("ExecutePlugin", new { pluginName = ((IPluginMetadata)pluginStatus.Metadata).Name });
 		}
 
 		/// <summary>

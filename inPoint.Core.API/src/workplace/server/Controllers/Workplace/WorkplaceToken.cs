@@ -99,8 +99,7 @@ namespace workplace.server.Controllers.Workplace
         {
             var crypto = new Crypto(cryptoKey);
             var jsonObj = JsonConvert.SerializeObject(this);
-            var base64Crypted = Crypto.Encrypt(jsonObj);
-            return base64Crypted;
+            return Crypto.Encrypt(jsonObj);
         }
 
         /// <summary>
@@ -110,8 +109,7 @@ namespace workplace.server.Controllers.Workplace
         {
             var crypto = new Crypto(cryptoKey);
             var message = Crypto.Decrypt(token);
-            var request = JsonConvert.DeserializeObject<WorkplaceToken>(message);
-            return request;
+            return JsonConvert.DeserializeObject<WorkplaceToken>(message);
         }
 
         #endregion PUBLIC METHODS
