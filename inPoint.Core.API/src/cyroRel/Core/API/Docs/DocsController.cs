@@ -86,7 +86,7 @@ namespace inPoint.Core.API.Docs
             // The ETag here is the document hash wrapped in double quotes, for example
             // "\"12345\"". A match answers not-modified instead of sending the body. The write
             // endpoints compare against the bare hash without quotes.
-            if (ifMatch != null && ifMatch == String.Format("\"{0}\"", ((object)doc).GetHashCode()))
+            if (ifMatch != null && ifMatch == String.Format("\"{0}\"", doc.GetHashCode()))
             {
                 throw ApiException.NotModifiedInfo(LoggingEvents.Default, "Document hasn't changed!");
             }
