@@ -31,7 +31,7 @@ namespace A
         protected Uri GetUserMailtoUri(int userId) => GetUserEmailAsUri(userId);
 
         /// <summary>iCalendar priority of a reminder priority.</summary>
-        protected static int GetPriority(ReminderPriority priority) => GetReminderTime(priority);
+        protected static int GetPriority(ReminderPriority priority) => GetICalendarPriority(priority);
 
         /// <summary>Breadcrumb (path) of an item.</summary>
         protected string GetBreadcrumb(string itemUri) => GetUnifyBreadcrumb(itemUri);

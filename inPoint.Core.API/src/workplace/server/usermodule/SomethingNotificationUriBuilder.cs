@@ -218,7 +218,7 @@ namespace workplace.server.usermodule
         /// Maps to iCalendar PRIORITY values. 0 means undefined, 1 is the highest, 5 is normal and
         /// 9 is the lowest.
         /// </summary>
-        protected static int GetReminderTime(ReminderPriority priority)
+        protected static int GetICalendarPriority(ReminderPriority priority)
         {
             switch (priority)
             {

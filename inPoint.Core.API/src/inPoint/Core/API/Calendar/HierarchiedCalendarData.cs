@@ -37,7 +37,7 @@ namespace inPoint.Core.API.Calendar
 
         protected static DateTime ToUtc(DateTime value) => ToUTC(value);
 
-        protected static int ConvertPriority(ReminderPriority priority) => GetReminderTime(priority);
+        protected static int ConvertPriority(ReminderPriority priority) => GetICalendarPriority(priority);
 
         protected string GetTemplate(SystemLocalization.DefaultCalendarTemplates template) => GetDefaultTemplateLoc(template);
 
