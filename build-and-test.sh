@@ -10,7 +10,7 @@ if ! pg_lsclusters -h 2>/dev/null | grep -q online; then
     pg_ctlcluster 15 main start || exit 1
 fi
 sh schema/create-db.sh || exit 1
-# The AD tests (028) use a local slapd standing in for Active Directory (stubs/AccountManagement).
+# The AD tests (workplace.server.usermodule) use a local slapd standing in for Active Directory (stubs/AccountManagement).
 bash stubs/AccountManagement/setup-slapd.sh || exit 1
 
 dotnet build Backend.sln -c Release -nologo -clp:ErrorsOnly || exit 1

@@ -1,5 +1,5 @@
 #!/bin/bash
-# Starts the program (008, inPoint.Core.API.Service.exe) on this machine: the local PostgreSQL and its
+# Starts the program (inPoint.Core.API.Service.exe) on this machine: the local PostgreSQL and its
 # database (schema/create-db.sh), a build of the program, then the program itself in the console on
 # 127.0.0.1 (port $1, default 5080). Stop it with Ctrl+C.
 set -euo pipefail

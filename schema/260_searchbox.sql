@@ -31,7 +31,7 @@ CREATE TABLE IF NOT EXISTS nornenia.searchform (
 );
 CREATE INDEX IF NOT EXISTS searchform_user_type ON nornenia.searchform (user_id, form_type);
 
--- Forms assigned to users or groups (USER_OR_GORUP_ID is the spelling of the first commit's SQL).
+-- Forms assigned to users or groups (USER_OR_GORUP_ID is the spelling of the module's SQL).
 CREATE TABLE IF NOT EXISTS nornenia.searchform_usergroup (
     form_id           integer NOT NULL,
     user_or_gorup_id  integer NOT NULL,

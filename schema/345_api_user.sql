@@ -35,6 +35,6 @@ INSERT INTO nornenia.norneniatenants (tenant_id, fqdn) VALUES (1, 'local')
 
 INSERT INTO nornenia.norneniauser (user_id, user_name, full_name, downlevel_logon_name, description, deleted, tenant_id, guid, rowguid)
     VALUES (1, 'local\apiadmin', 'API administrator', 'LOCAL\apiadmin',
-            'The user of the API-key login (008 appsettings.json Authentication:AdminApiUserName).', 0, 1,
+            'The user of the API-key login (inPoint.Core.API appsettings.json Authentication:AdminApiUserName).', 0, 1,
             '6d1f7a52-6a3e-4c0f-9d6e-0a3b8c2e1f01', '6d1f7a52-6a3e-4c0f-9d6e-0a3b8c2e1f02')
     ON CONFLICT DO NOTHING;

@@ -8,7 +8,7 @@ using Nornenia.Archive.Common;
 namespace ArchiveServer.Tests
 {
     /// <summary>
-    /// Points the first-commit archive connection (NorneniaArchiveConnect) at the archive server stand-in:
+    /// Points the archive connection (NorneniaArchiveConnect) at the archive server stand-in:
     /// a configuration file naming it, the test database (NORNENIA_TEST_DB, else the one schema/create-db.sh
     /// makes) and a fresh content folder.
     /// </summary>
