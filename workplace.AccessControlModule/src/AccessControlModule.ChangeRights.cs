@@ -175,7 +175,7 @@ namespace workplace.AccessControlModule
                             // Current assigned right is a document right
                             if (rightsCopy.RemoveAll(aright => aright.UserId == userId && aright.GroupId == groupId && aright.DocumentRights != null && aright.DocumentRights.Contains(DocumentRights.Read)) == 0)
                             {
-                                Log.DebugFormat("Database structure differs from new structure. Return 'CheckForObjectChanges' = true. AclId {0}. Found userId {1}, groupId {2} with right {3} not in new list", aclId, userId, groupId, rightId);
+                                logger.DebugFormat("Database structure differs from new structure. Return 'CheckForObjectChanges' = true. AclId {0}. Found userId {1}, groupId {2} with right {3} not in new list", aclId, userId, groupId, rightId);
                                 return true;
                             }
                         }
@@ -184,7 +184,7 @@ namespace workplace.AccessControlModule
                             // Current assigned right is a folder right
                             if (rightsCopy.RemoveAll(aright => aright.UserId == userId && aright.GroupId == groupId && aright.FolderRights != null && aright.FolderRights.Contains(FolderRights.Read)) == 0)
                             {
-                                Log.DebugFormat("Database structure differs from new structure. Return 'CheckForObjectChanges' = true. AclId {0}. Found userId {1}, groupId {2} with right {3} not in new list", aclId, userId, groupId, rightId);
+                                logger.DebugFormat("Database structure differs from new structure. Return 'CheckForObjectChanges' = true. AclId {0}. Found userId {1}, groupId {2} with right {3} not in new list", aclId, userId, groupId, rightId);
                                 return true;
                             }
                         }
@@ -198,12 +198,12 @@ namespace workplace.AccessControlModule
                 // If there are ACLs remaining in the copied list, we found something new that's in the new assignment list, and not in the current DB structure!
                 if (rightsCopy.Count > 0)
                 {
-                    Log.DebugFormat("Database structure differs from new structure. Return 'CheckForObjectChanges' = true. AclId {0}. Remaining copied rights in list: {1}", aclId, rightsCopy.Count);
+                    logger.DebugFormat("Database structure differs from new structure. Return 'CheckForObjectChanges' = true. AclId {0}. Remaining copied rights in list: {1}", aclId, rightsCopy.Count);
 
                     return true;
                 }
             }
-            Log.DebugFormat("Comparison with database structure. Return 'CheckForObjectChanges' = false. AclId {0}", aclId);
+            logger.DebugFormat("Comparison with database structure. Return 'CheckForObjectChanges' = false. AclId {0}", aclId);
 
             return false;
 

@@ -194,7 +194,7 @@ namespace workplace.AccessControlModule
 			}
 			catch (Exception ex)
 			{
-				Log.Error(A.c8db280583fd7d850a757dd1fd6227327.c228c8763204645ab222869cbc4cd9275(2070), ex);
+				logger.Error(A.c8db280583fd7d850a757dd1fd6227327.c228c8763204645ab222869cbc4cd9275(2070), ex);
 			}
 
 		}
@@ -202,7 +202,7 @@ namespace workplace.AccessControlModule
 		public workplace.AccessControlCommon.ACL GetAcl(int aclID)
 		{
 			workplace.AccessControlCommon.ACL acl = null;
-			using (DBConnection connection = _dataaccess.NewConnection)
+			using (DBConnection connection = _dataaccess.Connection)
 			{
 				using (DBCommand command = _dataaccess.CmdGetAcl(connection))
 				{
@@ -241,7 +241,7 @@ namespace workplace.AccessControlModule
 		{
 			DataSet dataSet = new DataSet();
 			string sql = "";
-			using (DBConnection connection = _dataaccess.NewConnection)
+			using (DBConnection connection = _dataaccess.Connection)
 			{
 				if (Nornenia.DB.DatabaseTypeExtension.IsMSSQL(_dataaccess.TypeOfDB))
 				{
@@ -260,7 +260,7 @@ namespace workplace.AccessControlModule
 
 		public void DeleteTmpSessionTable(string sessionId)
 		{
-			using (DBConnection connection = _dataaccess.NewConnection)
+			using (DBConnection connection = _dataaccess.Connection)
 			{
 				using (DBCommand command = _dataaccess.CmdDeleteTmpSessionTbl(connection))
 				{
@@ -285,7 +285,7 @@ namespace workplace.AccessControlModule
 		public void SaveRulePermissionsValues(string sessionId, workplace.AccessControlCommon.RulePermissionsValuesList rulePermissionsValuesList, bool detach)
 		{
 			int valueSetId = 0;
-			using (DBConnection connection = _dataaccess.NewConnection)
+			using (DBConnection connection = _dataaccess.Connection)
 			{
 				using (IDbTransaction transaction = connection.BeginTransaction())
 				{

@@ -83,11 +83,11 @@ namespace workplace.AccessControlModule
 			// SQL Server returns the result set directly. Oracle needs a ref cursor, added before
 			// the input parameters, so its procedure has a different name. For any other database
 			// type no CommandText is set.
-			if (DatabaseEngine==DatabaseType.MsSqlServer)
+			if (dbType==DatabaseType.MsSqlServer)
 			{
 				cmdArch.CommandText = this.SchemaPrefix + "nornenia_SP_GetAclList";
 			}
-			else if(DatabaseEngine.IsOracle())
+			else if(dbType.IsOracle())
 			{
 				cmdArch.CommandText = this.SchemaPrefix + "nornenia_ORA_SP_GetAclList";
 				string parRefCursor = cmdArch.AddParameterCursor("aResultSet");
@@ -199,7 +199,7 @@ namespace workplace.AccessControlModule
 			
 			// Every database type other than SQL Server gets the Oracle procedure and its cursor
 			// parameter.
-			if (this.DatabaseEngine==DatabaseType.MsSqlServer)
+			if (this.dbType==DatabaseType.MsSqlServer)
 			{
 				cmdArch.CommandText = this.SchemaPrefix + "nornenia_SP_GetAclInfoByName";
 			}
@@ -219,13 +219,13 @@ namespace workplace.AccessControlModule
 
 		public Nornenia.DB.DBAccess.NorneniaDBCommand CmdDeleteTmpSessionTbl( Nornenia.DB.DBAccess.NorneniaDBConnection _connection)
 		{
-            string sTmpSessTableName = SchemaPrefix+TmpSessionTable.GetTABLE_NAME();
+            string sTmpSessTableName = SchemaPrefix+_norneniaTmpSessionTable.GetTABLE_NAME();
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArchive = _connection.CreateCommand();
 			cmdArchive.CommandType=CommandType.Text;
 			// Clears only the current session's rows, so other sessions sharing the table are left
 			// untouched.
 			cmdArchive.CommandText="DELETE FROM "+sTmpSessTableName+" WHERE session_id=@session_id";
-			string parDet = cmdArchive.AddParameterIn("@session_id", this.TmpSessionTable.SESSION_ID);
+			string parDet = cmdArchive.AddParameterIn("@session_id", this._norneniaTmpSessionTable.SESSION_ID);
 			
 			return cmdArchive;
 		}
@@ -239,9 +239,9 @@ namespace workplace.AccessControlModule
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdport = _connection.CreateCommand();
             cmdport.CommandType=CommandType.StoredProcedure;
 	        cmdport.CommandText = this.SchemaPrefix + "nornenia_SP_IsModuleRightAllowed";
-	        string parUserId = cmdport.AddParameterIn("@user_id", ObjectModuleRightsTable.USER_ID);
-	        string parModuleName = cmdport.AddParameterIn("@module_name", ModuleRefTable.MODULE_NAME);
-	        string parRightSynonym = cmdport.AddParameterIn("@right_synonym", RightRefTable.RIGHT_SYNONYM);
+	        string parUserId = cmdport.AddParameterIn("@user_id", nornenia_object_module_rights.USER_ID);
+	        string parModuleName = cmdport.AddParameterIn("@module_name", nornenia_moduleref.MODULE_NAME);
+	        string parRightSynonym = cmdport.AddParameterIn("@right_synonym", nornenia_rightref.RIGHT_SYNONYM);
 	        string parReturnValue = cmdport.AddParameterOut("@return_value", DbType.Int32);			
 			
             return cmdport;
@@ -340,8 +340,8 @@ namespace workplace.AccessControlModule
 	        // Returns a row only when this ACL is linked to the given repository field. No row
 	        // means no link.
 	        cmdArchive.CommandText = "SELECT acl_id FROM "+sAcl2RepField+" WHERE acl_id=@id AND repository_field_id = @repository_field_id";
-	        string parId = cmdArchive.AddParameterIn("@id", RepositoryFieldsTable.ACL_ID);
-	        string parSynonym = cmdArchive.AddParameterIn("@repository_field_id", RepositoryFieldsTable.REPOSITORY_FIELD_ID);			
+	        string parId = cmdArchive.AddParameterIn("@id", nornenia_repositoryfield.ACL_ID);
+	        string parSynonym = cmdArchive.AddParameterIn("@repository_field_id", nornenia_repositoryfield.REPOSITORY_FIELD_ID);			
 			return cmdArchive;			
 		}
 		#endregion
@@ -359,12 +359,12 @@ namespace workplace.AccessControlModule
                         
             // Both branches build the same query. Any other database type leaves the CommandText
             // unset.
-            if( DatabaseEngine==DatabaseType.MsSqlServer )
+            if( dbType==DatabaseType.MsSqlServer )
 			{
 				cmdArch.CommandText = @" SELECT * FROM "+
 					sAclRights + " WHERE acl_id=@id";
 			}
-			else if(DatabaseEngine.IsOracle())
+			else if(dbType.IsOracle())
 			{
                 cmdArch.CommandText = @" SELECT * FROM "+
                     sAclRights + " WHERE acl_id=@id";
@@ -460,16 +460,16 @@ namespace workplace.AccessControlModule
 		#region GET ACL FOR RULE
 		public Nornenia.DB.DBAccess.NorneniaDBCommand CmdSave2TmpSessionTbl( Nornenia.DB.DBAccess.NorneniaDBConnection _connection )
         {
-			string sTmpSessTableName = SchemaPrefix+TmpSessionTable.GetTABLE_NAME();
+			string sTmpSessTableName = SchemaPrefix+_norneniaTmpSessionTable.GetTABLE_NAME();
 			Nornenia.DB.DBAccess.NorneniaDBCommand cmdArchive = _connection.CreateCommand();
 			cmdArchive.CommandType=CommandType.Text;
 			// Each execution inserts one row for the session. CmdDeleteTmpSessionTbl removes those
 			// rows again by session_id.
 			cmdArchive.CommandText="INSERT INTO "+sTmpSessTableName+"(session_id,numval,textval,itemp) VALUES(@session_id, @numval, @textval, @itemp)";
-			string parDet = cmdArchive.AddParameterIn("@session_id", this.TmpSessionTable.SESSION_ID);
-			string parText = cmdArchive.AddParameterIn("@numval", TmpSessionTable.NUM_VAL);
-			string parBlob = cmdArchive.AddParameterIn("@textval", TmpSessionTable.TEXT_VAL);
-			string parTemp = cmdArchive.AddParameterIn("@itemp", TmpSessionTable.ITEMP);
+			string parDet = cmdArchive.AddParameterIn("@session_id", this._norneniaTmpSessionTable.SESSION_ID);
+			string parText = cmdArchive.AddParameterIn("@numval", _norneniaTmpSessionTable.NUM_VAL);
+			string parBlob = cmdArchive.AddParameterIn("@textval", _norneniaTmpSessionTable.TEXT_VAL);
+			string parTemp = cmdArchive.AddParameterIn("@itemp", _norneniaTmpSessionTable.ITEMP);
 			return cmdArchive;
         }
 		#endregion

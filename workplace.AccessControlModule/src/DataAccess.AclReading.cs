@@ -398,7 +398,7 @@ namespace workplace.AccessControlModule
         public int GetObjectTypeIDByDesc(NorneniaDBConnection con, IDbTransaction trans, string desc)
         {
             object groupObj = con.ExecuteScalar(trans,
-                string.Format("select * from {0}", ObjectTypeRefTable.TableName), c06d203d4fe47c029e09a55f7189167f6.c16377c3b0fba74a7098fc11696315112, desc);
+                string.Format("select * from {0}", nornenia_objecttyperef.TableName), c06d203d4fe47c029e09a55f7189167f6.c16377c3b0fba74a7098fc11696315112, desc);
             if (groupObj != null)
             {
                 return Convert.ToInt32(groupObj);

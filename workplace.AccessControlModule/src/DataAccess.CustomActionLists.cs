@@ -26,7 +26,7 @@ namespace workplace.AccessControlModule
         {
             int res = 0;
 
-            using (NorneniaDBConnection norneniaConn = NewConnection)
+            using (NorneniaDBConnection norneniaConn = Connection)
             {
                 // The delete runs inside a transaction that is committed only after
                 // ExecuteNonQuery succeeds. On an exception the transaction is disposed without a
@@ -64,7 +64,7 @@ namespace workplace.AccessControlModule
         {
             int res = 0;
 
-            using (NorneniaDBConnection norneniaConn = NewConnection)
+            using (NorneniaDBConnection norneniaConn = Connection)
             using (IDbTransaction tran = norneniaConn.BeginTransaction())
             {
                 using (NorneniaDBCommand cmd = CmdResetCustomActions(norneniaConn))

@@ -16,11 +16,11 @@ namespace workplace.AccessControlModule
             // On Oracle the procedure sits in a package and returns its rows through a ref cursor
             // output, which is added first. SQL Server returns a result set directly. Other
             // database types get no command text.
-            if (DatabaseEngine == DatabaseType.SQLServer)
+            if (dbType == DatabaseType.SQLServer)
             {
                 cmd.CommandText = SchemaPrefix + "get_taskboxes";
             }
-            else if (DatabaseEngine.IsOracle())
+            else if (dbType.IsOracle())
             {
                 cmd.CommandText = SchemaPrefix + "PG_AC_TASKBOXES.get_taskboxes";
                 cmd.AddParameterCursor("tbxs");
@@ -39,11 +39,11 @@ namespace workplace.AccessControlModule
 
             cmd.CommandType = CommandType.StoredProcedure;
 
-            if (DatabaseEngine == DatabaseType.SQLServer)
+            if (dbType == DatabaseType.SQLServer)
             {
                 cmd.CommandText = SchemaPrefix + "get_assigned_usergroups";
             }
-            else if (DatabaseEngine.IsOracle())
+            else if (dbType.IsOracle())
             {
                 cmd.CommandText = SchemaPrefix + "PG_AC_TASKBOXES.get_assigned_usergroups";
                 // The cursor name matches the one used for get_taskboxes.
@@ -63,7 +63,7 @@ namespace workplace.AccessControlModule
             string szSQL = "";
             // Any database type other than SQL Server or Oracle leaves szSQL empty, and the
             // command is returned with no text.
-            if (DatabaseEngine == DatabaseType.SQLServer)
+            if (dbType == DatabaseType.SQLServer)
             {
                 // The derived table lets callers read the rights row by column name. On SQL Server
                 // the alias takes AS; Oracle rejects AS on a table alias, which is why its branch
@@ -84,7 +84,7 @@ namespace workplace.AccessControlModule
                     " AND b.GROUP_ID = @GROUP_ID" +
                     ") AS OBJECTS";
             }
-            else if (DatabaseEngine.IsOracle())
+            else if (dbType.IsOracle())
             {
                 szSQL = "SELECT OBJECTS.*" +
                     " FROM (SELECT" +
@@ -110,9 +110,9 @@ namespace workplace.AccessControlModule
             // Parameters are added as ObjectId, AclId, GroupId, while the text uses ACL_ID,
             // OBJECT_ID, GROUP_ID in another order. Oracle binds by position unless it is told to
             // bind by name, so the order matters there.
-            string szParamName = command.AddParameterIn("ObjectId", RightRefTable.OBJECTTYPE_ID);
-            szParamName = command.AddParameterIn("AclId", ObjectModuleRightsTable.ACL_ID);
-            szParamName = command.AddParameterIn("GroupId", ObjectModuleRightsTable.GROUP_ID);
+            string szParamName = command.AddParameterIn("ObjectId", nornenia_rightref.OBJECTTYPE_ID);
+            szParamName = command.AddParameterIn("AclId", nornenia_object_module_rights.ACL_ID);
+            szParamName = command.AddParameterIn("GroupId", nornenia_object_module_rights.GROUP_ID);
             return command;
         }
 
@@ -122,7 +122,7 @@ namespace workplace.AccessControlModule
             string sAclEntryTable = SchemaPrefix + "nornenia_acl_entry";
 
             string szSQL = "";
-            if (DatabaseEngine == DatabaseType.SQLServer)
+            if (dbType == DatabaseType.SQLServer)
             {
                 szSQL = "SELECT OBJECTS.*" +
                     " FROM (SELECT" +
@@ -140,7 +140,7 @@ namespace workplace.AccessControlModule
                     " AND b.USER_ID = @USER_ID" +
                     ") AS OBJECTS";
             }
-            else if (DatabaseEngine.IsOracle())
+            else if (dbType.IsOracle())
             {
                 szSQL = "SELECT OBJECTS.*" +
                     " FROM (SELECT" +
@@ -163,9 +163,9 @@ namespace workplace.AccessControlModule
             command.CommandType = CommandType.Text;
             command.CommandText = szSQL;
 
-            string szParamName = command.AddParameterIn("ObjectId", RightRefTable.OBJECTTYPE_ID);
-            szParamName = command.AddParameterIn("AclId", ObjectModuleRightsTable.ACL_ID);
-            szParamName = command.AddParameterIn("UserId", ObjectModuleRightsTable.USER_ID);
+            string szParamName = command.AddParameterIn("ObjectId", nornenia_rightref.OBJECTTYPE_ID);
+            szParamName = command.AddParameterIn("AclId", nornenia_object_module_rights.ACL_ID);
+            szParamName = command.AddParameterIn("UserId", nornenia_object_module_rights.USER_ID);
             return command;
         }
 
@@ -183,7 +183,7 @@ namespace workplace.AccessControlModule
                 " a.DELETE_RIGHT" +
                 " FROM " + sAclEntityTable + " a WHERE" +
                 " a.ACL_ID = -1" +
-                " AND a.OBJECT_ID = " + (DatabaseEngine.IsOracle() ? ":OBJECT_ID" : "@OBJECT_ID");
+                " AND a.OBJECT_ID = " + (dbType.IsOracle() ? ":OBJECT_ID" : "@OBJECT_ID");
 
             NorneniaDBCommand command = _connection.CreateCommand();
             command.CommandType = CommandType.Text;
@@ -191,7 +191,7 @@ namespace workplace.AccessControlModule
 
             // The command text binds OBJECT_ID while this is named ObjectId; binding depends on
             // how AddParameterIn maps names to placeholders.
-            string szParamName = command.AddParameterIn("ObjectId", RightRefTable.OBJECTTYPE_ID);
+            string szParamName = command.AddParameterIn("ObjectId", nornenia_rightref.OBJECTTYPE_ID);
 
             return command;
         }
@@ -207,7 +207,7 @@ namespace workplace.AccessControlModule
             string sAclModuleTable = SchemaPrefix + "nornenia_acl_module";
 
             string szSQL = "";
-            if (DatabaseEngine == DatabaseType.SQLServer)
+            if (dbType == DatabaseType.SQLServer)
             {
                 // REF_ID is selected in the inner query but not returned; the outer list fixes the
                 // five right columns the caller reads.
@@ -219,7 +219,7 @@ namespace workplace.AccessControlModule
                     " WHERE e.ACL_ID = @ACL_ID" +
                     " AND b.GROUP_ID = @GROUP_ID) e";
             }
-            else if (DatabaseEngine.IsOracle())
+            else if (dbType.IsOracle())
             {
                 szSQL = "SELECT READ_RIGHT, WRITE_RIGHT, EXECUTE_RIGHT, INSERT_RIGHT, DELETE_RIGHT" +
                     " FROM (SELECT e.REF_ID, e.READ_RIGHT, e.WRITE_RIGHT, e.EXECUTE_RIGHT, e.INSERT_RIGHT, e.DELETE_RIGHT" +
@@ -234,8 +234,8 @@ namespace workplace.AccessControlModule
             command.CommandType = CommandType.Text;
             command.CommandText = szSQL;
 
-            string szParamName = command.AddParameterIn("AclId", ObjectModuleRightsTable.ACL_ID);
-            szParamName = command.AddParameterIn("GroupId", ObjectModuleRightsTable.GROUP_ID);
+            string szParamName = command.AddParameterIn("AclId", nornenia_object_module_rights.ACL_ID);
+            szParamName = command.AddParameterIn("GroupId", nornenia_object_module_rights.GROUP_ID);
 
             return command;
         }
@@ -247,7 +247,7 @@ namespace workplace.AccessControlModule
             string sAclEntryTable = SchemaPrefix + "nornenia_acl_entry";
 
             string szSQL = "";
-            if (DatabaseEngine == DatabaseType.SQLServer)
+            if (dbType == DatabaseType.SQLServer)
             {
                 szSQL = "SELECT READ_RIGHT, WRITE_RIGHT, EXECUTE_RIGHT, INSERT_RIGHT, DELETE_RIGHT" +
                     " FROM (SELECT e.REF_ID, e.READ_RIGHT, e.WRITE_RIGHT, e.EXECUTE_RIGHT, e.INSERT_RIGHT, e.DELETE_RIGHT" +
@@ -257,7 +257,7 @@ namespace workplace.AccessControlModule
                     " WHERE e.ACL_ID = @ACL_ID" +
                     " AND b.USER_ID = @USER_ID) e";
             }
-            else if (DatabaseEngine.IsOracle())
+            else if (dbType.IsOracle())
             {
                 szSQL = "SELECT READ_RIGHT, WRITE_RIGHT, EXECUTE_RIGHT, INSERT_RIGHT, DELETE_RIGHT" +
                     " FROM (SELECT e.REF_ID, e.READ_RIGHT, e.WRITE_RIGHT, e.EXECUTE_RIGHT, e.INSERT_RIGHT, e.DELETE_RIGHT" +
@@ -272,8 +272,8 @@ namespace workplace.AccessControlModule
             command.CommandType = CommandType.Text;
             command.CommandText = szSQL;
 
-            string szParamName = command.AddParameterIn("AclId", ObjectModuleRightsTable.ACL_ID);
-            szParamName = command.AddParameterIn("UserId", ObjectModuleRightsTable.USER_ID);
+            string szParamName = command.AddParameterIn("AclId", nornenia_object_module_rights.ACL_ID);
+            szParamName = command.AddParameterIn("UserId", nornenia_object_module_rights.USER_ID);
 
             return command;
         }
@@ -332,9 +332,9 @@ namespace workplace.AccessControlModule
             // wildcards, so % or _ in it act as wildcards.
             if (namePrefix != "")
             {
-                if (DatabaseEngine == DatabaseType.SQLServer)
+                if (dbType == DatabaseType.SQLServer)
                     szNamePrefix = " AND NAME LIKE '" + EscapeSqlLiteral(namePrefix) + "%'";
-                else if (DatabaseEngine.IsOracle())
+                else if (dbType.IsOracle())
                     szNamePrefix = " AND upper(NAME) LIKE '" + EscapeSqlLiteral(namePrefix.ToUpper()) + "%'";
             }
 
@@ -426,9 +426,9 @@ namespace workplace.AccessControlModule
 
             if (namePrefix != "")
             {
-                if (DatabaseEngine == DatabaseType.SQLServer)
+                if (dbType == DatabaseType.SQLServer)
                     szNamePrefix = " AND NAME LIKE '" + EscapeSqlLiteral(namePrefix) + "%'";
-                else if (DatabaseEngine.IsOracle())
+                else if (dbType.IsOracle())
                     szNamePrefix = " AND upper(NAME) LIKE '" + EscapeSqlLiteral(namePrefix.ToUpper()) + "%'";
             }
 
@@ -504,7 +504,7 @@ namespace workplace.AccessControlModule
             string sAclEntryTable = SchemaPrefix + "nornenia_acl_entry";
 
             string szSQL = "";
-            if (DatabaseEngine == DatabaseType.SQLServer)
+            if (dbType == DatabaseType.SQLServer)
             {
                 // UNION merges object and module entries and removes duplicate (GROUP_ID, USER_ID)
                 // pairs, so a principal listed in both shows up once. Both halves use the same
@@ -518,7 +518,7 @@ namespace workplace.AccessControlModule
                 " WHERE a.ENTITY_ID = b.ACL_ENTITY_ID" +
                 " AND a.ACL_ID = @ACL_ID";
             }
-            else if (DatabaseEngine.IsOracle())
+            else if (dbType.IsOracle())
             {
                 szSQL = "SELECT GROUP_ID, USER_ID" +
                 " FROM " + sAclEntryTable + " b, " + sAclObjectEntityTable + " a" +
@@ -554,7 +554,7 @@ namespace workplace.AccessControlModule
             string id = command.AddParameterInType("p_user_id", DbType.Int32);
             string execute_on = command.AddParameterInType("p_execute_on", DbType.Boolean);
             string save_as_default = command.AddParameterInType("p_save_as_default", DbType.Int32);
-            string module_right_integer = command.AddParameterIn("p_right_synonym", RightRefTable.RIGHT_SYNONYM);
+            string module_right_integer = command.AddParameterIn("p_right_synonym", nornenia_rightref.RIGHT_SYNONYM);
             string group_id = command.AddParameterInType("p_group_id", DbType.Int32);
             string right_has_changed = command.AddParameterOut("p_right_has_changed", DbType.Int32);
 

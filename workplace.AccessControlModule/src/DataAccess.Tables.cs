@@ -472,8 +472,8 @@ namespace workplace.AccessControlModule
             
             // The @ACL_ID parameter is created with value 0. The caller must set the real ACL id
             // before it executes the command, and the command can be reused that way.
-            var qry = string.Format(qryTemplate, ObjectModuleRightsTable.TableName, RightRefTable.TableName, UserReferenceTable.TableName,
-                cmdGetUserObjectRights.AddParameterIn("@ACL_ID", ObjectModuleRightsTable.ACL_ID, 0));
+            var qry = string.Format(qryTemplate, nornenia_object_module_rights.TableName, nornenia_rightref.TableName, nornenia_userreference.TableName,
+                cmdGetUserObjectRights.AddParameterIn("@ACL_ID", nornenia_object_module_rights.ACL_ID, 0));
             cmdGetUserObjectRights.CommandText = qry;
             return cmdGetUserObjectRights;
         }
@@ -488,11 +488,11 @@ namespace workplace.AccessControlModule
             // each matching rights row is returned once, with the ACL's tenant.
             cmd.FormatCommandText("SELECT a.USER_ID,a.GROUP_ID,a.RIGHT_ID,ACL.TENANT_ID FROM {0} ACL, {1} a, {2} b WHERE {3} = a.acl_id AND ACL.ACL_ID = a.ACL_ID AND b.RIGHT_ID = a.RIGHT_ID AND  (a.RIGHT_ID = {4}  or  a.RIGHT_ID = {5})",
                 norneniaAclref.TableName,
-                ObjectModuleRightsTable.TableName,
-                RightRefTable.TableName,
-                cmd.AddParameterIn("@ACL_ID",ObjectModuleRightsTable.ACL_ID, aclId),
-                cmd.AddParameterIn("@PAMRIGHT_ID",ObjectModuleRightsTable.RIGHT_ID,((ObjectACL)DocumentAcl.Read).RightId),
-                cmd.AddParameterIn("@PAMRIGHT_ID2",ObjectModuleRightsTable.RIGHT_ID,((ObjectACL)FolderAcl.Read).RightId)
+                nornenia_object_module_rights.TableName,
+                nornenia_rightref.TableName,
+                cmd.AddParameterIn("@ACL_ID",nornenia_object_module_rights.ACL_ID, aclId),
+                cmd.AddParameterIn("@PAMRIGHT_ID",nornenia_object_module_rights.RIGHT_ID,((ObjectACL)DocumentAcl.Read).RightId),
+                cmd.AddParameterIn("@PAMRIGHT_ID2",nornenia_object_module_rights.RIGHT_ID,((ObjectACL)FolderAcl.Read).RightId)
                 );
             return cmd;
         }
@@ -513,10 +513,10 @@ namespace workplace.AccessControlModule
 
             commandText = string.Format(commandText,
                  norneniaAclref.TableName,
-                 ObjectModuleRightsTable.TableName,
-                 RightRefTable.TableName,
-                 UserReferenceViewTable.TableName,
-                 GroupRefViewTable.TableName,
+                 nornenia_object_module_rights.TableName,
+                 nornenia_rightref.TableName,
+                 nornenia_userreference_view.TableName,
+                 nornenia_groupref_view.TableName,
                  aclId.HasValue ? String.Format("AND ACL.ACL_ID = {0}", cmdGetUserObjectRights.AddParameterIn("@ACL_ID", norneniaAclref.ACL_ID, 0)) : "",
                  tenantId.HasValue ? String.Format("AND (ACL.TENANT_ID = {0} OR ACL.TENANT_ID = {1})", cmdGetUserObjectRights.AddParameterIn("@TenantId", norneniaAclref.TENANT_ID, 0), cmdGetUserObjectRights.AddParameterIn("@TENANT_ID", norneniaAclref.TENANT_ID, tenantId.Value)) : "",
                  aclType.HasValue ? String.Format("AND ACL.OBJECTTYPE_ID = {0}", cmdGetUserObjectRights.AddParameterIn("@OBJECTTYPE_ID", norneniaAclref.OBJECTTYPE_ID, 0)) : "",
@@ -574,20 +574,20 @@ namespace workplace.AccessControlModule
                             INNER JOIN {2} G ON ORIGHT.GROUP_ID = G.GROUP_ID
                             WHERE ORIGHT.ACL_ID = {3}";
             // As in the user variant, @ACL_ID starts at 0 and must be set before execution.
-            var qry = string.Format(qryTemplate, ObjectModuleRightsTable.TableName,RightRefTable.TableName, GroupRefTable.TableName,
-                 cmdGetGroupObjectRights.AddParameterIn("@ACL_ID", ObjectModuleRightsTable.ACL_ID, 0));
+            var qry = string.Format(qryTemplate, nornenia_object_module_rights.TableName,nornenia_rightref.TableName, nornenia_groupref.TableName,
+                 cmdGetGroupObjectRights.AddParameterIn("@ACL_ID", nornenia_object_module_rights.ACL_ID, 0));
             cmdGetGroupObjectRights.CommandText = qry;
             return cmdGetGroupObjectRights;
         }
 
-        public DatabaseType TypeOfDB { get { return DatabaseEngine; } }
+        public DatabaseType TypeOfDB { get { return dbType; } }
         public string DefaultSchema { get { return SchemaPrefix; } }
 
         internal NorneniaDBConnection Connection
         {
             // Each read opens a new connection through ConnectNorneniaDB, and the caller is responsible
             // for disposing it.
-            get { return ConnectNorneniaDB(ConnectionString, DatabaseEngine); }
+            get { return ConnectNorneniaDB(dbconnectionstring, dbType); }
         }
 
         /// <summary>
