@@ -318,7 +318,7 @@ namespace workplace.AccessControlModule
                         delCommand.AddConditionEqual("ruleid", DbType.Int32, ruleId);
                         delCommand.Execute();
 
-                        queryCommand.CommandText = string.Format("SELECT ruleobjecttype FROM {0} WHERE ruleid={1}",
+                        queryCommand.CommandText = string.Format("SELECT aclobjecttype FROM {0} WHERE ruleid={1}",
                                                                  tableName, queryCommand.AddParameterIn("ruleid", DbType.Int32, ruleId));
                         SecurityRuleType ruleType = SecurityRuleType.ANY;
                         using (var dataReader = queryCommand.ExecuteReader())
@@ -398,7 +398,7 @@ namespace workplace.AccessControlModule
                               // For format rules aclId stays null, so the rule's aclid is cleared
                               // when its type is set.
                               updCommand.AddSet("aclobjecttype", (int)param.RuleParamType);
-                              updCommand.AddSet("aclid", aclId);
+                              updCommand.AddSet("aclid", DbType.Int32, aclId);
                               updCommand.Execute();
                            }
 
