@@ -153,7 +153,15 @@ namespace workplace.AccessControlModule
       
       public bool IsModuleRightAllowed(NorneniaUser norneniaUser, Nornenia4Module module, string rightSynonym)
       {
-          return true;
+          using (NorneniaDBConnection connection = ConfigurationFileManager.NorneniaDbConnection)
+          using (NorneniaDBCommand command = AccessControlModule.instance().Dataaccess.CmdIsModuleRightAllowed(connection))
+          {
+              command.SetParamValue("@user_id", norneniaUser.Id.Value);
+              command.SetParamValue("@module_name", module.ToString());
+              command.SetParamValue("@right_synonym", rightSynonym);
+              command.ExecuteNonQuery();
+              return Convert.ToInt32(command.GetParameterValue("@return_value")) == 1;
+          }
       }
 
       /// <summary>
