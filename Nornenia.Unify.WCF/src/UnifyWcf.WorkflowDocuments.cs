@@ -25,6 +25,9 @@ namespace Nornenia.Unify.WCF
             Nornenia.API.ItemURI hFolderItemUri = new Nornenia.API.ItemURI(folderItemUri);
             bool isLink = hFolderItemUri.HasEid;
             string dataId = (!documentFilePath.StartsWith(NorneniaWCF._fileCache.InMemoryPrefix)) ? null : ExtractUploadId(documentFilePath);
+            // A file path (not an upload id) is read only from inside the file cache folder.
+            if (dataId == null && !Path.GetFullPath(documentFilePath).StartsWith(Path.GetFullPath(NorneniaWCF._fileCache.Directory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.OrdinalIgnoreCase))
+                throw new Common.inPointException(inPointStatus.AccessDenied, $"documentFilePath must lie in the file cache folder: '{documentFilePath}'");
             using (Stream ms = (dataId == null ? (Stream)new FileStream(documentFilePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete) : NorneniaWCF._fileCache.GetFileStream(dataId, true)))
             {
                 using (NorneniaDBConnection dbConn = wpcommon.ConfigurationFileManager.NorneniaDbConnection)
