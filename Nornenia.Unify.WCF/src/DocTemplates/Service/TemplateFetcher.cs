@@ -106,8 +106,8 @@ namespace Nornenia.Unify.WCF.DocTemplates.Service
         {
             var workFile = CreateTempFileImpl(Path.GetExtension(selectedTemplate.Path));
 
-            // The file is only copied when no source document is resolved. Otherwise the work file
-            // is returned empty.
+            // With no source document the template file is copied. Otherwise the work file takes the
+            // source document's content.
             var d = await DocTemplates.GetDocumentToUse(selectedTemplate.DocumentToUse, tenantId);
             if (d == null)
             {
@@ -131,10 +131,11 @@ namespace Nornenia.Unify.WCF.DocTemplates.Service
                         backend.LogError("Template file not found: " + selectedTemplate.Path);
                     }
                 }
-                return new FileDetails { Path = workFile };
+                return new FileDetails { Path = workFile, Name = Path.GetFileName(selectedTemplate.Path) };
             }
 
-            return new FileDetails { Path = workFile };
+            await backend.fetchDocumentContent(user, new ItemURI(d.ItemUri), workFile, overwriteDownloadFiles: true);
+            return new FileDetails { Path = workFile, Name = Path.GetFileName(selectedTemplate.Path) };
         }
     }
 }
