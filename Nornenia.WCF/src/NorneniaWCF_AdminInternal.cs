@@ -223,6 +223,10 @@ namespace Nornenia.WCF
                     bool isAdmin = EnsureUserIsTenantAdminOrRoot(user, tenantId, "You are not allowed to modify the hierarchy");
 
                     var oldHier = HierarchyModule.HierarchyModule.GetServices().GetHierarchy(hierarchyId);
+                    if (!isAdmin && oldHier.tenantId != tenantId)
+                    {
+                        throw new NotAuthorizedException("You are not allowed to modify the hierarchy");
+                    }
                     HierarchyModule.HierarchyModule.GetServices().UpdateHierarchy(hierarchyId, hierarchyName, componentId, description, hierarchyChange: true, departmentChange: true, tenantId: tenantId, globalSearchAllowed: false, indexForFulltext: fulltext, status: status);
                     UpdateHierarchyAndExtendedHierarchyTenants(hierarchyId);
                 }
