@@ -305,6 +305,14 @@ namespace Nornenia.WCF
             using (new NorneniaStopWatch(SW_LOG, $"{nameof(AdminGetAllHierarchies)}(tenantId: {tenantId})"))
             {
                 var user = CurrentNorneniaUser;
+                if (tenantId != null)
+                {
+                    EnsureUserIsTenantAdminOrRoot(user, tenantId.Value, "You are not authorised to get hierarchies");
+                }
+                else
+                {
+                    EnsureUserIsRoot(user, "You are not authorised to get hierarchies");
+                }
 
                 LogUserInfo(user, "is getting all hierarchies.");
 
