@@ -29,7 +29,7 @@ public class DocumentContentFolderDTO : INorneniaUri
 
         this.Items = new List<DocumentContentItemDTO>(origDocumentResult.Contents.Count);
         foreach (IContent origDocumentContent in origDocumentResult.Contents)
-            this.Items.Add(new DocumentContentItemDTO(origDocumentContent, NorneniaWCF.idIncrementer++, this.ID) { EID = this.EID });
+            this.Items.Add(new DocumentContentItemDTO(origDocumentContent, NorneniaWCF.nextID++, this.ID) { EID = this.EID });
     }
 
     [DataMember]
