@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Resources;
 using System.Text;
 using System.Xml.Serialization;
@@ -75,6 +76,9 @@ namespace HierarchyModule
                     {
                         schemaSP = _schema + AppCore.PackedStringTable.ReadString(13355);
                     }
+                    // The archive list is fetched once and shared by all repositories, so the
+                    // service is called a single time per invocation.
+                    IList<ArchiveInfo> archiveUnits = HierarchyModule.ConnectPaa().ListArchives(true);
                     using (NorneniaDBCommandBuilder.StoredProcedure proc = norneniaDBConnection.CreateProc(null, schemaSP,
                         new Dictionary<string, object>
                         {
@@ -218,8 +222,11 @@ namespace HierarchyModule
                                         // Every unit other than the configured system unit uses
                                         // the stored resultFormat3. The system unit instead gets a
                                         // fixed set of six columns with captions taken from the
-                                        // module resources.
-                                        if (repository.archiveUnitName != wpcommon.ConfigurationFileManager.SystemArchiveUnit)
+                                        // module resources. ApplyArchiveState sets archiveUnitName only
+                                        // after all rows are read, so the unit's name is looked up here.
+                                        string unitName = archiveUnits.Where(a => repository.archiveID != 0 ? a.Id == repository.archiveID : a.Name == repository.archive)
+                                            .SelectMany(a => a.Units).FirstOrDefault(u => u.Id == repository.archiveUnitID).Name;
+                                        if (unitName != wpcommon.ConfigurationFileManager.SystemArchiveUnit)
                                         {
                                             string resultFormat3 = dr.ConvertValue<string>("resultFormat3");
                                             // An empty or null stored format still yields an empty
@@ -361,9 +368,6 @@ namespace HierarchyModule
                         updateArchive.AddSet("ms_archiveID", DbType.Int16, 0);
                         updateArchive.AddConditionEqual("Sys_dc_DocID", DbType.Int32, 0);
 
-                        // The archive list is fetched once and shared by all repositories, so the
-                        // service is called a single time per invocation.
-                        IList<ArchiveInfo> archiveUnits = HierarchyModule.ConnectPaa().ListArchives(true);
                         foreach (int key in repositories.Keys)
                         {
                             Repository repository = repositories[key];
