@@ -157,10 +157,11 @@ namespace HierarchyModule
         /// <returns></returns>
         public int UpdateRepositoryResultformat(int repositoryID, ResultFormat3 resultFormat, NorneniaDBConnection conn, IDbTransaction tx)
         {
-            // A level ID of 0 makes the procedure target the repository. Column localizations are
-            // then saved in the same transaction.
-            int a = UpdateResultformatAny(resultFormat, conn, tx, repositoryID, 0);
+            // Column localizations are saved first, in the same transaction, so the GUIDs they
+            // return are on the columns when the format is serialized. A level ID of 0 makes the
+            // procedure target the repository.
             SaveColumnLocalizations(conn, tx, resultFormat, repositoryID.ToString());
+            int a = UpdateResultformatAny(resultFormat, conn, tx, repositoryID, 0);
             return a;
         }
 
@@ -707,7 +708,7 @@ namespace HierarchyModule
             NorneniaDBCommand cmdCheckLinkTable = _connection.CreateCommand(null);
             cmdCheckLinkTable.CommandType = CommandType.Text;
             // The caller owns the returned command and must set pName and dispose it.
-            cmdCheckLinkTable.CommandText = "select" + _schema + /*p*/"fn_CheckLinkTable(@pName)";
+            cmdCheckLinkTable.CommandText = "select " + _schema + /*p*/"fn_CheckLinkTable(@pName)";
             string pName = cmdCheckLinkTable.AddParameterInType( /*n*/"pName", DbType.AnsiString, 50);
 
             return cmdCheckLinkTable;
