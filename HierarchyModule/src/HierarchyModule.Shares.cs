@@ -74,7 +74,7 @@ namespace HierarchyModule
                                             // in the *_DEL columns.
                                             status = (short)0;
                                             auditEvent = Ixvavik.Auditing.Action.RECYCLED_RESTORE;
-                                            conditions = "WHERE ";
+                                            conditions = "";
                                             auditEvalData = "delete recycled";
                                         }
                                         else
@@ -92,7 +92,7 @@ namespace HierarchyModule
                                             // same item therefore updates 0 rows and throws
                                             // KeyNotFoundException below. Restore has no such
                                             // filter.
-                                            conditions = "WHERE NVL(" + rep.ValidFlagName + ",0)<>1 AND ";
+                                            conditions = "NVL(" + rep.ValidFlagName + ",0)<>1";
                                             auditEvalData = "move to recycled";
 
                                             List<string> breadcrumb = GetBreadcrumbItems(pu, uri.ShortUrl, connection, trans);
@@ -150,7 +150,7 @@ namespace HierarchyModule
                                         {
                                             // On restore, the recycle-bin row is removed instead
                                             // of inserted.
-                                            sqlInsertToRecycle.CommandText = string.Format("DELETE FROM {0}.desktop_recycle WHERE desktop_recycle.K_REPOSITORY={1}", archDB.DbScheme, sqlInsertToRecycle.AddParameterIn("AC_URI", System.Data.DbType.String, uri.ShortUrl, 260));
+                                            sqlInsertToRecycle.CommandText = string.Format("DELETE FROM {0}.IP_RECYCLEBIN WHERE URI={1}", repOwner, sqlInsertToRecycle.AddParameterIn("AC_URI", System.Data.DbType.String, uri.ShortUrl, 260));
                                         }
                                         else
                                         {
