@@ -426,10 +426,9 @@ SELECT DISTINCT REPOSITORYID,'RefreshRepository' as TYPE
             using (var cnn2 = wpcommon.ConfigurationFileManager.NorneniaDbConnection)
             using (var cmd2 = DBAccess.NorneniaDBCommandBuilder.SelectCommand(cnn2, null, sel, condValuesB))
             {
-                // These ids are bound as repository ids in this query.
-                foreach (int repFieldID in repFieldIDs)
+                foreach (int repID in repIDs)
                 {
-                    cmd2.SetParamValue(Model.Columns.REPOSITORYID, repFieldID);
+                    cmd2.SetParamValue(Model.Columns.REPOSITORYID, repID);
                     using (var reader2 = cmd2.ExecuteReader())
                     {
                         while (reader2.Read())
@@ -531,9 +530,9 @@ SELECT DISTINCT HIERARCHYID,'RefreshHierarchy' as TYPE
             using (var cmd2 = DBAccess.NorneniaDBCommandBuilder.SelectCommand(cnn2, null, sel, condValuesB))
             {
                 // Each id here is bound as @FIELDID, the field key in HEX_THERFIELD.
-                foreach (int repID in repIDs)
+                foreach (int repFieldID in repFieldIDs)
                 {
-                    cmd2.SetParamValue(Model.Columns.FIELDID, repID);
+                    cmd2.SetParamValue(Model.Columns.FIELDID, repFieldID);
                     using (var reader2 = cmd2.ExecuteReader())
                     {
                         while (reader2.Read())
