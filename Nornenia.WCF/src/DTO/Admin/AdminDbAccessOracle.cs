@@ -13,20 +13,8 @@ namespace Nornenia.WCF.DTO.Admin
 	{
 		/// <summary>
 		/// The two table type values are formatted into the SQL once, when the instance is created.
-		/// Owner, name and type of the lookup candidates, by the same rules as the SQL Server backend.
 		/// </summary>
-		private readonly string candidatesQuery = string.Format(@"
-SELECT OWNER, TABLE_NAME, {0} AS TABLE_TYPE FROM ALL_TABLES
-WHERE UPPER(TABLE_NAME) LIKE 'LOOKUP\_%' ESCAPE '\' OR UPPER(TABLE_NAME) LIKE 'T\_LOOKUP\_%' ESCAPE '\'
-UNION
-SELECT OWNER, VIEW_NAME, {1} AS TABLE_TYPE FROM ALL_VIEWS
-WHERE UPPER(VIEW_NAME) LIKE 'VW\_LOOKUP\_%' ESCAPE '\' OR UPPER(VIEW_NAME) LIKE 'V\_LOOKUP\_%' ESCAPE '\'
-UNION
-SELECT OWNER, TABLE_NAME, 2 AS TABLE_TYPE FROM ALL_TAB_COLUMNS
-WHERE UPPER(COLUMN_NAME) IN ('LOOKUPVALUE', 'ID', 'NAME', 'TESTEDNOW')
-	AND DATA_TYPE IN ('CHAR', 'NCHAR', 'VARCHAR2', 'NVARCHAR2', 'CLOB', 'NCLOB')
-	AND OWNER IN (SELECT USERNAME FROM ALL_USERS WHERE ORACLE_MAINTAINED = 'N')
-", 1, 2);
+		private readonly string countAllQuery = string.Format("select count (1), count(conriso.Deletedby) from conriso where conriso.conTableTypeEnum in ({0},{1})", 1, 2);
         /// <summary>
         /// Matched case-insensitively against the reported column type, so "bigint" is excluded as
         /// well as "BIGINT".
@@ -40,7 +28,7 @@ WHERE UPPER(COLUMN_NAME) IN ('LOOKUPVALUE', 'ID', 'NAME', 'TESTEDNOW')
 		{
 			var tableList = new List<TableDetails>();
 			using (var conn = ConfigurationFileManager.NorneniaDbConnection)
-			using (var cmd = conn.CreateCommand(null, candidatesQuery))
+			using (var cmd = conn.CreateCommand(null, countAllQuery))
 			using (var reader = cmd.ExecuteReader())
 				while (reader.Read())
 					tableList.Add(new TableDetails
