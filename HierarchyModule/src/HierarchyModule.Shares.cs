@@ -74,7 +74,7 @@ namespace HierarchyModule
                                             // in the *_DEL columns.
                                             status = (short)0;
                                             auditEvent = Ixvavik.Auditing.Action.RECYCLED_RESTORE;
-                                            conditions = "";
+                                            conditions = "WHERE ";
                                             auditEvalData = "delete recycled";
                                         }
                                         else
@@ -92,7 +92,7 @@ namespace HierarchyModule
                                             // same item therefore updates 0 rows and throws
                                             // KeyNotFoundException below. Restore has no such
                                             // filter.
-                                            conditions = "NVL(" + rep.ValidFlagName + ",0)<>1";
+                                            conditions = "WHERE NVL(" + rep.ValidFlagName + ",0)<>1 AND ";
                                             auditEvalData = "move to recycled";
 
                                             List<string> breadcrumb = GetBreadcrumbItems(pu, uri.ShortUrl, connection, trans);

@@ -197,14 +197,18 @@ namespace Nornenia.DB
                     AddConditionString(condition);
                 }
 
-                /// <summary>Adds a condition written as SQL; a leading AND is dropped.</summary>
+                /// <summary>Adds a condition written as SQL; a leading AND or WHERE and a trailing AND are dropped.</summary>
                 public void AddConditionString(string condition)
                 {
-                    if (string.IsNullOrWhiteSpace(condition))
-                        return;
-                    string c = condition.Trim();
+                    string c = (condition ?? "").Trim();
                     if (c.StartsWith("AND ", StringComparison.OrdinalIgnoreCase))
                         c = c.Substring(4).Trim();
+                    if (c.Equals("WHERE", StringComparison.OrdinalIgnoreCase) || c.StartsWith("WHERE ", StringComparison.OrdinalIgnoreCase))
+                        c = c.Substring(5).Trim();
+                    if (c.EndsWith(" AND", StringComparison.OrdinalIgnoreCase))
+                        c = c.Substring(0, c.Length - 4).Trim();
+                    if (c.Length == 0)
+                        return;
                     Conditions.Add("(" + c + ")");
                 }
 
