@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Nornenia.Unify.Common;
 using SearchOccurance = Nornenia.Unify.Common.Search.SearchOccurance;
 using ValueType = Nornenia.Unify.Common.ValueType;
@@ -61,14 +62,22 @@ namespace Nornenia.Unify.WCF
                         results.AddRange(SearchParameter.CreateGroup(SearchOccurance.Must, x));
                         break;
                     case SearchAttributeType.Subject:
-                        // Subject values go through the same helpers as dates. A document's
-                        // Subject, a mail's Subject and its ConversationSubject are all Should
-                        // clauses under the document branch. The element Subject sits under the
-                        // element branch.
-                        var rdSubjectFirst = CreateDateFilters(attribute, DocumentField.Subject, ElementField.Unspecified, hierarchySite);
-                        rdSubjectFirst.AddRange(CreateMailDateFilters(attribute, MailField.Subject, hierarchySite));
-                        rdSubjectFirst.AddRange(CreateMailDateFilters(attribute, MailField.ConversationSubject, hierarchySite));
-                        var rdSubjectSecond = CreateDateFilters(attribute, DocumentField.Unspecified, ElementField.Subject, hierarchySite);
+                        // The subject value is matched as it is. A document's Subject, a mail's
+                        // Subject and its ConversationSubject (mails only for no site or
+                        // ArchiveMailUser, as with the mail dates) are all Should clauses under the
+                        // document branch. The element Subject sits under the element branch.
+                        var rdSubjectFirst = SearchParameter.CreateDocumentFieldTemplate(DocumentField.Subject, hierarchySite);
+                        if (hierarchySite == HierarchySiteType.Unspecified || hierarchySite == HierarchySiteType.ArchiveMailUser)
+                        {
+                            rdSubjectFirst.Add(SearchParameter.CreateFilterMailFieldValue(MailField.Subject, attribute, hierarchySite));
+                            rdSubjectFirst.Add(SearchParameter.CreateFilterMailFieldValue(MailField.ConversationSubject, attribute, hierarchySite));
+                        }
+                        var rdSubjectSecond = SearchParameter.CreateElementFieldTemplate(ElementField.Subject, hierarchySite);
+                        foreach (var subject in rdSubjectFirst.Concat(rdSubjectSecond))
+                        {
+                            subject.Occurance = SearchOccurance.Should;
+                            subject.Values = attribute.Value;
+                        }
 
                         var rdSubjectFirstGroup = SearchParameter.CreateGroup(SearchOccurance.Must, rdSubjectFirst);
                         var rdSubjectSecondGroup = SearchParameter.CreateGroup(SearchOccurance.Must, rdSubjectSecond);
