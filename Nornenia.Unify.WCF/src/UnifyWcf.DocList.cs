@@ -276,11 +276,11 @@ namespace Nornenia.Unify.WCF
                                         statusInt = Convert.ToInt32(valueStatus2.Value);
                                     }
 
-                                    // Any non-empty checkout name sets CheckedOutByMe. The name is
-                                    // not compared with the current user.
+                                    // A non-empty checkout name sets CheckedOutByMe when the row is
+                                    // checked out to the current user, otherwise CheckedOutBy.
                                     if (!string.IsNullOrEmpty(row.CheckoutName))
                                     {
-                                        statusInt |= (int)ItemStatuses.CheckedOutByMe;
+                                        statusInt |= (int)(row.CheckOutStatus == CheckOutStatus.CheckedOutToMe ? ItemStatuses.CheckedOutByMe : ItemStatuses.CheckedOutBy);
                                     }
 
                                     ItemStatuses itemStatus = (ItemStatuses)statusInt;
