@@ -229,12 +229,6 @@ namespace Nornenia.Unify.WCF
             var serverSettings = norneniaWcf.ServerSettings;
 
             var result = new List<NotificationMessage>();
-            result.ForEach(x => x.Recipients.RemoveAll(y => serverSettings.SkipNotificationSenderEmails.Contains(y.Email)));
-            result.ForEach(x =>
-            {
-                x.Recipients.RemoveAll(y => serverSettings.SkipNotificationSenderEmails.Contains(y.Email));
-
-            });
 
             // A null or empty list creates no message. Users and groups get separate messages, so
             // there are at most two, each with its own sender settings.
@@ -250,7 +244,7 @@ namespace Nornenia.Unify.WCF
                     // Duplicate ids collapse here only if MessageRecipientById defines value
                     // equality.
                     var unifyMessageRecipients = new HashSet<MessageRecipientById>();
-                    shareUserIds.ForEach(x => unifyMessageRecipients.Add(new MessageRecipientById(x, MessageRecipientType.To)));
+                    shareUserIds.ForEach(x => unifyMessageRecipients.Add(new MessageRecipientById(x, MessageRecipientType.To) { Email = norneniaWcf.UserGetById(x)?.EMail }));
                     notificationMessage.Recipients = unifyMessageRecipients.ToList();
 
                     var title = string.Empty;
@@ -273,7 +267,7 @@ namespace Nornenia.Unify.WCF
                     notificationMessage.SenderName = serverSettings.ShareGroupSenderName;
                     notificationMessage.SenderAddress = serverSettings.ShareGroupSenderAddress;
                     var unifyMessageRecipients = new HashSet<MessageRecipientById>();
-                    shareUserGroupIds.ForEach(x => unifyMessageRecipients.Add(new MessageRecipientById(x, MessageRecipientType.To)));
+                    shareUserGroupIds.ForEach(x => unifyMessageRecipients.Add(new MessageRecipientById(x, MessageRecipientType.To) { Type = RecipientType.Group }));
                     notificationMessage.Recipients = unifyMessageRecipients.ToList();
 
                     string bodyString;
@@ -285,6 +279,13 @@ namespace Nornenia.Unify.WCF
                 }
             }
 
+            // Recipients whose address is on the skip list are dropped once the messages are built.
+            result.ForEach(x => x.Recipients.RemoveAll(y => serverSettings.SkipNotificationSenderEmails.Contains(y.Email)));
+            result.ForEach(x =>
+            {
+                x.Recipients.RemoveAll(y => serverSettings.SkipNotificationSenderEmails.Contains(y.Email));
+
+            });
             return result;
         }
 
