@@ -16,6 +16,8 @@ CREATE TABLE IF NOT EXISTS nornenia.recycle (
     retry_date    timestamp,
     deletion_date timestamp     NOT NULL
 );
+-- The user who deleted the item, read with each due row.
+ALTER TABLE nornenia.recycle ADD COLUMN IF NOT EXISTS user_id integer, ADD COLUMN IF NOT EXISTS user_name varchar(255);
 
 CREATE SCHEMA IF NOT EXISTS dbo;
 

@@ -641,7 +641,7 @@ namespace inPoint.Jobs
 
             // Find items where we have passed the <TargetDate> ----- and the "Expiry-mail" has been sent out -->
             // Delete the reminder row or reset the reminder like a recurrency-remainder
-            cmdd.CommandText = String.Format(@"SELECT distinct r.ITEM_URI from {0}DBO.Reminders r WHERE r.EXPIRY_MAIL_TIME <> NULL and r.EXPIRY_TARGET_TIME < {1} ", 
+            cmdd.CommandText = String.Format(@"SELECT distinct r.ITEM_URI from {0}DBO.Reminders r WHERE r.EXPIRY_MAIL_TIME IS NOT NULL and r.EXPIRY_TARGET_TIME < {1} ", 
                                                  ConfigurationFileManager.NorneniaDbSchema, targetDateAsString);
 
               // The item URIs are collected before the DELETE, because afterwards the rows that
@@ -658,14 +658,14 @@ namespace inPoint.Jobs
 
               cmdd.CommandText = String.Format(@"DELETE FROM {0}DBO.Reminders WHERE reminders.ITEM_URI in (
                                                  (SELECT r.ITEM_URI from {0}DBO.Reminders r WHERE 
-                                                 r.EXPIRY_MAIL_TIME <> NULL and r.EXPIRY_TARGET_TIME < {1}) ) 
-                                                 and EXPIRY_MAIL_TIME <> NULL ", ConfigurationFileManager.NorneniaDbSchema, targetDateAsString);
+                                                 r.EXPIRY_MAIL_TIME IS NOT NULL and r.EXPIRY_TARGET_TIME < {1}) ) 
+                                                 and EXPIRY_MAIL_TIME IS NOT NULL ", ConfigurationFileManager.NorneniaDbSchema, targetDateAsString);
 
               cmdd.ExecuteNonQuery();
 
             // Find items with sent-out reminders and where the <TargetDate> has passed -->
             // Reset the mail-time flags to reset the reminder - mail machinery
-            cmdd.CommandText = string.Format("UPDATE {0}DBO.REMINDERS SET MAIL_TIME=NULL, EXPIRY_MAIL_TIME=NULL WHERE MAIL_TIME<>NULL AND EXPIRY_TARGET_TIME<{1}",
+            cmdd.CommandText = string.Format("UPDATE {0}DBO.REMINDERS SET MAIL_TIME=NULL, EXPIRY_MAIL_TIME=NULL WHERE MAIL_TIME IS NOT NULL AND EXPIRY_TARGET_TIME<{1}",
                 ConfigurationFileManager.NorneniaDbSchema, targetDateAsString);
             // Only the reset count decides whether reminders are reported as modified. Deleted
             // rows are not counted here.
@@ -735,7 +735,7 @@ namespace inPoint.Jobs
             // Rows never retried are due once their deletion date is older than the retention age.
             // Rows already retried are due when RETRY_DATE is in the past. Oldest deletions come
             // first.
-            cmdRead.FormatCommandText(@"select ID, NAME,BREADCRUMB, EID,ITEM_URI, ERR, ERR_TEXT, RETRY_DATE from {0}.recycle where ((RETRY_DATE is null and DELETION_DATE < {1}) or (RETRY_DATE < {2})) order by DELETION_DATE",
+            cmdRead.FormatCommandText(@"select ID, USER_ID, USER_NAME, DELETION_DATE, NAME,BREADCRUMB, EID,ITEM_URI, ERR, ERR_TEXT, RETRY_DATE from {0}.recycle where ((RETRY_DATE is null and DELETION_DATE < {1}) or (RETRY_DATE < {2})) order by DELETION_DATE",
                                       norneniaDb.DbScheme,
                                       cmdRead.AddParameterIn("DEL_DATE", DbType.DateTime, deleteTargetDate),
                                       cmdRead.AddParameterIn("PURGE_DATE", DbType.DateTime, purgeTargetDate));

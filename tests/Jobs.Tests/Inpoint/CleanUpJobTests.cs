@@ -61,5 +61,25 @@ namespace Jobs.Tests.Inpoint
                 inPointJobs.DeleteJob(recentRow);
             }
         }
+
+        /// <summary>
+        /// A reminder whose mail went out and whose target time has passed gets its mail time reset by the reminder section.
+        /// </summary>
+        [Fact]
+        public void SentReminderPastItsTargetIsReset()
+        {
+            string uri = "nornenia-item://cleanup-reminder/" + Guid.NewGuid().ToString("N");
+            Db.Scalar("INSERT INTO dbo.reminders (item_uri, mail_time, expiry_target_time) VALUES (@u, now() - interval '10 days', now() - interval '5 days')", "u", uri);
+            try
+            {
+                var desc = new JobDescription { JobId = "c1", JobName = "cleanup" };
+                desc.WriteSettingsXML(new CleanUpJobSettings { SkipRecycleBin = true, SkipShare = true, SkipJobs = true });
+                var job = new CleanUpJob { CanContinue = true };
+                job.Init(desc, new Recorder());
+                job.Run();
+                Assert.Null(Db.Scalar("SELECT mail_time FROM dbo.reminders WHERE item_uri=@u", "u", uri));
+            }
+            finally { Db.Scalar("DELETE FROM dbo.reminders WHERE item_uri=@u", "u", uri); }
+        }
     }
 }
