@@ -408,7 +408,7 @@ namespace RepositoryDB
                     var pTableName = sqlcmd.AddParameterIn("I_TABLE_NAME", System.Data.DbType.AnsiString, tableName.ToUpper());
                     var pArchive = sqlcmd.AddParameterIn("I_ARCHIVE", System.Data.DbType.AnsiString, archive.ToUpper());
                     var pArchiveId = sqlcmd.AddParameterIn("I_ARCHIVE_ID", System.Data.DbType.Int16, archiveId);
-                    var pMasterRepository = sqlcmd.AddParameterIn("I_MASTER_REPOSITORY", System.Data.DbType.Int32, repositoryItemPermGroup);
+                    var pMasterRepository = sqlcmd.AddParameterIn("I_MASTER_REPOSITORY", System.Data.DbType.Int32, masterRepositoryItem);
                     var pTenantId = sqlcmd.AddParameterIn("I_TENANT_ID", DbType.Int32, tenantId);
                     // An ancestor id of 0 means none and is sent as NULL rather than as the value
                     // 0.
