@@ -155,8 +155,11 @@ namespace Nornenia.Unify.WCF
 
                 string who_am_i_language = ResourceStrings.NorneniaWcfAccessor.GetUser(norneniaWcf.CurrentNorneniaUser).ClientSettings.Language;
                 var culture = new CultureInfo(who_am_i_language);
-                // Only this request's thread takes the user's language; the process default
-                // stays, so other requests keep their own culture.
+                // This sets the default culture for all threads later created in the AppDomain,
+                // not just this request, so the last caller's language becomes the process
+                // default.
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentUICulture = culture;
                 Thread.CurrentThread.CurrentCulture = culture;
                 Thread.CurrentThread.CurrentUICulture = culture;
 
