@@ -7,6 +7,8 @@
 
 CREATE TABLE IF NOT EXISTS nornenia.recycle (
     id            serial        NOT NULL PRIMARY KEY,
+    user_id       integer,
+    user_name     varchar(255),
     name          varchar(255),
     breadcrumb    varchar(2000),
     eid           varchar(64),
@@ -16,8 +18,6 @@ CREATE TABLE IF NOT EXISTS nornenia.recycle (
     retry_date    timestamp,
     deletion_date timestamp     NOT NULL
 );
--- The user who deleted the item, read with each due row.
-ALTER TABLE nornenia.recycle ADD COLUMN IF NOT EXISTS user_id integer, ADD COLUMN IF NOT EXISTS user_name varchar(255);
 
 CREATE SCHEMA IF NOT EXISTS dbo;
 
