@@ -34,9 +34,10 @@ namespace inPoint.Core.API.Shared
 				return GetElementFormat(itemId);
 			}
 
-			// itemId is still 0 from the failed TryGetValue here, so every item URI caches under
-			// id 0 and a later hit returns whatever format id 0 holds.
+			// The item URI is cached under the id of the format the service returned.
 			var elementFormatRes = _unifyWCF.GetElementFormatByItemUri(itemUri);
+			if (elementFormatRes == null) return null;
+			itemId = elementFormatRes.Id;
 			_elementFormatsByItemUri[itemUri] = itemId;
 			_elementFormatsById[itemId] = elementFormatRes;
 			return elementFormatRes;
