@@ -39,11 +39,16 @@ namespace inPoint.Core.API.Templates
 		{
 			if (type == null) type = typeof(object);
 			if (value == null) return type.GetDefaultValue();
-			// Only an exact type match passes through unchanged; a subtype or boxed numeric of
-			// another width falls through to the conversion steps below.
+			// An exact type match passes through unchanged; a JSON token (object or array) or string
+			// is read as JSON; any other value the type accepts (a subtype, an interface, object, a
+			// boxed int for int?) passes as it is, and a number of another type for a numeric or enum
+			// type is read as JSON reads it (a long for an int).
 			if (value.GetType() == type) return value;
-			if (value is JObject jValue) return jValue.ToObject(type);
+			if (value is JToken jValue) return jValue.ToObject(type);
 			if (value is string s_) return JsonConvert.DeserializeObject(s_, type);
+			if (type.IsInstanceOfType(value)) return value;
+			var valueType = Nullable.GetUnderlyingType(type) ?? type;
+			if ((valueType.IsPrimitive || valueType.IsEnum) && value.GetType().IsPrimitive) return new JValue(value).ToObject(type);
 			var message = $"Change should be an {type} but reality: {value.FormatValue()} ({value.GetType()})";
 			throw operation == null
 				? new InvalidCastException(message)
