@@ -21,6 +21,8 @@ namespace inPoint.Fulltext.FileToText
     class FileToTextHost : IFileToText
     {
         IFileToText fullTextConvert;
+        // The folder of the files to convert (the configured tempDir); Extract reads no file outside it.
+        string tempDir;
 
         static readonly ILog log = LogManager.GetLogger("inPoint.Fulltext.FileToText.FileToTextHost");
         static readonly SwLog norneniaLog = new SwLog("inPoint.Fulltext.FileToText.FileToTextHost");
@@ -88,6 +90,7 @@ namespace inPoint.Fulltext.FileToText
         public FileToTextHost(FileTypePredefined filterType, string fullQualifiedName, IDictionary<string, string> filterParameter)
         {
             fullTextConvert = FileToTextManager.CreateConverterLocal(filterType, fullQualifiedName, filterParameter);
+            filterParameter?.TryGetValue(KnownArguments.TempDir.ToString(), out tempDir);
         }
 
         #region IFileToText Members
@@ -112,6 +115,10 @@ namespace inPoint.Fulltext.FileToText
                 + "', supportedExtensions='" + supportedExtensions.ToStringEx() + "'");
             try
             {
+                if (tempDir != null && !System.IO.Path.GetFullPath(filePath).StartsWith(System.IO.Path.GetFullPath(tempDir).TrimEnd(System.IO.Path.DirectorySeparatorChar) + System.IO.Path.DirectorySeparatorChar, StringComparison.InvariantCultureIgnoreCase))
+                {
+                    throw new UnauthorizedAccessException("The file '" + filePath + "' is not in the folder of the converter.");
+                }
                 return fullTextConvert.Extract(filePath, supportedExtensions);
             }
             catch (FaultException<FileToTextFault> fault)
