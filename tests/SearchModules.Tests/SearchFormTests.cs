@@ -43,6 +43,20 @@ namespace SearchModules.Tests
         }
 
         [Fact]
+        public void FormControlsAreReadFromTheirOwnForm()
+        {
+            Services s = SearchBox.Services;
+            int user = SearchBox.NewUserId();
+            int first = Create(user, "C1", FormType2.SearchForm), second = Create(user, "C2", FormType2.SearchForm);
+            s.SaveSearchFormControls(first, new SearchFormControls { version = 1 }, "<div/>", null);
+            s.SaveSearchFormControls(second, new SearchFormControls { version = 2 }, "<div/>", null);
+
+            Assert.Equal(new[] { 1, 2 }, new[] { s.GetSearchFormControls(first).version, s.GetSearchFormControls(second).version });
+            foreach (int id in new[] { first, second })
+                s.DeleteForm(id);
+        }
+
+        [Fact]
         public void PublishingAssignsTheFormAndWithdrawingRemovesTheAssignments()
         {
             Services s = SearchBox.Services;

@@ -563,10 +563,8 @@ namespace workplace.searchboxmodule
                 try
                 {
                     string cmdText =
-                        "SELECT CONTENT FROM " + wpcommon.ConfigurationFileManager.NorneniaDbSchema + "SEARCHFORM";
+                        "SELECT CONTENT FROM " + wpcommon.ConfigurationFileManager.NorneniaDbSchema + "SEARCHFORM WHERE FORM_ID = @FORM_ID";
 
-                    // The FORM_ID parameter is passed on its own while the SQL text has no WHERE
-                    // clause, so how it filters depends on ExecuteTypedScalar.
                     object result = conn.ExecuteTypedScalar(null, cmdText, "FORM_ID", DbType.Int32, sfID);
 
                     if (result != null)
