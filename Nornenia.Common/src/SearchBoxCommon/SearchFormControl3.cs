@@ -1081,9 +1081,9 @@ namespace SearchBoxCommon
                             case FieldType.File:
                             case FieldType.Note:
                             case FieldType.Url:
-                                return string.Format(" {0} is not null and {0}<>''", colName);
+                                return string.Format(" ({0} is null or {0}='')", colName);
                             default:
-                                return string.Format(" {0} is not null", colName);
+                                return string.Format(" {0} is null", colName);
                         }
                     case "like":
                     case "notlike":
@@ -1251,7 +1251,7 @@ namespace SearchBoxCommon
             }
             else if (searchOperator == "is null")
             {
-                return string.Format(" {0} is not null", colName);
+                return string.Format(" {0} is null", colName);
             }
             else if (searchOperator == "=")
             {
