@@ -125,17 +125,18 @@ namespace workplace.searchboxmodule
 					// Recurses first, so the filters of deeper lookup children come before this
 					// control's own filter.
 					ssFilter += GetFilter(form, control.repositoryFieldID, on, parentProcessed, initailParent);
+					ssFilter += ssFilter.Length > 0 ? " and " : "";
 
 					// These four form types have no level in their column path. All others put the
 					// levelID between the alias and the column.
 					if (form.FormType == SearchBoxCommon.FormType2.PALMSAVETASKMONITORING || form.FormType == SearchBoxCommon.FormType2.PALMSAVEENVISION || form.FormType == SearchBoxCommon.FormType2.PALMOVERVIEW || form.FormType == SearchBoxCommon.FormType2.SECURITY)
 					{
-						ssFilter += on + "." + control.columnName + "=";
+						ssFilter += on + "." + control.columnName + "='";
 						ssFilter += on + "." + control.columnName + "'";
                     }
 					else
 					{
-						ssFilter += on + "." + control.levelID.ToString() + "." + control.columnName + "=";
+						ssFilter += on + "." + control.levelID.ToString() + "." + control.columnName + "='";
 						ssFilter += on + "." + control.levelID.ToString() + "." + control.columnName + "'";
                     }
 				}
