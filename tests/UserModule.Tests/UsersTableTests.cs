@@ -53,6 +53,23 @@ namespace UserModule.Tests
         }
 
         [Fact]
+        public void AnEMailIsUniqueForCreateOnlyWhileNoUserReferenceHasIt()
+        {
+            Execute("CREATE TABLE IF NOT EXISTS nornenia.ip_st_userreference (user_id integer, user_email varchar(255))");
+            Execute($"DELETE FROM nornenia.ip_st_userreference WHERE user_id = {Id}");
+            Execute($"INSERT INTO nornenia.ip_st_userreference (user_id, user_email) VALUES ({Id}, 'g028taken@local')");
+            try
+            {
+                Assert.False(new Manager().UserIsEmailUniqueForCreate("g028taken@local"));
+                Assert.True(new Manager().UserIsEmailUniqueForCreate("g028free@local"));
+            }
+            finally
+            {
+                Execute($"DELETE FROM nornenia.ip_st_userreference WHERE user_id = {Id}");
+            }
+        }
+
+        [Fact]
         public void AModuleThatTheGroupHasAlreadyIsNotAddedAgain()
         {
             using (var con = new DBConnectionLogger(ConfigurationFileManager.NorneniaDbConnection.ConnectionString, DatabaseType.PostgreSql, "nornenia."))

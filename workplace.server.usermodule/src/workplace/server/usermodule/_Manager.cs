@@ -167,9 +167,9 @@ namespace workplace.server.usermodule
                     // An empty result comes back as null or DBNull depending on the provider, so
                     // both are checked.
                     if (result == DBNull.Value || result == null)
-                        return false;
-                    else
                         return true;
+                    else
+                        return false;
                 }
             }
         }
