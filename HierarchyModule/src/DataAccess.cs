@@ -516,13 +516,13 @@ namespace HierarchyModule
                                 }
                                 else if(h.siteType == HierarchySiteType.URL_SPACE || h.siteType == HierarchySiteType.FULL_SPACE)
                                 {
-                                    h.FolderRepositoryId = DBAccess.ConvertValue<int>(dr, "REPOSITORYID", 0);
-                                    h.DocumentRepositoryId = DBAccess.ConvertValue<int>(dr, "REPOSITORYID1", 0);
+                                    h.FolderRepositoryId = DBAccess.ConvertValue<int>(dr, "REPOSITORYID1", 0);
+                                    h.DocumentRepositoryId = DBAccess.ConvertValue<int>(dr, "REPOSITORYID", 0);
                                 }
                                 else if(h.siteType == HierarchySiteType.SHARED_SPACE)
                                 {
-                                    // In SHARED_SPACE the column roles are swapped compared with
-                                    // URL_SPACE and FULL_SPACE.
+                                    // SHARED_SPACE reads the columns as URL_SPACE and FULL_SPACE
+                                    // do.
                                     h.FolderRepositoryId = DBAccess.ConvertValue<int>(dr, "REPOSITORYID1", 0);
                                     h.DocumentRepositoryId = DBAccess.ConvertValue<int>(dr, "REPOSITORYID", 0);
                                 }
