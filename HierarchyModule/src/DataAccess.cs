@@ -452,7 +452,7 @@ namespace HierarchyModule
                     {
                         command.CommandText += @",
                                                     r.REPOSITORYID,
-													R2.REPOSITORYID";
+													R2.REPOSITORYID AS REPOSITORYID1";
                     }
 
                     command.CommandText += @" FROM " + tblHierDesc + @" HD";
@@ -509,9 +509,9 @@ namespace HierarchyModule
                             {
                                 if (h.siteType == HierarchySiteType.DOCUMENT_ONLY)
                                 {
-                                    // "REPOSITORYID1" is the name the reader is expected to give
-                                    // the second, duplicated REPOSITORYID column, which comes from
-                                    // R2, the FOLDER join. Plain "REPOSITORYID" comes from R.
+                                    // "REPOSITORYID1" is the alias of the second REPOSITORYID
+                                    // column, which comes from R2, the FOLDER join. Plain
+                                    // "REPOSITORYID" comes from R.
                                     h.DocumentRepositoryId = DBAccess.ConvertValue<int>(dr, "REPOSITORYID", 0);
                                 }
                                 else if(h.siteType == HierarchySiteType.URL_SPACE || h.siteType == HierarchySiteType.FULL_SPACE)
