@@ -1212,7 +1212,7 @@ namespace Nornenia.API
                 if (EidLink == null)
                     sb.AppendFormat("{0}{1}={2}", PARAM_SEPARATOR, PARAM_EID, Eid.PathFormat());
                 else
-                    sb.AppendFormat(EidLink.ToStringWithParam(forceSimple: forceSimplePath));
+                    sb.AppendFormat("{0}{1}={2}", PARAM_SEPARATOR, PARAM_EIDLINK, EidLink.ToString(forceSimplePath));
                 if (EidVersion > 0)
                     sb.AppendFormat("{0}{1}={2}", PARAM_SEPARATOR, PARAM_VERSION, EidVersion.ToString());
             }
@@ -1291,10 +1291,9 @@ namespace Nornenia.API
             {
                 if (!string.IsNullOrEmpty(hierarchyPath))
                 {
-                    // Separators are swapped for a placeholder before splitting on its characters.
-                    // This splits on every '~', '<', 's', 'e', 'p', 'a', 'r', 't', 'o' and '>' as
-                    // well as on '|', so keys containing those letters are split apart.
-                    string[] parts = hierarchyPath.Replace(separator, separator2).Split(separator2.ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
+                    // Separators are swapped for a placeholder before splitting on the whole
+                    // placeholder, so the letters of a key are kept.
+                    string[] parts = hierarchyPath.Replace(separator, separator2).Split(new string[] { separator2 }, System.StringSplitOptions.RemoveEmptyEntries);
                     foreach (string part in parts)
                     {
                         if (!string.IsNullOrEmpty(part))

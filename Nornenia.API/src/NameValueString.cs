@@ -24,9 +24,7 @@ namespace Nornenia.API
 
         [DataMember]
         public string Name { get; set; }
-        /// <summary>
-        /// Value has no DataMember attribute, so only Name travels through the data contract.
-        /// </summary>
+        [DataMember]
         public string Value { get; set; }
 
         public override string ToString()

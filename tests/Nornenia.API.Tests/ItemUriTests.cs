@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Runtime.Serialization;
 using Nornenia.API;
 using Nornenia.Unify.Common;
 using Xunit;
@@ -48,6 +50,27 @@ namespace Nornenia.API.Tests
         }
 
         [Fact]
+        public void LinkUriReadsBackItsEidLink()
+        {
+            var document = new ItemURI("nornenia-item://hierarchy=1@path=2$5@eid=0.3.1.000123");
+            ItemURI link = DocumentLinkUtil.Create(new ItemURI("nornenia-item://hierarchy=1@path=2$9"), document, 17).Link();
+            var back = new ItemURI(link.ToString());
+            Assert.NotNull(back.EidLink);
+            Assert.Equal(17, back.EidLink.LinkId);
+            Assert.Equal("0.3.1.000123", back.Eid.ToString());
+            Assert.Equal(link.ToString(), back.ToString());
+        }
+
+        [Fact]
+        public void PathKeysWithLettersStayOneLevelEach()
+        {
+            const string text = "nornenia-item://hierarchy=1@path=2$street|3$7";
+            var uri = new ItemURI(text);
+            Assert.Equal(2, uri.Hierarchy.Levels.Count);
+            Assert.Equal(text, uri.ToString());
+        }
+
+        [Fact]
         public void LinkToAFolderIsRefusedAsHierarchyError()
         {
             var folder = new ItemURI("nornenia-item://hierarchy=1@path=2$5");
@@ -62,6 +85,20 @@ namespace Nornenia.API.Tests
             Assert.Equal("5", list.ToString());
             list = new NameValueStringList { new NameValueString("a", "1"), new NameValueString("b", "2") };
             Assert.Equal("[a]1![b]2", list.ToString());
+        }
+
+        [Fact]
+        public void KeyValueSurvivesDataContractRoundTrip()
+        {
+            var serializer = new DataContractSerializer(typeof(NameValueString));
+            using (var stream = new MemoryStream())
+            {
+                serializer.WriteObject(stream, new NameValueString("a", "1"));
+                stream.Position = 0;
+                var back = (NameValueString)serializer.ReadObject(stream);
+                Assert.Equal("a", back.Name);
+                Assert.Equal("1", back.Value);
+            }
         }
 
         [Fact]
