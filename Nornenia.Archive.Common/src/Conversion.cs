@@ -41,10 +41,13 @@ namespace Nornenia.Archive.Common
             NetTcpBinding netTcpBinding = new NetTcpBinding() { TransferMode = TransferMode.Streamed, SendTimeout = TimeSpan.MaxValue, MaxBufferSize = int.MaxValue, MaxReceivedMessageSize = 2147483647 };
             netTcpBinding.ReaderQuotas.MaxArrayLength = int.MaxValue;
             // Each call builds a new channel factory and channel to the configured conversion
-            // endpoint, so a change to that address applies to the next call.
+            // endpoint, so a change to that address applies to the next call. The caller closes
+            // the channel, and the factory is released with it.
             EndpointAddress remoteAddress = new EndpointAddress(new Uri(ConfigurationFileManagerBase.NorneniaConversionServiceWS));
             ChannelFactory<IServiceContract> channel = new ChannelFactory<IServiceContract>(netTcpBinding, remoteAddress);
-            return channel.CreateChannel();
+            IServiceContract service = channel.CreateChannel();
+            ((ICommunicationObject)service).Closed += delegate { channel.Abort(); };
+            return service;
         }
 
         public static byte[] GetFileContent(FileOut fo)
@@ -67,7 +70,9 @@ namespace Nornenia.Archive.Common
 
         public static MemoryStream GetPDFFile(INorneniaArchive archive, IContent cont, byte[] annotation, out string newContName)
         {
-            List<string> supportedFormats = new List<string>(GetConversionService().SupportedConversions()["PDF"]);
+            IServiceContract conversionService = GetConversionService();
+            List<string> supportedFormats = new List<string>(conversionService.SupportedConversions()["PDF"]);
+            ((ICommunicationObject)conversionService).Close();
 
             string contName = cont.File.Name;
             // The new name keeps the base name of the stored file and only takes a pdf extension,
@@ -88,7 +93,9 @@ namespace Nornenia.Archive.Common
             // The service expects the extension without its leading dot, for example "docx" and
             // not ".docx". A name without an extension passes "".
             string ext = Path.GetExtension(contentFilename).TrimStart(new char[] { '.' });
-            var pdfResult = GetConversionService().ConvertRawFile(ext, "PDF", sourceContent, annotation);
+            IServiceContract conversionService = GetConversionService();
+            var pdfResult = conversionService.ConvertRawFile(ext, "PDF", sourceContent, annotation);
+            ((ICommunicationObject)conversionService).Close();
             // Any status other than Success is turned into an exception, so callers never receive
             // partial data.
             if (pdfResult.Status != ConversionStatus.Success)
@@ -187,6 +194,7 @@ namespace Nornenia.Archive.Common
                 {
                     str.Close();
                 }
+                ((ICommunicationObject)_conversionService).Close();
             }
         }
 
@@ -245,6 +253,7 @@ namespace Nornenia.Archive.Common
             // form used for the PDF conversion service.
             if (!instance.IsExtensionConvertible(Path.GetExtension(cont.File.Name)))
             {
+                channel.Close();
                 throw new Exception(string.Format("Konvertierung für Datei {0} ist nicht verfügbar!", Path.GetExtension(cont.File.Name)));
             }
             // The buffer is sized from the archived file size but filled from the stream length,
@@ -255,6 +264,7 @@ namespace Nornenia.Archive.Common
                 int size = ReadFully(file.File, data);
             }
             MemoryStream ms = new MemoryStream(instance.Convert(cont.File.Name, data));
+            channel.Close();
             // The OCR text is stored under the original name with a "trs" extension.
             name = Path.ChangeExtension(cont.File.Name, "trs");
             IExtension ocrExt = archive.ExtTemplate();
@@ -301,6 +311,7 @@ namespace Nornenia.Archive.Common
 
             if (!instance.IsExtensionConvertible(Path.GetExtension(cont.File.Name)))
             {
+                channel.Close();
                 throw new Exception(string.Format("Konvertierung für Datei {0} ist nicht verfügbar!", Path.GetExtension(cont.File.Name)));
             }
             byte[] data = new byte[cont.File.Size];
@@ -309,6 +320,7 @@ namespace Nornenia.Archive.Common
                 ReadFully(file.File, data);
             }
             MemoryStream ms = new MemoryStream(instance.Convert(cont.File.Name, data));
+            channel.Close();
             // The TIFF rendition keeps the base name and takes a "tif" extension.
             name = Path.ChangeExtension(cont.File.Name, "tif");
             IExtension tifExt = archive.ExtTemplate();
