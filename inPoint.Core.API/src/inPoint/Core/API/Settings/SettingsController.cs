@@ -42,7 +42,7 @@ namespace inPoint.Core.API.Settings
                     break;
                 case inPoint.Web.Common.Config.UrlsConfig.Service.Web:
                     //from client web.config
-                    url = _config[ConfigurationFileManager.IdentityAuthority];
+                    url = _config[nameof(ConfigurationFileManager.WebUrl)];
                     break;
             }
             // If the service-specific source gives nothing, fall back to the
@@ -81,7 +81,7 @@ namespace inPoint.Core.API.Settings
             // These run after the loop, so a valid value here replaces the UrlsConfig entry for
             // the same service. An empty or non-absolute value leaves that entry as it was.
             TryAdd(urls, inPoint.Web.Common.Config.UrlsConfig.Service.IdentityServer, ConfigurationFileManager.IdentityAuthority); //server.web.config
-            TryAdd(urls, inPoint.Web.Common.Config.UrlsConfig.Service.Web, _config[ConfigurationFileManager.IdentityAuthority]); //client.web.config
+            TryAdd(urls, inPoint.Web.Common.Config.UrlsConfig.Service.Web, _config[nameof(ConfigurationFileManager.WebUrl)]); //client.web.config
             return Ok(urls);
         }
 
