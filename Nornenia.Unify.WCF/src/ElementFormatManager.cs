@@ -251,8 +251,6 @@ namespace Nornenia.Unify.WCF
             {
                 elementFormat = null;
             }
-            // The cached instance is returned and localized in place, so callers share and modify
-            // the same object.
             if (elementFormat == null)
             {
                 // Id 0 is built in code rather than read from the database, and it is re-cached if
@@ -275,6 +273,19 @@ namespace Nornenia.Unify.WCF
                         // time.
                         workplace.ServerCache.SetSlidingDependencies(cacheKey, elementFormat, 15, null, new[] { GetCacheKey(0) });
                     }
+                }
+            }
+
+            // Callers get a copy of the cached instance, so localizing it for one user's language
+            // leaves the cached format as it was read.
+            if (elementFormat != null)
+            {
+                using (var stream = new System.IO.MemoryStream())
+                {
+                    var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    formatter.Serialize(stream, elementFormat);
+                    stream.Position = 0;
+                    elementFormat = (ElementFormat)formatter.Deserialize(stream);
                 }
             }
 
