@@ -1076,12 +1076,12 @@ namespace Nornenia.Unify.WCF
                             {
                                 creatorExtraField = new SearchResultItemExtraField();
                                 creatorExtraField.SetFieldsFromViewSettings(creatorField);
+                                // The creator id is read from the creator id field; a missing
+                                // id counts as 0 and is shown as the creator.
+                                object creatorId = resultItem.GetExtraField(ElementField.CreatorId)?.Value ?? "0";
                                 try
                                 {
-                                    // The creator id is parsed from the size field's value, not
-                                    // from a creator id field, so a size of 0 (or a missing size)
-                                    // always falls back to showing that value as the creator.
-                                    int userId = Convert.ToInt32(sizeField.Value);
+                                    int userId = Convert.ToInt32(creatorId);
                                     if (userId > 0)
                                     {
                                         // User lookups are cached per id or name, so repeated
@@ -1091,15 +1091,15 @@ namespace Nornenia.Unify.WCF
                                         if (user != null && !string.IsNullOrEmpty(user.DisplayName))
                                             creatorExtraField.Value = user.DisplayName;
                                         else
-                                            creatorExtraField.Value = sizeField.Value;
+                                            creatorExtraField.Value = creatorId;
                                     }
                                     else
-                                        creatorExtraField.Value = sizeField.Value;
+                                        creatorExtraField.Value = creatorId;
                                 }
                                 catch (Exception exc)
                                 {
-                                    Log.Exception(exc, $"Cannot get UserInfo for Id: {sizeField.Value.ToStringEx()}");
-                                    creatorExtraField.Value = sizeField.Value;
+                                    Log.Exception(exc, $"Cannot get UserInfo for Id: {creatorId.ToStringEx()}");
+                                    creatorExtraField.Value = creatorId;
                                 }
                                 docFields.Add(creatorExtraField);
                             }
