@@ -329,11 +329,17 @@ namespace Nornenia.Unify.WCF
 							ReindexDeletedLinks(dBcon, trans, reservedLinks);
 
 							// The HasLinks flag is cleared only when classic links may have been
-							// deleted, either because the type is null or because it is CLASSIC.
+							// deleted, either because the type is null or because it is CLASSIC,
+							// and only on an item left with no classic link from or to it.
 							if (linkType == null || linkType == ItemLinkType.CLASSIC)
 							{
-								SetItemStatusIfAllowed(dBcon, trans, linkSourceItemUri, ItemStatuses.HasLinks, false);
-								SetItemStatusIfAllowed(dBcon, trans, linkTargetItemUri, ItemStatuses.HasLinks, false);
+								if (itemLinkDataAccess.FindForSource(currentUser.TenantId, linkSourceItemUri.ShortItemUrl, linkSourceItemUri.TextEid, dBcon, trans, ItemLinkType.CLASSIC).Count == 0
+									&& itemLinkDataAccess.FindForTarget(currentUser.TenantId, linkSourceItemUri.ShortItemUrl, linkSourceItemUri.TextEid, dBcon, trans, ItemLinkType.CLASSIC).Count == 0)
+									SetItemStatusIfAllowed(dBcon, trans, linkSourceItemUri, ItemStatuses.HasLinks, false);
+								if (linkTargetItemUri != null
+									&& itemLinkDataAccess.FindForSource(currentUser.TenantId, linkTargetItemUri.ShortItemUrl, linkTargetItemUri.TextEid, dBcon, trans, ItemLinkType.CLASSIC).Count == 0
+									&& itemLinkDataAccess.FindForTarget(currentUser.TenantId, linkTargetItemUri.ShortItemUrl, linkTargetItemUri.TextEid, dBcon, trans, ItemLinkType.CLASSIC).Count == 0)
+									SetItemStatusIfAllowed(dBcon, trans, linkTargetItemUri, ItemStatuses.HasLinks, false);
 							}
 
 							trans.Commit();
