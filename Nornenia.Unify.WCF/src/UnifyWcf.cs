@@ -129,13 +129,13 @@ namespace Nornenia.Unify.WCF
                 // With no query parameters the window is the last 30 days, e.g. on the 31st it
                 // starts on the 1st of that month.
                 DateTime fromDate = DateTime.Today - TimeSpan.FromDays(days);
-                DateTime toDate = DateTime.Today;
+                DateTime? toDate = null;
 
                 var fromDateVar = WebOperationContext.Current.IncomingRequest.UriTemplateMatch.QueryParameters["fromdate"];
                 var toDateVar = WebOperationContext.Current.IncomingRequest.UriTemplateMatch.QueryParameters["todate"];
 
                 // Explicit dates override the days window only when both are given; one without
-                // the other is ignored.
+                // the other is ignored. Only a given end date limits the items.
                 if (fromDateVar != null && toDateVar != null)
                 {
                     try
@@ -207,6 +207,9 @@ namespace Nornenia.Unify.WCF
                     // the order the subscriptions are returned.
                     feed.Items = feed.Items.Concat(GetItemsForLink(templates, element.Url, fromDate));
                 }
+
+                if (toDate != null)
+                    feed.Items = feed.Items.Where(item => item.LastUpdatedTime <= toDate.Value);
 
                 var option = WebOperationContext.Current.IncomingRequest.UriTemplateMatch.QueryParameters["type"];
                 if (option != null)
