@@ -81,6 +81,10 @@ namespace Nornenia.Unify.WCF
                 Uri uri = new Uri(url + "/NorneniaFTSearchWcf");
                 proxy.Endpoint.Address = new EndpointAddress(uri);
             }
+            else if (url.StartsWith("net.tcp://"))
+            {
+                proxy = new NorneniaFTSearchClient(new NetTcpBinding(), new EndpointAddress(url));
+            }
             else
             {
                 proxy = new NorneniaFTSearchClient(Url);
