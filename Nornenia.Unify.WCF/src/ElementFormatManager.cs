@@ -251,8 +251,6 @@ namespace Nornenia.Unify.WCF
             {
                 elementFormat = null;
             }
-            // The cached instance is returned and localized in place, so callers share and modify
-            // the same object.
             if (elementFormat == null)
             {
                 // Id 0 is built in code rather than read from the database, and it is re-cached if
@@ -275,6 +273,19 @@ namespace Nornenia.Unify.WCF
                         // time.
                         workplace.ServerCache.SetSlidingDependencies(cacheKey, elementFormat, 15, null, new[] { GetCacheKey(0) });
                     }
+                }
+            }
+
+            // Callers get a copy of the cached instance, so localizing it for one user's language
+            // leaves the cached format as it was read.
+            if (elementFormat != null)
+            {
+                using (var stream = new System.IO.MemoryStream())
+                {
+                    var formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                    formatter.Serialize(stream, elementFormat);
+                    stream.Position = 0;
+                    elementFormat = (ElementFormat)formatter.Deserialize(stream);
                 }
             }
 
@@ -1065,12 +1076,12 @@ namespace Nornenia.Unify.WCF
                             {
                                 creatorExtraField = new SearchResultItemExtraField();
                                 creatorExtraField.SetFieldsFromViewSettings(creatorField);
+                                // The creator id is read from the creator id field; a missing
+                                // id counts as 0 and is shown as the creator.
+                                object creatorId = resultItem.GetExtraField(ElementField.CreatorId)?.Value ?? "0";
                                 try
                                 {
-                                    // The creator id is parsed from the size field's value, not
-                                    // from a creator id field, so a size of 0 (or a missing size)
-                                    // always falls back to showing that value as the creator.
-                                    int userId = Convert.ToInt32(sizeField.Value);
+                                    int userId = Convert.ToInt32(creatorId);
                                     if (userId > 0)
                                     {
                                         // User lookups are cached per id or name, so repeated
@@ -1080,15 +1091,15 @@ namespace Nornenia.Unify.WCF
                                         if (user != null && !string.IsNullOrEmpty(user.DisplayName))
                                             creatorExtraField.Value = user.DisplayName;
                                         else
-                                            creatorExtraField.Value = sizeField.Value;
+                                            creatorExtraField.Value = creatorId;
                                     }
                                     else
-                                        creatorExtraField.Value = sizeField.Value;
+                                        creatorExtraField.Value = creatorId;
                                 }
                                 catch (Exception exc)
                                 {
-                                    Log.Exception(exc, $"Cannot get UserInfo for Id: {sizeField.Value.ToStringEx()}");
-                                    creatorExtraField.Value = sizeField.Value;
+                                    Log.Exception(exc, $"Cannot get UserInfo for Id: {creatorId.ToStringEx()}");
+                                    creatorExtraField.Value = creatorId;
                                 }
                                 docFields.Add(creatorExtraField);
                             }
