@@ -1,4 +1,6 @@
 using System;
+using System.IO;
+using System.Web;
 using Nornenia.API;
 using Nornenia.DB;
 using SearchBoxCommon;
@@ -60,6 +62,34 @@ namespace SearchModules.Tests
             Assert.Same(content, SearchEngineModule.instance().GetSearchCriteria(content.sessionID));
             services.ClearSearchCriteria(content.sessionID);
             Assert.Null(SearchEngineModule.instance().GetSearchCriteria(content.sessionID));
+        }
+
+        [Fact]
+        public void DescriptorRequestWithoutUnitTakesTheTableAsUnit()
+        {
+            // A request context switches Mono's configuration to the web one for the whole domain,
+            // so the request is read in a domain of its own.
+            AppDomain domain = AppDomain.CreateDomain("descriptor", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.DoCallBack(ReadDescriptorRequest);
+                Assert.Equal("A1", domain.GetData("archiveName"));
+                Assert.Equal("U7", domain.GetData("archiveUnitName"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        private static void ReadDescriptorRequest()
+        {
+            HttpContext.Current = new HttpContext(new HttpRequest("", "http://localhost/view",
+                "SessionID=s&ArchiveNames=A1&NorneniaC-TableID=U7&NorneniaC-ObjectVersionNum=3&Title=x"), new HttpResponse(new StringWriter()));
+            Type type = typeof(Searcher).Assembly.GetType("App.Common.DescriptorViewContext");
+            object context = Activator.CreateInstance(type, HttpContext.Current.Request, null);
+            AppDomain.CurrentDomain.SetData("archiveName", type.GetField("archiveName").GetValue(context));
+            AppDomain.CurrentDomain.SetData("archiveUnitName", type.GetField("archiveUnitName").GetValue(context));
         }
     }
 }

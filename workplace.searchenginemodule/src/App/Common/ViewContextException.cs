@@ -47,7 +47,7 @@ namespace App.Common
                 this.GetRequestValue("ArchiveNames", out archiveName);
                 this.GetRequestValue("UnitIDs", out archiveUnitName);
                 if (archiveUnitName == null)
-                    this.GetRequestValue("NorneniaC-ObjectVersionNum", out archiveUnitName);
+                    this.GetRequestValue("NorneniaC-TableID", out archiveUnitName);
                 // Fallback order is explicit parameter, then the archive default, then the
                 // configured system unit. The missing-setting throws come last.
                 if (archiveName == null)
