@@ -178,10 +178,6 @@ namespace workplace.searchenginemodule
 			{
 				if ( isPatternSearch )
 				{
-					if ( (finalOrderBy != null && finalOrderBy.Trim() != "") & checkRestrictingLevels )
-					{
-						SQLString += finalOrderBy;
-					}
 					if ( isObjectLinkCondition != "" )
 					{
 						// GetClauseConnector picks the connector from whether the text built so
@@ -205,6 +201,10 @@ namespace workplace.searchenginemodule
 						SQLString = SQLString + GetClauseConnector( SQLString ) + searchLevel.LevelName + StringDecoder.ReadString(1052)
 							+ ((AbstractRepositoryField)((HierarchyLevelInfo)searchLevel).Repository.FirstPrimaryKey).ColumnName + StringDecoder.ReadString(13122)
 							+ ((AbstractRepositoryField)((HierarchyLevelInfo)searchLevel).Repository.FirstPrimaryKey).ColumnName;
+					}
+					if ( (finalOrderBy != null && finalOrderBy.Trim() != "") & checkRestrictingLevels )
+					{
+						SQLString += finalOrderBy;
 					}
 				}
 				else if ( !String.IsNullOrEmpty( UpToCurrentLevelSearchRestriction ) )
