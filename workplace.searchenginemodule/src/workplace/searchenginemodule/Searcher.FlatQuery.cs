@@ -432,6 +432,7 @@ namespace workplace.searchenginemodule
                     if (!ftArray.ContainsKey(level.LevelID))
                     {
                         ftArray.Add(level.LevelID, new FtMarkAsNotIndexedQuery { fullTableName = level.FullTableName, query = levelQuery, pkName = level.Repository.FirstPrimaryKey.ColumnName });
+                        lastDocumentParent = level;
                     }
                 }
                 else if (level.HasDocumentLevel && !ftArray.ContainsKey(level.DocumentLevel.LevelID))
@@ -450,9 +451,8 @@ namespace workplace.searchenginemodule
 
             if (!IsFulltext)
             {
-                // lastDocumentParent is set only when a level's document query was recorded in
-                // ftArray. When the non-fulltext branch is reached with none recorded, for example
-                // when every kept level was searched without documents, it is still null here.
+                // lastDocumentParent is the last level whose query was recorded in ftArray; when
+                // levels are searched without documents, it is that level itself.
                 Repository collRepository = HierarchyModule.HierarchyModule.GetServices().GetRepository(lastDocumentParent.RepositoryID, false);
 
                 Dictionary<string, string> dict = null;
