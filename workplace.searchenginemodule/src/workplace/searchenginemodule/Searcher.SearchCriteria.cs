@@ -402,9 +402,11 @@ namespace workplace.searchenginemodule {
         private string GetExistsStatementWithObjectCode(Nornenia.API.ItemURI itemURI, Nornenia.Forms.Search.IFormSearchField currentField, HierarchyLevel objectHierarchyLevel, List<CmdParameterInfo> cmdParams) {
 
             #region securty to avoid invisible collumns
-            // Only fields with presentation type "1" or "2" are matched. If none matches, field is
-            // null and the DataType access below throws.
+            // Only fields with presentation type "1" or "2" are matched. If none matches, the
+            // field adds no condition.
             RepositoryField field = objectHierarchyLevel.Repository.repositoryFieldList.FirstOrDefault(x => { return ((x.PresentationType == "1" || x.PresentationType == "2") && (currentField as IFormControl).RepositoryFieldID == x.RepositoryFieldID); });
+            if (field == null)
+                return String.Empty;
             #endregion
 
             return BuildSearchCondition(currentField, objectHierarchyLevel.LevelName, field.DataType, cmdParams, LevelType.None);
