@@ -333,12 +333,12 @@ namespace Nornenia.Unify.WCF
 							// and only on an item left with no classic link from or to it.
 							if (linkType == null || linkType == ItemLinkType.CLASSIC)
 							{
-								if (itemLinkDataAccess.FindForSource(currentUser.TenantId, linkSourceItemUri.ShortItemUrl, linkSourceItemUri.TextEid, dBcon, trans, ItemLinkType.CLASSIC).Count == 0
-									&& itemLinkDataAccess.FindForTarget(currentUser.TenantId, linkSourceItemUri.ShortItemUrl, linkSourceItemUri.TextEid, dBcon, trans, ItemLinkType.CLASSIC).Count == 0)
+								Func<ItemURI, bool> hasClassicLinks = uri =>
+									itemLinkDataAccess.FindForSource(currentUser.TenantId, uri.ShortItemUrl, uri.TextEid, dBcon, trans, ItemLinkType.CLASSIC).Count > 0
+									|| itemLinkDataAccess.FindForTarget(currentUser.TenantId, uri.ShortItemUrl, uri.TextEid, dBcon, trans, ItemLinkType.CLASSIC).Count > 0;
+								if (!hasClassicLinks(linkSourceItemUri))
 									SetItemStatusIfAllowed(dBcon, trans, linkSourceItemUri, ItemStatuses.HasLinks, false);
-								if (linkTargetItemUri != null
-									&& itemLinkDataAccess.FindForSource(currentUser.TenantId, linkTargetItemUri.ShortItemUrl, linkTargetItemUri.TextEid, dBcon, trans, ItemLinkType.CLASSIC).Count == 0
-									&& itemLinkDataAccess.FindForTarget(currentUser.TenantId, linkTargetItemUri.ShortItemUrl, linkTargetItemUri.TextEid, dBcon, trans, ItemLinkType.CLASSIC).Count == 0)
+								if (linkTargetItemUri != null && !hasClassicLinks(linkTargetItemUri))
 									SetItemStatusIfAllowed(dBcon, trans, linkTargetItemUri, ItemStatuses.HasLinks, false);
 							}
 
