@@ -134,8 +134,11 @@ namespace Nornenia.API
                 {
                     corrected = true;
                     // Each part must split into exactly one key and one value. A value containing
-                    // "=" is therefore rejected.
+                    // "=" is therefore rejected. Only the desk key stands alone, as ToString writes
+                    // it.
                     string[] entry = urlParts[i].Split('=');
+                    if (entry.Length == 1 && string.Equals(entry[0], PARAM_DESK, StringComparison.InvariantCultureIgnoreCase))
+                        entry = new string[] { entry[0], bool.TrueString };
                     if (entry.Length != 2)
                         throw new ArgumentException("URI '" + url + "' does not start with nornenia-item://");
                     string key = entry[0];
@@ -227,9 +230,8 @@ namespace Nornenia.API
 
                     if (string.Equals(key, PARAM_DESK, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        // Desk is set by any non-empty value. An empty value, as in "desc=",
-                        // leaves it false. ToString writes desk as "desc" with no "=", and a part
-                        // without "=" is rejected above.
+                        // Desk is set by any non-empty value or by the bare key "desc", as ToString
+                        // writes it. An empty value, as in "desc=", leaves it false.
                         this.isDesk = string.IsNullOrEmpty(value) ? false : true;
                         continue;
                     }
@@ -1167,7 +1169,6 @@ namespace Nornenia.API
 
             // Desk takes precedence over workflow, and workflow over the hierarchy path. Their
             // text carries no hierarchy, and workflow text has no path, so the path is not kept.
-            // Desk text has no "=" and does not parse back.
             if (IsDesk)
             {
                 //desk url

@@ -21,8 +21,8 @@ namespace Nornenia.API
 
         public NameValueStringList(List<NameValue> nameValues)
         {
-            // Each value is rendered with ToString, so a null Value in any NameValue throws here.
-            foreach (NameValue item in nameValues) Add(new NameValueString(item.Name, item.Value.ToString()));
+            // Each value is rendered with ToString; a null Value stays null, so the entry is empty.
+            foreach (NameValue item in nameValues) Add(new NameValueString(item.Name, item.Value?.ToString()));
         }
 
         public override string ToString()

@@ -88,6 +88,22 @@ namespace Nornenia.API.Tests
         }
 
         [Fact]
+        public void NullValueMakesAnEmptyKey()
+        {
+            var list = new NameValueStringList(new System.Collections.Generic.List<NameValue> { new NameValue("a", null), new NameValue("b", 2) });
+            Assert.Equal("[a]![b]2", list.ToString());
+        }
+
+        [Fact]
+        public void DeskUriClonesAndComparesEqual()
+        {
+            ItemURI desk = ItemURI.FromDesk();
+            Assert.True(desk.Clone().IsDesk);
+            Assert.True(desk.Equals(ItemURI.FromDesk()));
+            Assert.Equal(ItemURI.FromDesk().GetHashCode(), desk.GetHashCode());
+        }
+
+        [Fact]
         public void KeyValueSurvivesDataContractRoundTrip()
         {
             var serializer = new DataContractSerializer(typeof(NameValueString));

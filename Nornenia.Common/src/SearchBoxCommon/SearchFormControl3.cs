@@ -20,6 +20,8 @@ namespace SearchBoxCommon
         [XmlIgnore]
         public int oldLevelID;
         private int repFieldID;
+        // One shared generator: generators created in quick succession share their seed.
+        private static readonly Random rndID = new Random();
         public string columnName;
         private string Caption;
         public int GUID;
@@ -547,10 +549,12 @@ namespace SearchBoxCommon
                     case (FormControlType2.Rule):
                     case FormControlType2.TextBox:
                         {
-                            Random rndID = new Random();
                             if (value == 0)
                             {
-                                repFieldID = (-1) * Convert.ToInt32(formControlType) * 1000000 - rndID.Next(999999);
+                                lock (rndID)
+                                {
+                                    repFieldID = (-1) * Convert.ToInt32(formControlType) * 1000000 - rndID.Next(999999);
+                                }
                             }
                             else
                             {
@@ -959,7 +963,11 @@ namespace SearchBoxCommon
                 if (paramName.Length > 27)
                 {
                     string temp = paramName.Substring(0, 23);
-                    int rnd = new Random().Next(9999);
+                    int rnd;
+                    lock (rndID)
+                    {
+                        rnd = rndID.Next(9999);
+                    }
                     paramName = temp + rnd.ToString().PadLeft(4, '0');
                 }
             }
@@ -1021,7 +1029,7 @@ namespace SearchBoxCommon
 
                             foreach (object item in values)
                             {
-                                if (item != values.First())
+                                if (value != "(")
                                 {
                                     value += ", ";
                                 }
@@ -1285,7 +1293,7 @@ namespace SearchBoxCommon
             {
                 DateTime value = Convert.ToDateTime(valueFrom, cultureInf);
 
-                if (searchOperator == ">")
+                if (searchOperator == ">" || searchOperator == "<=")
                 {
                     value = GetDateTimeToForSingleDate(value);
                 }
