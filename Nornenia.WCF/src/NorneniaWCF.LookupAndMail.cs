@@ -25,7 +25,7 @@ namespace Nornenia.WCF
     {
         private IEnumerable<ItemURI> ItemLink_GetSourceItemUris(ItemUriUtil targetItemUri, bool findGrandChildren, NorneniaDBConnection dbConn = null, IDbTransaction dbTran = null, ItemLinkType? linkType = null)
         {
-            var links = ItemLink_GetLinksFromSource(targetItemUri.OriginalItemUri(), dbConn, dbTran);
+            var links = ItemLink_GetLinksFromSource(targetItemUri.OriginalItemUri(), dbConn, dbTran, linkType);
             foreach (var link in links)
             {
                 // create item uri for source
@@ -38,7 +38,7 @@ namespace Nornenia.WCF
                 // recursive call
                 if (findGrandChildren)
                 {
-                    foreach (var result in ItemLink_GetSourceItemUris(new ItemUriUtil(uri.ToString()), true, dbConn, dbTran))
+                    foreach (var result in ItemLink_GetSourceItemUris(new ItemUriUtil(uri.ToString()), true, dbConn, dbTran, linkType))
                         yield return result;
                 }
             }
@@ -46,7 +46,7 @@ namespace Nornenia.WCF
 
         private IEnumerable<ItemURI> ItemLink_GetTargetItemUris(ItemUriUtil sourceItemUri, bool findGrandChildren, NorneniaDBConnection dbConn = null, IDbTransaction dbTran = null, ItemLinkType? linkType = null)
         {
-            var links = ItemLink_GetLinksToTarget(sourceItemUri.OriginalItemUri(), dbConn, dbTran);
+            var links = ItemLink_GetLinksToTarget(sourceItemUri.OriginalItemUri(), dbConn, dbTran, linkType);
             foreach (var link in links)
             {
                 // create item uri for target
@@ -59,7 +59,7 @@ namespace Nornenia.WCF
                 // recursive call
                 if (findGrandChildren)
                 {
-                    foreach (var result in ItemLink_GetTargetItemUris(new ItemUriUtil(uri.ToString()), true, dbConn, dbTran))
+                    foreach (var result in ItemLink_GetTargetItemUris(new ItemUriUtil(uri.ToString()), true, dbConn, dbTran, linkType))
                         yield return result;
                 }
             }

@@ -979,11 +979,12 @@ namespace inPoint.Jobs
           so.PageSize = 1000;
 
           List<ItemURI> purgedAssets = null;
+          HashSet<string> seenEids = new HashSet<string>();
 
-          // Pages are requested until one comes back empty. Because each document is purged while
-          // its page is processed, later page numbers are read after earlier rows have already
-          // been removed.
-          for (int pageNumber = 1; ; pageNumber++)
+          // Pages are requested until one comes back empty. Each document is purged while its page
+          // is processed, so later documents move forward and the same page is read again; only a
+          // page whose documents were all seen before (they stayed after their purge) moves on.
+          for (int pageNumber = 1; ; )
           {
             so.Page = pageNumber;
 
@@ -997,6 +998,11 @@ namespace inPoint.Jobs
               if (!CanContinue)
               {
                 throw new OperationCanceledException("Cancelled");
+              }
+
+              if (!seenEids.Add(row.Eid))
+              {
+                continue;
               }
 
               EID node = new EID(row.Eid);
@@ -1017,6 +1023,11 @@ namespace inPoint.Jobs
             if (docs.Documents.Count == 0)
             {
               break;
+            }
+
+            if (purgedAssets.Count == 0)
+            {
+              pageNumber++;
             }
           }
 
