@@ -1104,7 +1104,7 @@ namespace workplace.searchboxmodule
                         using (IDataReader dr = cmd.ExecuteReader())
                         {
                             //lo primero que se hace es abrir el search form para poder mostrar los datos
-                            while (dr.Read())
+                            if (dr.Read())
                             {
                                 searchForm = BuildSearchForm(dr);
                             }
@@ -1312,10 +1312,6 @@ namespace workplace.searchboxmodule
                         }
                         else
                         {
-                            // Single quotes are doubled even though the value is passed as a
-                            // parameter. The doubled quotes therefore reach the LIKE pattern as
-                            // two characters.
-                            searchValue = searchValue.Replace("'", "''");
                             if (dbType == DatabaseType.MSSQL)
                             {
                                 query = "SELECT " + rowLimit + " SEQ_ID, PARENT_SEQ_ID, VALUE" + columns + " FROM " + repository.fullTableName + " WHERE UPPER(VALUE) LIKE UPPER(@SEARCH_VALUE)" + orderBy;
@@ -1862,13 +1858,13 @@ namespace workplace.searchboxmodule
             }
             else if (searchForm.HierarchyID != 0)
             {
-                if (searchForm.FormType == FormType2.SearchTask || searchForm.FormType == FormType2.SearchTaskForLookup)
+                if (searchForm.FormType == FormType2.SearchTask)
                 {
                     Logger.Log.WarnFormat(
                         "Trying to import a formulary of type '{0}' (rule '{1}') when we should have imported one of type {3} ('{2}'). This means that the rule has changed to a lookup version and the old formulary is not being withdrawn",
                         searchForm.Name, searchForm.InternalID, FormType2.SearchTaskForLookup, FormType2.SearchTask);
 
-                    // Search task types that only have a hierarchy are never imported. Setting
+                    // A plain search task that only has a hierarchy is never imported. Setting
                     // alreadyInForms skips the insert below.
                     alreadyInForms = true; hayQueMezclarLosFormularios = false;
                 }

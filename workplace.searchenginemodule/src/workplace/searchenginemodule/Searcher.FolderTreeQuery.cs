@@ -107,10 +107,10 @@ WHERE {3}.{4} = {5}) t1 OPTION (MAXRECURSION {6}); SELECT * INTO #firstBatch FRO
                         else if (ConfigurationFileManager.IsOracle)
                         {
                             sb.Append(string.Format(
-@"SELECT * INTO #searchTempRows FROM (SELECT {0} {1} FROM {2}
-INNER JOIN {3} ON 
-{3}.{4} = {2}.{5}
-WHERE {6} = {7}) t1 OPTION (MAXRECURSION {8}); SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {9}; DROP TABLE #searchTempRows; ",
+@"SELECT * INTO #searchTempRows FROM (SELECT {0} FROM {1}
+INNER JOIN {2} ON 
+{2}.{3} = {1}.{4}
+WHERE {3}.{4} = {5}) t1 OPTION (MAXRECURSION {6}); SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {7}; DROP TABLE #searchTempRows; ",
                                 GetOrderByClause("Document"),
                                 DocLevel.Repository.fullDescTableName,
                                 DocLevel.Repository.fullTableName,
@@ -130,15 +130,17 @@ WHERE {6} = {7}) t1 OPTION (MAXRECURSION {8}); SELECT * INTO #firstBatch FROM #s
                 {
                     if (ConfigurationFileManager.IsMSSQL)
                     {
-                        // For deeper URIs no key parameter is added to the command. The filter is
-                        // built only from the table names and the literal 'd' prefix.
+                        // For deeper URIs the item's own key, added to the command as a
+                        // parameter, filters the recursive level's key column after the literal
+                        // 'd' prefix.
                         sb.Append(string.Format(
 @"SELECT * INTO #searchTempRows FROM (SELECT {0} FROM {1} 
 WHERE {2} = (SELECT {2} FROM {1} WHERE {2} = 'd' + {3} ORDER BY {2})) t1 OPTION (MAXRECURSION {4}); 
 SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {5}; DROP TABLE #searchTempRows; ",
                             GetOrderByClause("Document"),
                             DocLevel.Repository.fullDescTableName,
-                            DocLevel.Repository.fullTableName,                            
+                            RecursiveLevel.Repository.FirstPrimaryKey.ColumnName,
+                            cmdGetItemsRec.AddParameterIn(RecursiveLevel.Repository.FirstPrimaryKey.ColumnName, DbType.Int32, Convert.ToInt32(ItemURI.FirstPrimaryKeyAsString)),
                             MaxRetries,
                             PacketSize,
                             ConfigurationFileManager.NorneniaDbSchemaDot
@@ -153,6 +155,8 @@ SELECT * INTO #firstBatch FROM #searchTempRows WHERE RowNumber BETWEEN 0 AND {6}
                             GetOrderByClause("Document"),
                             DocLevel.Repository.fullDescTableName,
                             DocLevel.Repository.fullTableName,
+                            RecursiveLevel.Repository.FirstPrimaryKey.ColumnName,
+                            cmdGetItemsRec.AddParameterIn(RecursiveLevel.Repository.FirstPrimaryKey.ColumnName, DbType.Int32, Convert.ToInt32(ItemURI.FirstPrimaryKeyAsString)),
                             MaxRetries,
                             PacketSize,
                             ConfigurationFileManager.NorneniaDbSchemaDot
