@@ -201,6 +201,9 @@ namespace workplace.searchboxmodule
                             if (_searchForm.FormType == FormType2.Edit && _languageLabelsAdded && !disabled)
                             {
                                 onChangeAttr = " onchange=\"markAsChanged(this);\"";
+                                // The date picker is set up only while the field is
+                                // change-tracked, matching the guard used on the lookup button.
+                                datePickerScript = "if (isChangeTracked('" + controlID + "')) { " + datePickerScript + " }";
                             }
 
                             _searchFormControl = "<input type=\"text\" class=\"inputField_ctl\" id=\"" + controlID + "\" name=\"" + controlID + "\" value=\"" + valueString + "\"" + disabledAttr + " " + onChangeAttr + " " + changeMarker + " />";
