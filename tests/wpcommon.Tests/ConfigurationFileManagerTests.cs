@@ -73,5 +73,21 @@ namespace wpcommon.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void ACoreArchiveUnitGetsTheDefaultArchiveUnitPrefix()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ins-20240101-02_t" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".sql");
+            File.WriteAllText(file, "CREATE TABLE " + NorneniaDBConstants.SCHEMA_PREFIX + "." + NorneniaDBConstants.ARCHIVEUNIT_PREFIX + "DOCS (ID INT)");
+            try
+            {
+                List<ConfigurationDBScriptLine> lines = new ConfigurationDBScript(new FileInfo(file)).GetLines(7, "au", null, "GLOBAL");
+                Assert.Equal("CREATE TABLE au.PAMAU_DOCS (ID INT)", Assert.Single(lines).Statement);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

@@ -893,7 +893,7 @@ WHERE ExpirationDate >= {1}", _dataAccess.Schema, command.AddParameterIn("p_Expi
 
                             if (!ownJob)
                             {
-                                sqlScript = string.Format(@"sp_createHierarchyView {3} N'{0}', {1}, '{2}'", name, owner, tableName, view);
+                                sqlScript = string.Format(@"sp_createHierarchyView {1}, N'{0}', '{3}'", name, owner, tableName, view);
                                 command.CommandText = sqlScript;
                                 int executescript = command.ExecuteNonQuery();
                             }
@@ -906,7 +906,7 @@ WHERE ExpirationDate >= {1}", _dataAccess.Schema, command.AddParameterIn("p_Expi
 
                             if (!ownJob)
                             {
-                                sqlScript = string.Format(@"sp_createHierarchyView {3} N'{0}', {1}, '{2}'", name, owner, tableName, view);
+                                sqlScript = string.Format(@"sp_createHierarchyView {1}, N'{0}', '{3}'", name, owner, tableName, view);
                                 command.CommandText = sqlScript;
                                 int executescript2 = command.ExecuteNonQuery();
                             }
@@ -983,7 +983,7 @@ WHERE ExpirationDate >= {1}", _dataAccess.Schema, command.AddParameterIn("p_Expi
 
                             if (!ownJob)
                             {
-                                sqlScript = string.Format(@"sp_addHierarchyDataRel N'{0}', N'{1}', {3}.{2}", owner, tableName, FolderFields.Id.ToString(), wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot, captionfield);
+                                sqlScript = string.Format(@"sp_addHierarchyDataRel N'{0}', N'{1}', N'{3}{2}', N'{4}'", owner, tableName, FolderFields.Id.ToString(), wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot, captionfield);
                                 command.CommandText = sqlScript;
                                 int executescript = command.ExecuteNonQuery();
 
@@ -1014,7 +1014,7 @@ WHERE ExpirationDate >= {1}", _dataAccess.Schema, command.AddParameterIn("p_Expi
                             
                             if (!ownJob)
                             {
-                                sqlScript = string.Format(@"sp_addHierarchyDataRel N'{0}', N'{1}', {3}.{2}", owner, tableName, FolderFields.Id.ToString(), wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot, captionfield);
+                                sqlScript = string.Format(@"sp_addHierarchyDataRel N'{0}', N'{1}', N'{3}{2}', N'{4}'", owner, tableName, FolderFields.Id.ToString(), wpcommon.ConfigurationFileManager.NorneniaDbSchemaDot, captionfield);
                                 command.CommandText = sqlScript;
                                 command.ExecuteNonQuery();
 

@@ -496,7 +496,7 @@ namespace wpcommon
 					}
 				}
 
-				if (!string.IsNullOrEmpty(auComponentId))
+				if (!string.IsNullOrEmpty(auComponentId) && auPrefix == string.Empty)
 				{
 					line = line.Replace(NorneniaDBConstants.ARCHIVEUNIT_PREFIX, auComponentId.ToUpper());
 				}

@@ -61,7 +61,7 @@ namespace workplace.server.usermodule
 				if (findgroups) selectFrom += @"select g.GROUP_ID as GROUP_ID,
 										g.DESCRIPTION as NAME,
 										g.DESCRIPTION as DESCRIPTION,
-										g.USER_TYPE,
+										1 as USER_TYPE,
 										g.FULL_NAME as FULL_NAME,
 										g.DISPLAY_NAME as DISPLAY_NAME
 										";
