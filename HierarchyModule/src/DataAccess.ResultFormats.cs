@@ -346,11 +346,12 @@ namespace HierarchyModule
                 }
                 catch (Exception ex)
                 {
-                    // Errors are logged and the transaction is rolled back, but the exception is
-                    // not rethrown. The caller cannot tell success from failure.
+                    // Errors are logged, the transaction is rolled back and the exception is
+                    // rethrown, so the caller learns that nothing was saved.
                     wpcommon.Logger.Log.Error("", ex);
                     if (tx != null)
                         tx.Rollback();
+                    throw;
                 }
             }
         }

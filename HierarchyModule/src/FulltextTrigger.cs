@@ -311,10 +311,10 @@ namespace HierarchyModule
 				} 
 				else 
 				{
-					// The SQL Server declaration fills @Uri from a subquery on INSERTED. With
-					// several inserted rows that subquery returns more than one value, so the
-					// statement only suits single-row changes.
-					return String.Format(@"Declare @{0} varchar(1024) = (select {0} from INSERTED)",UriVariable);
+					// The SQL Server declaration fills @Uri from one row of INSERTED, or of
+					// DELETED in a delete trigger, where INSERTED is empty. TOP 1 keeps a
+					// multi-row change from failing on a subquery that returns several values.
+					return String.Format(@"Declare @{0} varchar(1024) = coalesce((select top 1 {0} from INSERTED), (select top 1 {0} from DELETED))",UriVariable);
 				}
 			}
 		}

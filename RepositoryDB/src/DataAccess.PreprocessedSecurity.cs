@@ -242,9 +242,10 @@ namespace RepositoryDB
                         using (var command = connection.CreateCommand(null))
                         {
                             string commandText = string.Empty;
-                            // The type is written with DbType's enum name, for example "Int32" or
-                            // "String".
-                            commandText = string.Format("ALTER TABLE {0} ADD {1} {2}", fullTableName, columnName, dbtype);
+                            // The type is written with the engine's name of the first FieldType that
+                            // maps to dbtype, for example "integer" for Int32 on PostgreSQL.
+                            commandText = string.Format("ALTER TABLE {0} ADD {1} {2}", fullTableName, columnName, Nornenia.DB.DBAccess.GetColumnDataType(connection.TypeOfDb,
+                                ((FieldType[])Enum.GetValues(typeof(FieldType))).First(t => t != FieldType.Unknown && Nornenia.DB.DBAccess.GetDbType(t) == dbtype)));
                             command.CommandText = commandText;
                             command.ExecuteNonQuery();
                         }

@@ -74,6 +74,25 @@ namespace RepositoryModules.Tests
         }
 
         [Fact]
+        public void MasterItemColumnIsAddedWithTheEnginesTypeName()
+        {
+            string table = Schema + "reptest_master_" + Guid.NewGuid().ToString("N").Substring(0, 8);
+            using (var con = Connect())
+            {
+                con.ExecuteNonQuery(null, $"CREATE TABLE {table} (ID integer)");
+                try
+                {
+                    Assert.True(new DataAccess().CreateMasterItemColumn(table, "AMOUNT", DbType.Int32));
+                    Assert.True(con.CheckTableColumn(null, table, "AMOUNT"));
+                }
+                finally
+                {
+                    con.ExecuteNonQuery(null, $"DROP TABLE {table}");
+                }
+            }
+        }
+
+        [Fact]
         public void MasterItemColumnWithUnsafeNameIsRefusedBeforeTheDatabase()
         {
             Assert.False(new DataAccess().CreateMasterItemColumn("nornenia.items; DROP TABLE x", "COL", DbType.Int32));
