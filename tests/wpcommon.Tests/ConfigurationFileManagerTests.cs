@@ -58,31 +58,29 @@ namespace wpcommon.Tests
         [Fact]
         public void ScriptLinesAreSplitAndPlaceholdersReplaced()
         {
-            string file = Path.Combine(Path.GetTempPath(), "ins-20240101-01_t" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".sql");
-            File.WriteAllText(file, string.Join(Environment.NewLine,
+            string[] statements = ScriptStatements("DOCUMENTS",
                 "CREATE TABLE " + NorneniaDBConstants.SCHEMA_PREFIX + "." + NorneniaDBConstants.ARCHIVEUNIT_PREFIX + "DOCS (ID INT)",
                 ";",
-                "INSERT INTO " + NorneniaDBConstants.TIENANT_PREFIX + ".T VALUES (" + NorneniaDBConstants.TENANTID_PREFIX + ")"));
-            try
-            {
-                List<ConfigurationDBScriptLine> lines = new ConfigurationDBScript(new FileInfo(file)).GetLines(7, "au", null, "DOCUMENTS");
-                Assert.Equal(new[] { "CREATE TABLE au.DOCUMENTSDOCS (ID INT)", "INSERT INTO dbo.T VALUES (7)" }, lines.Select(l => l.Statement).ToArray());
-            }
-            finally
-            {
-                File.Delete(file);
-            }
+                "INSERT INTO " + NorneniaDBConstants.TIENANT_PREFIX + ".T VALUES (" + NorneniaDBConstants.TENANTID_PREFIX + ")");
+            Assert.Equal(new[] { "CREATE TABLE au.DOCUMENTSDOCS (ID INT)", "INSERT INTO dbo.T VALUES (7)" }, statements);
         }
 
         [Fact]
         public void ACoreArchiveUnitGetsTheDefaultArchiveUnitPrefix()
         {
-            string file = Path.Combine(Path.GetTempPath(), "ins-20240101-02_t" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".sql");
-            File.WriteAllText(file, "CREATE TABLE " + NorneniaDBConstants.SCHEMA_PREFIX + "." + NorneniaDBConstants.ARCHIVEUNIT_PREFIX + "DOCS (ID INT)");
+            string[] statements = ScriptStatements("GLOBAL",
+                "CREATE TABLE " + NorneniaDBConstants.SCHEMA_PREFIX + "." + NorneniaDBConstants.ARCHIVEUNIT_PREFIX + "DOCS (ID INT)");
+            Assert.Equal("CREATE TABLE au.PAMAU_DOCS (ID INT)", Assert.Single(statements));
+        }
+
+        // The statements of a script file holding scriptLines, read for tenant 7, schema "au" and the given archive unit.
+        private static string[] ScriptStatements(string archiveUnit, params string[] scriptLines)
+        {
+            string file = Path.Combine(Path.GetTempPath(), "ins-20240101-01_t" + Guid.NewGuid().ToString("N").Substring(0, 6) + ".sql");
+            File.WriteAllText(file, string.Join(Environment.NewLine, scriptLines));
             try
             {
-                List<ConfigurationDBScriptLine> lines = new ConfigurationDBScript(new FileInfo(file)).GetLines(7, "au", null, "GLOBAL");
-                Assert.Equal("CREATE TABLE au.PAMAU_DOCS (ID INT)", Assert.Single(lines).Statement);
+                return new ConfigurationDBScript(new FileInfo(file)).GetLines(7, "au", null, archiveUnit).Select(l => l.Statement).ToArray();
             }
             finally
             {
