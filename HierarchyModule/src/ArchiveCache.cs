@@ -26,10 +26,10 @@ namespace HierarchyModule
     { }
 
     /// <summary>
-    /// Async void: callers cannot await this, and a rethrown exception escapes to the
-    /// synchronization context instead of a caller.
+    /// Returns the load's task: a rethrown exception faults that task and reaches a caller that
+    /// awaits it, instead of escaping to the synchronization context.
     /// </summary>
-    public static async void Initialize()
+    public static async Task Initialize()
     {
       try
       {

@@ -506,16 +506,18 @@ fetch RECORDSET into {3};",
 		
 		
 		/// <summary>
-		/// Only the site name is cut to 30 characters. After "FT_", the suffix and "_INS", "_UPD"
-		/// or "_DEL" are added, a name can be longer than 30. For example, a 40-character site with
-		/// suffix "X" gives 3 + 30 + 1 + 4 = 38 characters. A null siteName throws.
+		/// The site name is cut to 30 characters. On Oracle, whose names are at most 30 characters,
+		/// it is cut further so that "FT_", the site, the suffix and "_INS", "_UPD" or "_DEL" fit
+		/// in 30. For example, a 40-character site with suffix "_TU" keeps 20 characters there.
+		/// A null siteName throws.
 		/// </summary>
 		public static void GetTriggerName(string siteName, string suffix, out string insertTrigger, out string updateTrigger,
 		                                  out string deleteTrigger) {
 			
 			const int maxLen = 30;
+			int siteLen = wpcommon.ConfigurationFileManager.IsOracle ? maxLen - "FT_".Length - suffix.Length - "_INS".Length : maxLen;
 			
-			string tablename = "FT_" + siteName.Substring(0, Math.Min(siteName.Length, maxLen));
+			string tablename = "FT_" + siteName.Substring(0, Math.Min(siteName.Length, siteLen));
 			
 			insertTrigger = tablename + suffix + "_INS";
 			updateTrigger = tablename + suffix + "_UPD";
